@@ -1,0 +1,34 @@
+namespace Normetro.Frame.WinUI.KC {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.7.3056.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempurl.org")]
+    public class postdailysalessummaryrequest {
+        
+        private requestheader headerField;
+        
+        private dailysalessummary salessummaryField;
+        
+        public requestheader header {
+            get {
+                return this.headerField;
+            }
+            set {
+                this.headerField = value;
+            }
+        }
+        
+        public dailysalessummary salessummary {
+            get {
+                return this.salessummaryField;
+            }
+            set {
+                this.salessummaryField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+namespace Normetro.Frame.WinUI.KC {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.7.3056.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempurl.org")]
+    public class postsalescreateresponse {
+        
+        private responseheader headerField;
+        
+        private saleshdr salestotalField;
+        
+        public responseheader header {
+            get {
+                return this.headerField;
+            }
+            set {
+                this.headerField = value;
+            }
+        }
+        
+        public saleshdr salestotal {
+            get {
+                return this.salestotalField;
+            }
+            set {
+                this.salestotalField = value;
+            }
+        }
+    }
+}
