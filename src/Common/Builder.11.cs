@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using FlexCell;
-using Normetro.Frame.Data;
 using Normetro.Frame.WinUI;
-using Normetro.Frame.Forms;
 using Newtonsoft.Json;
 
 namespace Normetro.Frame.Common

@@ -234,7 +234,7 @@ namespace Normetro.Frame.Common
                     else
                     {
                         if (_UI is Normetro.Frame.WinUI.DataList)
-                            _ItemId = id;
+                            _ItemId = Func.ConvertInt(id);
 
                         // The procedure is run through DoWhile with v_id as its only argument. For
                         // a DataList, _ItemId is first set to the current id.
@@ -256,12 +256,6 @@ namespace Normetro.Frame.Common
         }
         #endregion
 
-        #region 按钮之扩展(通用)
-        private void DoOther(Column C)
-        {
-            _UI.B.DoOther(C);
-        }
-        #endregion
 
         #region 按钮之引用(通用)
         private void DoGoto(Column C)

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using FlexCell;
-using PluginRes;
 using Normetro.Frame.WinUI;
 using Normetro.Frame.Common;
 using System.Drawing;
 using System.Data;
-using Normetro.Report.Common;
 using Microsoft.Reporting.WinForms;
 
 namespace Normetro.Frame.Common

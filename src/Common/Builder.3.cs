@@ -8,16 +8,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using LitJson;
 using Normetro.Frame.WinUI;
-using Normetro.Frame.Excel;
-using Normetro.Frame.Printer;
-using K3;
 using FlexCell;
-using Normetro.Frame.DataBase;
-using Normetro.Frame.Erp;
-using Normetro.Frame.Drive;
-using Normetro.Frame.WebApi;
-using Normetro.Frame.WebApi.T;
-using WaitDialogForm;
 
 namespace Normetro.Frame.Common
 {
@@ -829,7 +820,7 @@ namespace Normetro.Frame.Common
             }
             // Selector and reference screens get a "设置" column button and AddBtMax instead of
             // ToolInit.
-            if (_UI is Selector || _UI is MatrixSku || _UI is MatrixMat || _UI is BusDtRef || _UI is BusDtRefRat)
+            if (_UI is Selector || _UI is MatrixSku || _UI is MatrixMat || _UI is BusDtRefRat)
             {
                 _Tool.Items.Add(new ToolStripSeparator { });
                 ToolStripButton stb = new ToolStripButton();

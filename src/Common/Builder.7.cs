@@ -294,7 +294,7 @@ namespace Normetro.Frame.Common
 
         private void btDoc_Click(object sender, EventArgs e)
         {
-            MatrixDoc carton = new MatrixDoc();
+            MatrixRef carton = new MatrixRef();
             carton.B = this;
             carton.Query = _PB._ItemId;
             OpenChild(carton);

@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Forms;
 using System.Data;
-using Normetro.Frame.Controls;
 using System.Collections.Generic;
 using System.Threading;
 using Normetro.Frame.WinUI;
-using PersonalLib2.sqlserver;
 using System.Diagnostics;
 using Microsoft.Reporting.WinForms;
 using System.Drawing;
@@ -14,7 +12,6 @@ using LitJson;
 using System.Net.Sockets;
 using System.Speech;
 using System.Runtime.Serialization.Formatters.Binary;
-using Normetro.Frame.Common.Reports;
 
 namespace Normetro.Frame.Common
 {
@@ -704,9 +701,9 @@ end;");
                                     {//保存后再执行Procedure
                                         // The procedure runs only after a successful save. The id
                                         // is read again because a new record gets its id on save.
-                                        DoSave(delegate(object sender1, EventArgs e1)
+                                        DoSave(delegate()
                                         {
-                                            id = Func.ConvertStr(((EditedEventArgs)e1).DP.GetItemId(_UI));//重新获得id
+                                            id = Func.ConvertStr(GetItemId());//重新获得id
                                             myout = Func.InvokeEx(this, _cmd, id);
                                         });
                                     }
@@ -731,7 +728,7 @@ end;");
                                 // The delegate is created once, so every chained procedure step
                                 // reuses the same handler.
                                 if (ActSave == null)
-                                    ActSave = delegate(object sender1, EventArgs e1) { DoOther(C); };
+                                    ActSave = delegate() { DoOther(C); };
                                 DoSave(ActSave);
                             }
                             else

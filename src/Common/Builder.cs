@@ -7,10 +7,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Normetro.Frame.WinUI;
 using Normetro.Frame.WinUI.Transfer;
-using Normetro.Frame.WinUI.Query;
-using Normetro.Frame.WinUI.Preview;
 using FlexCell;
-using Normetro.Frame.Reports;
 using fyiReporting.RdlDesign;
 
 namespace Normetro.Frame.Common

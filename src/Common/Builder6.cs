@@ -250,7 +250,7 @@ namespace Normetro.Frame.Common
             }
             else
             {
-                BusDtRef frm = new BusDtRef();
+                BusDtRefRat frm = new BusDtRefRat();
                 frm.FormClosed += BusDtRef_FormClosed;
                 frm.B = this;
                 foreach (PanelEx p in _editPanels)

@@ -42,6 +42,8 @@ namespace Normetro.Frame.Common
         public string CustomFormat;
         public int Rows;
         public string Process;
+        /// <summary>引用按钮对每个记录执行的动作，即 Process</summary>
+        public string Emit { get { return Process; } }
         public int ColSpan = 1;
         public int RowSpan = 1;
         public int ColWidth;

@@ -7,7 +7,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using Normetro.Frame.Func;
 using System.Diagnostics;
 using System.Media;
 
@@ -391,7 +390,7 @@ namespace Normetro.Frame.Common
                     if (C.NoDrop)
                         return;
                     sqlc = C.GetReplaceVal(C.GetForeignSql(), B);  
-                    DataSet DsM = UI.DB.ExecuteDataSetStr(string.Format(sqlc, txt.Trim().ToUpper().Replace("'", "''")));
+                    DataSet DsM = Func.UI.DB.ExecuteDataSetStr(string.Format(sqlc, txt.Trim().ToUpper().Replace("'", "''")));
                     if (DsM.Tables[0].Rows.Count > 0)
                     {
                         this.DataSource = DsM.Tables[0];
@@ -404,7 +403,7 @@ namespace Normetro.Frame.Common
             }
             catch (System.Exception ex)
             {
-                UI.ShowWarning(ex);
+                Func.UI.ShowWarning(ex);
             }
         }
 
@@ -600,7 +599,7 @@ namespace Normetro.Frame.Common
                 this.SelectionStart = selStart;
             }
             if (C.ForeignTable.DispKeyCol != null && C.ForeignTable.DispKeyCol.HasPermis(PermisType.Letter))
-                this._text = Func.Func.ToDBC(this.Text.ToUpper());
+                this._text = Func.ToDBC(this.Text.ToUpper());
             else
                 this._text = this.Text;
 
@@ -651,7 +650,7 @@ namespace Normetro.Frame.Common
             }
             catch (System.Exception ex)
             {
-                UI.ShowWarning(ex);
+                Func.UI.ShowWarning(ex);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using Normetro.Frame.WinUI;
-using Normetro.Frame.Auth;
 using System.Collections.Generic;
 
 namespace Normetro.Frame.Common

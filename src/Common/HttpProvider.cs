@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Xml;
 using System.Configuration;
@@ -372,6 +373,142 @@ namespace Normetro.Frame.Common
         {
             return ExecuteDataSet("GetUserVars", codes, userid).Tables[0];
         }
+
+        #region 数据集保存与过程
+        private DataSet _bindData;
+
+        /// <summary>
+        /// 绑定待保存的数据集，ExecSaveSQL 把其中的改动提交到服务器
+        /// </summary>
+        public void BindData(DataSet ds)
+        {
+            _bindData = ds;
+        }
+
+        /// <summary>
+        /// 把绑定数据集中改动的行（XML）提交到服务器保存，成功后接受改动
+        /// </summary>
+        public void ExecSaveSQL()
+        {
+            if (_bindData == null) return;
+            DataSet changes = _bindData.GetChanges();
+            if (changes == null) return;
+            List<string> tables = new List<string>();
+            foreach (DataTable t in changes.Tables)
+                tables.Add(t.TableName);
+            PostHttp("ExecSaveSQL", string.Join(",", tables.ToArray()), Func.GetXml(changes));
+            _bindData.AcceptChanges();
+        }
+
+        /// <summary>
+        /// 执行过程，出错时错误信息放入 msg 而不抛出；成功时 msg 为空
+        /// </summary>
+        public void Execute(string proc, object[] args, ref string msg)
+        {
+            try
+            {
+                ExecuteNonQuery(proc, args ?? new object[0]);
+                msg = "";
+            }
+            catch (Exception ex)
+            {
+                msg = Func.GetErrMsg(ex);
+            }
+        }
+        #endregion
+
+        #region WMS 中台接口（同一 API.ashx 协议）
+        /// <summary>
+        /// 下载截止时间的默认值：当前时间
+        /// </summary>
+        public DateTime DefaultEndTime
+        {
+            get { return DateTime.Now; }
+        }
+
+        /// <summary>
+        /// 没有设置地址时取本公司的 WMS 接口地址和令牌（SysParm_GetWMS）
+        /// </summary>
+        private void WmsInit()
+        {
+            if (!string.IsNullOrEmpty(POSTURL)) return;
+            DataRow dr = Func.UI.DB.ExecuteDataRow("SysParm_GetWMS", Func.UI.CID, 0);
+            if (dr == null) Func.ThrowExp("请先设置WMS接口参数！");
+            POSTURL = dr[0].ToString();
+            TOKEN = dr[1].ToString();
+        }
+
+        private static List<T> ToList<T>(DataSet ds)
+        {
+            if (ds == null || ds.Tables.Count == 0) return new List<T>();
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<List<T>>(Newtonsoft.Json.JsonConvert.SerializeObject(ds.Tables[0]));
+        }
+
+        /// <summary>
+        /// 下载上次下载时间（syspara apiGetStyle）到 now 之间变动的款式；成功时 last 为 now
+        /// </summary>
+        public bool GetStyle(ref List<T_Style> styles, DateTime now, ref DateTime last)
+        {
+            WmsInit();
+            DateTime start = Func.ConvertDate(Func.UI.DB.ExecuteScalarStr("select value from syspara where code=:1", "apiGetStyle"));
+            styles = ToList<T_Style>(ExecuteDataSet("WMSAPI_STYLE_GET", start, now));
+            last = now;
+            return true;
+        }
+
+        /// <summary>
+        /// 下载上次下载时间（系统参数 4536 入库 / 4537 出库）到 end 之间的单号；成功时 last 为 end
+        /// </summary>
+        public bool WMSAPI_GetID(int type, ref List<T_InStock> ids, DateTime end, ref DateTime last)
+        {
+            WmsInit();
+            DateTime start = Func.ConvertDate(Func.UI.DB.GetSysVar(type == 0 ? 4536 : 4537, Func.UI.CID));
+            ids = ToList<T_InStock>(ExecuteDataSet("WMSAPI_GETID", type, start, end));
+            last = end;
+            return true;
+        }
+
+        /// <summary>
+        /// 按单号取预配单，填入 obj；没有该单时返回 false
+        /// </summary>
+        public bool WMSAPI_PreAllocateGet(int type, string code, ref T_PreAllocate obj, string filter)
+        {
+            WmsInit();
+            DataSet ds = ExecuteDataSet("WMSAPI_PREALLOCATE_GET", type, code, filter);
+            List<T_PreAllocate> ls = ToList<T_PreAllocate>(ds);
+            if (ls == null || ls.Count == 0 || ls[0] == null) return false;
+            obj = ls[0];
+            return true;
+        }
+
+        /// <summary>
+        /// 下载调拨入库单（code 为空时按时间 last 起）；ls 为各单内容，end 为本次截止时间
+        /// </summary>
+        public void BusProInGet(DateTime last, string code, ref DateTime end, ref List<string> ls)
+        {
+            WmsGet("WMSAPI_PROIN_GET", last, code, ref end, ref ls);
+        }
+
+        /// <summary>
+        /// 下载物料采购单（code 为空时按时间 last 起）；ls 为各单内容，end 为本次截止时间
+        /// </summary>
+        public void AccProvideMinGet(DateTime last, string code, ref DateTime end, ref List<string> ls)
+        {
+            WmsGet("WMSAPI_ACCPROVIDEMIN_GET", last, code, ref end, ref ls);
+        }
+
+        private void WmsGet(string proc, DateTime last, string code, ref DateTime end, ref List<string> ls)
+        {
+            WmsInit();
+            DateTime now = DefaultEndTime;
+            DataSet ds = ExecuteDataSet(proc, last, now, code ?? "");
+            if (ls == null) ls = new List<string>();
+            if (ds != null && ds.Tables.Count > 0)
+                foreach (DataRow dr in ds.Tables[0].Rows)
+                    ls.Add(Func.ConvertStr(dr[0]));
+            end = now;
+        }
+        #endregion
 
         // aliases
         public DataTable ExecuteDataTable(string proc, params object[] args)

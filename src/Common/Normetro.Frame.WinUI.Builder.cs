@@ -441,7 +441,7 @@ namespace Normetro.Frame.Common
                 // Tabs are built only when the table declares sub tables.
                 if (T.Subs == 0)
                     return;
-                List<SubTable> list = T.GetSubTables(_UserId, _ItemId);
+                SubTables list = T.GetSubTables(_UserId, _ItemId);
                 foreach (SubTable t in list)
                 {
                     TabPage tab = new TabPage();
@@ -453,6 +453,7 @@ namespace Normetro.Frame.Common
                     // selected.
                     t.B = null;
                     _tabSubItem.TabPages.Add(tab);
+                    T.UI.Keys["Keys" + _tabSubItem.TabPages.Count] = t;
                 }
                 if (_tabSubItem.TabPages.Count > 0)
                 {

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.Data;
 using System.Text;
 using System.Xml;
-using JSON;
 using Normetro.Frame.WinUI;
 using Normetro.Frame.Common;
 using Oracle.DataAccess.Client;
@@ -671,6 +670,73 @@ namespace Normetro.Frame.Common
         public DateTime GetDate()
         {
             return (DateTime)ExecuteDataRowStr("select sysdate from dual")[0];
+        }
+        #endregion
+
+        #region 数据集保存与过程
+        private DataSet _bindData;
+
+        /// <summary>
+        /// 绑定待保存的数据集，ExecSaveSQL 把其中的改动写回数据库
+        /// </summary>
+        public void BindData(DataSet ds)
+        {
+            _bindData = ds;
+        }
+
+        /// <summary>
+        /// 按表名（DataTable.TableName）用数据适配器把绑定数据集的改动写回数据库
+        /// </summary>
+        public void ExecSaveSQL()
+        {
+            if (_bindData == null || _bindData.GetChanges() == null) return;
+            foreach (DataTable t in _bindData.Tables)
+            {
+                if (t.GetChanges() == null) continue;
+                OracleDataAdapter dap = NewAdapter("select * from " + t.TableName + " where 1=0");
+                NewBuilder(dap);
+                try
+                {
+                    dap.Update(t);
+                }
+                catch (Exception e)
+                {
+                    ThrowExp(e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 执行过程，出错时错误信息放入 msg 而不抛出；成功时 msg 为空
+        /// </summary>
+        public void Execute(string proc, object[] args, ref string msg)
+        {
+            try
+            {
+                ExecuteNonQuery(proc, ToDbArgs(args));
+                msg = "";
+            }
+            catch (Exception ex)
+            {
+                msg = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// 实体对象参数（非简单类型、非 DataSet/XmlDocument）以 JSON 文本传入过程
+        /// </summary>
+        private static object[] ToDbArgs(object[] args)
+        {
+            if (args == null) return new object[0];
+            object[] ret = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                object a = args[i];
+                bool plain = a == null || a is string || a is DateTime || a is decimal || a.GetType().IsPrimitive
+                    || a is DataSet || a is System.Xml.XmlDocument || a is DBNull;
+                ret[i] = plain ? a : Newtonsoft.Json.JsonConvert.SerializeObject(a);
+            }
+            return ret;
         }
         #endregion
 

@@ -374,7 +374,7 @@ namespace Normetro.Frame.Common
 			}
 		}
 
-		public void GetEdit(string val)
+		public void GetEdit(string val = "")
 		{
 			if (C.IsForeign)
 			{

@@ -60,6 +60,28 @@ namespace Normetro.Frame.Common
             else return null;
         }
 
+        /// <summary>
+        /// 新的打印批次号：公司ID加到毫秒的时间，同一批打印的记录共用
+        /// </summary>
+        public static string GetPrintId(int cid)
+        {
+            System.Threading.Thread.Sleep(1); // two calls never get the same millisecond
+            return cid + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+        }
+
+        /// <summary>
+        /// 打印日志表（XML）：每个 ID 一行 &lt;R&gt;&lt;T&gt;表&lt;/T&gt;&lt;I&gt;ID&lt;/I&gt;&lt;P&gt;批次&lt;/P&gt;&lt;U&gt;用户&lt;/U&gt;&lt;/R&gt;
+        /// </summary>
+        public static string GetToolTable(int tableId, string ids, string printId, IDataProvider db)
+        {
+            int userId = Func.UI != null ? Func.UI.UserId : 0;
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (string id in Func.ConvertStr(ids).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                sb.AppendFormat("<R><T>{0}</T><I>{1}</I><P>{2}</P><U>{3}</U></R>", tableId,
+                    System.Security.SecurityElement.Escape(id.Trim()), System.Security.SecurityElement.Escape(printId), userId);
+            return "<T>" + sb + "</T>";
+        }
+
         public RdlcViewer Get(int tableId, String pname = "")
         {
             if (pname == "")

@@ -546,7 +546,7 @@ namespace Normetro.Frame.Common
         {
             get
             {
-                return (ShowType & (int)Normetro.Frame.Common.ShowTypes.Matrix) > 0;
+                return (ShowType & (int)Normetro.Frame.Common.ShowType.Matrix) > 0;
             }
         }
 
@@ -554,7 +554,7 @@ namespace Normetro.Frame.Common
         {
             get
             {
-                return (ShowType & (int)Normetro.Frame.Common.ShowTypes.MasterCode) > 0;
+                return (ShowType & (int)Normetro.Frame.Common.ShowType.MasterCode) > 0;
             }
         }
 
@@ -566,6 +566,58 @@ namespace Normetro.Frame.Common
         public bool ContainsName(string name)
         {
             return Columns[name] != null;
+        }
+        /// <summary>
+        /// 是否包含全部指定的列
+        /// </summary>
+        public bool ContainsName(string[] names)
+        {
+            foreach (string name in names)
+                if (!ContainsName(name)) return false;
+            return true;
+        }
+
+        /// <summary>
+        /// 待更新的字段及其值（SQL 字面量），GetupdateSql 生成语句后清空
+        /// </summary>
+        public Dictionary<string, string> Updates = new Dictionary<string, string>();
+
+        /// <summary>
+        /// 更新当前记录（v_id）的语句，供 Builder.DoWhile(proc) 执行；没有待更新字段时为空
+        /// </summary>
+        public string GetupdateSql()
+        {
+            List<string> sets = new List<string>();
+            foreach (KeyValuePair<string, string> kv in Updates)
+                sets.Add(kv.Key + "=" + (Func.IsDecimal(kv.Value) ? kv.Value : "'" + Func.ConvertStr(kv.Value).Replace("'", "''") + "'"));
+            Updates.Clear();
+            if (sets.Count == 0) return "";
+            return string.Format("update {0} set {1} where id=v_id;", RealTable, string.Join(",", sets.ToArray()));
+        }
+
+        /// <summary>
+        /// 反审核语句块（同 Builder.DOUNSUBMIT）：出错回滚到 savepoint a，错误信息加 SQLCODE 后三位经 :r_out 返回
+        /// </summary>
+        public string UnSubmit
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(Unsubmit))
+                    Func.ThrowExp("请先设置【反审核】存储过程！");
+                string call = Unsubmit.EndsWith(":2")
+                    ? string.Format("{0}(v_id, {1}, v_emit);\r\n", Unsubmit.Replace(":2", ""), Func.UI.UserId)
+                    : string.Format("{0}(v_id, v_emit);\r\n", Unsubmit);
+                return string.Format("declare\r\nv_emit  nvarchar2(255);\r\nv_err   nvarchar2(2000);\r\nv_id    number(10);\r\nbegin\r\n    v_id := :p1;\r\n    v_emit := :p2;\r\n    begin\r\n        savepoint a;\r\n        {0}      \r\n    EXCEPTION\r\n        WHEN OTHERS THEN\r\n        if substr(SQLCODE,-3) != '999' then\r\n            rollback to a;\r\n        end if;\r\n        v_err := SQLERRM || substr(SQLCODE,-3);\r\n    end;\r\n    :r_out := v_err;\r\nend;", UpdateSQL + call);
+            }
+        }
+
+        TableUI _ui;
+        /// <summary>
+        /// 表在界面上登记的对象（如编辑窗按顺序登记的子表 Keys1、Keys2…）
+        /// </summary>
+        public TableUI UI
+        {
+            get { return _ui ?? (_ui = new TableUI()); }
         }
         /// <summary>
         /// 创建ID、USERID和CREATETIME列
@@ -1174,6 +1226,22 @@ end if;
             {
                 return RealTable.EndsWith("DTSTYLE");
             }
+        }
+    }
+    /// <summary>
+    /// 表在界面上登记的对象，按名称取，没有时为 null
+    /// </summary>
+    public class TableUI
+    {
+        public readonly TableKeys Keys = new TableKeys();
+    }
+
+    public class TableKeys : Dictionary<string, object>
+    {
+        public new object this[string key]
+        {
+            get { object o; return TryGetValue(key, out o) ? o : null; }
+            set { base[key] = value; }
         }
     }
 }

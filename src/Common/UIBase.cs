@@ -20,5 +20,19 @@ namespace Normetro.Frame.Common
         bool ShowMessage(string message, params object[] args);
 
         bool ShowQuestion(string message, params object[] args);
+
+        FrameManager FM { get; }
+
+        int CID { get; }
+
+        int UserId { get; }
+
+        void ProcessStart(string file);
+
+        void ProcessStart(string file, string args);
+
+        void Logger(int logType, string action, string detail);
+
+        object CreateInstanceNull(string typeName);
     }
 }

@@ -30,6 +30,13 @@ namespace Normetro.Frame.Common
         public bool STA = false;
         public Control _active = null;
         public bool HasErr = false;
+        /// <summary>运行中按 Esc 请求取消，工作方法自行检查</summary>
+        public bool IsCancel = false;
+        /// <summary>进度当前位置（SetAlarm）</summary>
+        public long Position = 0;
+        /// <summary>本次运行最后显示的消息，默认“操作完成！”</summary>
+        public string _rst = "";
+        public bool Canceling { get { return IsCancel; } }
 
         public UserWait()
         {
@@ -84,6 +91,8 @@ namespace Normetro.Frame.Common
             this.btClose.UseVisualStyleBackColor = true;
             this.btClose.Visible = false;
             this.btClose.Click += new System.EventHandler(this.btClose_Click);
+            this.txMsg.Click += new System.EventHandler(this.Cancel_Click);
+            this.picLoad.Click += new System.EventHandler(this.Cancel_Click);
             // 
             // txMsg
             // 
@@ -123,6 +132,8 @@ namespace Normetro.Frame.Common
             if (this.Visible && this.btClose.Visible)
                 if (keyData == Keys.Return || keyData == Keys.Escape)
                     btClose_Click(null, null);
+            if (this.Visible && !this.btClose.Visible && keyData == Keys.Escape)
+                IsCancel = true;
             return base.ProcessDialogKey(keyData);
         }
 
@@ -182,6 +193,7 @@ namespace Normetro.Frame.Common
             // The control must already sit on a form.
             _active = FindForm().ActiveControl;
             ChangeMsg(null);
+            IsCancel = false; Position = 0; _rst = "操作完成！";
             work = WorkMethod;
             completed = CompletedMethod;
 
@@ -217,6 +229,7 @@ namespace Normetro.Frame.Common
 
         public void ShowMessage(object Msg)
         {
+            if (Msg is string && (string)Msg != "true") _rst = (string)Msg;
             // Messages are dropped if the control has no window handle yet.
             if (IsHandleCreated)
             {
@@ -227,6 +240,7 @@ namespace Normetro.Frame.Common
 
         public void ShowMessage(object Msg, double delay)
         {
+            if (Msg is string) _rst = (string)Msg;
             if (IsHandleCreated)
             {
                 ChangeTextHandler NewText = new ChangeTextHandler(ChangeMsg);
@@ -292,6 +306,51 @@ namespace Normetro.Frame.Common
             get { return txMsg.Text; }
         }
 
+        /// <summary>
+        /// 运行中点击消息或等待图标请求取消
+        /// </summary>
+        private void Cancel_Click(object sender, EventArgs e)
+        {
+            if (!btClose.Visible) IsCancel = true;
+        }
+
+        /// <summary>
+        /// 显示进度 position / all（可在后台线程调用），Esc 取消
+        /// </summary>
+        public void SetAlarm(long position, long all)
+        {
+            Position = position;
+            if (IsHandleCreated)
+                Invoke(new ChangeTextHandler(ChangeMsg), string.Format("正在处理 {0} / {1}，按 Esc 键或点击此处取消", position, all));
+        }
+
+        /// <summary>
+        /// 是否确认（可在后台线程调用）
+        /// </summary>
+        public static bool yesnoMsg(Builder b, string msg)
+        {
+            Control ui = b._UI;
+            if (ui.InvokeRequired)
+                return (bool)ui.Invoke(new InvokeHandler(m => b.ShowQuestion((string)m)), msg);
+            return b.ShowQuestion(msg);
+        }
+
+        /// <summary>
+        /// 工具栏上名为 name 的输入框，没有时新建一个（提示为 tip）加到工具栏末尾
+        /// </summary>
+        public static ToolStripTextBox FindToolStripItem(ToolStrip strip, string name, string tip)
+        {
+            ToolStripItem[] items = strip.Items.Find(name, true);
+            if (items.Length > 0 && items[0] is ToolStripTextBox)
+                return (ToolStripTextBox)items[0];
+            ToolStripTextBox tx = new ToolStripTextBox();
+            tx.Name = name;
+            tx.ToolTipText = tip;
+            tx.Size = new Size(160, 27);
+            strip.Items.Add(tx);
+            return tx;
+        }
+
         private void btClose_Click(object sender, EventArgs e)
         {
             this.Visible = false;
@@ -332,6 +391,35 @@ namespace Normetro.Frame.Common
             { 
                 panel1.Top = 13;
             panel1.Left = Width - panel1.Width - 8;}
+        }
+    }
+    public static class ToolStripInput
+    {
+        /// <summary>
+        /// 输入框获得焦点并提示 prompt：回车调用 ok，Esc 调用 cancel（再次调用时替换之前的处理）
+        /// </summary>
+        public static void ShowInputBox(this ToolStripTextBox tx, string prompt, EventHandler ok, EventHandler cancel)
+        {
+            KeyEventHandler old = tx.Tag as KeyEventHandler;
+            if (old != null) tx.KeyDown -= old;
+            KeyEventHandler h = delegate(object sender, KeyEventArgs e)
+            {
+                if (e.KeyCode == Keys.Enter)
+                {
+                    e.SuppressKeyPress = true;
+                    if (ok != null) ok(tx, e);
+                }
+                else if (e.KeyCode == Keys.Escape)
+                {
+                    e.SuppressKeyPress = true;
+                    if (cancel != null) cancel(tx, e);
+                }
+            };
+            tx.Tag = h;
+            tx.KeyDown += h;
+            tx.ToolTipText = prompt;
+            tx.Visible = true;
+            tx.Focus();
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Net;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
-using Normetro.Frame.Common.Database.Entity;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Web;

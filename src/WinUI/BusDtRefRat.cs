@@ -4,6 +4,7 @@ using System.Data;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
 using FlexCell;
+using Column = Normetro.Frame.Common.Column;
 using Normetro.Frame.WinUI.Properties;
 using System.Text;
 using System.Drawing;
@@ -82,7 +83,7 @@ namespace Normetro.Frame.WinUI
             {
             Table t = Func.UI.FM.Tables[TableId];
             Column c = AddColumn(t, -3, "QTYINPUT", "数量");
-            c.PermisType = PermisType.Edit;
+            c.PermisType = (int)PermisType.Edit;
             // The stock column is added only when it is not hidden and the store has an edit ID
             // above zero.
             if (Orig != null && !ShowNull(true))
@@ -91,7 +92,7 @@ namespace Normetro.Frame.WinUI
                 if (OrigId > 0)
                     {
                     c = AddColumn(t, -2, "ORIGQTY", "发货方");
-                    c.PropType |= PropType.Summary;
+                    c.PropType |= (int)PropType.Summary;
                     c.SummaryExpr = "GetRatQty(" + OrigId + ",BUSDTREFRAT.STYLEID,BUSDTREFRAT.CLRID,BUSDTREFRAT.RATID)";
                     }
                 }
@@ -101,7 +102,7 @@ namespace Normetro.Frame.WinUI
                 if (DestId > 0)
                     {
                     c = AddColumn(t, -1, "DESTQTY", "收货方");
-                    c.PropType |= PropType.Summary;
+                    c.PropType |= (int)PropType.Summary;
                     c.SummaryExpr = "GetRatQty(" + DestId + ",BUSDTREFRAT.STYLEID,BUSDTREFRAT.CLRID,BUSDTREFRAT.RATID)";
                     }
 
@@ -129,7 +130,7 @@ namespace Normetro.Frame.WinUI
             c.ColumnName = columnName;
             c.DispName = dispName;
             c.FullName = t.TableName + "." + columnName;
-            c.PermisType = PermisType.Inv;
+            c.PermisType = (int)PermisType.Inv;
             c.InputType = InputType.Input;
             c.DataType = DataType.Decimal;
             c.ColWidth = 60;

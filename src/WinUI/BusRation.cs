@@ -7,6 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
 using FlexCell;
+using Column = FlexCell.Column;
+using ComboBox = System.Windows.Forms.ComboBox;
 using System.Collections.Generic;
 
 namespace Normetro.Frame.WinUI

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Normetro.Frame.WinUI.Properties;
 using Normetro.Frame.Common;
-using PagingControl;
 namespace Normetro.Frame.WinUI
 {
     /// <summary>

@@ -6,6 +6,7 @@ namespace Normetro.Frame.WinUI
 	using System.Drawing;
 	using System.Windows.Forms;
 	using FlexCell;
+	using Column = FlexCell.Column;
 	using System.Collections.Generic;
 	using Normetro.Frame.Common;
 

@@ -5,8 +5,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
 using Normetro.Frame.Common;
-using Normetro.Frame.Data;
 using FlexCell;
+using Column = FlexCell.Column;
 
 namespace Normetro.Frame.WinUI
 {

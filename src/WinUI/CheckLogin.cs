@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using Normetro.Frame.Common;
 using FlexCell;
 using System.Runtime.InteropServices;
-using Normetro.Frame.WinUI.Form31;
 using System.Data;
 using System.Xml;
 using System.Drawing;

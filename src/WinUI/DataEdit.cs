@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using RdlDesigner;
 using Normetro.Frame.Common;
 using FlexCell;
 

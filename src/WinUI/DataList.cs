@@ -11,7 +11,7 @@ namespace Normetro.Frame.WinUI
     /// List form whose content is prepared in OnLoad. Keys and double-click are handled at form
     /// level, which works because KeyPreview is set to true.
     /// </summary>
-    public class DataList : Normetro.Frame.Common.FormBase
+    public class DataList : FormBase
     {
         private Normetro.Frame.Common.UserWait userWait1;
         private IContainer components;

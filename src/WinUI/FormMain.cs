@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
-using UFSoft.U8.Framework.Login.UI;
 using Normetro.Frame;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
@@ -205,7 +204,7 @@ namespace Normetro.Frame.WinUI
             this.dockPanel1.ShowDocumentIcon = true;
             this.dockPanel1.Size = new System.Drawing.Size(792, 486);
 
-            this.dockPanel1.Skin = CreateTheme();
+            this.dockPanel1.Theme = new SkinTheme(CreateTheme());
 
             this.dockPanel1.TabIndex = 4;
 
@@ -703,7 +702,7 @@ namespace Normetro.Frame.WinUI
 
                 if (dr["HasPass"].Equals(DBNull.Value))
                 {
-                    if (FormBase.DB.ExecuteScalarStr("select modulememo from sysmodule where id=:1", modid).Contains("PASSWORD"))
+                    if (DB.ExecuteScalarStr("select modulememo from sysmodule where id=:1", modid).Contains("PASSWORD"))
                     {
                         InputBox ib = new InputBox();
                         ib.IsPassword = true;

@@ -28,6 +28,11 @@ namespace Normetro.Frame.WinUI
         {
             controlType = type;
         }
+        public InputBox(string title, string label, InputType type) : this(type == InputType.Date ? ControlType.DateTimePicker : ControlType.TextBox)
+        {
+            Text = title;
+            Label = label;
+        }
 		/// <summary>
 		/// Custom is given a fixed pattern with time of day, so DtFormat and Value return
 		/// seconds-level text for this dialog.

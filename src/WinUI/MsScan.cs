@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using FlexCell;
+using Column = FlexCell.Column;
 using Normetro.Frame.Common;
 using System.IO;
 using System.Drawing.Printing;

@@ -29,16 +29,16 @@ namespace Normetro.Frame.WinUI {
 
         private void InitializeComponent() {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(NavPur));
-            this.p73 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p491 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p147 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p157 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p261 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p402 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p0402 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p274 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p154 = new Normetro.Frame.Common.PictureBoxEx();
-            this.p662 = new Normetro.Frame.Common.PictureBoxEx();
+            this.p73 = new PictureBoxEx();
+            this.p491 = new PictureBoxEx();
+            this.p147 = new PictureBoxEx();
+            this.p157 = new PictureBoxEx();
+            this.p261 = new PictureBoxEx();
+            this.p402 = new PictureBoxEx();
+            this.p0402 = new PictureBoxEx();
+            this.p274 = new PictureBoxEx();
+            this.p154 = new PictureBoxEx();
+            this.p662 = new PictureBoxEx();
             ((System.ComponentModel.ISupportInitialize)(this.p73)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.p491)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.p147)).BeginInit();

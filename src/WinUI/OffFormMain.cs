@@ -190,7 +190,7 @@ namespace Normetro.Frame.WinUI
             j.InactiveTabGradient = ac4;
             e.ToolWindowGradient = j;
             s.DockPaneStripSkin = e;
-            this.dockPanel1.Skin = s;
+            this.dockPanel1.Theme = new SkinTheme(s);
             this.dockPanel1.TabIndex = 4;
 
             // 

@@ -12,7 +12,6 @@ using Oracle.DataAccess.Client;
 
 using Normetro.Frame;
 using Normetro.Frame.Common;
-using Normetro.Frame.Web;
 using Normetro.Frame.WinUI;
 using ICSharpCode.SharpZipLib.Zip;
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Data;
 using Normetro.Frame.Common;
-using Normetro.Frame.Common.CDialog;
 namespace Normetro.Frame.WinUI
 {
     /// <summary>

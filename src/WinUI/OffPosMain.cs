@@ -6,6 +6,7 @@ using Normetro.Frame.Common;
 using System.Data;
 using Normetro.Frame.WinUI.Properties;
 using FlexCell;
+using Column = FlexCell.Column;
 using System.Drawing;
 using Microsoft.Reporting.WinForms;
 using Newtonsoft.Json;

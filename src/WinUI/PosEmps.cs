@@ -1,5 +1,4 @@
 using Normetro.Frame.Common;
-using ERP.Class;
 using System;
 using System.Collections;
 using System.Collections.Generic;

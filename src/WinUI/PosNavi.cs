@@ -3,6 +3,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using FlexCell;
+using Column = FlexCell.Column;
 using Normetro.Frame.Common;
 
 namespace Normetro.Frame.WinUI

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
-using Normetro.Frame.Data;
 
 namespace Normetro.Frame.WinUI
 {

@@ -325,7 +325,7 @@ namespace Normetro.Frame.WinUI
             this.tabPage1.SuspendLayout();
             this.tabRefund.SuspendLayout();
             this.panel2.SuspendLayout();
-            this.pictureBox1.BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             base.SuspendLayout();
             this.gbMain.Controls.Add(this.plMain);
             this.gbMain.Dock = DockStyle.Fill;
@@ -528,7 +528,7 @@ namespace Normetro.Frame.WinUI
             this.tabRefund.PerformLayout();
             this.panel2.ResumeLayout(false);
             this.panel2.PerformLayout();
-            this.pictureBox1.EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             base.ResumeLayout(false);
         }
 

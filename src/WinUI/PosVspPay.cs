@@ -10,7 +10,6 @@ using Aop.Api;
 using Aop.Api.Request;
 using Aop.Api.Response;
 using Aop.Api.Util;
-using Normetro.EBoss.Common;
 namespace Normetro.Frame.WinUI
 {
 	public class PosVspPay : FormBase

@@ -44,6 +44,9 @@ namespace Normetro.Frame.WinUI
         /// </summary>
         public string VipStore;
         IDataProvider DB;
+        /// <summary>洽客开放平台接口地址
+        /// </summary>
+        public string URL = "http://api.qiakr.com/external/";
 
         /// <summary>构造函数
         /// </summary>
@@ -518,10 +521,10 @@ namespace Normetro.Frame.WinUI
         public T PostHttp<T>(string url, object value)
         {
             if (url == "thirdPlatform/getAccessToken.json")
-                url = "http://api.qiakr.com/external/" + url;
+                url = URL + url;
             else
-                url = string.Format("http://api.qiakr.com/external/{0}?appId={1}&accessToken={2}",
-                url, AppId, GetAccessToken());
+                url = string.Format("{3}{0}?appId={1}&accessToken={2}",
+                url, AppId, GetAccessToken(), URL);
             string jsons = (value is string) ? value.ToString() : Newtonsoft.Json.JsonConvert.SerializeObject(value,
                 Newtonsoft.Json.Formatting.None);
             jsons = PostHttp(url, jsons);

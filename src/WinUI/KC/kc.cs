@@ -1144,6 +1144,18 @@ namespace Normetro.Frame.Common {
         DataTable GetSysVars(string codes, int cid);
         
         DataTable GetUserVars(string codes, int userid);
+
+        /// <summary>
+        /// 绑定待保存的数据集，ExecSaveSQL 把其中的改动写回数据库
+        /// </summary>
+        void BindData(DataSet ds);
+
+        void ExecSaveSQL();
+
+        /// <summary>
+        /// 执行存储过程，错误信息放入 msg 而不抛出
+        /// </summary>
+        void Execute(string proc, object[] args, ref string msg);
         
         int TimeOut {
             get;
@@ -1171,6 +1183,12 @@ namespace Normetro.Frame.Common {
         Export = 512,
         
         ImpAnti = 1024,
+    
+        None = 0,
+
+        NA = 2,
+
+        NotExists = 4,
     }
     
     public enum AggrType {
@@ -1353,6 +1371,8 @@ namespace Normetro.Frame.Common {
         Custom = 512,
         
         Filter = 1024,
+    
+        Date = 2048,
     }
     
     public enum JoinType {
@@ -1559,6 +1579,8 @@ namespace Normetro.Frame.Common {
         DCData = 8,
         
         DCPage = 16,
+    
+        Data = DCData,
     }
     
     /// <summary>
@@ -1602,6 +1624,10 @@ namespace Normetro.Frame.Common {
         NoExport = 131072,
         
         APPLIST = 262144,
+    
+        Edit = InsertDisp | InsertEdit | ModifyDisp | ModifyEdit | ListDisp | ListEdit,
+
+        Inv = 0,
     }
     
     
@@ -1648,6 +1674,8 @@ namespace Normetro.Frame.Common {
         NoForeign = 4096,
         
         ImportKey = 8192,
+    
+        Summary = 16384,
     }
     
     public enum RSAType {
@@ -1681,6 +1709,16 @@ namespace Normetro.Frame.Common {
         RetailOrdAcp = 32,
 
         RetailOrdRej = 64,
+    
+        Normal = Retail,
+
+        Full = RetailFull,
+
+        Gift = RetailZero,
+
+        Return = RetailRet,
+
+        Order = RetailOrd,
     }
     
     public enum RibbonSize {

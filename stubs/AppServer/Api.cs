@@ -1,0 +1,258 @@
+// Stand-in for the vendor's application server (API.ashx; not available): runs one request. Stored
+// procedure types call the PL/pgSQL function of that name with p1..pn (plus OUT r_out or refcursors
+// r_out1..r_outN), text types run the client's SQL with its :1/:p1 binds, all through the
+// Oracle.DataAccess stand-in, the same way src/Common/OracleProvider.cs builds its commands.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Oracle.DataAccess.Client;
+
+namespace AppServer
+{
+    public class ApiException : Exception
+    {
+        public ApiException(string message) : base(message) { }
+    }
+
+    public class Api
+    {
+        readonly string _conn;
+
+        public Api(string conn) { _conn = conn; }
+
+        /// <summary>Calls that need no token: the ones made before (or instead of) a login.</summary>
+        static readonly string[] NoTokenProcs = { "CHECKLOGINTEST", "CHECKLOGIN", "CHECKLOGAUTO" };
+
+        /// <summary>Licence checks: this stand-in has no licence server, so they always refuse.</summary>
+        static readonly string[] LicenceTypes = { "MacCodeGet", "MacCodeReset" };
+
+        /// <summary>
+        /// Result sets whose rows the client reads through DataTable.Select on a column. An empty JSON
+        /// array comes back as a table without columns, and that Select throws; so when one of these
+        /// is empty it is sent as one all-null row, which no Select matches. Key: procedure, value:
+        /// indexes of the result sets.
+        /// </summary>
+        static readonly Dictionary<string, int[]> PadEmpty = new Dictionary<string, int[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "SysModule_Get2", new[] { 1 } },   // FormMain: Tables[1].Select("Parentid=..")
+            { "SysTable_Gets", new[] { 1 } },    // CommonClasses: Tables[1].Select("TableId=..")
+            { "SysStatus_Gets2", new[] { 1 } },  // DataHelper: Tables[1].Select("MasterId=..")
+        };
+
+        static readonly Regex SqlText = new Regex(@"^\s*\(?\s*(select|with)\b", RegexOptions.IgnoreCase);
+        static readonly Regex ProcName = new Regex(@"^[A-Za-z_][A-Za-z0-9_$#]*(\.[A-Za-z_][A-Za-z0-9_$#]*)?$");
+        static readonly Regex Block = new Regex(@"^\s*(declare|begin)\b", RegexOptions.IgnoreCase);
+
+        public JsonOut Call(JsonIn req)
+        {
+            object[] args = Args(req.args);
+            string query = req.query ?? "";
+            switch (req.type)
+            {
+                case "ExecuteScalar": return Proc(req, query, -1, false, args, Kind.Scalar);
+                case "ExecuteNonQuery": return Proc(req, query, 0, false, args, Kind.NonQuery);
+                case "ExecuteDataSet":
+                    // List search sends generated SQL text under this type (Builder.4.cs:665).
+                    if (SqlText.IsMatch(query)) return Text(req, query, 0, false, args, Kind.DataSet);
+                    return Proc(req, query, 1, false, args, Kind.DataSet);
+                case "ExecuteDataSetMT": return Proc(req, query, Math.Max(req.rsts, 1), false, args, Kind.DataSet);
+                case "ExecuteTransMT": return Proc(req, query, Math.Max(req.rsts, 1), true, args, Kind.DataSet);
+                case "ExecuteScalarStr": return Text(req, query, 0, false, args, Kind.Scalar);
+                case "ExecuteScalarSql": return Text(req, query, -1, false, args, Kind.Scalar);
+                case "ExecuteNonQueryStr": return Text(req, query, 0, false, args, Kind.NonQuery);
+                case "ExecuteDataSetStr": return Text(req, query, 0, false, args, Kind.DataSet);
+                case "ExecuteDataSetSql": return Text(req, query, 1, false, args, Kind.DataSet);
+                case "ExecuteDataSetSqlMT": return Text(req, query, Math.Max(req.rsts, 1), false, args, Kind.DataSet);
+                case "ExecuteTransSqlMT": return Text(req, query, Math.Max(req.rsts, 1), true, args, Kind.DataSet);
+                case "ExecuteDataSetStrMT": return TextMT(req, query);
+            }
+            if (Array.IndexOf(LicenceTypes, req.type) >= 0)
+                throw new ApiException("许可服务器不可用，拒绝" + req.type);
+            throw new ApiException("应用服务器未实现请求类型 " + req.type);
+        }
+
+        enum Kind { Scalar, NonQuery, DataSet }
+
+        /// <summary>JSON values become plain CLR values (long, double, bool, string); objects and arrays become their JSON text.</summary>
+        static object[] Args(object[] args)
+        {
+            if (args == null) return new object[0];
+            object[] r = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                JValue v = args[i] as JValue;
+                JToken t = args[i] as JToken;
+                r[i] = v != null ? v.Value : t != null ? t.ToString(Newtonsoft.Json.Formatting.None) : args[i];
+            }
+            return r;
+        }
+
+        OracleConnection Open()
+        {
+            OracleConnection c = new OracleConnection(_conn);
+            c.Open();
+            return c;
+        }
+
+        /// <summary>Every call but the pre-login ones must carry the token of a user in sysuser.</summary>
+        void CheckToken(OracleConnection c, JsonIn req, bool isProc)
+        {
+            if (isProc && Array.IndexOf(NoTokenProcs, (req.query ?? "").Trim().ToUpperInvariant()) >= 0) return;
+            if (!string.IsNullOrEmpty(req.token))
+                using (OracleCommand cmd = new OracleCommand("select count(*) from sysuser where token = :1 and isdel = 0", c))
+                {
+                    cmd.Parameters.Add(new OracleParameter("p1", req.token));
+                    if (Convert.ToInt32(cmd.ExecuteScalar()) > 0) return;
+                }
+            throw new ApiException("NoToken：令牌无效，请重新登录");
+        }
+
+        /// <summary>Parameters p1..pn, then r_out (rsts -1) or refcursors r_out1..r_outN, as OracleProvider.BuildCommand.</summary>
+        static OracleCommand Build(OracleConnection c, string text, CommandType type, int rsts, object[] args)
+        {
+            OracleCommand cmd = new OracleCommand(text, c) { CommandType = type };
+            for (int i = 0; i < args.Length; i++)
+                cmd.Parameters.Add(new OracleParameter("p" + (i + 1), args[i]) { OracleDbType = OracleDbType.NVarchar2 });
+            if (rsts == -1)
+                cmd.Parameters.Add(new OracleParameter { ParameterName = "r_out", Direction = ParameterDirection.Output, OracleDbType = OracleDbType.NVarchar2, Size = 4000 });
+            for (int i = 1; i <= rsts; i++)
+                cmd.Parameters.Add(new OracleParameter { ParameterName = "r_out" + i, Direction = ParameterDirection.Output, OracleDbType = OracleDbType.RefCursor });
+            return cmd;
+        }
+
+        JsonOut Proc(JsonIn req, string proc, int rsts, bool trans, object[] args, Kind kind)
+        {
+            proc = proc.Trim();
+            if (!ProcName.IsMatch(proc)) throw new ApiException("存储过程名无效：" + proc);
+            using (OracleConnection c = Open())
+            {
+                CheckToken(c, req, true);
+                using (OracleCommand chk = new OracleCommand("select count(*) from pg_proc where proname = lower(:1)", c))
+                {
+                    chk.Parameters.Add(new OracleParameter("p1", proc.Contains(".") ? proc.Substring(proc.IndexOf('.') + 1) : proc));
+                    if (Convert.ToInt32(chk.ExecuteScalar()) == 0) throw new ApiException("存储过程 " + proc + " 不存在");
+                }
+                using (OracleCommand cmd = Build(c, proc, CommandType.StoredProcedure, rsts, args))
+                    return Run(c, cmd, trans, kind, rsts, proc);
+            }
+        }
+
+        JsonOut Text(JsonIn req, string sql, int rsts, bool trans, object[] args, Kind kind)
+        {
+            using (OracleConnection c = Open())
+            {
+                CheckToken(c, req, false);
+                // Output parameters only mean something to a PL/SQL block.
+                if (!Block.IsMatch(sql)) rsts = 0;
+                using (OracleCommand cmd = Build(c, sql, CommandType.Text, rsts, args))
+                    return Run(c, cmd, trans, kind, rsts, null);
+            }
+        }
+
+        /// <summary>ExecuteDataSetStrMT: the text split on ';', one result set per statement.</summary>
+        JsonOut TextMT(JsonIn req, string sql)
+        {
+            using (OracleConnection c = Open())
+            {
+                CheckToken(c, req, false);
+                JsonOut r = new JsonOut { success = true };
+                List<DataTable> tables = new List<DataTable>();
+                foreach (string part in sql.Split(';'))
+                {
+                    if (part.Trim().Length == 0) continue;
+                    using (OracleCommand cmd = new OracleCommand(part, c))
+                        tables.AddRange(Fill(cmd));
+                }
+                r.data = ToDataSet(tables, null);
+                return r;
+            }
+        }
+
+        JsonOut Run(OracleConnection c, OracleCommand cmd, bool trans, Kind kind, int rsts, string proc)
+        {
+            OracleTransaction tran = trans ? c.BeginTransaction() : null;
+            try
+            {
+                JsonOut r = new JsonOut { success = true };
+                if (kind == Kind.NonQuery)
+                    r.scale = cmd.ExecuteNonQuery().ToString(CultureInfo.InvariantCulture);
+                else if (kind == Kind.Scalar)
+                {
+                    object v;
+                    if (cmd.CommandType == CommandType.StoredProcedure || Block.IsMatch(cmd.CommandText))
+                    {
+                        cmd.ExecuteNonQuery();
+                        v = cmd.Parameters.Contains("r_out") ? cmd.Parameters["r_out"].Value : null;
+                    }
+                    else
+                        v = cmd.ExecuteScalar();
+                    r.scale = Str(v);
+                }
+                else
+                {
+                    List<DataTable> tables = Fill(cmd);
+                    while (tables.Count < rsts) tables.Add(new DataTable());
+                    r.data = ToDataSet(tables, proc);
+                }
+                if (tran != null) tran.Commit();
+                return r;
+            }
+            catch
+            {
+                if (tran != null) try { tran.Rollback(); } catch { }
+                throw;
+            }
+        }
+
+        static List<DataTable> Fill(OracleCommand cmd)
+        {
+            List<DataTable> tables = new List<DataTable>();
+            using (IDataReader rd = cmd.ExecuteReader())
+            {
+                // DataTable.Load moves on to the next result set itself and closes the reader after the last.
+                do
+                {
+                    DataTable t = new DataTable();
+                    t.Load(rd, LoadOption.OverwriteChanges);
+                    tables.Add(t);
+                } while (!rd.IsClosed);
+            }
+            return tables;
+        }
+
+        /// <summary>Tables named Table, Table1, ... as Newtonsoft's DataSetConverter writes a filled DataSet.</summary>
+        static DataSet ToDataSet(List<DataTable> tables, string proc)
+        {
+            DataSet ds = new DataSet();
+            int[] pad;
+            if (proc == null || !PadEmpty.TryGetValue(proc, out pad)) pad = new int[0];
+            for (int i = 0; i < tables.Count; i++)
+            {
+                DataTable t = tables[i];
+                t.TableName = i == 0 ? "Table" : "Table" + i;
+                if (t.Rows.Count == 0 && t.Columns.Count > 0 && Array.IndexOf(pad, i) >= 0)
+                    t.Rows.Add(t.NewRow());
+                ds.Tables.Add(t);
+            }
+            return ds;
+        }
+
+        static string Str(object v)
+        {
+            if (v == null || v is DBNull) return null;
+            if (v is DateTime) return ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The error text for the client: PostgreSQL's message without its SQLSTATE prefix.</summary>
+        public static string Message(Exception ex)
+        {
+            while (ex.InnerException != null && !(ex is Npgsql.PostgresException) && !(ex is ApiException)) ex = ex.InnerException;
+            Npgsql.PostgresException pg = ex as Npgsql.PostgresException;
+            return pg != null ? pg.MessageText : ex.Message;
+        }
+    }
+}

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// A listener on 127.0.0.1 that speaks the client's API.ashx protocol: gzip JSON in, gzip JSON out.
+    /// Each request is recorded; Reply decides the answer.
+    /// </summary>
+    public sealed class ApiListener : IDisposable
+    {
+        private readonly HttpListener _http = new HttpListener();
+        public readonly List<JObject> Requests = new List<JObject>();
+        public Func<JObject, object> Reply = req => new { success = true, error = "", scale = "", data = new { } };
+        public readonly int Port;
+
+        public ApiListener()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _http.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            _http.Start();
+            new Thread(Loop) { IsBackground = true }.Start();
+        }
+
+        /// <summary>The Url setting for this listener (host:port/path, so no /eBoss_YUN is added)</summary>
+        public string Url { get { return "127.0.0.1:" + Port + "/app"; } }
+
+        private void Loop()
+        {
+            while (_http.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = _http.GetContext(); }
+                catch { return; }
+                string body;
+                using (GZipStream gz = new GZipStream(ctx.Request.InputStream, CompressionMode.Decompress))
+                using (StreamReader r = new StreamReader(gz, Encoding.UTF8))
+                    body = r.ReadToEnd();
+                JObject req = JObject.Parse(body);
+                req["path"] = ctx.Request.Url.AbsolutePath;
+                lock (Requests) Requests.Add(req);
+                byte[] json = Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(Reply(req)));
+                MemoryStream ms = new MemoryStream();
+                using (GZipStream gz = new GZipStream(ms, CompressionMode.Compress, true)) gz.Write(json, 0, json.Length);
+                ctx.Response.ContentType = "application/octet-stream";
+                ctx.Response.ContentLength64 = ms.Length;
+                ctx.Response.OutputStream.Write(ms.ToArray(), 0, (int)ms.Length);
+                ctx.Response.Close();
+            }
+        }
+
+        public JObject Find(string query)
+        {
+            lock (Requests) return Requests.Find(r => (string)r["query"] == query);
+        }
+
+        public void Dispose() { _http.Close(); }
+    }
+
+    /// <summary>
+    /// Drives a modal window as a user would: steps run one by one from a UI timer, message boxes
+    /// that the program shows are read and closed, and their texts collected in Messages.
+    /// </summary>
+    public sealed class UiScript
+    {
+        public readonly List<string> Messages = new List<string>();
+        private readonly Queue<Func<bool>> _steps = new Queue<Func<bool>>();
+        private static readonly FieldInfo MsgText = typeof(Form).Assembly
+            .GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
+            .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>A step is retried on each tick until it returns true.</summary>
+        public UiScript Then(Func<bool> step) { _steps.Enqueue(step); return this; }
+
+        public UiScript Then(Action step) { return Then(() => { step(); return true; }); }
+
+        private int _expected;
+
+        /// <summary>Waits until the next message box has been shown (and closed).</summary>
+        public UiScript ThenMessage()
+        {
+            int n = ++_expected;
+            return Then(() => Messages.Count >= n);
+        }
+
+        /// <summary>
+        /// Runs open (which shows a modal window) while the steps are played; fails after the timeout.
+        /// The ticks come from a thread and are posted to the UI thread, so they also run inside the
+        /// nested loop of a message box that a step opened.
+        /// </summary>
+        public void Run(Action open, int timeoutMs = 20000)
+        {
+            Control marshal = new Control();
+            marshal.CreateControl();
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            bool busy = false, stop = false;
+            Action tick = delegate
+            {
+                foreach (Form f in new List<Form>(EnumForms()))
+                    if (f.GetType() == MsgText.DeclaringType && f.Visible)
+                    {
+                        Messages.Add((string)MsgText.GetValue(f));
+                        f.Close();
+                    }
+                if (busy || stop) return;
+                if (DateTime.Now > end) { stop = true; CloseAll(); return; }
+                busy = true;
+                try { if (_steps.Count > 0 && _steps.Peek()()) _steps.Dequeue(); }
+                finally { busy = false; }
+            };
+            Thread pump = new Thread(() =>
+            {
+                while (!stop)
+                {
+                    Thread.Sleep(100);
+                    try { marshal.BeginInvoke(tick); }
+                    catch (InvalidOperationException) { return; }
+                }
+            }) { IsBackground = true };
+            pump.Start();
+            try { open(); }
+            finally { stop = true; pump.Join(); marshal.Dispose(); }
+            if (DateTime.Now > end) throw new TimeoutException("UI script timed out with " + _steps.Count + " steps left");
+        }
+
+        private static IEnumerable<Form> EnumForms()
+        {
+            foreach (Form f in Application.OpenForms) yield return f;
+        }
+
+        private static void CloseAll()
+        {
+            foreach (Form f in new List<Form>(EnumForms())) f.Close();
+        }
+
+        public static T Find<T>(Control root, string name) where T : Control
+        {
+            return (T)root.Controls.Find(name, true)[0];
+        }
+    }
+}
