@@ -71,7 +71,26 @@ namespace AppServer
             }
             if (Array.IndexOf(LicenceTypes, req.type) >= 0)
                 throw new ApiException("许可服务器不可用，拒绝" + req.type);
+            // Any other type X is served by the PL/pgSQL function api_X(query, args...) when one exists
+            // (sql/*.sql); its OUT r_out comes back in scale.
+            if (ProcName.IsMatch(req.type ?? "") && HasFunction("api_" + req.type))
+            {
+                object[] all = new object[args.Length + 1];
+                all[0] = query;
+                Array.Copy(args, 0, all, 1, args.Length);
+                return Proc(req, "api_" + req.type, -1, true, all, Kind.Scalar);
+            }
             throw new ApiException("应用服务器未实现请求类型 " + req.type);
+        }
+
+        bool HasFunction(string name)
+        {
+            using (OracleConnection c = Open())
+            using (OracleCommand chk = new OracleCommand("select count(*) from pg_proc where proname = lower(:1)", c))
+            {
+                chk.Parameters.Add(new OracleParameter("p1", name));
+                return Convert.ToInt32(chk.ExecuteScalar()) > 0;
+            }
         }
 
         enum Kind { Scalar, NonQuery, DataSet }

@@ -49,7 +49,10 @@ END \$\$;
 CREATE DATABASE "$DBNAME" OWNER "$DBUSER" ENCODING 'UTF8' TEMPLATE template0;
 SQL
 as_pg "${PSQL[@]}" -U postgres -d "$DBNAME" -c "CREATE EXTENSION IF NOT EXISTS orafce"
-"${PSQL[@]}" -U "$DBUSER" -d "$DBNAME" -f "$HERE/schema.sql" -f "$HERE/seed.sql" >/dev/null
+# schema.sql and seed.sql first, then each job's own procedures and seed rows in sql/*.sql, in name order.
+FILES=(-f "$HERE/schema.sql" -f "$HERE/seed.sql")
+for f in "$HERE"/sql/*.sql; do [ -f "$f" ] && FILES+=(-f "$f"); done
+"${PSQL[@]}" -U "$DBUSER" -d "$DBNAME" "${FILES[@]}" >/dev/null
 
 cd "$(dirname "$EXE")"
 nohup mono "$EXE" >"$STATE/appserver.log" 2>&1 </dev/null &

@@ -1,0 +1,37 @@
+using System;
+using System.Data;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// Tests start behind the licence check, which refuses every login: the user is made from the
+    /// stand-in application server's seeded sysuser row, as CheckLogin.Login does once the licence
+    /// passes, and the shared connection is pointed at that server.
+    /// </summary>
+    public static class Backstage
+    {
+        /// <summary>The stand-in server (stubs/AppServer, started by .ci/run); APPSRV_URL overrides.</summary>
+        public static string Url
+        {
+            get { return Environment.GetEnvironmentVariable("APPSRV_URL") ?? "127.0.0.1:18080"; }
+        }
+
+        /// <summary>The seeded user's token (stubs/AppServer/seed.sql).</summary>
+        public const string Token = "appsrv-token-000001-000";
+
+        public static void SignIn()
+        {
+            FormBase ui = new FormBase();
+            ui.DB.SetPostUrl(Url);
+            ui.DB.TOKEN = Token;
+            DataRow row = ui.DB.ExecuteDataRowStr("select * from sysuser where id=:1", 1);
+            FormBase.User = new User(row);
+            FormBase.User.Url = Url;
+            ui.DB.TOKEN = FormBase.User.Token;
+            Func.InitTradition(FormBase.User);
+            Func.UI = ui;
+        }
+    }
+}
