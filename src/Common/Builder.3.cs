@@ -820,7 +820,7 @@ namespace Normetro.Frame.Common
             }
             // Selector and reference screens get a "设置" column button and AddBtMax instead of
             // ToolInit.
-            if (_UI is Selector || _UI is MatrixSku || _UI is MatrixMat || _UI is BusDtRefRat)
+            if (_UI is Selector || _UI is MatrixSku || _UI is MatrixMat || _UI is BusDtRef || _UI is BusDtRefRat)
             {
                 _Tool.Items.Add(new ToolStripSeparator { });
                 ToolStripButton stb = new ToolStripButton();

@@ -680,6 +680,9 @@ namespace Normetro.Frame.Common
                     // list.
                     this._dataTable.Columns.Add("QXXG");
                     this.GridInit();
+                    // The grid reads its cells from _rows (GetCellText); RefreshGrid sizes it to them.
+                    this._rows = this._dataTable.Select();
+                    this.RefreshGrid();
                     if (this.gu != null)
                     {
                         this.gu(this, null);

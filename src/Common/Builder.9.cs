@@ -748,6 +748,8 @@ namespace Normetro.Frame.Common
                         _ItemId = Func.ConvertInt(_DB.ExecuteScalarSql(ss, val.ToArray()));
                     }, delegate()
                     {
+                        // As above: continuous entry or the saved record, and the sub-tables.
+                        DoSaved();
                         if (gx != null)
                         {
                             gx(_editPanels, null);
@@ -929,7 +931,9 @@ namespace Normetro.Frame.Common
             {
                 _Wait.RunAync(delegate()
                 {
-                    DoWhile(submit, text);
+                    // A bare procedure name runs as name(v_id, v_emit) in the savepoint block.
+                    if (System.Text.RegularExpressions.Regex.IsMatch(submit, @"^\w+$")) DoWhile(submit + "(v_id, v_emit);\r\n");
+                    else DoWhile(submit, text);
                 }, delegate()
                 {
                     if (Submited != null)

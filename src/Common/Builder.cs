@@ -124,6 +124,7 @@ namespace Normetro.Frame.Common
 		Control _active;
 		public FormBase ActiveForm;
 		Grid grid;
+		Grid eventGrid;
 		Panel panelView;
 		TextBox _txSqlx;
 		public UserWait _Wait;
@@ -188,6 +189,10 @@ namespace Normetro.Frame.Common
 
 		void CreateGridEvent()
 		{
+			// Each search rebuilds the grid; its handlers are hooked once per grid, as a second
+			// CellChanging would undo the first one's tick.
+			if (eventGrid == grid) return;
+			eventGrid = grid;
 			grid.BeforeUserSort += new Grid.BeforeUserSortEventHandler(grid_BeforeUserSort);
 			grid.AfterUserSort += new Grid.AfterUserSortEventHandler(grid_AfterUserSort);
 			grid.MouseDown += new Grid.MouseDownEventHandler(grid_MouseDown);

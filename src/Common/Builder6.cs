@@ -250,7 +250,7 @@ namespace Normetro.Frame.Common
             }
             else
             {
-                BusDtRefRat frm = new BusDtRefRat();
+                BusDtRef frm = new BusDtRef();
                 frm.FormClosed += BusDtRef_FormClosed;
                 frm.B = this;
                 foreach (PanelEx p in _editPanels)

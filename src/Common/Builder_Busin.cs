@@ -504,17 +504,16 @@ namespace Normetro.Frame.Common
             chh.Value = Func.ConvertStr(r["AMOUNT"]);
             if (chh.Open())
             {
-                // No range check is made on the amount typed here, unlike BusPay, which rejects
-                // zero and amounts above the original.
-                Decimal Amt = Math.Round(Func.ConvertMoney(chh.Value), 2);
+                // The refund goes to the payment window as a negative amount, as BusPay sends it;
+                // the window caps it at the original amount.
+                Decimal Amt = -Math.Abs(Math.Round(Func.ConvertMoney(chh.Value), 2));
                 if (classEx == "PosWxPay")
                 {
                     PosWxPay posWxPay = new PosWxPay();
                     posWxPay.MASTERID = MasterId;
                     posWxPay.FAMOUNT = Amt;
                     posWxPay.ORIG = ORIG;
-                    // The refund is recorded whenever the window closes, whatever its
-                    // DialogResult.
+                    // The refund is recorded when the window closes with OK.
                     posWxPay.FormClosing += new FormClosingEventHandler(orderRet_FormClosing);
                     OpenChild(posWxPay);
                 }
@@ -541,6 +540,7 @@ namespace Normetro.Frame.Common
         /// <param name="e"></param>
         private void orderRet_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (((Form)sender).DialogResult != DialogResult.OK) return;
             if (sender is PosWxPay)
             {
                 PosWxPay posWxPay = (PosWxPay)sender;

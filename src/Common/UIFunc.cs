@@ -313,7 +313,7 @@ namespace Normetro.Frame.Common
             //创建Execl对象 
             Microsoft.Office.Interop.Excel.Application excelApp = null;
             DateTime begin = DateTime.Now;
-            excelApp = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+            excelApp = new Microsoft.Office.Interop.Excel.Application();
 
             //新增加一个工作簿，Workbook是直接保存，不会弹出保存对话框
             Microsoft.Office.Interop.Excel.Workbook wBook = null;
@@ -385,7 +385,7 @@ namespace Normetro.Frame.Common
             //创建Execl对象 
             Microsoft.Office.Interop.Excel.Application excelApp = null;
             DateTime begin = DateTime.Now;
-            excelApp = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+            excelApp = new Microsoft.Office.Interop.Excel.Application();
 
             //新增加一个工作簿，Workbook是直接保存，不会弹出保存对话框
             Microsoft.Office.Interop.Excel.Workbook wBook = null;

@@ -176,7 +176,7 @@ namespace Normetro.Frame.WinUI
             // 
             // toolPage
             // 
-            this.toolPage.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.toolPage.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.toolPage.AccessibleName = "位置";
             this.toolPage.AutoSize = false;
             this.toolPage.Name = "toolPage";

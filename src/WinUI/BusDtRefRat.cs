@@ -39,7 +39,7 @@ namespace Normetro.Frame.WinUI
                 if (Func.IsNull(dr["REFID"])) Func.ThrowExp("本单没有引用订单");
                 // RealTable must be set before the Builder is created, because the Builder is
                 // built from this shared table definition.
-                Func.UI.FM.Tables[TableId].RealTable = dr["RealTable"] + "RAT";
+                Func.UI.FM.Tables[TableId].RealTable = dr["RealTable"] + RefSuffix;
                 // Old columns are removed first because AddColumn returns an existing column
                 // unchanged, so the quantity and stock columns are rebuilt from the current
                 // Orig/Dest on every load.
@@ -79,6 +79,27 @@ namespace Normetro.Frame.WinUI
 
 
 
+        /// <summary>Suffix of the referenced detail table: the ratio lines (RAT); the plain BusDtRef has none.</summary>
+        protected virtual string RefSuffix { get { return "RAT"; } }
+
+        /// <summary>Stock of a store for a line (summary expression of the ORIGQTY/DESTQTY columns).</summary>
+        protected virtual string StockExpr(int storeId)
+            {
+            return "GetRatQty(" + storeId + ",BUSDTREFRAT.STYLEID,BUSDTREFRAT.CLRID,BUSDTREFRAT.RATID)";
+            }
+
+        /// <summary>One entered line of the save XML.</summary>
+        protected virtual string XmlRow(DataRow row, object qty)
+            {
+            return string.Format("<R><S>{0}</S><C>{1}</C><R>{2}</R><Q>{3}</Q></R>", row["STYLEID"], row["CLRID"], row["RATID"], qty);
+            }
+
+        /// <summary>The PL/SQL that adds the XML lines to the document's detail table T.</summary>
+        protected virtual string AddCmd(Table T)
+            {
+            return string.Format(TSQL.RATADD, T.RealTable, CID, B._ItemId, T.ExecSaved(1), T.ExecSaved(0), B.ExecSaved(), T.ColQty);
+            }
+
         private void AddColQty()
             {
             Table t = Func.UI.FM.Tables[TableId];
@@ -93,7 +114,7 @@ namespace Normetro.Frame.WinUI
                     {
                     c = AddColumn(t, -2, "ORIGQTY", "发货方");
                     c.PropType |= (int)PropType.Summary;
-                    c.SummaryExpr = "GetRatQty(" + OrigId + ",BUSDTREFRAT.STYLEID,BUSDTREFRAT.CLRID,BUSDTREFRAT.RATID)";
+                    c.SummaryExpr = StockExpr(OrigId);
                     }
                 }
             if (Dest != null && !ShowNull(false))
@@ -103,7 +124,7 @@ namespace Normetro.Frame.WinUI
                     {
                     c = AddColumn(t, -1, "DESTQTY", "收货方");
                     c.PropType |= (int)PropType.Summary;
-                    c.SummaryExpr = "GetRatQty(" + DestId + ",BUSDTREFRAT.STYLEID,BUSDTREFRAT.CLRID,BUSDTREFRAT.RATID)";
+                    c.SummaryExpr = StockExpr(DestId);
                     }
 
                 }
@@ -186,18 +207,15 @@ namespace Normetro.Frame.WinUI
                     {
                     // Rows whose quantity is zero are left out of the XML.
                     if (Func.ConvertMoney(row[fxQty]) != 0)
-                        strXml.AppendFormat("<R><S>{0}</S><C>{1}</C><R>{2}</R><Q>{3}</Q></R>", row["STYLEID"], row["CLRID"], row["RATID"], row[fxQty]);
+                        strXml.Append(XmlRow(row, row[fxQty]));
                     }
                 string xml = "<T>" + strXml + "</T>";
                 DataSet ds = Func.XML2DS(xml);
-                Table T = FM.Tables[B.T.RealTable + "DTRAT"];
+                Table T = FM.Tables[B.T.RealTable + "DT" + RefSuffix];
                 userWait1.RunAync(()   =>
                     {
                     string def = @"v_xml xmltype;v_id number(10);", cmd =
-                        string.Format(
-                          TSQL.RATADD
-                        , T.RealTable, CID, B._ItemId
-                        , T.ExecSaved(1), T.ExecSaved(0), B.ExecSaved(), T.ColQty);
+                        AddCmd(T);
 
                     DB.ExecuteScalarSql(
                         string.Format(@"DECLARE

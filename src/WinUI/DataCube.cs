@@ -398,7 +398,7 @@ namespace Normetro.Frame.WinUI
             page.AutoSize = false;
             page.Size = new Size(30, 21);
             page.Text = "0";
-            page.BorderStyle = BorderStyle.FixedSingle;
+            page.BorderStyle = BorderStyle.None;
             page.TextBoxTextAlign = HorizontalAlignment.Center;
             ToolStripButton next = Button("toolNext", "下页", Properties.Resources.godown, false);
             ToolStripButton last = Button("toolLast", "末页", Properties.Resources.max1, false);

@@ -182,7 +182,7 @@ namespace Normetro.Frame.WinUI
             this.toolPrev.Size = new System.Drawing.Size(23, 22);
             this.toolPrevSp.Name = "toolPrevSp";
             this.toolPrevSp.Size = new System.Drawing.Size(6, 25);
-            this.toolPage.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.toolPage.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.toolPage.AccessibleName = "位置";
             this.toolPage.AutoSize = false;
             this.toolPage.Name = "toolPage";

@@ -67,7 +67,7 @@ namespace Normetro.Frame.WinUI
                             btDone.Visible = true; 
                             break;
                         }
-                        foreach (var fl in _flow.CurNode.Nexts)
+                        foreach (FlowLink fl in _flow.CurNode.Nexts)
                             AddButtonEx(fl.NextId, fl.Next + fl.CondStr).Enabled = fl.CondFlag != 0;
                         if (_flow.CurNode.CanEnd) AddButtonEx(0, "结束流程");
                         foreach (var chk in _chks)
@@ -94,7 +94,7 @@ namespace Normetro.Frame.WinUI
                             if (every)
                             {
                                 DVS ds2 = new DVS();
-                                foreach (var r in _flow.FlowRun.Steps)
+                                foreach (FlowRunStep r in _flow.FlowRun.Steps)
                                 {
                                     if (!ds2.Values.Contains(r.NodeId) && r.NodeId != _flow.CurNode.ID)
                                         ds2.Add(_flow.FlowDef[r.NodeId].NodeName, r.NodeId);

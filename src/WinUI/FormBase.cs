@@ -23,7 +23,7 @@ namespace Normetro.Frame.WinUI
         public static User User { get; set; }
         public static Hashtable IMAGES { get; set; }
 
-        protected IContainer components;
+        protected IContainer components = new Container();
         protected IContainer gs = new Container();
 
         public FormBase()

@@ -11,7 +11,7 @@ namespace Normetro.Frame.WinUI
     /// <summary>
     /// Form holding only an empty group box.
     /// </summary>
-    public class FormExample : Normetro.Frame.Common.FormBase
+    public class FormExample : FormBase
     {
         private GroupBox gbMain;
         public FormExample()

@@ -645,6 +645,8 @@ namespace Normetro.Frame.WinUI
             }
 
             FM.OnRefresh();
+            // 我的收藏 refuses to close (MemuFavor.OnClosing), so it reloads its tiles here.
+            MemuFavor.Instance.OnLoad();
 
             for (int i = this.toolStrip1.Items.Count - 1; i > 1; i--)
                 this.toolStrip1.Items.RemoveAt(i);

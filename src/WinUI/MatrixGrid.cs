@@ -242,7 +242,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txFPrice
             // 
-            this.txFPrice.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txFPrice.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txFPrice.Size = new System.Drawing.Size(80, 23);
             this.txFPrice.Font = new System.Drawing.Font("宋体", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
             this.txFPrice.TextBoxTextAlign = HorizontalAlignment.Center;

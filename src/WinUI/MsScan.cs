@@ -156,7 +156,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txCode
             // 
-            this.txCode.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txCode.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txCode.Font = new System.Drawing.Font("宋体", 14F);
             this.txCode.Name = "txCode";
             this.txCode.Size = new System.Drawing.Size(160, 46);
@@ -170,7 +170,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txCode2
             // 
-            this.txCode2.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txCode2.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txCode2.Font = new System.Drawing.Font("宋体", 14F);
             this.txCode2.Name = "txCode2";
             this.txCode2.Size = new System.Drawing.Size(160, 46);

@@ -134,6 +134,7 @@ namespace Normetro.Frame.WinUI
         {
             try
             {
+                CreateSDB();
                 Func.POSShow(-1);
                 Store = GetAppSet("Store");
                 StoreNo = GetAppSet("StoreNo");
@@ -166,6 +167,16 @@ namespace Normetro.Frame.WinUI
             inEmp = new OffPosInput(POSInputType.Emp);
             F2();
             txSku.Focus();
+        }
+
+        /// <summary>
+        /// 没有基础资料库时创建空库（表结构同服务端 DOPOSZIP 打包的 PosBase.sdf）
+        /// </summary>
+        private void CreateSDB()
+        {
+            if (Func.ExistsFile(SDB.DBPath)) return;
+            SDB.Create();
+            SDB.ExecuteNonQuery("CREATE TABLE [DEFSKU] (SKU NVARCHAR(50) primary key, DPRICE numeric(14,2), STYLE NVARCHAR(50), SKUNAME NVARCHAR(100), ATTRIB NVARCHAR(100));\r\nCREATE TABLE [SYSPARM] (PARMCODE NVARCHAR(50) primary key, PARMNAME NVARCHAR(50), PARMVALUE NVARCHAR(1000), PARMPREID INT, PROFILE BIT NOT NULL);\r\nCREATE TABLE [SYSTEMPLATE] (PNAME NVARCHAR(50), PDIR int, PSIZE int, PWIDTH int, PHEIGHT int, PSQL ntext, PXML ntext);\r\nCREATE TABLE [DEFSKUOUT] (SKUOUT NVARCHAR(50) primary key);\r\nCREATE TABLE [DEFPOSONE] (ID int primary key, DISNAME NVARCHAR(50), ALLSTORE BIT,DATEBEG int, DATEEND int);\r\nCREATE TABLE [DEFPOSONESTORE] (MASTERID int, STORE NVARCHAR(50));\r\nCREATE TABLE [DEFPOSONESTYLE] (MASTERID int, STYLE NVARCHAR(50), DISTYPE int, EXECONTENT numeric(14,2));\r\nCREATE TABLE [DEFPOSONESKU] (MASTERID int, SKU NVARCHAR(50), DISTYPE int, EXECONTENT numeric(14,2));\r\nCREATE TABLE [DEFPOSONEATTRIB] (MASTERID int, ATTRIB NVARCHAR(50), DISTYPE int, EXECONTENT numeric(14,2));\r\n");
         }
 
         /// <summary>
@@ -327,7 +338,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txSku
             // 
-            this.txSku.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txSku.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txSku.CharacterCasing = System.Windows.Forms.CharacterCasing.Upper;
             this.txSku.Font = new System.Drawing.Font("宋体", 11F);
             this.txSku.Name = "txSku";
@@ -1088,8 +1099,9 @@ order by a.PayTypeName", BillDate, FormBase.User.UserCode, Store);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 amt += Func.ConvertMoney(dr[1]);
-                if (dr[0].Equals("找零")) t["现金"] = Func.ConvertMoney(t["现金"]) + Func.ConvertMoney(dr[1]);
-                else t.Add(dr[0], dr[1]);
+                // 找零 may come before 现金 (the order of the names depends on the collation), so both add up by key.
+                if (dr[0].Equals("找零")) t.Merge("现金", Func.ConvertMoney(t["现金"]) + Func.ConvertMoney(dr[1]));
+                else t.Merge(dr[0], Func.ConvertMoney(t[dr[0]]) + Func.ConvertMoney(dr[1]));
             }
 
             for (int i = 0; i < t.Count; i++)

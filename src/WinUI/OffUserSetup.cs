@@ -110,24 +110,28 @@ namespace Normetro.Frame.WinUI
         /// <summary>
         /// The query and config read run through userWait1, and the grid is filled only in the
         /// completion delegate. Table 0 holds the profile 1 parameters. Table 1 holds the
-        /// appSettings entries whose keys Func.IsDigital accepts, which are the local overrides.
+        /// local overrides of those codes: the non-empty settings under the same keys.
         /// </summary>
         private void DoSearch()
         {
             DataSet ds = null;
-            userWait1.RunAync(delegate
+            userWait1.RunAync(delegate { ds = Search(); }, delegate { LoadGrid(ds); });
+        }
+
+        private DataSet Search()
+        {
+            DataSet ds = OffPosMain.Instance.SDB.ExecuteDataSet("select parmcode,parmname,parmvalue,parmpreid from sysparm where profile=1");
+            DataTable dt = ds.Tables.Add();
+            dt.Columns.Add("PARMCODE");
+            dt.Columns.Add("PARMVALUE");
+            // Read through FormBase's settings, as GetSysVar does (an empty value is no override).
+            foreach (DataRow dr in ds.Tables[0].Rows)
             {
-                ds = OffPosMain.Instance.SDB.ExecuteDataSet("select parmcode,parmname,parmvalue,parmpreid from sysparm where profile=1");
-                DataTable dt = ds.Tables.Add();
-                dt.Columns.Add("PARMCODE");
-                dt.Columns.Add("PARMVALUE");
-                foreach (string key in System.Configuration.ConfigurationManager.AppSettings.AllKeys)
-                {
-                    if (Func.IsDigital(key))
-                        dt.Rows.Add(key, System.Configuration.ConfigurationManager.AppSettings[key]);
-                }
-            },
-            delegate { LoadGrid(ds); });
+                string key = Func.ConvertStr(dr["ParmCode"]);
+                if (Func.IsDigital(key) && GetAppSet(key) != "")
+                    dt.Rows.Add(key, GetAppSet(key));
+            }
+            return ds;
         }
 
         private void LoadGrid(DataSet ds)
@@ -233,32 +237,27 @@ namespace Normetro.Frame.WinUI
                         list.Add(code, value);
                     }
                 }
+                DataSet ds = null;
                 userWait1.RunAync(delegate
                 {
-                    Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                    // Keys 3900 to 4100 are removed before the checked rows are added, so an
-                    // override unchecked in that range leaves the file.
+                    // Saved through FormBase's settings, which GetSysVar reads (a second Configuration
+                    // object would not be seen there). Keys 3900 to 4100 that are not checked are
+                    // emptied, so an override unchecked in that range no longer applies.
                     for (int i = 3900; i <= 4100; i++)
-                        if (config.AppSettings.Settings[i.ToString()] != null)
-                        {
-                            config.AppSettings.Settings.Remove(i.ToString());
-                        }
+                        if (!list.ContainsKey(i.ToString()) && GetAppSet(i.ToString()) != "")
+                            SetAppSet(i.ToString(), "");
                     foreach (string str in list.Keys)
                     {
-                        config.AppSettings.Settings.Add(str, list[str]);
+                        SetAppSet(str, list[str]);
                     }
-                    config.Save(ConfigurationSaveMode.Modified);
-                    // Makes later AppSettings reads, including the DoSearch below, see the saved
-                    // file instead of cached values.
-                    ConfigurationManager.RefreshSection("appSettings");
 
                     FM.Parms.Clear();
 
                     this.userWait1.ShowMessage("个性化参数保存成功。", 0.5);
                     // Reloads from the database and config so the grid shows what was actually
-                    // saved.
-                    this.DoSearch();
-                });
+                    // saved. Within this run: DoSearch would start a second run, which aborts this one.
+                    ds = Search();
+                }, delegate { LoadGrid(ds); });
             }
         }
     }

@@ -390,6 +390,8 @@ namespace Normetro.Frame.WinUI
                 {
                     tabMain.TabPages.Remove(tabPage1);
                     tabMain.TabPages.Remove(tabPage2);
+                    // Selected again: Mono shows no page once the selected tabs are removed.
+                    tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0;
                     // The original sale comes from ORIG when there is no ItemId, else from a comma
                     // list; index 0 is the document and index 2 its amount. With fewer than three
                     // entries, refund stays disabled.

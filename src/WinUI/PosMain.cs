@@ -21,15 +21,8 @@ namespace Normetro.Frame.WinUI
         #region 窗口部件
         private GroupBox gbMain;
         private Panel plTop;
-        private Panel plSearch;
-        private ToolStrip toolAct;
-        private BindingNavigator toolNavi;
-        private ToolStripButton toolSelAll;
-        private ToolStripComboBox toolPageSize;
-        private ToolStripLabel toolSum;
-        private ToolStripButton toolRefresh;
-        private FlexCell.Grid grid1;
-        private TextBox txSqlx;
+        private TabControl tabSubItem;
+        private TabPage tabPage1;
         private Panel plFoot;
         private ToolStrip tool1;
         private Panel plChild;
@@ -83,15 +76,8 @@ namespace Normetro.Frame.WinUI
             this.components = new System.ComponentModel.Container();
             this.gbMain = new GroupBox();
             this.plTop = new Panel();
-            this.plSearch = new Panel();
-            this.toolAct = new ToolStrip();
-            this.toolNavi = new BindingNavigator(this.components);
-            this.toolSelAll = new ToolStripButton();
-            this.toolPageSize = new ToolStripComboBox();
-            this.toolSum = new ToolStripLabel();
-            this.toolRefresh = new ToolStripButton();
-            this.grid1 = new FlexCell.Grid();
-            this.txSqlx = new TextBox();
+            this.tabSubItem = new TabControl();
+            this.tabPage1 = new TabPage();
             this.plFoot = new Panel();
             this.tool1 = new ToolStrip();
             this.plChild = new Panel();
@@ -107,59 +93,19 @@ namespace Normetro.Frame.WinUI
             this.lbAmount.Font = new Font("宋体", 14F, FontStyle.Bold);
             this.gbMain.SuspendLayout();
             this.plTop.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.toolNavi)).BeginInit();
             this.SuspendLayout();
             // plTop：单据信息（Dock=Left 从后往前排）
             this.plTop.Dock = DockStyle.Top;
             this.plTop.Name = "plTop";
             this.plTop.Size = new Size(800, 30);
             this.plTop.Controls.AddRange(new Control[] { lbAmount, lbStatus, lbEmps, lbVip, lbBillDate, lbMasterId, lbStore });
-            // plSearch（POS 不显示查询条件）
-            this.plSearch.Dock = DockStyle.Top;
-            this.plSearch.Name = "plSearch";
-            this.plSearch.Size = new Size(800, 0);
-            this.plSearch.Visible = false;
-            // toolAct：扫描工具条，由 Builder 填充
-            this.toolAct.AutoSize = false;
-            this.toolAct.BackColor = SystemColors.Window;
-            this.toolAct.Font = new Font("宋体", 11F);
-            this.toolAct.GripStyle = ToolStripGripStyle.Hidden;
-            this.toolAct.Name = "toolAct";
-            this.toolAct.Size = new Size(800, 35);
-            // toolNavi
-            this.toolNavi.AddNewItem = null;
-            this.toolNavi.CountItem = null;
-            this.toolNavi.DeleteItem = null;
-            this.toolNavi.Font = new Font("宋体", 10F);
-            this.toolNavi.GripStyle = ToolStripGripStyle.Hidden;
-            this.toolNavi.Name = "toolNavi";
-            this.toolNavi.RenderMode = ToolStripRenderMode.System;
-            this.toolNavi.Items.AddRange(new ToolStripItem[] { toolSelAll, toolPageSize, toolSum, toolRefresh });
-            this.toolSelAll.Image = Func.CheckImage(false);
-            this.toolSelAll.ImageScaling = ToolStripItemImageScaling.None;
-            this.toolSelAll.Name = "toolSelAll";
-            this.toolSelAll.Text = Func.StrConv("全选");
-            this.toolPageSize.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.toolPageSize.Name = "toolPageSize";
-            this.toolPageSize.Visible = false;
-            this.toolSum.Name = "toolSum";
-            this.toolRefresh.Image = Properties.Resources.refresh;
-            this.toolRefresh.Name = "toolRefresh";
-            this.toolRefresh.Text = Const.Refresh;
-            // grid1
-            this.grid1.CheckedImage = Properties.Resources._checked;
-            this.grid1.UncheckedImage = Properties.Resources._unchecked;
-            this.grid1.DefaultFont = new Font("宋体", 11F);
-            this.grid1.Dock = DockStyle.Fill;
-            this.grid1.Font = new Font("宋体", 11F);
-            this.grid1.Name = "grid1";
-            this.grid1.Rows = 2;
-            // txSqlx
-            this.txSqlx.BorderStyle = BorderStyle.None;
-            this.txSqlx.Dock = DockStyle.Bottom;
-            this.txSqlx.Name = "txSqlx";
-            this.txSqlx.ReadOnly = true;
-            this.txSqlx.Visible = false;
+            // tabSubItem：零售明细（扫码条、明细表格和导航条由 Builder.GetEditSubInit 生成）
+            this.tabSubItem.Dock = DockStyle.Fill;
+            this.tabSubItem.Name = "tabSubItem";
+            this.tabSubItem.Controls.Add(this.tabPage1);
+            this.tabPage1.Name = "tabPage1";
+            this.tabPage1.Text = "零售明细";
+            this.tabPage1.BackColor = SystemColors.Window;
             // plFoot：功能键
             this.plFoot.Dock = DockStyle.Bottom;
             this.plFoot.Name = "plFoot";
@@ -182,11 +128,7 @@ namespace Normetro.Frame.WinUI
             }
             this.tool1.ItemClicked += new ToolStripItemClickedEventHandler(this.tool1_ItemClicked);
             // gbMain
-            this.gbMain.Controls.Add(this.grid1);
-            this.gbMain.Controls.Add(this.txSqlx);
-            this.gbMain.Controls.Add(this.toolNavi);
-            this.gbMain.Controls.Add(this.toolAct);
-            this.gbMain.Controls.Add(this.plSearch);
+            this.gbMain.Controls.Add(this.tabSubItem);
             this.gbMain.Controls.Add(this.plTop);
             this.gbMain.Controls.Add(this.plFoot);
             this.gbMain.Dock = DockStyle.Fill;
@@ -219,7 +161,6 @@ namespace Normetro.Frame.WinUI
             this.Text = "零售";
             this.KeyPreview = true;
             this.KeyDown += new KeyEventHandler(this.PosMain_KeyDown);
-            ((System.ComponentModel.ISupportInitialize)(this.toolNavi)).EndInit();
             this.plTop.ResumeLayout(false);
             this.gbMain.ResumeLayout(false);
             this.ResumeLayout(false);
@@ -248,9 +189,9 @@ namespace Normetro.Frame.WinUI
                 ItemId = NewBill();
                 B = new Builder(this, TableId > 0 ? TableId : TMPRETAIL);
                 B._ItemId = ItemId;
+                B.canSave = true;
                 B2 = new Builder(this, TSQL.TMPRETAILDT, MasterFilter(), B);
-                B2._ItemId = ItemId;
-                B2.GetListInit();
+                B2.GetEditSubInit(tabPage1);
                 FX = new FX();
                 FX.Qty = B2.GetFx("QTY");
                 FX.RPrice = B2.GetFx("RPRICE");
@@ -306,7 +247,6 @@ namespace Normetro.Frame.WinUI
                 }
                 ItemId = id;
                 if (B != null) B._ItemId = id;
-                if (B2 != null) B2._ItemId = id;
 
                 DataRow dr = DB.ExecuteDataRowStr("select * from tmpretail where id=:1", id);
                 if (dr != null)

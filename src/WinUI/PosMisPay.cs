@@ -545,7 +545,7 @@ namespace Normetro.Frame.WinUI {
             // rewrite the receipt file, which is then printed.
             StringBuilder strInput = GetStrIn(POS_NO, this.TELLER_NO, "P", "000000000000", "001");
             System.Text.StringBuilder strOutput = new StringBuilder(2048);
-            PosMisPay.CreditTrans(strInput, strOutput);
+            try { PosMisPay.CreditTrans(strInput, strOutput); } catch (Exception ex) { this.ShowWarning(ex); return; }
             DoPrint();
         }
         /// <summary>
@@ -568,6 +568,7 @@ namespace Normetro.Frame.WinUI {
         }
 
         private void btRefund_Click(object sender, EventArgs e) {
+            try {
             if (this.ShowQuestion("确定要退货？")) {
                 this.btRefund.Visible = false;
                 System.Text.StringBuilder strInput = new StringBuilder();
@@ -582,7 +583,7 @@ namespace Normetro.Frame.WinUI {
                 if (!this.o2o) {
                     CARNO = this.ORIG[5];
                     // ORIG[6] must split into at least five pipe-separated parts, or the indexing
-                    // below throws. btRefund_Click has no catch of its own.
+                    // below throws; the warning below shows it.
                     string[] parts = Func.Split(this.ORIG[6], "|");
                     BILLNO = parts[0];
                     AUTHNO = parts[1];
@@ -603,6 +604,12 @@ namespace Normetro.Frame.WinUI {
                 System.Text.StringBuilder strOutput = new StringBuilder(2048);
                 PosMisPay.CreditTrans(strInput, strOutput);
                 this.DealReturn(strOutput.ToString());
+            }
+            }
+            catch (Exception ex) {
+                // A missing terminal library (bankpos\BankPos.dll) ends here too.
+                this.btRefund.Visible = true;
+                this.ShowWarning(ex);
             }
         }
         private void btOK_Click(object sender, EventArgs e) {

@@ -352,6 +352,25 @@ namespace Normetro.Frame.WinUI
                 docNo = Func.ConvertStr(pc.GetDocNo());
                 if (value == 0) return false;
             }
+            else if (card is PosWxPay || card is PosAliPay)
+            {
+                // 移动支付：支付窗体按本单号向网关收款，收到的金额为准
+                int storeId = PosMain.Instance == null ? 0 : PosMain.Instance.StoreId;
+                if (card is PosWxPay)
+                {
+                    PosWxPay wx = (PosWxPay)card;
+                    wx.ItemId = ItemId; wx.STOREID = storeId; wx.MASTERID = MasterId; wx.FAMOUNT = value; wx.PayType = type.Tag;
+                }
+                else
+                {
+                    PosAliPay ali = (PosAliPay)card;
+                    ali.ItemId = ItemId; ali.STOREID = storeId; ali.MASTERID = MasterId; ali.FAMOUNT = value; ali.PayType = type.Tag;
+                }
+                if (((Form)card).ShowDialog(this) != DialogResult.OK) return false;
+                value = card is PosWxPay ? ((PosWxPay)card).FAMOUNT : ((PosAliPay)card).FAMOUNT;
+                docNo = MasterId;
+                card = null;
+            }
             Triobject pay;
             if (arPayed.ContainsKey(type.Tag) && docNo == "" && Func.ConvertStr(arPayed.GetByKey(type.Tag).Second) == "")
             {
@@ -425,6 +444,7 @@ namespace Normetro.Frame.WinUI
                         System.Security.SecurityElement.Escape(Func.ConvertStr(pay.Second)));
                 xml.Append("</T>");
                 DB.ExecuteNonQuery("PosPay_Save", ItemId, Func.Round(Payed - FAmount, 2), xml.ToString());
+                DB.ExecuteNonQuery("tmpretail_submit", ItemId, "");
                 Func.POSShow(4, FAmount - Payed);
                 DialogResult = DialogResult.OK;
                 Close();

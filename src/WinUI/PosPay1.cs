@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
 using Normetro.Frame.Common;
-using Normetro.Frame.Common.Config;
 
 namespace Normetro.Frame.WinUI
 {

@@ -505,6 +505,8 @@ namespace Normetro.Frame.WinUI
                 {
                     tabMain.TabPages.Remove(tabPage1);
                     tabMain.TabPages.Remove(tabPage2);
+                    // Selected again: Mono shows no page once the selected tabs are removed.
+                    tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0;
                     tabRefund.Text = TYPENAME + "退款";
                     btRefundOK.Visible = true;
 

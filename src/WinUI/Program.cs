@@ -40,12 +40,12 @@ namespace Normetro.Frame.WinUI
                 DataCube.Cube2Html(cube, fileHtml, format);
                 //转存为UTF16编码
                 File.WriteAllText(fileHtml, File.ReadAllText(fileHtml, Encoding.Default), Encoding.Unicode);
-                if (args[0] == "ExportHtml") Process.Start(fileHtml);
+                if (args[0] == "ExportHtml") OpenFile(fileHtml);
                 else
                 {
                     // Must run after the rewrite above, so it reads the UTF-16 HTML.
                     DataCube.Html2Excel(fileHtml, fileXls, level);
-                    Process.Start(fileXls);
+                    OpenFile(fileXls);
                 }
             }
             else
@@ -57,8 +57,16 @@ namespace Normetro.Frame.WinUI
                 // process.
                 ServicePointManager.DefaultConnectionLimit = 50;// 针对该进程
                 string str1 = Const.MD53, str2 = Const.MD52;
-                RunPC(args);
+                if (args.Length == 1 && args[0] == "-auto") RunAuto();
+                else RunPC(args);
             }
+        }
+
+        // Opening the written file is a courtesy: with no program for it (no desktop) the run still succeeds.
+        private static void OpenFile(string file)
+        {
+            try { Process.Start(file); }
+            catch (System.ComponentModel.Win32Exception) { }
         }
 
         public static void RunAuto()

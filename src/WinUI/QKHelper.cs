@@ -46,7 +46,7 @@ namespace Normetro.Frame.WinUI
         IDataProvider DB;
         /// <summary>洽客开放平台接口地址
         /// </summary>
-        public string URL = "http://api.qiakr.com/external/";
+        public string URL = Func.IsNull(FormBase.GetAppSet("QKURL")) ? "http://api.qiakr.com/external/" : FormBase.GetAppSet("QKURL");
 
         /// <summary>构造函数
         /// </summary>

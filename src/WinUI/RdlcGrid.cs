@@ -167,7 +167,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txStyle
             // 
-            this.txStyle.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txStyle.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txStyle.Name = "txStyle";
             this.txStyle.Size = new System.Drawing.Size(100, 30);
             // 
@@ -179,7 +179,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txStyleName
             // 
-            this.txStyleName.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txStyleName.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txStyleName.Name = "txStyleName";
             this.txStyleName.Size = new System.Drawing.Size(100, 30);
             // 
@@ -191,7 +191,7 @@ namespace Normetro.Frame.WinUI
             // 
             // txClrName
             // 
-            this.txClrName.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.txClrName.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txClrName.Name = "txClrName";
             this.txClrName.Size = new System.Drawing.Size(100, 30);
             // 

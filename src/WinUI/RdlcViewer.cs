@@ -728,8 +728,9 @@ namespace Normetro.Frame.WinUI
                 //获取或设置 PrintController，用于在打印过程中控制 PrintDocument 的打印方式。
                 pd.PrintController = new StandardPrintController();
 
-                //获取或设置执行打印操作的打印机的名称。
-                pd.PrinterSettings.PrinterName = printerName;
+                //获取或设置执行打印操作的打印机的名称。（没有打印服务时 Mono 在此抛出 NullReferenceException）
+                try { pd.PrinterSettings.PrinterName = printerName; }
+                catch (NullReferenceException) { return ShowWarning("找不到打印机 {0}，请重新选择默认打印机！", printerName); }
 
                 bool landscape = (_temp.PDir == 1) ? false : true;
                 pd.DefaultPageSettings.Landscape = landscape; //根据_temp.PDir来设置

@@ -180,7 +180,7 @@ namespace Normetro.Frame.WinUI
             this.toolPrev.Name = "toolPrev";
             this.toolPrev.Text = "上页";
             this.toolPrevSp.Name = "toolPrevSp";
-            this.toolPage.BorderStyle = BorderStyle.FixedSingle;
+            this.toolPage.BorderStyle = BorderStyle.None;
             this.toolPage.AccessibleName = "位置";
             this.toolPage.AutoSize = false;
             this.toolPage.Name = "toolPage";

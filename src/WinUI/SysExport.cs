@@ -110,13 +110,13 @@ namespace Normetro.Frame.WinUI
                     },
                     delegate()
                     {
-                        // Expects scale as "folder\tfile"; any other shape skips the download but
-                        // still refreshes the list.
+                        // Expects scale as "name\tfile" (the local file name under Func.Local, then the
+                        // server file); any other shape skips the download but still refreshes the list.
                         string[] ss = Func.ConvertStr(jout.scale).Split('\t');
                         if (jout.success && ss.Length == 2)
                         {
                             TransBox fbox = new TransBox();
-                            fbox.LocalSaveFolder = "..\\Local\\" + ss[0];
+                            fbox.LocalSaveFolder = Func.Local + ss[0];
                             fbox.AddFile(ss[1]);
                             fbox.Completed += new RunWorkerCompletedEventHandler(box_Completed);
                             OpenChild(fbox);

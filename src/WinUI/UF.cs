@@ -52,6 +52,24 @@ namespace Normetro.Frame.WinUI
         }
         public static JsonOut AddVouch6(Builder b) { return AddVouch(b, false); }
         public static JsonOut AddVouch8(Builder b) { return AddVouch(b, true); }
+        /// 登录U8后由U8的凭证界面保存凭证（保存时回调 m_objPz_Save 回写凭证号）；U8 的凭证界面不在本程序内
+        private static JsonOut AddVouch(Builder b, bool isU8)
+        {
+            JsonOut output = new JsonOut();
+            try
+            {
+                _edit = b;
+                UFLogin(isU8);
+                if (Func.IsNull(m_login.UfDbName)) Func.ThrowExp("U8 登录失败，不能生成凭证");
+                Func.ThrowExp("找不到 U8 凭证界面");
+            }
+            catch (Exception exp)
+            {
+                output.scale = exp.Message;
+                b.ShowWarning(exp);
+            }
+            return output;
+        }
 
         private static void m_objPz_Save(ref ADODB.Recordset rstCurrentVouch, ref bool IsSuccess)
         {

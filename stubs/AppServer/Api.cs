@@ -5,10 +5,19 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Configuration;
 using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Oracle.DataAccess.Client;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
 
 namespace AppServer
 {
@@ -71,6 +80,8 @@ namespace AppServer
             }
             if (Array.IndexOf(LicenceTypes, req.type) >= 0)
                 throw new ApiException("许可服务器不可用，拒绝" + req.type);
+            // Types whose real server posts on to an outside API (no SQL function can): the YZ gateway.
+            if (req.type == "PostYZ") return PostYZ(req, query, args);
             // Any other type X is served by the PL/pgSQL function api_X(query, args...) when one exists
             // (sql/*.sql); its OUT r_out comes back in scale.
             if (ProcName.IsMatch(req.type ?? "") && HasFunction("api_" + req.type))
@@ -81,6 +92,70 @@ namespace AppServer
                 return Proc(req, "api_" + req.type, -1, true, all, Kind.Scalar);
             }
             throw new ApiException("应用服务器未实现请求类型 " + req.type);
+        }
+
+        /// <summary>
+        /// PostYZ (query = JSON body, args[0] = method), as the server side of YZAPI.PostYZ: posts the body to
+        /// the YZ gateway, App.config YZUrl with {0} = method, with headers app-id, sign-type RSA, ts and
+        /// sign = SHA1withRSA of "app-id=..&amp;sign-type=RSA&amp;ts=.." under the company's key (yzapi.appid,
+        /// yzapi.pkey: Base64 PKCS#8 or PKCS#1); the gateway's answer comes back in scale.
+        /// </summary>
+        JsonOut PostYZ(JsonIn req, string query, object[] args)
+        {
+            string appId, key;
+            using (OracleConnection c = Open())
+            {
+                CheckToken(c, req, false);
+                using (OracleCommand cmd = new OracleCommand("select a.appid, a.pkey from yzapi a, sysuser u where a.cid = u.cid and u.token = :1", c))
+                {
+                    cmd.Parameters.Add(new OracleParameter("p1", req.token));
+                    using (IDataReader rd = cmd.ExecuteReader())
+                    {
+                        if (!rd.Read()) throw new ApiException("未设置有赞接口参数");
+                        appId = Convert.ToString(rd[0]);
+                        key = Convert.ToString(rd[1]);
+                    }
+                }
+            }
+            string url = ConfigurationManager.AppSettings["YZUrl"];
+            if (string.IsNullOrEmpty(url)) throw new ApiException("应用服务器未设置有赞网关地址 YZUrl（AppServer.exe.config）");
+            if (key.Length == 0) throw new ApiException("未设置有赞接口秘钥");
+            string ts = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString(CultureInfo.InvariantCulture);
+            byte[] der = Convert.FromBase64String(Regex.Replace(Regex.Replace(key, "-----[^-]+-----", ""), @"\s", ""));
+            Asn1Sequence seq = Asn1Sequence.GetInstance(der);
+            AsymmetricKeyParameter pk;
+            if (seq.Count >= 9)
+            {
+                RsaPrivateKeyStructure k = RsaPrivateKeyStructure.GetInstance(seq);
+                pk = new RsaPrivateCrtKeyParameters(k.Modulus, k.PublicExponent, k.PrivateExponent,
+                    k.Prime1, k.Prime2, k.Exponent1, k.Exponent2, k.Coefficient);
+            }
+            else pk = PrivateKeyFactory.CreateKey(der);
+            ISigner signer = SignerUtilities.GetSigner("SHA1withRSA");
+            signer.Init(true, pk);
+            byte[] text = Encoding.UTF8.GetBytes("app-id=" + appId + "&sign-type=RSA&ts=" + ts);
+            signer.BlockUpdate(text, 0, text.Length);
+
+            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(string.Format(url, args.Length > 0 ? Convert.ToString(args[0]) : ""));
+            http.Method = "POST";
+            http.ContentType = "application/json";
+            http.Timeout = 20000;
+            http.Headers.Add("app-id", appId);
+            http.Headers.Add("sign-type", "RSA");
+            http.Headers.Add("ts", ts);
+            http.Headers.Add("sign", Convert.ToBase64String(signer.GenerateSignature()));
+            byte[] body = Encoding.UTF8.GetBytes(query);
+            try
+            {
+                using (Stream s = http.GetRequestStream()) s.Write(body, 0, body.Length);
+                using (WebResponse resp = http.GetResponse())
+                using (StreamReader rd = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
+                    return new JsonOut { success = true, scale = rd.ReadToEnd() };
+            }
+            catch (WebException ex)
+            {
+                throw new ApiException("有赞网关：" + ex.Message);
+            }
         }
 
         bool HasFunction(string name)
@@ -261,7 +336,7 @@ namespace AppServer
 
         static string Str(object v)
         {
-            if (v == null || v is DBNull) return null;
+            if (v == null || v is DBNull) return "";
             if (v is DateTime) return ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             return Convert.ToString(v, CultureInfo.InvariantCulture);
         }

@@ -36,6 +36,7 @@ namespace AppServer
     public static class Program
     {
         static bool _log;
+        static string _conn;
 
         public static int Main(string[] args)
         {
@@ -44,6 +45,7 @@ namespace AppServer
             _log = ConfigurationManager.AppSettings["Log"] == "1";
             string conn = ConfigurationManager.AppSettings["Conn"];
             Api api = new Api(conn);
+            _conn = conn;
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -63,6 +65,13 @@ namespace AppServer
         {
             try
             {
+                // The file services: MTOM.asmx (SOAP) and GET of stored files (Files.cs).
+                if (Files.IsMtom(ctx.Request))
+                {
+                    Files.Mtom(ctx);
+                    return;
+                }
+                if (Files.TryGet(ctx)) return;
                 if (ctx.Request.HttpMethod != "POST" || !ctx.Request.Url.AbsolutePath.EndsWith("/API.ashx", StringComparison.OrdinalIgnoreCase))
                 {
                     ctx.Response.StatusCode = 404;
@@ -79,7 +88,8 @@ namespace AppServer
                     JsonIn req = JsonConvert.DeserializeObject<JsonIn>(text,
                         new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                     if (req == null || string.IsNullOrEmpty(req.type)) throw new ApiException("请求无效");
-                    reply = api.Call(req);
+                    // SysExport: the export service writes the file (Files.cs).
+                    reply = req.type == "SysExport" ? Files.Export(_conn, req) : api.Call(req);
                 }
                 catch (Exception ex)
                 {

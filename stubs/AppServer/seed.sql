@@ -60,3 +60,15 @@ INSERT INTO defcustom(id, cid, code, name, status) VALUES
   (2, 1, 'C002', '南方百货', 1),
   (3, 1, 'C003', '北方批发部', 0),
   (4, 1, 'C004', '西部连锁店', 1);
+
+-- Table 536 SYSMSG: the user's messages (设置 - 消息 opens it as a list); Search+Delete = 33. The
+-- filter keeps each user to their own rows. PermisType 80 = ListDisp+SearchDisp, 16 = ListDisp.
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, datafilter, sortcolid, isasc, sortcol) VALUES
+  (536, 'SYSMSG', '消息', 'SYSMSG', 53602, 33, 0, 'SYSMSG.USERID=$USERID$', 53605, 0, 'SYSMSG.CREATETIME');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
+  (53601, 536, 'ID',         '编号',   'SYSMSG.ID',         0,  1, 2,  1, '编号',   60,  1),
+  (53602, 536, 'TITLE',      '标题',   'SYSMSG.TITLE',      80, 2, 2,  1, '标题',   160, 2),
+  (53603, 536, 'CONTENT',    '内容',   'SYSMSG.CONTENT',    16, 2, 2,  1, '内容',   300, 3),
+  (53604, 536, 'SENDER',     '发送人', 'SYSMSG.SENDER',     80, 2, 2,  1, '发送人', 100, 4),
+  (53605, 536, 'CREATETIME', '时间',   'SYSMSG.CREATETIME', 16, 2, 32, 4, '时间',   140, 5),
+  (53606, 536, 'ISREAD',     '已读',   'SYSMSG.ISREAD',     16, 2, 64, 8, '已读',   60,  6);

@@ -56,7 +56,7 @@ namespace FlexCell
         }
         public string Tag
         {
-            get { CellData d = Peek; return d == null ? null : d.Tag; }
+            get { CellData d = Peek; return d == null || d.Tag == null ? "" : d.Tag; }
             set { D.Tag = value; }
         }
         /// <summary>The cell's own lock; the row, column and grid locks are separate.</summary>

@@ -256,7 +256,7 @@ namespace Oracle.DataAccess.Client
         {
             List<string> seen = new List<string>();
             Dictionary<OracleParameter, string> used = new Dictionary<OracleParameter, string>();
-            string text = OracleDialect.Rewrite(OracleDialect.Rowset(CommandText), c => OracleDialect.Code(c, false), ph =>
+            string text = OracleDialect.Rewrite(OracleDialect.Rowset(OracleDialect.TableCalls(CommandText)), c => OracleDialect.Code(c, false), ph =>
             {
                 OracleParameter p = Map(ph.Name, seen);
                 string n;
@@ -356,6 +356,9 @@ namespace Oracle.DataAccess.Client
                 if (k < 0) { bound.Add(p); k = bound.Count - 1; }
                 return "b" + k;
             });
+            List<string> outNames = new List<string>();
+            for (int k = 0; k < bound.Count; k++) if (bound[k].IsOutput) outNames.Add("b" + k);
+            body = OracleDialect.Block(body, outNames);
             temp = "pg_temp.ora_block_" + Guid.NewGuid().ToString("N");
             outs = new List<OracleParameter>();
             StringBuilder sig = new StringBuilder(), args = new StringBuilder();

@@ -178,6 +178,7 @@ namespace Oracle.DataAccess.Client
         public static string Rowset(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
+            sql = OuterJoins(sql);
             string m = Mask(sql);
             List<KeyValuePair<int, KeyValuePair<int, string>>> edits = new List<KeyValuePair<int, KeyValuePair<int, string>>>();
             Action<int, int, string> edit = (start, len, text) => edits.Add(new KeyValuePair<int, KeyValuePair<int, string>>(start, new KeyValuePair<int, string>(len, text)));
@@ -224,17 +225,256 @@ namespace Oracle.DataAccess.Client
             return sb.ToString();
         }
 
+        static readonly Regex OuterMark = new Regex(@"\(\s*\+\s*\)", O);
+        static readonly Regex OuterAlias = new Regex(@"([A-Za-z_][\w$#]*)\s*\.\s*[A-Za-z_][\w$#]*\s*\(\s*\+\s*\)", O);
+        static readonly Regex ClauseWord = new Regex(@"\b(select|from|where|group|order|having|union|intersect|minus|except|connect|start)\b", O);
+        static readonly Regex AndWord = new Regex(@"\band\b", O);
+
+        /// <summary>
+        /// Oracle's outer-join marker: in a query level "FROM a, b t1 WHERE ... AND t1.ID(+)=a.X", the
+        /// tables whose columns carry (+) become "LEFT JOIN b t1 ON (t1.ID=a.X ...)" after the other
+        /// FROM items (joined by CROSS JOIN, which is what the commas meant), and their conditions
+        /// leave the WHERE (1=1 stands in). Innermost levels first; a level of another shape is left.
+        /// </summary>
+        public static string OuterJoins(string sql)
+        {
+            for (int guard = 0; guard < 100; guard++)
+            {
+                string m = Mask(sql);
+                MatchCollection marks = OuterMark.Matches(m);
+                if (marks.Count == 0) return sql;
+                int[] depth = new int[m.Length + 1];
+                for (int i = 0, d = 0; i < m.Length; i++)
+                {
+                    if (m[i] == ')') d--;
+                    depth[i] = d;
+                    if (m[i] == '(') d++;
+                }
+                Match x = null;
+                foreach (Match k in marks) if (x == null || depth[k.Index] > depth[x.Index]) x = k;
+                int lv = depth[x.Index], start = x.Index, end = x.Index;
+                while (start > 0 && !(m[start - 1] == '(' && depth[start - 1] == lv - 1)) start--;
+                while (end < m.Length && !(m[end] == ')' && depth[end] == lv - 1)) end++;
+                // FROM and WHERE of this level before the marker, the WHERE's end after it.
+                int from = -1, where = -1, whereEnd = end;
+                foreach (Match w in ClauseWord.Matches(m.Substring(start, end - start)))
+                {
+                    int at = start + w.Index;
+                    if (depth[at] != lv) continue;
+                    string word = w.Value.ToLowerInvariant();
+                    if (at < x.Index)
+                    {
+                        if (word == "from") { from = at; where = -1; }
+                        else if (word == "where") where = at;
+                        else if (word == "select") { from = -1; where = -1; }
+                    }
+                    else if (word != "select" && word != "from" && word != "where") { whereEnd = at; break; }
+                }
+                if (from < 0 || where < 0) return sql;
+                int listStart = from + 4, condStart = where + 5;
+                List<int[]> items = Split(m, depth, lv, listStart, where, ",", null);
+                List<int[]> conds = Split(m, depth, lv, condStart, whereEnd, null, AndWord);
+                Dictionary<string, List<string>> ons = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+                List<int[]> gone = new List<int[]>();
+                foreach (int[] c in conds)
+                {
+                    Match a = OuterAlias.Match(m, c[0], c[1] - c[0]);
+                    if (!a.Success) continue;
+                    string name = a.Groups[1].Value;
+                    if (!ons.ContainsKey(name)) ons[name] = new List<string>();
+                    ons[name].Add(OuterMark.Replace(sql.Substring(c[0], c[1] - c[0]).Trim(), ""));
+                    gone.Add(c);
+                }
+                List<string> inner = new List<string>(), outer = new List<string>();
+                foreach (int[] it in items)
+                {
+                    string text = sql.Substring(it[0], it[1] - it[0]).Trim();
+                    Match last = Regex.Match(Mask(text), @"([A-Za-z_][\w$#]*)\s*$");
+                    string name = last.Success ? text.Substring(last.Groups[1].Index, last.Groups[1].Length) : "";
+                    if (name != "" && ons.ContainsKey(name))
+                    {
+                        outer.Add(" LEFT JOIN " + text + " ON (" + string.Join(" AND ", ons[name].ToArray()) + ")");
+                        ons.Remove(name);
+                    }
+                    else inner.Add(text);
+                }
+                if (ons.Count > 0 || inner.Count == 0) return sql;
+                StringBuilder sb = new StringBuilder(sql);
+                for (int g = gone.Count - 1; g >= 0; g--)
+                    sb.Remove(gone[g][0], gone[g][1] - gone[g][0]).Insert(gone[g][0], " 1=1 ");
+                sb.Remove(listStart, where - listStart).Insert(listStart, " " + string.Join(" CROSS JOIN ", inner.ToArray()) + string.Concat(outer.ToArray()) + " ");
+                sql = sb.ToString();
+            }
+            return sql;
+        }
+
+        /// <summary>Spans of [from, to) split at a separator that stands at bracket depth lv.</summary>
+        static List<int[]> Split(string m, int[] depth, int lv, int from, int to, string sep, Regex word)
+        {
+            List<int[]> parts = new List<int[]>();
+            int begin = from;
+            if (word != null)
+            {
+                foreach (Match w in word.Matches(m.Substring(from, to - from)))
+                {
+                    int at = from + w.Index;
+                    if (depth[at] != lv) continue;
+                    parts.Add(new[] { begin, at });
+                    begin = at + w.Length;
+                }
+            }
+            else
+                for (int i = from; i < to; i++)
+                    if (depth[i] == lv && m[i] == sep[0]) { parts.Add(new[] { begin, i }); begin = i + 1; }
+            parts.Add(new[] { begin, to });
+            return parts;
+        }
+
+        static readonly Regex BareCall = new Regex(@"(?<=(^|;|\bbegin|\bthen|\belse|\bloop|\bdeclare)\s*)([A-Za-z_][\w$#]*(\.[A-Za-z_][\w$#]*)?)\s*\(", O);
+        static readonly Regex ImplicitFor = new Regex(@"\bfor\s+([A-Za-z_]\w*)\s+in\s*\(\s*select\b", O);
+        static readonly Regex XmlTable = new Regex(@"\btable\s*\(\s*xmlsequence\s*\(\s*extract\s*\(", O);
+        static readonly Regex Savepoint = new Regex(@"\b(rollback\s+to\s+|)savepoint\s+[A-Za-z_]\w*\s*;|\brollback\s+to\s+[A-Za-z_]\w*\s*;", O);
+        static readonly Regex SqlCode = new Regex(@"\bsqlcode\b", O);
+        static readonly Regex NegSubstr = new Regex(@"\bsubstr\s*\(", O);
+        static readonly Regex TableCall = new Regex(@"(?<=\b(from|join)\s+|,\s*)table\s*\(", O);
+        static readonly Regex DeclareWord = new Regex(@"^\s*declare\b", O);
+        static readonly string[] NotCalls = { "if", "elsif", "while", "for", "return", "exit", "raise", "select", "insert", "update", "delete",
+            "merge", "perform", "open", "fetch", "close", "execute", "commit", "rollback", "null", "with", "values", "case", "loop", "begin",
+            "declare", "end", "call", "lock" };
+
+        /// <summary>
+        /// PL/SQL statement forms PL/pgSQL lacks, on a whole anonymous block whose binds are already
+        /// named: a bare procedure call "name(args);" becomes "PERFORM name(args);", or, when some
+        /// arguments are OUT binds (outs), "SELECT * INTO outs FROM name(other args);"; the record of
+        /// an implicit cursor loop "FOR g IN (SELECT ...)" is declared; and
+        /// "TABLE(xmlsequence(extract(x, path)))" becomes "unnest(xpath(path, x))".
+        /// </summary>
+        public static string Block(string sql, ICollection<string> outs)
+        {
+            string m = Mask(sql);
+            // SQLCODE: the code of an "ORA-nnnnn: ..." message (as geterr raises them), else -20000.
+            MatchCollection codes = SqlCode.Matches(m);
+            for (int k = codes.Count - 1; k >= 0; k--)
+                sql = sql.Remove(codes[k].Index, codes[k].Length).Insert(codes[k].Index,
+                    "(CASE WHEN SQLERRM ~ '^ORA-[0-9]{5}' THEN '-' || substr(SQLERRM, 5, 5) ELSE '-20000' END)");
+            if (codes.Count > 0) m = Mask(sql);
+            List<KeyValuePair<int, KeyValuePair<int, string>>> edits = new List<KeyValuePair<int, KeyValuePair<int, string>>>();
+            Action<int, int, string> edit = (start, len, text) => edits.Add(new KeyValuePair<int, KeyValuePair<int, string>>(start, new KeyValuePair<int, string>(len, text)));
+            foreach (Match x in BareCall.Matches(m))
+            {
+                if (Array.IndexOf(NotCalls, x.Groups[2].Value.ToLowerInvariant()) >= 0) continue;
+                int open = x.Index + x.Length - 1, close = Close(m, open);
+                if (close < 0) continue;
+                List<string> args = Args(sql, m, open, close), ins = new List<string>(), into = new List<string>();
+                foreach (string a in args) (outs.Contains(a.Trim()) ? into : ins).Add(a.Trim());
+                string name = sql.Substring(x.Groups[2].Index, x.Groups[2].Length);
+                edit(x.Index, close + 1 - x.Index, into.Count == 0 ? "PERFORM " + name + "(" + string.Join(", ", ins) + ")"
+                    : "SELECT * INTO " + string.Join(", ", into) + " FROM " + name + "(" + string.Join(", ", ins) + ")");
+            }
+            foreach (Match x in XmlTable.Matches(m))
+            {
+                int open = x.Index + x.Length - 1, close = Close(m, open);
+                List<string> args = close < 0 ? null : Args(sql, m, open, close);
+                if (args == null || args.Count != 2) continue;
+                // the two closing brackets of xmlsequence( and table( follow the one of extract(
+                int c2 = m.IndexOf(')', close + 1), c3 = c2 < 0 ? -1 : m.IndexOf(')', c2 + 1);
+                if (c3 < 0 || m.Substring(close + 1, c2 - close - 1).Trim().Length > 0 || m.Substring(c2 + 1, c3 - c2 - 1).Trim().Length > 0) continue;
+                edit(x.Index, c3 + 1 - x.Index, "unnest(xpath(" + args[1].Trim() + ", " + args[0].Trim() + "))");
+            }
+            // Savepoints: a PL/pgSQL block with EXCEPTION already undoes its own work when it fails.
+            foreach (Match x in Savepoint.Matches(m)) edit(x.Index, x.Length, x.Value.StartsWith("rollback", StringComparison.OrdinalIgnoreCase) ? "NULL;" : "");
+            // substr(x, -n): the last n characters.
+            foreach (Match x in NegSubstr.Matches(m))
+            {
+                int open = x.Index + x.Length - 1, close = Close(m, open);
+                List<string> args = close < 0 ? null : Args(sql, m, open, close);
+                if (args == null || args.Count != 2 || !Regex.IsMatch(args[1], @"^\s*-\s*\d+\s*$")) continue;
+                edit(x.Index, close + 1 - x.Index, "right(" + args[0].Trim() + ", " + args[1].Replace("-", "").Trim() + ")");
+            }
+            // FROM TABLE(f(...)): the set-returning function itself.
+            foreach (Match x in TableCall.Matches(m))
+            {
+                int open = x.Index + x.Length - 1, close = Close(m, open);
+                if (close < 0 || XmlTable.IsMatch(m, x.Index)) continue;
+                edit(x.Index, close + 1 - x.Index, sql.Substring(open + 1, close - open - 1).Trim());
+            }
+            List<string> records = new List<string>();
+            foreach (Match x in ImplicitFor.Matches(m))
+                if (!records.Contains(x.Groups[1].Value.ToLowerInvariant())) records.Add(x.Groups[1].Value.ToLowerInvariant());
+            if (records.Count > 0)
+            {
+                string decl = string.Join(" ", records.ConvertAll(r => r + " record;").ToArray());
+                Match d = DeclareWord.Match(m);
+                if (d.Success) edit(d.Index + d.Length, 0, "\n" + decl);
+                else edit(0, 0, "DECLARE " + decl + "\n");
+            }
+            if (edits.Count == 0) return sql;
+            edits.Sort((a, b) => b.Key.CompareTo(a.Key));
+            StringBuilder sb = new StringBuilder(sql);
+            foreach (var ed in edits) sb.Remove(ed.Key, ed.Value.Key).Insert(ed.Key, ed.Value.Value);
+            return sb.ToString();
+        }
+
+        /// <summary>FROM/JOIN/, TABLE(f(...)) in a plain statement: the set-returning function itself.</summary>
+        public static string TableCalls(string sql)
+        {
+            string m = Mask(sql);
+            MatchCollection ms = TableCall.Matches(m);
+            if (ms.Count == 0) return sql;
+            StringBuilder sb = new StringBuilder(sql);
+            for (int i = ms.Count - 1; i >= 0; i--)
+            {
+                Match x = ms[i];
+                int open = x.Index + x.Length - 1, close = Close(m, open);
+                if (close < 0 || XmlTable.IsMatch(m, x.Index)) continue;
+                sb.Remove(close, 1).Remove(x.Index, open + 1 - x.Index);
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>Index of the bracket that closes the one at open (on masked text), or -1.</summary>
+        static int Close(string m, int open)
+        {
+            int depth = 0;
+            for (int i = open; i < m.Length; i++)
+            {
+                if (m[i] == '(') depth++;
+                else if (m[i] == ')' && --depth == 0) return i;
+            }
+            return -1;
+        }
+
+        /// <summary>The top-level comma-separated arguments between the brackets open..close.</summary>
+        static List<string> Args(string sql, string m, int open, int close)
+        {
+            List<string> args = new List<string>();
+            int depth = 0, start = open + 1;
+            for (int i = open + 1; i < close; i++)
+            {
+                if (m[i] == '(') depth++;
+                else if (m[i] == ')') depth--;
+                else if (m[i] == ',' && depth == 0) { args.Add(sql.Substring(start, i - start)); start = i + 1; }
+            }
+            if (close > open + 1 || args.Count > 0) args.Add(sql.Substring(start, close - start));
+            return args;
+        }
+
         static readonly Regex SysDate = new Regex(@"\bsysdate\b(?!\s*\()", O);
         static readonly Regex SysTimestamp = new Regex(@"\bsystimestamp\b(?!\s*\()", O);
         static readonly Regex Nvl = new Regex(@"\bnvl\s*\(", O);
         static readonly Regex FromDual = new Regex(@"\s+from\s+dual\b", O);
         static readonly Regex Number = new Regex(@"\bnumber\b", O);
         static readonly Regex Varchar2 = new Regex(@"\bn?varchar2\b", O);
+        static readonly Regex Clob = new Regex(@"\bn?clob\b", O);
         static readonly Regex SysRefCursor = new Regex(@"\bsys_refcursor\b", O);
+
+        // Oracle's DELETE may leave out FROM: DELETE t WHERE ...
+        static readonly Regex DeleteNoFrom = new Regex(@"(?<!\bon\s+)\bdelete\s+(?!from\b)(?=[a-z_])", O);
 
         /// <summary>Rewrites Oracle-only words in a piece of code text (no literals in it).</summary>
         public static string Code(string code, bool plsql)
         {
+            code = DeleteNoFrom.Replace(code, "delete from ");
             code = SysDate.Replace(code, "localtimestamp(0)");
             code = SysTimestamp.Replace(code, "current_timestamp");
             code = Nvl.Replace(code, "coalesce(");
@@ -244,6 +484,7 @@ namespace Oracle.DataAccess.Client
                 code = Number.Replace(code, "numeric");
                 code = Varchar2.Replace(code, "varchar");
                 code = SysRefCursor.Replace(code, "refcursor");
+                code = Clob.Replace(code, "text");
             }
             return code;
         }

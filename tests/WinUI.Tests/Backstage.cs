@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 
@@ -32,6 +33,14 @@ namespace WinUI.Tests
             ui.DB.TOKEN = FormBase.User.Token;
             Func.InitTradition(FormBase.User);
             Func.UI = ui;
+            // The program has one main window per run: a test gets a new one when the last test closed its own.
+            FieldInfo main = typeof(FormMain).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+            FormMain old = (FormMain)main.GetValue(null);
+            if (old != null && (old.IsDisposed || !old.Visible))
+            {
+                if (!old.IsDisposed) old.Dispose();
+                main.SetValue(null, null);
+            }
         }
     }
 }

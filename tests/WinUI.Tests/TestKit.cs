@@ -130,7 +130,12 @@ namespace WinUI.Tests
                 }
             }) { IsBackground = true };
             pump.Start();
-            try { open(); }
+            try
+            {
+                open();
+                // A window that opens without a modal loop leaves the remaining steps to this loop.
+                while (_steps.Count > 0 && !stop) { Application.DoEvents(); Thread.Sleep(20); }
+            }
             finally { stop = true; pump.Join(); marshal.Dispose(); }
             if (DateTime.Now > end) throw new TimeoutException("UI script timed out with " + _steps.Count + " steps left");
         }

@@ -31,7 +31,8 @@ namespace Normetro.Frame.WinUI.Transfer
             // 
             // imageList1
             // 
-            this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+            // The designer's image stream (right_arrow.gif, tick.ico, error.ico) is not in the tree: blank placeholders.
+            for (int i = 0; i < 3; i++) this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 16));
             this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
             this.imageList1.Images.SetKeyName(0, "right_arrow.gif");
             this.imageList1.Images.SetKeyName(1, "tick.ico");

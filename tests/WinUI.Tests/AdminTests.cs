@@ -1,0 +1,571 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using Xunit;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// Administration and tool forms (issue 8), opened as FormMain.OpenModule opens a module whose
+    /// ModuleDiag names a form class, behind the licence check, against the stand-in server.
+    /// </summary>
+    public class AdminTests
+    {
+        public AdminTests() { Backstage.SignIn(); }
+
+        static FormBase Ui { get { return (FormBase)Func.UI; } }
+
+        /// <summary>As FormMain.OpenModule: the module row (GetSameMod), the ModuleDiag class, its ids and caption.</summary>
+        static FormBase OpenModule(int modId)
+        {
+            DataRow btn = Ui.DB.ExecuteDataRow("GetSameMod", modId, Ui.UserId);
+            string diag = btn["ModuleDiag"].ToString();
+            FormBase f = (FormBase)Ui.CreateInstance(diag);
+            f.ModuleId = modId;
+            f.TableId = Func.ConvertInt(btn["ContentId"]);
+            f.Text = Func.StrConv(btn["DispName"].ToString());
+            return f;
+        }
+
+        /// <summary>
+        /// Like UiScript, for jobs that ask first: steps run one by one from a UI timer (which also
+        /// ticks inside the modal loops the program opens); a question box is answered 是 (Yes)
+        /// and its text kept in Questions, any other message box is read into Messages and closed.
+        /// </summary>
+        sealed class YesScript
+        {
+            public readonly List<string> Questions = new List<string>(), Messages = new List<string>();
+            readonly Queue<Func<bool>> _steps = new Queue<Func<bool>>();
+
+            public YesScript Then(Func<bool> step) { _steps.Enqueue(step); return this; }
+            public YesScript Then(Action step) { return Then(() => { step(); return true; }); }
+
+            public void Run(Action open, int timeoutMs = 20000)
+            {
+                DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+                bool busy = false, late = false;
+                Timer t = new Timer { Interval = 50 };
+                t.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (!f.Visible || f.GetType().Name != "MessageBoxForm") continue;
+                        BindingFlags nf = BindingFlags.NonPublic | BindingFlags.Instance;
+                        string text = (string)f.GetType().GetField("msgbox_text", nf).GetValue(f);
+                        MessageBoxButtons kind = (MessageBoxButtons)f.GetType().GetField("msgbox_buttons", nf).GetValue(f);
+                        if (kind == MessageBoxButtons.YesNo || kind == MessageBoxButtons.YesNoCancel)
+                        {
+                            Questions.Add(text);
+                            f.GetType().GetMethod("YesClick", nf).Invoke(f, new object[] { f, EventArgs.Empty });   // the box's 是 button
+                        }
+                        else
+                        {
+                            Messages.Add(text);
+                            f.Close();
+                        }
+                    }
+                    if (busy || late) return;
+                    if (DateTime.Now > end)
+                    {
+                        late = true;
+                        foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+                        return;
+                    }
+                    busy = true;
+                    try { if (_steps.Count > 0 && _steps.Peek()()) _steps.Dequeue(); }
+                    finally { busy = false; }
+                };
+                t.Start();
+                try { open(); }
+                finally { t.Stop(); t.Dispose(); }
+                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left");
+            }
+        }
+
+        /// <summary>
+        /// A click on a toolbar item as the mouse gives it: Mono's PerformClick raises only the
+        /// item's Click, not its ToolStrip's ItemClicked, which these forms dispatch on.
+        /// </summary>
+        static void Click(ToolStripItem item)
+        {
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
+            item.PerformClick();
+        }
+
+        static string Scalar(string sql, params object[] args)
+        {
+            return Func.ConvertStr(Ui.DB.ExecuteScalarStr(sql, args));
+        }
+
+        /// <summary>
+        /// 修改密码 (ChangePswd): the confirmation must match, a wrong old password gives the
+        /// code's warning and nothing is stored; the right one stores the new password encrypted.
+        /// </summary>
+        [Fact]
+        public void ChangePasswordChecksConfirmAndOldPasswordThenStoresIt()
+        {
+            string orig = Scalar("select loginpswd from sysuser where id=:1", 1);
+            FormBase f = OpenModule(10211);
+            UiScript ui = new UiScript();
+            ToolStripButton ok = null;
+            try
+            {
+                ui.Then(() => f.Visible)
+                  .Then(() =>
+                  {
+                      ok = (ToolStripButton)UiScript.Find<ToolStrip>(f, "toolAct").Items["btOK"];
+                      UiScript.Find<TextBox>(f, "txPass").Text = "123456";
+                      UiScript.Find<TextBox>(f, "txChange").Text = "654321";
+                      UiScript.Find<TextBox>(f, "txConfirm").Text = "654320";
+                      ok.PerformClick();
+                  })
+                  .ThenMessage()
+                  .Then(() =>
+                  {
+                      UiScript.Find<TextBox>(f, "txPass").Text = "111111";
+                      UiScript.Find<TextBox>(f, "txConfirm").Text = "654321";
+                      ok.PerformClick();
+                  })
+                  .ThenMessage()
+                  .Then(() => Assert.Equal(orig, Scalar("select loginpswd from sysuser where id=:1", 1)))
+                  .Then(() =>
+                  {
+                      UiScript.Find<TextBox>(f, "txPass").Text = "123456";
+                      ok.PerformClick();
+                  })
+                  .Then(() => !f.Visible);
+                ui.Run(() => f.Open(), 30000);
+
+                Assert.Equal(new[] { "登录密码和确认密码不一致，请输入两遍相同密码", "密码验证错误，请重试" }, ui.Messages.ToArray());
+                Assert.Equal(DialogResult.OK, f.DialogResult);
+                Assert.Equal(Func.Encrypt("654321"), Scalar("select loginpswd from sysuser where id=:1", 1));
+                Assert.Equal(Func.Encrypt("654321"), FormBase.User.LoginPswd);
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysuser set loginpswd=:1 where id=:2", orig, 1);
+                FormBase.User.LoginPswd = orig;
+            }
+        }
+
+        /// <summary>
+        /// 公司设置 (UserAdmin): resetting the interface key asks first and then stores a new
+        /// 32-digit key for the company and the signed-in user.
+        /// </summary>
+        [Fact]
+        public void CompanyAdminResetsTheAppKey()
+        {
+            FormBase f = OpenModule(10212);
+            YesScript ui = new YesScript();
+            string shown = null;
+            ui.Then(() => f.Visible)
+              .Then(() => f.BeginInvoke(new Action(UiScript.Find<Button>(f, "btReset").PerformClick)))
+              .Then(() => !string.IsNullOrEmpty(UiScript.Find<Label>(f, "txKey").Text))
+              .Then(() => { shown = UiScript.Find<Label>(f, "txKey").Text; f.Close(); });
+            ui.Run(() => f.Open());
+
+            Assert.Equal(new[] { "是否重置密钥？重置后所有接口都要修改。" }, ui.Questions.ToArray());
+            Assert.Matches("^[0-9A-F]{32}$", shown);
+            Assert.Equal(shown, Scalar("select appkey from syscompany where id=:1", 1));
+            Assert.Equal(shown, FormBase.User.AppKey);
+            Ui.DB.ExecuteNonQueryStr("update syscompany set appkey='' where id=:1", 1);
+            FormBase.User.AppKey = "";
+        }
+
+        /// <summary>Picks a file in the open-file dialog that is showing (Mono's dialog form: its file-name box, then its 打开 button's handler).</summary>
+        static bool PickFile(string path)
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!f.Visible) continue;
+                FieldInfo owner = null;
+                for (Type t = f.GetType(); t != null && owner == null; t = t.BaseType)
+                    owner = t.GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                FileDialog dlg = owner == null ? null : owner.GetValue(f) as FileDialog;
+                if (dlg == null) continue;
+                ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
+                name.Text = path;
+                typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// POS logo upload (UserAdmin 小票LOGO): an image over 100K is refused with the code's
+        /// warning; a picked image goes through TransBox and the MTOM file service to
+        /// &lt;company&gt;\\PosLogo.jpg on the server, the box closes, and the form loads the logo
+        /// back from there (the server serves the same bytes).
+        /// </summary>
+        [Fact]
+        public void CompanyAdminUploadsThePosLogoAndRefusesLargeImages()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "i8-upload-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string small = Path.Combine(dir, "logo.jpg"), big = Path.Combine(dir, "big.jpg");
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(300, 200))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Red);
+                bmp.Save(small, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            File.WriteAllBytes(big, new byte[102401]);
+            FormBase f = OpenModule(10212);
+            UiScript ui = new UiScript();
+            Button bt = null;
+            ui.Then(() => f.Visible)
+              .Then(() => { bt = UiScript.Find<Button>(f, "btPosLogo"); f.BeginInvoke(new Action(bt.PerformClick)); })
+              .Then(() => PickFile(big))
+              .ThenMessage()
+              .Then(() => f.BeginInvoke(new Action(bt.PerformClick)))
+              .Then(() => PickFile(small))
+              .Then(() => Application.OpenForms.OfType<TransBox>().Any())
+              .Then(() => !Application.OpenForms.OfType<TransBox>().Any())
+              .Then(() => UiScript.Find<PictureBox>(f, "pbPosLogo").Image != null)
+              .Then(() => f.Close());
+            ui.Run(() => f.Open(), 30000);
+
+            Assert.Equal(new[] { "为保证小票打印流畅，图片文件请压缩成小于 100K" }, ui.Messages.ToArray());
+            byte[] served = new WebClient().DownloadData(((HttpProvider)Ui.DB).POSTURL + "/" + FormBase.User.Company + "/PosLogo.jpg");
+            Assert.Equal(File.ReadAllBytes(small), served);
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// TransBox error path: an upload whose local file is missing ends its row as failed with
+        /// the error text, the box stays open (only a clean finish closes it with OK) and nothing
+        /// reaches the server.
+        /// </summary>
+        [Fact]
+        public void TransBoxKeepsAFailedUploadOpenWithItsError()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "i8-upload-" + Guid.NewGuid().ToString("N"));
+            TransBox bad = new TransBox();
+            bad.IsUpload = true;
+            bad.Files.Add("\\" + FormBase.User.Company + "\\Missing.jpg", new SysFile(Path.Combine(dir, "missing.jpg")));
+            UiScript ui = new UiScript();
+            Normetro.Frame.WinUI.Transfer.TaskPanelItem row = null;
+            ui.Then(() => bad.Visible)
+              .Then(() =>
+              {
+                  row = UiScript.Find<Normetro.Frame.WinUI.Transfer.TaskPanel>(bad, "taskPanel1").List.FirstOrDefault();
+                  return row != null && row.op.Status == Normetro.Frame.WinUI.Transfer.TaskStatus.Failed;
+              })
+              .Then(() => bad.Close());
+            ui.Run(() => bad.Open());
+            Assert.Contains("missing.jpg", row.lblStatus.Text);
+            Assert.NotEqual(DialogResult.OK, bad.DialogResult);
+            Assert.Throws<WebException>(() => new WebClient().DownloadData(((HttpProvider)Ui.DB).POSTURL + "/" + FormBase.User.Company + "/Missing.jpg"));
+        }
+
+        /// <summary>系统工具 (UserTool): the SQL in the source box runs statement by statement on the server; an error is shown in the result box.</summary>
+        [Fact]
+        public void UserToolRunsSqlStatements()
+        {
+            FormBase f = OpenModule(10213);
+            UiScript ui = new UiScript();
+            string ok = null, bad = null;
+            try
+            {
+                ui.Then(() => f.Visible)
+                  .Then(() =>
+                  {
+                      ToolStripItem sql = UiScript.Find<ToolStrip>(f, "toolStrip1").Items["btSql"];
+                      // Release builds (Func.Release()) hide the SQL buttons; shown as a developer build shows them.
+                      Assert.False(sql.Visible);
+                      sql.Visible = true;
+                      UiScript.Find<TextBox>(f, "txOrig").Text = "update defcustom set name='工具改名' where id=4;update defcustom set status=0 where id=4";
+                      Click(sql);
+                      ok = UiScript.Find<TextBox>(f, "txDest").Text;
+                      UiScript.Find<TextBox>(f, "txOrig").Text = "update nosuchtable set x=1";
+                      Click(sql);
+                      bad = UiScript.Find<TextBox>(f, "txDest").Text;
+                      f.Close();
+                  });
+                ui.Run(() => f.Open());
+
+                Assert.EndsWith("执行成功。", ok);
+                Assert.Equal("工具改名", Scalar("select name from defcustom where id=:1", 4));
+                Assert.Equal("0", Scalar("select status from defcustom where id=:1", 4));
+                Assert.Contains("nosuchtable", bad);
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update defcustom set name='西部连锁店', status=1 where id=4");
+            }
+        }
+
+        /// <summary>接口测试 (APITest): lists systableapi by code; picking one fills its sample request with the company and key.</summary>
+        [Fact]
+        public void ApiTestListsTheApiTable()
+        {
+            FormBase f = OpenModule(10214);
+            UiScript ui = new UiScript();
+            string[] items = null;
+            string first = null, second = null;
+            ui.Then(() => f.Visible)
+              .Then(() => UiScript.Find<ComboBox>(f, "cbApi").Items.Count > 0)
+              .Then(() =>
+              {
+                  ComboBox cb = UiScript.Find<ComboBox>(f, "cbApi");
+                  items = cb.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                  first = UiScript.Find<TextBox>(f, "txIn").Text;
+                  cb.SelectedIndex = 1;
+                  second = UiScript.Find<TextBox>(f, "txIn").Text;
+                  f.Close();
+              });
+            ui.Run(() => f.Open());
+
+            Assert.Equal(new[] { "eboss.goods.get 商品查询", "eboss.stock.get 库存查询", "wscapi 微商城接口" }, items);
+            Assert.Contains("\"appid\":\"" + FormBase.User.Company + "\"", first);
+            Assert.Contains("\"method\":\"eboss.goods.get\"", first);
+            Assert.Contains("eboss.stock.get", second);
+            Assert.DoesNotContain("APPID", second);
+        }
+
+        static IEnumerable<T> All<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T) yield return (T)c;
+                foreach (T x in All<T>(c)) yield return x;
+            }
+        }
+
+        static ToolStripItem Tool(Control form, string name)
+        {
+            foreach (ToolStrip ts in All<ToolStrip>(form))
+                foreach (ToolStripItem it in ts.Items)
+                    if (it.Name == name) return it;
+            return null;
+        }
+
+        /// <summary>
+        /// 导出 (SysExport, as the list's Export button hands it the list's table, export SQL, field
+        /// info and filter text): 导出CSV has the server write the file from that SQL, TransBox
+        /// downloads it into the Local folder, the export is recorded (sysexport, the form's list of
+        /// table 602) and the file is then handed to the system to open.
+        /// </summary>
+        [Fact]
+        public void ExportWritesTheListToAFileAndDownloadsIt()
+        {
+            // As Builder.DoExport hands the list over (table, its export SQL and field info, the filter text).
+            SysExport exp = new SysExport();
+            exp.TableId = 1001;
+            exp.SQL = "SELECT DEFCUSTOM.ID, DEFCUSTOM.CODE, DEFCUSTOM.NAME FROM DEFCUSTOM DEFCUSTOM WHERE DEFCUSTOM.CID=1 ORDER BY DEFCUSTOM.CODE";
+            exp.FieldInfo = "1,客户编码,客户名称";
+            exp.FileMemo = "全部客户";
+            string before = Scalar("select count(1) from sysexport");
+            string[] local = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => exp.Visible)
+              .Then(() => !UiScript.Find<UserWait>(exp, "userWait1").Visible)
+              .Then(() => Click(Tool(exp, "btExpcsv")))
+              .ThenMessage()
+              .Then(() => (local = Directory.GetFiles(Func.Local, "DEFCUSTOM_*.csv")).Length > 0)
+              .Then(() => exp.Close());
+            ui.Run(() => exp.Open(), 30000);
+
+            string[] lines = File.ReadAllLines(local[0]);
+            Assert.Equal(5, lines.Length);
+            Assert.Contains(lines.Skip(1), l => l.Contains("C001") && l.Contains("华东贸易公司"));
+            Assert.Equal((Func.ConvertInt(before) + 1).ToString(), Scalar("select count(1) from sysexport"));
+            Assert.Equal("4", Scalar("select rowsnum from sysexport order by id desc limit 1"));
+            // The file is handed to the system to open; with no opener here that ends in the code's warning with the path.
+            Assert.Contains(local[0], ui.Messages.Single());
+            foreach (string f in local) File.Delete(f);
+        }
+
+        /// <summary>
+        /// Workflow steps as FlowConsole loads them (FlowEngine.LoadFlowData on run 1 of customer 1):
+        /// the user's new step becomes todo; each next link's condition is checked on the document
+        /// (active customer: 主管审批 fits, 经理审批 not); with SyncType Must two next nodes of the
+        /// current node go together, the end (0) never; back types are bits; the next node's
+        /// handlers come from its filter. FlowRun_Done sends the step on, and only once.
+        /// </summary>
+        [Fact]
+        public void FlowEngineLoadsTheStepAndChecksItsNextNodes()
+        {
+            try
+            {
+                FlowEngine.FlowDefs = null;
+                FlowEngine fe = new FlowEngine();
+                fe.LoadFlowData(1);
+                Assert.Equal(StepType.Todo, fe.StepType);
+                Assert.Equal("申请", fe.CurNode.NodeName);
+                Assert.Equal(1001, fe.FlowRun.TableId);
+                Assert.Equal("DEFCUSTOM", fe.FlowRun.RealTable);
+                Dictionary<int, FlowLink> next = fe.CurNode.Nexts.Cast<FlowLink>().ToDictionary(l => l.NextId);
+                Assert.Equal(new[] { 12, 13 }, next.Keys.OrderBy(k => k).ToArray());
+                Assert.Equal("主管审批（条件符合）", next[12].Next + next[12].CondStr);
+                Assert.Equal("经理审批（条件不符）", next[13].Next + next[13].CondStr);
+
+                Assert.True(fe.SetCheck(12, 13, false));
+                Assert.False(fe.SetCheck(0, 13, true));
+                Assert.False(fe.SetCheck(12, 11, true));
+
+                FlowNode boss = fe.FlowDef[12];
+                Assert.True(boss.ContainBack(BackType.Prevs));
+                Assert.False(boss.ContainBack(BackType.First));
+                Assert.True(boss.ContainBack(BackType.Every));
+                Assert.Equal("系统管理员", boss.TopName);
+                Assert.Equal("1", boss.All);
+
+                Assert.False(Func.ConvertFlg(Ui.DB.ExecuteScalar("FlowRun_IsMerg", fe.StepId, 12)));
+                Ui.DB.ExecuteNonQuery("FlowRun_Done", fe.StepId, "同意");
+                FlowEngine again = new FlowEngine();
+                again.LoadFlowData(1);
+                Assert.Equal(StepType.Next, again.StepType);
+                Exception twice = Assert.ThrowsAny<Exception>(() => Ui.DB.ExecuteNonQuery("FlowRun_Done", fe.StepId, "再次"));
+                Assert.Contains("流程步骤已办理", twice.Message);
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=1, dateend=null, memo='' where id=1");
+            }
+        }
+
+        /// <summary>
+        /// Permis as the role form's 授权 button opens it (Builder.item_Click: the role's builder,
+        /// its id and table), waiting until the grid is filled.
+        /// </summary>
+        static Permis OpenPermis(int tableId, int itemId, UiScript ui)
+        {
+            FormBase edit = new FormBase();
+            Builder b = new Builder(edit, tableId);
+            b._ItemId = itemId;
+            Permis p = new Permis();
+            p.Query = itemId;
+            p.Query2 = b.T.TableName;
+            p.B = b;
+            ui.Then(() => p.Visible)
+              .Then(() => !UiScript.Find<UserWait>(p, "userWait1").Visible && UiScript.Find<FlexCell.Grid>(p, "grid1").Rows > 2);
+            return p;
+        }
+
+        static int Row(FlexCell.Grid g, int moduleId)
+        {
+            for (int r = 1; r < g.Rows; r++)
+                if (g.Cell(r, 1).Tag == moduleId.ToString()) return r;
+            return -1;
+        }
+
+        static int Col(ActionType act) { return Array.IndexOf(Enums.ActionTypes, act) + 3; }
+
+        /// <summary>
+        /// 授权 (Permis) for the role 店长: ticking 查询 and 导出 of 客户列表 and 保存 stores the
+        /// module's mask (513); a module's actions it doesn't offer stay locked. 复制给 hands the
+        /// grants on to another role (SysPermis_Copy with the selector's id list).
+        /// </summary>
+        [Fact]
+        public void PermisSetsARolesPermissionsAndCopiesThem()
+        {
+            try
+            {
+                UiScript ui = new UiScript();
+                Permis p = OpenPermis(531, 1001, ui);
+                bool deleteLocked = false;
+                ui.Then(() =>
+                  {
+                      FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
+                      int r = Row(g, 10111);
+                      g.Cell(r, Col(ActionType.Search)).SetFocus();
+                      g.Cell(r, Col(ActionType.Search)).Text = "1";
+                      g.Cell(r, Col(ActionType.Export)).SetFocus();
+                      g.Cell(r, Col(ActionType.Export)).Text = "1";
+                      deleteLocked = g.Cell(Row(g, 10211), Col(ActionType.Delete)).Locked;
+                      Click(Tool(p, "btSave"));
+                  })
+                  .Then(() => Scalar("select actiontype from syspermis where organid=:1 and organtype=:2 and moduleid=:3", 1001, 2, 10111) == "513")
+                  .Then(() => p.Close());
+                ui.Run(() => p.Open());
+                Assert.True(deleteLocked);
+
+                Ui.DB.ExecuteNonQuery("SysPermis_Copy", 1001, 2, "1002");
+                Assert.Equal("513", Scalar("select actiontype from syspermis where organid=:1 and organtype=:2 and moduleid=:3", 1002, 2, 10111));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from syspermis where organid=1001 and organtype=2");
+                Ui.DB.ExecuteNonQueryStr("update syspermis set actiontype=513 where organid=1002 and organtype=2 and moduleid=10111");
+            }
+        }
+
+        /// <summary>
+        /// Permission bits for a user (user 1 is in role 收银员, which has 查询+导出 of 客户列表):
+        /// the role's bits show ticked and locked, the module's other actions stay open for the
+        /// user's own grants, and actions the module doesn't offer are locked.
+        /// </summary>
+        [Fact]
+        public void PermisShowsRoleGrantsLockedForAUser()
+        {
+            UiScript ui = new UiScript();
+            Permis p = OpenPermis(530, 1, ui);
+            FlexCell.Cell search = null, export = null, insert = null, submit = null;
+            ui.Then(() =>
+              {
+                  FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
+                  int r = Row(g, 10111);
+                  search = g.Cell(r, Col(ActionType.Search));
+                  export = g.Cell(r, Col(ActionType.Export));
+                  insert = g.Cell(r, Col(ActionType.Insert));
+                  submit = g.Cell(r, Col(ActionType.Submit));
+                  p.Close();
+              });
+            ui.Run(() => p.Open());
+            Assert.True(search.Locked && search.Text == "1");
+            Assert.True(export.Locked && export.Text == "1");
+            Assert.False(insert.Locked);
+            Assert.NotEqual("1", insert.Text);
+            Assert.True(submit.Locked);
+        }
+
+        /// <summary>
+        /// 工作流 console (FlowConsole, the sub-item of the workflow form, table 371, as the Flow
+        /// button opens it on run 1 of customer 1): the todo step shows its next nodes, the one whose
+        /// condition fails disabled; 提交 asks, then the step is sent on to the checked node's
+        /// handler, the form closes, and the next step waits for that handler.
+        /// </summary>
+        [Fact]
+        public void FlowConsoleSendsTheStepOnToTheNextNode()
+        {
+            try
+            {
+                DataEdit de = new DataEdit();
+                de.TableId = 371;
+                de.ItemId = 1;
+                YesScript ui = new YesScript();
+                FlowConsole fc = null;
+                Dictionary<string, bool> next = null;
+                ui.Then(() => de.Visible)
+                  .Then(() => (fc = All<FlowConsole>(de).FirstOrDefault()) != null && UiScript.Find<Button>(fc, "btNext").Visible)
+                  .Then(() =>
+                  {
+                      next = All<ButtonEx>(fc).ToDictionary(b => b.Text, b => b.Enabled);
+                      fc.BeginInvoke(new Action(UiScript.Find<Button>(fc, "btNext").PerformClick));
+                  })
+                  .Then(() => !de.Visible);
+                ui.Run(() => de.Open());
+
+                Assert.Equal(2, next.Count);
+                Assert.True(next["主管审批（条件符合）"]);
+                Assert.False(next["经理审批（条件不符）"]);
+                Assert.Equal(new[] { "确定要提交本流程？" }, ui.Questions.ToArray());
+                Assert.Empty(ui.Messages);
+                Assert.Equal("8", Scalar("select steptype from flowrunstep where id=1"));
+                Assert.Equal("12|1|1", Scalar("select nodeid || '|' || userid || '|' || steptype from flowrunstep where masterid=1 and stepno=2"));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from flowrunstep where masterid=1 and id<>1");
+                Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=1, dateend=null, memo='', loaded=0 where id=1");
+            }
+        }
+    }
+}

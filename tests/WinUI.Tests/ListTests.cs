@@ -1,0 +1,539 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using WeifenLuo.WinFormsUI.Docking;
+using Xunit;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// Module lists and edit forms (issue 4): the supplier list (module 10291, table 1020 DEFSUPPLY of
+    /// stubs/AppServer/sql/20_lists.sql) opened by FormMain.OpenModule, searched, edited in DataEdit,
+    /// deleted, submitted and unsubmitted from its toolbar, and its user's columns set.
+    /// </summary>
+    public class ListTests
+    {
+        const int ModId = 10291;
+
+        // ------------------------------------------------------------------ jobs
+
+        /// <summary>A condition typed into the search bar narrows the list; the count and page queries carry it.</summary>
+        [Fact]
+        public void SearchWithConditionNarrowsTheList()
+        {
+            string[][] after = null;
+            string sqlx = null, sqlE = null;
+            Run((main, ui) => ui
+                .Then(() => Loaded(main) >= 4)
+                .Then(() =>
+                {
+                    SearchBox(List(main), "NAME").Text = "纺织";
+                    Click(Tool(List(main), "btSearch"));
+                })
+                .Then(() => Loaded(main) == 1)
+                .Then(() =>
+                {
+                    after = Rows(List(main));
+                    sqlx = UiScript.Find<TextBox>(List(main), "txSqlx").Text;
+                    sqlE = List(main).B._SqlE;
+                }));
+
+            Assert.Equal(new[] { "S001", "上海纺织厂", "华东", "021-1111", "已审核" }, after[0]);
+            Assert.Contains("供应商名称", sqlx);
+            Assert.Contains("DEFSUPPLY.NAME LIKE '%纺织%'", sqlE);
+        }
+
+        /// <summary>
+        /// 新增 opens the edit form in the list; saving with the required name empty shows the form's own
+        /// warning, then the filled record is saved and listed.
+        /// </summary>
+        [Fact]
+        public void InsertInEditFormSavesAndShowsInList()
+        {
+            int before = 0;
+            string[][] rows = null;
+            UiScript run = Run((main, ui) => ui
+                .Then(() => (before = Loaded(main)) >= 4)
+                .Then(() => Click(Tool(List(main), "btInsert")))
+                .Then(() => Edit(main) != null && EditBox(Edit(main), "NAME") != null)
+                .Then(() =>
+                {
+                    EditBox(Edit(main), "CODE").Text = "S105";
+                    Click(Tool(Edit(main), "btSave"));
+                })
+                .ThenMessage()
+                .Then(() =>
+                {
+                    EditBox(Edit(main), "NAME").Text = "苏州印染厂";
+                    EditBox(Edit(main), "TEL").Text = "0512-5555";
+                    Click(Tool(Edit(main), "btSave"));
+                })
+                .Then(() => Edit(main).B._ItemId > 0)
+                .Then(() => Click(Tool(Edit(main), "btClose")))
+                .Then(() => Loaded(main) == before + 1)
+                .Then(() => rows = Rows(List(main))));
+
+            Assert.Equal("供应商名称不能为空！", run.Messages[0]);
+            Assert.Contains(rows, r => r[0] == "S105" && r[1] == "苏州印染厂" && r[3] == "0512-5555" && r[4] == "未审核");
+        }
+
+        /// <summary>修改 on a selected row opens it in the edit form; the changed field is saved and listed.</summary>
+        [Fact]
+        public void UpdateInEditFormChangesTheRow()
+        {
+            string[][] rows = null;
+            string code = null;
+            Run((main, ui) => ui
+                .Then(() => Loaded(main) >= 4)
+                .Then(() => { Select(List(main), "S003"); Click(Tool(List(main), "btUpdate")); })
+                .Then(() => Edit(main) != null && EditBox(Edit(main), "TEL") != null && EditBox(Edit(main), "TEL").Text != "")
+                .Then(() =>
+                {
+                    code = EditBox(Edit(main), "CODE").Text;
+                    EditBox(Edit(main), "TEL").Text = "010-9999";
+                    Click(Tool(Edit(main), "btSave"));
+                })
+                .Then(() => !UiScript.Find<UserWait>(Edit(main), "userWait1").Visible)
+                .Then(() => Click(Tool(Edit(main), "btClose")))
+                .Then(() => Loaded(main) >= 4 && Rows(List(main)).Any(r => r[0] == "S003" && r[3] == "010-9999"))
+                .Then(() => rows = Rows(List(main))));
+
+            Assert.Equal("S003", code);
+            Assert.Contains(rows, r => r[0] == "S003" && r[1] == "北京布业" && r[3] == "010-9999");
+        }
+
+        /// <summary>删除 on a selected row asks first; answered yes, the record is gone from the list and the table.</summary>
+        [Fact]
+        public void DeleteSelectedRowRemovesIt()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from defsupply where id=:1", 901);
+            Func.UI.DB.ExecuteNonQueryStr("insert into defsupply(id, cid, code, name, areaid, tel, status) values (:1, 1, 'S901', '待删供应商', 2, '', 1)", 901);
+            List<string> asked = new List<string>();
+            string[][] rows = null;
+            Run((main, ui) => ui
+                .Then(() => Loaded(main) >= 5)
+                .Then(() => { Select(List(main), "S901"); AnswerYes(asked); Click(Tool(List(main), "btDelete")); })
+                .Then(() => Loaded(main) >= 4 && Status(List(main), "S901") == null)
+                .Then(() => rows = Rows(List(main))));
+
+            Assert.Equal(new[] { "确定要 删除 选中的 1 项？" }, asked);
+            Assert.DoesNotContain(rows, r => r[0] == "S901");
+            Assert.Contains(rows, r => r[0] == "S004");
+            Assert.Equal("0", Func.UI.DB.ExecuteScalarStr("select count(*) from defsupply where code=:1", "S901"));
+        }
+
+        /// <summary>
+        /// 审核 on a selected row asks first and runs the table's submit procedure: the row shows 已审核;
+        /// 反审核 (the unsubmit procedure) takes it back to 未审核.
+        /// </summary>
+        [Fact]
+        public void SubmitThenUnsubmitSelectedRow()
+        {
+            List<string> asked = new List<string>();
+            string submitted = null, texts = null;
+            Run((main, ui) => ui
+                .Then(() => Loaded(main) >= 4 && Status(List(main), "S002") == "未审核")
+                .Then(() =>
+                {
+                    texts = Tool(List(main), "btSubmit").Text + "/" + Tool(List(main), "btUnsubmit").Text;
+                    Select(List(main), "S002");
+                    AnswerYes(asked);
+                    Click(Tool(List(main), "btSubmit"));
+                })
+                .Then(() => Loaded(main) >= 4 && (submitted = Status(List(main), "S002")) == "已审核")
+                .Then(() => { Select(List(main), "S002"); AnswerYes(asked); Click(Tool(List(main), "btUnsubmit")); })
+                .Then(() => Loaded(main) >= 4 && Status(List(main), "S002") == "未审核"));
+
+            Assert.Equal("审核/反审核", texts);
+            Assert.Equal("已审核", submitted);
+            Assert.Equal(new[] { "确定要 审核 选中的 1 项？", "确定要 反审核 选中的 1 项？" }, asked);
+            Assert.Equal("1", Func.UI.DB.ExecuteScalarStr("select status from defsupply where code=:1", "S002"));
+        }
+
+        /// <summary>
+        /// 其他 - 自定义列 opens the user's columns (UserCol) in the list; unticking 列表可见 of 电话 and
+        /// saving drops that column from the list once the window closes; 删除 (answered yes) goes
+        /// back to the table's own columns.
+        /// </summary>
+        [Fact]
+        public void UserColumnsHideAColumnUntilDeleted()
+        {
+            string[] names = null, heads = null, headsBack = null;
+            List<string> asked = new List<string>();
+            try
+            {
+                Run((main, ui) => ui
+                    .Then(() => Loaded(main) >= 4)
+                    .Then(() => ((ToolStripDropDownButton)Tool(List(main), "btOthers")).DropDownItems["btUserCol"].PerformClick())
+                    .Then(() => Cols(main) != null)
+                    .Then(() =>
+                    {
+                        FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(Cols(main), "grid");
+                        names = Enumerable.Range(1, g.Rows - 1).Select(r => g.Cell(r, 2).Text).ToArray();
+                        g.Cell(Array.IndexOf(names, "电话") + 1, 3).Text = "0";
+                        Click(Tool(Cols(main), "btSave"));
+                    })
+                    .Then(() => Cols(main).DialogResult == DialogResult.OK)
+                    .Then(() => Click(Tool(Cols(main), "btClose")))
+                    .Then(() => Cols(main) == null && Loaded(main) >= 4 && Heads(List(main)).Length > 0 && !Heads(List(main)).Contains("电话"))
+                    .Then(() =>
+                    {
+                        heads = Heads(List(main));
+                        ((ToolStripDropDownButton)Tool(List(main), "btOthers")).DropDownItems["btUserCol"].PerformClick();
+                    })
+                    .Then(() => Cols(main) != null && Tool(Cols(main), "btDelete").Visible)
+                    .Then(() => { AnswerYes(asked); Click(Tool(Cols(main), "btDelete")); })
+                    .Then(() => Cols(main) == null && Loaded(main) >= 4 && Heads(List(main)).Contains("电话"))
+                    .Then(() => headsBack = Heads(List(main))));
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysusercol where userid=:1 and tableid=:2", 1, 1020);
+            }
+
+            Assert.Equal(new[] { "供应商编码", "供应商名称", "区域", "电话", "状态" }, names);
+            Assert.Equal(new[] { "供应商编码", "供应商名称", "区域", "状态" }, heads);
+            Assert.Equal(new[] { "是否要删除改表的字段配置？" }, asked);
+            Assert.Equal(new[] { "供应商编码", "供应商名称", "区域", "电话", "状态" }, headsBack);
+        }
+
+        /// <summary>
+        /// In the edit form's 联系人 page (sub-table DEFSUPPLYCT of S004), 批量设置 (BatchEdit, opened from
+        /// the page's navigator) offers the grid's editable fields and sets 电话 of both contact rows
+        /// in one go (统一修改).
+        /// </summary>
+        [Fact]
+        public void BatchEditSetsTwoContactRows()
+        {
+            string[] fields = null, before = null, after = null;
+            Run((main, ui) => ui
+                .Then(() => Loaded(main) >= 4)
+                .Then(() => { Select(List(main), "S004"); Click(Tool(List(main), "btUpdate")); })
+                .Then(() => Edit(main) != null && SubGrid(Edit(main)) != null && SubGrid(Edit(main)).Rows >= 4)
+                .Then(() =>
+                {
+                    before = Tels(SubGrid(Edit(main)));
+                    // 批量设置 is modal: it is filled and closed from inside its own loop.
+                    WhenShown<BatchEdit>(b =>
+                    {
+                        ComboBox field = UiScript.Find<ComboBox>(b, "cbField");
+                        fields = field.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                        field.SelectedIndex = Array.IndexOf(fields, "电话");
+                        UiScript.Find<TextBox>(b, "txValue").Text = "0571-9000";
+                        Click(Tool(b, "btUpdate"));
+                    });
+                    Click(Tool(SubGrid(Edit(main)).Parent, "toolBatch"));
+                })
+                .Then(() => Batch() == null)
+                .Then(() =>
+                {
+                    after = Tels(SubGrid(Edit(main)));
+                    Click(Tool(Edit(main), "btClose"));
+                }));
+
+            Assert.Equal(new[] { "联系人", "电话" }, fields);
+            Assert.Equal(new[] { "0571-1002", "0571-1001" }, before);
+            Assert.Equal(new[] { "0571-9000", "0571-9000" }, after);
+        }
+
+        // ------------------------------------------------------------------ rules
+
+        /// <summary>
+        /// The rules the list and edit jobs rest on. Search conditions (PanelEx.GetCodeSql, Builder.GetSearchSql):
+        /// a trailing % matches from the left, a blank-separated list is an OR of equal values, != excludes,
+        /// the panels join with AND, a foreign key is searched by the referenced name or code, a status by
+        /// the value of its name. Status limits (Table.StatusLimit, Builder.DoBatch, the edit form's
+        /// buttons): a submitted record is neither deleted nor submitted again, and opens read-only.
+        /// </summary>
+        [Fact]
+        public void SearchConditionsAndStatusLimits()
+        {
+            Dictionary<string, string[]> found = new Dictionary<string, string[]>();
+            Dictionary<string, string> sql = new Dictionary<string, string>(), title = new Dictionary<string, string>();
+            List<string> asked = new List<string>();
+            string editTitle = null;
+            bool saveShown = true, deleteShown = true;
+            UiScript ui = Run((main, u) =>
+            {
+                u.Then(() => Loaded(main) >= 4);
+                Action<string, string, string, string, string> step = (key, code, name, area, status) =>
+                {
+                    string before = null;
+                    u.Then(() =>
+                    {
+                        DataList l = List(main);
+                        SetSearch(l, "CODE", code); SetSearch(l, "NAME", name); SetSearch(l, "AREAID", area); SetSearch(l, "STATUS", status);
+                        before = l.B._SqlE;
+                        Click(Tool(l, "btSearch"));
+                    }).Then(() =>
+                    {
+                        DataList l = List(main);
+                        if (Loaded(main) < 0 || l.B._SqlE == before) return false;
+                        found[key] = Rows(l).Select(r => r[0]).OrderBy(c => c).ToArray();
+                        sql[key] = l.B._SqlE;
+                        title[key] = UiScript.Find<TextBox>(l, "txSqlx").Text;
+                        return true;
+                    });
+                };
+                step("left", "S00%", "", "", "");
+                step("list", "S001 S003", "", "", "");
+                step("not", "!=S001", "布", "", "");
+                step("area", "", "", "华南", "");
+                step("areacode", "", "", "A03", "");
+                step("status", "", "", "", "已审核");
+                // S001 is submitted (已审核): 删除 and 审核 are refused inside the batch, the row stays.
+                u.Then(() => { Select(List(main), "S001"); AnswerYes(asked); Click(Tool(List(main), "btDelete")); })
+                 .Then(() => Loaded(main) >= 1)
+                 .Then(() => { Select(List(main), "S001"); AnswerYes(asked); Click(Tool(List(main), "btSubmit")); })
+                 .Then(() => Loaded(main) >= 1 && Status(List(main), "S001") == "已审核")
+                 .Then(() => { Select(List(main), "S001"); Click(Tool(List(main), "btUpdate")); })
+                 .Then(() => Edit(main) != null && EditBox(Edit(main), "NAME") != null && EditBox(Edit(main), "NAME").Text != "")
+                 .Then(() =>
+                 {
+                     editTitle = UiScript.Find<GroupBox>(Edit(main), "gbMain").Text;
+                     saveShown = Tool(Edit(main), "btSave").Visible;
+                     deleteShown = Tool(Edit(main), "btDelete").Visible;
+                     Click(Tool(Edit(main), "btClose"));
+                 });
+            });
+
+            Assert.Equal(new[] { "S001", "S002", "S003", "S004" }, found["left"]);
+            Assert.Contains("DEFSUPPLY.CODE LIKE 'S00%'", sql["left"]);
+            Assert.Contains("供应商编码 左匹配 S00", title["left"]);
+            Assert.Equal(new[] { "S001", "S003" }, found["list"]);
+            Assert.Contains("供应商编码 匹配 S001 或者 供应商编码 匹配 S003", title["list"]);
+            Assert.Equal(new[] { "S003" }, found["not"]);
+            Assert.Contains(" 并且 ", title["not"]);
+            Assert.Equal(new[] { "S002" }, found["area"]);
+            Assert.Contains("t1.NAME", sql["area"]);
+            Assert.Equal(new[] { "S003" }, found["areacode"]);
+            Assert.Contains("t1.CODE", sql["areacode"]);
+            Assert.Equal(new[] { "S001" }, found["status"]);
+            // Status values without a 3 are flags (Statuses.IsMulti): searched bit by bit.
+            Assert.Contains("BITAND(DEFSUPPLY.STATUS,2)>0", sql["status"]);
+            Assert.Equal(new[] { "确定要 删除 选中的 1 项？", "确定要 审核 选中的 1 项？" }, asked);
+            Assert.Equal("2", Func.UI.DB.ExecuteScalarStr("select status from defsupply where code=:1", "S001"));
+            Assert.Equal("供应商 - 查询", editTitle);
+            Assert.False(saveShown);
+            Assert.False(deleteShown);
+        }
+
+        // ------------------------------------------------------------------ helpers
+
+        /// <summary>
+        /// Signs in, shows a fresh main window, opens the module as its menu tree does
+        /// (FormMain.OpenModule) and plays the steps; message boxes are read into the script.
+        /// </summary>
+        static UiScript Run(Action<FormMain, UiScript> steps)
+        {
+            Backstage.SignIn();
+            FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)f.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            f.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible).Then(() => { main.OpenModule(ModId); });
+            steps(main, ui);
+            ui.Then(() => main.Close());
+            System.Threading.ThreadExceptionEventHandler h = (o, e) => Console.WriteLine("THREADEXC " + e.Exception);
+            Application.ThreadException += h;
+            try { ui.Run(() => main.ShowDialog(), 25000); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages)); }
+            finally { Application.ThreadException -= h; }
+            return ui;
+        }
+
+        static DataList List(FormMain main)
+        {
+            DockPanel dock = (DockPanel)typeof(FormMain).GetField("dockPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+            return dock.Documents.OfType<DataList>().FirstOrDefault(d => d.ModuleId == ModId);
+        }
+
+        static FlexCell.Grid Grid(FormBase form) { return UiScript.Find<FlexCell.Grid>(form, "grid1"); }
+
+        /// <summary>The list has loaded (its wait overlay is down) and shows n data rows.</summary>
+        /// <summary>The number of data rows once the list has loaded (its wait overlay is down), else -1.</summary>
+        static int Loaded(FormMain main)
+        {
+            DataList l = List(main);
+            if (l == null || l.B == null || l.B.T == null) return -1;
+            string err = WaitError(l);
+            if (err != null) throw new InvalidOperationException(err);
+            return UiScript.Find<UserWait>(l, "userWait1").Visible ? -1 : Grid(l).Rows - 2;
+        }
+
+        /// <summary>The text of a wait overlay that shows an error (its close button is up), else null.</summary>
+        static string WaitError(FormBase form)
+        {
+            UserWait w = UiScript.Find<UserWait>(form, "userWait1");
+            return w.Visible && UiScript.Find<Button>(w, "btClose").Visible ? UiScript.Find<TextBox>(w, "txMsg").Text : null;
+        }
+
+        /// <summary>Data rows of the list grid: the shown columns from 4 on (code, name, area, phone, status).</summary>
+        static string[][] Rows(DataList l)
+        {
+            FlexCell.Grid g = Grid(l);
+            List<string[]> rows = new List<string[]>();
+            for (int r = 1; r < g.Rows - 1; r++)
+            {
+                List<string> cells = new List<string>();
+                for (int c = 4; c < g.Cols; c++) cells.Add(g.Cell(r, c).Text);
+                rows.Add(cells.ToArray());
+            }
+            return rows.ToArray();
+        }
+
+        /// <summary>Clicks the row of a code, as a user selects it.</summary>
+        static void Select(DataList l, string code)
+        {
+            FlexCell.Grid g = Grid(l);
+            for (int r = 1; r < g.Rows - 1; r++)
+                if (g.Cell(r, 4).Text == code) { g.Cell(r, 5).SetFocus(); return; }
+            throw new ArgumentException(code);
+        }
+
+        static string Status(DataList l, string code)
+        {
+            string[] row = Rows(l).FirstOrDefault(r => r[0] == code);
+            return row == null ? null : row[4];
+        }
+
+        /// <summary>Types a search value into a column's box of the search bar (a combo picks the item of that text).</summary>
+        static void SetSearch(DataList l, string column, string text)
+        {
+            Control c = UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == column).Control;
+            ComboBox cb = c as ComboBox;
+            if (cb != null && cb.DropDownStyle == ComboBoxStyle.DropDownList)
+                cb.SelectedIndex = text == "" ? -1 : cb.Items.Cast<object>().Select(cb.GetItemText).ToList().IndexOf(text);
+            else
+                c.Text = text;
+        }
+
+        /// <summary>The open user's-columns window of the list, else null.</summary>
+        static UserCol Cols(FormMain main)
+        {
+            DataList l = List(main);
+            return l == null ? null : All<UserCol>(l).FirstOrDefault(c => !c.IsDisposed && c.Visible);
+        }
+
+        /// <summary>Header texts of the list grid's shown columns from 4 on.</summary>
+        static string[] Heads(DataList l)
+        {
+            FlexCell.Grid g = Grid(l);
+            return Enumerable.Range(4, Math.Max(0, g.Cols - 4)).Where(c => g.Column(c).Visible && g.Column(c).Width > 0).Select(c => g.Cell(0, c).Text).ToArray();
+        }
+
+        /// <summary>The grid of the edit form's first sub-table page, else null.</summary>
+        static FlexCell.Grid SubGrid(DataEdit e)
+        {
+            return All<TabPage>(e).SelectMany(p => p.Controls.OfType<FlexCell.Grid>()).FirstOrDefault();
+        }
+
+        /// <summary>The 电话 cells of a contact grid's data rows (column 5).</summary>
+        static string[] Tels(FlexCell.Grid g)
+        {
+            return Enumerable.Range(1, g.Rows - 2).Select(r => g.Cell(r, 5).Text).ToArray();
+        }
+
+        static BatchEdit Batch()
+        {
+            return Application.OpenForms.OfType<BatchEdit>().FirstOrDefault(b => b.Visible);
+        }
+
+        /// <summary>
+        /// Plays act on the next modal window of type T once it shows (a timer ticks inside its loop),
+        /// then closes it; gives up after 10 s.
+        /// </summary>
+        static void WhenShown<T>(Action<T> act) where T : Form
+        {
+            Timer t = new Timer { Interval = 50 };
+            DateTime end = DateTime.Now.AddSeconds(10);
+            t.Tick += delegate
+            {
+                T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+                if (f == null && DateTime.Now < end) return;
+                t.Dispose();
+                if (f == null) return;
+                try { act(f); }
+                finally { f.Close(); }
+            };
+            t.Start();
+        }
+
+        static TextBox SearchBox(DataList l, string column)
+        {
+            return (TextBox)UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == column).Control;
+        }
+
+        /// <summary>
+        /// A user's click on a tool button: the strip's ItemClicked and the item's Click (Mono's
+        /// PerformClick raises only the latter).
+        /// </summary>
+        static void Click(ToolStripItem item)
+        {
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
+            item.PerformClick();
+        }
+
+        static ToolStripItem Tool(Control form, string name)
+        {
+            foreach (ToolStrip ts in All<ToolStrip>(form))
+                if (ts.Items.ContainsKey(name)) return ts.Items[name];
+            throw new ArgumentException(name);
+        }
+
+        static DataEdit Edit(FormMain main)
+        {
+            DataList l = List(main);
+            return l == null ? null : All<DataEdit>(l).FirstOrDefault(e => !e.IsDisposed && e.Visible);
+        }
+
+        static Control EditBox(DataEdit e, string column)
+        {
+            PanelEx p = All<PanelEx>(e).FirstOrDefault(x => x.C.ColumnName == column);
+            return p == null ? null : p.Control;
+        }
+
+        /// <summary>
+        /// Answers yes to the next question box at once (a 1 ms timer ticks inside its modal loop, before
+        /// UiScript's tick would close it, which means no) and keeps its text.
+        /// </summary>
+        static void AnswerYes(List<string> asked)
+        {
+            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
+                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            Timer t = new Timer { Interval = 1 };
+            DateTime end = DateTime.Now.AddSeconds(2);
+            t.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.GetType() == text.DeclaringType && f.Visible)
+                    {
+                        asked.Add((string)text.GetValue(f));
+                        f.DialogResult = DialogResult.Yes;
+                        t.Dispose();
+                        return;
+                    }
+                if (DateTime.Now > end) t.Dispose();
+            };
+            t.Start();
+        }
+
+        static IEnumerable<T> All<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T) yield return (T)c;
+                foreach (T x in All<T>(c)) yield return x;
+            }
+        }
+    }
+}

@@ -1,0 +1,326 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using Xunit;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// The online main window against the stand-in application server (stubs/AppServer, seed.sql):
+    /// the login that the licence check refuses, and behind it FormMain with its module bar, menu
+    /// tree and favourites.
+    /// </summary>
+    public class MainWindowTests
+    {
+        /// <summary>
+        /// The login window with the stand-in's address: the connection test shows 连接成功, the
+        /// seeded user's login goes to CheckLogin, and its licence refusal is shown; no login passes.
+        /// </summary>
+        [Fact]
+        public void LoginAgainstStandInConnectsThenShowsLicenceRefusal()
+        {
+            string url = FormBase.GetAppSet("Url"), company = FormBase.GetAppSet("Company");
+            FormBase.SetAppSet("Url", Backstage.Url);
+            FormBase.SetAppSet("Company", "000001");
+            try
+            {
+                CheckLogin login = new CheckLogin();
+                login.Tag = new string[0];
+                UiScript ui = new UiScript();
+                ui.Then(() => login.Visible && UiScript.Find<Label>(login, "lbConn").Text == "连接成功")
+                  .Then(() =>
+                  {
+                      UiScript.Find<TextBox>(login, "txUser").Text = "000";
+                      UiScript.Find<TextBox>(login, "txPass").Text = "123456";
+                      UiScript.Find<Button>(login, "btLogin").PerformClick();
+                  })
+                  .ThenMessage()
+                  .Then(() => login.Close());
+                ui.Run(() => login.Open());
+
+                Assert.Equal(new[] { "许可服务器不可用，拒绝登录" }, ui.Messages.ToArray());
+                Assert.NotEqual(DialogResult.OK, login.DialogResult);
+            }
+            finally
+            {
+                FormBase.SetAppSet("Url", url);
+                FormBase.SetAppSet("Company", company);
+            }
+        }
+
+        /// <summary>
+        /// FormMain behind the check: the logo drop-down lists the top modules, the bar shows the
+        /// children of the first one and the tree its groups and items; a tree item opens its list;
+        /// another top module swaps the bar and the tree.
+        /// </summary>
+        [Fact]
+        public void MainWindowBuildsModuleBarAndMenuTreeFromSeed()
+        {
+            Backstage.SignIn();
+            FormMain main = NewMain();
+            string[] logo = null, logoShown = null, bar = null, bar2 = null, favs = null;
+            string[][] tree = null, tree2 = null;
+            DataList list = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible && Tree() != null)
+              .Then(() =>
+              {
+                  ToolStripDropDownButton btLogo = (ToolStripDropDownButton)main.toolStrip1.Items["btLogo"];
+                  logo = btLogo.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
+                  logoShown = btLogo.DropDownItems.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text).ToArray();
+                  bar = ModuleBar(main);
+                  tree = TreeTexts();
+                  favs = Favourites();
+                  Click(TreeLabel("客户列表"));
+              })
+              .Then(() => (list = main.dockPanel().Documents.OfType<DataList>().FirstOrDefault()) != null)
+              .Then(() =>
+              {
+                  ToolStripDropDownButton btLogo = (ToolStripDropDownButton)main.toolStrip1.Items["btLogo"];
+                  btLogo.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "业务管理").PerformClick();
+                  bar2 = ModuleBar(main);
+                  tree2 = TreeTexts();
+              })
+              .Then(() => main.Close());
+            RunMain(ui, main);
+
+            Assert.Equal(new[] { "基础资料", "业务管理" }, logo.Take(2).ToArray());
+            Assert.DoesNotContain("基础资料", logoShown);
+            Assert.Equal(new[] { "客户管理", "系统设置" }, bar);
+            Assert.Equal(new[] { "客户资料", "客户查询" }, tree[0]);
+            Assert.Equal(new[] { "客户列表", "客户查询" }, tree[1]);
+            Assert.Contains("客户列表", favs);
+            Assert.Equal(1001, list.TableId);
+            Assert.Equal(10111, list.ModuleId);
+            Assert.Equal("销售管理", bar2[0]);
+            Assert.Equal("销售资料", tree2[0][0]);
+            Assert.Equal("销售客户", tree2[1][0]);
+            Assert.Empty(ui.Messages.Where(m => m != "是否要退出系统？"));
+        }
+
+        /// <summary>
+        /// A module opened from the tree is added to the favourites through its list's 收藏 menu; after
+        /// 设置 - 刷新 (answered yes) the favourites list it again; 取消收藏 takes it away.
+        /// </summary>
+        [Fact]
+        public void FavouriteAddedFromListMenuIsListedAfterRefresh()
+        {
+            Backstage.SignIn();
+            FormMain main = NewMain();
+            string[] before = null, after = null, removed = null;
+            UiScript ui = new UiScript();
+            try
+            {
+                ui.Then(() => main.Visible && Tree() != null)
+                  .Then(() =>
+                  {
+                      before = Favourites();
+                      Click(TreeLabel("客户查询", true));
+                      Click(TreeLabel("客户查询", false));
+                  })
+                  .Then(() => main.dockPanel().Documents.OfType<DataList>().Any(d => d.ModuleId == 10121))
+                  .Then(() =>
+                  {
+                      DataList list = main.dockPanel().Documents.OfType<DataList>().First(d => d.ModuleId == 10121);
+                      ToolStripDropDownButton others = (ToolStripDropDownButton)Item(list, "btOthers");
+                      others.DropDownItems["btFavs"].PerformClick();
+                  })
+                  .ThenMessage()
+                  .Then(() =>
+                  {
+                      // 刷新 asks first; a yes closes every window and loads the main window again.
+                      AnswerYes(main);
+                      Settings(main, "刷新").PerformClick();
+                      after = Favourites();
+                      return after.Contains("客户查询") && !main.dockPanel().Documents.OfType<DataList>().Any();
+                  })
+                  .Then(() =>
+                  {
+                      Control tile = MemuFavor.Instance.Controls.Find("plFavor", true)[0].Controls.Cast<Control>()
+                          .First(p => p.Controls.OfType<Label>().Any(l => l.Text == "客户查询"));
+                      Invoke(tile, "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
+                      AnswerYes(main);
+                      ((ToolStripMenuItem)typeof(MemuFavor).GetField("btCancel", BindingFlags.Instance | BindingFlags.NonPublic)
+                          .GetValue(MemuFavor.Instance)).PerformClick();
+                      removed = Favourites();
+                      return !removed.Contains("客户查询");
+                  })
+                  .Then(() => main.Close());
+                RunMain(ui, main);
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysfavor where userid=:1 and moduleid=:2", 1, 10121);
+            }
+
+            Assert.DoesNotContain("客户查询", before);
+            Assert.Equal("已加入我的收藏！", ui.Messages[0]);
+            Assert.Contains("客户查询", after);
+            Assert.Contains("客户列表", after);
+            Assert.DoesNotContain("客户查询", removed);
+            Assert.Contains("客户列表", removed);
+        }
+
+        // ------------------------------------------------------------------ helpers
+
+        /// <summary>
+        /// Runs the main window modally with the script. Mono's ToolStripTextBox paints its border
+        /// through Parent as ToolStrip and throws when that parent is not one (the list window's page
+        /// box); without a handler that ends the modal loop. Only that fault is let through.
+        /// </summary>
+        static void RunMain(UiScript ui, FormMain main)
+        {
+            List<Exception> errors = new List<Exception>();
+            System.Threading.ThreadExceptionEventHandler h = (o, e) => errors.Add(e.Exception);
+            Application.ThreadException += h;
+            try { ui.Run(() => main.ShowDialog()); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; " + string.Join("; ", errors.Select(x => x.ToString()).Distinct())); }
+            finally { Application.ThreadException -= h; }
+            Assert.Empty(errors.Where(e => !(e is NullReferenceException && e.StackTrace.Contains("ToolStripTextBoxControl.OnPaintInternal"))));
+        }
+
+        /// <summary>A fresh main window: the previous test's one is closed, and its tree and favourites go with it.</summary>
+        static FormMain NewMain()
+        {
+            FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)f.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            f.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            main.StartPosition = FormStartPosition.Manual;
+            main.Bounds = Screen.PrimaryScreen.WorkingArea;
+            return main;
+        }
+
+        static MenuTree Tree()
+        {
+            return Application.OpenForms.OfType<MenuTree>().FirstOrDefault(t => t.Visible);
+        }
+
+        /// <summary>Texts of the module buttons on the bar (ToolStripButtons after the logo).</summary>
+        static string[] ModuleBar(FormMain main)
+        {
+            return main.toolStrip1.Items.OfType<ToolStripButton>().Select(b => b.Text).ToArray();
+        }
+
+        /// <summary>The shown module's tree: [0] group headers, [1] items, top to bottom.</summary>
+        static string[][] TreeTexts()
+        {
+            List<Label> labels = TreeLabels();
+            Func<Label, bool> isGroup = l => ((DataRow)l.Tag)["AllLevel"].ToString().Length == 7;
+            return new[]
+            {
+                labels.Where(isGroup).Select(l => l.Text).ToArray(),
+                labels.Where(l => !isGroup(l)).Select(l => l.Text).ToArray()
+            };
+        }
+
+        static List<Label> TreeLabels()
+        {
+            Panel shown = Tree().Controls.OfType<Panel>().First(p => p.Visible);
+            List<Label> all = new List<Label>();
+            Walk(shown, all);
+            // Top-docked panels are laid out from the last child up; each group's items follow it.
+            return all.OrderBy(l => Order(l, shown)).ToList();
+        }
+
+        /// <summary>Top-docked controls stack from the last child down: a higher index is higher up.</summary>
+        static int Order(Control c, Control root)
+        {
+            int y = 0;
+            for (Control x = c; x != root; x = x.Parent)
+                y -= x.Parent.Controls.GetChildIndex(x) * (x.Parent == root ? 1000 : 1);
+            return y;
+        }
+
+        static void Walk(Control c, List<Label> into)
+        {
+            foreach (Control k in c.Controls)
+            {
+                if (k is Label && k.Tag is DataRow) into.Add((Label)k);
+                Walk(k, into);
+            }
+        }
+
+        static Label TreeLabel(string text, bool group = false)
+        {
+            return TreeLabels().First(l => l.Text == text && (((DataRow)l.Tag)["AllLevel"].ToString().Length == 7) == group);
+        }
+
+        static string[] Favourites()
+        {
+            return MemuFavor.Instance.Controls.Find("plFavor", true)[0].Controls.Cast<Control>()
+                .SelectMany(p => p.Controls.OfType<Label>()).Select(l => l.Text).ToArray();
+        }
+
+        static ToolStripItem Settings(FormMain main, string text)
+        {
+            ToolStripDropDownButton drop = main.toolStrip1.Items.OfType<ToolStripDropDownButton>().First(d => d.Text == "设置");
+            return drop.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == text);
+        }
+
+        static ToolStripItem Item(Control root, string name)
+        {
+            foreach (ToolStrip ts in All(root).OfType<ToolStrip>())
+                if (ts.Items.ContainsKey(name)) return ts.Items[name];
+            return null;
+        }
+
+        static IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (Control k in All(c)) yield return k;
+            }
+        }
+
+        /// <summary>A user's click on a control (labels and panels have no PerformClick).</summary>
+        static void Click(Control c)
+        {
+            Invoke(c, "OnClick", EventArgs.Empty);
+        }
+
+        static void Invoke(Control c, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>
+        /// Answers yes to the next question box at once: a 1 ms timer ticks inside the box's modal loop,
+        /// before UiScript's next tick would read it and close it (which means no). Callers check the
+        /// effect and retry the step if UiScript got there first.
+        /// </summary>
+        static void AnswerYes(Control owner)
+        {
+            Timer t = new Timer { Interval = 1 };
+            DateTime end = DateTime.Now.AddSeconds(2);
+            t.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.GetType().Name == "MessageBoxForm" && f.Visible)
+                    {
+                        f.DialogResult = DialogResult.Yes;
+                        t.Dispose();
+                        return;
+                    }
+                if (DateTime.Now > end) t.Dispose();
+            };
+            t.Start();
+        }
+    }
+
+    static class MainWindowExt
+    {
+        public static WeifenLuo.WinFormsUI.Docking.DockPanel dockPanel(this FormMain main)
+        {
+            return (WeifenLuo.WinFormsUI.Docking.DockPanel)typeof(FormMain)
+                .GetField("dockPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+        }
+    }
+}

@@ -1,0 +1,452 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using RfidReader;
+using Xunit;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// Unique-code scans, the RFID readers and the matrix/distribution panels (issue 9), against the
+    /// stand-in application server (seed: stubs/AppServer/sql/90_matrix.sql) and the stand-in reader.
+    /// </summary>
+    public class MatrixTests
+    {
+        /// <summary>A private field of a window (tool strip items are no child controls).</summary>
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>Types text into a tool strip box and presses Enter.</summary>
+        static void Enter(ToolStripTextBox box, string text)
+        {
+            box.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(box.TextBox, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
+        /// <summary>The document's builder: the seeded customer table stands for the document here.</summary>
+        static Builder DocBuilder()
+        {
+            Backstage.SignIn();
+            return new Builder(Func.UI as FormBase, 1001);
+        }
+
+        /// <summary>
+        /// MSSCAN's window for SKU S2601-01-S: each scanned unique code finds its linked code on the
+        /// server (GetMasterCode2, flag 4135) and joins the list; a code already scanned and a linked
+        /// code already scanned are refused with a warning and not listed twice.
+        /// </summary>
+        [Fact]
+        public void MsScanListsUniqueCodesAndRefusesRepeats()
+        {
+            Builder b = DocBuilder();
+            MsScan scan = new MsScan();
+            scan.B = b;
+            scan.SkuId = 101;
+            UiScript ui = new UiScript();
+            ToolStripTextBox code = null, code2 = null;
+            FlexCell.Grid grid = null;
+            ui.Then(() => scan.Visible)
+              .Then(() =>
+              {
+                  code = Field<ToolStripTextBox>(scan, "txCode");
+                  code2 = Field<ToolStripTextBox>(scan, "txCode2");
+                  grid = Field<FlexCell.Grid>(scan, "grid1");
+                  Enter(code, "U0001");
+                  Enter(code, "U0002");
+                  Enter(code, "U0001");
+              })
+              .ThenMessage()
+              .Then(() =>
+              {
+                  // U0101 belongs to another SKU: no linked code is found, so it is typed in.
+                  Enter(code, "U0101");
+                  Enter(code2, "L0002");
+              })
+              .ThenMessage()
+              .Then(() => { Enter(code2, "L9001"); })
+              .Then(() => scan.Close());
+            ui.Run(() => scan.ShowDialog());
+
+            Assert.Equal("S2601-01-S  圆领T恤 白色 S", Field<ToolStripLabel>(scan, "lbSku").Text);
+            Assert.Equal(new[] { "唯一码已扫入", "关联码已扫入" }, ui.Messages.ToArray());
+            Assert.Equal(4, grid.Rows);
+            Assert.Equal("U0001|L0001", grid.Cell(1, 1).Text + "|" + grid.Cell(1, 2).Text);
+            Assert.Equal("U0002|L0002", grid.Cell(2, 1).Text + "|" + grid.Cell(2, 2).Text);
+            Assert.Equal("U0101|L9001", grid.Cell(3, 1).Text + "|" + grid.Cell(3, 2).Text);
+        }
+
+        /// <summary>
+        /// RFID_SCAN's HTTP reader: the reader address is asked once and kept as the user's setting
+        /// 6030; the window then reads the stand-in reader, counts only tags that the document did not
+        /// have, and hands the whole list back on 导入单据.
+        /// </summary>
+        [Fact]
+        public void RfidBoxReadsNewTagsFromTheReaderAtTheSetAddress()
+        {
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "E0003"))
+            {
+                Builder b = DocBuilder();
+                b._DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", b._UserId);
+                string ip = null;
+                UiScript ui = new UiScript();
+                ui.Then(() =>
+                {
+                    foreach (Form f in Application.OpenForms)
+                        if (f is InputBox && f.Visible)
+                        {
+                            ((InputBox)f).txtInput.Text = reader.Address;
+                            UiScript.Find<Button>(f, "btnOK").PerformClick();
+                            return true;
+                        }
+                    return false;
+                });
+                ui.Run(() => ip = b.RFID_IP());
+                Assert.Equal(reader.Address, ip);
+                // A second document reads the saved address without asking.
+                Assert.Equal(reader.Address, new Builder(Func.UI as FormBase, 1001).RFID_IP());
+
+                RfidBox box = new RfidBox();
+                box.B = b;
+                box.Query2 = ip;
+                box.Tag = new List<string> { "E0002" };
+                ui = new UiScript();
+                ui.Then(() => box.Visible)
+                  .Then(() => UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() => UiScript.Find<Button>(box, "btOK").PerformClick());
+                ui.Run(() => box.Open());
+
+                Assert.Equal(DialogResult.OK, box.DialogResult);
+                Assert.Equal(new[] { "E0002", "E0001", "E0003" }, ((List<string>)box.Tag).ToArray());
+                Assert.True(reader.Reads > 0);
+            }
+        }
+
+        /// <summary>RFID_SCANWS's WebSocket reader: after start each tag arrives once and is counted once.</summary>
+        [Fact]
+        public void RfidBoxWSCollectsEachTagOnce()
+        {
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "E0001"))
+            {
+                Builder b = DocBuilder();
+                RfidBoxWS box = new RfidBoxWS();
+                box.B = b;
+                box.Query2 = reader.WsAddress;
+                box.Tag = new List<string>();
+                UiScript ui = new UiScript();
+                ui.Then(() => box.Visible)
+                  .Then(() => Field<Label>(box, "lbSum").Text == "2")
+                  .Then(() => UiScript.Find<Button>(box, "btOK").PerformClick());
+                ui.Run(() => box.Open());
+
+                Assert.Equal(new[] { "E0001", "E0002" }, ((List<string>)box.Tag).ToArray());
+            }
+        }
+            /// <summary>Raises a key press of the given key on a control (KeyDown and KeyUp).</summary>
+        static void Key(Control c, Keys key)
+        {
+            foreach (string m in new[] { "OnKeyDown", "OnKeyUp" })
+                typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new KeyEventArgs(key) });
+        }
+
+        /// <summary>Clicks a tool strip button as the mouse does: its tool strip reports the click (ItemClicked).</summary>
+        static void Click(ToolStripItem item)
+        {
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
+        }
+
+        /// <summary>The visible window of type T, or null.</summary>
+        static T Open<T>() where T : Form
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f is T && f.Visible) return (T)f;
+            return null;
+        }
+
+        /// <summary>The text of a window's wait overlay when it shows an error, else null.</summary>
+        static string WaitError(Form form)
+        {
+            Control[] w = form.Controls.Find("userWait1", true);
+            if (w.Length == 0 || !w[0].Visible) return null;
+            Control[] close = w[0].Controls.Find("btClose", true), msg = w[0].Controls.Find("txMsg", true);
+            return close.Length > 0 && close[0].Visible && msg.Length > 0 ? msg[0].Text : null;
+        }
+
+        /// <summary>The purchase document p (table 9001) and its lines page (9002) as the document's sub page builds it.</summary>
+        static Builder PurLines(int p, out Builder doc)
+        {
+            Backstage.SignIn();
+            doc = new Builder(Func.UI as FormBase, 9001);
+            doc._ItemId = p;
+            doc._DB.ExecuteNonQueryStr("delete from buspurdt where masterid=:1", p);
+            doc._DB.ExecuteNonQueryStr("update buspur set qty=0 where id=:1", p);
+            return new Builder(Func.UI as FormBase, 9002, "", doc);
+        }
+
+        static string Lines(Builder doc)
+        {
+            List<string> l = new List<string>();
+            foreach (System.Data.DataRow r in doc._DB.ExecuteDataTableStr("select skuid, qty, fprice from buspurdt where masterid=:1 order by skuid", doc._ItemId).Rows)
+                l.Add(r[0] + ":" + Func.ConvertMoney(r[1]).ToString("0.##") + (r[2] is DBNull ? "" : "@" + Func.ConvertMoney(r[2]).ToString("0.##")));
+            return string.Join(" ", l.ToArray());
+        }
+
+        /// <summary>
+        /// 新增 on a purchase's lines page opens the colour/size matrix; the style is looked up
+        /// (GetMatrixGrid3 in the block), quantities are typed by colour and size — a number in a
+        /// colour's 输入量 cell fills all its sizes — and 确定 books them as SKU lines with the
+        /// document's one purchase price (GETMATRIXPRICE), and the document's total is updated.
+        /// </summary>
+        [Fact]
+        public void MatrixEntrySavesQuantitiesByColourAndSize()
+        {
+            Builder doc;
+            Builder lines = PurLines(2, out doc);
+            MatrixGrid m = null;
+            FlexCell.Grid g = null;
+            string totals = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => (m = Open<MatrixGrid>()) != null)
+              .Then(() =>
+              {
+                  m.Width = 1200; // wide enough for the whole tool bar (price box) to show
+                  PanelEx style = Field<PanelEx>(m, "plStyle");
+                  style.Control.Text = "S2601";
+                  Key(style.Control, Keys.Return);
+              })
+              .Then(() => { g = Field<FlexCell.Grid>(m, "grid1"); return WaitError(m) != null || g.Rows == 12 && Field<ToolStripTextBox>(m, "txFPrice").Available; })
+              .Then(() =>
+              {
+                  Assert.Null(WaitError(m));
+                  g.Cell(10, 2).Text = "3";
+                  g.Cell(5, 3).Text = "2";
+                  g.Cell(5, 4).Text = "1";
+                  totals = g.Cell(5, 6).Text + "|" + g.Cell(10, 6).Text + "|" + g.Cell(11, 3).Text + "|" + g.Cell(11, 5).Text + "|" + g.Cell(11, 6).Text;
+                  Click(Field<ToolStripButton>(m, "btOK"));
+              })
+              .Then(() => WaitError(m) != null || !m.Visible);
+            ui.Run(() => typeof(Builder).GetMethod("DoInsert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lines, null));
+
+            Assert.Equal("白色|黑色|S|M|L", g.Cell(1, 1).Text + "|" + g.Cell(6, 1).Text + "|" + g.Cell(0, 3).Text + "|" + g.Cell(0, 4).Text + "|" + g.Cell(0, 5).Text);
+            Assert.Equal("3|9|5|3|12", totals);
+            Assert.Equal(DialogResult.OK, m.DialogResult);
+            Assert.Equal("101:2@45 102:1@45 104:3@45 105:3@45 106:3@45", Lines(doc));
+            Assert.Equal("12", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
+        }
+            /// <summary>Clicks cell (r, c) of a grid: it becomes the active cell, then the grid reports the click.</summary>
+        static void ClickCell(FlexCell.Grid g, int r, int c)
+        {
+            g.Cell(r, c).SetFocus();
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { EventArgs.Empty });
+        }
+
+        /// <summary>The first control of type T inside root.</summary>
+        static T Child<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T) return (T)c;
+                T t = Child<T>(c);
+                if (t != null) return t;
+            }
+            return null;
+        }
+
+        /// <summary>Types a quantity into cell (r, c) of a grid.</summary>
+        static void Type(FlexCell.Grid g, int r, int c, string text)
+        {
+            g.Cell(r, c).SetFocus();
+            g.Cell(r, c).Text = text;
+        }
+
+        /// <summary>
+        /// The transfer document (table 9003) opens with its transfer matrix BusTranEx: the styles and
+        /// colours other stores hold are listed; a click loads the sending stores by size with what
+        /// each can give; quantities typed into a store's 调出 row add up by row and size, a quantity
+        /// over what the store can give is refused with a warning (setting 4002 = 2), and moving on
+        /// to the next style saves the entered lines of the transfer.
+        /// </summary>
+        [Fact]
+        public void TransferTakesQuantitiesFromTheSendingStores()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=1");
+            DataEdit de = new DataEdit();
+            de.TableId = 9003;
+            de.ItemId = 1;
+            BusTranEx tran = null;
+            FlexCell.Grid styles = null, g = null;
+            string list = null, matrix = null, totals = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => de.Visible && (tran = Child<BusTranEx>(de)) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(tran, "gridStyle2")).Rows == 4)
+              .Then(() =>
+              {
+                  list = styles.Cell(1, 1).Text + " " + styles.Cell(1, 2).Text + "|" + styles.Cell(2, 1).Text + " " + styles.Cell(2, 2).Text + "|" + styles.Cell(3, 1).Text;
+                  ClickCell(styles, 1, 1);
+              })
+              .Then(() => (g = Field<FlexCell.Grid>(tran, "grid")).Rows == 8)
+              .Then(() =>
+              {
+                  matrix = g.Cell(1, 1).Text + ":" + g.Cell(1, 3).Text + "," + g.Cell(1, 4).Text + "|" + g.Cell(4, 1).Text + ":" + g.Cell(4, 3).Text + "," + g.Cell(4, 4).Text
+                      + "|" + g.Cell(0, 3).Text + g.Cell(0, 4).Text + g.Cell(0, 5).Text + "|" + g.Cell(3, 2).Text;
+                  Type(g, 6, 3, "5");
+                  Type(g, 6, 4, "4");
+                  Type(g, 3, 3, "3");
+              })
+              .ThenMessage()
+              .Then(() =>
+              {
+                  totals = g.Cell(3, 3).Text + "|" + g.Cell(6, 6).Text + "|" + g.Cell(7, 3).Text + "|" + g.Cell(7, 6).Text;
+                  ClickCell(styles, 2, 1);
+              })
+              .Then(() => g.Cell(1, 1).Text == "W01 总仓" && g.Rows == 5)
+              .Then(() => de.Close());
+            ui.Run(() => de.Open());
+
+            Assert.Equal("S2601 白色|S2601 黑色|合计：2", list);
+            Assert.Equal("S01 南京路店:2,0|W01 总仓:20,15|SML|调出", matrix);
+            Assert.Equal(new[] { "调出量 3 大于可配量 2" }, ui.Messages.ToArray());
+            Assert.Equal("0|9|5|9", totals);
+            Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=1"));
+        }
+            /// <summary>
+        /// The navigation pages of 业务管理 open in the main window — purchase (NavPur), stock
+        /// (NavStock) and sales (NavSale, its tiles from the user's modules of the group) — and a
+        /// tile opens its module: 采购单 (module 147) from NavPur, 调拨单 (4211) from NavSale.
+        /// </summary>
+        [Fact]
+        public void NavigationPagesOpenAndTheirTilesOpenModules()
+        {
+            Backstage.SignIn();
+            FieldInfo inst = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)inst.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            inst.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            System.Data.DataTable mods = Func.UI.DB.ExecuteDataTableStr("select id, dispname, icon from sysmodule where id in (535, 137, 420) order by id");
+            NavPur pur = null;
+            NavStock stock = null;
+            NavSale sale = null;
+            DataList purList = null, tranList = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible)
+              .Then(() =>
+              {
+                  main.OpenMdi(stock = NavStock.Instance(mods.Rows[0]));
+                  main.OpenMdi(sale = NavSale.Instance(mods.Rows[1]));
+                  main.OpenMdi(pur = NavPur.Instance(mods.Rows[2]));
+              })
+              .Then(() => sale.Controls.Find("p4211", false).Length == 1)
+              .Then(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pur.Controls.Find("p147", true)[0], new object[] { EventArgs.Empty }))
+              .Then(() => (purList = ModuleDoc(147)) != null && purList.B != null && Cells(UiScript.Find<FlexCell.Grid>(purList, "grid1")).Contains("CG0002"))
+              .Then(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(sale.Controls.Find("p4211", false)[0], new object[] { EventArgs.Empty }))
+              .Then(() => (tranList = ModuleDoc(4211)) != null && tranList.B != null && Cells(UiScript.Find<FlexCell.Grid>(tranList, "grid1")).Contains("DB0001"))
+              .Then(() => main.Close());
+            ui.Run(() => main.ShowDialog());
+
+            Assert.Equal("采购导航|库存导航|销售导航", pur.Text + "|" + stock.Text + "|" + sale.Text);
+            Assert.True(stock.Controls.Find("p147", true).Length == 1);
+            Assert.Equal("采购单|9001|调拨单|9003", purList.Text + "|" + purList.TableId + "|" + tranList.Text + "|" + tranList.TableId);
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray()); // only the question on closing the main window
+        }
+
+        /// <summary>All texts of a grid's cells, separated by "|".</summary>
+        static string Cells(FlexCell.Grid g)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            for (int r = 0; r < g.Rows; r++)
+                for (int c = 0; c < g.Cols; c++) sb.Append(g.Cell(r, c).Text).Append('|');
+            return sb.ToString();
+        }
+
+        /// <summary>The visible list window of module modId, or null.</summary>
+        static DataList ModuleDoc(int modId)
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f is DataList && ((DataList)f).ModuleId == modId && f.Visible) return (DataList)f;
+            return null;
+        }
+            /// <summary>Opens the matrix from the lines page, searches the style and plays steps on it.</summary>
+        static UiScript MatrixSearch(Builder lines, string style, Func<MatrixGrid, bool> searched, out Func<MatrixGrid> form)
+        {
+            MatrixGrid m = null;
+            form = () => m;
+            UiScript ui = new UiScript();
+            ui.Then(() => (m = Open<MatrixGrid>()) != null)
+              .Then(() =>
+              {
+                  PanelEx p = Field<PanelEx>(m, "plStyle");
+                  p.Control.Text = style;
+                  Key(p.Control, Keys.Return);
+              })
+              .Then(() => searched(m));
+            return ui;
+        }
+
+        static void DoInsert(Builder lines)
+        {
+            typeof(Builder).GetMethod("DoInsert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lines, null);
+        }
+
+        /// <summary>
+        /// The matrix's rules: an unknown style is refused by the style lookup (款号(..)不存在或已作废)
+        /// and leaves no matrix; 确定 without any quantity warns 请输入数量！ and saves nothing; a
+        /// document without its own price shows no price box; entering a SKU that is already on the
+        /// document adds to its line instead of adding a second one.
+        /// </summary>
+        [Fact]
+        public void MatrixRefusesUnknownStylesAndEmptyEntriesAndAddsToExistingLines()
+        {
+            Builder doc;
+            Builder lines = PurLines(1, out doc);
+            Func<MatrixGrid> m;
+            string unknown = null;
+            bool priceBox = true;
+            FlexCell.Grid g = null;
+            UiScript ui = MatrixSearch(lines, "NOSUCH", f => (unknown = WaitError(f)) != null, out m);
+            ui.Then(() =>
+              {
+                  Assert.Equal(1, Field<FlexCell.Grid>(m(), "grid1").Rows);
+                  PanelEx p = Field<PanelEx>(m(), "plStyle");
+                  p.Control.Text = "S2601";
+                  Key(p.Control, Keys.Return);
+              })
+              .Then(() => (g = Field<FlexCell.Grid>(m(), "grid1")).Rows == 12)
+              .Then(() =>
+              {
+                  priceBox = Field<ToolStripTextBox>(m(), "txFPrice").Available;
+                  Click(Field<ToolStripButton>(m(), "btOK"));
+              })
+              .ThenMessage()
+              .Then(() => { g.Cell(5, 3).Text = "2"; Click(Field<ToolStripButton>(m(), "btOK")); })
+              .Then(() => !m().Visible);
+            ui.Run(() => DoInsert(lines));
+
+            Assert.Contains("款号(NOSUCH)不存在或已作废", unknown);
+            Assert.False(priceBox);
+            Assert.Equal(new[] { "请输入数量！" }, ui.Messages.ToArray());
+            Assert.Equal("101:2", Lines(doc));
+
+            ui = MatrixSearch(lines, "S2601", f => Field<FlexCell.Grid>(f, "grid1").Rows == 12, out m);
+            ui.Then(() =>
+              {
+                  g = Field<FlexCell.Grid>(m(), "grid1");
+                  g.Cell(5, 3).Text = "3";
+                  g.Cell(10, 5).Text = "1";
+                  Click(Field<ToolStripButton>(m(), "btOK"));
+              })
+              .Then(() => !m().Visible);
+            ui.Run(() => DoInsert(lines));
+
+            Assert.Equal("101:5 106:1", Lines(doc));
+            Assert.Equal("6", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
+        }
+    }
+}

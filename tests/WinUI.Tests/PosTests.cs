@@ -1,0 +1,547 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using Xunit;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// The online POS (module 728) as FormMain opens it, on the stand-in server's seeded store S01,
+    /// SKUs, staff and pay types (stubs/AppServer/sql/60_pos.sql).
+    /// </summary>
+    public class PosTests
+    {
+        static FormBase Ui { get { return (FormBase)Func.UI; } }
+
+        static void Till()
+        {
+            Backstage.SignIn();
+            // The till's local settings (PosStore writes them on first use).
+            FormBase.SetAppSet("Store", "S01");
+            FormBase.SetAppSet("StoreNo", "A");
+            FormBase.SetAppSet("StoreName", "南京路店");
+        }
+
+        static T Child<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T && c.Visible) return (T)c;
+                T x = Child<T>(c);
+                if (x != null) return x;
+            }
+            return null;
+        }
+
+        static object Call(object o, string method, params object[] args)
+        {
+            return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+        }
+
+        static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        }
+
+        /// <summary>Types a code into the scan bar and presses Enter, as the scanner does.</summary>
+        static void Scan(PosMain pm, string code)
+        {
+            ToolStripTextBox tx = (ToolStripTextBox)pm.B2._Tool.Items[1];
+            tx.Text = code;
+            Call(pm.B2, "txSku_KeyDown", tx, new KeyEventArgs(Keys.Return));
+        }
+
+        static int Lines(PosMain pm) { return pm.B2.DataTable == null ? 0 : pm.B2.DataTable.Rows.Count; }
+
+        /// <summary>Selects the grid row of the bill's line with this SKU id.</summary>
+        static void Select(PosMain pm, int skuId)
+        {
+            FlexCell.Grid g = Child<FlexCell.Grid>((Control)Field(pm, "tabSubItem"));
+            DataRowCollection rows = pm.B2.DataTable.Rows;
+            for (int i = 0; i < rows.Count; i++)
+                if (Func.ConvertInt(rows[i]["SKUID"]) == skuId) g.Cell(i + 1, 1).SetFocus();
+        }
+
+        /// <summary>Opens a POS edit key (F7 quantity, F8 amount) on the line of SKU id r and confirms box i = text.</summary>
+        static void EditLine(UiScript ui, int r, string key, int box, string text)
+        {
+            PosEdit edit = null;
+            PosMain pm = null;
+            ui.Then(() => pm = PosMain.Instance).Then(() => { Select(pm, r); pm.ItemClicked(key); })
+              .Then(() => (edit = Child<PosEdit>(pm)) != null && Field(edit, "boxs") != null)
+              .Then(() =>
+              {
+                  TextBox[] boxs = (TextBox[])Field(edit, "boxs");
+                  boxs[box].Focus();
+                  edit.GetType().GetField("cur", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(edit, box);
+                  boxs[box].Text = text;
+                  UiScript.Find<Button>(edit, "btOK").PerformClick();
+              })
+              .Then(() => edit.IsDisposed || !edit.Visible);
+        }
+
+        static DataRow Row(string sql, params object[] args) { return Ui.DB.ExecuteDataRowStr(sql, args); }
+
+        /// <summary>
+        /// A cash sale: scan two SKUs, set the first line's quantity to 2 (F7), bring the second
+        /// line to 220 (F8), pick a salesperson (F3), then pay (F5) 100 by card and 350 in cash:
+        /// 32 change. The bill is submitted on the server with its lines, staff and payments, and
+        /// the till starts a new bill.
+        /// </summary>
+        [Fact]
+        public void CashSaleThroughPosMainAndPosPay()
+        {
+            Till();
+            FormMain main = FormMain.Instance;
+            UiScript ui = new UiScript();
+            PosMain pm = null;
+            PosPay pay = null;
+            int bill = 0;
+            string change = null;
+            ui.Then(() => main.Visible)
+              .Then(() => main.OpenModule(728))
+              .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2._Tool != null && pm.B2.DataTable != null)
+              .Then(() => pm.Activate())        // in front of the documents other tests left in FormMain
+              .Then(() => { bill = pm.ItemId; Scan(pm, "t100-01-m"); })
+              .Then(() => Lines(pm) == 1)
+              .Then(() => Scan(pm, "J200-02-30"))
+              .Then(() => Lines(pm) == 2);
+            EditLine(ui, 1, "F7", 0, "2");
+            EditLine(ui, 3, "F8", 1, "220");
+            PosInput input = null;
+            ui.Then(() => pm.ItemClicked("F3"))
+              .Then(() => (input = Child<PosInput>(pm)) != null && input.lsInput.Items.Count == 2)
+              .Then(() => { input.lsInput.SetSelected(1, true); UiScript.Find<Button>(input, "btOK").PerformClick(); })
+              .Then(() => { pm.ItemClicked("F5"); })
+              .Then(() => (pay = Child<PosPay>(pm)) != null && pay.ArPayType.Count == 4)
+              .Then(() =>
+              {
+                  ComboBox cb = UiScript.Find<ComboBox>(pay, "cbPayType");
+                  cb.SelectedIndex = 1;                 // 银行卡
+                  Call(pay, "AddPay", 100m);
+                  cb.SelectedIndex = 0;                 // 现金
+                  Call(pay, "AddPay", 350m);
+                  change = UiScript.Find<Label>(pay, "txPayback").Text;
+                  UiScript.Find<Button>(pay, "btOK").PerformClick();
+              })
+              .Then(() => pm.ItemId != bill)
+              .Then(() => main.Close());
+            RunMain(ui);
+
+            // No warning on the way; closing the main window asks the usual exit question.
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal(Func.ToRMB(32m), change);
+            DataRow b = Row("select status, famount, payamount, maling, emps from tmpretail where id=:1", bill);
+            Assert.Equal(2, Func.ConvertInt(b["STATUS"]));
+            Assert.Equal(418m, Func.ConvertMoney(b["FAMOUNT"]));
+            Assert.Equal(450m, Func.ConvertMoney(b["PAYAMOUNT"]));
+            Assert.Equal(32m, Func.ConvertMoney(b["MALING"]));
+            Assert.Equal("王芳", Func.ConvertStr(b["EMPS"]));
+            DataTable dt = Ui.DB.ExecuteDataSetStr("select k.sku, d.qty, d.famount from tmpretaildt d, defsku k where k.id=d.skuid and d.masterid=:1 order by d.id", bill).Tables[0];
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal("T100-01-M", dt.Rows[0]["SKU"]);
+            Assert.Equal(2m, Func.ConvertMoney(dt.Rows[0]["QTY"]));
+            Assert.Equal(198m, Func.ConvertMoney(dt.Rows[0]["FAMOUNT"]));
+            Assert.Equal(220m, Func.ConvertMoney(dt.Rows[1]["FAMOUNT"]));
+            DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
+            Assert.Equal(2, pays.Rows.Count);
+            Assert.Equal(350m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));    // 1 现金
+            Assert.Equal(100m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));    // 2 银行卡
+        }
+
+        /// <summary>
+        /// Shows the main window while the script runs. Should a step never come true, a watchdog
+        /// closes the open windows after 30 s (the script still answers the exit question), so the
+        /// test fails instead of hanging.
+        /// </summary>
+        static void RunMain(UiScript ui)
+        {
+            Timer dog = new Timer { Interval = 30000 };
+            dog.Tick += delegate
+            {
+                dog.Stop();
+                foreach (Form f in new List<Form>(EnumOpen())) if (!(f is FormMain)) f.Close();
+                FormMain.Instance.Close();
+            };
+            dog.Start();
+            try { ui.Run(() => FormMain.Instance.ShowDialog(), 40000); }
+            finally { dog.Dispose(); foreach (string m in ui.Messages) Console.WriteLine("MSG " + m); }
+        }
+
+        static IEnumerable<Form> EnumOpen() { foreach (Form f in Application.OpenForms) yield return f; }
+
+        /// <summary>A click on a tool strip button, as the strip reports it to its ItemClicked handlers.</summary>
+        static void Click(ToolStrip strip, string name)
+        {
+            Call(strip, "OnItemClicked", new ToolStripItemClickedEventArgs(strip.Items[name]));
+        }
+
+        /// <summary>Opens the POS from FormMain, runs the steps, then closes the main window.</summary>
+        static UiScript OpenPos(out Func<PosMain> pos)
+        {
+            Till();
+            PosMain[] holder = new PosMain[1];
+            pos = () => holder[0];
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible)
+              .Then(() => FormMain.Instance.OpenModule(728))
+              .Then(() => (holder[0] = PosMain.Instance) != null && holder[0].B2 != null && holder[0].B2.DataTable != null)
+              .Then(() => holder[0].Activate());
+            return ui;
+        }
+
+        static Form Modal<T>() where T : Form
+        {
+            foreach (Form f in Application.OpenForms) if (f is T && f.Visible) return f;
+            return null;
+        }
+
+        /// <summary>
+        /// A code that is no SKU gets the scan's warning and adds no line. A WeChat payment that the
+        /// gateway (stand-in: unpaid) does not confirm keeps the payment window waiting with the
+        /// code's own prompt, then the gateway's answer; cancelling adds no payment. The shop
+        /// dashboard (店务导航 button) then opens with the day's figures.
+        /// </summary>
+        [Fact]
+        public void UnknownSkuWarnsAndUnpaidWeChatPaymentIsNotTaken()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosPay pay = null;
+            Form wx = null;
+            string waiting = null, answer = null;
+            bool added = true;
+            PosNavi navi = null;
+            string sales = null;
+            ui.Then(() => Scan(pm(), "NOSUCH-01"))
+              .ThenMessage()
+              .Then(() => Scan(pm(), "C300-03-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 4)
+              .Then(() =>
+              {
+                  UiScript.Find<ComboBox>(pay, "cbPayType").SelectedIndex = 2;      // 微信
+                  pay.BeginInvoke(new Action(() => added = (bool)Call(pay, "AddPay", 1299.9m)));
+              })
+              .Then(() => (wx = Modal<PosWxPay>()) != null)
+              .Then(() => { UiScript.Find<TextBox>(wx, "txCode").Text = "134567890123456789"; Call(wx, "btPay_Click", null, EventArgs.Empty); })
+              .Then(() => (waiting = UiScript.Find<Label>(wx, "lbPompt").Text).Contains("等待"))
+              .Then(() => (answer = UiScript.Find<Label>(wx, "lbPompt").Text).Contains("未支付"))
+              .Then(() => UiScript.Find<Button>(wx, "btCancel").PerformClick())
+              .Then(() => Modal<PosWxPay>() == null && !added)
+              .Then(() => { UiScript.Find<Button>(pay, "btCancel").PerformClick(); })
+              .Then(() => Child<PosPay>(pm()) == null)
+              .Then(() => pm().BeginInvoke(new Action(() => Click(pm().B2._Navi, "btNavi"))))
+              .Then(() => (navi = Modal<PosNavi>() as PosNavi ?? FindDoc<PosNavi>()) != null && navi.Visible)
+              .Then(() => (sales = UiScript.Find<Label>(navi, "txAmt").Text) != "")
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal("条码 NOSUCH-01 不存在！", ui.Messages[0]);
+            Assert.Equal("正在交易中，等待客户输入密码", waiting);
+            Assert.Contains("用户尚未支付", answer);
+            Assert.Empty(pay.ArPayed);
+            DataRow b = Row("select status, famount from tmpretail where id=:1", pm().ItemId);
+            Assert.Equal(0, Func.ConvertInt(b["STATUS"]));
+            Assert.Equal(0, Func.ConvertInt(Ui.DB.ExecuteScalarStr("select count(1) from tmpretailpay where masterid=:1", pm().ItemId)));
+            // The dashboard shows today's takings of the store: the bills submitted today.
+            decimal today = Func.ConvertMoney(Ui.DB.ExecuteScalarStr(
+                "select coalesce(sum(famount),0) from tmpretail where storeid=1 and status=2 and billdate=:1", DateTime.Today.ToString("yyyyMMdd")));
+            Assert.Equal(today, Func.ConvertMoney(sales));
+        }
+
+        /// <summary>A window FormMain shows as a document of its dock panel.</summary>
+        static T FindDoc<T>() where T : Form
+        {
+            object dock = Field(FormMain.Instance, "dockPanel1");
+            foreach (object d in (System.Collections.IEnumerable)dock.GetType().GetProperty("Documents").GetValue(dock))
+                if (d is T) return (T)d;
+            return null;
+        }
+
+        /// <summary>
+        /// The rules the sale rests on. Discount and rounding: F9 at 85% prices each line at
+        /// 85% of its retail price (4 places) and the line amounts are rounded to cents. Change:
+        /// paying more than 100 over is refused, paying less cannot be confirmed, the rest is
+        /// given back as change. Return bill: in 退货 mode a scan adds a negative return line and
+        /// the bill is paid back in cash.
+        /// </summary>
+        [Fact]
+        public void DiscountRoundingChangeAndReturnBill()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosPay pay = null;
+            int sale = 0, ret = 0;
+            string change = null, retSum = null;
+            ui.Then(() => { sale = pm().ItemId; Scan(pm(), "C300-03-M"); })
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => Scan(pm(), "T100-01-M"))
+              .Then(() => Lines(pm()) == 2);
+            EditLine(ui, 1, "F9", 0, "85");
+            ui.Then(() => pm().ItemClicked("F5"))
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 4)
+              .Then(() => Call(pay, "AddPay", 1339.07m))            // 150 over
+              .ThenMessage()
+              .Then(() => Call(pay, "AddPay", 500m))
+              .Then(() => UiScript.Find<Button>(pay, "btOK").PerformClick())
+              .ThenMessage()
+              .Then(() => { Call(pay, "AddPay", 700m); change = UiScript.Find<Label>(pay, "txPayback").Text; })
+              .Then(() => UiScript.Find<Button>(pay, "btOK").PerformClick())
+              .Then(() => pm().ItemId != sale)
+              .Then(() => { ret = pm().ItemId; Click(pm().B2._Navi, "btRet"); Scan(pm(), "T100-01-M"); })
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.FAmount == -99m)
+              .Then(() => { retSum = UiScript.Find<Label>(pay, "txSum").Text; Call(pay, "AddPay", -99m); UiScript.Find<Button>(pay, "btOK").PerformClick(); })
+              .Then(() => pm().ItemId != ret)
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "找零金额不能超过 100 元！", "付款金额小于总金额，请继续付款！", "是否要退出系统？" }, ui.Messages.ToArray());
+            DataTable dt = Ui.DB.ExecuteDataSetStr("select fprice, famount, discount from tmpretaildt where masterid=:1 order by skuid desc", sale).Tables[0];
+            Assert.Equal(1104.915m, Func.ConvertMoney(dt.Rows[0]["FPRICE"]));   // 1299.90 x 85%
+            Assert.Equal(1104.92m, Func.ConvertMoney(dt.Rows[0]["FAMOUNT"]));
+            Assert.Equal(84.15m, Func.ConvertMoney(dt.Rows[1]["FAMOUNT"]));      // 99 x 85%
+            Assert.Equal(85m, Func.ConvertMoney(dt.Rows[1]["DISCOUNT"]));
+            DataRow b = Row("select status, famount, payamount, maling from tmpretail where id=:1", sale);
+            Assert.Equal(2, Func.ConvertInt(b["STATUS"]));
+            Assert.Equal(1189.07m, Func.ConvertMoney(b["FAMOUNT"]));
+            Assert.Equal(1200m, Func.ConvertMoney(b["PAYAMOUNT"]));
+            Assert.Equal(10.93m, Func.ConvertMoney(b["MALING"]));
+            Assert.Equal(Func.ToRMB(10.93m), change);
+            DataRow r = Row("select t.status, t.famount, d.qty, d.status dtstatus from tmpretail t, tmpretaildt d where d.masterid=t.id and t.id=:1", ret);
+            Assert.Equal(2, Func.ConvertInt(r["STATUS"]));
+            Assert.Equal(-99m, Func.ConvertMoney(r["FAMOUNT"]));
+            Assert.Equal(-1m, Func.ConvertMoney(r["QTY"]));
+            Assert.Equal(8, Func.ConvertInt(r["DTSTATUS"]));
+            Assert.Equal(Func.ToRMB(-99m), retSum);
+        }
+
+        // ------------------------------------------------------------------ job 7: paying and refunding a document
+
+        const int ReceiptMod = 20231, RefundMod = 20232;
+
+        /// <summary>The list FormMain shows for this module, once opened.</summary>
+        static DataList DocList(int modId)
+        {
+            object dock = Field(FormMain.Instance, "dockPanel1");
+            foreach (object d in (System.Collections.IEnumerable)dock.GetType().GetProperty("Documents").GetValue(dock))
+                if (d is DataList && ((DataList)d).ModuleId == modId) return (DataList)d;
+            return null;
+        }
+
+        static bool Idle(FormBase f) { return !UiScript.Find<UserWait>(f, "userWait1").Visible; }
+
+        static void ClickTool(FormBase f, string name)
+        {
+            foreach (ToolStrip ts in Descendants<ToolStrip>(f))
+                if (ts.Items.ContainsKey(name)) { Click(ts, name); return; }
+            throw new ArgumentException(name);
+        }
+
+        static IEnumerable<T> Descendants<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T) yield return (T)c;
+                foreach (T x in Descendants<T>(c)) yield return x;
+            }
+        }
+
+        /// <summary>
+        /// Answers yes to the next question (确定要…) at once (a 1 ms timer ticks inside its modal loop
+        /// before the script's tick would close it, which answers no) and keeps its text.
+        /// </summary>
+        static void AnswerYes(List<string> asked)
+        {
+            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
+                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            Timer t = new Timer { Interval = 1 };
+            DateTime end = DateTime.Now.AddSeconds(5);
+            t.Tick += delegate
+            {
+                foreach (Form f in new List<Form>(EnumOpen()))
+                    if (f.GetType() == text.DeclaringType && f.Visible && ((string)text.GetValue(f)).StartsWith("确定要"))
+                    {
+                        asked.Add((string)text.GetValue(f));
+                        f.DialogResult = DialogResult.Yes;
+                        t.Dispose();
+                        return;
+                    }
+                if (DateTime.Now > end) t.Dispose();
+            };
+            t.Start();
+        }
+
+        /// <summary>
+        /// Opens the module's list from FormMain, opens document docno in the edit form (修改) and
+        /// clicks 记账, answering its question yes. edit[0] holds the edit form.
+        /// </summary>
+        static void SubmitDoc(UiScript ui, int modId, string docno, DataEdit[] edit, List<string> asked)
+        {
+            ui.Then(() => FormMain.Instance.OpenModule(modId))
+              .Then(() => DocList(modId) != null && DocList(modId).B != null && DocList(modId).B.T != null && Idle(DocList(modId)))
+              .Then(() =>
+              {
+                  DataList l = DocList(modId);
+                  // FormMain is shared by the tests: the list goes in front of the till they left open.
+                  l.Activate();
+                  FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+                  for (int r = 1; r < g.Rows - 1; r++)
+                      if (g.Cell(r, 4).Text == docno) { g.Cell(r, 5).SetFocus(); ClickTool(l, "btUpdate"); return true; }
+                  return false;
+              })
+              .Then(() => (edit[0] = Child<DataEdit>(DocList(modId))) != null && edit[0].B != null && edit[0].B._ItemId > 0 && Idle(edit[0]))
+              .Then(() => { AnswerYes(asked); ClickTool(edit[0], "btSubmit"); });
+        }
+
+        static string Scalar(string sql, params object[] args) { return Ui.DB.ExecuteScalarStr(sql, args); }
+
+        /// <summary>
+        /// Paying a receipt by WeChat: 记账 on the open receipt SK0001 (268, pay type 微信) opens the
+        /// WeChat window on the document's number and amount; the gateway leaves it unpaid, so the
+        /// window keeps waiting with the code's prompt and the gateway's answer and the receipt stays
+        /// unposted. Once the customer has paid (the test marks the number paid), the next query
+        /// closes the window and the receipt is posted.
+        /// </summary>
+        [Fact]
+        public void ReceiptPaidByWeChatIsPostedOnceThePaymentArrives()
+        {
+            Till();
+            Ui.DB.ExecuteNonQueryStr("update buspay set status=1 where id=:1", 1);
+            Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid=:1", "SK0001");
+            List<string> asked = new List<string>();
+            DataEdit[] edit = new DataEdit[1];
+            PosWxPay wx = null;
+            string doc = null, amt = null, waiting = null, answer = null, unposted = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            SubmitDoc(ui, ReceiptMod, "SK0001", edit, asked);
+            ui.Then(() => (wx = Child<PosWxPay>(edit[0])) != null)
+              .Then(() =>
+              {
+                  doc = UiScript.Find<Label>(wx, "lbDoc").Text;
+                  amt = UiScript.Find<Label>(wx, "lbAmt").Text;
+                  UiScript.Find<TextBox>(wx, "txCode").Text = "134567890123456789";
+                  Call(wx, "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => (waiting = UiScript.Find<Label>(wx, "lbPompt").Text).Contains("等待"))
+              .Then(() => (answer = UiScript.Find<Label>(wx, "lbPompt").Text).Contains("未支付"))
+              .Then(() =>
+              {
+                  unposted = Scalar("select status from buspay where id=:1", 1);
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0001", 268);
+              })
+              .Then(() => wx.IsDisposed && Idle(edit[0]) && Scalar("select status from buspay where id=:1", 1) == "2")
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "确定要记账吗？" }, asked.ToArray());
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal("单据编号：SK0001", doc);
+            Assert.Equal("金额：" + Func.ToRMB(268m), amt);
+            Assert.Equal("正在交易中，等待客户输入密码", waiting);
+            Assert.Contains("用户尚未支付", answer);
+            Assert.Equal("1", unposted);
+        }
+
+        /// <summary>
+        /// Refunding: 记账 on the refund document TK0001 (100 of the WeChat receipt SK0002, paid at
+        /// the gateway) opens the WeChat refund tab with the original number and amount; 退款 takes
+        /// the money back at the gateway, the refund document is posted and the refund recorded
+        /// (BUSPAYRET_add) under the refund's number.
+        /// </summary>
+        [Fact]
+        public void RefundDocumentRefundsTheWeChatReceipt()
+        {
+            Till();
+            Ui.DB.ExecuteNonQueryStr("update buspayret set status=1 where id=:1", 1);
+            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where docid in (1, 2)");
+            Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid=:1", "SK0002");
+            Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0002", 500);
+            List<string> asked = new List<string>();
+            DataEdit[] edit = new DataEdit[1];
+            PosWxPay wx = null;
+            string orig = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            SubmitDoc(ui, RefundMod, "TK0001", edit, asked);
+            ui.Then(() => (wx = Child<PosWxPay>(edit[0])) != null)
+              .Then(() => UiScript.Find<Button>(wx, "btRefund").CanSelect)
+              .Then(() =>
+              {
+                  orig = UiScript.Find<Label>(wx, "lbOrig").Text;
+                  AnswerYes(asked);
+                  UiScript.Find<Button>(wx, "btRefund").PerformClick();
+              })
+              .Then(() => wx.IsDisposed && Idle(edit[0]) && Scalar("select status from buspayret where id=:1", 1) == "2")
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "确定要记账吗？", "确定要退款 " + Func.ToRMB(-100m) + "？" }, asked.ToArray());
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal("原单：SK0002　　　原单金额：" + Func.ToRMB(500m), orig);
+            DataRow log = Row("select masterid, amount from buspayretlog where docid=:1", 1);
+            Assert.Equal("TK0001", log["MASTERID"]);
+            Assert.Equal(-100m, Func.ConvertMoney(log["AMOUNT"]));
+            Assert.Equal(100m, Func.ConvertMoney(Scalar("select refunded from epay_paid where masterid=:1", "SK0002")));
+        }
+
+        /// <summary>
+        /// The rules document payment rests on: a receipt with nothing to collect (SK0003, 0) is
+        /// refused with the code's warning and opens no payment window; leaving the WeChat window of
+        /// SK0001 with 取消 leaves the receipt unposted; a receipt whose pay type has no payment window
+        /// (SK0004, cash) is posted straight away; a refund of more than is left of the original
+        /// receipt (TK0002, 600 of 500) is refused.
+        /// </summary>
+        [Fact]
+        public void DocumentPaymentRulesZeroCancelCashAndRefundOverOriginal()
+        {
+            Till();
+            Ui.DB.ExecuteNonQueryStr("update buspay set status=1 where id in (1, 3, 4)");
+            Ui.DB.ExecuteNonQueryStr("update buspayret set status=1 where id=:1", 2);
+            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where docid in (1, 2)");
+            Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid in ('SK0001', 'SK0002')");
+            List<string> asked = new List<string>();
+            DataEdit[] edit = new DataEdit[1];
+            PosWxPay wx = null;
+            bool zeroWindow = true, retWindow = true;
+            string cancelled = null, cash = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            SubmitDoc(ui, ReceiptMod, "SK0003", edit, asked);
+            ui.ThenMessage()
+              .Then(() => Idle(edit[0]))
+              .Then(() => { zeroWindow = Child<PosWxPay>(edit[0]) != null; ClickTool(edit[0], "btClose"); });
+            SubmitDoc(ui, ReceiptMod, "SK0001", edit, asked);
+            ui.Then(() => (wx = Child<PosWxPay>(edit[0])) != null)
+              .Then(() => UiScript.Find<Button>(wx, "btCancel").PerformClick())
+              .Then(() => wx.IsDisposed && Idle(edit[0]))
+              .Then(() => { cancelled = Scalar("select status from buspay where id=:1", 1); ClickTool(edit[0], "btClose"); });
+            SubmitDoc(ui, ReceiptMod, "SK0004", edit, asked);
+            ui.Then(() => Idle(edit[0]) && (cash = Scalar("select status from buspay where id=:1", 4)) == "2")
+              .Then(() => ClickTool(edit[0], "btClose"));
+            SubmitDoc(ui, RefundMod, "TK0002", edit, asked);
+            ui.ThenMessage()
+              .Then(() => Idle(edit[0]))
+              .Then(() => { retWindow = Child<PosWxPay>(edit[0]) != null; FormMain.Instance.Close(); });
+            RunMain(ui);
+
+            Assert.Equal(new[] { "金额必须大于零！", "退款金额不能大于原单金额！", "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal(4, asked.Count);
+            Assert.False(zeroWindow);
+            Assert.Equal("1", Scalar("select status from buspay where id=:1", 3));
+            Assert.Equal("1", cancelled);
+            Assert.Equal("2", cash);
+            Assert.False(retWindow);
+            Assert.Equal("1", Scalar("select status from buspayret where id=:1", 2));
+            Assert.Equal("0", Scalar("select count(1) from buspayretlog where docid=:1", 2));
+        }
+    }
+}
