@@ -347,38 +347,74 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 导出 (SysExport, as the list's Export button hands it the list's table, export SQL, field
-        /// info and filter text): 导出CSV has the server write the file from that SQL, TransBox
-        /// downloads it into the Local folder, the export is recorded (sysexport, the form's list of
-        /// table 602) and the file is then handed to the system to open.
+        /// As a user opens a module from the menu tree: a fresh main window, FormMain.OpenModule, then the
+        /// steps (message boxes are read into the script).
+        /// </summary>
+        static UiScript RunMain(int modId, Action<FormMain, UiScript> steps)
+        {
+            FieldInfo inst = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)inst.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            inst.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible).Then(() => main.OpenModule(modId));
+            steps(main, ui);
+            ui.Then(() => main.Close());
+            try { ui.Run(() => main.ShowDialog(), 30000); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages)); }
+            return ui;
+        }
+
+        /// <summary>The open list of a module in the main window's document area, once loaded (its wait overlay down), else null.</summary>
+        static DataList LoadedList(FormMain main, int modId)
+        {
+            WeifenLuo.WinFormsUI.Docking.DockPanel dock = (WeifenLuo.WinFormsUI.Docking.DockPanel)typeof(FormMain).GetField("dockPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+            DataList l = dock.Documents.OfType<DataList>().FirstOrDefault(d => d.ModuleId == modId);
+            if (l == null || l.B == null || l.B.T == null || UiScript.Find<UserWait>(l, "userWait1").Visible) return null;
+            return l;
+        }
+
+        /// <summary>
+        /// 导出 on the customer list (module 10111 opened from the main window, searched for two codes):
+        /// Builder.DoExport opens SysExport in the list with the list's table, export SQL, field info and
+        /// filter text; 导出CSV has the server write the file from that SQL, TransBox downloads it into the
+        /// Local folder, the export is recorded (sysexport, the form's list of table 602) and the file is
+        /// then handed to the system to open.
         /// </summary>
         [Fact]
         public void ExportWritesTheListToAFileAndDownloadsIt()
         {
-            // As Builder.DoExport hands the list over (table, its export SQL and field info, the filter text).
-            SysExport exp = new SysExport();
-            exp.TableId = 1001;
-            exp.SQL = "SELECT DEFCUSTOM.ID, DEFCUSTOM.CODE, DEFCUSTOM.NAME FROM DEFCUSTOM DEFCUSTOM WHERE DEFCUSTOM.CID=1 ORDER BY DEFCUSTOM.CODE";
-            exp.FieldInfo = "1,客户编码,客户名称";
-            exp.FileMemo = "全部客户";
+            foreach (string old in Directory.GetFiles(Func.Local, "DEFCUSTOM_*.csv")) File.Delete(old);
             string before = Scalar("select count(1) from sysexport");
             string[] local = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => exp.Visible)
-              .Then(() => !UiScript.Find<UserWait>(exp, "userWait1").Visible)
-              .Then(() => Click(Tool(exp, "btExpcsv")))
-              .ThenMessage()
-              .Then(() => (local = Directory.GetFiles(Func.Local, "DEFCUSTOM_*.csv")).Length > 0)
-              .Then(() => exp.Close());
-            ui.Run(() => exp.Open(), 30000);
+            string memo = null;
+            SysExport exp = null;
+            UiScript ui = RunMain(10111, (main, u) => u
+                .Then(() => LoadedList(main, 10111) != null)
+                .Then(() =>
+                {
+                    DataList l = LoadedList(main, 10111);
+                    UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == "CODE").Control.Text = "C001 C002";
+                    Click(Tool(l, "btSearch"));
+                })
+                .Then(() => LoadedList(main, 10111) != null && UiScript.Find<FlexCell.Grid>(LoadedList(main, 10111), "grid1").Rows == 4)
+                .Then(() => Click(Tool(LoadedList(main, 10111), "btExport")))
+                .Then(() => (exp = All<SysExport>(LoadedList(main, 10111)).FirstOrDefault(x => x.Visible)) != null && exp.B != null && !UiScript.Find<UserWait>(exp, "userWait1").Visible)
+                .Then(() => { memo = exp.FileMemo; Click(Tool(exp, "btExpcsv")); })
+                .ThenMessage()
+                .Then(() => (local = Directory.GetFiles(Func.Local, "DEFCUSTOM_*.csv")).Length > 0)
+                .Then(() => exp.Close()));
 
             string[] lines = File.ReadAllLines(local[0]);
-            Assert.Equal(5, lines.Length);
+            Assert.Equal(3, lines.Length);
             Assert.Contains(lines.Skip(1), l => l.Contains("C001") && l.Contains("华东贸易公司"));
+            Assert.Contains(lines.Skip(1), l => l.Contains("C002") && l.Contains("南方百货"));
+            Assert.Contains("客户编码 匹配 C001 或者 客户编码 匹配 C002", memo);
             Assert.Equal((Func.ConvertInt(before) + 1).ToString(), Scalar("select count(1) from sysexport"));
-            Assert.Equal("4", Scalar("select rowsnum from sysexport order by id desc limit 1"));
+            Assert.Equal("2|1001", Scalar("select rowsnum || '|' || tableid from sysexport order by id desc limit 1"));
             // The file is handed to the system to open; with no opener here that ends in the code's warning with the path.
-            Assert.Contains(local[0], ui.Messages.Single());
+            Assert.Contains(local[0], ui.Messages[0]);
             foreach (string f in local) File.Delete(f);
         }
 
@@ -458,37 +494,82 @@ namespace WinUI.Tests
 
         static int Col(ActionType act) { return Array.IndexOf(Enums.ActionTypes, act) + 3; }
 
+        /// <summary>The grid row (1-based) of the loaded record whose column has the value.</summary>
+        static int RowOf(Builder b, string column, string value)
+        {
+            DataTable dt = b.DataTable;
+            string fx = b.GetFx(column);
+            for (int i = 0; i < dt.Rows.Count; i++)
+                if (Func.ConvertStr(dt.Rows[i][dt.Columns.Contains(fx) ? fx : column]) == value) return i + 1;
+            throw new ArgumentException(value);
+        }
+
         /// <summary>
-        /// 授权 (Permis) for the role 店长: ticking 查询 and 导出 of 客户列表 and 保存 stores the
-        /// module's mask (513); a module's actions it doesn't offer stay locked. 复制给 hands the
-        /// grants on to another role (SysPermis_Copy with the selector's id list).
+        /// 授权 (Permis) for the role 店长, as a user opens it: the role list (module 10219), 修改 on 店长,
+        /// then 其他 - 授权 in its edit form. Ticking 查询 and 导出 of 客户列表 and 保存 stores the module's
+        /// mask (513); a module's actions it doesn't offer stay locked. 复制给 opens the selector of users
+        /// and roles (table 538); ticking 收银员 and 确定 hands the grants on to that role (SysPermis_Copy).
         /// </summary>
         [Fact]
         public void PermisSetsARolesPermissionsAndCopiesThem()
         {
+            const int mod = 10219;
             try
             {
-                UiScript ui = new UiScript();
-                Permis p = OpenPermis(531, 1001, ui);
+                Ui.DB.ExecuteNonQueryStr("update syspermis set actiontype=1 where organid=1002 and organtype=2 and moduleid=10111");
                 bool deleteLocked = false;
-                ui.Then(() =>
-                  {
-                      FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
-                      int r = Row(g, 10111);
-                      g.Cell(r, Col(ActionType.Search)).SetFocus();
-                      g.Cell(r, Col(ActionType.Search)).Text = "1";
-                      g.Cell(r, Col(ActionType.Export)).SetFocus();
-                      g.Cell(r, Col(ActionType.Export)).Text = "1";
-                      deleteLocked = g.Cell(Row(g, 10211), Col(ActionType.Delete)).Locked;
-                      Click(Tool(p, "btSave"));
-                  })
-                  .Then(() => Scalar("select actiontype from syspermis where organid=:1 and organtype=:2 and moduleid=:3", 1001, 2, 10111) == "513")
-                  .Then(() => p.Close());
-                ui.Run(() => p.Open());
-                Assert.True(deleteLocked);
+                DataEdit edit = null;
+                Permis p = null;
+                Selector sel = null;
+                RunMain(mod, (main, ui) => ui
+                    .Then(() => LoadedList(main, mod) != null && LoadedList(main, mod).B.DataTable != null)
+                    .Then(() =>
+                    {
+                        DataList l = LoadedList(main, mod);
+                        UiScript.Find<FlexCell.Grid>(l, "grid1").Cell(RowOf(l.B, "CODE", "R01"), 4).SetFocus();
+                        Click(Tool(l, "btUpdate"));
+                    })
+                    .Then(() => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null && e.B._ItemId == 1001)) != null
+                                && !UiScript.Find<UserWait>(edit, "userWait1").Visible)
+                    .Then(() =>
+                    {
+                        ToolStripDropDownButton others = (ToolStripDropDownButton)Tool(edit, "btOthers");
+                        Assert.True(others.Visible);
+                        others.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "授权").PerformClick();
+                    })
+                    .Then(() => (p = All<Permis>(edit).FirstOrDefault(x => x.Visible)) != null
+                                && !UiScript.Find<UserWait>(p, "userWait1").Visible && UiScript.Find<FlexCell.Grid>(p, "grid1").Rows > 2)
+                    .Then(() =>
+                    {
+                        FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
+                        int r = Row(g, 10111);
+                        g.Cell(r, Col(ActionType.Search)).SetFocus();
+                        g.Cell(r, Col(ActionType.Search)).Text = "1";
+                        g.Cell(r, Col(ActionType.Export)).SetFocus();
+                        g.Cell(r, Col(ActionType.Export)).Text = "1";
+                        deleteLocked = g.Cell(Row(g, 10211), Col(ActionType.Delete)).Locked;
+                        Click(Tool(p, "btSave"));
+                    })
+                    .Then(() => Scalar("select actiontype from syspermis where organid=:1 and organtype=:2 and moduleid=:3", 1001, 2, 10111) == "513")
+                    .Then(() => !UiScript.Find<UserWait>(p, "userWait1").Visible)
+                    .Then(() => Click(Tool(p, "btCopyTo")))
+                    .Then(() => (sel = All<Selector>(main).FirstOrDefault(x => x.Visible)) != null && sel.B != null && sel.B.DataTable != null
+                                && !UiScript.Find<UserWait>(sel, "userWait1").Visible)
+                    .Then(() =>
+                    {
+                        FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(sel, "grid1");
+                        int r = RowOf(sel.B, "NAME", "收银员");
+                        g.Cell(r, 2).SetFocus();
+                        g.Cell(r, 1).Text = "1";
+                        UiScript.Find<Button>(sel, "btOK").PerformClick();
+                    })
+                    .Then(() => Scalar("select actiontype from syspermis where organid=:1 and organtype=:2 and moduleid=:3", 1002, 2, 10111) == "513")
+                    .Then(() => !UiScript.Find<UserWait>(p, "userWait1").Visible));
 
-                Ui.DB.ExecuteNonQuery("SysPermis_Copy", 1001, 2, "1002");
+                Assert.True(deleteLocked);
                 Assert.Equal("513", Scalar("select actiontype from syspermis where organid=:1 and organtype=:2 and moduleid=:3", 1002, 2, 10111));
+                // Only the ticked role got them.
+                Assert.Equal("0", Scalar("select count(1) from syspermis where organtype=1 and organid=1"));
             }
             finally
             {

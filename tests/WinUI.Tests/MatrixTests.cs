@@ -316,6 +316,146 @@ namespace WinUI.Tests
             Assert.Equal("0|9|5|9", totals);
             Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=1"));
         }
+        /// <summary>
+        /// The distribution document (table 9004) opens with its sub-item BusRation over purchase CG0003
+        /// and the stores S01/S02: a click on the style loads per colour what the purchase brings (可配量)
+        /// and one 配货 row per store; the quantities typed in for the two stores are saved by 保存 as the
+        /// document's lines. Giving a SKU out beyond what the purchase brings over all stores is refused
+        /// with a warning (setting 4002 = 2) and the cell keeps its quantity.
+        /// </summary>
+        [Fact]
+        public void RationDistributesAPurchaseOverTwoStores()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
+            DataEdit de = new DataEdit();
+            de.TableId = 9004;
+            de.ItemId = 1;
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            string list = null, stock = null, refused = null;
+            List<string> asked = new List<string>();
+            Func<string, int> row = tag =>
+            {
+                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
+                return -1;
+            };
+            UiScript ui = new UiScript();
+            ui.Then(() => de.Visible && (ration = Child<BusRation>(de)) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+              .Then(() =>
+              {
+                  list = styles.Cell(1, 1).Text + " " + styles.Cell(1, 2).Text + "|" + styles.Cell(2, 1).Text;
+                  ClickCell(styles, 1, 1);
+              })
+              .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("1,S2601,黑色") > 0)
+              .Then(() =>
+              {
+                  int white = row("1,S2601,白色") - 3;
+                  stock = g.Cell(white, 1).Text + ":" + g.Cell(white, 4).Text + ":" + g.Cell(white, 5).Text + "," + g.Cell(white, 6).Text
+                      + "|" + g.Cell(0, 5).Text + g.Cell(0, 6).Text;
+                  Type(g, row("1,S2601,白色"), 5, "6");
+                  Type(g, row("2,S2601,白色"), 5, "4");
+                  Type(g, row("2,S2601,白色"), 6, "6");
+                  Type(g, row("1,S2601,黑色"), 5, "3");
+                  Type(g, row("1,S2601,白色"), 6, "1");
+              })
+              .ThenMessage()
+              .Then(() =>
+              {
+                  refused = g.Cell(row("1,S2601,白色"), 6).Text;
+                  AnswerYes(asked);
+                  Field<Button>(ration, "btSave").PerformClick();
+              })
+              .Then(() => asked.Count == 1)
+              .Then(() => de.Close());
+            ui.Run(() => de.Open());
+
+            Assert.Equal("S2601 圆领T恤|合计：1", list);
+            Assert.Equal("白色:可配量:10,6|SM", stock);
+            Assert.Equal(new[] { "总配货量 7 大于可配量 6" }, ui.Messages.ToArray());
+            Assert.Equal("0", refused);
+            Assert.Equal(new[] { "是否保存配货量？" }, asked.ToArray());
+            Assert.Equal("1:101:6 1:104:3 2:101:4 2:102:6", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
+            Assert.Equal("19", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from busration where id=1")).ToString("0.##"));
+        }
+
+        /// <summary>
+        /// 智能配货 on the distribution of CG0003: store by store (the one with more money first) each empty
+        /// cell (SKU by SKU in code order) gets what is left for the store, but no more than the purchase
+        /// still has of the SKU after the stores before it, and no more than the store's money (可用金额 at
+        /// the purchase price) still pays for: S01 (600) takes all 6 white M and, with the rest of its
+        /// money, 6 white S; S02 (400) the other 4 white S and the 4 black S. 清除配货 empties the cells
+        /// again, and saving the filled distribution stores it.
+        /// </summary>
+        [Fact]
+        public void RationAutoFillKeepsToWhatIsLeftAndToTheStoresMoney()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
+            DataEdit de = new DataEdit();
+            de.TableId = 9004;
+            de.ItemId = 1;
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            string cleared = null;
+            List<string> asked = new List<string>();
+            Func<string, int> row = tag =>
+            {
+                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
+                return -1;
+            };
+            Func<string> cells = () => g.Cell(row("1,S2601,白色"), 5).Text + "," + g.Cell(row("1,S2601,白色"), 6).Text + "," + g.Cell(row("1,S2601,黑色"), 5).Text
+                + "|" + g.Cell(row("2,S2601,白色"), 5).Text + "," + g.Cell(row("2,S2601,白色"), 6).Text + "," + g.Cell(row("2,S2601,黑色"), 5).Text;
+            UiScript ui = new UiScript();
+            ui.Then(() => de.Visible && (ration = Child<BusRation>(de)) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("2,S2601,黑色") > 0)
+              .Then(() => { AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
+              .Then(() => asked.Count == 1)
+              .Then(() => { AnswerYes(asked); Field<Button>(ration, "btClear").PerformClick(); })
+              .Then(() => asked.Count == 2)
+              .Then(() => { cleared = cells(); AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
+              .Then(() => asked.Count == 3)
+              .Then(() => { AnswerYes(asked); Field<Button>(ration, "btSave").PerformClick(); })
+              .Then(() => asked.Count == 4)
+              .Then(() => de.Close());
+            ui.Run(() => de.Open());
+
+            Assert.Equal(new[] { "是否对 S2601 进行智能配货？", "是否对 S2601 进行清除配货？", "是否对 S2601 进行智能配货？", "是否保存配货量？" }, asked.ToArray());
+            Assert.Equal(",,|,,", cleared);
+            Assert.Empty(ui.Messages);
+            Assert.Equal("1:101:6 1:102:6 2:101:4 2:104:4", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
+        }
+
+        /// <summary>
+        /// Answers yes to the next question box at once (a 1 ms timer ticks inside its modal loop, before
+        /// UiScript's tick would close it, which means no) and keeps its text.
+        /// </summary>
+        static void AnswerYes(List<string> asked)
+        {
+            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
+                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            Timer t = new Timer { Interval = 1 };
+            DateTime end = DateTime.Now.AddSeconds(2);
+            t.Tick += delegate
+            {
+                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                    if (f.GetType() == text.DeclaringType && f.Visible)
+                    {
+                        asked.Add((string)text.GetValue(f));
+                        f.DialogResult = DialogResult.Yes;
+                        t.Dispose();
+                        return;
+                    }
+                if (DateTime.Now > end) t.Dispose();
+            };
+            t.Start();
+        }
+
             /// <summary>
         /// The navigation pages of 业务管理 open in the main window — purchase (NavPur), stock
         /// (NavStock) and sales (NavSale, its tiles from the user's modules of the group) — and a

@@ -289,3 +289,38 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (37104, 371, 'CONSOLE',  '办理',   'FLOWRUN.CONSOLE',  95, 16, 2, 1, '办理', 300, 4, 'FlowConsole'),
   (53701, 537, 'ID',       '编号',   'SYSUSERS.ID',      0,  1,  2, 1, '编号', 60, 1, ''),
   (53702, 537, 'USERNAME', '用户',   'SYSUSERS.USERNAME', 95, 2, 2, 1, '用户', 120, 2, '');
+
+-- ---------------------------------------------------------------- DECODE for the list export SQL
+-- Builder's export SQL shows status and yes/no columns with Oracle's DECODE(value, search1,
+-- result1, ..., [default]) (Column.StatusSql, Column.Decode). decode(...) with 1 to 8 pairs,
+-- with and without a default, as a CASE over the pairs.
+DO $$
+DECLARE n int; i int; args text; body text;
+BEGIN
+  FOR n IN 1..8 LOOP
+    args := 'v anycompatible'; body := 'SELECT CASE';
+    FOR i IN 1..n LOOP
+      args := args || ', s' || i || ' anycompatible, r' || i || ' text';
+      body := body || ' WHEN v = s' || i || ' THEN r' || i;
+    END LOOP;
+    EXECUTE format('CREATE OR REPLACE FUNCTION decode(%s) RETURNS text LANGUAGE sql IMMUTABLE AS %L', args, body || ' END');
+    EXECUTE format('CREATE OR REPLACE FUNCTION decode(%s, d text) RETURNS text LANGUAGE sql IMMUTABLE AS %L', args, body || ' ELSE d END');
+  END LOOP;
+END $$;
+
+-- ---------------------------------------------------------------- the role list and its 授权 button
+-- 角色 (module 10219, list of table 531; Search + Update); its edit form's 其他 menu has 授权
+-- (InputType Others, ModifyDisp), whose Process Permis opens the role's grants. 复制给 in Permis
+-- picks users and roles from table 538 (SYSORGVIEW).
+INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
+  (10219, 1021, 'SYSROLE', '角色', 'table', 4, '100020119', 2, '', 531, 19);
+UPDATE systable SET actiontype = 17 WHERE id = 531;
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
+  (53104, 531, 'PERMIS', '授权', '', 4, 64, 2, 1, '授权', 0, 4, 'Permis');
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
+  (538, 'SYSORGVIEW', '用户和角色', 'SYSORGVIEW', 53804, 1, 53803, 1, 'SYSORGVIEW.CODE');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
+  (53801, 538, 'ID',      '编号', 'SYSORGVIEW.ID',      0,  1, 2, 1, '编号', 60, 1),
+  (53802, 538, 'ORGTYPE', '类型', 'SYSORGVIEW.ORGTYPE', 95, 2, 2, 1, '类型', 60, 2),
+  (53803, 538, 'CODE',    '编码', 'SYSORGVIEW.CODE',    95, 2, 2, 1, '编码', 80, 3),
+  (53804, 538, 'NAME',    '名称', 'SYSORGVIEW.NAME',    95, 2, 2, 1, '名称', 120, 4);
