@@ -206,12 +206,13 @@ namespace WinUI.Tests
         /// <summary>
         /// In the edit form's 联系人 page (sub-table DEFSUPPLYCT of S004), 批量设置 (BatchEdit, opened from
         /// the page's navigator) offers the grid's editable fields and sets 电话 of both contact rows
-        /// in one go (统一修改).
+        /// in one go (统一修改); 保存 then stores both rows.
         /// </summary>
         [Fact]
         public void BatchEditSetsTwoContactRows()
         {
             string[] fields = null, before = null, after = null;
+            string error = null;
             Run((main, ui) => ui
                 .Then(() => Loaded(main) >= 4)
                 .Then(() => { Select(List(main), "S004"); Click(Tool(List(main), "btUpdate")); })
@@ -234,12 +235,21 @@ namespace WinUI.Tests
                 .Then(() =>
                 {
                     after = Tels(SubGrid(Edit(main)));
+                    Click(Tool(Edit(main), "btSave"));
+                })
+                .Then(() => !UiScript.Find<UserWait>(Edit(main), "userWait1").Visible || WaitError(Edit(main)) != null)
+                .Then(() =>
+                {
+                    error = WaitError(Edit(main));
                     Click(Tool(Edit(main), "btClose"));
                 }));
 
             Assert.Equal(new[] { "联系人", "电话" }, fields);
             Assert.Equal(new[] { "0571-1002", "0571-1001" }, before);
             Assert.Equal(new[] { "0571-9000", "0571-9000" }, after);
+            Assert.Null(error);
+            Assert.Equal("0571-9000|0571-9000", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(tel, '|' order by id) from defsupplyct where masterid=(select id from defsupply where code=:1)", "S004"));
         }
 
         // ------------------------------------------------------------------ rules

@@ -6,13 +6,39 @@
 -- xmltype variables, xmlType.createXML(text), VALUE(t) of a row of TABLE(xmlsequence(extract(x, p)))
 -- (the Oracle stand-in turns that into unnest(xpath(p, x))), and extractvalue(node, path): the text of
 -- the node's first match. The save blocks read ids and quantities from it and compare them with
--- number columns, so it gives a number (Oracle converts implicitly).
+-- number columns, but also texts (names, phones) they store in text columns: Oracle converts the text
+-- implicitly, so it gives an xmlval, a text that converts itself to a number where one is compared or
+-- computed with, and to text/varchar/integer where it is stored or joined (||).
 CREATE DOMAIN xmltype AS xml;
 CREATE SCHEMA xmltype;
 CREATE FUNCTION xmltype.createxml(p text) RETURNS xml LANGUAGE sql IMMUTABLE AS $$ SELECT xmlparse(document p) $$;
 CREATE FUNCTION value(x xml) RETURNS xml LANGUAGE sql IMMUTABLE AS $$ SELECT x $$;
-CREATE FUNCTION extractvalue(x xml, p text) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$
-  SELECT nullif(trim(((xpath(p || '/text()', x))[1])::text), '')::numeric $$;
+CREATE TYPE xmlval AS (v text);
+CREATE FUNCTION xmlval_num(x xmlval) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$ SELECT x.v::numeric $$;
+CREATE FUNCTION xmlval_int(x xmlval) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT x.v::numeric::integer $$;
+CREATE FUNCTION xmlval_text(x xmlval) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT x.v $$;
+CREATE FUNCTION xmlval_varchar(x xmlval) RETURNS varchar LANGUAGE sql IMMUTABLE AS $$ SELECT x.v $$;
+CREATE CAST (xmlval AS numeric) WITH FUNCTION xmlval_num(xmlval) AS IMPLICIT;
+CREATE CAST (xmlval AS text) WITH FUNCTION xmlval_text(xmlval) AS IMPLICIT;
+CREATE CAST (xmlval AS integer) WITH FUNCTION xmlval_int(xmlval) AS ASSIGNMENT;
+CREATE CAST (xmlval AS varchar) WITH FUNCTION xmlval_varchar(xmlval) AS ASSIGNMENT;
+CREATE FUNCTION xmlval_cat(a text, b xmlval) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT a || b.v $$;
+CREATE FUNCTION xmlval_cat(a xmlval, b text) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT a.v || b $$;
+CREATE OPERATOR || (LEFTARG = text, RIGHTARG = xmlval, FUNCTION = xmlval_cat);
+CREATE OPERATOR || (LEFTARG = xmlval, RIGHTARG = text, FUNCTION = xmlval_cat);
+CREATE FUNCTION extractvalue(x xml, p text) RETURNS xmlval LANGUAGE sql IMMUTABLE AS $$
+  SELECT ROW(nullif(trim(((xpath(p || '/text()', x))[1])::text), ''))::xmlval $$;
+
+-- The list grid's save block (TSQL.SAVE) records each row's outcome in tmpmsg, Oracle's temporary
+-- table whose rows go at commit (here a deferred trigger empties it), the failed row's message cut
+-- by geterrm(message, length), and names the row with to_char(its key text).
+CREATE TABLE tmpmsg (id numeric, msg varchar(400));
+CREATE FUNCTION tmpmsg_clear() RETURNS trigger LANGUAGE plpgsql AS $$ BEGIN DELETE FROM tmpmsg; RETURN NULL; END $$;
+CREATE CONSTRAINT TRIGGER tmpmsg_commit AFTER INSERT ON tmpmsg DEFERRABLE INITIALLY DEFERRED
+  FOR EACH ROW EXECUTE FUNCTION tmpmsg_clear();
+CREATE FUNCTION geterrm(p1 text, p2 integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT substr(regexp_replace(p1, '^ORA-[0-9]{5}: ', ''), 1, p2) $$;
+CREATE FUNCTION to_char(p varchar) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT p::text $$;
 
 -- ---------------------------------------------------------------- stock and its kinds
 -- Stock of a SKU in a store (库存) and on its way there (在途).
