@@ -56,7 +56,7 @@ namespace Normetro.Frame.WinUI
             get
             {
                 HttpProvider http = Func.UI == null ? null : Func.UI.DB as HttpProvider;
-                string root = http == null || string.IsNullOrEmpty(http.POSTURL) ? "http://localhost/eBoss_YUN" : http.POSTURL;
+                string root = http == null || string.IsNullOrEmpty(http.POSTURL) ? "http://localhost" : http.POSTURL;
                 return root.TrimEnd('/') + "/MTOM.asmx";
             }
         }

@@ -5,7 +5,7 @@ using Normetro.Frame.Common;
 namespace Normetro.Frame.WinUI
 {
     /// <summary>
-    /// 客显屏（第二显示器）：没有 eBossBJ.PosBack 插件时使用，显示欢迎语和收银台送来的内容。
+    /// 客显屏（第二显示器）：没有第二屏插件时使用，显示欢迎语和收银台送来的内容。
     /// </summary>
     public class PosBack : FormBase, IPosBack
     {

@@ -120,7 +120,7 @@ namespace Normetro.Frame.WinUI
             this.Controls.Add(this.gbMain);
             this.Name = "PosInput";
             this.Padding = new Padding(3);
-            this.Text = "eBoss";
+            this.Text = "输入";
             this.SizeChanged += new EventHandler(this.Pos_SizeChanged);
             this.gbMain.ResumeLayout(false);
             this.gbMain.PerformLayout();

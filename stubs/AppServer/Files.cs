@@ -164,7 +164,7 @@ namespace AppServer
         {
             if (ctx.Request.HttpMethod != "GET") return false;
             string[] parts = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath).Trim('/').Split('/');
-            int skip = parts.Length > 1 ? 1 : 0;                       // the application path (eBoss_YUN)
+            int skip = parts.Length > 1 ? 1 : 0;                       // the application path
             if (parts.Length > skip + 1 && parts[skip].Equals("Server", StringComparison.OrdinalIgnoreCase)) skip++;
             string path;
             try { path = MapPath(string.Join("/", parts, skip, parts.Length - skip)); }

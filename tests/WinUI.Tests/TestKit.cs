@@ -34,7 +34,7 @@ namespace WinUI.Tests
             new Thread(Loop) { IsBackground = true }.Start();
         }
 
-        /// <summary>The Url setting for this listener (host:port/path, so no /eBoss_YUN is added)</summary>
+        /// <summary>The Url setting for this listener (host:port/path, so no default path is added)</summary>
         public string Url { get { return "127.0.0.1:" + Port + "/app"; } }
 
         private void Loop()
