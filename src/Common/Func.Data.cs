@@ -369,6 +369,23 @@ namespace Normetro.Frame.Common
         #endregion
 
         /// <summary>
+        /// 实体对象参数（非简单类型、非 DataSet/XmlDocument）以 JSON 文本传入过程
+        /// </summary>
+        public static object[] ToDbArgs(object[] args)
+        {
+            if (args == null) return new object[0];
+            object[] ret = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                object a = args[i];
+                bool plain = a == null || a is string || a is DateTime || a is decimal || a.GetType().IsPrimitive
+                    || a is DataSet || a is System.Xml.XmlDocument || a is DBNull;
+                ret[i] = plain ? a : Newtonsoft.Json.JsonConvert.SerializeObject(a);
+            }
+            return ret;
+        }
+
+        /// <summary>
         /// 取一个数据库值并转为 T；只给出表达式（如 sysdate）时取 select 表达式 from dual
         /// </summary>
         public static T ExecuteScalarStr<T>(this IDataProvider db, string sql, params object[] args)

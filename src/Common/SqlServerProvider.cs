@@ -485,30 +485,13 @@ namespace Normetro.Frame.Common
         {
             try
             {
-                ExecuteNonQuery(proc, ToDbArgs(args));
+                ExecuteNonQuery(proc, Func.ToDbArgs(args));
                 msg = "";
             }
             catch (Exception ex)
             {
                 msg = ex.Message;
             }
-        }
-
-        /// <summary>
-        /// 实体对象参数（非简单类型、非 DataSet/XmlDocument）以 JSON 文本传入过程
-        /// </summary>
-        private static object[] ToDbArgs(object[] args)
-        {
-            if (args == null) return new object[0];
-            object[] ret = new object[args.Length];
-            for (int i = 0; i < args.Length; i++)
-            {
-                object a = args[i];
-                bool plain = a == null || a is string || a is DateTime || a is decimal || a.GetType().IsPrimitive
-                    || a is DataSet || a is System.Xml.XmlDocument || a is DBNull;
-                ret[i] = plain ? a : Newtonsoft.Json.JsonConvert.SerializeObject(a);
-            }
-            return ret;
         }
         #endregion
 
