@@ -317,24 +317,10 @@ namespace Normetro.Frame.Common
             }
         }
 
-        /// <summary>
-        /// 公众号 access_token：参数 3600-3603（appid、secret、令牌、过期时间），
-        /// 过期时按 client_credential 重取，并由 SysParm_SetWX 保存
-        /// </summary>
+        /// <summary>公众号 access_token：由 WXHelper 按参数 3600-3603 取得，过期时重取并保存</summary>
         public static string GetAppToken()
         {
-            int cid = UI.CID;
-            DataTable dt = UI.DB.GetSysVars("3600,3601,3602,3603", cid);
-            string appid = ConvertStr(dt.Rows[0][0]), secret = ConvertStr(dt.Rows[1][0]), token = ConvertStr(dt.Rows[2][0]);
-            DateTime expires = ConvertDate(dt.Rows[3][0]);
-            if (!IsNull(token) && DateTime.Now < expires) return token;
-            JsonData js = JsonMapper.ToObject(GetResponse("https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid="
-                + Uri.EscapeDataString(appid) + "&secret=" + Uri.EscapeDataString(secret)));
-            token = GetJsonVal(js, "access_token");
-            if (IsNull(token)) ThrowExp("获取微信令牌失败：" + GetJsonVal(js, "errmsg"));
-            expires = DateTime.Now.AddSeconds(ConvertInt(GetJsonVal(js, "expires_in"), 7200) - 300);
-            UI.DB.ExecuteNonQuery("SysParm_SetWX", cid, token, expires.ToString("yyyy-MM-dd HH:mm:ss"));
-            return token;
+            return new Normetro.Frame.WinUI.WXHelper(UI.CID).GetAppToken();
         }
 
         /// <summary>微商城小程序 access_token：由应用服务器 wscapi 取得（appid 为参数 4800）</summary>

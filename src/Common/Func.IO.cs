@@ -272,7 +272,14 @@ namespace Normetro.Frame.Common
         /// <summary>GET 请求，返回应答文字</summary>
         public static string GetResponse(string url)
         {
-            return GetFileUrl(url);
+            return GetFileUrl(WxUrl(url));
+        }
+
+        /// <summary>微信接口地址：设置 WXURL 有值时替换 api/qyapi.weixin.qq.com（如指向本机的替身）</summary>
+        public static string WxUrl(string url)
+        {
+            string host = Normetro.Frame.WinUI.FormBase.GetAppSet("WXURL");
+            return IsNull(host) ? url : System.Text.RegularExpressions.Regex.Replace(url, @"^https://(qy)?api\.weixin\.qq\.com/", host.TrimEnd('/') + "/");
         }
 
         /// <summary>下载为内存流（提示音等）</summary>

@@ -170,7 +170,7 @@ namespace Normetro.Frame.WinUI
             WebClient client = new WebClient();
             client.Credentials = CredentialCache.DefaultCredentials;
             client.Encoding = System.Text.Encoding.UTF8;
-            string reqText = client.DownloadString(url);
+            string reqText = client.DownloadString(Func.WxUrl(url));
             return reqText;
         }
         public static string GetJsonStr(Dictionary<string, string> jsonDict)

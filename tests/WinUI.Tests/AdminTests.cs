@@ -350,7 +350,7 @@ namespace WinUI.Tests
         /// As a user opens a module from the menu tree: a fresh main window, FormMain.OpenModule, then the
         /// steps (message boxes are read into the script).
         /// </summary>
-        static UiScript RunMain(int modId, Action<FormMain, UiScript> steps)
+        internal static UiScript RunMain(int modId, Action<FormMain, UiScript> steps)
         {
             FieldInfo inst = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
             FormMain old = (FormMain)inst.GetValue(null);
@@ -367,7 +367,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>The open list of a module in the main window's document area, once loaded (its wait overlay down), else null.</summary>
-        static DataList LoadedList(FormMain main, int modId)
+        internal static DataList LoadedList(FormMain main, int modId)
         {
             WeifenLuo.WinFormsUI.Docking.DockPanel dock = (WeifenLuo.WinFormsUI.Docking.DockPanel)typeof(FormMain).GetField("dockPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
             DataList l = dock.Documents.OfType<DataList>().FirstOrDefault(d => d.ModuleId == modId);

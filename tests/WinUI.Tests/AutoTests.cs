@@ -248,6 +248,53 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// 获取素材 in the 其他 menu of the WeChat image list (module 10218, opened from the main window): after
+        /// the date asked for, the account's token is fetched from the WeChat stand-in for its appid and secret
+        /// and stored (3602), then the image materials are copied in, newest first, up to the first one older
+        /// than the date.
+        /// </summary>
+        [Fact]
+        public void WeChatImagesNewerThanTheDateAreCopied()
+        {
+            using (WeChatApi wx = new WeChatApi(18214, "WXAPP", "WXSECRET"))
+            {
+                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                foreach (var m in new[] { new { id = "M1", age = 0 }, new { id = "M2", age = 5 * 86400 }, new { id = "M3", age = 3600 } })
+                    wx.Images.Add(new JObject { ["media_id"] = m.id, ["name"] = m.id + ".jpg", ["url"] = wx.Url + m.id, ["update_time"] = now - m.age });
+                FormBase.SetAppSet("WXURL", wx.Url);
+                Exec("update sysparm set parmvalue=case parmcode when 3600 then 'WXAPP' when 3601 then 'WXSECRET' else '' end where cid=1 and parmcode between 3600 and 3603");
+                Exec("delete from wximage");
+                try
+                {
+                    AdminTests.RunMain(10218, (main, u) => u
+                        .Then(() => AdminTests.LoadedList(main, 10218) != null)
+                        .Then(() =>
+                        {
+                            ToolStripDropDownButton others = (ToolStripDropDownButton)UiScript.Find<ToolStrip>(AdminTests.LoadedList(main, 10218), "toolAct").Items["btOthers"];
+                            ToolStripItem get = others.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "获取素材");
+                            main.BeginInvoke((Action)get.PerformClick);
+                        })
+                        .Then(() =>
+                        {
+                            InputBox box = Application.OpenForms.OfType<InputBox>().FirstOrDefault(f => f.Visible);
+                            if (box == null) return false;
+                            box.Value = DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd");
+                            UiScript.Find<Button>(box, "btnOK").PerformClick();
+                            return true;
+                        })
+                        .Then(() => wx.Requests.Count >= 5 && AdminTests.LoadedList(main, 10218) != null));
+                }
+                finally { FormBase.SetAppSet("WXURL", ""); }
+
+                Assert.Equal("M1", Scalar("select string_agg(media_id, ',') from wximage"));
+                Assert.Equal("M1.jpg|" + wx.Url + "M1", Scalar("select name || '|' || url from wximage"));
+                Assert.NotEqual("", Scalar("select parmvalue from sysparm where cid=1 and parmcode=3602"));
+                Assert.Equal(new[] { "/cgi-bin/token", "/cgi-bin/draft/count", "/cgi-bin/material/get_materialcount", "/cgi-bin/material/batchget_material", "/cgi-bin/material/batchget_material" },
+                    wx.Requests.Select(r => r.Path).ToArray());
+            }
+        }
+
+        /// <summary>
         /// U8接口 (U8Test), 上传调整单: a submitted stock adjustment is posted to the U8 EAI stand-in as an
         /// other-out voucher (storeout) with its lines, then audited; posting the same window again is
         /// refused as already there.
