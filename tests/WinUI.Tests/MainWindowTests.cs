@@ -166,6 +166,62 @@ namespace WinUI.Tests
             Assert.Contains("客户列表", removed);
         }
 
+        /// <summary>
+        /// 设置 - 消息 lists the user's own messages (table 536, not another user's); 设置 - 用户设置 lists the
+        /// parameters a user may personalise, and a ticked one saved (保存) is the user's own value from then on.
+        /// </summary>
+        [Fact]
+        public void MessagesListTheUsersOwnAndUserSetupSavesAPersonalValue()
+        {
+            Backstage.SignIn();
+            IDataProvider db = Func.UI.DB;
+            db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 2, '他人', '别的用户的消息', '系统管理员', 1)");
+            FormMain main = NewMain();
+            string[] titles = null, codes = null;
+            string saved = null;
+            UiScript ui = new UiScript();
+            try
+            {
+                ui.Then(() => main.Visible && Tree() != null)
+                  .Then(() => Settings(main, "消息").PerformClick())
+                  .Then(() =>
+                  {
+                      DataList l = main.dockPanel().Documents.OfType<DataList>().FirstOrDefault(d => d.TableId == 536);
+                      if (l == null || l.B == null || UiScript.Find<UserWait>(l, "userWait1").Visible) return false;
+                      FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+                      titles = Enumerable.Range(1, g.Rows - 2).Select(r => g.Cell(r, 4).Text).ToArray();
+                      return true;
+                  })
+                  .Then(() => Settings(main, "用户设置").PerformClick())
+                  .Then(() => UserSetup.Instance.Visible && !UiScript.Find<UserWait>(UserSetup.Instance, "userWait1").Visible
+                      && UiScript.Find<FlexCell.Grid>(UserSetup.Instance, "grid").Rows > 1)
+                  .Then(() =>
+                  {
+                      FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(UserSetup.Instance, "grid");
+                      codes = Enumerable.Range(1, g.Rows - 1).Select(r => g.Cell(r, 1).Text).ToArray();
+                      int row = Array.IndexOf(codes, "3151") + 1;
+                      g.Cell(row, 4).Text = "1";
+                      g.Cell(row, 3).Text = "10";
+                      ToolStrip bar = UiScript.Find<ToolStrip>(UserSetup.Instance, "toolParm");
+                      typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
+                          .Invoke(bar, new object[] { new ToolStripItemClickedEventArgs(bar.Items["btOK"]) });
+                  })
+                  .Then(() => (saved = db.ExecuteScalarStr("select parmvalue from sysparmuser where userid=1 and parmcode=3151")) != null)
+                  .Then(() => main.Close());
+                RunMain(ui, main);
+            }
+            finally
+            {
+                db.ExecuteNonQueryStr("delete from sysmsg where userid=2");
+                db.ExecuteNonQueryStr("delete from sysparmuser where userid=1 and parmcode=3151");
+            }
+
+            Assert.Equal(new[] { "欢迎" }, titles);
+            Assert.Contains("3151", codes);
+            Assert.DoesNotContain("3004", codes);
+            Assert.Equal("10", saved);
+        }
+
         // ------------------------------------------------------------------ helpers
 
         /// <summary>
