@@ -79,7 +79,7 @@ namespace Normetro.Frame.WinUI
                 // side-docked pages get no extra items.
                 if (DockState == DockState.Document)
                 {
-                    ContextMenuStrip menu = TabPageContextMenuStrip;
+                    ContextMenuStrip menu = TabPageContextMenuStrip ?? (TabPageContextMenuStrip = new ContextMenuStrip());
                     ToolStripMenuItem tsmiWeb = new ToolStripMenuItem();
                     tsmiWeb.Name = "tsmiWeb";
                     tsmiWeb.Size = new System.Drawing.Size(98, 22);

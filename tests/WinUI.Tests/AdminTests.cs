@@ -376,6 +376,19 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// A module whose ModuleDiag is a web address on the application server ($URL$) opens DataWeb with the
+        /// address, the session's token and the module id; with DEFOUTWEB unset the page goes to the system
+        /// browser (with no browser here that ends in the code's warning with the address).
+        /// </summary>
+        [Fact]
+        public void WebModuleOpensItsPageWithTokenInTheSystemBrowser()
+        {
+            UiScript ui = RunMain(10220, (main, u) => u.ThenMessage());
+
+            Assert.StartsWith(Ui.DB.POSTURL + "/page.html?token=" + Ui.DB.TOKEN + "&modid=10220", ui.Messages[0]);
+        }
+
+        /// <summary>
         /// 导出 on the customer list (module 10111 opened from the main window, searched for two codes):
         /// Builder.DoExport opens SysExport in the list with the list's table, export SQL, field info and
         /// filter text; 导出CSV has the server write the file from that SQL, TransBox downloads it into the

@@ -46,7 +46,8 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (10212, 1021, 'USERADMIN', '公司设置', 'changepswd', 4, '100020102', 1, 'UserAdmin', 0, 2),
   (10213, 1021, 'USERTOOL',  '系统工具', 'others',     4, '100020103', 1, 'UserTool', 0, 3),
-  (10214, 1021, 'APITEST',   '接口测试', 'web',        4, '100020104', 1, 'APITest', 0, 4);
+  (10214, 1021, 'APITEST',   '接口测试', 'web',        4, '100020104', 1, 'APITest', 0, 4),
+  (10220, 1021, 'WEBPAGE',   '网页',     'web',        4, '100020120', 1, '$URL$/page.html', 0, 20);
 
 -- ---------------------------------------------------------------- workflow (FlowEngine / FlowConsole)
 -- A definition's nodes and the links between them; a run of a document through it and the run's
