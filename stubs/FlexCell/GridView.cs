@@ -723,8 +723,9 @@ namespace FlexCell
             if (editor == null || !editor.Visible) return;
             string text = editor.Text;
             bool hadFocus = editor.Focused;
-            editor.Visible = false;
+            // The change is announced while the editor still shows: its handlers read the typed text as the cell's.
             if (commit) SetText(editRow, editCol, text, true);
+            editor.Visible = false;
             editRow = editCol = -1;
             if (hadFocus) Focus();
         }

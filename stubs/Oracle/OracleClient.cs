@@ -378,7 +378,9 @@ namespace Oracle.DataAccess.Client
                 nps.Add(np);
             }
             string returns = outs.Count == 0 ? " RETURNS void" : "";
-            using (NpgsqlCommand create = NewNpgsql(string.Format("CREATE FUNCTION {0}({1}){2} AS $ora_block$\n{3}\n$ora_block$ LANGUAGE plpgsql", temp, sig, returns, body)))
+            // In Oracle's SQL a column name wins over a PL/SQL variable of the same name (e.g. a FOR
+            // loop's record, which Oracle scopes to its loop, and a later subquery's alias).
+            using (NpgsqlCommand create = NewNpgsql(string.Format("CREATE FUNCTION {0}({1}){2} AS $ora_block$\n#variable_conflict use_column\n{3}\n$ora_block$ LANGUAGE plpgsql", temp, sig, returns, body)))
                 create.ExecuteNonQuery();
             NpgsqlCommand cmd = NewNpgsql("select * from " + temp + "(" + args + ")");
             cmd.Parameters.AddRange(nps.ToArray());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
@@ -533,6 +534,102 @@ namespace WinUI.Tests
         static void DoInsert(Builder lines)
         {
             typeof(Builder).GetMethod("DoInsert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lines, null);
+        }
+
+        /// <summary>The ratio lines of purchase p as "style,colour,ratio:packs", in that order.</summary>
+        static string RatLines(Builder doc)
+        {
+            return Func.ConvertStr(doc._DB.ExecuteScalarStr("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by styleid, clrid, ratid) from buspurdtrat where masterid=:1", doc._ItemId));
+        }
+
+        /// <summary>
+        /// 新增 on a purchase's ratio lines page (BUSPURDTRAT) opens the ratio matrix MatrixRat: the style
+        /// typed in is looked up (GetMatrixRat in the block) and shows per colour the ratios whose sizes
+        /// the style has; packs typed by colour and ratio — a number in a colour's 输入量 cell fills all
+        /// its ratios — are saved by 确定 as the style's ratio lines (RATSTYLEADD).
+        /// </summary>
+        [Fact]
+        public void RatioEntrySavesPacksByColourAndRatio()
+        {
+            Builder doc;
+            PurLines(1, out doc);
+            Builder lines = new Builder(Func.UI as FormBase, 9005, "", doc);
+            doc._DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=1");
+            MatrixRat m = null;
+            FlexCell.Grid g = null;
+            string shown = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => (m = Open<MatrixRat>()) != null)
+              .Then(() =>
+              {
+                  PanelEx style = Field<PanelEx>(m, "plStyle");
+                  style.Control.Text = "S2601";
+                  Key(style.Control, Keys.Return);
+              })
+              .Then(() => { g = Field<FlexCell.Grid>(m, "grid1"); return WaitError(m) != null || g.Rows == 11; })
+              .Then(() =>
+              {
+                  Assert.Null(WaitError(m));
+                  shown = g.Cell(5, 1).Text + "|" + g.Cell(10, 1).Text + "|" + g.Cell(0, 3).Text.Replace("\r\n", "") + "|" + g.Cell(0, 4).Text.Replace("\r\n", "");
+                  g.Cell(5, 3).Text = "2";
+                  g.Cell(10, 2).Text = "1";
+                  Click(Field<ToolStripButton>(m, "btOK"));
+              })
+              .Then(() => WaitError(m) != null || !m.Visible);
+            ui.Run(() => DoInsert(lines));
+
+            Assert.Null(WaitError(m));
+            Assert.Equal("白色|黑色|[A]S1M2L1|[B]S1M1L1", shown);
+            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(doc));
+        }
+
+        /// <summary>
+        /// 引用订单 in the 其他 menu of purchase CG0004 (by ratio, referencing order DD0001) opens the
+        /// order reference BusDtRefRat (builder action BUSDTREF, GetBusDtRef): it lists the order's ratio
+        /// lines (订单, 款号, 颜色, 配码, 订货套数, 未到套数, then the input column 数量); the packs typed into 数量
+        /// are added by 确定 to the purchase's ratio lines (RATADD), onto a line the purchase already has.
+        /// </summary>
+        [Fact]
+        public void OrderReferenceAddsTheEnteredPacksToTheRatioLines()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=4");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdtrat(id, cid, masterid, styleid, clrid, ratid, qty) values (94001, 1, 4, 11, 1, 1, 1)");
+            DataEdit de = new DataEdit();
+            de.TableId = 9001;
+            de.ItemId = 4;
+            BusDtRefRat r = null;
+            FlexCell.Grid g = null;
+            string list = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => de.Visible && de.B != null && !UiScript.Find<UserWait>(de, "userWait1").Visible)
+              .Then(() =>
+              {
+                  ToolStripDropDownButton others = (ToolStripDropDownButton)Field<ToolStrip>(de, "toolAct").Items["btOthers"];
+                  foreach (ToolStripItem it in others.DropDownItems) if (it.Text == "引用订单") it.PerformClick();
+              })
+              .Then(() => (r = Open<BusDtRefRat>() ?? Child<BusDtRefRat>(de)) != null && r.B2 != null && r.B2.DataTable != null && (g = Field<FlexCell.Grid>(r, "grid1")).Rows > 3)
+              .Then(() =>
+              {
+                  Func<string, int> row = id => { for (int i = 1; i < g.Rows; i++) if (g.Cell(i, 2).Text == id) return i; return -1; };
+                  list = g.Cell(0, 10).Text + "|" + string.Join(",", new[] { 4, 5, 6, 7, 8, 9 }.Select(c => g.Cell(row("9311"), c).Text).ToArray());
+                  foreach (string id in new[] { "9311", "9313" })
+                  {
+                      // typed as a user types: a key opens the cell's editor, Enter ends it
+                      g.Cell(row(id), 10).SetFocus();
+                      typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { new KeyPressEventArgs('2') });
+                      typeof(FlexCell.Grid).GetMethod("EndEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { true });
+                  }
+                  Click(Field<ToolStripButton>(r, "btOK"));
+              })
+              .Then(() => WaitError(r) != null || !r.Visible)
+              .Then(() => de.Close());
+            ui.Run(() => de.Open());
+
+            Assert.Equal("数量|DD0001,S2601,白色,S1M2L1,5,4", list);
+            Assert.Empty(ui.Messages);
+            Assert.Null(WaitError(r));
+            Assert.Equal("11,1,1:3 12,2,1:2", RatLines(de.B));
         }
 
         /// <summary>
