@@ -82,6 +82,7 @@ namespace AppServer
                 throw new ApiException("许可服务器不可用，拒绝" + req.type);
             // Types whose real server posts on to an outside API (no SQL function can): the YZ gateway.
             if (req.type == "PostYZ") return PostYZ(req, query, args);
+            if (req.type == "YZHttp") return YZHttp(req, query, args);
             // Any other type X is served by the PL/pgSQL function api_X(query, args...) when one exists
             // (sql/*.sql); its OUT r_out comes back in scale.
             if (ProcName.IsMatch(req.type ?? "") && HasFunction("api_" + req.type))
@@ -156,6 +157,49 @@ namespace AppServer
             {
                 throw new ApiException("有赞网关：" + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// YZHttp (query = method, args = company id, code, ...): the POS coupon (PosCardYZ) and the pickup code
+        /// (Builder.YZRETAILDT_SELFFETCH) through the YZ gateway, signed as PostYZ. GetGift (code, amount due):
+        /// an unused coupon whose threshold the amount reaches, its value in scale; SetGift (code, store id)
+        /// redeems it. GetSelfFetch (code, the order's number): an unused code of that order ("自提码已核销:" +
+        /// the order it was used on when it is not); SetSelfFetch (code, user code) redeems it.
+        /// </summary>
+        JsonOut YZHttp(JsonIn req, string method, object[] args)
+        {
+            string code = args.Length > 1 ? Convert.ToString(args[1], CultureInfo.InvariantCulture) : "";
+            object arg = args.Length > 2 ? args[2] : null;
+            JObject c;
+            switch (method)
+            {
+                case "GetGift":
+                    c = YzCall(req, "CouponQueryRest", new JObject { ["code"] = code });
+                    if ((int?)c["status"] == 1) throw new ApiException("优惠券已核销");
+                    decimal due = Convert.ToDecimal(arg, CultureInfo.InvariantCulture), least = ((decimal?)c["threshold"] ?? 0) / 100;
+                    if (due < least) throw new ApiException("优惠券满 " + least.ToString("0.##", CultureInfo.InvariantCulture) + " 元可用");
+                    return new JsonOut { success = true, scale = ((decimal)c["value"] / 100).ToString("0.##", CultureInfo.InvariantCulture) };
+                case "SetGift":
+                    YzCall(req, "CouponVerifyRest", new JObject { ["code"] = code, ["storeId"] = Convert.ToString(arg, CultureInfo.InvariantCulture) });
+                    return new JsonOut { success = true };
+                case "GetSelfFetch":
+                    c = YzCall(req, "SelfFetchQueryRest", new JObject { ["code"] = code });
+                    if ((int?)c["status"] == 1) throw new ApiException("自提码已核销:" + c["tid"]);
+                    if ((string)c["tid"] != Convert.ToString(arg, CultureInfo.InvariantCulture)) throw new ApiException("自提码与订单 " + arg + " 不符");
+                    return new JsonOut { success = true, scale = (string)c["tid"] };
+                case "SetSelfFetch":
+                    YzCall(req, "SelfFetchVerifyRest", new JObject { ["code"] = code, ["operator"] = Convert.ToString(arg, CultureInfo.InvariantCulture) });
+                    return new JsonOut { success = true };
+            }
+            throw new ApiException("YZHttp 不支持的方法 " + method);
+        }
+
+        /// <summary>One gateway method: its data, or its message as the error.</summary>
+        JObject YzCall(JsonIn req, string method, JObject body)
+        {
+            JObject r = JObject.Parse(PostYZ(req, body.ToString(Newtonsoft.Json.Formatting.None), new object[] { method }).scale);
+            if ((bool?)r["success"] != true) throw new ApiException((string)r["message"]);
+            return r["data"] as JObject ?? new JObject();
         }
 
         bool HasFunction(string name)

@@ -1,6 +1,7 @@
 // Stand-in for the 有赞 (Youzan) iPaaS open gateway (…/open/gateway/<method>/v1, JSON POST, no access to the
 // real one): checks the signed headers (app-id, sign-type RSA, ts, sign = SHA1withRSA over
-// "app-id=..&sign-type=RSA&ts=.."), then answers the member queries from the members added to it.
+// "app-id=..&sign-type=RSA&ts=.."), then answers the member queries from the members added to it, and queries
+// and redeems (核销) the coupons and pickup codes (自提码) added to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,10 @@ namespace OutsideApis
         public readonly string PrivateKey;
         /// <summary>Members: mobile, outOpenId, name, cardNo, denomination (balance in fen), points, memberCode.</summary>
         public readonly List<JObject> Members = new List<JObject>();
+        /// <summary>Coupons: code, title, value and threshold (least order amount) in fen, status 0 unused / 1 redeemed, storeId.</summary>
+        public readonly List<JObject> Coupons = new List<JObject>();
+        /// <summary>Pickup codes of self-fetch orders: code, tid (the order), status 0 unused / 1 redeemed, operator.</summary>
+        public readonly List<JObject> SelfFetches = new List<JObject>();
         private readonly AsymmetricKeyParameter _public;
 
         public YzGateway(int port, string appId) : base(port)
@@ -59,6 +64,10 @@ namespace OutsideApis
                 case "MemberReverseQueryRest": return Member(Find("mobile", (string)q["mobile"]) ?? Find("outOpenId", (string)q["outOpenId"]));
                 case "MemberReverseDecodeRest": return Member(Find("memberCode", (string)q["keyword"]));
                 case "ValueCardReverseQueryRest": return Card(Find("cardNo", (string)q["cardNo"]) ?? Find("mobile", (string)q["mobile"]) ?? Find("outOpenId", (string)q["outOpenId"]));
+                case "CouponQueryRest": return Query(Coupons, (string)q["code"], "优惠券不存在");
+                case "CouponVerifyRest": return Verify(Coupons, (string)q["code"], "优惠券不存在", "storeId", q["storeId"]);
+                case "SelfFetchQueryRest": return Query(SelfFetches, (string)q["code"], "自提码不存在");
+                case "SelfFetchVerifyRest": return Verify(SelfFetches, (string)q["code"], "自提码不存在", "operator", q["operator"]);
             }
             return Fail(404, "接口不存在：" + method);
         }
@@ -102,6 +111,30 @@ namespace OutsideApis
             JArray cards = new JArray(new JObject { ["cardNo"] = m["cardNo"], ["denomination"] = m["denomination"] });
             return new JObject { ["success"] = true, ["code"] = 200, ["message"] = "successful",
                 ["data"] = new JObject { ["valueCardReverseQueryDetails"] = cards } }.ToString();
+        }
+
+        /// <summary>A coupon or pickup code by its code, as it stands.</summary>
+        private static string Query(List<JObject> list, string code, string missing)
+        {
+            JObject c;
+            lock (list) c = list.FirstOrDefault(x => (string)x["code"] == code);
+            if (c == null || string.IsNullOrEmpty(code)) return Fail(1404, missing);
+            return new JObject { ["success"] = true, ["code"] = 200, ["message"] = "successful", ["data"] = c.DeepClone() }.ToString();
+        }
+
+        /// <summary>Redeems a code once (status 1, who/where in key); a redeemed one is refused, naming its order when it has one.</summary>
+        private static string Verify(List<JObject> list, string code, string missing, string key, JToken by)
+        {
+            lock (list)
+            {
+                JObject c = list.FirstOrDefault(x => (string)x["code"] == code);
+                if (c == null || string.IsNullOrEmpty(code)) return Fail(1404, missing);
+                if ((int?)c["status"] == 1)
+                    return Fail(1409, c["tid"] != null ? "自提码已核销:" + c["tid"] : "优惠券已核销");
+                c["status"] = 1;
+                c[key] = by;
+            }
+            return new JObject { ["success"] = true, ["code"] = 200, ["message"] = "successful" }.ToString();
         }
 
         private static string Fail(int code, string msg)

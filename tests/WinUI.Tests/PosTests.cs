@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
+using Newtonsoft.Json.Linq;
+using OutsideApis;
 using Xunit;
 
 namespace WinUI.Tests
@@ -24,6 +26,8 @@ namespace WinUI.Tests
             FormBase.SetAppSet("Store", "S01");
             FormBase.SetAppSet("StoreNo", "A");
             FormBase.SetAppSet("StoreName", "南京路店");
+            // A bill another test left open is hung, so each test's till starts on a new bill.
+            Ui.DB.ExecuteNonQueryStr("update tmpretail set status=1 where status=0");
         }
 
         static T Child<T>(Control root) where T : Control
@@ -117,7 +121,7 @@ namespace WinUI.Tests
               .Then(() => (input = Child<PosInput>(pm)) != null && input.lsInput.Items.Count == 2)
               .Then(() => { input.lsInput.SetSelected(1, true); UiScript.Find<Button>(input, "btOK").PerformClick(); })
               .Then(() => { pm.ItemClicked("F5"); })
-              .Then(() => (pay = Child<PosPay>(pm)) != null && pay.ArPayType.Count == 4)
+              .Then(() => (pay = Child<PosPay>(pm)) != null && pay.ArPayType.Count == 5)
               .Then(() =>
               {
                   ComboBox cb = UiScript.Find<ComboBox>(pay, "cbPayType");
@@ -222,7 +226,7 @@ namespace WinUI.Tests
               .Then(() => Scan(pm(), "C300-03-M"))
               .Then(() => Lines(pm()) == 1)
               .Then(() => pm().ItemClicked("F5"))
-              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 4)
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 5)
               .Then(() =>
               {
                   UiScript.Find<ComboBox>(pay, "cbPayType").SelectedIndex = 2;      // 微信
@@ -285,7 +289,7 @@ namespace WinUI.Tests
               .Then(() => Lines(pm()) == 2);
             EditLine(ui, 1, "F9", 0, "85");
             ui.Then(() => pm().ItemClicked("F5"))
-              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 4)
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 5)
               .Then(() => Call(pay, "AddPay", 1339.07m))            // 150 over
               .ThenMessage()
               .Then(() => Call(pay, "AddPay", 500m))
@@ -385,6 +389,13 @@ namespace WinUI.Tests
         /// </summary>
         static void SubmitDoc(UiScript ui, int modId, string docno, DataEdit[] edit, List<string> asked)
         {
+            OpenDoc(ui, modId, docno, edit);
+            ui.Then(() => { AnswerYes(asked); ClickTool(edit[0], "btSubmit"); });
+        }
+
+        /// <summary>Opens the module's list from FormMain and the row whose 4th column is docno in the edit form (修改).</summary>
+        static void OpenDoc(UiScript ui, int modId, string docno, DataEdit[] edit)
+        {
             ui.Then(() => FormMain.Instance.OpenModule(modId))
               .Then(() => DocList(modId) != null && DocList(modId).B != null && DocList(modId).B.T != null && Idle(DocList(modId)))
               .Then(() =>
@@ -397,8 +408,7 @@ namespace WinUI.Tests
                       if (g.Cell(r, 4).Text == docno) { g.Cell(r, 5).SetFocus(); ClickTool(l, "btUpdate"); return true; }
                   return false;
               })
-              .Then(() => (edit[0] = Child<DataEdit>(DocList(modId))) != null && edit[0].B != null && edit[0].B._ItemId > 0 && Idle(edit[0]))
-              .Then(() => { AnswerYes(asked); ClickTool(edit[0], "btSubmit"); });
+              .Then(() => (edit[0] = Child<DataEdit>(DocList(modId))) != null && edit[0].B != null && edit[0].B._ItemId > 0 && Idle(edit[0]));
         }
 
         static string Scalar(string sql, params object[] args) { return Ui.DB.ExecuteScalarStr(sql, args); }
@@ -542,6 +552,211 @@ namespace WinUI.Tests
             Assert.False(retWindow);
             Assert.Equal("1", Scalar("select status from buspayret where id=:1", 2));
             Assert.Equal("0", Scalar("select count(1) from buspayretlog where docid=:1", 2));
+        }
+            // ------------------------------------------------------------------ YZ coupons and pickup codes (YZHttp)
+
+        /// <summary>
+        /// The YZ gateway stand-in on 18220 (the stand-in server's YZUrl) with the company's app id and key set;
+        /// the key row is removed again when the test ends.
+        /// </summary>
+        static YzGateway Yz()
+        {
+            YzGateway yz = new YzGateway(18220, "YZAPP");
+            Ui.DB.ExecuteNonQueryStr("delete from yzapi where cid=1");
+            Ui.DB.ExecuteNonQueryStr("insert into yzapi(id,cid,appid,url,pkey) values(1,1,:1,:2,:3)", "YZAPP", yz.UrlFormat, yz.PrivateKey);
+            return yz;
+        }
+
+        static JObject Coupon(string code, int value, int threshold, int status)
+        {
+            return new JObject { ["code"] = code, ["title"] = "满减券", ["value"] = value, ["threshold"] = threshold, ["status"] = status };
+        }
+
+        /// <summary>
+        /// In the payment window, picks 有赞券 and pays amt, which opens the coupon window (PosCardYZ); card[0]
+        /// holds it and added[0] what AddPay returned once it closed.
+        /// </summary>
+        static void PayByCoupon(UiScript ui, PosPay[] pay, decimal amt, PosCardYZ[] card, bool[] added)
+        {
+            ui.Then(() =>
+              {
+                  ComboBox cb = UiScript.Find<ComboBox>(pay[0], "cbPayType");
+                  cb.SelectedIndex = 4;                 // 有赞券
+                  added[0] = false;
+                  pay[0].BeginInvoke(new Action(() => added[0] = (bool)Call(pay[0], "AddPay", amt)));
+              })
+              .Then(() => (card[0] = Modal<PosCardYZ>() as PosCardYZ) != null);
+        }
+
+        /// <summary>Types a coupon code into the coupon window and clicks 核销 (the check); returns the window's answer.</summary>
+        static string CheckCoupon(PosCardYZ card, string code)
+        {
+            UiScript.Find<TextBox>(card, "txDocNo").Text = code;
+            UiScript.Find<Button>(card, "btChk").PerformClick();
+            return UiScript.Find<TextBox>(card, "lbRst").Text;
+        }
+
+        /// <summary>
+        /// A sale paid partly by a YZ coupon: in the payment window (F5) the pay type 有赞券 opens the coupon
+        /// window; 核销 checks the coupon at the YZ gateway through the server (YZHttp GetGift), which offers
+        /// its value (50 of 259 due); 确定 takes it and the rest is paid in cash. Confirming the payment
+        /// redeems the coupon at the gateway for the store (SetGift), and the bill is saved with the
+        /// coupon's number on its coupon payment.
+        /// </summary>
+        [Fact]
+        public void CouponPaymentThroughPosPayRedeemsTheYzCoupon()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            using (YzGateway yz = Yz())
+            try
+            {
+                yz.Coupons.Add(Coupon("YZ5000", 5000, 20000, 0));
+                PosPay[] pay = new PosPay[1];
+                PosCardYZ[] card = new PosCardYZ[1];
+                bool[] added = new bool[1];
+                int bill = 0;
+                string answer = null;
+                decimal offered = 0;
+                ui.Then(() => { bill = pm().ItemId; Scan(pm(), "J200-02-30"); })
+                  .Then(() => Lines(pm()) == 1)
+                  .Then(() => pm().ItemClicked("F5"))
+                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 5);
+                PayByCoupon(ui, pay, 259m, card, added);
+                ui.Then(() =>
+                  {
+                      answer = CheckCoupon(card[0], "YZ5000");
+                      offered = UiScript.Find<NumericUpDown>(card[0], "nPrice").Value;
+                      UiScript.Find<Button>(card[0], "btOK").PerformClick();
+                  })
+                  .Then(() => added[0] && Modal<PosCardYZ>() == null)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;     // 现金
+                      Call(pay[0], "AddPay", 209m);
+                      UiScript.Find<Button>(pay[0], "btOK").PerformClick();
+                  })
+                  .Then(() => pm().ItemId != bill)
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal("可以使用", answer);
+                Assert.Equal(50m, offered);
+                Assert.Equal(2, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", bill)));
+                DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
+                Assert.Equal(2, pays.Rows.Count);
+                Assert.Equal(209m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));
+                Assert.Equal(5, Func.ConvertInt(pays.Rows[1]["PAYTYPEID"]));
+                Assert.Equal(50m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));
+                Assert.Equal("YZ5000", pays.Rows[1]["DOCNO"]);
+                // Checked, then redeemed once, for store 1.
+                Assert.Equal(new[] { "/open/gateway/CouponQueryRest/v1", "/open/gateway/CouponVerifyRest/v1" }, yz.Requests.ConvertAll(r => r.Path).ToArray());
+                Assert.Equal(1, (int)yz.Coupons[0]["status"]);
+                Assert.Equal("1", (string)yz.Coupons[0]["storeId"]);
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("delete from yzapi where cid=1"); }
+        }
+
+        /// <summary>
+        /// The coupon rules: a code the gateway doesn't know, a coupon already redeemed and one whose
+        /// threshold (满 500) the bill doesn't reach are refused in the coupon window with the gateway's
+        /// or the server's reason; a coupon of 20 can't pay 25; and a coupon redeemed elsewhere between
+        /// the check and the payment's 确定 fails its redemption, so the bill is not saved.
+        /// </summary>
+        [Fact]
+        public void CouponRulesUnknownUsedThresholdOverValueAndRedeemedMeanwhile()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            using (YzGateway yz = Yz())
+            try
+            {
+                yz.Coupons.Add(Coupon("YZ3000", 3000, 0, 1));
+                yz.Coupons.Add(Coupon("YZ8000", 8000, 50000, 0));
+                yz.Coupons.Add(Coupon("YZ2000", 2000, 0, 0));
+                PosPay[] pay = new PosPay[1];
+                PosCardYZ[] card = new PosCardYZ[1];
+                bool[] added = new bool[1];
+                List<string> answers = new List<string>();
+                bool shut = false;
+                ui.Then(() => Scan(pm(), "J200-02-30"))
+                  .Then(() => Lines(pm()) == 1)
+                  .Then(() => pm().ItemClicked("F5"))
+                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 5);
+                PayByCoupon(ui, pay, 259m, card, added);
+                ui.Then(() =>
+                  {
+                      foreach (string code in new[] { "NOSUCH", "YZ3000", "YZ8000", "YZ2000" }) answers.Add(CheckCoupon(card[0], code));
+                      UiScript.Find<NumericUpDown>(card[0], "nPrice").Value = 25m;
+                      card[0].BeginInvoke(new Action(() => UiScript.Find<Button>(card[0], "btOK").PerformClick()));
+                  })
+                  .ThenMessage()
+                  .Then(() => { shut = Modal<PosCardYZ>() == null; UiScript.Find<NumericUpDown>(card[0], "nPrice").Value = 20m; UiScript.Find<Button>(card[0], "btOK").PerformClick(); })
+                  .Then(() => added[0] && Modal<PosCardYZ>() == null)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;     // 现金
+                      Call(pay[0], "AddPay", 239m);
+                      lock (yz.Coupons) yz.Coupons[2]["status"] = 1;                         // used at another till
+                      pay[0].BeginInvoke(new Action(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick()));
+                  })
+                  .ThenMessage().ThenMessage()
+                  .Then(() => UiScript.Find<Button>(pay[0], "btCancel").PerformClick())
+                  .Then(() => Child<PosPay>(pm()) == null)
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "优惠券不存在", "优惠券已核销", "优惠券满 500 元可用", "可以使用" }, answers.ToArray());
+                Assert.False(shut);
+                Assert.Equal(new[] { "付款要在 0 - 20.00 之间！", "优惠券已核销", "YZ2000 核销失败！", "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal(0, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", pm().ItemId)));
+                Assert.Equal("0", Scalar("select count(1) from tmpretailpay where masterid=:1", pm().ItemId));
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("delete from yzapi where cid=1"); }
+        }
+
+        /// <summary>
+        /// 自提核销 on a self-fetch line of a YZ order (module 20241 有赞自提): 修改 on the line, type the
+        /// customer's pickup code, then 其他 - 自提核销. The server checks the code at the YZ gateway
+        /// (GetSelfFetch: unused and of this order) and redeems it for the user (SetSelfFetch); the line is
+        /// marked picked up and handed over (YZRETAILDT_SUBMIT).
+        /// </summary>
+        [Fact]
+        public void SelfFetchCodeRedeemedFromTheLinesToolbar()
+        {
+            Till();
+            using (YzGateway yz = Yz())
+            try
+            {
+                yz.SelfFetches.Add(new JObject { ["code"] = "Z123456", ["tid"] = "E20261201001", ["status"] = 0 });
+                DataEdit[] edit = new DataEdit[1];
+                UiScript ui = new UiScript();
+                ui.Then(() => FormMain.Instance.Visible);
+                OpenDoc(ui, 20241, "E20261201001", edit);
+                ui.Then(() =>
+                  {
+                      edit[0].B.GetPanel("SELFFETCHCODE").Controls[0].Text = "Z123456";
+                      ToolStripDropDownButton others = null;
+                      foreach (ToolStrip ts in Descendants<ToolStrip>(edit[0]))
+                          if (ts.Items.ContainsKey("btOthers")) others = (ToolStripDropDownButton)ts.Items["btOthers"];
+                      foreach (ToolStripItem it in others.DropDownItems) if (it.Text == "自提核销") it.PerformClick();
+                  })
+                  .Then(() => Idle(edit[0]) && Scalar("select status from yzretaildt where id=:1", 1) == "2")
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal("1", Scalar("select selfok from yzretaildt where id=:1", 1));
+                Assert.Equal(new[] { "/open/gateway/SelfFetchQueryRest/v1", "/open/gateway/SelfFetchVerifyRest/v1" }, yz.Requests.ConvertAll(r => r.Path).ToArray());
+                Assert.Equal(1, (int)yz.SelfFetches[0]["status"]);
+                Assert.Equal("000", (string)yz.SelfFetches[0]["operator"]);
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update yzretaildt set selfok=0, status=1, selffetchcode='', submittime=null where id=:1", 1);
+                Ui.DB.ExecuteNonQueryStr("delete from yzapi where cid=1");
+            }
         }
     }
 }
