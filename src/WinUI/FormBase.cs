@@ -150,6 +150,17 @@ namespace Normetro.Frame.WinUI
             return cs.Length > 0 ? cs[0] : null;
         }
 
+        /// <summary>HideOnClose 的浮动窗（POS 图片、信息）关闭时只隐藏：FormMain 按 IsHidden 判断，下次再显示同一窗口</summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            base.OnFormClosing(e);
+            if (HideOnClose && e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
+
         public void ProcessStart(string file)
         {
             ProcessStart(file, null);

@@ -1079,9 +1079,9 @@ namespace Normetro.Frame.WinUI
                 toolStrip1_ItemClicked();
             else if (tree!=null && tree.DockPanel!=null)
             {
-                FormBase ac = (FormBase)this.ActiveMdiChild;
+                FormBase ac = (FormBase)(this.ActiveMdiChild ?? dockPanel1.ActiveDocument as Form);
                 tree.Close();
-                ac.Show(dockPanel1);                    
+                if (ac != null) ac.Show(dockPanel1);                    
             }
         }
 

@@ -55,6 +55,18 @@ namespace Normetro.Frame.WinUI
                 item.SubItems.Add(Func.ConvertStr(dr[col]));
                 lvInfo.Items.Add(item);
             }
+            // 款式/条码编辑器（矩阵、调拨、配货）送来的行不是单据的字段：按款式表（327）的列名显示，
+            // 其 ID 是编辑器自己的键，不显示
+            Table style = lvInfo.Items.Count == 0 ? FM.Tables[327] : null;
+            if (style != null)
+                foreach (DataColumn dc in dr.Table.Columns)
+                {
+                    Column c = style.Columns[dc.ColumnName];
+                    if (c == null || c.ColumnName == "ID") continue;
+                    ListViewItem item = new ListViewItem(Func.StrConv(c.DispName));
+                    item.SubItems.Add(Func.ConvertStr(dr[dc]));
+                    lvInfo.Items.Add(item);
+                }
             lvInfo.EndUpdate();
         }
     }

@@ -222,7 +222,103 @@ namespace WinUI.Tests
             Assert.Equal("10", saved);
         }
 
+        /// <summary>
+        /// With a transfer document open in the main window, Ctrl+Q, Alt+Q and Alt+W open the image list,
+        /// the style image and the item info floating at system parameter 3135; Alt+P asks for a second
+        /// screen; a style picked in the document's transfer matrix shows its stored picture (GetStyleImage,
+        /// loaded from the server's files) and its info; Alt+F1 hides and shows the tool bar; Ctrl+Q and
+        /// Alt+Q again hide their windows.
+        /// </summary>
+        [Fact]
+        public void PosSideWindowsFollowTheStylePickedInADocument()
+        {
+            Backstage.SignIn();
+            IDataProvider db = Func.UI.DB;
+            string file = "\\" + FormBase.User.Company + "\\DEFSTYLE\\S2601.png";
+            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(40, 30))
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+            {
+                bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                // The client's file service (MTOMRef; its SOAP base type is not referenced here).
+                Type mtom = typeof(FormMain).Assembly.GetType("Normetro.Frame.WinUI.MTOMRef");
+                mtom.GetMethod("AppendChunk").Invoke(Activator.CreateInstance(mtom), new object[] { file, ms.ToArray(), 0L });
+            }
+            db.ExecuteNonQueryStr("update defstyle set image1='S2601.png', image1_path=:1 where id=11", file);
+            string rect = FormBase.GetAppSet("PosImages_Rect");
+            FormMain main = NewMain();
+            DataEdit de = new DataEdit { TableId = 9003, ItemId = 1 };
+            FlexCell.Grid styles = null;
+            PosImage image = null;
+            PosImages images = null;
+            PosInfo info = null;
+            System.Drawing.Rectangle at = System.Drawing.Rectangle.Empty;
+            string[] infoRows = null;
+            string shown = null;
+            bool barHidden = false, barShown = false, hidden = false;
+            UiScript ui = new UiScript();
+            try
+            {
+                ui.Then(() => main.Visible && Tree() != null)
+                  .Then(() => main.OpenMdi(de))
+                  .Then(() => All(de).OfType<BusTranEx>().Any())
+                  .Then(() => (styles = (FlexCell.Grid)typeof(BusTranEx).GetField("gridStyle2", BindingFlags.Instance | BindingFlags.NonPublic)
+                      .GetValue(All(de).OfType<BusTranEx>().First())).Rows == 4)
+                  .Then(() =>
+                  {
+                      Key(main, Keys.Control | Keys.Q);
+                      Key(main, Keys.Alt | Keys.Q);
+                      Key(main, Keys.Alt | Keys.W);
+                      Key(main, Keys.Alt | Keys.P);
+                  })
+                  .ThenMessage()
+                  .Then(() =>
+                  {
+                      images = Application.OpenForms.OfType<PosImages>().FirstOrDefault(f => f.Visible);
+                      image = Application.OpenForms.OfType<PosImage>().FirstOrDefault(f => f.Visible);
+                      info = Application.OpenForms.OfType<PosInfo>().FirstOrDefault(f => f.Visible);
+                      if (images == null || image == null || info == null) return false;
+                      at = image.FloatPane.FloatWindow.Bounds;
+                      styles.Cell(2, 1).SetFocus();
+                      return true;
+                  })
+                  .Then(() => UiScript.Find<PictureBox>(image, "picImage").Image != null)
+                  .Then(() =>
+                  {
+                      shown = UiScript.Find<Label>(image, "lbName").Text + " " + UiScript.Find<PictureBox>(image, "picImage").Image.Size;
+                      infoRows = UiScript.Find<ListView>(info, "lvInfo").Items.Cast<ListViewItem>()
+                          .Select(i => i.Text + "=" + i.SubItems[1].Text).ToArray();
+                      Key(main, Keys.Alt | Keys.F1);
+                      barHidden = !main.toolStrip1.Visible;
+                      Key(main, Keys.Alt | Keys.F1);
+                      barShown = main.toolStrip1.Visible;
+                      Key(main, Keys.Control | Keys.Q);
+                      Key(main, Keys.Alt | Keys.Q);
+                      hidden = images.IsHidden && image.IsHidden && !info.IsHidden;
+                  })
+                  .Then(() => main.Close());
+                RunMain(ui, main);
+            }
+            finally
+            {
+                db.ExecuteNonQueryStr("update defstyle set image1=null, image1_path=null where id=11");
+                FormBase.SetAppSet("PosImages_Rect", rect ?? "");
+            }
+
+            Assert.Equal("找不到第二个显示器，请先扩展多显示器", ui.Messages[0]);
+            Assert.Equal(new System.Drawing.Rectangle(120, 80, 360, 320), at);
+            Assert.Equal("S2601 " + new System.Drawing.Size(40, 30), shown);
+            Assert.Equal(new[] { "款号=S2601", "品名=圆领T恤" }, infoRows);
+            Assert.True(barHidden && barShown);
+            Assert.True(hidden);
+        }
+
         // ------------------------------------------------------------------ helpers
+
+        /// <summary>A key pressed while the main window has focus (KeyPreview hands it to FormMain_KeyDown).</summary>
+        static void Key(Form form, Keys keys)
+        {
+            Invoke(form, "OnKeyDown", new KeyEventArgs(keys));
+        }
 
         /// <summary>
         /// Runs the main window modally with the script. Mono's ToolStripTextBox paints its border
