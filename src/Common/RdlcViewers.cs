@@ -61,12 +61,11 @@ namespace Normetro.Frame.Common
         }
 
         /// <summary>
-        /// 新的打印批次号：公司ID加到毫秒的时间，同一批打印的记录共用
+        /// 新的打印批次号（服务器编号，整数：调用方按 int 预览），同一批打印的记录共用
         /// </summary>
         public static string GetPrintId(int cid)
         {
-            System.Threading.Thread.Sleep(1); // two calls never get the same millisecond
-            return cid + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            return Func.UI.DB.ExecuteScalar("GetPrintId", cid);
         }
 
         /// <summary>
