@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 using Xunit;
+using static WinUI.Tests.Gui;
 
 namespace WinUI.Tests
 {
@@ -87,16 +88,6 @@ namespace WinUI.Tests
                 finally { t.Stop(); t.Dispose(); }
                 if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left");
             }
-        }
-
-        /// <summary>
-        /// A click on a toolbar item as the mouse gives it: Mono's PerformClick raises only the
-        /// item's Click, not its ToolStrip's ItemClicked, which these forms dispatch on.
-        /// </summary>
-        static void Click(ToolStripItem item)
-        {
-            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
-            item.PerformClick();
         }
 
         static string Scalar(string sql, params object[] args)
@@ -327,23 +318,6 @@ namespace WinUI.Tests
             Assert.Contains("\"method\":\"eboss.goods.get\"", first);
             Assert.Contains("eboss.stock.get", second);
             Assert.DoesNotContain("APPID", second);
-        }
-
-        static IEnumerable<T> All<T>(Control root) where T : Control
-        {
-            foreach (Control c in root.Controls)
-            {
-                if (c is T) yield return (T)c;
-                foreach (T x in All<T>(c)) yield return x;
-            }
-        }
-
-        static ToolStripItem Tool(Control form, string name)
-        {
-            foreach (ToolStrip ts in All<ToolStrip>(form))
-                foreach (ToolStripItem it in ts.Items)
-                    if (it.Name == name) return it;
-            return null;
         }
 
         /// <summary>

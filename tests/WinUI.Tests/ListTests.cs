@@ -8,6 +8,7 @@ using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
+using static WinUI.Tests.Gui;
 
 namespace WinUI.Tests
 {
@@ -482,24 +483,6 @@ namespace WinUI.Tests
             return (TextBox)UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == column).Control;
         }
 
-        /// <summary>
-        /// A user's click on a tool button: the strip's ItemClicked and the item's Click (Mono's
-        /// PerformClick raises only the latter).
-        /// </summary>
-        static void Click(ToolStripItem item)
-        {
-            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
-            item.PerformClick();
-        }
-
-        static ToolStripItem Tool(Control form, string name)
-        {
-            foreach (ToolStrip ts in All<ToolStrip>(form))
-                if (ts.Items.ContainsKey(name)) return ts.Items[name];
-            throw new ArgumentException(name);
-        }
-
         static DataEdit Edit(FormMain main)
         {
             DataList l = List(main);
@@ -510,40 +493,6 @@ namespace WinUI.Tests
         {
             PanelEx p = All<PanelEx>(e).FirstOrDefault(x => x.C.ColumnName == column);
             return p == null ? null : p.Control;
-        }
-
-        /// <summary>
-        /// Answers yes to the next question box at once (a 1 ms timer ticks inside its modal loop, before
-        /// UiScript's tick would close it, which means no) and keeps its text.
-        /// </summary>
-        static void AnswerYes(List<string> asked)
-        {
-            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
-                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            Timer t = new Timer { Interval = 1 };
-            DateTime end = DateTime.Now.AddSeconds(2);
-            t.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.GetType() == text.DeclaringType && f.Visible)
-                    {
-                        asked.Add((string)text.GetValue(f));
-                        f.DialogResult = DialogResult.Yes;
-                        t.Dispose();
-                        return;
-                    }
-                if (DateTime.Now > end) t.Dispose();
-            };
-            t.Start();
-        }
-
-        static IEnumerable<T> All<T>(Control root) where T : Control
-        {
-            foreach (Control c in root.Controls)
-            {
-                if (c is T) yield return (T)c;
-                foreach (T x in All<T>(c)) yield return x;
-            }
         }
     }
 }

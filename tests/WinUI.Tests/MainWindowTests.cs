@@ -134,7 +134,7 @@ namespace WinUI.Tests
                   .Then(() =>
                   {
                       // 刷新 asks first; a yes closes every window and loads the main window again.
-                      AnswerYes(main);
+                      Gui.AnswerYes(new List<string>());
                       Settings(main, "刷新").PerformClick();
                       after = Favourites();
                       return after.Contains("客户查询") && !main.dockPanel().Documents.OfType<DataList>().Any();
@@ -144,7 +144,7 @@ namespace WinUI.Tests
                       Control tile = MemuFavor.Instance.Controls.Find("plFavor", true)[0].Controls.Cast<Control>()
                           .First(p => p.Controls.OfType<Label>().Any(l => l.Text == "客户查询"));
                       Invoke(tile, "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
-                      AnswerYes(main);
+                      Gui.AnswerYes(new List<string>());
                       ((ToolStripMenuItem)typeof(MemuFavor).GetField("btCancel", BindingFlags.Instance | BindingFlags.NonPublic)
                           .GetValue(MemuFavor.Instance)).PerformClick();
                       removed = Favourites();
@@ -441,29 +441,6 @@ namespace WinUI.Tests
         static void Invoke(Control c, string method, EventArgs e)
         {
             typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
-        }
-
-        /// <summary>
-        /// Answers yes to the next question box at once: a 1 ms timer ticks inside the box's modal loop,
-        /// before UiScript's next tick would read it and close it (which means no). Callers check the
-        /// effect and retry the step if UiScript got there first.
-        /// </summary>
-        static void AnswerYes(Control owner)
-        {
-            Timer t = new Timer { Interval = 1 };
-            DateTime end = DateTime.Now.AddSeconds(2);
-            t.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.GetType().Name == "MessageBoxForm" && f.Visible)
-                    {
-                        f.DialogResult = DialogResult.Yes;
-                        t.Dispose();
-                        return;
-                    }
-                if (DateTime.Now > end) t.Dispose();
-            };
-            t.Start();
         }
     }
 

@@ -7,6 +7,7 @@ using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 using RfidReader;
 using Xunit;
+using static WinUI.Tests.Gui;
 
 namespace WinUI.Tests
 {
@@ -153,13 +154,6 @@ namespace WinUI.Tests
         {
             foreach (string m in new[] { "OnKeyDown", "OnKeyUp" })
                 typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new KeyEventArgs(key) });
-        }
-
-        /// <summary>Clicks a tool strip button as the mouse does: its tool strip reports the click (ItemClicked).</summary>
-        static void Click(ToolStripItem item)
-        {
-            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
         }
 
         /// <summary>The visible window of type T, or null.</summary>
@@ -430,31 +424,6 @@ namespace WinUI.Tests
             Assert.Empty(ui.Messages);
             Assert.Equal("1:101:6 1:102:6 2:101:4 2:104:4", Func.UI.DB.ExecuteScalarStr(
                 "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
-        }
-
-        /// <summary>
-        /// Answers yes to the next question box at once (a 1 ms timer ticks inside its modal loop, before
-        /// UiScript's tick would close it, which means no) and keeps its text.
-        /// </summary>
-        static void AnswerYes(List<string> asked)
-        {
-            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
-                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            Timer t = new Timer { Interval = 1 };
-            DateTime end = DateTime.Now.AddSeconds(2);
-            t.Tick += delegate
-            {
-                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-                    if (f.GetType() == text.DeclaringType && f.Visible)
-                    {
-                        asked.Add((string)text.GetValue(f));
-                        f.DialogResult = DialogResult.Yes;
-                        t.Dispose();
-                        return;
-                    }
-                if (DateTime.Now > end) t.Dispose();
-            };
-            t.Start();
         }
 
             /// <summary>

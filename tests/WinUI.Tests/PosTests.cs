@@ -8,6 +8,7 @@ using Normetro.Frame.WinUI;
 using Newtonsoft.Json.Linq;
 using OutsideApis;
 using Xunit;
+using static WinUI.Tests.Gui;
 
 namespace WinUI.Tests
 {
@@ -359,38 +360,13 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// Answers yes to the next question (确定要…) at once (a 1 ms timer ticks inside its modal loop
-        /// before the script's tick would close it, which answers no) and keeps its text.
-        /// </summary>
-        static void AnswerYes(List<string> asked)
-        {
-            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
-                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-            Timer t = new Timer { Interval = 1 };
-            DateTime end = DateTime.Now.AddSeconds(5);
-            t.Tick += delegate
-            {
-                foreach (Form f in new List<Form>(EnumOpen()))
-                    if (f.GetType() == text.DeclaringType && f.Visible && ((string)text.GetValue(f)).StartsWith("确定要"))
-                    {
-                        asked.Add((string)text.GetValue(f));
-                        f.DialogResult = DialogResult.Yes;
-                        t.Dispose();
-                        return;
-                    }
-                if (DateTime.Now > end) t.Dispose();
-            };
-            t.Start();
-        }
-
-        /// <summary>
         /// Opens the module's list from FormMain, opens document docno in the edit form (修改) and
         /// clicks 记账, answering its question yes. edit[0] holds the edit form.
         /// </summary>
         static void SubmitDoc(UiScript ui, int modId, string docno, DataEdit[] edit, List<string> asked)
         {
             OpenDoc(ui, modId, docno, edit);
-            ui.Then(() => { AnswerYes(asked); ClickTool(edit[0], "btSubmit"); });
+            ui.Then(() => { AnswerYes(asked, "确定要", 5); ClickTool(edit[0], "btSubmit"); });
         }
 
         /// <summary>Opens the module's list from FormMain and the row whose 4th column is docno in the edit form (修改).</summary>
@@ -487,7 +463,7 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   orig = UiScript.Find<Label>(wx, "lbOrig").Text;
-                  AnswerYes(asked);
+                  AnswerYes(asked, "确定要", 5);
                   UiScript.Find<Button>(wx, "btRefund").PerformClick();
               })
               .Then(() => wx.IsDisposed && Idle(edit[0]) && Scalar("select status from buspayret where id=:1", 1) == "2")

@@ -156,3 +156,81 @@ namespace WinUI.Tests
         }
     }
 }
+
+namespace WinUI.Tests
+{
+    /// <summary>The controls under a window, and what a user does with the mouse where Mono's own calls fall short.</summary>
+    public static class Gui
+    {
+        /// <summary>Every control of type T under root, depth first.</summary>
+        public static List<T> All<T>(Control root) where T : Control
+        {
+            List<T> found = new List<T>();
+            foreach (Control c in root.Controls)
+            {
+                if (c is T) found.Add((T)c);
+                found.AddRange(All<T>(c));
+            }
+            return found;
+        }
+
+        /// <summary>The tool strip item of that name under root, drop-down items included, or null.</summary>
+        public static ToolStripItem Tool(Control root, string name)
+        {
+            foreach (ToolStrip ts in All<ToolStrip>(root))
+            {
+                ToolStripItem found = Tool(ts.Items, name);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        static ToolStripItem Tool(ToolStripItemCollection items, string name)
+        {
+            foreach (ToolStripItem it in items)
+            {
+                if (it.Name == name) return it;
+                ToolStripDropDownItem dd = it as ToolStripDropDownItem;
+                ToolStripItem found = dd == null ? null : Tool(dd.DropDownItems, name);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A click on a tool strip item as the mouse gives it: its strip's ItemClicked and its own Click
+        /// (Mono's PerformClick raises only the latter).
+        /// </summary>
+        public static void Click(ToolStripItem item)
+        {
+            typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(item.Owner, new object[] { new ToolStripItemClickedEventArgs(item) });
+            item.PerformClick();
+        }
+
+        /// <summary>
+        /// Answers yes to the next question box whose text starts with prefix, at once (a 1 ms timer ticks
+        /// inside its modal loop, before UiScript's tick would close it, which means no), and keeps its text.
+        /// </summary>
+        public static void AnswerYes(List<string> asked, string prefix = "", int seconds = 2)
+        {
+            FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
+                .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 1 };
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            t.Tick += delegate
+            {
+                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                    if (f.GetType() == text.DeclaringType && f.Visible && ((string)text.GetValue(f)).StartsWith(prefix))
+                    {
+                        asked.Add((string)text.GetValue(f));
+                        f.DialogResult = DialogResult.Yes;
+                        t.Dispose();
+                        return;
+                    }
+                if (DateTime.Now > end) t.Dispose();
+            };
+            t.Start();
+        }
+    }
+}
