@@ -167,7 +167,8 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 设置 - 消息 lists the user's own messages (table 536, not another user's); 设置 - 用户设置 lists the
+        /// An unread message pops up when the main window opens (GetSysMsg2); 设置 - 消息 then lists the user's
+        /// own messages (table 536, not another user's); 设置 - 用户设置 lists the
         /// parameters a user may personalise, and a ticked one saved (保存) is the user's own value from then on.
         /// </summary>
         [Fact]
@@ -176,13 +177,20 @@ namespace WinUI.Tests
             Backstage.SignIn();
             IDataProvider db = Func.UI.DB;
             db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 2, '他人', '别的用户的消息', '系统管理员', 1)");
+            db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 1, '到货通知', '进货单已到货', '仓库', 0)");
             FormMain main = NewMain();
             string[] titles = null, codes = null;
-            string saved = null;
+            string saved = null, popup = null;
             UiScript ui = new UiScript();
             try
             {
-                ui.Then(() => main.Visible && Tree() != null)
+                ui.Then(() => main.Visible && Tree() != null && Application.OpenForms.OfType<UserMsg>().Any(m => m.Visible))
+                  .Then(() =>
+                  {
+                      UserMsg m = Application.OpenForms.OfType<UserMsg>().First(x => x.Visible);
+                      popup = Gui.All<Label>(m)[0].Text;
+                      m.Close();
+                  })
                   .Then(() => Settings(main, "消息").PerformClick())
                   .Then(() =>
                   {
@@ -212,11 +220,12 @@ namespace WinUI.Tests
             }
             finally
             {
-                db.ExecuteNonQueryStr("delete from sysmsg where userid=2");
+                db.ExecuteNonQueryStr("delete from sysmsg where userid=2 or title='到货通知'");
                 db.ExecuteNonQueryStr("delete from sysparmuser where userid=1 and parmcode=3151");
             }
 
-            Assert.Equal(new[] { "欢迎" }, titles);
+            Assert.Equal("到货通知", popup);
+            Assert.Equal(new[] { "到货通知", "欢迎" }, titles);
             Assert.Contains("3151", codes);
             Assert.DoesNotContain("3004", codes);
             Assert.Equal("10", saved);
@@ -310,6 +319,47 @@ namespace WinUI.Tests
             Assert.Equal(new[] { "款号=S2601", "品名=圆领T恤" }, infoRows);
             Assert.True(barHidden && barShown);
             Assert.True(hidden);
+        }
+
+        /// <summary>
+        /// With 自动升级 (3004) = 2, a main window whose server has a newer client version than the local
+        /// Version (GetNewVer) says so (a notice) and opens 系统升级 with both versions; 升级 needs the upgrade
+        /// program next to the client, which is missing here, and says so.
+        /// </summary>
+        [Fact]
+        public void NewerVersionOnTheServerOpensTheUpgradeWindow()
+        {
+            Backstage.SignIn();
+            IDataProvider db = Func.UI.DB;
+            db.ExecuteNonQueryStr("insert into sysclientver(ver) values (2100)");
+            db.ExecuteNonQueryStr("update sysparm set parmvalue='2' where cid=1 and parmcode=3004");
+            Func.UI.FM.Parms.Clear();
+            FormMain main = NewMain();
+            string info = null;
+            UiScript ui = new UiScript();
+            try
+            {
+                ui.Then(() => main.Visible && main.dockPanel().Documents.OfType<UpgradeForm>().Any())
+                  .Then(() =>
+                  {
+                      UpgradeForm up = main.dockPanel().Documents.OfType<UpgradeForm>().First();
+                      info = Gui.All<Label>(up)[0].Text;
+                      Gui.All<Button>(up).First(b => b.Text == "升级").PerformClick();
+                  })
+                  .ThenMessage()
+                  .Then(() => main.Close());
+                RunMain(ui, main);
+            }
+            finally
+            {
+                db.ExecuteNonQueryStr("delete from sysclientver");
+                db.ExecuteNonQueryStr("update sysparm set parmvalue='0' where cid=1 and parmcode=3004");
+                Func.UI.FM.Parms.Clear();
+            }
+
+            Assert.Contains("当前版本：2000", info);
+            Assert.Contains("最新版本：2100", info);
+            Assert.Contains(ui.Messages, m => m.StartsWith("找不到升级程序："));
         }
 
         // ------------------------------------------------------------------ helpers

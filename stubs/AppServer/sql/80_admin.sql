@@ -325,3 +325,11 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (53802, 538, 'ORGTYPE', '类型', 'SYSORGVIEW.ORGTYPE', 95, 2, 2, 1, '类型', 60, 2),
   (53803, 538, 'CODE',    '编码', 'SYSORGVIEW.CODE',    95, 2, 2, 1, '编码', 80, 3),
   (53804, 538, 'NAME',    '名称', 'SYSORGVIEW.NAME',    95, 2, 2, 1, '名称', 120, 4);
+
+-- ---------------------------------------------------------------- client versions (GetNewVer, FormMain.Upgrade)
+-- The client versions the server has to give out; GetNewVer (query: the company code) answers the newest.
+CREATE TABLE sysclientver (ver integer PRIMARY KEY, createtime timestamp DEFAULT localtimestamp(0));
+CREATE FUNCTION api_getnewver(p1 text, OUT r_out text) LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT coalesce(max(v.ver), 0)::text INTO r_out FROM sysclientver v;
+END $$;
