@@ -350,6 +350,36 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// A super user's double-click on a list opens its table's definition (table 550, the list's own
+        /// SYSTABLE row); a name saved there is the list's name once the definition is closed, as the
+        /// program drops its cached definition and loads it again.
+        /// </summary>
+        [Fact]
+        public void SuperUserEditsTheListsTableDefinitionFromTheList()
+        {
+            DataEdit def = null;
+            string shown = null;
+            try
+            {
+                RunMain(10111, (main, u) => u
+                    .Then(() => LoadedList(main, 10111) != null)
+                    .Then(() => typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(LoadedList(main, 10111), new object[] { EventArgs.Empty }))
+                    .Then(() => (def = All<DataEdit>(main).FirstOrDefault(e => e.Visible && e.B != null && e.B.T != null && e.B.T.ID == 550 && !UiScript.Find<UserWait>(e, "userWait1").Visible)) != null)
+                    .Then(() =>
+                    {
+                        All<PanelEx>(def).First(p => p.C.ColumnName == "DISPNAME").Control.Text = "客户资料";
+                        Click(Tool(def, "btSave"));
+                    })
+                    .Then(() => Scalar("select dispname from systable where id=1001") == "客户资料")
+                    .Then(() => def.Close())
+                    .Then(() => { shown = Ui.FM.Tables[1001].DispName; }));
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("update systable set dispname='客户' where id=1001"); Ui.FM.Tables.Remove(1001); }
+
+            Assert.Equal("客户资料", shown);
+        }
+
+        /// <summary>
         /// A module whose ModuleDiag is a web address on the application server ($URL$) opens DataWeb with the
         /// address, the session's token and the module id; with DEFOUTWEB unset the page goes to the system
         /// browser (with no browser here that ends in the code's warning with the address).

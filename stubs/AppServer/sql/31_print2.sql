@@ -176,8 +176,9 @@ UPDATE systemplate SET createid = 1 WHERE id = 502;
 
 -- 打印设置 opens the templates of the table (table 717, the sub table of 550 SYSTABLE) for the
 -- table's id; 修改 opens a template, whose 其他 menu has VS设计 and 设计完成 (PermisType 4 ModifyDisp).
+-- 550 is the table designer a super user opens from a list (Search+Update): the list's own SYSTABLE row.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (550, 'SYSTABLE', '表设计', 'SYSTABLE', 55003, 1, 55001, 1, 'SYSTABLE.ID'),
+  (550, 'SYSTABLE', '表设计', 'SYSTABLE', 55003, 17, 55001, 1, 'SYSTABLE.ID'),
   (717, 'SYSTEMPVIEW', '打印模板', 'SYSTEMPVIEW', 71703, 17, 71701, 1, 'SYSTEMPVIEW.ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, textrows, sortid, process) VALUES
   (55001, 550, 'ID', '编号', 'SYSTABLE.ID', 0, 1, 2, 1, '编号', 60, 1, 1, ''),
