@@ -81,7 +81,7 @@ namespace Normetro.Frame.WinUI
                 box.IsUpload = true;
                 box.Files.Add(remote, new SysFile(dlg.FileName));
                 box.Completed += box_Completed;
-                OpenChild(box);
+                B2.OpenChild(box);
             }
         }
 

@@ -86,7 +86,7 @@ namespace WinUI.Tests
                 t.Start();
                 try { open(); }
                 finally { t.Stop(); t.Dispose(); }
-                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left");
+                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left; messages: " + string.Join(" | ", Messages));
             }
         }
 
@@ -171,7 +171,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>Picks a file in the open-file dialog that is showing (Mono's dialog form: its file-name box, then its 打开 button's handler).</summary>
-        static bool PickFile(string path)
+        internal static bool PickFile(string path)
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
@@ -20,6 +22,8 @@ namespace WinUI.Tests
     public class ListTests
     {
         const int ModId = 10291;
+        /// <summary>The customer list (module 10111, table 1001 DEFCUSTOM of stubs/AppServer/seed.sql).</summary>
+        const int Customers = 10111;
 
         // ------------------------------------------------------------------ jobs
 
@@ -253,6 +257,54 @@ namespace WinUI.Tests
                 "select string_agg(tel, '|' order by id) from defsupplyct where masterid=(select id from defsupply where code=:1)", "S004"));
         }
 
+        /// <summary>
+        /// 导入 on the customer list: the import window (SysImport) lists the user's import records of the
+        /// table; its 导入 picks a UTF-8 CSV whose header is the columns' display names, TransBox uploads it
+        /// and the server imports its rows (the status by its name): the summary is shown, the import list
+        /// shows the record and the customer list the new customers.
+        /// </summary>
+        [Fact]
+        public void ImportLoadsACsvIntoTheCustomerList()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string name = "customers_" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".csv", csv = Path.Combine(dir, name);
+            File.WriteAllText(csv, "客户编码,客户名称,状态\r\nC901,东海贸易,正常\r\nC902,西湖商行,停用\r\n", new UTF8Encoding(true));
+            SysImport imp = null;
+            string before = null, record = null;
+            string[][] rows = null;
+            try
+            {
+                Backstage.SignIn();
+                before = Func.UI.DB.ExecuteScalarStr("select count(*) from sysimport");
+                UiScript ui = Run((main, u) => u
+                    .Then(() => Loaded(main, Customers) >= 4)
+                    .Then(() => Click(Tool(List(main, Customers), "btImport")))
+                    .Then(() => (imp = All<SysImport>(List(main, Customers)).FirstOrDefault(x => x.Visible)) != null && imp.B2 != null
+                        && !UiScript.Find<UserWait>(imp, "userWait1").Visible)
+                    // The file dialog is modal: it is opened outside the step and answered by the next one.
+                    .Then(() => imp.BeginInvoke(new Action(() => Click(Tool(imp, "btImport")))))
+                    .Then(() => AdminTests.PickFile(csv))
+                    .ThenMessage()
+                    .Then(() => !UiScript.Find<UserWait>(imp, "userWait1").Visible && Grid(imp).Rows > 1
+                        && (record = Grid(imp).Cell(1, 5).Text + "|" + Grid(imp).Cell(1, 6).Text) != "|")
+                    .Then(() => imp.Close())
+                    .Then(() => Loaded(main, Customers) >= 6)
+                    .Then(() => rows = Rows(List(main, Customers))), Customers);
+
+                Assert.Equal("共有 2 条，成功 2 条", ui.Messages[0]);
+                Assert.Equal(name + "|共有 2 条，成功 2 条", record);
+                Assert.Contains(rows, r => r[0] == "C901" && r[1] == "东海贸易" && r[2] == "正常");
+                Assert.Contains(rows, r => r[0] == "C902" && r[1] == "西湖商行" && r[2] == "停用");
+                Assert.Equal((Func.ConvertInt(before) + 1).ToString(), Func.UI.DB.ExecuteScalarStr("select count(*) from sysimport"));
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from defcustom where code in ('C901', 'C902')");
+                Directory.Delete(dir, true);
+            }
+        }
+
         // ------------------------------------------------------------------ rules
 
         /// <summary>
@@ -335,13 +387,59 @@ namespace WinUI.Tests
             Assert.False(deleteShown);
         }
 
+        /// <summary>
+        /// The server's import rules (SysImport, as TSQL.IMPORT): each row on its own, so a row that fails
+        /// (an unknown status, an empty required code) is reported in sysimportdt with its row number in the
+        /// file while the others import; a row whose code exists updates that customer instead of adding
+        /// another; a header that names no column of the table refuses the file.
+        /// </summary>
+        [Fact]
+        public void ImportReportsBadRowsByNumberAndUpdatesExistingCodes()
+        {
+            Backstage.SignIn();
+            string remote = "\\" + FormBase.User.Company + "\\IMPORT\\rules_" + Guid.NewGuid().ToString("N") + ".csv";
+            string local = Path.Combine(Path.GetTempPath(), "rules_" + Guid.NewGuid().ToString("N") + ".csv");
+            // As SysImport does it: the file goes up through the MTOM file service, then the server imports it.
+            Func<string, JsonOut> import = text =>
+            {
+                File.WriteAllText(local, text, new UTF8Encoding(true));
+                Normetro.Frame.WinUI.Transfer.FileTransferUpload up = new Normetro.Frame.WinUI.Transfer.FileTransferUpload { Guid = remote, LocalFilePath = local };
+                Exception failed = null;
+                up.RunWorkerCompleted += (o, e) => failed = e.Error;
+                up.RunWorkerSync(new System.ComponentModel.DoWorkEventArgs(0L));
+                if (failed != null) throw failed;
+                return Func.UI.DB.PostHttp("SysImport", 600, "", 0, Func.UI.UserId, 1001, 0, "", remote, "rules.csv");
+            };
+            try
+            {
+                JsonOut jout = import("客户编码,客户名称,状态\n\"C911\",\"新客户,一号\",正常\nC912,坏状态,作废\nC002,南方百货商场,停用\n,没有编码,正常\n");
+                string id = Func.UI.DB.ExecuteScalarStr("select max(id) from sysimport");
+                Assert.Equal("共有 4 条，成功 2 条，失败 2 条\n详细失败信息打开导入记录和 日志\n" + id, jout.scale);
+                Assert.Equal("3:状态【作废】不是可选的值|5:客户编码不能为空！", Func.UI.DB.ExecuteScalarStr(
+                    "select string_agg(rowno || ':' || errmsg, '|' order by rowno) from sysimportdt where masterid=:1", id));
+                Assert.Equal("4|4|2|rules.csv", Func.UI.DB.ExecuteScalarStr("select status || '|' || rowsnum || '|' || errnum || '|' || filename from sysimport where id=:1", id));
+                Assert.Equal("新客户,一号", Func.UI.DB.ExecuteScalarStr("select name from defcustom where code='C911'"));
+                Assert.Equal("0", Func.UI.DB.ExecuteScalarStr("select count(*) from defcustom where code='C912'"));
+                Assert.Equal("1|南方百货商场|0", Func.UI.DB.ExecuteScalarStr("select count(*) || '|' || max(name) || '|' || max(status) from defcustom where code='C002'"));
+
+                Exception bad = Assert.ThrowsAny<Exception>(() => import("编码,客户名称\nC913,错列\n"));
+                Assert.Contains("第1行的列【编码】不是客户可导入的字段", bad.Message);
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from defcustom where code in ('C911', 'C912', 'C913')");
+                Func.UI.DB.ExecuteNonQueryStr("update defcustom set name='南方百货', status=1 where code='C002'");
+                File.Delete(local);
+            }
+        }
+
         // ------------------------------------------------------------------ helpers
 
         /// <summary>
         /// Signs in, shows a fresh main window, opens the module as its menu tree does
         /// (FormMain.OpenModule) and plays the steps; message boxes are read into the script.
         /// </summary>
-        static UiScript Run(Action<FormMain, UiScript> steps)
+        static UiScript Run(Action<FormMain, UiScript> steps, int mod = ModId)
         {
             Backstage.SignIn();
             FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
@@ -350,7 +448,7 @@ namespace WinUI.Tests
             f.SetValue(null, null);
             FormMain main = FormMain.Instance;
             UiScript ui = new UiScript();
-            ui.Then(() => main.Visible).Then(() => { main.OpenModule(ModId); });
+            ui.Then(() => main.Visible).Then(() => { main.OpenModule(mod); });
             steps(main, ui);
             ui.Then(() => main.Close());
             System.Threading.ThreadExceptionEventHandler h = (o, e) => Console.WriteLine("THREADEXC " + e.Exception);
@@ -361,19 +459,19 @@ namespace WinUI.Tests
             return ui;
         }
 
-        static DataList List(FormMain main)
+        static DataList List(FormMain main, int mod = ModId)
         {
             DockPanel dock = (DockPanel)typeof(FormMain).GetField("dockPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
-            return dock.Documents.OfType<DataList>().FirstOrDefault(d => d.ModuleId == ModId);
+            return dock.Documents.OfType<DataList>().FirstOrDefault(d => d.ModuleId == mod);
         }
 
         static FlexCell.Grid Grid(FormBase form) { return UiScript.Find<FlexCell.Grid>(form, "grid1"); }
 
         /// <summary>The list has loaded (its wait overlay is down) and shows n data rows.</summary>
         /// <summary>The number of data rows once the list has loaded (its wait overlay is down), else -1.</summary>
-        static int Loaded(FormMain main)
+        static int Loaded(FormMain main, int mod = ModId)
         {
-            DataList l = List(main);
+            DataList l = List(main, mod);
             if (l == null || l.B == null || l.B.T == null) return -1;
             string err = WaitError(l);
             if (err != null) throw new InvalidOperationException(err);
