@@ -122,7 +122,7 @@ namespace WinUI.Tests
               .Then(() => (input = Child<PosInput>(pm)) != null && input.lsInput.Items.Count == 2)
               .Then(() => { input.lsInput.SetSelected(1, true); UiScript.Find<Button>(input, "btOK").PerformClick(); })
               .Then(() => { pm.ItemClicked("F5"); })
-              .Then(() => (pay = Child<PosPay>(pm)) != null && pay.ArPayType.Count == 5)
+              .Then(() => (pay = Child<PosPay>(pm)) != null && pay.ArPayType.Count == 6)
               .Then(() =>
               {
                   ComboBox cb = UiScript.Find<ComboBox>(pay, "cbPayType");
@@ -227,7 +227,7 @@ namespace WinUI.Tests
               .Then(() => Scan(pm(), "C300-03-M"))
               .Then(() => Lines(pm()) == 1)
               .Then(() => pm().ItemClicked("F5"))
-              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 5)
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 6)
               .Then(() =>
               {
                   UiScript.Find<ComboBox>(pay, "cbPayType").SelectedIndex = 2;      // 微信
@@ -290,7 +290,7 @@ namespace WinUI.Tests
               .Then(() => Lines(pm()) == 2);
             EditLine(ui, 1, "F9", 0, "85");
             ui.Then(() => pm().ItemClicked("F5"))
-              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 5)
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 6)
               .Then(() => Call(pay, "AddPay", 1339.07m))            // 150 over
               .ThenMessage()
               .Then(() => Call(pay, "AddPay", 500m))
@@ -549,23 +549,23 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// In the payment window, picks 有赞券 and pays amt, which opens the coupon window (PosCardYZ); card[0]
-        /// holds it and added[0] what AddPay returned once it closed.
+        /// In the payment window, picks the pay type at index (4 有赞券, 5 储值卡) and pays amt, which opens its card
+        /// window (PosCardYZ, PosCard); card[0] holds it and added[0] what AddPay returned once it closed.
         /// </summary>
-        static void PayByCoupon(UiScript ui, PosPay[] pay, decimal amt, PosCardYZ[] card, bool[] added)
+        static void PayByCard<T>(UiScript ui, PosPay[] pay, int index, decimal amt, T[] card, bool[] added) where T : PosCard
         {
             ui.Then(() =>
               {
                   ComboBox cb = UiScript.Find<ComboBox>(pay[0], "cbPayType");
-                  cb.SelectedIndex = 4;                 // 有赞券
+                  cb.SelectedIndex = index;
                   added[0] = false;
                   pay[0].BeginInvoke(new Action(() => added[0] = (bool)Call(pay[0], "AddPay", amt)));
               })
-              .Then(() => (card[0] = Modal<PosCardYZ>() as PosCardYZ) != null);
+              .Then(() => (card[0] = Modal<T>() as T) != null);
         }
 
-        /// <summary>Types a coupon code into the coupon window and clicks 核销 (the check); returns the window's answer.</summary>
-        static string CheckCoupon(PosCardYZ card, string code)
+        /// <summary>Types a number into the card window and clicks its check (核销/校验); returns the window's answer.</summary>
+        static string CheckCard(PosCard card, string code)
         {
             UiScript.Find<TextBox>(card, "txDocNo").Text = code;
             UiScript.Find<Button>(card, "btChk").PerformClick();
@@ -597,11 +597,11 @@ namespace WinUI.Tests
                 ui.Then(() => { bill = pm().ItemId; Scan(pm(), "J200-02-30"); })
                   .Then(() => Lines(pm()) == 1)
                   .Then(() => pm().ItemClicked("F5"))
-                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 5);
-                PayByCoupon(ui, pay, 259m, card, added);
+                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
+                PayByCard(ui, pay, 4, 259m, card, added);
                 ui.Then(() =>
                   {
-                      answer = CheckCoupon(card[0], "YZ5000");
+                      answer = CheckCard(card[0], "YZ5000");
                       offered = UiScript.Find<NumericUpDown>(card[0], "nPrice").Value;
                       UiScript.Find<Button>(card[0], "btOK").PerformClick();
                   })
@@ -659,11 +659,11 @@ namespace WinUI.Tests
                 ui.Then(() => Scan(pm(), "J200-02-30"))
                   .Then(() => Lines(pm()) == 1)
                   .Then(() => pm().ItemClicked("F5"))
-                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 5);
-                PayByCoupon(ui, pay, 259m, card, added);
+                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
+                PayByCard(ui, pay, 4, 259m, card, added);
                 ui.Then(() =>
                   {
-                      foreach (string code in new[] { "NOSUCH", "YZ3000", "YZ8000", "YZ2000" }) answers.Add(CheckCoupon(card[0], code));
+                      foreach (string code in new[] { "NOSUCH", "YZ3000", "YZ8000", "YZ2000" }) answers.Add(CheckCard(card[0], code));
                       UiScript.Find<NumericUpDown>(card[0], "nPrice").Value = 25m;
                       card[0].BeginInvoke(new Action(() => UiScript.Find<Button>(card[0], "btOK").PerformClick()));
                   })
@@ -733,6 +733,149 @@ namespace WinUI.Tests
                 Ui.DB.ExecuteNonQueryStr("update yzretaildt set selfok=0, status=1, selffetchcode='', submittime=null where id=:1", 1);
                 Ui.DB.ExecuteNonQueryStr("delete from yzapi where cid=1");
             }
+        }
+
+            // ------------------------------------------------------------------ stored-value card (PosCard, sql/64_poscard.sql)
+
+        /// <summary>
+        /// A sale paid partly by the store's stored-value card: in the payment window (F5) the pay type 储值卡 opens
+        /// the card window (PosCard); 校验 checks card C0001 on the server (PosCardChkById), which offers the whole
+        /// 259 due (balance 300); the cashier lowers it to 100, takes it with 确定 and pays the rest in cash. The
+        /// bill is saved with the card's number on its card payment, and its save takes the 100 off the card.
+        /// </summary>
+        [Fact]
+        public void CardPaymentThroughPosPayTakesItOffTheBalance()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            try
+            {
+                PosPay[] pay = new PosPay[1];
+                PosCard[] card = new PosCard[1];
+                bool[] added = new bool[1];
+                int bill = 0;
+                string answer = null;
+                decimal offered = 0;
+                ui.Then(() => { bill = pm().ItemId; Scan(pm(), "J200-02-30"); })
+                  .Then(() => Lines(pm()) == 1)
+                  .Then(() => pm().ItemClicked("F5"))
+                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
+                PayByCard(ui, pay, 5, 259m, card, added);
+                ui.Then(() =>
+                  {
+                      answer = CheckCard(card[0], "C0001");
+                      NumericUpDown price = UiScript.Find<NumericUpDown>(card[0], "nPrice");
+                      offered = price.Value;
+                      price.Value = 100m;
+                      UiScript.Find<Button>(card[0], "btOK").PerformClick();
+                  })
+                  .Then(() => added[0] && Modal<PosCard>() == null)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;     // 现金
+                      Call(pay[0], "AddPay", 159m);
+                      UiScript.Find<Button>(pay[0], "btOK").PerformClick();
+                  })
+                  .Then(() => pm().ItemId != bill)
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal("有效", answer);
+                Assert.Equal(259m, offered);
+                Assert.Equal(2, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", bill)));
+                DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
+                Assert.Equal(2, pays.Rows.Count);
+                Assert.Equal(159m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));
+                Assert.Equal(6, Func.ConvertInt(pays.Rows[1]["PAYTYPEID"]));
+                Assert.Equal(100m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));
+                Assert.Equal("C0001", pays.Rows[1]["DOCNO"]);
+                Assert.Equal(200m, Func.ConvertMoney(Scalar("select amount from defcard where docno=:1", "C0001")));
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("update defcard set amount=:1 where docno=:2", 300, "C0001"); }
+        }
+
+        /// <summary>
+        /// The card rules: an unknown number and a stopped card are refused in the card window with the server's
+        /// reason; a card of balance 20 offers 20 and can't pay 25; with card passwords on (3972) the window asks
+        /// for the password and a wrong one is refused; a card spent at another till between the check and the
+        /// payment's 确定 fails the bill's save (balance too low), so neither the bill nor the card changes.
+        /// </summary>
+        [Fact]
+        public void CardRulesUnknownStoppedOverBalanceWrongPasswordAndSpentMeanwhile()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            try
+            {
+                PosPay[] pay = new PosPay[1];
+                PosCard[] card = new PosCard[1];
+                bool[] added = new bool[1];
+                List<string> answers = new List<string>();
+                InputBox box = null;
+                bool shut = false;
+                ui.Then(() => Scan(pm(), "J200-02-30"))
+                  .Then(() => Lines(pm()) == 1)
+                  .Then(() => pm().ItemClicked("F5"))
+                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
+                PayByCard(ui, pay, 5, 259m, card, added);
+                ui.Then(() =>
+                  {
+                      foreach (string code in new[] { "NOSUCH", "C0003", "C0002" }) answers.Add(CheckCard(card[0], code));
+                      UiScript.Find<NumericUpDown>(card[0], "nPrice").Value = 25m;
+                      card[0].BeginInvoke(new Action(() => UiScript.Find<Button>(card[0], "btOK").PerformClick()));
+                  })
+                  .ThenMessage()
+                  .Then(() =>
+                  {
+                      shut = Modal<PosCard>() == null;
+                      CardPassword("1");
+                      UiScript.Find<TextBox>(card[0], "txDocNo").Text = "C0001";
+                      card[0].BeginInvoke(new Action(() => UiScript.Find<Button>(card[0], "btChk").PerformClick()));
+                  })
+                  .Then(() => (box = Modal<InputBox>() as InputBox) != null)
+                  .Then(() => { box.txtInput.Text = "654321"; UiScript.Find<Button>(box, "btnOK").PerformClick(); })
+                  .Then(() => Modal<InputBox>() == null && UiScript.Find<TextBox>(card[0], "lbRst").Text != "有效")
+                  .Then(() =>
+                  {
+                      answers.Add(UiScript.Find<TextBox>(card[0], "lbRst").Text);
+                      CardPassword("0");
+                      CheckCard(card[0], "C0002");
+                      UiScript.Find<Button>(card[0], "btOK").PerformClick();
+                  })
+                  .Then(() => added[0] && Modal<PosCard>() == null)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;     // 现金
+                      Call(pay[0], "AddPay", 239m);
+                      Ui.DB.ExecuteNonQueryStr("update defcard set amount=:1 where docno=:2", 5, "C0002");   // spent at another till
+                      pay[0].BeginInvoke(new Action(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick()));
+                  })
+                  .ThenMessage()
+                  .Then(() => UiScript.Find<Button>(pay[0], "btCancel").PerformClick())
+                  .Then(() => Child<PosPay>(pm()) == null)
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "无效：卡号 NOSUCH 不存在", "无效：卡已停用", "有效", "无效：密码错误" }, answers.ToArray());
+                Assert.False(shut);
+                Assert.Equal(new[] { "付款要在 0 - 20.00 之间！", "储值卡 C0002 余额不足！", "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal(0, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", pm().ItemId)));
+                Assert.Equal("0", Scalar("select count(1) from tmpretailpay where masterid=:1", pm().ItemId));
+                Assert.Equal(5m, Func.ConvertMoney(Scalar("select amount from defcard where docno=:1", "C0002")));
+            }
+            finally
+            {
+                CardPassword("0");
+                Ui.DB.ExecuteNonQueryStr("update defcard set amount=:1 where docno=:2", 20, "C0002");
+            }
+        }
+
+        /// <summary>Turns the card password check (flag 3972) on ("1") or off ("0"), on the server and in the client's cache.</summary>
+        static void CardPassword(string on)
+        {
+            Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=:1 where cid=1 and parmcode=3972", on);
+            Ui.FM.RemoveVar(3972);
         }
     }
 }
