@@ -32,6 +32,17 @@ namespace Normetro.Frame.WinUI
             Load += delegate { if (!DesignMode) OnLoad(); };
         }
 
+        /// <summary>窗体释放时一并释放其组件（gs、components 中的定时器等），关闭后不再触发</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                gs.Dispose();
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>窗体加载时调用，子类重写</summary>
         public virtual void OnLoad() { }
 

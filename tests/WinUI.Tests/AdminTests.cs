@@ -364,7 +364,8 @@ namespace WinUI.Tests
                 RunMain(10111, (main, u) => u
                     .Then(() => LoadedList(main, 10111) != null)
                     .Then(() => typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(LoadedList(main, 10111), new object[] { EventArgs.Empty }))
-                    .Then(() => (def = All<DataEdit>(main).FirstOrDefault(e => e.Visible && e.B != null && e.B.T != null && e.B.T.ID == 550 && !UiScript.Find<UserWait>(e, "userWait1").Visible)) != null)
+                    .Then(() => (def = All<DataEdit>(main).FirstOrDefault(e => e.Visible && e.B != null && e.B.T != null && e.B.T.ID == 550 && !UiScript.Find<UserWait>(e, "userWait1").Visible)) != null
+                        && All<PanelEx>(def).Any(p => p.C.ColumnName == "DISPNAME" && p.Control.Text == "客户"))
                     .Then(() =>
                     {
                         All<PanelEx>(def).First(p => p.C.ColumnName == "DISPNAME").Control.Text = "客户资料";
