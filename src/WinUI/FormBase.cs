@@ -32,14 +32,10 @@ namespace Normetro.Frame.WinUI
             Load += delegate { if (!DesignMode) OnLoad(); };
         }
 
-        /// <summary>窗体释放时一并释放其组件（gs、components 中的定时器等），关闭后不再触发</summary>
+        /// <summary>窗体释放时一并释放 gs 中的定时器，关闭后不再触发</summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
-            {
-                gs.Dispose();
-                components.Dispose();
-            }
+            if (disposing) gs.Dispose();
             base.Dispose(disposing);
         }
 

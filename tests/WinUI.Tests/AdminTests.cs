@@ -26,6 +26,8 @@ namespace WinUI.Tests
         /// <summary>As FormMain.OpenModule: the module row (GetSameMod), the ModuleDiag class, its ids and caption.</summary>
         static FormBase OpenModule(int modId)
         {
+            // A selector an earlier test left open (the POS's 取单) would stand before the module's window.
+            foreach (Selector left in Application.OpenForms.OfType<Selector>().ToList()) left.Dispose();
             DataRow btn = Ui.DB.ExecuteDataRow("GetSameMod", modId, Ui.UserId);
             string diag = btn["ModuleDiag"].ToString();
             FormBase f = (FormBase)Ui.CreateInstance(diag);
@@ -52,6 +54,7 @@ namespace WinUI.Tests
             {
                 DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
                 bool busy = false, late = false;
+                string opened = "";
                 Timer t = new Timer { Interval = 50 };
                 t.Tick += delegate
                 {
@@ -76,6 +79,7 @@ namespace WinUI.Tests
                     if (DateTime.Now > end)
                     {
                         late = true;
+                        opened = string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + (f.Visible ? "+" : "-")));
                         foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
                         return;
                     }
@@ -86,7 +90,7 @@ namespace WinUI.Tests
                 t.Start();
                 try { open(); }
                 finally { t.Stop(); t.Dispose(); }
-                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left; messages: " + string.Join(" | ", Messages));
+                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left; messages: " + string.Join(" | ", Messages) + "; forms: " + opened);
             }
         }
 

@@ -255,6 +255,7 @@ namespace WinUI.Tests
             Assert.Null(error);
             Assert.Equal("0571-9000|0571-9000", Func.UI.DB.ExecuteScalarStr(
                 "select string_agg(tel, '|' order by id) from defsupplyct where masterid=(select id from defsupply where code=:1)", "S004"));
+            Func.UI.DB.ExecuteNonQueryStr("update defsupplyct set tel=case id when 1 then '0571-1001' else '0571-1002' end where id in (1, 2)");
         }
 
         /// <summary>
