@@ -24,6 +24,9 @@ namespace WinUI.Tests
 
         public static void SignIn()
         {
+            // As Program.Main sets it for the client: Mono's PictureBox.LoadAsync keeps its connection
+            // when the form closes before the picture arrives, and the default of 2 would then be used up.
+            System.Net.ServicePointManager.DefaultConnectionLimit = 50;
             FormBase ui = new FormBase();
             ui.DB.SetPostUrl(Url);
             ui.DB.TOKEN = Token;
