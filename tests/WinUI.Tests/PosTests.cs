@@ -564,6 +564,32 @@ namespace WinUI.Tests
               .Then(() => (card[0] = Modal<T>() as T) != null);
         }
 
+        /// <summary>Pays the rest in cash (现金), confirms the payment and, once the bill is saved (a new one opens), closes the main window and runs the script.</summary>
+        static void PayRestInCash(UiScript ui, PosPay[] pay, Func<PosMain> pm, Func<int> bill, decimal cash)
+        {
+            ui.Then(() =>
+              {
+                  UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;
+                  Call(pay[0], "AddPay", cash);
+                  UiScript.Find<Button>(pay[0], "btOK").PerformClick();
+              })
+              .Then(() => pm().ItemId != bill())
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+        }
+
+        /// <summary>The saved bill (status 2) has two pay lines: the cash and the card's, of its pay type, amount and number.</summary>
+        static void AssertSavedPays(int bill, decimal cash, int payType, decimal amount, string docNo)
+        {
+            Assert.Equal(2, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", bill)));
+            DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
+            Assert.Equal(2, pays.Rows.Count);
+            Assert.Equal(cash, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));
+            Assert.Equal(payType, Func.ConvertInt(pays.Rows[1]["PAYTYPEID"]));
+            Assert.Equal(amount, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));
+            Assert.Equal(docNo, pays.Rows[1]["DOCNO"]);
+        }
+
         /// <summary>Types a number into the card window and clicks its check (核销/校验); returns the window's answer.</summary>
         static string CheckCard(PosCard card, string code)
         {
@@ -605,27 +631,13 @@ namespace WinUI.Tests
                       offered = UiScript.Find<NumericUpDown>(card[0], "nPrice").Value;
                       UiScript.Find<Button>(card[0], "btOK").PerformClick();
                   })
-                  .Then(() => added[0] && Modal<PosCardYZ>() == null)
-                  .Then(() =>
-                  {
-                      UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;     // 现金
-                      Call(pay[0], "AddPay", 209m);
-                      UiScript.Find<Button>(pay[0], "btOK").PerformClick();
-                  })
-                  .Then(() => pm().ItemId != bill)
-                  .Then(() => FormMain.Instance.Close());
-                RunMain(ui);
+                  .Then(() => added[0] && Modal<PosCardYZ>() == null);
+                PayRestInCash(ui, pay, pm, () => bill, 209m);
 
                 Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
                 Assert.Equal("可以使用", answer);
                 Assert.Equal(50m, offered);
-                Assert.Equal(2, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", bill)));
-                DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
-                Assert.Equal(2, pays.Rows.Count);
-                Assert.Equal(209m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));
-                Assert.Equal(5, Func.ConvertInt(pays.Rows[1]["PAYTYPEID"]));
-                Assert.Equal(50m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));
-                Assert.Equal("YZ5000", pays.Rows[1]["DOCNO"]);
+                AssertSavedPays(bill, 209m, 5, 50m, "YZ5000");
                 // Checked, then redeemed once, for store 1.
                 Assert.Equal(new[] { "/open/gateway/CouponQueryRest/v1", "/open/gateway/CouponVerifyRest/v1" }, yz.Requests.ConvertAll(r => r.Path).ToArray());
                 Assert.Equal(1, (int)yz.Coupons[0]["status"]);
@@ -769,27 +781,13 @@ namespace WinUI.Tests
                       price.Value = 100m;
                       UiScript.Find<Button>(card[0], "btOK").PerformClick();
                   })
-                  .Then(() => added[0] && Modal<PosCard>() == null)
-                  .Then(() =>
-                  {
-                      UiScript.Find<ComboBox>(pay[0], "cbPayType").SelectedIndex = 0;     // 现金
-                      Call(pay[0], "AddPay", 159m);
-                      UiScript.Find<Button>(pay[0], "btOK").PerformClick();
-                  })
-                  .Then(() => pm().ItemId != bill)
-                  .Then(() => FormMain.Instance.Close());
-                RunMain(ui);
+                  .Then(() => added[0] && Modal<PosCard>() == null);
+                PayRestInCash(ui, pay, pm, () => bill, 159m);
 
                 Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
                 Assert.Equal("有效", answer);
                 Assert.Equal(259m, offered);
-                Assert.Equal(2, Func.ConvertInt(Scalar("select status from tmpretail where id=:1", bill)));
-                DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
-                Assert.Equal(2, pays.Rows.Count);
-                Assert.Equal(159m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));
-                Assert.Equal(6, Func.ConvertInt(pays.Rows[1]["PAYTYPEID"]));
-                Assert.Equal(100m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));
-                Assert.Equal("C0001", pays.Rows[1]["DOCNO"]);
+                AssertSavedPays(bill, 159m, 6, 100m, "C0001");
                 Assert.Equal(200m, Func.ConvertMoney(Scalar("select amount from defcard where docno=:1", "C0001")));
             }
             finally { Ui.DB.ExecuteNonQueryStr("update defcard set amount=:1 where docno=:2", 300, "C0001"); }
