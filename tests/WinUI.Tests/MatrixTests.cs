@@ -555,8 +555,9 @@ namespace WinUI.Tests
         /// <summary>
         /// 引用订单 in the 其他 menu of purchase CG0004 (by ratio, referencing order DD0001) opens the
         /// order reference BusDtRefRat (builder action BUSDTREF, GetBusDtRef): it lists the order's ratio
-        /// lines (订单, 款号, 颜色, 配码, 订货套数, 未到套数, then the input column 数量); the packs typed into 数量
-        /// are added by 确定 to the purchase's ratio lines (RATADD), onto a line the purchase already has.
+        /// lines (订单, 款号, 颜色, 配码, 订货套数, 未到套数, then the input column 数量 and the packs the purchase's
+        /// store holds, 收货方: GetRatQty); the packs typed into 数量 are added by 确定 to the purchase's ratio
+        /// lines (RATADD), onto a line the purchase already has.
         /// </summary>
         [Fact]
         public void OrderReferenceAddsTheEnteredPacksToTheRatioLines()
@@ -564,6 +565,8 @@ namespace WinUI.Tests
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=4");
             Func.UI.DB.ExecuteNonQueryStr("insert into buspurdtrat(id, cid, masterid, styleid, clrid, ratid, qty) values (94001, 1, 4, 11, 1, 1, 1)");
+            // Store 3 holds 20 S and 15 M of white S2601; with 4 L it holds 4 packs of S1M2L1.
+            Func.UI.DB.ExecuteNonQueryStr("insert into defstock(storeid, skuid, qty) values (3, 103, 4)");
             DataEdit de = new DataEdit();
             de.TableId = 9001;
             de.ItemId = 4;
@@ -581,7 +584,7 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   Func<string, int> row = id => { for (int i = 1; i < g.Rows; i++) if (g.Cell(i, 2).Text == id) return i; return -1; };
-                  list = g.Cell(0, 10).Text + "|" + string.Join(",", new[] { 4, 5, 6, 7, 8, 9 }.Select(c => g.Cell(row("9311"), c).Text).ToArray());
+                  list = g.Cell(0, 10).Text + "," + g.Cell(0, 11).Text + "|" + string.Join(",", new[] { 4, 5, 6, 7, 8, 9, 11 }.Select(c => g.Cell(row("9311"), c).Text).ToArray());
                   foreach (string id in new[] { "9311", "9313" })
                   {
                       // typed as a user types: a key opens the cell's editor, Enter ends it
@@ -593,9 +596,10 @@ namespace WinUI.Tests
               })
               .Then(() => WaitError(r) != null || !r.Visible)
               .Then(() => de.Close());
-            ui.Run(() => de.Open());
+            try { ui.Run(() => de.Open()); }
+            finally { Func.UI.DB.ExecuteNonQueryStr("delete from defstock where storeid=3 and skuid=103"); }
 
-            Assert.Equal("数量|DD0001,S2601,白色,S1M2L1,5,4", list);
+            Assert.Equal("数量,收货方|DD0001,S2601,白色,S1M2L1,5,4,4", list);
             Assert.Empty(ui.Messages);
             Assert.Null(WaitError(r));
             Assert.Equal("11,1,1:3 12,2,1:2", RatLines(de.B));

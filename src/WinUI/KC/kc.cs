@@ -1627,7 +1627,8 @@ namespace Normetro.Frame.Common {
     
         Edit = InsertDisp | InsertEdit | ModifyDisp | ModifyEdit | ListDisp | ListEdit,
 
-        Inv = 0,
+        // 只在列表中显示、不可录入（引用订单的库存列）
+        Inv = ListDisp,
     }
     
     
@@ -1675,7 +1676,8 @@ namespace Normetro.Frame.Common {
         
         ImportKey = 8192,
     
-        Summary = 16384,
+        // 字段取 SummaryExpr 计算（同 TmpSql，见 Column.FullName）
+        Summary = TmpSql,
     }
     
     public enum RSAType {

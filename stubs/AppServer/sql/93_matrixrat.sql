@@ -83,10 +83,10 @@ INSERT INTO busorderdtrat(id, cid, masterid, styleid, clrid, ratid, qty, qtyin, 
   (9311, 1, 1, 11, 1, 1, 5, 1, 180), (9312, 1, 1, 11, 2, 2, 3, 0, 140), (9313, 1, 1, 12, 2, 1, 2, 0, 380);
 
 -- The purchase names the order it takes in (REFID) and whether it goes by ratio (ISRAT); its 其他
--- menu has 引用订单 (the builder action BUSDTREF); its store (入库) is a store of table 311.
+-- menu has 引用订单 (the builder action BUSDTREF); its store (入库) is looked up in the stores (table 311).
 ALTER TABLE buspur ADD COLUMN refid integer REFERENCES busorder(id);
 ALTER TABLE buspur ADD COLUMN israt integer DEFAULT 0;
-UPDATE syscolumn SET fkid = 311 WHERE id = 900103;
+UPDATE syscolumn SET fkid = 311, inputtype = 4 WHERE id = 900103;
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900106, 9001, 'REFID', '引用订单', 'BUSPUR.REFID', 95, 2, 2, 1, '引用订单', 80, 6, ''),
   (900107, 9001, 'ISRAT', '配码', 'BUSPUR.ISRAT', 95, 2, 2, 1, '配码', 40, 7, ''),
