@@ -26,8 +26,6 @@ namespace WinUI.Tests
         /// <summary>As FormMain.OpenModule: the module row (GetSameMod), the ModuleDiag class, its ids and caption.</summary>
         static FormBase OpenModule(int modId)
         {
-            // A selector an earlier test left open (the POS's 取单) would stand before the module's window.
-            foreach (Selector left in Application.OpenForms.OfType<Selector>().ToList()) left.Dispose();
             DataRow btn = Ui.DB.ExecuteDataRow("GetSameMod", modId, Ui.UserId);
             string diag = btn["ModuleDiag"].ToString();
             FormBase f = (FormBase)Ui.CreateInstance(diag);
@@ -193,6 +191,13 @@ namespace WinUI.Tests
             return false;
         }
 
+        /// <summary>The bytes the server serves for a stored file, none while it has none.</summary>
+        static byte[] Served(string path)
+        {
+            try { return new WebClient().DownloadData(((HttpProvider)Ui.DB).POSTURL + "/" + path); }
+            catch (WebException) { return new byte[0]; }
+        }
+
         /// <summary>
         /// POS logo upload (UserAdmin 小票LOGO): an image over 100K is refused with the code's
         /// warning; a picked image goes through TransBox and the MTOM file service to
@@ -207,7 +212,7 @@ namespace WinUI.Tests
             string small = Path.Combine(dir, "logo.jpg"), big = Path.Combine(dir, "big.jpg");
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(300, 200))
             {
-                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.Red);
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp)) g.Clear(System.Drawing.Color.FromArgb(255, new Random().Next(256), 0, 0));
                 bmp.Save(small, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             File.WriteAllBytes(big, new byte[102401]);
@@ -220,15 +225,14 @@ namespace WinUI.Tests
               .ThenMessage()
               .Then(() => f.BeginInvoke(new Action(bt.PerformClick)))
               .Then(() => PickFile(small))
-              .Then(() => Application.OpenForms.OfType<TransBox>().Any())
+              // The box may open and close between two ticks: the server serving this run's image tells the upload is done.
+              .Then(() => Served(FormBase.User.Company + "/PosLogo.jpg").SequenceEqual(File.ReadAllBytes(small)))
               .Then(() => !Application.OpenForms.OfType<TransBox>().Any())
               .Then(() => UiScript.Find<PictureBox>(f, "pbPosLogo").Image != null)
               .Then(() => f.Close());
             ui.Run(() => f.Open(), 30000);
 
             Assert.Equal(new[] { "为保证小票打印流畅，图片文件请压缩成小于 100K" }, ui.Messages.ToArray());
-            byte[] served = new WebClient().DownloadData(((HttpProvider)Ui.DB).POSTURL + "/" + FormBase.User.Company + "/PosLogo.jpg");
-            Assert.Equal(File.ReadAllBytes(small), served);
             Directory.Delete(dir, true);
         }
 
@@ -256,7 +260,7 @@ namespace WinUI.Tests
             ui.Run(() => bad.Open());
             Assert.Contains("missing.jpg", row.lblStatus.Text);
             Assert.NotEqual(DialogResult.OK, bad.DialogResult);
-            Assert.Throws<WebException>(() => new WebClient().DownloadData(((HttpProvider)Ui.DB).POSTURL + "/" + FormBase.User.Company + "/Missing.jpg"));
+            Assert.Empty(Served(FormBase.User.Company + "/Missing.jpg"));
         }
 
         /// <summary>系统工具 (UserTool): the SQL in the source box runs statement by statement on the server; an error is shown in the result box.</summary>
