@@ -549,12 +549,17 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// In the payment window, picks the pay type at index (4 有赞券, 5 储值卡) and pays amt, which opens its card
-        /// window (PosCardYZ, PosCard); card[0] holds it and added[0] what AddPay returned once it closed.
+        /// Scans a J200 line (259) into the open bill and opens its payment window (F5), held in pay[0]; there picks the
+        /// pay type at index (4 有赞券, 5 储值卡) and pays amt, which opens its card window (PosCardYZ, PosCard); card[0]
+        /// holds it and added[0] what AddPay returned once it closed.
         /// </summary>
-        static void PayByCard<T>(UiScript ui, PosPay[] pay, int index, decimal amt, T[] card, bool[] added) where T : PosCard
+        static void PayByCard<T>(UiScript ui, Func<PosMain> pm, PosPay[] pay, int index, decimal amt, T[] card, bool[] added) where T : PosCard
         {
-            ui.Then(() =>
+            ui.Then(() => Scan(pm(), "J200-02-30"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6)
+              .Then(() =>
               {
                   ComboBox cb = UiScript.Find<ComboBox>(pay[0], "cbPayType");
                   cb.SelectedIndex = index;
@@ -620,11 +625,8 @@ namespace WinUI.Tests
                 int bill = 0;
                 string answer = null;
                 decimal offered = 0;
-                ui.Then(() => { bill = pm().ItemId; Scan(pm(), "J200-02-30"); })
-                  .Then(() => Lines(pm()) == 1)
-                  .Then(() => pm().ItemClicked("F5"))
-                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
-                PayByCard(ui, pay, 4, 259m, card, added);
+                ui.Then(() => { bill = pm().ItemId; });
+                PayByCard(ui, pm, pay, 4, 259m, card, added);
                 ui.Then(() =>
                   {
                       answer = CheckCard(card[0], "YZ5000");
@@ -668,11 +670,7 @@ namespace WinUI.Tests
                 bool[] added = new bool[1];
                 List<string> answers = new List<string>();
                 bool shut = false;
-                ui.Then(() => Scan(pm(), "J200-02-30"))
-                  .Then(() => Lines(pm()) == 1)
-                  .Then(() => pm().ItemClicked("F5"))
-                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
-                PayByCard(ui, pay, 4, 259m, card, added);
+                PayByCard(ui, pm, pay, 4, 259m, card, added);
                 ui.Then(() =>
                   {
                       foreach (string code in new[] { "NOSUCH", "YZ3000", "YZ8000", "YZ2000" }) answers.Add(CheckCard(card[0], code));
@@ -768,11 +766,8 @@ namespace WinUI.Tests
                 int bill = 0;
                 string answer = null;
                 decimal offered = 0;
-                ui.Then(() => { bill = pm().ItemId; Scan(pm(), "J200-02-30"); })
-                  .Then(() => Lines(pm()) == 1)
-                  .Then(() => pm().ItemClicked("F5"))
-                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
-                PayByCard(ui, pay, 5, 259m, card, added);
+                ui.Then(() => { bill = pm().ItemId; });
+                PayByCard(ui, pm, pay, 5, 259m, card, added);
                 ui.Then(() =>
                   {
                       answer = CheckCard(card[0], "C0001");
@@ -812,11 +807,7 @@ namespace WinUI.Tests
                 List<string> answers = new List<string>();
                 InputBox box = null;
                 bool shut = false;
-                ui.Then(() => Scan(pm(), "J200-02-30"))
-                  .Then(() => Lines(pm()) == 1)
-                  .Then(() => pm().ItemClicked("F5"))
-                  .Then(() => (pay[0] = Child<PosPay>(pm())) != null && pay[0].ArPayType.Count == 6);
-                PayByCard(ui, pay, 5, 259m, card, added);
+                PayByCard(ui, pm, pay, 5, 259m, card, added);
                 ui.Then(() =>
                   {
                       foreach (string code in new[] { "NOSUCH", "C0003", "C0002" }) answers.Add(CheckCard(card[0], code));
