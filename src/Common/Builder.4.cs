@@ -672,6 +672,10 @@ namespace Normetro.Frame.Common
                             return;
                         }
                     }
+                    if ((this._Navi != null) && (this._dataSum != null))
+                    {
+                        this.SetCount(Func.ConvertInt(this._dataSum[1]));
+                    }
                     // Expressions are set before the grid is built so the computed columns exist
                     // when the grid columns are created.
                     this.SetExpr();

@@ -5,6 +5,15 @@
 -- Loaded fresh by start.sh (the database is dropped and created first).
 CREATE EXTENSION IF NOT EXISTS orafce;
 
+-- Oracle's || takes a NULL operand as '' (PostgreSQL's gives NULL): the Oracle stand-in writes || as |||.
+CREATE FUNCTION oracat(a text, b text) RETURNS text IMMUTABLE LANGUAGE sql
+  AS $$ SELECT CASE WHEN a IS NULL AND b IS NULL THEN NULL ELSE coalesce(a, '') || coalesce(b, '') END $$;
+CREATE FUNCTION oracat(a text, b anynonarray) RETURNS text IMMUTABLE LANGUAGE sql AS $$ SELECT oracat(a, b::text) $$;
+CREATE FUNCTION oracat(a anynonarray, b text) RETURNS text IMMUTABLE LANGUAGE sql AS $$ SELECT oracat(a::text, b) $$;
+CREATE OPERATOR ||| (FUNCTION = oracat, LEFTARG = text, RIGHTARG = text);
+CREATE OPERATOR ||| (FUNCTION = oracat, LEFTARG = text, RIGHTARG = anynonarray);
+CREATE OPERATOR ||| (FUNCTION = oracat, LEFTARG = anynonarray, RIGHTARG = text);
+
 -- ---------------------------------------------------------------- tables
 CREATE TABLE syscompany (
   id integer PRIMARY KEY, code varchar(20) NOT NULL UNIQUE, fname varchar(100), name varchar(50),

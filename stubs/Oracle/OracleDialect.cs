@@ -1,6 +1,6 @@
 // Stand-in for Oracle ODP.NET unmanaged (Oracle.DataAccess.Client; no package): helpers that map
 // the Oracle connection string to Npgsql's form, find the :name / :1 bind placeholders, and rewrite
-// the few Oracle forms PostgreSQL lacks (sysdate, systimestamp, nvl, "from dual", rownum, minus,
+// the few Oracle forms PostgreSQL lacks (sysdate, systimestamp, nvl, "from dual", ||, rownum, minus,
 // alias-less subqueries, PL/SQL type names). String literals, quoted names and comments are left
 // untouched.
 using System;
@@ -479,6 +479,7 @@ namespace Oracle.DataAccess.Client
             code = SysTimestamp.Replace(code, "current_timestamp");
             code = Nvl.Replace(code, "coalesce(");
             code = FromDual.Replace(code, "");
+            code = code.Replace("||", " ||| ");
             if (plsql)
             {
                 code = Number.Replace(code, "numeric");

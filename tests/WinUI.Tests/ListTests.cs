@@ -162,6 +162,65 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// 审核 of an already submitted row: the submit procedure refuses it, the row stays, and the
+        /// refusal comes back in the batch block's message (built with Oracle's ||, where NULL is '').
+        /// </summary>
+        [Fact]
+        public void SubmitOfASubmittedRowShowsTheRefusal()
+        {
+            List<string> asked = new List<string>();
+            string refusal = null;
+            Run((main, u) => u
+                .Then(() => Loaded(main) >= 4 && Status(List(main), "S001") == "已审核")
+                .Then(() => { Select(List(main), "S001"); AnswerYes(asked); Click(Tool(List(main), "btSubmit")); })
+                .Then(() => (refusal = WaitError(List(main))) != null));
+
+            Assert.Equal(new[] { "确定要 审核 选中的 1 项？" }, asked);
+            Assert.Contains("状态为 未审核 才能审核！", refusal);
+            Assert.Equal("2", Func.UI.DB.ExecuteScalarStr("select status from defsupply where code=:1", "S001"));
+        }
+
+        /// <summary>
+        /// 25 customers at 20 行/页: the navigator counts them and offers page 2, whose 下一页 shows rows 21-25 (by code, newest first).
+        /// </summary>
+        [Fact]
+        public void RowCountAndNextPage()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from defcustom where id between 801 and 821");
+            for (int i = 801; i <= 821; i++)
+                Func.UI.DB.ExecuteNonQueryStr("insert into defcustom(id, cid, code, name, status) values (:1, 1, :2, :3, 1)", i, "C" + i, "分页客户" + i);
+            string first = null, second = null;
+            bool nextOn = false, nextOff = true;
+            string[][] page2 = null;
+            try
+            {
+                Run((main, ui) => ui
+                    .Then(() => Loaded(main, Customers) == 20)
+                    .Then(() =>
+                    {
+                        first = Tool(List(main, Customers), "toolSum").Text;
+                        nextOn = Tool(List(main, Customers), "toolNext").Enabled;
+                        Click(Tool(List(main, Customers), "toolNext"));
+                    })
+                    .Then(() => Loaded(main, Customers) == 5)
+                    .Then(() =>
+                    {
+                        second = Tool(List(main, Customers), "toolSum").Text;
+                        nextOff = Tool(List(main, Customers), "toolNext").Enabled;
+                        page2 = Rows(List(main, Customers));
+                    }), Customers);
+            }
+            finally { Func.UI.DB.ExecuteNonQueryStr("delete from defcustom where id between 801 and 821"); }
+
+            Assert.Equal("共有 25 条，1/2 页", first);
+            Assert.True(nextOn);
+            Assert.Equal("共有 25 条，2/2 页", second);
+            Assert.False(nextOff);
+            Assert.Equal(new[] { "C801", "C004", "C003", "C002", "C001" }, page2.Select(r => r[0]).ToArray());
+        }
+
+        /// <summary>
         /// 其他 - 自定义列 opens the user's columns (UserCol) in the list; unticking 列表可见 of 电话 and
         /// saving drops that column from the list once the window closes; 删除 (answered yes) goes
         /// back to the table's own columns.
@@ -321,7 +380,7 @@ namespace WinUI.Tests
             Dictionary<string, string[]> found = new Dictionary<string, string[]>();
             Dictionary<string, string> sql = new Dictionary<string, string>(), title = new Dictionary<string, string>();
             List<string> asked = new List<string>();
-            string editTitle = null;
+            string editTitle = null, refusal = null;
             bool saveShown = true, deleteShown = true;
             UiScript ui = Run((main, u) =>
             {
@@ -351,11 +410,11 @@ namespace WinUI.Tests
                 step("area", "", "", "华南", "");
                 step("areacode", "", "", "A03", "");
                 step("status", "", "", "", "已审核");
-                // S001 is submitted (已审核): 删除 and 审核 are refused inside the batch, the row stays.
+                // S001 is submitted (已审核): 删除 is refused inside the batch with its reason (审核: its own test), the row stays.
                 u.Then(() => { Select(List(main), "S001"); AnswerYes(asked); Click(Tool(List(main), "btDelete")); })
-                 .Then(() => Loaded(main) >= 1)
-                 .Then(() => { Select(List(main), "S001"); AnswerYes(asked); Click(Tool(List(main), "btSubmit")); })
-                 .Then(() => Loaded(main) >= 1 && Status(List(main), "S001") == "已审核")
+                 .Then(() => (refusal = WaitError(List(main))) != null)
+                 .Then(() => UiScript.Find<Button>(List(main), "btClose").PerformClick())
+                 .Then(() => WaitError(List(main)) == null && Loaded(main) >= 1 && Status(List(main), "S001") == "已审核")
                  .Then(() => { Select(List(main), "S001"); Click(Tool(List(main), "btUpdate")); })
                  .Then(() => Edit(main) != null && EditBox(Edit(main), "NAME") != null && EditBox(Edit(main), "NAME").Text != "")
                  .Then(() =>
@@ -381,7 +440,8 @@ namespace WinUI.Tests
             Assert.Equal(new[] { "S001" }, found["status"]);
             // Status values without a 3 are flags (Statuses.IsMulti): searched bit by bit.
             Assert.Contains("BITAND(DEFSUPPLY.STATUS,2)>0", sql["status"]);
-            Assert.Equal(new[] { "确定要 删除 选中的 1 项？", "确定要 审核 选中的 1 项？" }, asked);
+            Assert.Equal(new[] { "确定要 删除 选中的 1 项？" }, asked);
+            Assert.Contains("单据已提交，不能删除！", refusal);
             Assert.Equal("2", Func.UI.DB.ExecuteScalarStr("select status from defsupply where code=:1", "S001"));
             Assert.Equal("供应商 - 查询", editTitle);
             Assert.False(saveShown);
