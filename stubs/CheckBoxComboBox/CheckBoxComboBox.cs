@@ -11,7 +11,9 @@ namespace PresentationControls
     public class CheckBoxComboBox : ComboBox
     {
         private readonly CheckedListBox _list;
-        private readonly ToolStripDropDown _popup;
+        // A borderless window under the box holds the check list (Mono's ToolStripDropDown shows a hosted
+        // control empty and passes it no mouse); it closes when it loses the focus.
+        private readonly Form _popup;
         private bool _syncing;
 
         public CheckBoxComboBox()
@@ -19,16 +21,15 @@ namespace PresentationControls
             DropDownStyle = ComboBoxStyle.DropDown;
             _list = new CheckedListBox();
             _list.CheckOnClick = true;
-            _list.BorderStyle = BorderStyle.None;
+            _list.BorderStyle = BorderStyle.FixedSingle;
+            _list.Dock = DockStyle.Fill;
             _list.ItemCheck += List_ItemCheck;
-            ToolStripControlHost host = new ToolStripControlHost(_list);
-            host.Margin = Padding.Empty;
-            host.Padding = Padding.Empty;
-            host.AutoSize = false;
-            _popup = new ToolStripDropDown();
-            _popup.Padding = Padding.Empty;
-            _popup.Items.Add(host);
-            _popup.Closed += (s, e) => SelectAll();
+            _popup = new Form();
+            _popup.FormBorderStyle = FormBorderStyle.None;
+            _popup.ShowInTaskbar = false;
+            _popup.StartPosition = FormStartPosition.Manual;
+            _popup.Controls.Add(_list);
+            _popup.Deactivate += (s, e) => { _popup.Hide(); SelectAll(); };
         }
 
         /// <summary>Texts of the checked items, read from Text.</summary>
@@ -62,11 +63,11 @@ namespace PresentationControls
                     _list.Items.Add(item, names.Contains(GetItemText(item)));
             }
             finally { _syncing = false; }
-            int rows = Math.Max(1, Math.Min(Items.Count, MaxDropDownItems));
-            _list.Width = Math.Max(Width, DropDownWidth);
-            _list.Height = rows * _list.ItemHeight + 4;
-            _popup.Items[0].Size = _list.Size;
-            _popup.Show(this, 0, Height);
+            int rows = Math.Max(1, Math.Min(Items.Count, MaxDropDownItems)), width = Math.Max(Width, DropDownWidth);
+            foreach (object item in Items) width = Math.Max(width, TextRenderer.MeasureText(GetItemText(item), _list.Font).Width + 24);
+            _popup.Bounds = new System.Drawing.Rectangle(PointToScreen(new System.Drawing.Point(0, Height)),
+                new System.Drawing.Size(width, rows * _list.ItemHeight + 6));
+            _popup.Show(FindForm());
             _list.Focus();
         }
 

@@ -371,7 +371,7 @@ namespace WinUI.Tests
         /// The rules the list and edit jobs rest on. Search conditions (PanelEx.GetCodeSql, Builder.GetSearchSql):
         /// a trailing % matches from the left, a blank-separated list is an OR of equal values, != excludes,
         /// the panels join with AND, a foreign key is searched by the referenced name or code, a status by
-        /// the value of its name. Status limits (Table.StatusLimit, Builder.DoBatch, the edit form's
+        /// the value of its name, a multi-status box by the item clicked in its drop-down. Status limits (Table.StatusLimit, Builder.DoBatch, the edit form's
         /// buttons): a submitted record is neither deleted nor submitted again, and opens read-only.
         /// </summary>
         [Fact]
@@ -579,6 +579,19 @@ namespace WinUI.Tests
         static void SetSearch(DataList l, string column, string text)
         {
             Control c = UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == column).Control;
+            if (c is PresentationControls.CheckBoxComboBox && text != "")
+            {
+                // A multi-status box: its drop-down lists the statuses and the item is clicked there.
+                ((ComboBox)c).DroppedDown = true;
+                CheckedListBox drop = null;
+                for (DateTime end = DateTime.Now.AddSeconds(5); drop == null && DateTime.Now < end; Application.DoEvents())
+                    drop = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<CheckedListBox>()).FirstOrDefault(x => x.Visible);
+                System.Drawing.Rectangle r = drop.GetItemRectangle(drop.Items.Cast<object>().Select(drop.GetItemText).ToList().IndexOf(text));
+                MouseEventArgs at = new MouseEventArgs(MouseButtons.Left, 1, r.X + 8, r.Y + r.Height / 2, 0);
+                foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
+                    typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(drop, new object[] { at });
+                return;
+            }
             ComboBox cb = c as ComboBox;
             if (cb != null && cb.DropDownStyle == ComboBoxStyle.DropDownList)
                 cb.SelectedIndex = text == "" ? -1 : cb.Items.Cast<object>().Select(cb.GetItemText).ToList().IndexOf(text);

@@ -1,5 +1,6 @@
 // Placeholder for the generated Resources.Designer.cs, whose images and sounds are not in the tree:
 // every image is a blank transparent bitmap of the size the forms lay it out at, every sound a silent WAV.
+// Images that are a control's only face (check boxes, the batch-edit button) are drawn in their plainest form.
 using System.Drawing;
 using System.IO;
 
@@ -8,6 +9,32 @@ namespace Normetro.Frame.WinUI.Properties
     internal static class Resources
     {
         private static Bitmap Blank(int w, int h) { return new Bitmap(w, h); }
+
+        /// <summary>勾选框：方框，选中时加勾</summary>
+        private static Bitmap Check(int size, bool ticked)
+        {
+            Bitmap b = new Bitmap(size, size);
+            using (Graphics g = Graphics.FromImage(b))
+            {
+                int m = size / 8, w = size - 2 * m - 1;
+                g.FillRectangle(Brushes.White, m, m, w, w);
+                g.DrawRectangle(Pens.DimGray, m, m, w, w);
+                if (ticked)
+                    using (Pen p = new Pen(Color.Black, size / 8f))
+                        g.DrawLines(p, new[] { new Point(m + w / 5, m + w / 2), new Point(m + w * 2 / 5, m + w * 4 / 5), new Point(m + w * 4 / 5, m + w / 5) });
+            }
+            return b;
+        }
+
+        /// <summary>批量设置：高低不一的三根竖条</summary>
+        private static Bitmap Bars(int size)
+        {
+            Bitmap b = new Bitmap(size, size);
+            using (Graphics g = Graphics.FromImage(b))
+                for (int i = 0; i < 3; i++)
+                    g.FillRectangle(Brushes.SteelBlue, 2 + i * 5, 2 + (i % 2) * 6 + i * 2, 3, size - 4 - (i % 2) * 6 - i * 2);
+            return b;
+        }
 
         /// <summary>0.1 秒静音 WAV</summary>
         private static Stream Silent()
@@ -25,17 +52,17 @@ namespace Normetro.Frame.WinUI.Properties
         internal static Icon main { get { return new Icon(SystemIcons.Application, 32, 32); } }
         internal static Stream di { get { return Silent(); } }
         internal static Stream di2 { get { return Silent(); } }
-        internal static Bitmap _checked { get { return Blank(16, 16); } }
+        internal static Bitmap _checked { get { return Check(16, true); } }
         internal static Bitmap _out { get { return Blank(16, 16); } }
-        internal static Bitmap _unchecked { get { return Blank(16, 16); } }
-        internal static Bitmap _unchecked32 { get { return Blank(32, 32); } }
+        internal static Bitmap _unchecked { get { return Check(16, false); } }
+        internal static Bitmap _unchecked32 { get { return Check(32, false); } }
         internal static Bitmap _void { get { return Blank(16, 16); } }
         internal static Bitmap about { get { return Blank(16, 16); } }
         internal static Bitmap calendar { get { return Blank(16, 16); } }
         internal static Bitmap close { get { return Blank(16, 16); } }
         internal static Bitmap close32 { get { return Blank(32, 32); } }
         internal static Bitmap delete { get { return Blank(16, 16); } }
-        internal static Bitmap equalizer { get { return Blank(16, 16); } }
+        internal static Bitmap equalizer { get { return Bars(16); } }
         internal static Bitmap exit1 { get { return Blank(29, 24); } }
         internal static Bitmap exit2 { get { return Blank(29, 24); } }
         internal static Bitmap exit32 { get { return Blank(32, 32); } }
