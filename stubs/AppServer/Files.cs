@@ -1,9 +1,9 @@
 // Stand-in for the application server's file services (not available): the MTOM file-transfer web
 // service MTOM.asmx (SOAP 1.1, the operations src/WinUI/MTOMRef.cs calls), plain GET of the stored
 // files (the client loads logos and backgrounds from POSTURL/... and POSTURL/Server/...), and the
-// SysExport request type, which runs the SQL it is given and writes the result as a file that the
-// client then downloads through MTOM.asmx. Every file lives under one folder of this server
-// (setting Files, default ./files next to the exe).
+// SysExport request type, which runs the SQL it is given and writes the result as a file (an Excel
+// workbook for .xlsx, else tab-separated text) that the client then downloads through MTOM.asmx. Every
+// file lives under one folder of this server (setting Files, default ./files next to the exe).
 using System;
 using System.Configuration;
 using System.Data;
@@ -223,6 +223,9 @@ namespace AppServer
                 string file = "\\Export\\" + company + "\\" + local;
                 string path = MapPath(file);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
+                if (ext.Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
+                    WriteXlsx(dt, table, path);
+                else
                 using (StreamWriter w = new StreamWriter(path, false, new UTF8Encoding(true)))
                 {
                     string[] cells = new string[dt.Columns.Count];
@@ -247,6 +250,29 @@ namespace AppServer
                 }
                 return new JsonOut { success = true, scale = local + "\t" + file };
             }
+        }
+
+        /// <summary>An Excel workbook (NPOI): one sheet, the column names, then the rows; numbers stay numbers.</summary>
+        static void WriteXlsx(DataTable dt, string sheet, string path)
+        {
+            NPOI.XSSF.UserModel.XSSFWorkbook wb = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            NPOI.SS.UserModel.ISheet ws = wb.CreateSheet(sheet);
+            NPOI.SS.UserModel.IRow head = ws.CreateRow(0);
+            for (int i = 0; i < dt.Columns.Count; i++) head.CreateCell(i).SetCellValue(dt.Columns[i].ColumnName);
+            for (int r = 0; r < dt.Rows.Count; r++)
+            {
+                NPOI.SS.UserModel.IRow row = ws.CreateRow(r + 1);
+                for (int i = 0; i < dt.Columns.Count; i++)
+                {
+                    object v = dt.Rows[r][i];
+                    if (v is DBNull) continue;
+                    if (v is decimal || v is double || v is float || v is int || v is long || v is short)
+                        row.CreateCell(i).SetCellValue(Convert.ToDouble(v, CultureInfo.InvariantCulture));
+                    else
+                        row.CreateCell(i).SetCellValue(Convert.ToString(v, CultureInfo.InvariantCulture));
+                }
+            }
+            using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write)) wb.Write(fs);
         }
         #endregion
     }

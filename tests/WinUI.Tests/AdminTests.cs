@@ -404,14 +404,14 @@ namespace WinUI.Tests
         /// <summary>
         /// 导出 on the customer list (module 10111 opened from the main window, searched for two codes):
         /// Builder.DoExport opens SysExport in the list with the list's table, export SQL, field info and
-        /// filter text; 导出CSV has the server write the file from that SQL, TransBox downloads it into the
+        /// filter text; 导出Excel has the server write the workbook from that SQL, TransBox downloads it into the
         /// Local folder, the export is recorded (sysexport, the form's list of table 602) and the file is
         /// then handed to the system to open.
         /// </summary>
         [Fact]
         public void ExportWritesTheListToAFileAndDownloadsIt()
         {
-            foreach (string old in Directory.GetFiles(Func.Local, "DEFCUSTOM_*.csv")) File.Delete(old);
+            foreach (string old in Directory.GetFiles(Func.Local, "DEFCUSTOM_*.xlsx")) File.Delete(old);
             string before = Scalar("select count(1) from sysexport");
             string[] local = null;
             string memo = null;
@@ -427,13 +427,18 @@ namespace WinUI.Tests
                 .Then(() => LoadedList(main, 10111) != null && UiScript.Find<FlexCell.Grid>(LoadedList(main, 10111), "grid1").Rows == 4)
                 .Then(() => Click(Tool(LoadedList(main, 10111), "btExport")))
                 .Then(() => (exp = All<SysExport>(LoadedList(main, 10111)).FirstOrDefault(x => x.Visible)) != null && exp.B != null && !UiScript.Find<UserWait>(exp, "userWait1").Visible)
-                .Then(() => { memo = exp.FileMemo; Click(Tool(exp, "btExpcsv")); })
+                .Then(() => { memo = exp.FileMemo; Click(Tool(exp, "btExpxlsx")); })
                 .ThenMessage()
-                .Then(() => (local = Directory.GetFiles(Func.Local, "DEFCUSTOM_*.csv")).Length > 0)
+                .Then(() => (local = Directory.GetFiles(Func.Local, "DEFCUSTOM_*.xlsx")).Length > 0)
                 .Then(() => exp.Close()));
 
-            string[] lines = File.ReadAllLines(local[0]);
-            Assert.Equal(3, lines.Length);
+            List<string> lines = new List<string>();
+            using (FileStream fs = File.OpenRead(local[0]))
+            {
+                NPOI.SS.UserModel.ISheet sheet = new NPOI.XSSF.UserModel.XSSFWorkbook(fs).GetSheetAt(0);
+                for (int r = 0; r <= sheet.LastRowNum; r++) lines.Add(string.Join("\t", sheet.GetRow(r).Cells.Select(c => c.ToString())));
+            }
+            Assert.Equal(3, lines.Count);
             Assert.Contains(lines.Skip(1), l => l.Contains("C001") && l.Contains("华东贸易公司"));
             Assert.Contains(lines.Skip(1), l => l.Contains("C002") && l.Contains("南方百货"));
             Assert.Contains("客户编码 匹配 C001 或者 客户编码 匹配 C002", memo);
