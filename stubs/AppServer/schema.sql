@@ -121,10 +121,10 @@ BEGIN
   INTO r_out;
 END $$;
 
--- Saves a user's own value of a parameter.
+-- Saves a user's own value of a parameter; an empty one is NULL, as in Oracle: no own value.
 CREATE FUNCTION sysparm_set(p1 integer, p2 text, p3 integer) RETURNS void LANGUAGE plpgsql AS $$
 BEGIN
-  INSERT INTO sysparmuser(userid, parmcode, parmvalue) VALUES (p3, p1, p2)
+  INSERT INTO sysparmuser(userid, parmcode, parmvalue) VALUES (p3, p1, nullif(p2, ''))
   ON CONFLICT (userid, parmcode) DO UPDATE SET parmvalue = excluded.parmvalue;
 END $$;
 
@@ -147,13 +147,12 @@ BEGIN
     WHERE s.cid = p2 AND s.parmcode::text = ANY (string_to_array(replace(p1, ' ', ''), ',')) ORDER BY s.parmcode;
 END $$;
 
--- A user's parameters for a comma list of codes: value (own, else the company's), code.
+-- A user's own parameter values for a comma list of codes: value, code (codes the user hasn't set are left out).
 CREATE FUNCTION getuservars(p1 text, p2 integer, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
 BEGIN
-  OPEN r_out1 FOR SELECT coalesce(pu.parmvalue, s.parmvalue) parmvalue, s.parmcode
-    FROM sysparm s JOIN sysuser u ON u.cid = s.cid AND u.id = p2
-    LEFT JOIN sysparmuser pu ON pu.userid = u.id AND pu.parmcode = s.parmcode
-    WHERE s.parmcode::text = ANY (string_to_array(replace(p1, ' ', ''), ',')) ORDER BY s.parmcode;
+  OPEN r_out1 FOR SELECT pu.parmvalue, pu.parmcode FROM sysparmuser pu
+    WHERE pu.userid = p2 AND pu.parmvalue IS NOT NULL
+      AND pu.parmcode::text = ANY (string_to_array(replace(p1, ' ', ''), ',')) ORDER BY pu.parmcode;
 END $$;
 
 -- Module bar of a user: T0 top modules (ID first), T1 their children.

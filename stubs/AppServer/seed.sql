@@ -30,12 +30,12 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
 
 INSERT INTO sysfavor(userid, moduleid, sortid) VALUES (1, 10111, 1);
 
--- 2002 touch mode off, 3151 message poll every 5 minutes, 3004 no upgrade check.
+-- 2002 touch mode off, 3151 message poll every 5 minutes, 3004 no upgrade check, 3103 the label printer of table 822.
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
   (1, 2002, '触摸屏模式', '0', 1),
   (1, 3151, '消息提醒间隔(分钟)', '5', 1),
   (1, 3004, '自动升级', '0', 0),
-  (1, 3103, '列表每页行数', '20', 1);
+  (1, 3103, '格口标签打印机', '', 1);
 
 -- One message that was already read: no popup at startup.
 INSERT INTO sysmsg(cid, userid, title, content, sender, isread) VALUES (1, 1, '欢迎', '欢迎使用本系统', '系统管理员', 1);

@@ -169,7 +169,8 @@ namespace WinUI.Tests
         /// <summary>
         /// An unread message pops up when the main window opens (GetSysMsg2); 设置 - 消息 then lists the user's
         /// own messages (table 536, not another user's); 设置 - 用户设置 lists the
-        /// parameters a user may personalise, and a ticked one saved (保存) is the user's own value from then on.
+        /// parameters a user may personalise (none is the user's own yet), and a ticked one saved (保存) is the user's
+        /// own value from then on, alone; unticked and saved again, it is not.
         /// </summary>
         [Fact]
         public void MessagesListTheUsersOwnAndUserSetupSavesAPersonalValue()
@@ -180,7 +181,7 @@ namespace WinUI.Tests
             db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 1, '到货通知', '进货单已到货', '仓库', 0)");
             FormMain main = NewMain();
             string[] titles = null, codes = null;
-            string saved = null, popup = null;
+            string saved = null, popup = null, ticks = null, ticked = null, unticked = null, own = null;
             UiScript ui = new UiScript();
             try
             {
@@ -207,14 +208,27 @@ namespace WinUI.Tests
                   {
                       FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(UserSetup.Instance, "grid");
                       codes = Enumerable.Range(1, g.Rows - 1).Select(r => g.Cell(r, 1).Text).ToArray();
+                      ticks = string.Concat(Enumerable.Range(1, g.Rows - 1).Select(r => g.Cell(r, 4).Text));
                       int row = Array.IndexOf(codes, "3151") + 1;
                       g.Cell(row, 4).Text = "1";
                       g.Cell(row, 3).Text = "10";
-                      ToolStrip bar = UiScript.Find<ToolStrip>(UserSetup.Instance, "toolParm");
-                      typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic)
-                          .Invoke(bar, new object[] { new ToolStripItemClickedEventArgs(bar.Items["btOK"]) });
+                      Gui.Click(UiScript.Find<ToolStrip>(UserSetup.Instance, "toolParm").Items["btOK"]);
                   })
-                  .Then(() => (saved = db.ExecuteScalarStr("select parmvalue from sysparmuser where userid=1 and parmcode=3151")) != null)
+                  .Then(() => (saved = db.ExecuteScalarStr("select parmvalue from sysparmuser where userid=1 and parmcode=3151")) != null
+                      && !UiScript.Find<UserWait>(UserSetup.Instance, "userWait1").Visible)
+                  .Then(() =>
+                  {
+                      // Reloaded: 3151 alone is the user's own; unticked and saved, it is no longer.
+                      FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(UserSetup.Instance, "grid");
+                      own = db.ExecuteScalarStr("select count(*) from sysparmuser where userid=1 and parmvalue is not null");
+                      ticked = string.Concat(Enumerable.Range(1, g.Rows - 1).Select(r => g.Cell(r, 4).Text));
+                      g.Cell(Array.IndexOf(codes, "3151") + 1, 4).Text = "0";
+                      Gui.Click(UiScript.Find<ToolStrip>(UserSetup.Instance, "toolParm").Items["btOK"]);
+                  })
+                  .Then(() => db.ExecuteScalarStr("select count(*) from sysparmuser where userid=1 and parmvalue is not null") == "0"
+                      && !UiScript.Find<UserWait>(UserSetup.Instance, "userWait1").Visible)
+                  .Then(() => unticked = string.Concat(Enumerable.Range(1, UiScript.Find<FlexCell.Grid>(UserSetup.Instance, "grid").Rows - 1)
+                      .Select(r => UiScript.Find<FlexCell.Grid>(UserSetup.Instance, "grid").Cell(r, 4).Text)))
                   .Then(() => main.Close());
                 RunMain(ui, main);
             }
@@ -229,6 +243,11 @@ namespace WinUI.Tests
             Assert.Contains("3151", codes);
             Assert.DoesNotContain("3004", codes);
             Assert.Equal("10", saved);
+            string none = new string('0', codes.Length), only3151 = none.Remove(Array.IndexOf(codes, "3151"), 1).Insert(Array.IndexOf(codes, "3151"), "1");
+            Assert.Equal(none, ticks);
+            Assert.Equal("1", own);
+            Assert.Equal(only3151, ticked);
+            Assert.Equal(none, unticked);
         }
 
         /// <summary>
