@@ -90,6 +90,8 @@ namespace Normetro.Frame.Common
                     // 
                     txSku.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
                     txSku.Size = new System.Drawing.Size(150, 21);
+                    // Under Mono a tool strip text box is as wide as its text: the minimum keeps the designed width.
+                    txSku.TextBox.MinimumSize = new System.Drawing.Size(150, 0);
                     txSku.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txSku_KeyDown);
                     // Scanned codes are forced to upper case, so lower-case keyboard input matches
                     // the same codes.
@@ -109,6 +111,7 @@ namespace Normetro.Frame.Common
                     // 
                     txQty.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
                     txQty.Size = new System.Drawing.Size(55, 21);
+                    txQty.TextBox.MinimumSize = new System.Drawing.Size(55, 0);
                     txQty.Font = new Font("宋体", 10F, FontStyle.Bold, GraphicsUnit.Point, (byte)(134));
                     txQty.TextBoxTextAlign = System.Windows.Forms.HorizontalAlignment.Center;
                     // The quantity starts at 1, so a plain scan adds a single piece.

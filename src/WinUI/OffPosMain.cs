@@ -343,6 +343,7 @@ namespace Normetro.Frame.WinUI
             this.txSku.Font = new System.Drawing.Font("宋体", 11F);
             this.txSku.Name = "txSku";
             this.txSku.Size = new System.Drawing.Size(130, 30);
+            this.txSku.TextBox.MinimumSize = new System.Drawing.Size(130, 0);
             this.txSku.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txSku_KeyDown);
             // 
             // btAddSku

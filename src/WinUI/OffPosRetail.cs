@@ -56,6 +56,7 @@ namespace Normetro.Frame.WinUI
             toolAct.Name = "toolAct";
             txDate1.Size = new Size(90, 25);
             txDate2.Size = new Size(90, 25);
+            txDate1.TextBox.MinimumSize = txDate2.TextBox.MinimumSize = new Size(90, 0);
             btSearch.Image = Properties.Resources.searchor;
             btSearch.Name = "btSearch";
             btSearch.Text = Const.Search;

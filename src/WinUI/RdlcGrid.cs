@@ -170,6 +170,7 @@ namespace Normetro.Frame.WinUI
             this.txStyle.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txStyle.Name = "txStyle";
             this.txStyle.Size = new System.Drawing.Size(100, 30);
+            this.txStyle.TextBox.MinimumSize = new System.Drawing.Size(100, 0);
             // 
             // toolStripLabel2
             // 
@@ -182,6 +183,7 @@ namespace Normetro.Frame.WinUI
             this.txStyleName.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txStyleName.Name = "txStyleName";
             this.txStyleName.Size = new System.Drawing.Size(100, 30);
+            this.txStyleName.TextBox.MinimumSize = new System.Drawing.Size(100, 0);
             // 
             // toolStripLabel3
             // 
@@ -194,6 +196,7 @@ namespace Normetro.Frame.WinUI
             this.txClrName.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.txClrName.Name = "txClrName";
             this.txClrName.Size = new System.Drawing.Size(100, 30);
+            this.txClrName.TextBox.MinimumSize = new System.Drawing.Size(100, 0);
             // 
             // toolStripSeparator1
             // 
