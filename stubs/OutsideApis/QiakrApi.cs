@@ -1,5 +1,6 @@
 // Stand-in for the qiakr mall/CRM open API (…/external/<path>.json, JSON POST): issues an access token for
-// the app's id+secret and answers customer/getCustomerList.json from the members added to it.
+// the app's id+secret and answers customer/getCustomerList.json from the members added to it (by phone, or
+// by the update time window against each member's updateTime).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +38,10 @@ namespace OutsideApis
             lock (Customers) hit = Customers.ToList();
             string phone = (string)q["customerPhone"];
             if (!string.IsNullOrEmpty(phone)) hit = hit.Where(c => phone.Split(',').Contains((string)c["customerPhone"]));
+            // Times are yyyyMMddHHmmss, so they compare as text; a window keeps the members updated within it.
+            string from = (string)q["updateTimeFrom"], to = (string)q["updateTimeTo"];
+            if (!string.IsNullOrEmpty(from)) hit = hit.Where(c => string.CompareOrdinal((string)c["updateTime"], from) >= 0);
+            if (!string.IsNullOrEmpty(to)) hit = hit.Where(c => string.CompareOrdinal((string)c["updateTime"], to) <= 0);
             int index = int.Parse((string)q["index"] ?? "0"), length = int.Parse((string)q["length"] ?? "20");
             return new JObject { ["code"] = 0, ["msg"] = "", ["countAll"] = hit.Count(), ["customerList"] = new JArray(hit.Skip(index).Take(length)) }.ToString();
         }

@@ -1,6 +1,6 @@
 // Stand-in for the WeChat official-account API (api.weixin.qq.com, reached through the client's WXURL setting):
 // issues an access token for the account's appid+secret (cgi-bin/token) and answers the material counts and the
-// paged material and draft lists (one item per offset) from the images and articles added to it.
+// paged material and draft lists (one item per offset, newest first) from the images and articles added to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,12 +42,12 @@ namespace OutsideApis
             return Fail(404, "api not found");
         }
 
-        /// <summary>count items from offset, as the list endpoints page them.</summary>
+        /// <summary>count items from offset, newest first, as the list endpoints page them.</summary>
         private static string Page(List<JObject> all, JObject q, Func<JObject, JObject> shape)
         {
             int offset = (int?)q["offset"] ?? 0, count = (int?)q["count"] ?? 20;
             if (count < 1 || count > 20) return Fail(40009, "invalid count");
-            JObject[] items = all.Skip(offset).Take(count).Select(shape).ToArray();
+            JObject[] items = all.OrderByDescending(i => (long?)i["update_time"] ?? 0).Skip(offset).Take(count).Select(shape).ToArray();
             return new JObject { ["total_count"] = all.Count, ["item_count"] = items.Length, ["item"] = new JArray(items) }.ToString();
         }
 

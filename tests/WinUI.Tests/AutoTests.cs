@@ -212,7 +212,8 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 洽客接口 (QKTest): a member looked up by phone (获取VIP) comes from the qiakr stand-in into the
-        /// server, after the form got and stored an access token for the app's id and secret.
+        /// server, after the form got and stored an access token for the app's id and secret; without a phone
+        /// the members updated within the window from 开始 to 结束 come.
         /// </summary>
         [Fact]
         public void QiakrMemberQueryByPhone()
@@ -220,7 +221,9 @@ namespace WinUI.Tests
             using (QiakrApi qk = new QiakrApi(18212, "QKAPP", "QKSECRET"))
             {
                 qk.Customers.Add(new JObject { ["customerPhone"] = "13800000001", ["customerName"] = "张三", ["vipLevel"] = "金卡", ["gender"] = "1" });
-                qk.Customers.Add(new JObject { ["customerPhone"] = "13800000002", ["customerName"] = "李四" });
+                qk.Customers.Add(new JObject { ["customerPhone"] = "13800000002", ["customerName"] = "李四", ["updateTime"] = DateTime.Today.AddDays(-2).ToString("yyyyMMdd120000") });
+                qk.Customers.Add(new JObject { ["customerPhone"] = "13800000003", ["updateTime"] = DateTime.Today.AddDays(-5).ToString("yyyyMMdd120000") });
+                qk.Customers.Add(new JObject { ["customerPhone"] = "13800000004", ["updateTime"] = DateTime.Now.ToString("yyyyMMddHHmmss") });
                 FormBase.SetAppSet("QKURL", qk.ApiBase);
                 Exec("update sysparm set parmvalue=case parmcode when 3401 then 'QKAPP' when 3402 then 'QKSECRET' when 3408 then '001' else '' end where cid=1 and parmcode in (3401,3402,3403,3404,3408)");
                 Exec("delete from qkvip");
@@ -233,6 +236,10 @@ namespace WinUI.Tests
                       {
                           UiScript.Find<TextBox>(f, "txCode").Text = "13800000001";
                           UiScript.Find<Button>(f, "btGetVip").PerformClick();
+                          UiScript.Find<TextBox>(f, "txCode").Text = "";
+                          UiScript.Find<DateTimePicker>(f, "dtBeg").Value = DateTime.Today.AddDays(-3);
+                          UiScript.Find<DateTimePicker>(f, "dtEnd").Value = DateTime.Today.AddDays(-1);
+                          UiScript.Find<Button>(f, "btGetVip").PerformClick();
                           f.Close();
                       });
                     ui.Run(() => f.ShowDialog(), 25000);
@@ -241,8 +248,8 @@ namespace WinUI.Tests
 
                 Assert.Equal("张三", Scalar("select vipname from qkvip where mobil='13800000001'"));
                 Assert.Equal("金卡", Scalar("select viplevel from qkvip where mobil='13800000001'"));
-                Assert.Equal("1", Scalar("select count(*) from qkvip"));
-                Assert.Contains("\"customerPhone\":\"13800000001\"", qk.Requests.Last().Body);
+                Assert.Equal("13800000001,13800000002", Scalar("select string_agg(mobil, ',' order by mobil) from qkvip"));
+                Assert.Contains("\"customerPhone\":\"13800000001\"", qk.Requests[qk.Requests.Count - 2].Body);
                 Assert.False(Func.IsNull(Scalar("select parmvalue from sysparm where cid=1 and parmcode=3403")));
             }
         }
@@ -250,8 +257,8 @@ namespace WinUI.Tests
         /// <summary>
         /// 获取素材 in the 其他 menu of the WeChat image list (module 10218, opened from the main window): after
         /// the date asked for, the account's token is fetched from the WeChat stand-in for its appid and secret
-        /// and stored (3602), then the image materials are copied in, newest first, up to the first one older
-        /// than the date.
+        /// and stored (3602), then the image materials are copied in, newest first (as the stand-in lists
+        /// them), up to the first one older than the date.
         /// </summary>
         [Fact]
         public void WeChatImagesNewerThanTheDateAreCopied()
@@ -282,22 +289,22 @@ namespace WinUI.Tests
                             UiScript.Find<Button>(box, "btnOK").PerformClick();
                             return true;
                         })
-                        .Then(() => wx.Requests.Count >= 5 && AdminTests.LoadedList(main, 10218) != null));
+                        .Then(() => wx.Requests.Count >= 6 && AdminTests.LoadedList(main, 10218) != null));
                 }
                 finally { FormBase.SetAppSet("WXURL", ""); }
 
-                Assert.Equal("M1", Scalar("select string_agg(media_id, ',') from wximage"));
-                Assert.Equal("M1.jpg|" + wx.Url + "M1", Scalar("select name || '|' || url from wximage"));
+                Assert.Equal("M1,M3", Scalar("select string_agg(media_id, ',' order by media_id) from wximage"));
+                Assert.Equal("M1.jpg|" + wx.Url + "M1", Scalar("select name || '|' || url from wximage where media_id='M1'"));
                 Assert.NotEqual("", Scalar("select parmvalue from sysparm where cid=1 and parmcode=3602"));
-                Assert.Equal(new[] { "/cgi-bin/token", "/cgi-bin/draft/count", "/cgi-bin/material/get_materialcount", "/cgi-bin/material/batchget_material", "/cgi-bin/material/batchget_material" },
+                Assert.Equal(new[] { "/cgi-bin/token", "/cgi-bin/draft/count", "/cgi-bin/material/get_materialcount", "/cgi-bin/material/batchget_material", "/cgi-bin/material/batchget_material", "/cgi-bin/material/batchget_material" },
                     wx.Requests.Select(r => r.Path).ToArray());
             }
         }
 
         /// <summary>
         /// U8接口 (U8Test), 上传调整单: a submitted stock adjustment is posted to the U8 EAI stand-in as an
-        /// other-out voucher (storeout) with its lines, then audited; posting the same window again is
-        /// refused as already there.
+        /// other-out voucher (storeout) with its lines, then audited, and so is a submitted stock count with
+        /// the lines whose count differs from the book; posting the same window again is refused as already there.
         /// </summary>
         [Fact]
         public void U8PostsAdjustmentVoucherAndAuditsIt()
@@ -320,15 +327,19 @@ namespace WinUI.Tests
                     ui.Run(() => f.ShowDialog(), 25000);
                 }
 
-                U8Doc doc = Assert.Single(u8.Docs);
+                Assert.Equal(2, u8.Docs.Count);
+                U8Doc doc = u8.Docs[0], pand = u8.Docs[1];
                 Assert.Equal("storeout", doc.RootTag);
                 Assert.True(doc.Audited);
                 Assert.Equal("501", (string)doc.Xml.Descendants("code").First());
                 Assert.Equal(new[] { "A001-01", "A002-01" }, doc.Xml.Descendants("inventorycode").Select(e => (string)e).ToArray());
                 Assert.Equal("demo", (string)doc.Xml.Descendants("maker").First());
+                Assert.True(pand.Audited);
+                Assert.Equal("601", pand.Code);
+                Assert.Equal(new[] { "A001-01:3", "A003-01:-1" }, pand.Xml.Descendants("entry").Select(e => e.Element("inventorycode").Value + ":" + e.Element("quantity").Value).ToArray());
                 Assert.Contains("999", u8.Requests[0].Body);
-                Assert.Equal("1", Scalar("select count(*) from syslog where tableid=1582 and action='上传调整单审核成功'"));
-                Assert.Equal("1", Scalar("select count(*) from syslog where tableid=1582 and action='上传调整单' and masterid='501已存在'"));
+                Assert.Equal("2", Scalar("select count(*) from syslog where tableid=1582 and action='上传调整单审核成功'"));
+                Assert.Equal("2", Scalar("select count(*) from syslog where tableid=1582 and action='上传调整单' and masterid in ('501已存在','601已存在')"));
             }
         }
 

@@ -1,6 +1,6 @@
 -- Automatic service and integrations (issue 10): scheduled jobs (AutoSvrItem), e-commerce orders
--- (ECHelper, Guanyi), qiakr members (QKHelper), U8 stock adjustments (U8Test). Loaded after schema.sql
--- and seed.sql. The outside services' addresses are rows here that tests point at their stand-ins.
+-- (ECHelper, Guanyi), qiakr members (QKHelper), U8 stock adjustments and counts (U8Test). Loaded after
+-- schema.sql and seed.sql. The outside services' addresses are rows here that tests point at their stand-ins.
 
 -- ---------------------------------------------------------------- scheduled jobs (AutoSvrItem)
 -- code: `Ns.Cls.M()` for a static method of the client, else a procedure (cid, last, id).
@@ -192,17 +192,39 @@ BEGIN
       '' AS assitantunit, 1 AS irate, d.qty AS number
     FROM stockadjdt d WHERE d.masterid = ANY (v_ids) ORDER BY d.masterid, d.id;
 END $$;
--- Stock counts (盘点) are posted the same way; none are kept here, so the page is always empty.
+-- Stock counts (盘点): the counted quantity of each line against the book quantity.
+CREATE TABLE stockpand (
+  id integer PRIMARY KEY, cid integer NOT NULL, docno varchar(30) NOT NULL, ware varchar(20), dept varchar(20),
+  docdate timestamp, memo varchar(200) DEFAULT '', status integer DEFAULT 1, submittime timestamp);
+CREATE TABLE stockpanddt (
+  masterid integer NOT NULL REFERENCES stockpand(id), id integer NOT NULL, sku varchar(50), bookqty integer,
+  qty integer, price numeric(14,2));
+-- The submitted counts are posted the same way, as u8adj_get pages them: T0 headers, T1 the lines whose count
+-- differs from the book, the shortfall as the quantity out (a surplus goes out negative).
 CREATE FUNCTION u8pand_get(p1 integer, p2 integer, p3 timestamp, p4 timestamp, p5 text,
   OUT r_out1 refcursor, OUT r_out2 refcursor) LANGUAGE plpgsql AS $$
+DECLARE v_ids integer[];
 BEGIN
-  OPEN r_out1 FOR SELECT a.id AS masterid FROM stockadj a WHERE false;
-  OPEN r_out2 FOR SELECT a.id AS masterid FROM stockadj a WHERE false;
+  SELECT coalesce(array_agg(x.id), '{}') INTO v_ids FROM (SELECT a.id FROM stockpand a
+   WHERE a.cid = p2 AND a.status = 2
+     AND CASE WHEN coalesce(p5, '') = '' THEN a.submittime BETWEEN p3 AND p4 ELSE a.docno = p5 END
+   ORDER BY a.id LIMIT 50 OFFSET (p1 - 1) * 50) x;
+  OPEN r_out1 FOR SELECT a.id AS masterid, 0 AS receiveflag, '09' AS vouchtype, '盘亏出库' AS businesstype,
+      '库存' AS source, a.ware AS warehousecode, to_char(a.docdate, 'YYYY-MM-DD') AS vdate, a.id::text AS code,
+      a.dept AS departmentcode, a.memo AS memory, '01' AS receivecode
+    FROM stockpand a WHERE a.id = ANY (v_ids) ORDER BY a.id;
+  OPEN r_out2 FOR SELECT d.masterid, d.sku AS inventorycode, d.bookqty - d.qty AS quantity, d.price,
+      (d.bookqty - d.qty) * d.price AS cost, '' AS assitantunit, 1 AS irate, d.bookqty - d.qty AS number
+    FROM stockpanddt d WHERE d.masterid = ANY (v_ids) AND d.qty <> d.bookqty ORDER BY d.masterid, d.id;
 END $$;
 
 INSERT INTO stockadj(id, cid, docno, ware, dept, docdate, memo, status, submittime) VALUES
   (501, 1, 'TZ0000501', '01', '01', localtimestamp(0), '盘亏调整', 2, localtimestamp(0));
 INSERT INTO stockadjdt(masterid, id, sku, qty, price) VALUES (501, 1, 'A001-01', 2, 50), (501, 2, 'A002-01', 1, 80);
+INSERT INTO stockpand(id, cid, docno, ware, dept, docdate, memo, status, submittime) VALUES
+  (601, 1, 'PD0000601', '01', '01', localtimestamp(0), '月末盘点', 2, localtimestamp(0));
+INSERT INTO stockpanddt(masterid, id, sku, bookqty, qty, price) VALUES
+  (601, 1, 'A001-01', 10, 7, 50), (601, 2, 'A002-01', 5, 5, 80), (601, 3, 'A003-01', 2, 3, 10);
 
 -- ---------------------------------------------------------------- integration forms (ModuleDiag)
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
