@@ -99,17 +99,18 @@ namespace AppServer
 
         /// <summary>
         /// PostYZ (query = JSON body, args[0] = method), as the server side of YZAPI.PostYZ: posts the body to
-        /// the YZ gateway, App.config YZUrl with {0} = method, with headers app-id, sign-type RSA, ts and
-        /// sign = SHA1withRSA of "app-id=..&amp;sign-type=RSA&amp;ts=.." under the company's key (yzapi.appid,
-        /// yzapi.pkey: Base64 PKCS#8 or PKCS#1); the gateway's answer comes back in scale.
+        /// the YZ gateway at the address the YZAPI form saved (yzapi.url; when empty App.config YZUrl), {0} =
+        /// method, with headers app-id, sign-type RSA, ts and sign = SHA1withRSA of "app-id=..&amp;sign-type=RSA&amp;ts=.."
+        /// under the company's key (yzapi.appid, yzapi.pkey: Base64 PKCS#8 or PKCS#1); the gateway's answer comes
+        /// back in scale.
         /// </summary>
         JsonOut PostYZ(JsonIn req, string query, object[] args)
         {
-            string appId, key;
+            string appId, key, url;
             using (OracleConnection c = Open())
             {
                 CheckToken(c, req, false);
-                using (OracleCommand cmd = new OracleCommand("select a.appid, a.pkey from yzapi a, sysuser u where a.cid = u.cid and u.token = :1", c))
+                using (OracleCommand cmd = new OracleCommand("select a.appid, a.pkey, a.url from yzapi a, sysuser u where a.cid = u.cid and u.token = :1", c))
                 {
                     cmd.Parameters.Add(new OracleParameter("p1", req.token));
                     using (IDataReader rd = cmd.ExecuteReader())
@@ -117,10 +118,11 @@ namespace AppServer
                         if (!rd.Read()) throw new ApiException("未设置有赞接口参数");
                         appId = Convert.ToString(rd[0]);
                         key = Convert.ToString(rd[1]);
+                        url = Convert.ToString(rd[2]);
                     }
                 }
             }
-            string url = ConfigurationManager.AppSettings["YZUrl"];
+            if (string.IsNullOrEmpty(url)) url = ConfigurationManager.AppSettings["YZUrl"];
             if (string.IsNullOrEmpty(url)) throw new ApiException("应用服务器未设置有赞网关地址 YZUrl（AppServer.exe.config）");
             if (key.Length == 0) throw new ApiException("未设置有赞接口秘钥");
             string ts = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString(CultureInfo.InvariantCulture);
