@@ -9,6 +9,7 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
@@ -28,12 +29,15 @@ namespace OutsideApis
         public readonly List<JObject> SelfFetches = new List<JObject>();
         private readonly AsymmetricKeyParameter _public;
 
-        public YzGateway(int port, string appId) : base(port)
+        public YzGateway(int port, string appId) : this(port, appId, OtherKey()) { }
+
+        /// <summary>A gateway that knows the public half of the given private key (Base64 PKCS#8).</summary>
+        public YzGateway(int port, string appId, string privateKey) : base(port)
         {
             AppId = appId;
-            AsymmetricCipherKeyPair pair = NewKey();
-            PrivateKey = Convert.ToBase64String(PrivateKeyInfoFactory.CreatePrivateKeyInfo(pair.Private).GetDerEncoded());
-            _public = pair.Public;
+            PrivateKey = privateKey;
+            RsaPrivateCrtKeyParameters k = (RsaPrivateCrtKeyParameters)PrivateKeyFactory.CreateKey(Convert.FromBase64String(privateKey));
+            _public = new RsaKeyParameters(false, k.Modulus, k.PublicExponent);
         }
 
         /// <summary>A fresh key pair's private half, e.g. a key the gateway doesn't know.</summary>

@@ -25,15 +25,18 @@ namespace RfidReader
         /// <summary>Number of HTTP reads answered.</summary>
         public int Reads;
 
-        public RfidReaderHost(params string[] tags)
+        public RfidReaderHost(params string[] tags) : this(0, 0, tags) { }
+
+        /// <summary>A reader on the given ports (0: a free one).</summary>
+        public RfidReaderHost(int port, int wsPort, params string[] tags)
         {
             _tags.AddRange(tags);
-            int port = FreePort();
+            if (port == 0) port = FreePort();
             Address = "127.0.0.1:" + port;
             _http.Prefixes.Add("http://127.0.0.1:" + port + "/");
             _http.Start();
             new Thread(Loop) { IsBackground = true }.Start();
-            int wsPort = FreePort();
+            if (wsPort == 0) wsPort = FreePort();
             WsAddress = "127.0.0.1:" + wsPort;
             _ws = new WebSocketServer(IPAddress.Loopback, wsPort);
             _ws.AddWebSocketService<ReaderSession>("/rfid.api", s => s.Host = this);

@@ -18,7 +18,7 @@ namespace WinUI.Tests
     /// <summary>
     /// The automatic service console (AutoSvr, AutoSvrItem) and the integrations (issue 10), against the
     /// stand-in application server and the outside-service stand-ins in stubs/OutsideApis (ports 18210-18220;
-    /// 18220 is the YZ gateway that the server's App.config YZUrl names).
+    /// the server reaches the YZ gateway on 18220 at the company's saved address, yzapi.url).
     /// </summary>
     [Collection("auto")]
     public class AutoTests
@@ -373,8 +373,8 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 有赞接口 (YZAPI), 会员查询 by phone: the form's request goes through the application server (PostYZ),
-        /// which posts it to the YZ gateway stand-in signed with the company's app id and key; the member
-        /// comes back into the response box.
+        /// which posts it to the YZ gateway stand-in at the company's saved address (not the server's YZUrl),
+        /// signed with the company's app id and key; the member comes back into the response box.
         /// </summary>
         [Fact]
         public void YzMemberQueryThroughServer()

@@ -532,7 +532,7 @@ namespace WinUI.Tests
             // ------------------------------------------------------------------ YZ coupons and pickup codes (YZHttp)
 
         /// <summary>
-        /// The YZ gateway stand-in on 18220 (the stand-in server's YZUrl) with the company's app id and key set;
+        /// The YZ gateway stand-in on 18220 with the company's app id, its address and key set;
         /// the key row is removed again when the test ends.
         /// </summary>
         static YzGateway Yz()
