@@ -192,6 +192,7 @@ namespace Normetro.Frame.WinUI
                 B.canSave = true;
                 B2 = new Builder(this, TSQL.TMPRETAILDT, MasterFilter(), B);
                 B2.GetEditSubInit(tabPage1);
+                B2.AfterSearch += delegate { ShowAmount(); };
                 FX = new FX();
                 FX.Qty = B2.GetFx("QTY");
                 FX.RPrice = B2.GetFx("RPRICE");
@@ -262,7 +263,6 @@ namespace Normetro.Frame.WinUI
                 ShowVip(VipId == 0 ? null : DB.ExecuteDataRow("GetPosVipById2", VipId, ItemId));
                 ShowStatus();
                 if (B2 != null) B2.DoSearch();
-                ShowAmount();
             }
             catch (Exception ex)
             {

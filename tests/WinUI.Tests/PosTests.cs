@@ -106,7 +106,7 @@ namespace WinUI.Tests
             PosMain pm = null;
             PosPay pay = null;
             int bill = 0;
-            string change = null;
+            string change = null, empty = null, second = null;
             ui.Then(() => main.Visible)
               .Then(() => main.OpenModule(728))
               .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2._Tool != null && pm.B2.DataTable != null)
@@ -134,12 +134,18 @@ namespace WinUI.Tests
                   UiScript.Find<Button>(pay, "btOK").PerformClick();
               })
               .Then(() => pm.ItemId != bill)
+              .Then(() => (empty = UiScript.Find<Label>(pm, "lbAmount").Text) == "金额：" + Func.ToRMB(0m))
+              .Then(() => Scan(pm, "J200-02-30"))
+              .Then(() => (second = UiScript.Find<Label>(pm, "lbAmount").Text) == "金额：" + Func.ToRMB(259m))
               .Then(() => main.Close());
             RunMain(ui);
 
             // No warning on the way; closing the main window asks the usual exit question.
             Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
             Assert.Equal(Func.ToRMB(32m), change);
+            // The next bill's amount follows its own lines: empty, then the scanned one.
+            Assert.Equal("金额：" + Func.ToRMB(0m), empty);
+            Assert.Equal("金额：" + Func.ToRMB(259m), second);
             DataRow b = Row("select status, famount, payamount, maling, emps from tmpretail where id=:1", bill);
             Assert.Equal(2, Func.ConvertInt(b["STATUS"]));
             Assert.Equal(418m, Func.ConvertMoney(b["FAMOUNT"]));
@@ -156,6 +162,20 @@ namespace WinUI.Tests
             Assert.Equal(2, pays.Rows.Count);
             Assert.Equal(350m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));    // 1 现金
             Assert.Equal(100m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));    // 2 银行卡
+            // Submitting posted the bill to the sales tables: lines, payments (cash net of the change) and staff.
+            DataRow r = Row("select id, store, status, qty, famount from busretail where masterid=(select masterid from tmpretail where id=:1)", bill);
+            Assert.Equal("S01", r["STORE"]);
+            Assert.Equal(2, Func.ConvertInt(r["STATUS"]));
+            Assert.Equal(3m, Func.ConvertMoney(r["QTY"]));
+            Assert.Equal(418m, Func.ConvertMoney(r["FAMOUNT"]));
+            DataTable rdt = Ui.DB.ExecuteDataSetStr("select sku, qty, famount from busretaildt where masterid=:1 order by id", r["ID"]).Tables[0];
+            Assert.Equal(2, rdt.Rows.Count);
+            Assert.Equal("T100-01-M", rdt.Rows[0]["SKU"]);
+            Assert.Equal(220m, Func.ConvertMoney(rdt.Rows[1]["FAMOUNT"]));
+            DataTable rpay = Ui.DB.ExecuteDataSetStr("select paytypename, amount from busretaildtpay where masterid=:1 order by amount", r["ID"]).Tables[0];
+            Assert.Equal("银行卡", rpay.Rows[0]["PAYTYPENAME"]);
+            Assert.Equal(318m, Func.ConvertMoney(rpay.Rows[1]["AMOUNT"]));    // 现金 350 - 32
+            Assert.Equal("王芳", Scalar("select emp from busretaildtemp where masterid=:1", r["ID"]));
         }
 
         /// <summary>

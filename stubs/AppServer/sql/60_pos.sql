@@ -160,11 +160,31 @@ BEGIN
   END IF;
   UPDATE tmpretail SET payamount = v_paid, maling = coalesce(p2, 0) WHERE id = p1;
 END $$;
--- Submits a paid bill (the first commit calls tmpretail_submit(id, memo)).
+-- Submits a paid bill (the first commit calls tmpretail_submit(id, memo)) and posts it to the sales
+-- tables busretail / busretaildt / busretaildtpay / busretaildtemp (sql/70_offline.sql); the cash
+-- payment is posted net of the change given.
 CREATE FUNCTION tmpretail_submit(p1 integer, p2 text) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE v_id integer;
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM tmpretaildt WHERE masterid = p1) THEN PERFORM geterr('没有商品！'); END IF;
   UPDATE tmpretail SET status = 2, submittime = localtimestamp(0) WHERE id = p1 AND status IN (0, 1);
+  IF NOT FOUND THEN RETURN; END IF;
+  INSERT INTO busretail(cid, masterid, billdate, store, vipno, remark, status, creater, createtime, submiter, submitdate,
+      qty, damount, famount)
+    SELECT t.cid, t.masterid, t.billdate, s.store, coalesce(v.vipno, ''), coalesce(p2, ''), 2, u.username, t.createtime,
+      u.username, t.submittime, t.qty, (SELECT coalesce(sum(round(d.dprice * d.qty, 2)), 0) FROM tmpretaildt d WHERE d.masterid = p1),
+      t.famount
+    FROM tmpretail t LEFT JOIN defstore s ON s.id = t.storeid LEFT JOIN defvip v ON v.id = t.vipid
+      LEFT JOIN sysuser u ON u.id = t.userid WHERE t.id = p1
+    RETURNING id INTO v_id;
+  INSERT INTO busretaildt(masterid, sku, qty, dprice, rprice, fprice, famount, status, createtime)
+    SELECT v_id, k.sku, d.qty, d.dprice, d.rprice, d.fprice, d.famount, d.status, localtimestamp(0)
+    FROM tmpretaildt d JOIN defsku k ON k.id = d.skuid WHERE d.masterid = p1 ORDER BY d.id;
+  INSERT INTO busretaildtpay(masterid, paytypename, amount)
+    SELECT v_id, p.payname, y.amount - CASE WHEN y.paytypeid = 1 THEN t.maling ELSE 0 END
+    FROM tmpretailpay y JOIN tmpretail t ON t.id = y.masterid JOIN defpaytype p ON p.id = y.paytypeid WHERE y.masterid = p1 ORDER BY y.id;
+  INSERT INTO busretaildtemp(masterid, emp, discount)
+    SELECT v_id, e.empname, r.ratio FROM tmpretailemp r JOIN defemp e ON e.id = r.empid WHERE r.masterid = p1;
 END $$;
 -- Goods description sent with a mobile payment.
 CREATE FUNCTION tmpretail_getinfo(p1 integer, OUT r_out text) LANGUAGE plpgsql AS $$
