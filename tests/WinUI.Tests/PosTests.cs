@@ -280,6 +280,51 @@ namespace WinUI.Tests
             Assert.Equal(today, Func.ConvertMoney(sales));
         }
 
+        /// <summary>
+        /// 支付宝 in the payment window opens the Alipay window on the bill's number; the gateway (stand-in:
+        /// unpaid) keeps it waiting with the gateway's answer. Once the customer has paid (the test marks
+        /// the number paid) the next query closes it and the payment is taken under the bill's number.
+        /// </summary>
+        [Fact]
+        public void AlipayPaymentWaitsUntilTheGatewaySaysPaid()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosPay pay = null;
+            Form ali = null;
+            string doc = null, answer = null;
+            bool added = false;
+            ui.Then(() => Scan(pm(), "C300-03-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 6)
+              .Then(() =>
+              {
+                  UiScript.Find<ComboBox>(pay, "cbPayType").SelectedIndex = 3;      // 支付宝
+                  pay.BeginInvoke(new Action(() => added = (bool)Call(pay, "AddPay", 1299.9m)));
+              })
+              .Then(() => (ali = Modal<PosAliPay>()) != null)
+              .Then(() =>
+              {
+                  doc = UiScript.Find<Label>(ali, "lbDoc").Text;
+                  UiScript.Find<TextBox>(ali, "txCode").Text = "284567890123456789";
+                  Call(ali, "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => (answer = UiScript.Find<Label>(ali, "lbPompt").Text).Contains("未支付"))
+              .Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", pm().MasterId, 1299.9m))
+              .Then(() => Modal<PosAliPay>() == null && added)
+              .Then(() => UiScript.Find<Button>(pay, "btCancel").PerformClick())
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal("单据编号：" + pm().MasterId, doc);
+            Assert.Contains("用户尚未支付", answer);
+            Triobject paid = pay.ArPayed.GetByKey(4L);
+            Assert.Equal(1299.9m, Func.ConvertMoney(paid.First));
+            Assert.Equal(pm().MasterId, paid.Second);
+        }
+
         /// <summary>A window FormMain shows as a document of its dock panel.</summary>
         static T FindDoc<T>() where T : Form
         {
