@@ -325,6 +325,42 @@ namespace WinUI.Tests
             Assert.Equal(pm().MasterId, paid.Second);
         }
 
+        /// <summary>
+        /// F11 修改日期 moves the open bill's business date: a date further back than the 7 days of
+        /// setting 3905 is refused with the server's reason and the window stays; yesterday is taken,
+        /// on the server and on the till's date label.
+        /// </summary>
+        [Fact]
+        public void F11MovesTheBillDateWithinTheAllowedDays()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosDate date = null;
+            string early = DateTime.Today.AddDays(-8).ToString("yyyyMMdd"), yesterday = DateTime.Today.AddDays(-1).ToString("yyyyMMdd");
+            string label = null;
+            ui.Then(() => pm().ItemClicked("F11"))
+              .Then(() => (date = Child<PosDate>(pm())) != null)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(date, "txDate").Text = early;
+                  date.BeginInvoke(new Action(() => UiScript.Find<ToolStrip>(date, "toolAct").Items["btOK"].PerformClick()));
+              })
+              .ThenMessage()
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(date, "txDate").Text = yesterday;
+                  UiScript.Find<ToolStrip>(date, "toolAct").Items["btOK"].PerformClick();
+              })
+              .Then(() => date.IsDisposed || !date.Visible)
+              .Then(() => { label = UiScript.Find<Label>(pm(), "lbBillDate").Text; FormMain.Instance.Close(); });
+            RunMain(ui);
+
+            Assert.Equal(new[] { "日期只能在 " + DateTime.Today.AddDays(-7).ToString("yyyyMMdd") + " 到 " + DateTime.Today.ToString("yyyyMMdd") + " 之间！", "是否要退出系统？" },
+                ui.Messages.ToArray());
+            Assert.Equal(yesterday, Scalar("select billdate from tmpretail where id=:1", pm().ItemId));
+            Assert.Equal("日期：" + yesterday, label);
+        }
+
         /// <summary>A window FormMain shows as a document of its dock panel.</summary>
         static T FindDoc<T>() where T : Form
         {

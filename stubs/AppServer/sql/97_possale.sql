@@ -13,3 +13,22 @@ INSERT INTO defstoreepay(storeid, provider, appid, memo) VALUES
 -- 3695 Alipay by the customer's code (刷卡支付 tab) on, 3696 QR tab off.
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
   (1, 3695, '支付宝付款码支付', '1', 0), (1, 3696, '支付宝扫码支付', '0', 0);
+
+-- ---------------------------------------------------------------- F11 修改日期 (PosDate)
+-- The business date of an unpaid bill: p1 bill id, p2 the date as the number yyyymmdd. It may lie from
+-- today back by the days of sysparm 3905 (the calendar's range on the till), no further, not ahead.
+CREATE FUNCTION setposdate(p1 integer, p2 integer) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE v_date date; v_days integer;
+BEGIN
+  BEGIN v_date := to_date(p2::text, 'YYYYMMDD'); EXCEPTION WHEN others THEN v_date := NULL; END;
+  IF v_date IS NULL OR to_char(v_date, 'YYYYMMDD') <> p2::text THEN PERFORM geterr('日期 ' || p2 || ' 不对！'); END IF;
+  SELECT coalesce(max(p.parmvalue), '0')::integer INTO v_days FROM sysparm p JOIN tmpretail t ON t.cid = p.cid
+    WHERE t.id = p1 AND p.parmcode = 3905;
+  IF v_date > current_date OR v_date < current_date - v_days THEN
+    PERFORM geterr('日期只能在 ' || to_char(current_date - v_days, 'YYYYMMDD') || ' 到 ' || to_char(current_date, 'YYYYMMDD') || ' 之间！');
+  END IF;
+  UPDATE tmpretail SET billdate = p2::text WHERE id = p1 AND status IN (0, 1);
+  IF NOT FOUND THEN PERFORM geterr('零售单不存在或已付款！'); END IF;
+END $$;
+-- 3905: the till's date may go back 7 days.
+INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES (1, 3905, '零售日期可改天数', '7', 0);
