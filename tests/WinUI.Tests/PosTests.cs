@@ -429,6 +429,50 @@ namespace WinUI.Tests
             Assert.Equal(Func.ToRMB(-99m), retSum);
         }
 
+        /// <summary>
+        /// PosEdit's 折扣 (F9) takes the lowest discount of another user of the store by that user's
+        /// password: a wrong one is refused; the store manager's (888888) sets the lowest to his 70%,
+        /// so 60% is then refused.
+        /// </summary>
+        [Fact]
+        public void EditDiscountTakesAnotherUsersLowestByPassword()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosEdit edit = null;
+            InputBox box = null;
+            string head = null, lowest = null;
+            ui.Then(() => Scan(pm(), "T100-01-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => { Select(pm(), 1); pm().ItemClicked("F9"); })
+              .Then(() => (edit = Child<PosEdit>(pm())) != null && Field(edit, "boxs") != null);
+            foreach (string pswd in new[] { "123457", "888888" })
+                ui.Then(() => edit.BeginInvoke(new Action(() => UiScript.Find<Button>(edit, "btDis").PerformClick())))
+                  .Then(() => (box = Modal<InputBox>() as InputBox) != null)
+                  .Then(() => { box.txtInput.Text = pswd; UiScript.Find<Button>(box, "btnOK").PerformClick(); })
+                  .Then(() => Modal<InputBox>() == null && (pswd != "888888" ? ui.Messages.Count == 1
+                      : (head = UiScript.Find<Label>(edit, "lbHead").Text).EndsWith("店长")));
+            ui.Then(() =>
+              {
+                  lowest = UiScript.Find<Label>(edit, "label1").Text;
+                  TextBox[] boxs = (TextBox[])Field(edit, "boxs");
+                  edit.GetType().GetField("cur", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(edit, 0);
+                  boxs[0].Text = "60";
+                  edit.BeginInvoke(new Action(() => UiScript.Find<Button>(edit, "btOK").PerformClick()));
+              })
+              .ThenMessage()
+              .Then(() => UiScript.Find<Button>(edit, "btCancel").PerformClick())
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(3, ui.Messages.Count);
+            Assert.Equal("密码不对，或不是本店用户！", ui.Messages[0]);
+            Assert.Contains("不能低于最低", ui.Messages[1]);
+            Assert.Equal("修改总额折扣：店长", head);
+            Assert.Equal("最低折扣：70%", lowest);
+            Assert.Equal(99m, Func.ConvertMoney(Scalar("select famount from tmpretaildt where masterid=:1", pm().ItemId)));
+        }
+
         // ------------------------------------------------------------------ job 7: paying and refunding a document
 
         const int ReceiptMod = 20231, RefundMod = 20232;

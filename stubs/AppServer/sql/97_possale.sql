@@ -32,3 +32,18 @@ BEGIN
 END $$;
 -- 3905: the till's date may go back 7 days.
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES (1, 3905, '零售日期可改天数', '7', 0);
+
+-- ---------------------------------------------------------------- PosEdit 折扣 with another user's password
+-- The lowest discount (percent) of another user of the till's store, found by that user's password:
+-- p1 the cashier, p2 store id, p3 the password as Func.Encrypt gives it. Row: posdis, username.
+CREATE FUNCTION posuserdis(p1 integer, p2 integer, p3 text, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
+DECLARE v_id integer;
+BEGIN
+  SELECT max(u.id) INTO v_id FROM sysuser u JOIN sysuser c ON c.cid = u.cid
+    WHERE c.id = p1 AND u.id <> p1 AND u.storeid = p2 AND u.isdel = 0 AND u.loginpswd = p3;
+  IF v_id IS NULL THEN PERFORM geterr('密码不对，或不是本店用户！'); END IF;
+  OPEN r_out1 FOR SELECT posdis, username FROM sysuser WHERE id = v_id;
+END $$;
+-- The store manager of S01 (password 888888), who may give down to 70%.
+INSERT INTO sysuser(id, cid, usercode, username, loginpswd, storeid, companycode, companyfname, accmonth, posdis)
+  VALUES (2, 1, '001', '店长', '4C5F7267E57B03349BE7252719E33EDD', 1, '000001', '示例商贸有限公司', 202601, 70);
