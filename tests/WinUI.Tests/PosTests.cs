@@ -241,7 +241,7 @@ namespace WinUI.Tests
             string waiting = null, answer = null;
             bool added = true;
             PosNavi navi = null;
-            string sales = null;
+            string sales = null, cash = null;
             ui.Then(() => Scan(pm(), "NOSUCH-01"))
               .ThenMessage()
               .Then(() => Scan(pm(), "C300-03-M"))
@@ -264,6 +264,7 @@ namespace WinUI.Tests
               .Then(() => pm().BeginInvoke(new Action(() => Click(pm().B2._Navi, "btNavi"))))
               .Then(() => (navi = Modal<PosNavi>() as PosNavi ?? FindDoc<PosNavi>()) != null && navi.Visible)
               .Then(() => (sales = UiScript.Find<Label>(navi, "txAmt").Text) != "")
+              .Then(() => { UiScript.Find<Button>(navi, "btYesterday").PerformClick(); cash = UiScript.Find<Label>(navi, "B0").Text; })
               .Then(() => FormMain.Instance.Close());
             RunMain(ui);
 
@@ -278,6 +279,10 @@ namespace WinUI.Tests
             decimal today = Func.ConvertMoney(Ui.DB.ExecuteScalarStr(
                 "select coalesce(sum(famount),0) from tmpretail where storeid=1 and status=2 and billdate=:1", DateTime.Today.ToString("yyyyMMdd")));
             Assert.Equal(today, Func.ConvertMoney(sales));
+            // 昨天 shows yesterday's cash (net of change), not the column today's figures left there.
+            decimal yCash = Func.ConvertMoney(Ui.DB.ExecuteScalarStr("select coalesce(sum(y.amount - t.maling),0) from tmpretailpay y, tmpretail t"
+                + " where t.id=y.masterid and y.paytypeid=1 and t.storeid=1 and t.status=2 and t.billdate=:1", DateTime.Today.AddDays(-1).ToString("yyyyMMdd")));
+            Assert.Equal(yCash, Func.ConvertMoney(cash));
         }
 
         /// <summary>

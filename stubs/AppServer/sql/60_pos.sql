@@ -205,8 +205,8 @@ CREATE FUNCTION getstore(p1 numeric, p2 numeric) RETURNS TABLE(id integer) LANGU
 -- Shop dashboard (PosNavi_Get: store id, POS number, user, period 0/1 today, 2 yesterday, 3 this
 -- week, 4 this month) over the store's submitted bills of the period:
 -- T0 row 0 store code and name, rows 1-3 (label, value) sales, target, percent of target (sysparm 3985,
--- the store's monthly target); T1 (label, value) bills, pieces, average bill; T2 (pay type, amount);
--- T3 the dashboard's grids (ico, name, issort, proc, isswitch): none.
+-- the store's monthly target); T1 (label, value) bills, pieces, average bill; T2 (pay type, amount) of
+-- every pay type; T3 the dashboard's grids (ico, name, issort, proc, isswitch): none.
 CREATE FUNCTION posnavi_get(p1 integer, p2 text, p3 integer, p4 integer,
   OUT r_out1 refcursor, OUT r_out2 refcursor, OUT r_out3 refcursor, OUT r_out4 refcursor) LANGUAGE plpgsql AS $$
 DECLARE v_from date; v_to date := current_date; v_amt numeric; v_cnt integer; v_qty numeric; v_target numeric;
@@ -224,10 +224,12 @@ BEGIN
       (3, '达成率', CASE WHEN v_target = 0 THEN '0' ELSE round(v_amt / v_target * 100, 0)::text END)) x(n, a, b) ORDER BY n;
   OPEN r_out2 FOR SELECT a, b FROM (VALUES (1, '单数', v_cnt::text), (2, '件数', round(v_qty)::text),
       (3, '客单价', CASE WHEN v_cnt = 0 THEN '0' ELSE round(v_amt / v_cnt, 2)::text END)) x(n, a, b) ORDER BY n;
-  OPEN r_out3 FOR SELECT p.payname, sum(y.amount) - sum(CASE WHEN p.id = 1 THEN t.maling ELSE 0 END) AS amount
-    FROM tmpretailpay y JOIN tmpretail t ON t.id = y.masterid JOIN defpaytype p ON p.id = y.paytypeid
-    WHERE t.storeid = p1 AND t.status = 2 AND t.billdate BETWEEN to_char(v_from, 'YYYYMMDD') AND to_char(v_to, 'YYYYMMDD')
-    GROUP BY p.id, p.payname ORDER BY p.id;
+  -- Every pay type of the company, 0 where the period has none: the dashboard fills its columns by position.
+  OPEN r_out3 FOR SELECT p.payname, coalesce(sum(y.amount) - sum(CASE WHEN p.id = 1 THEN t.maling ELSE 0 END), 0) AS amount
+    FROM defpaytype p JOIN defstore s ON s.cid = p.cid AND s.id = p1
+    LEFT JOIN (tmpretailpay y JOIN tmpretail t ON t.id = y.masterid AND t.storeid = p1 AND t.status = 2
+      AND t.billdate BETWEEN to_char(v_from, 'YYYYMMDD') AND to_char(v_to, 'YYYYMMDD')) ON y.paytypeid = p.id
+    WHERE p.isdel = 0 GROUP BY p.id, p.payname ORDER BY p.id;
   OPEN r_out4 FOR SELECT ''::text AS ico, ''::text AS name, 0 AS issort, ''::text AS proc, 0 AS isswitch WHERE false;
 END $$;
 
