@@ -156,6 +156,7 @@ namespace Normetro.Frame.Common
             if(!e.Cancel)
             {
                 _plChild.Controls.Clear();
+                ActiveForm = null;
                 _plChild.Visible = false;
                 _gbMain.Enabled = true;
                 // A Selector or SysExport with no custom close handler is taken out of the panel,

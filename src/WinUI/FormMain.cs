@@ -1362,7 +1362,8 @@ namespace Normetro.Frame.WinUI
                     Builder b = null;
                     if (dockPanel1.ActiveDocument is FormBase)
                     {
-                        Builder tmp = ((FormBase)dockPanel1.ActiveDocument).B;
+                        // The till's rows are its lines (B2), not its bill (B).
+                        Builder tmp = dockPanel1.ActiveDocument is PosMain ? ((PosMain)dockPanel1.ActiveDocument).B2 : ((FormBase)dockPanel1.ActiveDocument).B;
                         if (tmp != null && tmp.ActiveForm != null)
                             b = tmp.ActiveForm.B;
                         else

@@ -192,7 +192,7 @@ namespace Normetro.Frame.WinUI
                 B.canSave = true;
                 B2 = new Builder(this, TSQL.TMPRETAILDT, MasterFilter(), B);
                 B2.GetEditSubInit(tabPage1);
-                B2.AfterSearch += delegate { ShowAmount(); };
+                B2.AfterSearch += delegate { ShowAmount(); ShowImages(); };
                 FX = new FX();
                 FX.Qty = B2.GetFx("QTY");
                 FX.RPrice = B2.GetFx("RPRICE");
@@ -286,6 +286,15 @@ namespace Normetro.Frame.WinUI
             }
             lbAmount.Text = lbAmount.Tag + Func.ToRMB(FAmount);
             Func.POSShow(2, FAmount);
+        }
+
+        /// <summary>本单商品的款号交给商品图片窗口（Ctrl+Q）</summary>
+        private void ShowImages()
+        {
+            List<string> styles = new List<string>();
+            foreach (DataRow r in DB.ExecuteDataSetStr("select distinct k.style from tmpretaildt d, defskuview k where k.id=d.skuid and d.masterid=:1 order by k.style", ItemId).Tables[0].Rows)
+                styles.Add(Func.ConvertStr(r[0]));
+            FormMain.Instance.SetImages(Func.Join(styles, ","), "STYLE");
         }
 
         private void ShowStatus()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
@@ -364,6 +365,48 @@ namespace WinUI.Tests
                 ui.Messages.ToArray());
             Assert.Equal(yesterday, Scalar("select billdate from tmpretail where id=:1", pm().ItemId));
             Assert.Equal("日期：" + yesterday, label);
+        }
+
+        /// <summary>
+        /// The till's side windows: after a payment window was opened and left, Ctrl+Q shows the bill's
+        /// styles in the image list and Alt+W the picked line's fields under the lines' captions.
+        /// </summary>
+        [Fact]
+        public void PosImagesAndPosInfoFollowTheBillsLines()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosImages images = null;
+            PosInfo info = null;
+            string[] tiles = null, rows = null;
+            ui.Then(() => Scan(pm(), "T100-01-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => Scan(pm(), "J200-02-30"))
+              .Then(() => Lines(pm()) == 2)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => Child<PosPay>(pm()) != null)
+              .Then(() => UiScript.Find<Button>(Child<PosPay>(pm()), "btCancel").PerformClick())
+              .Then(() => Child<PosPay>(pm()) == null)
+              .Then(() =>
+              {
+                  Call(FormMain.Instance, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Q));
+                  Call(FormMain.Instance, "OnKeyDown", new KeyEventArgs(Keys.Alt | Keys.W));
+                  images = (PosImages)Modal<PosImages>();
+                  info = (PosInfo)Modal<PosInfo>();
+                  Select(pm(), 1);
+                  Select(pm(), 3);
+              })
+              .Then(() => UiScript.Find<ListView>(info, "lvInfo").Items.Count > 0)
+              .Then(() =>
+              {
+                  tiles = UiScript.Find<FlowLayoutPanel>(images, "plImages").Controls.Cast<Control>().Select(p => p.Controls[1].Text).ToArray();
+                  rows = UiScript.Find<ListView>(info, "lvInfo").Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text).ToArray();
+                  FormMain.Instance.Close();
+              });
+            RunMain(ui);
+
+            Assert.Equal(new[] { "J200", "T100" }, tiles);
+            Assert.Equal(new[] { "条码=J200-02-30", "品名=牛仔裤", "数量=1" }, rows.Take(3).ToArray());
         }
 
         /// <summary>A window FormMain shows as a document of its dock panel.</summary>
