@@ -46,4 +46,4 @@ BEGIN
 END $$;
 -- The store manager of S01 (password 888888), who may give down to 70%.
 INSERT INTO sysuser(id, cid, usercode, username, loginpswd, storeid, companycode, companyfname, accmonth, posdis)
-  VALUES (2, 1, '001', '店长', '4C5F7267E57B03349BE7252719E33EDD', 1, '000001', '示例商贸有限公司', 202601, 70);
+  VALUES (18, 1, '018', '店长', '4C5F7267E57B03349BE7252719E33EDD', 1, '000001', '示例商贸有限公司', 202601, 70);
