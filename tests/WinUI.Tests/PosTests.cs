@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Normetro.Frame.Common;
@@ -106,7 +107,7 @@ namespace WinUI.Tests
             PosMain pm = null;
             PosPay pay = null;
             int bill = 0;
-            string change = null;
+            string change = null, empty = null, second = null;
             ui.Then(() => main.Visible)
               .Then(() => main.OpenModule(728))
               .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2._Tool != null && pm.B2.DataTable != null)
@@ -134,12 +135,18 @@ namespace WinUI.Tests
                   UiScript.Find<Button>(pay, "btOK").PerformClick();
               })
               .Then(() => pm.ItemId != bill)
+              .Then(() => (empty = UiScript.Find<Label>(pm, "lbAmount").Text) == "金额：" + Func.ToRMB(0m))
+              .Then(() => Scan(pm, "J200-02-30"))
+              .Then(() => (second = UiScript.Find<Label>(pm, "lbAmount").Text) == "金额：" + Func.ToRMB(259m))
               .Then(() => main.Close());
             RunMain(ui);
 
             // No warning on the way; closing the main window asks the usual exit question.
             Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
             Assert.Equal(Func.ToRMB(32m), change);
+            // The next bill's amount follows its own lines: empty, then the scanned one.
+            Assert.Equal("金额：" + Func.ToRMB(0m), empty);
+            Assert.Equal("金额：" + Func.ToRMB(259m), second);
             DataRow b = Row("select status, famount, payamount, maling, emps from tmpretail where id=:1", bill);
             Assert.Equal(2, Func.ConvertInt(b["STATUS"]));
             Assert.Equal(418m, Func.ConvertMoney(b["FAMOUNT"]));
@@ -156,6 +163,20 @@ namespace WinUI.Tests
             Assert.Equal(2, pays.Rows.Count);
             Assert.Equal(350m, Func.ConvertMoney(pays.Rows[0]["AMOUNT"]));    // 1 现金
             Assert.Equal(100m, Func.ConvertMoney(pays.Rows[1]["AMOUNT"]));    // 2 银行卡
+            // Submitting posted the bill to the sales tables: lines, payments (cash net of the change) and staff.
+            DataRow r = Row("select id, store, status, qty, famount from busretail where masterid=(select masterid from tmpretail where id=:1)", bill);
+            Assert.Equal("S01", r["STORE"]);
+            Assert.Equal(2, Func.ConvertInt(r["STATUS"]));
+            Assert.Equal(3m, Func.ConvertMoney(r["QTY"]));
+            Assert.Equal(418m, Func.ConvertMoney(r["FAMOUNT"]));
+            DataTable rdt = Ui.DB.ExecuteDataSetStr("select sku, qty, famount from busretaildt where masterid=:1 order by id", r["ID"]).Tables[0];
+            Assert.Equal(2, rdt.Rows.Count);
+            Assert.Equal("T100-01-M", rdt.Rows[0]["SKU"]);
+            Assert.Equal(220m, Func.ConvertMoney(rdt.Rows[1]["FAMOUNT"]));
+            DataTable rpay = Ui.DB.ExecuteDataSetStr("select paytypename, amount from busretaildtpay where masterid=:1 order by amount", r["ID"]).Tables[0];
+            Assert.Equal("银行卡", rpay.Rows[0]["PAYTYPENAME"]);
+            Assert.Equal(318m, Func.ConvertMoney(rpay.Rows[1]["AMOUNT"]));    // 现金 350 - 32
+            Assert.Equal("王芳", Scalar("select emp from busretaildtemp where masterid=:1", r["ID"]));
         }
 
         /// <summary>
@@ -221,7 +242,7 @@ namespace WinUI.Tests
             string waiting = null, answer = null;
             bool added = true;
             PosNavi navi = null;
-            string sales = null;
+            string sales = null, cash = null;
             ui.Then(() => Scan(pm(), "NOSUCH-01"))
               .ThenMessage()
               .Then(() => Scan(pm(), "C300-03-M"))
@@ -244,6 +265,7 @@ namespace WinUI.Tests
               .Then(() => pm().BeginInvoke(new Action(() => Click(pm().B2._Navi, "btNavi"))))
               .Then(() => (navi = Modal<PosNavi>() as PosNavi ?? FindDoc<PosNavi>()) != null && navi.Visible)
               .Then(() => (sales = UiScript.Find<Label>(navi, "txAmt").Text) != "")
+              .Then(() => { UiScript.Find<Button>(navi, "btYesterday").PerformClick(); cash = UiScript.Find<Label>(navi, "B0").Text; })
               .Then(() => FormMain.Instance.Close());
             RunMain(ui);
 
@@ -258,6 +280,133 @@ namespace WinUI.Tests
             decimal today = Func.ConvertMoney(Ui.DB.ExecuteScalarStr(
                 "select coalesce(sum(famount),0) from tmpretail where storeid=1 and status=2 and billdate=:1", DateTime.Today.ToString("yyyyMMdd")));
             Assert.Equal(today, Func.ConvertMoney(sales));
+            // 昨天 shows yesterday's cash (net of change), not the column today's figures left there.
+            decimal yCash = Func.ConvertMoney(Ui.DB.ExecuteScalarStr("select coalesce(sum(y.amount - t.maling),0) from tmpretailpay y, tmpretail t"
+                + " where t.id=y.masterid and y.paytypeid=1 and t.storeid=1 and t.status=2 and t.billdate=:1", DateTime.Today.AddDays(-1).ToString("yyyyMMdd")));
+            Assert.Equal(yCash, Func.ConvertMoney(cash));
+        }
+
+        /// <summary>
+        /// 支付宝 in the payment window opens the Alipay window on the bill's number; the gateway (stand-in:
+        /// unpaid) keeps it waiting with the gateway's answer. Once the customer has paid (the test marks
+        /// the number paid) the next query closes it and the payment is taken under the bill's number.
+        /// </summary>
+        [Fact]
+        public void AlipayPaymentWaitsUntilTheGatewaySaysPaid()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosPay pay = null;
+            Form ali = null;
+            string doc = null, answer = null;
+            bool added = false;
+            ui.Then(() => Scan(pm(), "C300-03-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => (pay = Child<PosPay>(pm())) != null && pay.ArPayType.Count == 6)
+              .Then(() =>
+              {
+                  UiScript.Find<ComboBox>(pay, "cbPayType").SelectedIndex = 3;      // 支付宝
+                  pay.BeginInvoke(new Action(() => added = (bool)Call(pay, "AddPay", 1299.9m)));
+              })
+              .Then(() => (ali = Modal<PosAliPay>()) != null)
+              .Then(() =>
+              {
+                  doc = UiScript.Find<Label>(ali, "lbDoc").Text;
+                  UiScript.Find<TextBox>(ali, "txCode").Text = "284567890123456789";
+                  Call(ali, "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => (answer = UiScript.Find<Label>(ali, "lbPompt").Text).Contains("未支付"))
+              .Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", pm().MasterId, 1299.9m))
+              .Then(() => Modal<PosAliPay>() == null && added)
+              .Then(() => UiScript.Find<Button>(pay, "btCancel").PerformClick())
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal("单据编号：" + pm().MasterId, doc);
+            Assert.Contains("用户尚未支付", answer);
+            Triobject paid = pay.ArPayed.GetByKey(4L);
+            Assert.Equal(1299.9m, Func.ConvertMoney(paid.First));
+            Assert.Equal(pm().MasterId, paid.Second);
+        }
+
+        /// <summary>
+        /// F11 修改日期 moves the open bill's business date: a date further back than the 7 days of
+        /// setting 3905 is refused with the server's reason and the window stays; yesterday is taken,
+        /// on the server and on the till's date label.
+        /// </summary>
+        [Fact]
+        public void F11MovesTheBillDateWithinTheAllowedDays()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosDate date = null;
+            string early = DateTime.Today.AddDays(-8).ToString("yyyyMMdd"), yesterday = DateTime.Today.AddDays(-1).ToString("yyyyMMdd");
+            string label = null;
+            ui.Then(() => pm().ItemClicked("F11"))
+              .Then(() => (date = Child<PosDate>(pm())) != null)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(date, "txDate").Text = early;
+                  date.BeginInvoke(new Action(() => UiScript.Find<ToolStrip>(date, "toolAct").Items["btOK"].PerformClick()));
+              })
+              .ThenMessage()
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(date, "txDate").Text = yesterday;
+                  UiScript.Find<ToolStrip>(date, "toolAct").Items["btOK"].PerformClick();
+              })
+              .Then(() => date.IsDisposed || !date.Visible)
+              .Then(() => { label = UiScript.Find<Label>(pm(), "lbBillDate").Text; FormMain.Instance.Close(); });
+            RunMain(ui);
+
+            Assert.Equal(new[] { "日期只能在 " + DateTime.Today.AddDays(-7).ToString("yyyyMMdd") + " 到 " + DateTime.Today.ToString("yyyyMMdd") + " 之间！", "是否要退出系统？" },
+                ui.Messages.ToArray());
+            Assert.Equal(yesterday, Scalar("select billdate from tmpretail where id=:1", pm().ItemId));
+            Assert.Equal("日期：" + yesterday, label);
+        }
+
+        /// <summary>
+        /// The till's side windows: after a payment window was opened and left, Ctrl+Q shows the bill's
+        /// styles in the image list and Alt+W the picked line's fields under the lines' captions.
+        /// </summary>
+        [Fact]
+        public void PosImagesAndPosInfoFollowTheBillsLines()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosImages images = null;
+            PosInfo info = null;
+            string[] tiles = null, rows = null;
+            ui.Then(() => Scan(pm(), "T100-01-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => Scan(pm(), "J200-02-30"))
+              .Then(() => Lines(pm()) == 2)
+              .Then(() => pm().ItemClicked("F5"))
+              .Then(() => Child<PosPay>(pm()) != null)
+              .Then(() => UiScript.Find<Button>(Child<PosPay>(pm()), "btCancel").PerformClick())
+              .Then(() => Child<PosPay>(pm()) == null)
+              .Then(() =>
+              {
+                  Call(FormMain.Instance, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Q));
+                  Call(FormMain.Instance, "OnKeyDown", new KeyEventArgs(Keys.Alt | Keys.W));
+                  images = (PosImages)Modal<PosImages>();
+                  info = (PosInfo)Modal<PosInfo>();
+                  Select(pm(), 1);
+                  Select(pm(), 3);
+              })
+              .Then(() => UiScript.Find<ListView>(info, "lvInfo").Items.Count > 0)
+              .Then(() =>
+              {
+                  tiles = UiScript.Find<FlowLayoutPanel>(images, "plImages").Controls.Cast<Control>().Select(p => p.Controls[1].Text).ToArray();
+                  rows = UiScript.Find<ListView>(info, "lvInfo").Items.Cast<ListViewItem>().Select(i => i.Text + "=" + i.SubItems[1].Text).ToArray();
+                  FormMain.Instance.Close();
+              });
+            RunMain(ui);
+
+            Assert.Equal(new[] { "J200", "T100" }, tiles);
+            Assert.Equal(new[] { "条码=J200-02-30", "品名=牛仔裤", "数量=1" }, rows.Take(3).ToArray());
         }
 
         /// <summary>A window FormMain shows as a document of its dock panel.</summary>
@@ -326,6 +475,50 @@ namespace WinUI.Tests
             Assert.Equal(-1m, Func.ConvertMoney(r["QTY"]));
             Assert.Equal(8, Func.ConvertInt(r["DTSTATUS"]));
             Assert.Equal(Func.ToRMB(-99m), retSum);
+        }
+
+        /// <summary>
+        /// PosEdit's 折扣 (F9) takes the lowest discount of another user of the store by that user's
+        /// password: a wrong one is refused; the store manager's (888888) sets the lowest to his 70%,
+        /// so 60% is then refused.
+        /// </summary>
+        [Fact]
+        public void EditDiscountTakesAnotherUsersLowestByPassword()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            PosEdit edit = null;
+            InputBox box = null;
+            string head = null, lowest = null;
+            ui.Then(() => Scan(pm(), "T100-01-M"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => { Select(pm(), 1); pm().ItemClicked("F9"); })
+              .Then(() => (edit = Child<PosEdit>(pm())) != null && Field(edit, "boxs") != null);
+            foreach (string pswd in new[] { "123457", "888888" })
+                ui.Then(() => edit.BeginInvoke(new Action(() => UiScript.Find<Button>(edit, "btDis").PerformClick())))
+                  .Then(() => (box = Modal<InputBox>() as InputBox) != null)
+                  .Then(() => { box.txtInput.Text = pswd; UiScript.Find<Button>(box, "btnOK").PerformClick(); })
+                  .Then(() => Modal<InputBox>() == null && (pswd != "888888" ? ui.Messages.Count == 1
+                      : (head = UiScript.Find<Label>(edit, "lbHead").Text).EndsWith("店长")));
+            ui.Then(() =>
+              {
+                  lowest = UiScript.Find<Label>(edit, "label1").Text;
+                  TextBox[] boxs = (TextBox[])Field(edit, "boxs");
+                  edit.GetType().GetField("cur", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(edit, 0);
+                  boxs[0].Text = "60";
+                  edit.BeginInvoke(new Action(() => UiScript.Find<Button>(edit, "btOK").PerformClick()));
+              })
+              .ThenMessage()
+              .Then(() => UiScript.Find<Button>(edit, "btCancel").PerformClick())
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(3, ui.Messages.Count);
+            Assert.Equal("密码不对，或不是本店用户！", ui.Messages[0]);
+            Assert.Contains("不能低于最低", ui.Messages[1]);
+            Assert.Equal("修改总额折扣：店长", head);
+            Assert.Equal("最低折扣：70%", lowest);
+            Assert.Equal(99m, Func.ConvertMoney(Scalar("select famount from tmpretaildt where masterid=:1", pm().ItemId)));
         }
 
         // ------------------------------------------------------------------ job 7: paying and refunding a document
