@@ -106,13 +106,13 @@ namespace WinUI.Tests
             UiScript ui = new UiScript();
             PosMain pm = null;
             PosPay pay = null;
-            int bill = 0;
+            int bill = 0, scanWidth = 0;
             string change = null, empty = null, second = null;
             ui.Then(() => main.Visible)
               .Then(() => main.OpenModule(728))
               .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2._Tool != null && pm.B2.DataTable != null)
               .Then(() => pm.Activate())        // in front of the documents other tests left in FormMain
-              .Then(() => { bill = pm.ItemId; Scan(pm, "t100-01-m"); })
+              .Then(() => { bill = pm.ItemId; scanWidth = ((ToolStripTextBox)pm.B2._Tool.Items[1]).TextBox.Width; Scan(pm, "t100-01-m"); })
               .Then(() => Lines(pm) == 1)
               .Then(() => Scan(pm, "J200-02-30"))
               .Then(() => Lines(pm) == 2);
@@ -144,6 +144,7 @@ namespace WinUI.Tests
             // No warning on the way; closing the main window asks the usual exit question.
             Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
             Assert.Equal(Func.ToRMB(32m), change);
+            Assert.Equal(150, scanWidth);        // the scan box's designed width, which Mono's tool strip layout doesn't give by itself
             // The next bill's amount follows its own lines: empty, then the scanned one.
             Assert.Equal("金额：" + Func.ToRMB(0m), empty);
             Assert.Equal("金额：" + Func.ToRMB(259m), second);
