@@ -1158,6 +1158,9 @@ order by a.PayTypeName", BillDate, FormBase.User.UserCode, Store);
             inPay.FAmount = FAmount;
             inPay.LoadPayed(true);
             OpenChild(inPay);
+            // 模态打开的付款窗口再次显示会重跑 OnLoad：每单用新的付款窗口
+            inPay.Dispose();
+            inPay = null;
         }
 
         private void inPay_FormClosing(object sender, FormClosingEventArgs e)
@@ -1322,8 +1325,8 @@ order by a.PayTypeName", BillDate, FormBase.User.UserCode, Store);
             {
                 posDate = new PosDate();
             }
-            OpenChild(posDate);
             posDate.LoadDate(BillDate);
+            OpenChild(posDate);
         }
 
         public String MasterId

@@ -1,6 +1,6 @@
 // Stand-in for SQL Server Compact 3.5/4.0 (System.Data.SqlServerCe; no package): helpers that map
 // the SQL CE connection string to a SQLite file and rewrite the few T-SQL forms the client sends
-// (top n, getdate(), isnull, convert, identity, delete without from, N'..', add primary key) into
+// (top n, getdate(), isnull, convert, identity, delete without from, N'..', add primary key, division) into
 // SQLite's dialect. String literals are left untouched.
 using System;
 using System.IO;
@@ -51,6 +51,9 @@ namespace System.Data.SqlServerCe
         static readonly Regex Identity = new Regex(@"\bint\s+identity\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?(\s+not\s+null)?\s+primary\s+key\b", O);
         static readonly Regex ConvertStyle = new Regex(@"\bconvert\s*\(\s*n?(?:var)?char\s*\(\s*(\d+)\s*\)\s*,\s*([^,()]+?)\s*,\s*\d+\s*\)", O);
         static readonly Regex ConvertPlain = new Regex(@"\bconvert\s*\(\s*(\w+(?:\s*\(\s*\d+(?:\s*,\s*\d+)?\s*\))?)\s*,\s*([^,()]+?)\s*\)", O);
+        // SQLite keeps whole numbers of a numeric(p,s) column as integers and divides them as integers;
+        // SQL CE divides such columns as decimals.
+        static readonly Regex Divide = new Regex(@"(?<![*/])/(?![*/])", O);
         static readonly Regex AddPrimaryKey = new Regex(@"^\s*alter\s+table\s+\[?(\w+)\]?\s+add\s+(?:constraint\s+\[?\w+\]?\s+)?primary\s+key\s*\(([^)]*)\)\s*(;?)\s*$", O);
 
         /// <summary>Rewrites one batch of SQL CE text into SQLite text.</summary>
@@ -85,6 +88,7 @@ namespace System.Data.SqlServerCe
                 code = Identity.Replace(code, "INTEGER PRIMARY KEY AUTOINCREMENT");
                 code = ConvertStyle.Replace(code, "substr($2,1,$1)");
                 code = ConvertPlain.Replace(code, "cast($2 as $1)");
+                code = Divide.Replace(code, "*1.0/");
                 return code;
             });
             if (limit != null)

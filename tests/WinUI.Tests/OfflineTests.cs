@@ -60,7 +60,7 @@ namespace WinUI.Tests
             Assert.True(FormBase.User.OffPos);
             OffFormMain main = NewOffFormMain();
             OffPosMain pos = null;
-            string bill = null, receiptBill = null;
+            string bill = null, bill2 = null, receiptBill = null;
             int receiptPages = 0, copies = 0, found = 0;
             bool sdbCreated = false;
             decimal due = 0;
@@ -127,6 +127,23 @@ namespace WinUI.Tests
               .Then(() => OffPosMain.Instance.MasterId != bill)
               .Then(() =>
               {
+                  // The second sale of the session: a new pay window, paid in full.
+                  bill2 = pos.MasterId;
+                  Scan(pos, "A001");
+                  Later(pos, () => Click(pos, "tool1", "btF5"));
+              })
+              .Then(() => Open<OffPosPay>() != null && Open<OffPosPay>().Visible)
+              .Then(() =>
+              {
+                  OffPosPay pay = Open<OffPosPay>();
+                  Pay(pay, 100);
+                  Later(pay, () => Find<Button>(pay, "btOK").PerformClick());
+              })
+              .Then(() => Open<RdlcViewer>() != null && Open<RdlcViewer>().Visible)
+              .Then(() => Open<RdlcViewer>().Close())
+              .Then(() => OffPosMain.Instance.MasterId != bill2)
+              .Then(() =>
+              {
                   // 设置 → 用户设置: the till's own value for 3904 (copies) overrides PosBase's.
                   foreach (ToolStripItem it in ((ToolStripDropDownButton)Find<ToolStrip>(main, "toolStrip1").Items[2]).DropDownItems)
                       if ("用户设置".Equals(it.Tag)) it.PerformClick();
@@ -166,8 +183,10 @@ namespace WinUI.Tests
             Assert.Equal(-41m, Convert.ToDecimal(pays.Rows[0][1]));
             Assert.Equal("现金", pays.Rows[1][0]);
             Assert.Equal(300m, Convert.ToDecimal(pays.Rows[1][1]));
-            Assert.Contains("今日收款：259", main.StatusInfo);
-            Assert.Contains("现金:259", main.StatusInfo);
+            Assert.Equal("K" + Today + Store + StoreNo + "002", bill2);
+            Assert.Equal(100m, Convert.ToDecimal(pos.SDF.ExecuteScalar("select famount from busretail where masterid='{0}' and status=2", bill2)));
+            Assert.Contains("今日收款：359", main.StatusInfo);
+            Assert.Contains("现金:359", main.StatusInfo);
             Assert.Equal(2, copies);
         }
 
@@ -256,6 +275,7 @@ namespace WinUI.Tests
             OffFormMain main = NewOffFormMain();
             OffPosMain pos = null;
             string d = "K" + Today + Store + StoreNo, billA = null, billB = null, back = null;
+            string[] discounts = null;
             string yesterday = DateTime.Today.AddDays(-1).ToString("yyyyMMdd"), tomorrow = DateTime.Today.AddDays(1).ToString("yyyyMMdd");
             UiScript ui = new UiScript();
             ui.Then(() => main.Visible && OffPosMain.Instance.MasterId != "")
@@ -289,6 +309,8 @@ namespace WinUI.Tests
                   Scan(pos, "00C00399");
                   Scan(pos, "C003");
                   Scan(pos, "ZZ999");
+                  FlexCell.Grid g = Find<FlexCell.Grid>(pos, "grid1");
+                  discounts = new[] { g.Cell(1, 6).Text, g.Cell(2, 6).Text };
               })
               .Then(() => ui.Messages.Count >= 1)
               .Then(() => Later(pos, () => Click(pos, "tool1", "btF5")))
@@ -325,6 +347,8 @@ namespace WinUI.Tests
             Assert.Equal(70m, Func.ConvertMoney(dt.Rows[0]["fprice"]));
             Assert.Equal("款式七折", dt.Rows[0]["onename"]);
             Assert.Equal(45m, Func.ConvertMoney(dt.Rows[1]["fprice"]));
+            // 折扣(%) is fprice/dprice: 70/100 and 45/50 divide as decimals.
+            Assert.Equal(new[] { 0.7m, 0.9m }, Array.ConvertAll(discounts, Func.ConvertMoney));
             Assert.Equal("下装直降", dt.Rows[1]["onename"]);
             Assert.Equal("C003", dt.Rows[2]["sku"]);
             Assert.Equal("C003", dt.Rows[3]["sku"]);
@@ -335,6 +359,37 @@ namespace WinUI.Tests
             Assert.Equal(134m, Func.ConvertMoney(pos.SDF.ExecuteScalar("select sum(famount) from busretaildt where masterid='{0}'", billA)));
             Assert.Equal(-99.99m, Func.ConvertMoney(pos.SDF.ExecuteScalar("select amount from busretaildtpay where masterid='{0}' and paytypename='找零'", billA)));
             Assert.Contains("99.99", back);
+        }
+
+        /// <summary>F11 修改日期 opens on the bill's date; 确定 saves the typed date to the bill.</summary>
+        [Fact]
+        public void F11ShowsAndChangesTheBillDate()
+        {
+            FreshLocalDatabases();
+            Assert.Equal(DialogResult.Yes, LoginOffline("123456").DialogResult);
+            OffFormMain main = NewOffFormMain();
+            OffPosMain pos = null;
+            string shown = null, yesterday = DateTime.Today.AddDays(-1).ToString("yyyyMMdd");
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible && OffPosMain.Instance.MasterId != "")
+              .Then(() => { pos = OffPosMain.Instance; Later(pos, () => Click(pos, "tool2", "btF11")); })
+              .Then(() => Open<PosDate>() != null && Open<PosDate>().Visible)
+              .Then(() =>
+              {
+                  PosDate date = Open<PosDate>();
+                  TextBox tx = Find<TextBox>(date, "txDate");
+                  shown = tx.Text;
+                  tx.Text = yesterday;
+                  Find<ToolStrip>(date, "toolAct").Items["btOK"].PerformClick();
+              })
+              .Then(() => Open<PosDate>() == null || !Open<PosDate>().Visible)
+              .Then(() => main.Close());
+            ui.Run(() => main.ShowDialog());
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(Today, shown);
+            Assert.Equal(yesterday, pos.BillDate);
+            Assert.Equal(yesterday, pos.SDF.ExecuteScalar("select billdate from busretail where masterid='{0}'", pos.MasterId));
         }
 
         /// <summary>The offline box refuses a wrong password, another user than the till's and a till with no shop.</summary>
