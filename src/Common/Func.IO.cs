@@ -20,7 +20,7 @@ namespace Normetro.Frame.Common
         static readonly string sep = Path.DirectorySeparatorChar.ToString();
 
         /// <summary>调用方常用 "\\" 拼接路径：在 Linux 上换成 "/"</summary>
-        static string FixPath(string path)
+        internal static string FixPath(string path)
         {
             if (path == null) return "";
             return Path.DirectorySeparatorChar == '\\' ? path : path.Replace('\\', Path.DirectorySeparatorChar);

@@ -285,12 +285,12 @@ namespace Normetro.Frame.Common
         {
             try
             {
-                FileInfo file = new FileInfo(fullPath);
+                FileInfo file = new FileInfo(Func.FixPath(fullPath));
                 if (!file.Exists)
                     return "解压文件不存在";
                 FastZip fastZip = new FastZip();
-                fastZip.ExtractZip(fullPath, file.Directory.FullName + "\\" +
-                    (createFolder ? (file.Name.Substring(0, file.Name.Length - 4) + "\\") : "")
+                fastZip.ExtractZip(file.FullName, file.Directory.FullName + Path.DirectorySeparatorChar +
+                    (createFolder ? (file.Name.Substring(0, file.Name.Length - 4) + Path.DirectorySeparatorChar) : "")
                     , null);
                 return "";
             }

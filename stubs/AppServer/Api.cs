@@ -85,6 +85,8 @@ namespace AppServer
             if (req.type == "YZHttp") return YZHttp(req, query, args);
             // The list toolbar's 导入: loads an uploaded file into the table (Import.cs).
             if (req.type == "SysImport") return Import.Run(_conn, req);
+            // DEFPOSOFF_DOPOSZIP: packs the offline POS master data (PosZip.cs).
+            if (req.type == "DoPosZip") return PosZip.Run(_conn, req);
             // Any other type X is served by the PL/pgSQL function api_X(query, args...) when one exists
             // (sql/*.sql); its OUT r_out comes back in scale.
             if (ProcName.IsMatch(req.type ?? "") && HasFunction("api_" + req.type))

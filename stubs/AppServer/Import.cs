@@ -371,7 +371,7 @@ namespace AppServer
             return cmd;
         }
 
-        static DataTable Query(OracleConnection c, string sql, params object[] args)
+        internal static DataTable Query(OracleConnection c, string sql, params object[] args)
         {
             DataTable t = new DataTable();
             using (OracleCommand cmd = Cmd(c, sql, args))
@@ -385,7 +385,7 @@ namespace AppServer
             using (OracleCommand cmd = Cmd(c, sql, args)) return cmd.ExecuteScalar() ?? DBNull.Value;
         }
 
-        static void Exec(OracleConnection c, string sql, params object[] args)
+        internal static void Exec(OracleConnection c, string sql, params object[] args)
         {
             using (OracleCommand cmd = Cmd(c, sql, args)) cmd.ExecuteNonQuery();
         }

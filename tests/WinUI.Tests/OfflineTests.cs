@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlServerCe;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -23,46 +22,25 @@ namespace WinUI.Tests
         private const string Store = "S01", StoreNo = "01";
         private static readonly string Today = DateTime.Today.ToString("yyyyMMdd");
 
-        /// <summary>A receipt: the bill and its lines, read from PosRetail with PSql(masterid, store name).</summary>
-        private const string Rdlc = @"<?xml version=""1.0"" encoding=""utf-8""?>
-<Report xmlns=""http://schemas.microsoft.com/sqlserver/reporting/2005/01/reportdefinition"">
-  <DataSources><DataSource Name=""D""><ConnectionProperties><DataProvider>System.Data.DataSet</DataProvider><ConnectString /></ConnectionProperties></DataSource></DataSources>
-  <DataSets>
-    <DataSet Name=""BUSRETAIL""><Fields>
-      <Field Name=""MASTERID""><DataField>MASTERID</DataField></Field>
-      <Field Name=""FAMOUNT""><DataField>FAMOUNT</DataField></Field>
-      <Field Name=""STORENAME""><DataField>STORENAME</DataField></Field>
-    </Fields><Query><DataSourceName>D</DataSourceName><CommandText /></Query></DataSet>
-    <DataSet Name=""BUSRETAILDT""><Fields>
-      <Field Name=""SKU""><DataField>SKU</DataField></Field>
-      <Field Name=""QTY""><DataField>QTY</DataField></Field>
-    </Fields><Query><DataSourceName>D</DataSourceName><CommandText /></Query></DataSet>
-  </DataSets>
-  <Body><Height>1in</Height><ReportItems>
-    <Textbox Name=""tbStore""><Top>0in</Top><Left>0in</Left><Height>0.25in</Height><Width>2.5in</Width><Value>=First(Fields!STORENAME.Value, ""BUSRETAIL"")</Value></Textbox>
-    <Textbox Name=""tbBill""><Top>0.3in</Top><Left>0in</Left><Height>0.25in</Height><Width>2.5in</Width><Value>=First(Fields!MASTERID.Value, ""BUSRETAIL"")</Value></Textbox>
-    <Textbox Name=""tbSum""><Top>0.6in</Top><Left>0in</Left><Height>0.25in</Height><Width>2.5in</Width><Value>=Sum(Fields!QTY.Value, ""BUSRETAILDT"")</Value></Textbox>
-  </ReportItems></Body>
-  <Width>2.8in</Width><PageWidth>3in</PageWidth><PageHeight>4in</PageHeight>
-</Report>";
-
         /// <summary>
-        /// The whole job as a cashier runs it: offline login through CheckLogin (DialogResult.Yes, then
+        /// The whole job as a cashier runs it: the shop's master data downloaded online (DoPosZip) and put
+        /// where the till reads it, offline login through CheckLogin (DialogResult.Yes, then
         /// OffFormMain as Program.RunPC does), two scans, F7 quantity edit, a SKU added by search, cash
         /// payment with change, the receipt preview from the SYSTEMPLATE row, the day's takings in the
-        /// status bar, and a setting changed in OffUserSetup.
+        /// status bar after a second sale, and a setting changed in OffUserSetup.
         /// </summary>
         [Fact]
         public void OfflineSaleFromScanToPaymentIsWrittenToPosRetail()
         {
             FreshLocalDatabases();
+            List<string> online = new List<string>();
+            File.Copy(DownloadPosBase(online), Path.Combine("..", "Log", "PosBase.sdf"));
             Assert.Equal(DialogResult.Yes, LoginOffline("123456").DialogResult);
             Assert.True(FormBase.User.OffPos);
             OffFormMain main = NewOffFormMain();
             OffPosMain pos = null;
             string bill = null, bill2 = null, receiptBill = null;
             int receiptPages = 0, copies = 0, found = 0;
-            bool sdbCreated = false;
             decimal due = 0;
             string foundSku = null;
             UiScript ui = new UiScript();
@@ -70,13 +48,9 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   pos = OffPosMain.Instance;
-                  // The master data file was created empty; the shop's rows are loaded into it.
-                  sdbCreated = File.Exists(Path.Combine("..", "Log", "PosBase.sdf"));
-                  SeedPosBase(pos.SDB);
-                  pos.FM.Parms.Clear();
                   bill = pos.MasterId;
-                  Scan(pos, "A001");
-                  Scan(pos, "B002");
+                  Scan(pos, "T100-01-M");
+                  Scan(pos, "J200-02-30");
               })
               .Then(() => Later(pos, () => Click(pos, "tool2", "btF7")))
               .Then(() => Open<OffPosEdit>() != null && Find<TextBox>(Open<OffPosEdit>(), "txQty").Text == "1")
@@ -92,7 +66,7 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   OffPosAddSku add = Open<OffPosAddSku>();
-                  Find<TextBox>(add, "txSkuName").Text = "袜";
+                  Find<TextBox>(add, "txSkuName").Text = "大衣";
                   Click(add, "toolAct", "btSearch");
                   FlexCell.Grid g = Find<FlexCell.Grid>(add, "grid1");
                   found = g.Rows - 1;
@@ -109,7 +83,7 @@ namespace WinUI.Tests
                   NumericUpDown txPay = Find<NumericUpDown>(pay, "txPay");
                   due = txPay.Value;
                   txPay.Focus();
-                  txPay.Value = 300;
+                  txPay.Value = 2200;
                   Key(pay, Keys.Return);
                   Later(pay, () => Find<Button>(pay, "btOK").PerformClick());
               })
@@ -129,14 +103,14 @@ namespace WinUI.Tests
               {
                   // The second sale of the session: a new pay window, paid in full.
                   bill2 = pos.MasterId;
-                  Scan(pos, "A001");
+                  Scan(pos, "T100-01-M");
                   Later(pos, () => Click(pos, "tool1", "btF5"));
               })
               .Then(() => Open<OffPosPay>() != null && Open<OffPosPay>().Visible)
               .Then(() =>
               {
                   OffPosPay pay = Open<OffPosPay>();
-                  Pay(pay, 100);
+                  Pay(pay, 99);
                   Later(pay, () => Find<Button>(pay, "btOK").PerformClick());
               })
               .Then(() => Open<RdlcViewer>() != null && Open<RdlcViewer>().Visible)
@@ -161,32 +135,33 @@ namespace WinUI.Tests
               .Then(() => { copies = pos.FM.GetSysInt(3904); main.Close(); });
             ui.Run(() => main.ShowDialog());
 
+            // The unpacked file is handed to the system to open; with no opener here that ends in the code's warning.
+            Assert.StartsWith("..\\Local\\PosBase.sdf", online[0]);
             Assert.Empty(ui.Messages);
-            Assert.True(sdbCreated);
             Assert.Equal(1, found);
-            Assert.Equal("C003", foundSku);
-            // Due: A001 100 + B002 3 x 50 + C003 9.9 = 259.9, rounded down to the yuan (3910=0): 259.
-            Assert.Equal(259m, due);
+            Assert.Equal("C300-03-M", foundSku);
+            // Due: T100-01-M 99 + J200-02-30 3 x 259 + C300-03-M 1299.9 = 2175.9, rounded down to the yuan (3910=0).
+            Assert.Equal(2175m, due);
             Assert.Equal("K" + Today + Store + StoreNo + "001", bill);
             Assert.Equal(bill, receiptBill);
             Assert.True(receiptPages > 0);
             DataRow m = pos.SDF.ExecuteDataRow("select status, qty, famount, damount, submiter, isup from busretail where masterid='{0}'", bill);
             Assert.Equal("2", m["status"].ToString());
             Assert.Equal(5m, Convert.ToDecimal(m["qty"]));
-            Assert.Equal(259m, Convert.ToDecimal(m["famount"]));
-            Assert.Equal(259.9m, Convert.ToDecimal(m["damount"]));
+            Assert.Equal(2175m, Convert.ToDecimal(m["famount"]));
+            Assert.Equal(2175.9m, Convert.ToDecimal(m["damount"]));
             Assert.Equal("000", m["submiter"].ToString());
             Assert.False(Func.ConvertFlg(m["isup"]));
             DataTable pays = pos.SDF.ExecuteDataSet("select paytypename, amount from busretaildtpay where masterid='{0}' order by amount", bill).Tables[0];
             Assert.Equal(2, pays.Rows.Count);
             Assert.Equal("找零", pays.Rows[0][0]);
-            Assert.Equal(-41m, Convert.ToDecimal(pays.Rows[0][1]));
+            Assert.Equal(-25m, Convert.ToDecimal(pays.Rows[0][1]));
             Assert.Equal("现金", pays.Rows[1][0]);
-            Assert.Equal(300m, Convert.ToDecimal(pays.Rows[1][1]));
+            Assert.Equal(2200m, Convert.ToDecimal(pays.Rows[1][1]));
             Assert.Equal("K" + Today + Store + StoreNo + "002", bill2);
-            Assert.Equal(100m, Convert.ToDecimal(pos.SDF.ExecuteScalar("select famount from busretail where masterid='{0}' and status=2", bill2)));
-            Assert.Contains("今日收款：359", main.StatusInfo);
-            Assert.Contains("现金:359", main.StatusInfo);
+            Assert.Equal(99m, Convert.ToDecimal(pos.SDF.ExecuteScalar("select famount from busretail where masterid='{0}' and status=2", bill2)));
+            Assert.Contains("今日收款：2274", main.StatusInfo);
+            Assert.Contains("现金:2274", main.StatusInfo);
             Assert.Equal(2, copies);
         }
 
@@ -421,6 +396,42 @@ namespace WinUI.Tests
 
         // ------------------------------------------------------------------ helpers
 
+        /// <summary>
+        /// The till's master data as a user gets it online: module 2290 离线资料, 其他 - 打包下载资料 (the
+        /// server packs it, DoPosZip), then the new package's file cell, which downloads and unpacks it.
+        /// </summary>
+        private static string DownloadPosBase(List<string> messages)
+        {
+            string local = Path.Combine("..", "Local", "PosBase.sdf");
+            File.Delete(local);
+            Backstage.SignIn();
+            FormMain main = FormMain.Instance;
+            DataList list = null;
+            FlexCell.Grid g = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible).Then(() => main.OpenModule(2290))
+              .Then(() => (list = Open<DataList>()) != null && list.B != null && list.B.T != null && !Find<UserWait>(list, "userWait1").Visible)
+              .Then(() =>
+              {
+                  foreach (ToolStripItem it in ((ToolStripDropDownItem)Gui.Tool(list, "btOthers")).DropDownItems)
+                      if (it.Text == "打包下载资料") it.PerformClick();
+              })
+              .Then(() => (g = Find<FlexCell.Grid>(list, "grid1")).Rows > 2 && !Find<UserWait>(list, "userWait1").Visible)
+              .Then(() =>
+              {
+                  int col = 1;
+                  while (g.Cell(0, col).Text != "资料包") col++;
+                  g.Cell(1, col).SetFocus();
+                  object e = Activator.CreateInstance(typeof(FlexCell.Grid.ButtonClickEventArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 1, col }, null);
+                  ((Delegate)typeof(FlexCell.Grid).GetField("ButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g)).DynamicInvoke(g, e);
+              })
+              .Then(() => File.Exists(local) && Open<TransBox>() == null)
+              .Then(() => main.Close());
+            ui.Run(() => main.ShowDialog(), 30000);
+            messages.AddRange(ui.Messages);
+            return local;
+        }
+
         /// <summary>Types an amount and presses Enter in OffPosPay.</summary>
         private static void Pay(OffPosPay pay, decimal amount)
         {
@@ -489,34 +500,14 @@ namespace WinUI.Tests
             foreach (string k in Overrides) FormBase.SetAppSet(k, "");
         }
 
-        /// <summary>Shop master data: three SKUs, the receipt template and the till's parameters.</summary>
+        /// <summary>Shop master data: three SKUs and the till's parameters.</summary>
         private static void SeedPosBase(SqlCeProvider sdb)
         {
             sdb.ExecuteNonQuery("insert into defsku(sku,dprice,style,skuname,attrib) values('A001',100,'ST1','衬衫','上装');"
                 + "insert into defsku(sku,dprice,style,skuname,attrib) values('B002',50,'ST2','长裤','下装');"
                 + "insert into defsku(sku,dprice,style,skuname,attrib) values('C003',9.9,'ST3','棉袜','配件')");
-            sdb.ExecuteNonQuery("insert into sysparm(parmcode,parmname,parmvalue,parmpreid,profile) values('3902','打印小票','1',1,1);"
-                + "insert into sysparm(parmcode,parmname,parmvalue,parmpreid,profile) values('3901','小票模板','小票',0,0);"
-                + "insert into sysparm(parmcode,parmname,parmvalue,parmpreid,profile) values('3904','打印份数','1',0,1);"
-                + "insert into sysparm(parmcode,parmname,parmvalue,parmpreid,profile) values('3910','抹零','0',7,1);"
+            sdb.ExecuteNonQuery("insert into sysparm(parmcode,parmname,parmvalue,parmpreid,profile) values('3910','抹零','0',7,1);"
                 + "insert into sysparm(parmcode,parmname,parmvalue,parmpreid,profile) values('3911','允许找零','1',1,1)");
-            // The template's SQL holds a ';', which SqlCeProvider would split: it goes in as parameters.
-            using (SqlCeConnection c = new SqlCeConnection("Data Source=" + sdb.DBPath))
-            using (SqlCeCommand cmd = new SqlCeCommand("insert into systemplate(pname,pdir,psize,pwidth,pheight,psql,pxml) values('小票',1,0,0,0,@psql,@pxml)", c))
-            {
-                Param(cmd, "@psql", "select masterid, famount, '{1}' storename from busretail where masterid='{0}'; select sku, qty from busretaildt where masterid='{0}' order by id");
-                Param(cmd, "@pxml", Rdlc);
-                c.Open();
-                cmd.ExecuteNonQuery();
-            }
-        }
-
-        private static void Param(SqlCeCommand cmd, string name, object value)
-        {
-            System.Data.Common.DbParameter p = cmd.CreateParameter();
-            p.ParameterName = name;
-            p.Value = value;
-            cmd.Parameters.Add(p);
         }
 
         /// <summary>The login window as Program.RunPC opens it, with the offline box ticked.</summary>

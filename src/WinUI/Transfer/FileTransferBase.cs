@@ -109,7 +109,7 @@ namespace Normetro.Frame.WinUI.Transfer
         public static string GetFileHash(string path)
         {
             using (MD5 md5 = MD5.Create())
-            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (FileStream fs = new FileStream(Normetro.Frame.Common.Func.FixPath(path), FileMode.Open, FileAccess.Read, FileShare.Read))
                 return Convert.ToBase64String(md5.ComputeHash(fs));
         }
 

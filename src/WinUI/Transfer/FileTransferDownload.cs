@@ -24,7 +24,7 @@ namespace Normetro.Frame.WinUI.Transfer
             long total = WebService.GetFileSize(RemoteFileName);
             if (total < 0) throw new FileNotFoundException("服务器文件不存在：" + RemoteFileName);
             if (offset < 0 || offset > total) offset = 0;
-            using (FileStream fs = new FileStream(LocalFilePath, offset > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write, FileShare.None))
+            using (FileStream fs = new FileStream(Normetro.Frame.Common.Func.FixPath(LocalFilePath), offset > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 fs.SetLength(offset);
                 fs.Position = offset;
