@@ -40,7 +40,7 @@ namespace WinUI.Tests
             OffFormMain main = NewOffFormMain();
             OffPosMain pos = null;
             string bill = null, bill2 = null, receiptBill = null;
-            int receiptPages = 0, copies = 0, found = 0;
+            int receiptPages = 0, copies = 0, found = 0, scanWidth = 0;
             decimal due = 0;
             string foundSku = null;
             UiScript ui = new UiScript();
@@ -103,6 +103,7 @@ namespace WinUI.Tests
               {
                   // The second sale of the session: a new pay window, paid in full.
                   bill2 = pos.MasterId;
+                  scanWidth = ((ToolStripTextBox)Find<ToolStrip>(pos, "toolAct").Items["txSku"]).TextBox.Width;
                   Scan(pos, "T100-01-M");
                   Later(pos, () => Click(pos, "tool1", "btF5"));
               })
@@ -163,6 +164,7 @@ namespace WinUI.Tests
             Assert.Contains("今日收款：2274", main.StatusInfo);
             Assert.Contains("现金:2274", main.StatusInfo);
             Assert.Equal(2, copies);
+            Assert.Equal(130, scanWidth);        // the scan box's designed width, which Mono's tool strip layout doesn't give by itself
         }
 
         /// <summary>
