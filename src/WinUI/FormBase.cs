@@ -209,7 +209,7 @@ namespace Normetro.Frame.WinUI
         public bool IsObject(string name)
         {
             if (name.IsNull()) return false;
-            if (name.StartsWith("$FILE$") || name.StartsWith("http")) return true;
+            if (name.StartsWith("$FILE$") || name.StartsWith("$URL") || name.StartsWith("http")) return true;
             return FindType(name) != null || File.Exists(name);
         }
 

@@ -340,7 +340,7 @@ namespace WinUI.Tests
             inst.SetValue(null, null);
             FormMain main = FormMain.Instance;
             UiScript ui = new UiScript();
-            ui.Then(() => main.Visible).Then(() => main.OpenModule(modId));
+            ui.Then(() => main.Visible).Then(() => modId == 0 || main.OpenModule(modId));
             steps(main, ui);
             ui.Then(() => main.Close());
             try { ui.Run(() => main.ShowDialog(), 30000); }
@@ -389,14 +389,19 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// A module whose ModuleDiag is a web address on the application server ($URL$) opens DataWeb with the
-        /// address, the session's token and the module id; with DEFOUTWEB unset the page goes to the system
-        /// browser (with no browser here that ends in the code's warning with the address).
+        /// A module whose ModuleDiag is a web address on the application server ($URL$) is listed in the menu
+        /// tree (系统设置 - 系统 - 网页) and opens DataWeb with the address, the session's token and the module id;
+        /// with DEFOUTWEB unset the page goes to the system browser (with no browser here that ends in the
+        /// code's warning with the address).
         /// </summary>
         [Fact]
         public void WebModuleOpensItsPageWithTokenInTheSystemBrowser()
         {
-            UiScript ui = RunMain(10220, (main, u) => u.ThenMessage());
+            UiScript ui = RunMain(0, (main, u) => u
+                .Then(() => Click(main.toolStrip1.Items.OfType<ToolStripButton>().First(b => b.Text == "系统设置")))
+                .Then(() => MainWindowTests.TreeLabels().Any(l => l.Text == "网页"))
+                .Then(() => MainWindowTests.Click(MainWindowTests.TreeLabel("网页")))
+                .ThenMessage());
 
             Assert.StartsWith(Ui.DB.POSTURL + "/page.html?token=" + Ui.DB.TOKEN + "&modid=10220", ui.Messages[0]);
         }

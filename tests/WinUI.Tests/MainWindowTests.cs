@@ -422,7 +422,7 @@ namespace WinUI.Tests
             };
         }
 
-        static List<Label> TreeLabels()
+        internal static List<Label> TreeLabels()
         {
             Panel shown = Tree().Controls.OfType<Panel>().First(p => p.Visible);
             List<Label> all = new List<Label>();
@@ -449,7 +449,7 @@ namespace WinUI.Tests
             }
         }
 
-        static Label TreeLabel(string text, bool group = false)
+        internal static Label TreeLabel(string text, bool group = false)
         {
             return TreeLabels().First(l => l.Text == text && (((DataRow)l.Tag)["AllLevel"].ToString().Length == 7) == group);
         }
@@ -483,7 +483,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>A user's click on a control (labels and panels have no PerformClick).</summary>
-        static void Click(Control c)
+        internal static void Click(Control c)
         {
             Invoke(c, "OnClick", EventArgs.Empty);
         }
