@@ -329,6 +329,17 @@ namespace WinUI.Tests
                 Assert.Contains("999", u8.Requests[0].Body);
                 Assert.Equal("1", Scalar("select count(*) from syslog where tableid=1582 and action='上传调整单审核成功'"));
                 Assert.Equal("1", Scalar("select count(*) from syslog where tableid=1582 and action='上传调整单' and masterid='501已存在'"));
+                // The log the form opens after each action (U8接口日志, module 1562) lists both.
+                string[] shown = null;
+                AdminTests.RunMain(1562, (main, u) => u
+                    .Then(() => AdminTests.LoadedList(main, 1562) != null)
+                    .Then(() =>
+                    {
+                        FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(AdminTests.LoadedList(main, 1562), "grid1");
+                        shown = Enumerable.Range(1, g.Rows - 1).SelectMany(r => Enumerable.Range(0, g.Cols).Select(c => g.Cell(r, c).Text)).ToArray();
+                    }));
+                Assert.Contains("上传调整单审核成功", shown);
+                Assert.Contains("501已存在", shown);
             }
         }
 

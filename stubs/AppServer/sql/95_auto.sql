@@ -210,17 +210,17 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
   (10216, 1021, 'U8TEST', 'U8接口',   'web', 4, '100020106', 1, 'U8Test', 0, 6);
 -- The logs the integration forms open after each action: 洽客日志 (770) and U8接口日志 (1562), lists of syslog.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, datafilter, sortcolid, isasc, sortcol) VALUES
-  (1951, 'QKLOG', '洽客日志', 'SYSLOG', 195103, 0, 'SYSLOG.TABLEID=738', 195101, 0, 'SYSLOG.ID'),
-  (1952, 'U8LOG', 'U8接口日志', 'SYSLOG', 195203, 0, 'SYSLOG.TABLEID=1582', 195201, 0, 'SYSLOG.ID');
+  (1951, 'QKLOG', '洽客日志', 'SYSLOG', 195103, 0, 'QKLOG.TABLEID=738', 195101, 0, 'QKLOG.ID'),
+  (1952, 'U8LOG', 'U8接口日志', 'SYSLOG', 195203, 0, 'U8LOG.TABLEID=1582', 195201, 0, 'U8LOG.ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
-  (195101, 1951, 'ID', '编号', 'SYSLOG.ID', 0, 1, 2, 1, '编号', 60, 1),
-  (195102, 1951, 'ACTION', '操作', 'SYSLOG.ACTION', 48, 2, 2, 1, '操作', 120, 2),
-  (195103, 1951, 'MASTERID', '内容', 'SYSLOG.MASTERID', 48, 2, 2, 1, '内容', 400, 3),
-  (195104, 1951, 'CREATETIME', '时间', 'SYSLOG.CREATETIME', 48, 2, 2, 1, '时间', 130, 4),
-  (195201, 1952, 'ID', '编号', 'SYSLOG.ID', 0, 1, 2, 1, '编号', 60, 1),
-  (195202, 1952, 'ACTION', '操作', 'SYSLOG.ACTION', 48, 2, 2, 1, '操作', 120, 2),
-  (195203, 1952, 'MASTERID', '内容', 'SYSLOG.MASTERID', 48, 2, 2, 1, '内容', 400, 3),
-  (195204, 1952, 'CREATETIME', '时间', 'SYSLOG.CREATETIME', 48, 2, 2, 1, '时间', 130, 4);
+  (195101, 1951, 'ID', '编号', 'QKLOG.ID', 0, 1, 2, 1, '编号', 60, 1),
+  (195102, 1951, 'ACTION', '操作', 'QKLOG.ACTION', 48, 2, 2, 1, '操作', 120, 2),
+  (195103, 1951, 'MASTERID', '内容', 'QKLOG.MASTERID', 48, 2, 2, 1, '内容', 400, 3),
+  (195104, 1951, 'CREATETIME', '时间', 'QKLOG.CREATETIME', 48, 2, 2, 1, '时间', 130, 4),
+  (195201, 1952, 'ID', '编号', 'U8LOG.ID', 0, 1, 2, 1, '编号', 60, 1),
+  (195202, 1952, 'ACTION', '操作', 'U8LOG.ACTION', 48, 2, 2, 1, '操作', 120, 2),
+  (195203, 1952, 'MASTERID', '内容', 'U8LOG.MASTERID', 48, 2, 2, 1, '内容', 400, 3),
+  (195204, 1952, 'CREATETIME', '时间', 'U8LOG.CREATETIME', 48, 2, 2, 1, '时间', 130, 4);
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (770, 1021, 'QKLOG', '洽客日志', 'web', 4, '100020108', 2, '', 1951, 8),
   (1562, 1021, 'U8LOG', 'U8接口日志', 'web', 4, '100020109', 2, '', 1952, 9);
