@@ -172,6 +172,42 @@ namespace WinUI.Tests
             FormBase.User.AppKey = "";
         }
 
+        /// <summary>
+        /// 公司设置 - 数据重算 with 重算在途 chosen: after the question the company's submitted transfers are what
+        /// is on the way to their store (a store with none has none).
+        /// </summary>
+        [Fact]
+        public void CompanyAdminRecalculatesStockOnTheWay()
+        {
+            Ui.DB.ExecuteNonQueryStr("insert into bustran(id, cid, billno, storeid, status) values (97, 1, 'DB0097', 1, 2)");
+            Ui.DB.ExecuteNonQueryStr("insert into bustrandt(id, cid, masterid, storeid, skuid, qty) values (9701, 1, 97, 3, 101, 4)");
+            try
+            {
+                FormBase f = OpenModule(10212);
+                YesScript ui = new YesScript();
+                ui.Then(() => f.Visible)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(f, "cmbType").SelectedItem = "重算在途";
+                      f.BeginInvoke(new Action(UiScript.Find<Button>(f, "btResetData").PerformClick));
+                  })
+                  .Then(() => ui.Messages.Count > 0)
+                  .Then(() => f.Close());
+                ui.Run(() => f.Open());
+
+                Assert.Equal(new[] { "是否重算在途？" }, ui.Questions.ToArray());
+                Assert.Equal(new[] { "重算在途成功" }, ui.Messages.ToArray());
+                Assert.Equal("4.00", Scalar("select wayqty from defstock where storeid=1 and skuid=101"));
+                Assert.Equal("0.00", Scalar("select wayqty from defstock where storeid=3 and skuid=102"));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=97");
+                Ui.DB.ExecuteNonQueryStr("delete from bustran where id=97");
+                Ui.DB.ExecuteNonQueryStr("update defstock set wayqty=case when storeid=3 and skuid=102 then 5 else 0 end");
+            }
+        }
+
         /// <summary>Picks a file in the open-file dialog that is showing (Mono's dialog form: its file-name box, then its 打开 button's handler).</summary>
         internal static bool PickFile(string path)
         {
