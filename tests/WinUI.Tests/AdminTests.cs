@@ -534,24 +534,6 @@ namespace WinUI.Tests
             }
         }
 
-        /// <summary>
-        /// Permis as the role form's 授权 button opens it (Builder.item_Click: the role's builder,
-        /// its id and table), waiting until the grid is filled.
-        /// </summary>
-        static Permis OpenPermis(int tableId, int itemId, UiScript ui)
-        {
-            FormBase edit = new FormBase();
-            Builder b = new Builder(edit, tableId);
-            b._ItemId = itemId;
-            Permis p = new Permis();
-            p.Query = itemId;
-            p.Query2 = b.T.TableName;
-            p.B = b;
-            ui.Then(() => p.Visible)
-              .Then(() => !UiScript.Find<UserWait>(p, "userWait1").Visible && UiScript.Find<FlexCell.Grid>(p, "grid1").Rows > 2);
-            return p;
-        }
-
         static int Row(FlexCell.Grid g, int moduleId)
         {
             for (int r = 1; r < g.Rows; r++)
@@ -646,27 +628,40 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// Permission bits for a user (user 1 is in role 收银员, which has 查询+导出 of 客户列表):
-        /// the role's bits show ticked and locked, the module's other actions stay open for the
-        /// user's own grants, and actions the module doesn't offer are locked.
+        /// Permission bits for a user, as a user opens them: the user list (module 10221), 修改 on user 000,
+        /// then 其他 - 授权 (user 1 is in role 收银员, which has 查询+导出 of 客户列表): the role's bits show
+        /// ticked and locked, the module's other actions stay open for the user's own grants, and actions
+        /// the module doesn't offer are locked.
         /// </summary>
         [Fact]
         public void PermisShowsRoleGrantsLockedForAUser()
         {
-            UiScript ui = new UiScript();
-            Permis p = OpenPermis(530, 1, ui);
+            const int mod = 10221;
+            DataEdit edit = null;
+            Permis p = null;
             FlexCell.Cell search = null, export = null, insert = null, submit = null;
-            ui.Then(() =>
-              {
-                  FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
-                  int r = Row(g, 10111);
-                  search = g.Cell(r, Col(ActionType.Search));
-                  export = g.Cell(r, Col(ActionType.Export));
-                  insert = g.Cell(r, Col(ActionType.Insert));
-                  submit = g.Cell(r, Col(ActionType.Submit));
-                  p.Close();
-              });
-            ui.Run(() => p.Open());
+            RunMain(mod, (main, ui) => ui
+                .Then(() => LoadedList(main, mod) != null && LoadedList(main, mod).B.DataTable != null)
+                .Then(() =>
+                {
+                    DataList l = LoadedList(main, mod);
+                    UiScript.Find<FlexCell.Grid>(l, "grid1").Cell(RowOf(l.B, "USERCODE", "000"), 3).SetFocus();
+                    Click(Tool(l, "btUpdate"));
+                })
+                .Then(() => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null && e.B._ItemId == 1)) != null
+                            && !UiScript.Find<UserWait>(edit, "userWait1").Visible)
+                .Then(() => ((ToolStripDropDownButton)Tool(edit, "btOthers")).DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "授权").PerformClick())
+                .Then(() => (p = All<Permis>(edit).FirstOrDefault(x => x.Visible)) != null
+                            && !UiScript.Find<UserWait>(p, "userWait1").Visible && UiScript.Find<FlexCell.Grid>(p, "grid1").Rows > 2)
+                .Then(() =>
+                {
+                    FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
+                    int r = Row(g, 10111);
+                    search = g.Cell(r, Col(ActionType.Search));
+                    export = g.Cell(r, Col(ActionType.Export));
+                    insert = g.Cell(r, Col(ActionType.Insert));
+                    submit = g.Cell(r, Col(ActionType.Submit));
+                }));
             Assert.True(search.Locked && search.Text == "1");
             Assert.True(export.Locked && export.Text == "1");
             Assert.False(insert.Locked);
