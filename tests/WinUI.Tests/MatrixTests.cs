@@ -427,9 +427,9 @@ namespace WinUI.Tests
         }
 
             /// <summary>
-        /// The navigation pages of 业务管理 open in the main window — purchase (NavPur), stock
-        /// (NavStock) and sales (NavSale, its tiles from the user's modules of the group) — and a
-        /// tile opens its module: 采购单 (module 147) from NavPur, 调拨单 (4211) from NavSale.
+        /// The navigation pages of 业务管理 - 业务导航 open in the main window from their groups in the menu
+        /// tree — purchase (NavPur), stock (NavStock) and sales (NavSale, its tiles from the user's modules
+        /// of the group) — and a tile opens its module: 采购单 (module 147) from NavPur, 调拨单 (4211) from NavSale.
         /// </summary>
         [Fact]
         public void NavigationPagesOpenAndTheirTilesOpenModules()
@@ -440,18 +440,21 @@ namespace WinUI.Tests
             if (old != null && !old.IsDisposed) old.Dispose();
             inst.SetValue(null, null);
             FormMain main = FormMain.Instance;
-            System.Data.DataTable mods = Func.UI.DB.ExecuteDataTableStr("select id, dispname, icon from sysmodule where id in (535, 137, 420) order by id");
             NavPur pur = null;
             NavStock stock = null;
             NavSale sale = null;
             DataList purList = null, tranList = null;
             UiScript ui = new UiScript();
             ui.Then(() => main.Visible)
+              .Then(() => main.toolStrip1.Items.OfType<ToolStripDropDownButton>().First(d => d.Name == "btLogo").DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "业务管理").PerformClick())
+              .Then(() => Gui.Click(main.toolStrip1.Items.OfType<ToolStripButton>().First(b => b.Text == "业务导航")))
+              .Then(() => MainWindowTests.TreeLabels().Any(l => l.Text == "销售导航"))
               .Then(() =>
               {
-                  main.OpenMdi(stock = NavStock.Instance(mods.Rows[0]));
-                  main.OpenMdi(sale = NavSale.Instance(mods.Rows[1]));
-                  main.OpenMdi(pur = NavPur.Instance(mods.Rows[2]));
+                  foreach (string nav in new[] { "库存导航", "销售导航", "采购导航" }) MainWindowTests.Click(MainWindowTests.TreeLabel(nav, true));
+                  pur = main.dockPanel().Documents.OfType<NavPur>().FirstOrDefault();
+                  stock = main.dockPanel().Documents.OfType<NavStock>().FirstOrDefault();
+                  sale = main.dockPanel().Documents.OfType<NavSale>().FirstOrDefault();
               })
               .Then(() => sale.Controls.Find("p4211", false).Length == 1)
               .Then(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pur.Controls.Find("p147", true)[0], new object[] { EventArgs.Empty }))

@@ -8,3 +8,16 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
 UPDATE systable SET actiontype = 17 WHERE id = 530;
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (53004, 530, 'PERMIS', '授权', '', 4, 64, 2, 1, '授权', 0, 4, 'Permis');
+
+-- ---------------------------------------------------------------- navigation pages
+-- The menu tree opens a navigation page for its group 535 (采购导航), 420 (销售导航) or 137 (库存导航)
+-- when the user's CopyRight is 2 (the login row's column): the three are groups of the module 业务导航
+-- of 业务管理, each with its list.
+ALTER TABLE sysuser ADD COLUMN copyright integer DEFAULT 2;
+INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
+  (203, 200, 'BUSIN_NAV', '业务导航', 'nav', 2, '20003', 0, '', 0, 3);
+DELETE FROM sysmodule WHERE id IN (5351, 4201);
+UPDATE sysmodule SET parentid = 203, modulelevel = 3,
+  alllevel = CASE id WHEN 535 THEN '2000301' WHEN 420 THEN '2000302' ELSE '2000303' END WHERE id IN (535, 420, 137);
+UPDATE sysmodule SET parentid = 535, alllevel = '200030101' WHERE id = 147;
+UPDATE sysmodule SET parentid = 420, alllevel = '200030201' WHERE id = 4211;
