@@ -204,7 +204,18 @@ namespace AppServer
             return r["data"] as JObject ?? new JObject();
         }
 
-        bool HasFunction(string name)
+        /// <summary>The open API's handler name.ashx: the function ashx_name(body) gives the reply's JSON text.</summary>
+        public string Ashx(string name, string body)
+        {
+            using (OracleConnection c = Open())
+            using (OracleCommand cmd = new OracleCommand("select ashx_" + name + "(:1)", c))
+            {
+                cmd.Parameters.Add(new OracleParameter("p1", body));
+                return Convert.ToString(cmd.ExecuteScalar());
+            }
+        }
+
+        public bool HasFunction(string name)
         {
             using (OracleConnection c = Open())
             using (OracleCommand chk = new OracleCommand("select count(*) from pg_proc where proname = lower(:1)", c))

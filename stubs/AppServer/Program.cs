@@ -72,6 +72,22 @@ namespace AppServer
                     return;
                 }
                 if (Files.TryGet(ctx)) return;
+                // The open API (APITest): <name>.ashx with a JSON body, answered by ashx_<name>(body) (sql/99_openapi.sql).
+                string ashx = Path.GetFileNameWithoutExtension(ctx.Request.Url.AbsolutePath);
+                if (ctx.Request.HttpMethod == "POST" && ctx.Request.Url.AbsolutePath.EndsWith(".ashx", StringComparison.OrdinalIgnoreCase)
+                    && !ashx.Equals("API", StringComparison.OrdinalIgnoreCase) && api.HasFunction("ashx_" + ashx))
+                {
+                    string answer;
+                    using (StreamReader rd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
+                        try { answer = api.Ashx(ashx, rd.ReadToEnd()); }
+                        catch (Exception ex) { answer = JsonConvert.SerializeObject(new { success = false, error = Api.Message(ex) }); }
+                    byte[] b = Encoding.UTF8.GetBytes(answer);
+                    ctx.Response.ContentType = "application/json; charset=utf-8";
+                    ctx.Response.ContentLength64 = b.Length;
+                    ctx.Response.OutputStream.Write(b, 0, b.Length);
+                    ctx.Response.Close();
+                    return;
+                }
                 if (ctx.Request.HttpMethod != "POST" || !ctx.Request.Url.AbsolutePath.EndsWith("/API.ashx", StringComparison.OrdinalIgnoreCase))
                 {
                     ctx.Response.StatusCode = 404;

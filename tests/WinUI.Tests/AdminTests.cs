@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 using Xunit;
@@ -336,14 +337,14 @@ namespace WinUI.Tests
             }
         }
 
-        /// <summary>接口测试 (APITest): lists systableapi by code; picking one fills its sample request with the company and key.</summary>
+        /// <summary>接口测试 (APITest): lists systableapi by code; picking one fills its sample request with the company and key; 调用接口 posts it to the server.</summary>
         [Fact]
-        public void ApiTestListsTheApiTable()
+        public void ApiTestListsTheApiTableAndCallsIt()
         {
             FormBase f = OpenModule(10214);
             UiScript ui = new UiScript();
             string[] items = null;
-            string first = null, second = null;
+            string first = null, second = null, answer = null;
             ui.Then(() => f.Visible)
               .Then(() => UiScript.Find<ComboBox>(f, "cbApi").Items.Count > 0)
               .Then(() =>
@@ -353,8 +354,11 @@ namespace WinUI.Tests
                   first = UiScript.Find<TextBox>(f, "txIn").Text;
                   cb.SelectedIndex = 1;
                   second = UiScript.Find<TextBox>(f, "txIn").Text;
-                  f.Close();
-              });
+                  UiScript.Find<TextBox>(f, "txIn").Text = second.Replace("\"store\":\"\"", "\"store\":\"W\"");
+                  UiScript.Find<Button>(f, "btApi").PerformClick();
+              })
+              .Then(() => (answer = UiScript.Find<TextBox>(f, "txOut").Text) != "")
+              .Then(() => f.Close());
             ui.Run(() => f.Open());
 
             Assert.Equal(new[] { "eboss.goods.get 商品查询", "eboss.stock.get 库存查询", "wscapi 微商城接口" }, items);
@@ -362,6 +366,10 @@ namespace WinUI.Tests
             Assert.Contains("\"method\":\"eboss.goods.get\"", first);
             Assert.Contains("eboss.stock.get", second);
             Assert.DoesNotContain("APPID", second);
+            // 调用接口 posts it to the server's ebossapi.ashx: the stock of the stores whose code starts with W.
+            JObject got = JObject.Parse(answer);
+            Assert.True((bool)got["success"]);
+            Assert.Equal(new[] { "W01|S2601-01-M|15", "W01|S2601-01-S|20", "W01|S2601-02-S|8" }, ((JArray)got["data"]).Select(r => r["store"] + "|" + r["sku"] + "|" + (int)(decimal)r["qty"]).ToArray());
         }
 
         /// <summary>
