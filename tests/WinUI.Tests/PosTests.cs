@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Reflection;
 using System.Windows.Forms;
@@ -528,6 +529,70 @@ namespace WinUI.Tests
             Assert.False(retWindow);
             Assert.Equal("1", Scalar("select status from buspayret where id=:1", 2));
             Assert.Equal("0", Scalar("select count(1) from buspayretlog where docid=:1", 2));
+        }
+
+        /// <summary>
+        /// The 其他 actions of the receipts: 移动支付退款 on a cash receipt (SK0004) is refused with the code's
+        /// warning; on the collected WeChat receipt SK0002 it asks the amount (what is left of it), and the
+        /// refund tab takes 120 back at the gateway under the refund number SK0002R1, which is recorded.
+        /// 核实 on the refund document TK0002 (600 of 500) is refused as 记账 is.
+        /// </summary>
+        [Fact]
+        public void ReceiptMobileRefundAndRefundCheckFromTheOthersMenu()
+        {
+            Till();
+            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%'");
+            Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid=:1", "SK0002");
+            Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0002", 500);
+            List<string> asked = new List<string>();
+            DataEdit[] edit = new DataEdit[1];
+            PosWxPay wx = null;
+            string asks = null, orig = null;
+            Action<string> others = text => edit[0].BeginInvoke(new Action(((ToolStripDropDownButton)Descendants<ToolStrip>(edit[0])
+                .SelectMany(t => t.Items.OfType<ToolStripDropDownButton>()).First(b => b.Name == "btOthers"))
+                .DropDownItems.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick));
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            OpenDoc(ui, ReceiptMod, "SK0004", edit);
+            ui.Then(() => others("移动支付退款"))
+              .ThenMessage()
+              .Then(() => ClickTool(edit[0], "btClose"));
+            OpenDoc(ui, ReceiptMod, "SK0002", edit);
+            ui.Then(() => others("移动支付退款"))
+              .Then(() =>
+              {
+                  InputBox box = Application.OpenForms.OfType<InputBox>().FirstOrDefault(f => f.Visible);
+                  if (box == null) return false;
+                  asks = box.Value;
+                  box.Value = "120";
+                  UiScript.Find<Button>(box, "btnOK").PerformClick();
+                  return true;
+              })
+              .Then(() => (wx = Child<PosWxPay>(edit[0])) != null)
+              .Then(() => UiScript.Find<Button>(wx, "btRefund").CanSelect)
+              .Then(() =>
+              {
+                  orig = UiScript.Find<Label>(wx, "lbOrig").Text;
+                  AnswerYes(asked, "确定要", 5);
+                  UiScript.Find<Button>(wx, "btRefund").PerformClick();
+              })
+              .Then(() => wx.IsDisposed && Scalar("select count(1) from buspayretlog where masterid='SK0002R1'") == "1")
+              .Then(() => ClickTool(edit[0], "btClose"));
+            OpenDoc(ui, RefundMod, "TK0002", edit);
+            ui.Then(() => others("核实"))
+              .ThenMessage()
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "非移动支付无需在这里操作！", "退款金额不能大于原单金额！", "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal("500", asks);
+            Assert.Equal(new[] { "确定要退款 " + Func.ToRMB(-120m) + "？" }, asked.ToArray());
+            Assert.Equal("原单：SK0002　　　原单金额：" + Func.ToRMB(500m), orig);
+            DataRow log = Row("select docid, amount, userid from buspayretlog where masterid='SK0002R1'");
+            Assert.Equal("2|-120|1", log["DOCID"] + "|" + Func.ConvertMoney(log["AMOUNT"]).ToString("0") + "|" + log["USERID"]);
+            Assert.Equal(120m, Func.ConvertMoney(Scalar("select refunded from epay_paid where masterid=:1", "SK0002")));
+            Assert.Equal("1", Scalar("select status from buspayret where id=:1", 2));
+            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%'");
         }
             // ------------------------------------------------------------------ YZ coupons and pickup codes (YZHttp)
 

@@ -21,3 +21,21 @@ UPDATE sysmodule SET parentid = 203, modulelevel = 3,
   alllevel = CASE id WHEN 535 THEN '2000301' WHEN 420 THEN '2000302' ELSE '2000303' END WHERE id IN (535, 420, 137);
 UPDATE sysmodule SET parentid = 535, alllevel = '200030101' WHERE id = 147;
 UPDATE sysmodule SET parentid = 420, alllevel = '200030201' WHERE id = 4211;
+
+-- ---------------------------------------------------------------- 收款 actions
+-- 收款单's edit form: 其他 - 移动支付退款 (TMPORDER_RET()) refunds part of a collected mobile receipt at its
+-- gateway; 退款单's: 其他 - 核实 (BUSPAYRET_CHECK()) checks and pays out the refund document, as 记账 does.
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
+  (76108, 761, 'ORDERRET', '移动支付退款', '', 4, 64, 2, 1, '移动支付退款', 0, 8, 'TMPORDER_RET()'),
+  (76207, 762, 'RETCHECK', '核实', '', 4, 64, 2, 1, '核实', 0, 7, 'BUSPAYRET_CHECK()');
+
+-- The refund of collected mobile receipt p1: its next refund number (MASTERID, the receipt's number + R + n),
+-- pay type, payment window, what is left of it (AMOUNT) and its number (ORIGDOC); no row for any other receipt.
+CREATE FUNCTION tmporder_ret(p1 integer, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
+BEGIN
+  OPEN r_out1 FOR SELECT b.docno || 'R' || (count(l.id) + 1) AS masterid, t.payname AS paytypename, t.classex,
+      b.amount + coalesce(sum(l.amount), 0) AS amount, b.docno AS origdoc
+    FROM buspay b JOIN defpaytype t ON t.id = b.paytypeid LEFT JOIN buspayretlog l ON l.masterid LIKE b.docno || 'R%'
+    WHERE b.id = p1 AND b.status = 2 AND t.classex IN ('PosWxPay', 'PosAliPay')
+    GROUP BY b.docno, t.payname, t.classex, b.amount;
+END $$;
