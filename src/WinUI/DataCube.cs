@@ -103,7 +103,7 @@ namespace Normetro.Frame.WinUI
             string where, xml;
             try
             {
-                where = B.GetSearchSql()[0];
+                where = B.GetSearchSql()[0].Replace(B.T.TableName + ".", "m.");
                 xml = "<T>" + string.Join("", B.GetSearchCube().ToArray()) + "</T>";
             }
             catch (Exception ex)

@@ -39,3 +39,11 @@ BEGIN
     WHERE b.id = p1 AND b.status = 2 AND t.classex IN ('PosWxPay', 'PosAliPay')
     GROUP BY b.docno, t.payname, t.classex, b.amount;
 END $$;
+
+-- ---------------------------------------------------------------- cubes (DataCube)
+-- 销售分析 - 客户销售多维 opens cube table 9110 as a DataCube (ContentType 4 with no page); the saved
+-- cubes of syscube are what 系统工具 - DoCube测试 opens by id.
+INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
+  (20132, 2013, 'CUBE_CUSTOMDT', '客户销售多维', 'report', 4, '200010302', 4, '', 9110, 2);
+CREATE TABLE syscube (id integer PRIMARY KEY, cid integer NOT NULL, tableid integer NOT NULL, dispname varchar(100));
+INSERT INTO syscube(id, cid, tableid, dispname) VALUES (1, 1, 9110, '客户销售多维');
