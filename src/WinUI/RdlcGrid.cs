@@ -227,7 +227,7 @@ namespace Normetro.Frame.WinUI
                 this.KeyDown += new KeyEventHandler(RdlcGrid_KeyDown);
                 this.KeyPreview = true;                
                 T = LoadRdlc(rdlc, B);
-                OnSearch();
+                if (T != null) OnSearch();
             }
             catch (Exception ex)
             {
@@ -251,13 +251,13 @@ namespace Normetro.Frame.WinUI
             dt = Func.UI.FM.Tables[tname + "DT"];
             if (dt == null && rname != tname)
             {
-                tname = rname + "DT";
-                dt = Func.UI.FM.Tables[tname];
-                if (dt == null)
-                {
-                    B.ShowWarning("找不到明细表" + tname);
-                    return null;
-                }
+                tname = rname;
+                dt = Func.UI.FM.Tables[tname + "DT"];
+            }
+            if (dt == null)
+            {
+                B.ShowWarning("找不到明细表" + tname + "DT");
+                return null;
             }
             //有金额吗
             string sDisc = dt.ContainsName("DISCOUNT")?",a.discount":",1.0 discount";

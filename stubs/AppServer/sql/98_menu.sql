@@ -47,3 +47,32 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
   (20132, 2013, 'CUBE_CUSTOMDT', '客户销售多维', 'report', 4, '200010302', 4, '', 9110, 2);
 CREATE TABLE syscube (id integer PRIMARY KEY, cid integer NOT NULL, tableid integer NOT NULL, dispname varchar(100));
 INSERT INTO syscube(id, cid, tableid, dispname) VALUES (1, 1, 9110, '客户销售多维');
+
+-- ---------------------------------------------------------------- 进货单 - 其他 - 报表 (RdlcGrid)
+-- The lines' table (BUSINDT, 9102) that the report reads, and the columns template 503 selects: the
+-- receipt's code and name (its number and supplier), each line's style, colour, size and price from its SKU.
+ALTER TABLE busin ADD COLUMN code varchar(30) GENERATED ALWAYS AS (billno) STORED, ADD COLUMN supplyid integer,
+  ADD COLUMN name varchar(100) DEFAULT '';
+UPDATE busin SET supplyid = 1, name = (SELECT s.name FROM defsupply s WHERE s.id = 1);
+ALTER TABLE busindt ADD COLUMN style varchar(30), ADD COLUMN stylename varchar(60), ADD COLUMN clrname varchar(20),
+  ADD COLUMN sizegid integer, ADD COLUMN sizecol integer, ADD COLUMN sizename varchar(20),
+  ADD COLUMN dprice numeric(12,2) DEFAULT 0, ADD COLUMN amount numeric(14,2) DEFAULT 0;
+CREATE FUNCTION busindt_sku() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT k.style, k.stylename, k.clrname, k.sizegid, k.sizecol, k.sizename, k.rprice
+    INTO NEW.style, NEW.stylename, NEW.clrname, NEW.sizegid, NEW.sizecol, NEW.sizename, NEW.dprice
+    FROM defskuview k WHERE k.id = NEW.skuid;
+  NEW.amount := NEW.qty * NEW.dprice;
+  RETURN NEW;
+END $$;
+CREATE TRIGGER busindt_sku BEFORE INSERT OR UPDATE ON busindt FOR EACH ROW EXECUTE FUNCTION busindt_sku();
+UPDATE busindt SET qty = qty;
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
+  (9102, 'BUSINDT', '进货明细', 'BUSINDT', 910203, 1, 910201, 1, 'BUSINDT.ID');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
+  (910201, 9102, 'ID', '编号', 'BUSINDT.ID', 0, 0, 1, 2, 1, '编号', 60, 1),
+  (910202, 9102, 'MASTERID', '进货单', 'BUSINDT.MASTERID', 0, 0, 1, 2, 1, '进货单', 60, 2),
+  (910203, 9102, 'SKUID', '条码', 'BUSINDT.SKUID', 297, 95, 4, 2, 1, '条码', 130, 3),
+  (910204, 9102, 'QTY', '数量', 'BUSINDT.QTY', 0, 95, 2, 2, 2, '数量', 80, 4),
+  (910205, 9102, 'DPRICE', '单价', 'BUSINDT.DPRICE', 0, 16, 2, 2, 2, '单价', 80, 5),
+  (910206, 9102, 'AMOUNT', '金额', 'BUSINDT.AMOUNT', 0, 16, 2, 2, 2, '金额', 100, 6);
