@@ -718,5 +718,76 @@ namespace WinUI.Tests
                 Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=1, dateend=null, memo='', loaded=0 where id=1");
             }
         }
+
+        /// <summary>
+        /// 流程办理 on the 费用单 list (module 20141, table 9130 under the flow while sysparm 2014 is on): FY0001 gets
+        /// its run and 申请 is sent on to 审批员, which 撤销上次提交 takes back while they haven't opened it; the
+        /// finished FY0002 is opened again by the administrator (撤销结束, the document unsubmitted); FY0003's
+        /// 审批 is sent back (回退) to the previous step's handler.
+        /// </summary>
+        [Fact]
+        public void FlowRunsFromTheListSendOnFetchUnsubmitAndBack()
+        {
+            const int mod = 20141;
+            List<string> asked = new List<string>();
+            DataEdit edit = null;
+            FlowConsole fc = null;
+            bool unsubmitShown = false, fetchShown = false;
+            string todoTitle = null;
+            Func<FormMain, bool> console = main => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null)) != null
+                && (fc = All<FlowConsole>(edit).FirstOrDefault()) != null && !UiScript.Find<UserWait>(edit, "userWait1").Visible;
+            Action<FormMain, string> flow = (main, billno) =>
+            {
+                DataList l = LoadedList(main, mod);
+                UiScript.Find<FlexCell.Grid>(l, "grid1").Cell(RowOf(l.B, "BILLNO", billno), 3).SetFocus();
+                Click(Tool(l, "btFlow"));
+            };
+            Action<string> press = name => fc.BeginInvoke(new Action(UiScript.Find<Button>(fc, name).PerformClick));
+            try
+            {
+                UiScript ui = RunMain(mod, (main, u) => u
+                    .Then(() => LoadedList(main, mod) != null && LoadedList(main, mod).B.DataTable != null)
+                    .Then(() => flow(main, "FY0001"))
+                    .Then(() => console(main) && UiScript.Find<Button>(fc, "btNext").Visible)
+                    .Then(() => { AnswerYes(asked, "确定要提交", 5); press("btNext"); })
+                    .Then(() => !edit.Visible)
+                    .Then(() => flow(main, "FY0001"))
+                    .Then(() => console(main) && (fetchShown = UiScript.Find<Button>(fc, "btFetch").Visible))
+                    .Then(() => { AnswerYes(asked, "确定要撤销", 5); press("btFetch"); })
+                    .Then(() => Scalar("select string_agg(steptype::text, ',' order by stepno) from flowrunstep s join flowrun r on r.id = s.masterid where r.tableid=9130 and r.docid=1") == "2")
+                    .Then(() => edit.Close())
+                    .Then(() => { UiScript.Find<FlexCell.Grid>(LoadedList(main, mod), "grid1").Cell(RowOf(LoadedList(main, mod).B, "BILLNO", "FY0001"), 3).SetFocus(); Click(Tool(LoadedList(main, mod), "btUpdate")); })
+                    .Then(() => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null && e.B._ItemId == 1)) != null && !UiScript.Find<UserWait>(edit, "userWait1").Visible)
+                    .Then(() => { todoTitle = UiScript.Find<GroupBox>(edit, "gbMain").Text; edit.Close(); })
+                    .Then(() => flow(main, "FY0002"))
+                    .Then(() => console(main) && UiScript.Find<Button>(fc, "btUnsubmit").Parent != null)
+                    .Then(() => { unsubmitShown = UiScript.Find<Button>(fc, "btUnsubmit").Visible; AnswerYes(asked, "确定要撤销", 5); press("btUnsubmit"); })
+                    .Then(() => Scalar("select status from busfee where id=2") == "1")
+                    .Then(() => edit.Close())
+                    .Then(() => flow(main, "FY0003"))
+                    .Then(() => console(main) && UiScript.Find<Button>(fc, "btBack").Visible)
+                    .Then(() => press("btBack"))
+                    .Then(() => { UiScript.Find<ComboBox>(fc, "cbBack").SelectedIndex = 0; press("btGoBack"); })
+                    .Then(() => !edit.Visible));
+
+                Assert.Equal(new[] { "确定要提交本流程？", "确定要撤销上次提交？", "确定要撤销上次提交？" }, asked.ToArray());
+                Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                // The document's own form while its step is the user's to do (FlowRun_GetColPers) may be saved.
+                Assert.Equal("费用单 - 修改", todoTitle);
+                Assert.True(fetchShown);
+                Assert.True(unsubmitShown);
+                Assert.Equal("1|1|2", Scalar("select status || '|' || (select status from busfee where id=2) || '|' || (select steptype from flowrunstep where id=3) from flowrun where id=2"));
+                Assert.Equal("16|21:1:1", Scalar("select (select steptype from flowrunstep where id=5) || '|' || nodeid || ':' || userid || ':' || steptype from flowrunstep where masterid=3 and stepno=3"));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from flowrunstep where masterid in (select id from flowrun where tableid=9130 and docid=1) or (masterid=3 and stepno>2)");
+                Ui.DB.ExecuteNonQueryStr("delete from flowrun where tableid=9130 and docid=1");
+                Ui.DB.ExecuteNonQueryStr("update flowrun set status=2, dateend=localtimestamp(0) where id=2");
+                Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=8, dateend=localtimestamp(0) where id=3");
+                Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=1, dateend=null, memo='', loaded=0 where id=5");
+                Ui.DB.ExecuteNonQueryStr("update busfee set status=2 where id=2");
+            }
+        }
     }
 }
