@@ -789,5 +789,55 @@ namespace WinUI.Tests
                 Ui.DB.ExecuteNonQueryStr("update busfee set status=2 where id=2");
             }
         }
+
+        /// <summary>
+        /// 系统工具 - 数据导入 (IMPTest, module 10222) from the old system's database, reached as Oracle (here the
+        /// stand-in server's database through the Oracle stand-in): 旧系统供应商 counts the source's suppliers, asks,
+        /// then imports each one (IMP_DEFSUPPLY); one the company has is refused as already there, one that doesn't
+        /// fit is logged (implog), and the summary lists it.
+        /// </summary>
+        [Fact]
+        public void ImportCopiesTheOldSystemsSuppliers()
+        {
+            // The stand-in server's own connection (AppServer.exe.config Conn), in the form's host,port,service,user,password.
+            string dir = AppDomain.CurrentDomain.BaseDirectory, cfg = null;
+            for (; cfg == null && dir != null; dir = Path.GetDirectoryName(dir))
+                if (File.Exists(Path.Combine(dir, "stubs/AppServer/bin/Release/net48/AppServer.exe.config"))) cfg = Path.Combine(dir, "stubs/AppServer/bin/Release/net48/AppServer.exe.config");
+            string conn = System.Xml.Linq.XDocument.Load(cfg).Descendants("add").First(a => (string)a.Attribute("key") == "Conn").Attribute("value").Value;
+            Func<string, string> part = key => System.Text.RegularExpressions.Regex.Match(conn, key + @"\s*=\s*([^;)]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+            string log = Scalar("select coalesce(max(id), 0) from implog");
+            try
+            {
+                FormBase f = OpenModule(10222);
+                YesScript ui = new YesScript();
+                string shown = null;
+                ui.Then(() => f.Visible)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(f, "cbConnType").SelectedItem = "Oracle";
+                      UiScript.Find<TextBox>(f, "txOrig").Text = string.Join(",", part("HOST"), part("PORT"), part("SERVICE_NAME"), part("User Id"), part("Password"));
+                      All<ComboBoxFlat>(f)[0].SelectedItem = "旧进销存";
+                  })
+                  .Then(() => All<ComboList>(f)[0].Items.Count > 0)
+                  .Then(() =>
+                  {
+                      All<ComboList>(f)[0].SelectedIndex = 0;
+                      f.BeginInvoke(new Action(UiScript.Find<Button>(f, "btImp").PerformClick));
+                  })
+                  .Then(() => (shown = UiScript.Find<TextBox>(f, "txErr").Text).Contains("结束于"))
+                  .Then(() => f.Close());
+                ui.Run(() => f.Open(), 30000);
+
+                Assert.Equal(new[] { "是否要导入 【旧系统供应商】 4 条数据？" }, ui.Questions.ToArray());
+                Assert.Contains("共有 4 条，成功 2 条，失败 2 条\r\nand masterid in ('无锡布厂')", shown);
+                Assert.Contains("单据已存在", shown);
+                Assert.Equal("杭州丝绸厂:0571-5555|苏州绣品厂:0512-6666", Scalar("select string_agg(name || ':' || tel, '|' order by code) from defsupply where code in ('S101', 'S102', 'S103')"));
+                Assert.Contains("无锡布厂", Scalar("select remark from implog where id > :1", Func.ConvertInt(log)));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from defsupply where code in ('S101', 'S102', 'S103')");
+            }
+        }
     }
 }
