@@ -344,6 +344,66 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// 物流接口 (YTZTest, module 10223) with the logistics gateway of sysvar 3350 and key 3351: 上传条码 for style
+        /// S2601 posts each of its SKUs signed; 上传出库单 for shop order SO9001 posts it with its line and marks it
+        /// accepted; both are logged in 物流接口日志 (table 1742).
+        /// </summary>
+        [Fact]
+        public void LogisticsUploadsProductsAndAnOrder()
+        {
+            using (YtzGateway ytz = new YtzGateway(18218, "YTZKEY"))
+            {
+                Exec("update sysparm set parmvalue=case parmcode when 3350 then :1 else 'YTZKEY' end where cid=1 and parmcode in (3350, 3351)", ytz.Url + "ytz");
+                Exec("delete from syslog where tableid=1742");
+                Exec("insert into ecretail(cid, code, amount, receiver, mobile, province, city, district, address) values (1, 'SO9001', 198, '王五', '13900000009', '上海', '上海市', '黄浦区', '南京东路1号')");
+                Exec("insert into ecretaildt(retailid, item_code, sku_code, qty, price, amount) select id, 'S2601', 'S2601-01-S', 2, 99, 198 from ecretail where code='SO9001'");
+                try
+                {
+                    string[] logged = null;
+                    UiScript ui = AdminTests.RunMain(10223, (main, u) => u
+                        .Then(() => main.dockPanel().Documents.OfType<YTZTest>().Any())
+                        .Then(() =>
+                        {
+                            YTZTest f = main.dockPanel().Documents.OfType<YTZTest>().First();
+                            UiScript.Find<TextBox>(f, "txCode").Text = "S2601";
+                            UiScript.Find<Button>(f, "btUp").PerformClick();
+                        })
+                        .Then(() => AdminTests.LoadedList(main, 1695) != null)
+                        .Then(() =>
+                        {
+                            // The log opened in front of the form; the user goes back to it.
+                            YTZTest f = main.dockPanel().Documents.OfType<YTZTest>().First();
+                            f.Activate();
+                            UiScript.Find<TextBox>(f, "txCode").Text = "SO9001";
+                            UiScript.Find<Button>(f, "btSetOut").PerformClick();
+                        })
+                        .Then(() => AdminTests.LoadedList(main, 1695) != null)
+                        .Then(() =>
+                        {
+                            FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(AdminTests.LoadedList(main, 1695), "grid1");
+                            logged = Enumerable.Range(1, g.Rows - 1).SelectMany(r => Enumerable.Range(0, g.Cols).Select(c => g.Cell(r, c).Text)).ToArray();
+                            return logged.Contains("上传出库单成功");
+                        }));
+
+                    Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                    string[] skus = ytz.Docs.Where(d => d.Name == "ProductInfo").Select(d => (string)d.Element("sp_code")).ToArray();
+                    Assert.Equal(Scalar("select string_agg(sku, ',' order by sku) from defskuview where style='S2601'"), string.Join(",", skus));
+                    System.Xml.Linq.XElement order = ytz.Docs.Single(d => d.Name == "OrderInfo");
+                    Assert.Equal("SO9001|王五|S2601-01-S|2", (string)order.Element("orderCode") + "|" + (string)order.Descendants("name").First()
+                        + "|" + (string)order.Descendants("itemSkuCode").Single() + "|" + (string)order.Descendants("itemQuantity").Single());
+                    Assert.Equal("4", Scalar("select status2 from ecretail where code='SO9001'"));
+                    Assert.Equal(skus.Length.ToString(), Scalar("select count(*) from syslog where tableid=1742 and action='上传条码成功'"));
+                    Assert.Equal("SO9001", Scalar("select masterid from syslog where tableid=1742 and action='上传出库单成功'"));
+                }
+                finally
+                {
+                    Exec("delete from ecretail where code='SO9001'");
+                    Exec("update sysparm set parmvalue='' where cid=1 and parmcode in (3350, 3351)");
+                }
+            }
+        }
+
+        /// <summary>
         /// 有赞接口 (YZAPI) as opened from the menu: picks a query, lets the form post its request text and
         /// returns the response box; message boxes shown on the way are in messages.
         /// </summary>
