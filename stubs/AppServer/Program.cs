@@ -73,16 +73,27 @@ namespace AppServer
                 }
                 if (Files.TryGet(ctx)) return;
                 // The open API (APITest): <name>.ashx with a JSON body, answered by ashx_<name>(body) (sql/99_openapi.sql).
+                // A form body (ytzapi.ashx, GBK as the logistics callers send it) goes on as a JSON object of its
+                // fields, and the answer is sent back in GBK.
                 string ashx = Path.GetFileNameWithoutExtension(ctx.Request.Url.AbsolutePath);
                 if (ctx.Request.HttpMethod == "POST" && ctx.Request.Url.AbsolutePath.EndsWith(".ashx", StringComparison.OrdinalIgnoreCase)
                     && !ashx.Equals("API", StringComparison.OrdinalIgnoreCase) && api.HasFunction("ashx_" + ashx))
                 {
-                    string answer;
-                    using (StreamReader rd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
-                        try { answer = api.Ashx(ashx, rd.ReadToEnd()); }
-                        catch (Exception ex) { answer = JsonConvert.SerializeObject(new { success = false, error = Api.Message(ex) }); }
-                    byte[] b = Encoding.UTF8.GetBytes(answer);
-                    ctx.Response.ContentType = "application/json; charset=utf-8";
+                    bool form = (ctx.Request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded");
+                    Encoding enc = form ? Encoding.GetEncoding("GBK") : Encoding.UTF8;
+                    string answer, input;
+                    using (StreamReader rd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) input = rd.ReadToEnd();
+                    if (form)
+                    {
+                        var fields = System.Web.HttpUtility.ParseQueryString(input, enc);
+                        var values = new System.Collections.Generic.Dictionary<string, string>();
+                        foreach (string k in fields.AllKeys) if (k != null) values[k] = fields[k];
+                        input = JsonConvert.SerializeObject(values);
+                    }
+                    try { answer = api.Ashx(ashx, input); }
+                    catch (Exception ex) { answer = JsonConvert.SerializeObject(new { success = false, error = Api.Message(ex) }); }
+                    byte[] b = enc.GetBytes(answer);
+                    ctx.Response.ContentType = (form ? "text/xml; charset=gbk" : "application/json; charset=utf-8");
                     ctx.Response.ContentLength64 = b.Length;
                     ctx.Response.OutputStream.Write(b, 0, b.Length);
                     ctx.Response.Close();

@@ -346,7 +346,7 @@ namespace WinUI.Tests
         /// <summary>
         /// 物流接口 (YTZTest, module 10223) with the logistics gateway of sysvar 3350 and key 3351: 上传条码 for style
         /// S2601 posts each of its SKUs signed; 上传出库单 for shop order SO9001 posts it with its line and marks it
-        /// accepted; both are logged in 物流接口日志 (table 1742).
+        /// accepted; both are logged in 物流接口日志 (table 1742). 接口测试 then gets the order's state from the server.
         /// </summary>
         [Fact]
         public void LogisticsUploadsProductsAndAnOrder()
@@ -360,6 +360,7 @@ namespace WinUI.Tests
                 try
                 {
                     string[] logged = null;
+                    string state = null;
                     UiScript ui = AdminTests.RunMain(10223, (main, u) => u
                         .Then(() => main.dockPanel().Documents.OfType<YTZTest>().Any())
                         .Then(() =>
@@ -383,6 +384,15 @@ namespace WinUI.Tests
                             FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(AdminTests.LoadedList(main, 1695), "grid1");
                             logged = Enumerable.Range(1, g.Rows - 1).SelectMany(r => Enumerable.Range(0, g.Cols).Select(c => g.Cell(r, c).Text)).ToArray();
                             return logged.Contains("上传出库单成功");
+                        })
+                        .Then(() =>
+                        {
+                            // 接口测试 asks the server's ytzapi.ashx for the order, signed the same way.
+                            YTZTest f = main.dockPanel().Documents.OfType<YTZTest>().First();
+                            f.Activate();
+                            UiScript.Find<TextBox>(f, "txIn").Text = "<OrderInfo><orderCode>SO9001</orderCode></OrderInfo>";
+                            UiScript.Find<Button>(f, "btApi").PerformClick();
+                            state = UiScript.Find<TextBox>(f, "txOut").Text;
                         }));
 
                     Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
@@ -392,6 +402,7 @@ namespace WinUI.Tests
                     Assert.Equal("SO9001|王五|S2601-01-S|2", (string)order.Element("orderCode") + "|" + (string)order.Descendants("name").First()
                         + "|" + (string)order.Descendants("itemSkuCode").Single() + "|" + (string)order.Descendants("itemQuantity").Single());
                     Assert.Equal("4", Scalar("select status2 from ecretail where code='SO9001'"));
+                    Assert.Equal("<response><Success>true</Success><code>SO9001</code><status2>4</status2><ErrorMessage></ErrorMessage></response>", state);
                     Assert.Equal(skus.Length.ToString(), Scalar("select count(*) from syslog where tableid=1742 and action='上传条码成功'"));
                     Assert.Equal("SO9001", Scalar("select masterid from syslog where tableid=1742 and action='上传出库单成功'"));
                 }

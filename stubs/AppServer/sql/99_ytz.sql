@@ -67,3 +67,25 @@ BEGIN
   OPEN r_out2 FOR SELECT d.sku_code, coalesce(v.skuname, d.sku_code) AS itemname, d.qty, d.returnid AS masterid
     FROM ecreturndt d LEFT JOIN defskuview v ON v.sku = d.sku_code WHERE d.returnid = ANY (v_ids) ORDER BY d.returnid;
 END $$;
+
+-- ytzapi.ashx (物流接口's 接口测试, and the gateway's calls back): the form's logistics_interface (an OrderInfo
+-- or AsnInfo XML) signed in data_digest with a company's key 3351; answers that document's state here.
+CREATE FUNCTION ashx_ytzapi(p1 text) RETURNS text LANGUAGE plpgsql AS $$
+DECLARE v json := p1::json; v_xml text := coalesce(v->>'logistics_interface', ''); v_cid integer; v_doc xml; v_code text;
+  v_state integer; v_err text;
+BEGIN
+  SELECT p.cid INTO v_cid FROM sysparm p WHERE p.parmcode = 3351 AND p.parmvalue <> ''
+    AND encode(decode(md5(v_xml || p.parmvalue), 'hex'), 'base64') = v->>'data_digest';
+  IF v_cid IS NULL THEN RETURN '<response><Success>false</Success><ErrorMessage>签名错误</ErrorMessage></response>'; END IF;
+  v_doc := xmlparse(document v_xml);
+  v_code := coalesce((xpath('/OrderInfo/orderCode/text()', v_doc))[1]::text, (xpath('/AsnInfo/asnCode/text()', v_doc))[1]::text);
+  IF v_code IS NULL THEN RETURN '<response><Success>false</Success><ErrorMessage>不支持的请求</ErrorMessage></response>'; END IF;
+  IF xpath_exists('/OrderInfo', v_doc) THEN
+    SELECT e.status2, e.errmsg INTO v_state, v_err FROM ecretail e WHERE e.cid = v_cid AND e.code = v_code;
+  ELSE
+    SELECT e.status2, e.errmsg INTO v_state, v_err FROM ecreturn e WHERE e.cid = v_cid AND e.code = v_code;
+  END IF;
+  IF v_state IS NULL THEN RETURN '<response><Success>false</Success><ErrorMessage>单据 ' || v_code || ' 不存在</ErrorMessage></response>'; END IF;
+  RETURN xmlelement(name response, xmlelement(name "Success", 'true'), xmlelement(name code, v_code),
+    xmlelement(name status2, v_state), xmlelement(name "ErrorMessage", coalesce(v_err, '')))::text;
+END $$;
