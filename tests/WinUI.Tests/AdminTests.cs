@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 using Xunit;
@@ -172,6 +173,42 @@ namespace WinUI.Tests
             FormBase.User.AppKey = "";
         }
 
+        /// <summary>
+        /// 公司设置 - 数据重算 with 重算在途 chosen: after the question the company's submitted transfers are what
+        /// is on the way to their store (a store with none has none).
+        /// </summary>
+        [Fact]
+        public void CompanyAdminRecalculatesStockOnTheWay()
+        {
+            Ui.DB.ExecuteNonQueryStr("insert into bustran(id, cid, billno, storeid, status) values (97, 1, 'DB0097', 1, 2)");
+            Ui.DB.ExecuteNonQueryStr("insert into bustrandt(id, cid, masterid, storeid, skuid, qty) values (9701, 1, 97, 3, 101, 4)");
+            try
+            {
+                FormBase f = OpenModule(10212);
+                YesScript ui = new YesScript();
+                ui.Then(() => f.Visible)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(f, "cmbType").SelectedItem = "重算在途";
+                      f.BeginInvoke(new Action(UiScript.Find<Button>(f, "btResetData").PerformClick));
+                  })
+                  .Then(() => ui.Messages.Count > 0)
+                  .Then(() => f.Close());
+                ui.Run(() => f.Open());
+
+                Assert.Equal(new[] { "是否重算在途？" }, ui.Questions.ToArray());
+                Assert.Equal(new[] { "重算在途成功" }, ui.Messages.ToArray());
+                Assert.Equal("4.00", Scalar("select wayqty from defstock where storeid=1 and skuid=101"));
+                Assert.Equal("0.00", Scalar("select wayqty from defstock where storeid=3 and skuid=102"));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=97");
+                Ui.DB.ExecuteNonQueryStr("delete from bustran where id=97");
+                Ui.DB.ExecuteNonQueryStr("update defstock set wayqty=case when storeid=3 and skuid=102 then 5 else 0 end");
+            }
+        }
+
         /// <summary>Picks a file in the open-file dialog that is showing (Mono's dialog form: its file-name box, then its 打开 button's handler).</summary>
         internal static bool PickFile(string path)
         {
@@ -300,14 +337,14 @@ namespace WinUI.Tests
             }
         }
 
-        /// <summary>接口测试 (APITest): lists systableapi by code; picking one fills its sample request with the company and key.</summary>
+        /// <summary>接口测试 (APITest): lists systableapi by code; picking one fills its sample request with the company and key; 调用接口 posts it to the server.</summary>
         [Fact]
-        public void ApiTestListsTheApiTable()
+        public void ApiTestListsTheApiTableAndCallsIt()
         {
             FormBase f = OpenModule(10214);
             UiScript ui = new UiScript();
             string[] items = null;
-            string first = null, second = null;
+            string first = null, second = null, answer = null;
             ui.Then(() => f.Visible)
               .Then(() => UiScript.Find<ComboBox>(f, "cbApi").Items.Count > 0)
               .Then(() =>
@@ -317,8 +354,11 @@ namespace WinUI.Tests
                   first = UiScript.Find<TextBox>(f, "txIn").Text;
                   cb.SelectedIndex = 1;
                   second = UiScript.Find<TextBox>(f, "txIn").Text;
-                  f.Close();
-              });
+                  UiScript.Find<TextBox>(f, "txIn").Text = second.Replace("\"store\":\"\"", "\"store\":\"W\"");
+                  UiScript.Find<Button>(f, "btApi").PerformClick();
+              })
+              .Then(() => (answer = UiScript.Find<TextBox>(f, "txOut").Text) != "")
+              .Then(() => f.Close());
             ui.Run(() => f.Open());
 
             Assert.Equal(new[] { "eboss.goods.get 商品查询", "eboss.stock.get 库存查询", "wscapi 微商城接口" }, items);
@@ -326,6 +366,10 @@ namespace WinUI.Tests
             Assert.Contains("\"method\":\"eboss.goods.get\"", first);
             Assert.Contains("eboss.stock.get", second);
             Assert.DoesNotContain("APPID", second);
+            // 调用接口 posts it to the server's ebossapi.ashx: the stock of the stores whose code starts with W.
+            JObject got = JObject.Parse(answer);
+            Assert.True((bool)got["success"]);
+            Assert.Equal(new[] { "W01|S2601-01-M|15", "W01|S2601-01-S|20", "W01|S2601-02-S|8" }, ((JArray)got["data"]).Select(r => r["store"] + "|" + r["sku"] + "|" + (int)(decimal)r["qty"]).ToArray());
         }
 
         /// <summary>
@@ -340,7 +384,7 @@ namespace WinUI.Tests
             inst.SetValue(null, null);
             FormMain main = FormMain.Instance;
             UiScript ui = new UiScript();
-            ui.Then(() => main.Visible).Then(() => main.OpenModule(modId));
+            ui.Then(() => main.Visible).Then(() => modId == 0 || main.OpenModule(modId));
             steps(main, ui);
             ui.Then(() => main.Close());
             try { ui.Run(() => main.ShowDialog(), 30000); }
@@ -389,14 +433,19 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// A module whose ModuleDiag is a web address on the application server ($URL$) opens DataWeb with the
-        /// address, the session's token and the module id; with DEFOUTWEB unset the page goes to the system
-        /// browser (with no browser here that ends in the code's warning with the address).
+        /// A module whose ModuleDiag is a web address on the application server ($URL$) is listed in the menu
+        /// tree (系统设置 - 系统 - 网页) and opens DataWeb with the address, the session's token and the module id;
+        /// with DEFOUTWEB unset the page goes to the system browser (with no browser here that ends in the
+        /// code's warning with the address).
         /// </summary>
         [Fact]
         public void WebModuleOpensItsPageWithTokenInTheSystemBrowser()
         {
-            UiScript ui = RunMain(10220, (main, u) => u.ThenMessage());
+            UiScript ui = RunMain(0, (main, u) => u
+                .Then(() => Click(main.toolStrip1.Items.OfType<ToolStripButton>().First(b => b.Text == "系统设置")))
+                .Then(() => MainWindowTests.TreeLabels().Any(l => l.Text == "网页"))
+                .Then(() => MainWindowTests.Click(MainWindowTests.TreeLabel("网页")))
+                .ThenMessage());
 
             Assert.StartsWith(Ui.DB.POSTURL + "/page.html?token=" + Ui.DB.TOKEN + "&modid=10220", ui.Messages[0]);
         }
@@ -498,24 +547,6 @@ namespace WinUI.Tests
             }
         }
 
-        /// <summary>
-        /// Permis as the role form's 授权 button opens it (Builder.item_Click: the role's builder,
-        /// its id and table), waiting until the grid is filled.
-        /// </summary>
-        static Permis OpenPermis(int tableId, int itemId, UiScript ui)
-        {
-            FormBase edit = new FormBase();
-            Builder b = new Builder(edit, tableId);
-            b._ItemId = itemId;
-            Permis p = new Permis();
-            p.Query = itemId;
-            p.Query2 = b.T.TableName;
-            p.B = b;
-            ui.Then(() => p.Visible)
-              .Then(() => !UiScript.Find<UserWait>(p, "userWait1").Visible && UiScript.Find<FlexCell.Grid>(p, "grid1").Rows > 2);
-            return p;
-        }
-
         static int Row(FlexCell.Grid g, int moduleId)
         {
             for (int r = 1; r < g.Rows; r++)
@@ -610,27 +641,40 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// Permission bits for a user (user 1 is in role 收银员, which has 查询+导出 of 客户列表):
-        /// the role's bits show ticked and locked, the module's other actions stay open for the
-        /// user's own grants, and actions the module doesn't offer are locked.
+        /// Permission bits for a user, as a user opens them: the user list (module 10221), 修改 on user 000,
+        /// then 其他 - 授权 (user 1 is in role 收银员, which has 查询+导出 of 客户列表): the role's bits show
+        /// ticked and locked, the module's other actions stay open for the user's own grants, and actions
+        /// the module doesn't offer are locked.
         /// </summary>
         [Fact]
         public void PermisShowsRoleGrantsLockedForAUser()
         {
-            UiScript ui = new UiScript();
-            Permis p = OpenPermis(530, 1, ui);
+            const int mod = 10221;
+            DataEdit edit = null;
+            Permis p = null;
             FlexCell.Cell search = null, export = null, insert = null, submit = null;
-            ui.Then(() =>
-              {
-                  FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
-                  int r = Row(g, 10111);
-                  search = g.Cell(r, Col(ActionType.Search));
-                  export = g.Cell(r, Col(ActionType.Export));
-                  insert = g.Cell(r, Col(ActionType.Insert));
-                  submit = g.Cell(r, Col(ActionType.Submit));
-                  p.Close();
-              });
-            ui.Run(() => p.Open());
+            RunMain(mod, (main, ui) => ui
+                .Then(() => LoadedList(main, mod) != null && LoadedList(main, mod).B.DataTable != null)
+                .Then(() =>
+                {
+                    DataList l = LoadedList(main, mod);
+                    UiScript.Find<FlexCell.Grid>(l, "grid1").Cell(RowOf(l.B, "USERCODE", "000"), 3).SetFocus();
+                    Click(Tool(l, "btUpdate"));
+                })
+                .Then(() => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null && e.B._ItemId == 1)) != null
+                            && !UiScript.Find<UserWait>(edit, "userWait1").Visible)
+                .Then(() => ((ToolStripDropDownButton)Tool(edit, "btOthers")).DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "授权").PerformClick())
+                .Then(() => (p = All<Permis>(edit).FirstOrDefault(x => x.Visible)) != null
+                            && !UiScript.Find<UserWait>(p, "userWait1").Visible && UiScript.Find<FlexCell.Grid>(p, "grid1").Rows > 2)
+                .Then(() =>
+                {
+                    FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(p, "grid1");
+                    int r = Row(g, 10111);
+                    search = g.Cell(r, Col(ActionType.Search));
+                    export = g.Cell(r, Col(ActionType.Export));
+                    insert = g.Cell(r, Col(ActionType.Insert));
+                    submit = g.Cell(r, Col(ActionType.Submit));
+                }));
             Assert.True(search.Locked && search.Text == "1");
             Assert.True(export.Locked && export.Text == "1");
             Assert.False(insert.Locked);
@@ -677,6 +721,127 @@ namespace WinUI.Tests
             {
                 Ui.DB.ExecuteNonQueryStr("delete from flowrunstep where masterid=1 and id<>1");
                 Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=1, dateend=null, memo='', loaded=0 where id=1");
+            }
+        }
+
+        /// <summary>
+        /// 流程办理 on the 费用单 list (module 20141, table 9130 under the flow while sysparm 2014 is on): FY0001 gets
+        /// its run and 申请 is sent on to 审批员, which 撤销上次提交 takes back while they haven't opened it; the
+        /// finished FY0002 is opened again by the administrator (撤销结束, the document unsubmitted); FY0003's
+        /// 审批 is sent back (回退) to the previous step's handler.
+        /// </summary>
+        [Fact]
+        public void FlowRunsFromTheListSendOnFetchUnsubmitAndBack()
+        {
+            const int mod = 20141;
+            List<string> asked = new List<string>();
+            DataEdit edit = null;
+            FlowConsole fc = null;
+            bool unsubmitShown = false, fetchShown = false;
+            string todoTitle = null;
+            Func<FormMain, bool> console = main => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null)) != null
+                && (fc = All<FlowConsole>(edit).FirstOrDefault()) != null && !UiScript.Find<UserWait>(edit, "userWait1").Visible;
+            Action<FormMain, string> flow = (main, billno) =>
+            {
+                DataList l = LoadedList(main, mod);
+                UiScript.Find<FlexCell.Grid>(l, "grid1").Cell(RowOf(l.B, "BILLNO", billno), 3).SetFocus();
+                Click(Tool(l, "btFlow"));
+            };
+            Action<string> press = name => fc.BeginInvoke(new Action(UiScript.Find<Button>(fc, name).PerformClick));
+            try
+            {
+                UiScript ui = RunMain(mod, (main, u) => u
+                    .Then(() => LoadedList(main, mod) != null && LoadedList(main, mod).B.DataTable != null)
+                    .Then(() => flow(main, "FY0001"))
+                    .Then(() => console(main) && UiScript.Find<Button>(fc, "btNext").Visible)
+                    .Then(() => { AnswerYes(asked, "确定要提交", 5); press("btNext"); })
+                    .Then(() => !edit.Visible)
+                    .Then(() => flow(main, "FY0001"))
+                    .Then(() => console(main) && (fetchShown = UiScript.Find<Button>(fc, "btFetch").Visible))
+                    .Then(() => { AnswerYes(asked, "确定要撤销", 5); press("btFetch"); })
+                    .Then(() => Scalar("select string_agg(steptype::text, ',' order by stepno) from flowrunstep s join flowrun r on r.id = s.masterid where r.tableid=9130 and r.docid=1") == "2")
+                    .Then(() => edit.Close())
+                    .Then(() => { UiScript.Find<FlexCell.Grid>(LoadedList(main, mod), "grid1").Cell(RowOf(LoadedList(main, mod).B, "BILLNO", "FY0001"), 3).SetFocus(); Click(Tool(LoadedList(main, mod), "btUpdate")); })
+                    .Then(() => (edit = All<DataEdit>(LoadedList(main, mod)).FirstOrDefault(e => e.Visible && e.B != null && e.B._ItemId == 1)) != null && !UiScript.Find<UserWait>(edit, "userWait1").Visible)
+                    .Then(() => { todoTitle = UiScript.Find<GroupBox>(edit, "gbMain").Text; edit.Close(); })
+                    .Then(() => flow(main, "FY0002"))
+                    .Then(() => console(main) && UiScript.Find<Button>(fc, "btUnsubmit").Parent != null)
+                    .Then(() => { unsubmitShown = UiScript.Find<Button>(fc, "btUnsubmit").Visible; AnswerYes(asked, "确定要撤销", 5); press("btUnsubmit"); })
+                    .Then(() => Scalar("select status from busfee where id=2") == "1")
+                    .Then(() => edit.Close())
+                    .Then(() => flow(main, "FY0003"))
+                    .Then(() => console(main) && UiScript.Find<Button>(fc, "btBack").Visible)
+                    .Then(() => press("btBack"))
+                    .Then(() => { UiScript.Find<ComboBox>(fc, "cbBack").SelectedIndex = 0; press("btGoBack"); })
+                    .Then(() => !edit.Visible));
+
+                Assert.Equal(new[] { "确定要提交本流程？", "确定要撤销上次提交？", "确定要撤销上次提交？" }, asked.ToArray());
+                Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                // The document's own form while its step is the user's to do (FlowRun_GetColPers) may be saved.
+                Assert.Equal("费用单 - 修改", todoTitle);
+                Assert.True(fetchShown);
+                Assert.True(unsubmitShown);
+                Assert.Equal("1|1|2", Scalar("select status || '|' || (select status from busfee where id=2) || '|' || (select steptype from flowrunstep where id=3) from flowrun where id=2"));
+                Assert.Equal("16|21:1:1", Scalar("select (select steptype from flowrunstep where id=5) || '|' || nodeid || ':' || userid || ':' || steptype from flowrunstep where masterid=3 and stepno=3"));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from flowrunstep where masterid in (select id from flowrun where tableid=9130 and docid=1) or (masterid=3 and stepno>2)");
+                Ui.DB.ExecuteNonQueryStr("delete from flowrun where tableid=9130 and docid=1");
+                Ui.DB.ExecuteNonQueryStr("update flowrun set status=2, dateend=localtimestamp(0) where id=2");
+                Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=8, dateend=localtimestamp(0) where id=3");
+                Ui.DB.ExecuteNonQueryStr("update flowrunstep set steptype=1, dateend=null, memo='', loaded=0 where id=5");
+                Ui.DB.ExecuteNonQueryStr("update busfee set status=2 where id=2");
+            }
+        }
+
+        /// <summary>
+        /// 系统工具 - 数据导入 (IMPTest, module 10222) from the old system's database, reached as Oracle (here the
+        /// stand-in server's database through the Oracle stand-in): 旧系统供应商 counts the source's suppliers, asks,
+        /// then imports each one (IMP_DEFSUPPLY); one the company has is refused as already there, one that doesn't
+        /// fit is logged (implog), and the summary lists it.
+        /// </summary>
+        [Fact]
+        public void ImportCopiesTheOldSystemsSuppliers()
+        {
+            // The stand-in server's own connection (AppServer.exe.config Conn), in the form's host,port,service,user,password.
+            string dir = AppDomain.CurrentDomain.BaseDirectory, cfg = null;
+            for (; cfg == null && dir != null; dir = Path.GetDirectoryName(dir))
+                if (File.Exists(Path.Combine(dir, "stubs/AppServer/bin/Release/net48/AppServer.exe.config"))) cfg = Path.Combine(dir, "stubs/AppServer/bin/Release/net48/AppServer.exe.config");
+            string conn = System.Xml.Linq.XDocument.Load(cfg).Descendants("add").First(a => (string)a.Attribute("key") == "Conn").Attribute("value").Value;
+            Func<string, string> part = key => System.Text.RegularExpressions.Regex.Match(conn, key + @"\s*=\s*([^;)]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+            string log = Scalar("select coalesce(max(id), 0) from implog");
+            try
+            {
+                FormBase f = OpenModule(10222);
+                YesScript ui = new YesScript();
+                string shown = null;
+                ui.Then(() => f.Visible)
+                  .Then(() =>
+                  {
+                      UiScript.Find<ComboBox>(f, "cbConnType").SelectedItem = "Oracle";
+                      UiScript.Find<TextBox>(f, "txOrig").Text = string.Join(",", part("HOST"), part("PORT"), part("SERVICE_NAME"), part("User Id"), part("Password"));
+                      All<ComboBoxFlat>(f)[0].SelectedItem = "旧进销存";
+                  })
+                  .Then(() => All<ComboList>(f)[0].Items.Count > 0)
+                  .Then(() =>
+                  {
+                      All<ComboList>(f)[0].SelectedIndex = 0;
+                      f.BeginInvoke(new Action(UiScript.Find<Button>(f, "btImp").PerformClick));
+                  })
+                  .Then(() => (shown = UiScript.Find<TextBox>(f, "txErr").Text).Contains("结束于"))
+                  .Then(() => f.Close());
+                ui.Run(() => f.Open(), 30000);
+
+                Assert.Equal(new[] { "是否要导入 【旧系统供应商】 4 条数据？" }, ui.Questions.ToArray());
+                Assert.Contains("共有 4 条，成功 2 条，失败 2 条\r\nand masterid in ('无锡布厂')", shown);
+                Assert.Contains("单据已存在", shown);
+                Assert.Equal("杭州丝绸厂:0571-5555|苏州绣品厂:0512-6666", Scalar("select string_agg(name || ':' || tel, '|' order by code) from defsupply where code in ('S101', 'S102', 'S103')"));
+                Assert.Contains("无锡布厂", Scalar("select remark from implog where id > :1", Func.ConvertInt(log)));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("delete from defsupply where code in ('S101', 'S102', 'S103')");
             }
         }
     }

@@ -177,6 +177,7 @@ namespace WinUI.Tests
         {
             Backstage.SignIn();
             IDataProvider db = Func.UI.DB;
+            db.ExecuteNonQueryStr("delete from sysparmuser where userid=1");       // own values earlier tests left (the RFID reader's 6030)
             db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 2, '他人', '别的用户的消息', '系统管理员', 1)");
             db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 1, '到货通知', '进货单已到货', '仓库', 0)");
             FormMain main = NewMain();
@@ -441,7 +442,7 @@ namespace WinUI.Tests
             };
         }
 
-        static List<Label> TreeLabels()
+        internal static List<Label> TreeLabels()
         {
             Panel shown = Tree().Controls.OfType<Panel>().First(p => p.Visible);
             List<Label> all = new List<Label>();
@@ -468,7 +469,7 @@ namespace WinUI.Tests
             }
         }
 
-        static Label TreeLabel(string text, bool group = false)
+        internal static Label TreeLabel(string text, bool group = false)
         {
             return TreeLabels().First(l => l.Text == text && (((DataRow)l.Tag)["AllLevel"].ToString().Length == 7) == group);
         }
@@ -502,7 +503,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>A user's click on a control (labels and panels have no PerformClick).</summary>
-        static void Click(Control c)
+        internal static void Click(Control c)
         {
             Invoke(c, "OnClick", EventArgs.Empty);
         }
