@@ -341,9 +341,7 @@ namespace Normetro.Frame.WinUI
             if (type.Tag == null) return Err("请选择付款方式！");
             string docNo = "";
             string process = Func.ConvertStr(type.Third);
-            object card;
-            try { card = Func.IsNull(process) ? null : CreateInstanceNull(process); }
-            catch (Exception ex) { ShowWarning(ex); return false; }
+            object card = Func.IsNull(process) ? null : CreateInstanceNull(process);
             if (card is IPosCard)
             {
                 IPosCard pc = (IPosCard)card;

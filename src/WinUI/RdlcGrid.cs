@@ -230,7 +230,7 @@ namespace Normetro.Frame.WinUI
                 this.KeyDown += new KeyEventHandler(RdlcGrid_KeyDown);
                 this.KeyPreview = true;                
                 T = LoadRdlc(rdlc, B);
-                if (T != null) OnSearch();
+                OnSearch();
             }
             catch (Exception ex)
             {
@@ -254,13 +254,13 @@ namespace Normetro.Frame.WinUI
             dt = Func.UI.FM.Tables[tname + "DT"];
             if (dt == null && rname != tname)
             {
-                tname = rname;
-                dt = Func.UI.FM.Tables[tname + "DT"];
-            }
-            if (dt == null)
-            {
-                B.ShowWarning("找不到明细表" + tname + "DT");
-                return null;
+                tname = rname + "DT";
+                dt = Func.UI.FM.Tables[tname];
+                if (dt == null)
+                {
+                    B.ShowWarning("找不到明细表" + tname);
+                    return null;
+                }
             }
             //有金额吗
             string sDisc = dt.ContainsName("DISCOUNT")?",a.discount":",1.0 discount";
