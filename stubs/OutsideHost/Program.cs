@@ -40,6 +40,7 @@ namespace OutsideHost
             yz.Members.AddRange(Items(data, "yzMembers", null, null));
             yz.Coupons.AddRange(Items(data, "yzCoupons", null, null));
             yz.SelfFetches.AddRange(Items(data, "yzSelfFetches", null, null));
+            YtzGateway ytz = new YtzGateway(Port("YtzPort"), Set("YtzKey"));
             RfidReaderHost rfid = new RfidReaderHost(Port("RfidPort"), Port("RfidWsPort"), data["rfid"].Select(t => (string)t).ToArray());
 
             Console.WriteLine("qkurl=" + qk.ApiBase);
@@ -59,6 +60,8 @@ namespace OutsideHost
             Console.WriteLine("yzurl=" + yz.UrlFormat);
             Console.WriteLine("yzappid=" + yz.AppId);
             Console.WriteLine("yzkey=" + yz.PrivateKey);
+            Console.WriteLine("ytzurl=" + ytz.Url + "ytz");
+            Console.WriteLine("ytzkey=" + Set("YtzKey"));
             Console.WriteLine("rfid=" + rfid.Address);
             Console.WriteLine("rfidws=" + rfid.WsAddress);
             Console.WriteLine("ready");
