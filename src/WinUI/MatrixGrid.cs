@@ -1180,7 +1180,7 @@ namespace Normetro.Frame.WinUI
                         return;
                     }
                 string lsExecSaved = B._PB.ExecSaved();
-                if (txFPrice.Visible)
+                if (txFPrice.Available)
                 {
                     if (!Func.IsDecimal(txFPrice.Text))
                     {

@@ -184,33 +184,93 @@ namespace WinUI.Tests
             return new Builder(Func.UI as FormBase, 9002, "", doc);
         }
 
-        static string Lines(Builder doc)
+        static string Lines(int p)
         {
             List<string> l = new List<string>();
-            foreach (System.Data.DataRow r in doc._DB.ExecuteDataTableStr("select skuid, qty, fprice from buspurdt where masterid=:1 order by skuid", doc._ItemId).Rows)
+            foreach (System.Data.DataRow r in Func.UI.DB.ExecuteDataTableStr("select skuid, qty, fprice from buspurdt where masterid=:1 order by skuid", p).Rows)
                 l.Add(r[0] + ":" + Func.ConvertMoney(r[1]).ToString("0.##") + (r[2] is DBNull ? "" : "@" + Func.ConvertMoney(r[2]).ToString("0.##")));
             return string.Join(" ", l.ToArray());
         }
 
         /// <summary>
-        /// 新增 on a purchase's lines page opens the colour/size matrix; the style is looked up
-        /// (GetMatrixGrid3 in the block), quantities are typed by colour and size — a number in a
-        /// colour's 输入量 cell fills all its sizes — and 确定 books them as SKU lines with the
-        /// document's one purchase price (GETMATRIXPRICE), and the document's total is updated.
+        /// Signs in, shows a fresh main window, opens module mod as its menu tree does (FormMain.OpenModule)
+        /// and plays the steps; message boxes are read into the script.
+        /// </summary>
+        static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
+        {
+            Backstage.SignIn();
+            FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)f.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            f.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
+            steps(main, ui);
+            ui.Then(() => main.Close());
+            ui.Run(() => main.ShowDialog(), 30000);
+            return ui;
+        }
+
+        /// <summary>The module's list, once loaded, selects the row of the bill and opens it with 修改; true once done.</summary>
+        static bool OpenDoc(FormMain main, int mod, string billNo)
+        {
+            DataList l = ModuleDoc(mod);
+            if (l == null || l.B == null || UiScript.Find<UserWait>(l, "userWait1").Visible) return false;
+            FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+            for (int r = 1; r < g.Rows; r++)
+                for (int c = 1; c < g.Cols; c++)
+                    if (g.Cell(r, c).Text == billNo)
+                    {
+                        g.Cell(r, c).SetFocus();
+                        Click(Tool(l, "btUpdate"));
+                        return true;
+                    }
+            return false;
+        }
+
+        /// <summary>The open edit form of the module's list once it has loaded, else null.</summary>
+        static DataEdit Doc(int mod)
+        {
+            DataList l = ModuleDoc(mod);
+            DataEdit e = l == null ? null : All<DataEdit>(l).FirstOrDefault(x => !x.IsDisposed && x.Visible);
+            return e != null && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible ? e : null;
+        }
+
+        /// <summary>The grid of the edit form's sub-table page of that name once it has loaded, else null.</summary>
+        static FlexCell.Grid Page(DataEdit e, string name)
+        {
+            TabPage p = All<TabPage>(e).FirstOrDefault(x => x.Text == name);
+            if (p == null) return null;
+            ((TabControl)p.Parent).SelectedTab = p;
+            SubTable sub = p.Tag as SubTable;
+            return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
+        }
+
+        /// <summary>
+        /// 采购单 CG0002 opened from its module: 新增 on its 采购明细 page opens the colour/size matrix; the
+        /// style is looked up (GetMatrixGrid3 in the block), quantities are typed by colour and size — a
+        /// number in a colour's 输入量 cell fills all its sizes — and 确定 books them as SKU lines with the
+        /// document's one purchase price (GETMATRIXPRICE), whatever the window's width, and the
+        /// document's total is updated.
         /// </summary>
         [Fact]
         public void MatrixEntrySavesQuantitiesByColourAndSize()
         {
-            Builder doc;
-            Builder lines = PurLines(2, out doc);
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=2");
+            Func.UI.DB.ExecuteNonQueryStr("update buspur set qty=0 where id=2");
             MatrixGrid m = null;
-            FlexCell.Grid g = null;
+            FlexCell.Grid g = null, page = null;
             string totals = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => (m = Open<MatrixGrid>()) != null)
+            bool shown = false;
+            RunModule(147, (main, ui) => ui
+              .Then(() => OpenDoc(main, 147, "CG0002"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => Click(Tool(page.Parent, "toolInsert")))
+              .Then(() => (m = Open<MatrixGrid>()) != null)
               .Then(() =>
               {
-                  m.Width = 1200; // wide enough for the whole tool bar (price box) to show
                   PanelEx style = Field<PanelEx>(m, "plStyle");
                   style.Control.Text = "S2601";
                   Key(style.Control, Keys.Return);
@@ -219,20 +279,23 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   Assert.Null(WaitError(m));
+                  shown = Field<ToolStripTextBox>(m, "txFPrice").Text == "45.00";
                   g.Cell(10, 2).Text = "3";
                   g.Cell(5, 3).Text = "2";
                   g.Cell(5, 4).Text = "1";
                   totals = g.Cell(5, 6).Text + "|" + g.Cell(10, 6).Text + "|" + g.Cell(11, 3).Text + "|" + g.Cell(11, 5).Text + "|" + g.Cell(11, 6).Text;
                   Click(Field<ToolStripButton>(m, "btOK"));
               })
-              .Then(() => WaitError(m) != null || !m.Visible);
-            ui.Run(() => typeof(Builder).GetMethod("DoInsert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lines, null));
+              .Then(() => WaitError(m) != null || !m.Visible)
+              .Then(() => page.Rows >= 6)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
             Assert.Equal("白色|黑色|S|M|L", g.Cell(1, 1).Text + "|" + g.Cell(6, 1).Text + "|" + g.Cell(0, 3).Text + "|" + g.Cell(0, 4).Text + "|" + g.Cell(0, 5).Text);
+            Assert.True(shown);
             Assert.Equal("3|9|5|3|12", totals);
             Assert.Equal(DialogResult.OK, m.DialogResult);
-            Assert.Equal("101:2@45 102:1@45 104:3@45 105:3@45 106:3@45", Lines(doc));
-            Assert.Equal("12", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
+            Assert.Equal("101:2@45 102:1@45 104:3@45 105:3@45 106:3@45", Lines(2));
+            Assert.Equal("12", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
         }
             /// <summary>Clicks cell (r, c) of a grid: it becomes the active cell, then the grid reports the click.</summary>
         static void ClickCell(FlexCell.Grid g, int r, int c)
@@ -642,7 +705,7 @@ namespace WinUI.Tests
             Assert.Contains("款号(NOSUCH)不存在或已作废", unknown);
             Assert.False(priceBox);
             Assert.Equal(new[] { "请输入数量！" }, ui.Messages.ToArray());
-            Assert.Equal("101:2", Lines(doc));
+            Assert.Equal("101:2", Lines(doc._ItemId));
 
             ui = MatrixSearch(lines, "S2601", f => Field<FlexCell.Grid>(f, "grid1").Rows == 12, out m);
             ui.Then(() =>
@@ -655,7 +718,7 @@ namespace WinUI.Tests
               .Then(() => !m().Visible);
             ui.Run(() => DoInsert(lines));
 
-            Assert.Equal("101:5 106:1", Lines(doc));
+            Assert.Equal("101:5 106:1", Lines(doc._ItemId));
             Assert.Equal("6", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
         }
     }
