@@ -194,7 +194,7 @@ namespace WinUI.Tests
 
         /// <summary>
         /// Signs in, shows a fresh main window, opens module mod as its menu tree does (FormMain.OpenModule)
-        /// and plays the steps; message boxes are read into the script.
+        /// and plays the steps; message boxes are read into the script, but for the main window's closing.
         /// </summary>
         static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
         {
@@ -209,6 +209,7 @@ namespace WinUI.Tests
             steps(main, ui);
             ui.Then(() => main.Close());
             ui.Run(() => main.ShowDialog(), 30000);
+            ui.Messages.Remove("是否要退出系统？"); // the question on closing the main window
             return ui;
         }
 
@@ -324,25 +325,23 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// The transfer document (table 9003) opens with its transfer matrix BusTranEx: the styles and
-        /// colours other stores hold are listed; a click loads the sending stores by size with what
-        /// each can give; quantities typed into a store's 调出 row add up by row and size, a quantity
-        /// over what the store can give is refused with a warning (setting 4002 = 2), and moving on
-        /// to the next style saves the entered lines of the transfer.
+        /// The transfer DB0001 opened from 调拨单 (module 4211, table 9003) shows its transfer matrix BusTranEx:
+        /// the styles and colours other stores hold are listed; a click loads the sending stores by size
+        /// with what each can give; quantities typed into a store's 调出 row add up by row and size, a
+        /// quantity over what the store can give is refused with a warning (setting 4002 = 2), and the
+        /// edit form's 保存 saves the entered lines of the transfer.
         /// </summary>
         [Fact]
         public void TransferTakesQuantitiesFromTheSendingStores()
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=1");
-            DataEdit de = new DataEdit();
-            de.TableId = 9003;
-            de.ItemId = 1;
             BusTranEx tran = null;
             FlexCell.Grid styles = null, g = null;
             string list = null, matrix = null, totals = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && (tran = Child<BusTranEx>(de)) != null)
+            UiScript ui = RunModule(4211, (main, u) => u
+              .Then(() => OpenDoc(main, 4211, "DB0001"))
+              .Then(() => Doc(4211) != null && (tran = Child<BusTranEx>(Doc(4211))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(tran, "gridStyle2")).Rows == 4)
               .Then(() =>
               {
@@ -362,11 +361,10 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   totals = g.Cell(3, 3).Text + "|" + g.Cell(6, 6).Text + "|" + g.Cell(7, 3).Text + "|" + g.Cell(7, 6).Text;
-                  ClickCell(styles, 2, 1);
+                  Click(Tool(Doc(4211), "btSave"));
               })
-              .Then(() => g.Cell(1, 1).Text == "W01 总仓" && g.Rows == 5)
-              .Then(() => de.Close());
-            ui.Run(() => de.Open());
+              .Then(() => Doc(4211) != null)
+              .Then(() => Click(Tool(Doc(4211), "btClose"))));
 
             Assert.Equal("S2601 白色|S2601 黑色|合计：2", list);
             Assert.Equal("S01 南京路店:2,0|W01 总仓:20,15|SML|调出", matrix);
@@ -386,9 +384,6 @@ namespace WinUI.Tests
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
-            DataEdit de = new DataEdit();
-            de.TableId = 9004;
-            de.ItemId = 1;
             BusRation ration = null;
             FlexCell.Grid styles = null, g = null;
             string list = null, stock = null, refused = null;
@@ -398,8 +393,9 @@ namespace WinUI.Tests
                 for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
                 return -1;
             };
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && (ration = Child<BusRation>(de)) != null)
+            UiScript ui = RunModule(149, (main, u) => u
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
               .Then(() =>
               {
@@ -423,11 +419,10 @@ namespace WinUI.Tests
               {
                   refused = g.Cell(row("1,S2601,白色"), 6).Text;
                   AnswerYes(asked);
-                  Field<Button>(ration, "btSave").PerformClick();
+                  Click(Tool(Doc(149), "btSave"));
               })
               .Then(() => asked.Count == 1)
-              .Then(() => de.Close());
-            ui.Run(() => de.Open());
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
 
             Assert.Equal("S2601 圆领T恤|合计：1", list);
             Assert.Equal("白色:可配量:10,6|SM", stock);
@@ -452,9 +447,6 @@ namespace WinUI.Tests
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
-            DataEdit de = new DataEdit();
-            de.TableId = 9004;
-            de.ItemId = 1;
             BusRation ration = null;
             FlexCell.Grid styles = null, g = null;
             string cleared = null;
@@ -466,8 +458,9 @@ namespace WinUI.Tests
             };
             Func<string> cells = () => g.Cell(row("1,S2601,白色"), 5).Text + "," + g.Cell(row("1,S2601,白色"), 6).Text + "," + g.Cell(row("1,S2601,黑色"), 5).Text
                 + "|" + g.Cell(row("2,S2601,白色"), 5).Text + "," + g.Cell(row("2,S2601,白色"), 6).Text + "," + g.Cell(row("2,S2601,黑色"), 5).Text;
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && (ration = Child<BusRation>(de)) != null)
+            UiScript ui = RunModule(149, (main, u) => u
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
               .Then(() => ClickCell(styles, 1, 1))
               .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("2,S2601,黑色") > 0)
@@ -477,10 +470,9 @@ namespace WinUI.Tests
               .Then(() => asked.Count == 2)
               .Then(() => { cleared = cells(); AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
               .Then(() => asked.Count == 3)
-              .Then(() => { AnswerYes(asked); Field<Button>(ration, "btSave").PerformClick(); })
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(149), "btSave")); })
               .Then(() => asked.Count == 4)
-              .Then(() => de.Close());
-            ui.Run(() => de.Open());
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
 
             Assert.Equal(new[] { "是否对 S2601 进行智能配货？", "是否对 S2601 进行清除配货？", "是否对 S2601 进行智能配货？", "是否保存配货量？" }, asked.ToArray());
             Assert.Equal(",,|,,", cleared);
@@ -569,9 +561,9 @@ namespace WinUI.Tests
         }
 
         /// <summary>The ratio lines of purchase p as "style,colour,ratio:packs", in that order.</summary>
-        static string RatLines(Builder doc)
+        static string RatLines(int p)
         {
-            return Func.ConvertStr(doc._DB.ExecuteScalarStr("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by styleid, clrid, ratid) from buspurdtrat where masterid=:1", doc._ItemId));
+            return Func.ConvertStr(Func.UI.DB.ExecuteScalarStr("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by styleid, clrid, ratid) from buspurdtrat where masterid=:1", p));
         }
 
         /// <summary>
@@ -612,7 +604,7 @@ namespace WinUI.Tests
 
             Assert.Null(WaitError(m));
             Assert.Equal("白色|黑色|[A]S1M2L1|[B]S1M1L1", shown);
-            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(doc));
+            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(doc._ItemId));
         }
 
         /// <summary>
@@ -630,14 +622,16 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("insert into buspurdtrat(id, cid, masterid, styleid, clrid, ratid, qty) values (94001, 1, 4, 11, 1, 1, 1)");
             // Store 3 holds 20 S and 15 M of white S2601; with 4 L it holds 4 packs of S1M2L1.
             Func.UI.DB.ExecuteNonQueryStr("insert into defstock(storeid, skuid, qty) values (3, 103, 4)");
-            DataEdit de = new DataEdit();
-            de.TableId = 9001;
-            de.ItemId = 4;
             BusDtRefRat r = null;
             FlexCell.Grid g = null;
             string list = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && de.B != null && !UiScript.Find<UserWait>(de, "userWait1").Visible)
+            DataEdit de = null;
+            UiScript ui = null;
+            try
+            {
+                ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0004"))
+              .Then(() => (de = Doc(147)) != null)
               .Then(() =>
               {
                   ToolStripDropDownButton others = (ToolStripDropDownButton)Field<ToolStrip>(de, "toolAct").Items["btOthers"];
@@ -658,14 +652,14 @@ namespace WinUI.Tests
                   Click(Field<ToolStripButton>(r, "btOK"));
               })
               .Then(() => WaitError(r) != null || !r.Visible)
-              .Then(() => de.Close());
-            try { ui.Run(() => de.Open()); }
+              .Then(() => Click(Tool(de, "btClose"))));
+            }
             finally { Func.UI.DB.ExecuteNonQueryStr("delete from defstock where storeid=3 and skuid=103"); }
 
             Assert.Equal("数量,收货方|DD0001,S2601,白色,S1M2L1,5,4,4", list);
             Assert.Empty(ui.Messages);
             Assert.Null(WaitError(r));
-            Assert.Equal("11,1,1:3 12,2,1:2", RatLines(de.B));
+            Assert.Equal("11,1,1:3 12,2,1:2", RatLines(4));
         }
 
         /// <summary>
