@@ -567,7 +567,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 新增 on a purchase's ratio lines page (BUSPURDTRAT) opens the ratio matrix MatrixRat: the style
+        /// 新增 on the 配码明细 page (BUSPURDTRAT) of purchase CG0001 opened from its module opens the ratio matrix MatrixRat: the style
         /// typed in is looked up (GetMatrixRat in the block) and shows per colour the ratios whose sizes
         /// the style has; packs typed by colour and ratio — a number in a colour's 输入量 cell fills all
         /// its ratios — are saved by 确定 as the style's ratio lines (RATSTYLEADD).
@@ -575,15 +575,16 @@ namespace WinUI.Tests
         [Fact]
         public void RatioEntrySavesPacksByColourAndRatio()
         {
-            Builder doc;
-            PurLines(1, out doc);
-            Builder lines = new Builder(Func.UI as FormBase, 9005, "", doc);
-            doc._DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=1");
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=1");
             MatrixRat m = null;
-            FlexCell.Grid g = null;
+            FlexCell.Grid g = null, page = null;
             string shown = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => (m = Open<MatrixRat>()) != null)
+            RunModule(147, (main, ui) => ui
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "配码明细")) != null)
+              .Then(() => Click(Tool(page.Parent, "toolInsert")))
+              .Then(() => (m = Open<MatrixRat>()) != null)
               .Then(() =>
               {
                   PanelEx style = Field<PanelEx>(m, "plStyle");
@@ -599,12 +600,12 @@ namespace WinUI.Tests
                   g.Cell(10, 2).Text = "1";
                   Click(Field<ToolStripButton>(m, "btOK"));
               })
-              .Then(() => WaitError(m) != null || !m.Visible);
-            ui.Run(() => DoInsert(lines));
+              .Then(() => WaitError(m) != null || !m.Visible)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
             Assert.Null(WaitError(m));
             Assert.Equal("白色|黑色|[A]S1M2L1|[B]S1M1L1", shown);
-            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(doc._ItemId));
+            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(1));
         }
 
         /// <summary>
