@@ -147,7 +147,6 @@ namespace Normetro.Frame.WinUI
             }, delegate
             {
                 Func.Ding(true);
-                B.DoSearch();
                 DialogResult = DialogResult.OK;
                 Close();
             });

@@ -248,6 +248,68 @@ namespace WinUI.Tests
             return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
         }
 
+        /// <summary>The item of that text in a tool strip under root, drop-downs included (action items have no name).</summary>
+        static ToolStripItem ToolText(Control root, string text)
+        {
+            foreach (ToolStrip ts in All<ToolStrip>(root))
+                foreach (ToolStripItem it in ts.Items)
+                {
+                    if (it.Text == text) return it;
+                    ToolStripDropDownItem dd = it as ToolStripDropDownItem;
+                    if (dd != null)
+                        foreach (ToolStripItem sub in dd.DropDownItems)
+                            if (sub.Text == text) return sub;
+                }
+            return null;
+        }
+
+        /// <summary>
+        /// 批量扫描 in the 其他 menu of purchase CG0001 opened from its module (BATCH_SCAN) books the typed
+        /// codes — one a line, "code,qty" for more, a code typed twice adds up — onto its lines, and the
+        /// 采购明细 page shows them once the window closes; 急速扫描 on the page opens the same window,
+        /// whose codes add to the lines already there.
+        /// </summary>
+        [Fact]
+        public void BatchScanBooksTheTypedCodesOntoTheLines()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            FlexCell.Grid page = null;
+            BatchScan scan = null;
+            int rows = 0;
+            string first = null;
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => { rows = page.Rows; ToolText(Doc(147), "批量扫描").PerformClick(); })
+              .Then(() => (scan = Child<BatchScan>(ModuleDoc(147))) != null && scan.Visible)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(scan, "txSkus").Text = "S2601-01-S\r\ns2601-01-s,2\r\nS2601-02-M";
+                  Button ok = All<Button>(scan).First(b => b.Text == "确定");
+                  ok.PerformClick();
+              })
+              .Then(() => { Console.WriteLine("DBG " + scan.IsDisposed + " " + scan.Visible + " " + page.Rows + " " + rows + " " + Lines(1) + " "); return true; }).Then(() => (scan.IsDisposed || !scan.Visible) && page.Rows == rows + 2)
+              .Then(() =>
+              {
+                  first = Lines(1);
+                  rows = page.Rows;
+                  ToolText(page.Parent, "急速扫描").PerformClick();
+              })
+              .Then(() => (scan = Child<BatchScan>(ModuleDoc(147))) != null && scan.Visible)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(scan, "txSkus").Text = "S2601-01-S\r\nS2601-02-L,2";
+                  All<Button>(scan).First(b => b.Text == "确定").PerformClick();
+              })
+              .Then(() => (scan.IsDisposed || !scan.Visible) && page.Rows == rows + 1)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("101:3 105:1", first);
+            Assert.Equal("101:4 105:1 106:2", Lines(1));
+        }
+
         /// <summary>
         /// 采购单 CG0002 opened from its module: 新增 on its 采购明细 page opens the colour/size matrix; the
         /// style is looked up (GetMatrixGrid3 in the block), quantities are typed by colour and size — a
@@ -465,13 +527,13 @@ namespace WinUI.Tests
               .Then(() => ClickCell(styles, 1, 1))
               .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("2,S2601,黑色") > 0)
               .Then(() => { AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
-              .Then(() => asked.Count == 1)
+              .Then(() => asked.Count >= 1)
               .Then(() => { AnswerYes(asked); Field<Button>(ration, "btClear").PerformClick(); })
-              .Then(() => asked.Count == 2)
+              .Then(() => asked.Count >= 2)
               .Then(() => { cleared = cells(); AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
-              .Then(() => asked.Count == 3)
+              .Then(() => asked.Count >= 3)
               .Then(() => { AnswerYes(asked); Click(Tool(Doc(149), "btSave")); })
-              .Then(() => asked.Count == 4)
+              .Then(() => asked.Count >= 4)
               .Then(() => Click(Tool(Doc(149), "btClose"))));
 
             Assert.Equal(new[] { "是否对 S2601 进行智能配货？", "是否对 S2601 进行清除配货？", "是否对 S2601 进行智能配货？", "是否保存配货量？" }, asked.ToArray());
