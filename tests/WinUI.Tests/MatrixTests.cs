@@ -84,69 +84,83 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// RFID_SCAN's HTTP reader: the reader address is asked once and kept as the user's setting
-        /// 6030; the window then reads the stand-in reader, counts only tags that the document did not
-        /// have, and hands the whole list back on 导入单据.
+        /// RFID扫描 in the 其他 menu of purchase CG0001 opened from its module (RFID_SCAN, the HTTP reader):
+        /// the reader address is asked once and kept as the user's setting 6030; the window reads the
+        /// stand-in reader, counts only tags the document does not have (E0002 is on it), and 导入单据
+        /// books the new codes onto the lines (RFID_Check, RFID_Scan); the page shows them.
         /// </summary>
         [Fact]
-        public void RfidBoxReadsNewTagsFromTheReaderAtTheSetAddress()
+        public void RfidScanBooksTheReadersNewTagsOntoTheDocument()
         {
             using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "E0003"))
             {
-                Builder b = DocBuilder();
-                b._DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", b._UserId);
-                string ip = null;
-                UiScript ui = new UiScript();
-                ui.Then(() =>
-                {
-                    foreach (Form f in Application.OpenForms)
-                        if (f is InputBox && f.Visible)
-                        {
-                            ((InputBox)f).txtInput.Text = reader.Address;
-                            UiScript.Find<Button>(f, "btnOK").PerformClick();
-                            return true;
-                        }
-                    return false;
-                });
-                ui.Run(() => ip = b.RFID_IP());
-                Assert.Equal(reader.Address, ip);
-                // A second document reads the saved address without asking.
-                Assert.Equal(reader.Address, new Builder(Func.UI as FormBase, 1001).RFID_IP());
+                Backstage.SignIn();
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94101, 1, 1, 102, 1)");
+                Func.UI.DB.ExecuteNonQueryStr("insert into buspurdtms(id, cid, masterid, mastercode, skuid, dtid) values (94101, 1, 1, 'E0002', 102, 94101)");
+                FlexCell.Grid page = null;
+                RfidBox box = null;
+                int rows = 0;
+                string sum = null;
+                UiScript ui = RunModule(147, (main, u) => u
+                  .Then(() => OpenDoc(main, 147, "CG0001"))
+                  .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
+                  .Then(() => { rows = page.Rows; Later(main, ToolText(Doc(147), "RFID扫描").PerformClick); })
+                  .Then(() =>
+                  {
+                      InputBox ib = Open<InputBox>();
+                      if (ib == null) return false;
+                      ib.txtInput.Text = reader.Address;
+                      UiScript.Find<Button>(ib, "btnOK").PerformClick();
+                      return true;
+                  })
+                  .Then(() => (box = Open<RfidBox>()) != null && UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() => { sum = UiScript.Find<Label>(box, "lbSum").Text; UiScript.Find<Button>(box, "btOK").PerformClick(); })
+                  .Then(() => page.Rows == rows + 2)
+                  .Then(() => Click(Tool(Doc(147), "btClose"))));
 
-                RfidBox box = new RfidBox();
-                box.B = b;
-                box.Query2 = ip;
-                box.Tag = new List<string> { "E0002" };
-                ui = new UiScript();
-                ui.Then(() => box.Visible)
-                  .Then(() => UiScript.Find<Label>(box, "lbSum").Text == "2")
-                  .Then(() => UiScript.Find<Button>(box, "btOK").PerformClick());
-                ui.Run(() => box.Open());
-
-                Assert.Equal(DialogResult.OK, box.DialogResult);
-                Assert.Equal(new[] { "E0002", "E0001", "E0003" }, ((List<string>)box.Tag).ToArray());
+                Assert.Empty(ui.Messages);
+                Assert.Equal("2", sum);
                 Assert.True(reader.Reads > 0);
+                Assert.Equal(reader.Address, Func.UI.DB.ExecuteScalarStr("select parmvalue from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID));
+                Assert.Equal("101:1 102:1 104:1", Lines(1));
+                Assert.Equal("E0001:101 E0002:102 E0003:104", Func.UI.DB.ExecuteScalarStr("select string_agg(mastercode || ':' || skuid, ' ' order by mastercode) from buspurdtms where masterid=1"));
+                Assert.Equal("3", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
             }
         }
 
-        /// <summary>RFID_SCANWS's WebSocket reader: after start each tag arrives once and is counted once.</summary>
+        /// <summary>
+        /// RFID扫描(WS) on CG0001 (RFID_SCANWS, the WebSocket reader at the set address): each tag arrives
+        /// once and is counted once; a tag that is no unique code is asked about (RFID_Check) and, answered
+        /// yes, the known ones are booked without it.
+        /// </summary>
         [Fact]
-        public void RfidBoxWSCollectsEachTagOnce()
+        public void RfidScanWSAsksAboutUnknownTagsAndBooksTheOthers()
         {
-            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "E0001"))
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0009", "E0001"))
             {
-                Builder b = DocBuilder();
-                RfidBoxWS box = new RfidBoxWS();
-                box.B = b;
-                box.Query2 = reader.WsAddress;
-                box.Tag = new List<string>();
-                UiScript ui = new UiScript();
-                ui.Then(() => box.Visible)
-                  .Then(() => Field<Label>(box, "lbSum").Text == "2")
-                  .Then(() => UiScript.Find<Button>(box, "btOK").PerformClick());
-                ui.Run(() => box.Open());
+                Backstage.SignIn();
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
+                Func.UI.DB.ExecuteNonQueryStr("insert into sysparmuser(userid, parmcode, parmvalue) values (:1, 6030, :2)", FormBase.User.ID, reader.WsAddress);
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+                RfidBoxWS box = null;
+                string sum = null;
+                List<string> asked = new List<string>();
+                RunModule(147, (main, u) => u
+                  .Then(() => OpenDoc(main, 147, "CG0001"))
+                  .Then(() => Doc(147) != null)
+                  .Then(() => Later(main, ToolText(Doc(147), "RFID扫描(WS)").PerformClick))
+                  .Then(() => (box = Open<RfidBoxWS>()) != null && Field<Label>(box, "lbSum").Text == "2")
+                  .Then(() => { sum = Field<Label>(box, "lbSum").Text; AnswerYes(asked); Later(main, UiScript.Find<Button>(box, "btOK").PerformClick); })
+                  .Then(() => asked.Count > 0 && Lines(1) != "")
+                  .Then(() => Click(Tool(Doc(147), "btClose"))));
 
-                Assert.Equal(new[] { "E0001", "E0002" }, ((List<string>)box.Tag).ToArray());
+                Assert.Equal("2", sum);
+                Assert.Equal(new[] { "唯一码 E0009 不存在，是否继续导入其他唯一码？" }, asked.ToArray());
+                Assert.Equal("101:1", Lines(1));
             }
         }
             /// <summary>Raises a key press of the given key on a control (KeyDown and KeyUp).</summary>
@@ -246,6 +260,12 @@ namespace WinUI.Tests
             ((TabControl)p.Parent).SelectedTab = p;
             SubTable sub = p.Tag as SubTable;
             return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
+        }
+
+        /// <summary>Runs act after the current step, so the script goes on inside the modal windows it opens.</summary>
+        static void Later(Control c, Action act)
+        {
+            c.BeginInvoke(act);
         }
 
         /// <summary>The item of that text in a tool strip under root, drop-downs included (action items have no name).</summary>

@@ -16,3 +16,52 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
 -- read again once its window closes) books the typed SKU codes onto the purchase's lines.
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process, selecttype) VALUES
   (900109, 9001, 'BATCH_SCAN', '批量扫描', '', 4, 64, 2, 1, '批量扫描', 0, 9, 'BATCH_SCAN()', 8);
+
+-- ---------------------------------------------------------------- RFID scans onto a document
+-- RFID扫描 / RFID扫描(WS) in the purchase's 其他 menu (builder actions RFID_SCAN, RFID_SCANWS; PropType 8:
+-- the tags are collected in the reader window first) read the unique codes of the tags; a document's
+-- unique codes are kept in <its lines table>MS by line.
+CREATE TABLE buspurdtms (id integer PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES buspur(id),
+  mastercode varchar(50) NOT NULL, skuid integer NOT NULL REFERENCES defsku(id), dtid integer);
+INSERT INTO defmastercode(id, cid, skuid, mastercode, mastercode2) VALUES
+  (11, 1, 101, 'E0001', ''), (12, 1, 102, 'E0002', ''), (13, 1, 104, 'E0003', '');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process, selecttype, proptype) VALUES
+  (900110, 9001, 'RFID_SCAN', 'RFID扫描', '', 4, 64, 2, 1, 'RFID扫描', 0, 10, 'RFID_SCAN()', 8, 8),
+  (900111, 9001, 'RFID_SCANWS', 'RFID扫描(WS)', '', 4, 64, 2, 1, 'RFID扫描(WS)', 0, 11, 'RFID_SCANWS()', 8, 8);
+
+-- The codes of the reader's list p4 (<DS><data>code</data>..</DS>) for record p2 of table p1 (p3 the
+-- user) that are no unique code of the user's company: the question whether to go on without them.
+CREATE FUNCTION rfid_check(p1 numeric, p2 numeric, p3 numeric, p4 text, OUT r_out text) LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT '唯一码 ' || string_agg(x.code, ',') || ' 不存在，是否继续导入其他唯一码？' INTO r_out
+  FROM (SELECT DISTINCT upper(trim((unnest(xpath('/DS/data/text()', xmlparse(document p4))))::text)) AS code) x
+  WHERE NOT EXISTS (SELECT 1 FROM defmastercode m JOIN sysuser u ON u.cid = m.cid WHERE u.id = p3 AND m.mastercode = x.code);
+END $$;
+
+-- Books the known codes of list p4 not yet on record p2 of table p1 (p3 the user): each adds one to
+-- the line of its SKU in the table's lines (<real table>DT) and is kept in its MS table; then the
+-- table's saved procedure runs.
+CREATE FUNCTION rfid_scan(p1 numeric, p2 numeric, p3 numeric, p4 text) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE
+  t systable;
+  g record;
+  v_id integer;
+BEGIN
+  SELECT * INTO t FROM systable WHERE id = p1;
+  FOR g IN SELECT DISTINCT m.mastercode, m.skuid, m.cid
+      FROM (SELECT upper(trim((unnest(xpath('/DS/data/text()', xmlparse(document p4))))::text)) AS code) x
+      JOIN defmastercode m ON m.mastercode = x.code JOIN sysuser u ON u.cid = m.cid AND u.id = p3 LOOP
+    EXECUTE format('SELECT count(1) FROM %sdtms WHERE masterid = $1 AND mastercode = $2', t.realtable) INTO v_id USING p2, g.mastercode;
+    CONTINUE WHEN v_id > 0;
+    EXECUTE format('SELECT max(id) FROM %sdt WHERE masterid = $1 AND skuid = $2', t.realtable) INTO v_id USING p2, g.skuid;
+    IF v_id IS NULL THEN
+      v_id := get_seq(t.realtable || 'DT');
+      EXECUTE format('INSERT INTO %sdt(id, cid, masterid, skuid, qty) VALUES ($1, $2, $3, $4, 1)', t.realtable) USING v_id, g.cid, p2, g.skuid;
+    ELSE
+      EXECUTE format('UPDATE %sdt SET qty = qty + 1 WHERE id = $1', t.realtable) USING v_id;
+    END IF;
+    EXECUTE format('INSERT INTO %sdtms(id, cid, masterid, mastercode, skuid, dtid) VALUES ($1, $2, $3, $4, $5, $6)', t.realtable)
+      USING get_seq(t.realtable || 'DTMS'), g.cid, p2, g.mastercode, g.skuid, v_id;
+  END LOOP;
+  IF t.saved <> '' THEN EXECUTE format('SELECT %s($1::integer, $2::integer)', t.saved) USING p2, p3; END IF;
+END $$;
