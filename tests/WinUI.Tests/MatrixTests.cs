@@ -31,33 +31,38 @@ namespace WinUI.Tests
                 .Invoke(box.TextBox, new object[] { new KeyEventArgs(Keys.Enter) });
         }
 
-        /// <summary>The document's builder: the seeded customer table stands for the document here.</summary>
-        static Builder DocBuilder()
-        {
-            Backstage.SignIn();
-            return new Builder(Func.UI as FormBase, 1001);
-        }
-
         /// <summary>
-        /// MSSCAN's window for SKU S2601-01-S: each scanned unique code finds its linked code on the
-        /// server (GetMasterCode2, flag 4135) and joins the list; a code already scanned and a linked
-        /// code already scanned are refused with a warning and not listed twice.
+        /// 唯一码扫描 in the 其他 menu of a line of purchase CG0001 (a double click on the line of S2601-01-S on its
+        /// 采购明细 page opens it; MSSCAN): each scanned unique code finds its linked code on the server
+        /// (GetMasterCode2, flag 4135) and joins the list; a code already scanned and a linked code
+        /// already scanned are refused with a warning and not listed twice; 加入单据 adds the codes to the
+        /// line with their linked codes.
         /// </summary>
         [Fact]
         public void MsScanListsUniqueCodesAndRefusesRepeats()
         {
-            Builder b = DocBuilder();
-            MsScan scan = new MsScan();
-            scan.B = b;
-            scan.SkuId = 101;
-            UiScript ui = new UiScript();
-            ToolStripTextBox code = null, code2 = null;
-            FlexCell.Grid grid = null;
-            ui.Then(() => scan.Visible)
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94201, 1, 1, 101, 1)");
+            FlexCell.Grid page = null, grid = null;
+            MsScan scan = null;
+            string sku = null;
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
               .Then(() =>
               {
-                  code = Field<ToolStripTextBox>(scan, "txCode");
-                  code2 = Field<ToolStripTextBox>(scan, "txCode2");
+                  page.Cell(1, 3).SetFocus();
+                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
+              })
+              .Then(() => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>()).Any(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible))
+              .Then(() => ToolText(All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>()).First(e => e.Visible && e.TableId == 9002), "唯一码扫描").PerformClick())
+              .Then(() => (scan = Application.OpenForms.OfType<MsScan>().FirstOrDefault(f => f.Visible) ?? All<MsScan>(ModuleDoc(147)).FirstOrDefault()) != null && scan.Visible)
+              .Then(() =>
+              {
+                  ToolStripTextBox code = Field<ToolStripTextBox>(scan, "txCode");
                   grid = Field<FlexCell.Grid>(scan, "grid1");
                   Enter(code, "U0001");
                   Enter(code, "U0002");
@@ -67,20 +72,25 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   // U0101 belongs to another SKU: no linked code is found, so it is typed in.
-                  Enter(code, "U0101");
-                  Enter(code2, "L0002");
+                  Enter(Field<ToolStripTextBox>(scan, "txCode"), "U0101");
+                  Enter(Field<ToolStripTextBox>(scan, "txCode2"), "L0002");
               })
               .ThenMessage()
-              .Then(() => { Enter(code2, "L9001"); })
-              .Then(() => scan.Close());
-            ui.Run(() => scan.ShowDialog());
+              .Then(() => Enter(Field<ToolStripTextBox>(scan, "txCode2"), "L9001"))
+              .Then(() =>
+              {
+                  sku = Field<ToolStripLabel>(scan, "lbSku").Text + "|" + grid.Rows + "|" + grid.Cell(1, 1).Text + ":" + grid.Cell(1, 2).Text
+                      + "|" + grid.Cell(2, 1).Text + ":" + grid.Cell(2, 2).Text + "|" + grid.Cell(3, 1).Text + ":" + grid.Cell(3, 2).Text;
+                  Click(Field<ToolStripButton>(scan, "btImport"));
+              })
+              .Then(() => scan.IsDisposed || !scan.Visible)
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
-            Assert.Equal("S2601-01-S  圆领T恤 白色 S", Field<ToolStripLabel>(scan, "lbSku").Text);
+            Assert.Equal("S2601-01-S  圆领T恤 白色 S|4|U0001:L0001|U0002:L0002|U0101:L9001", sku);
             Assert.Equal(new[] { "唯一码已扫入", "关联码已扫入" }, ui.Messages.ToArray());
-            Assert.Equal(4, grid.Rows);
-            Assert.Equal("U0001|L0001", grid.Cell(1, 1).Text + "|" + grid.Cell(1, 2).Text);
-            Assert.Equal("U0002|L0002", grid.Cell(2, 1).Text + "|" + grid.Cell(2, 2).Text);
-            Assert.Equal("U0101|L9001", grid.Cell(3, 1).Text + "|" + grid.Cell(3, 2).Text);
+            Assert.Equal("101:4", Lines(1));
+            Assert.Equal("U0001:L0001 U0002:L0002 U0101:L9001", Func.UI.DB.ExecuteScalarStr("select string_agg(mastercode || ':' || mastercode2, ' ' order by mastercode) from buspurdtms where masterid=1 and dtid=94201"));
         }
 
         /// <summary>

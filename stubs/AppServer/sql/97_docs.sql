@@ -65,3 +65,9 @@ BEGIN
   END LOOP;
   IF t.saved <> '' THEN EXECUTE format('SELECT %s($1::integer, $2::integer)', t.saved) USING p2, p3; END IF;
 END $$;
+
+-- 唯一码扫描 in the 其他 menu of a purchase line's edit form (builder action MSSCAN) adds the scanned unique
+-- codes, with their linked codes, to the line.
+ALTER TABLE buspurdtms ADD COLUMN mastercode2 varchar(50);
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
+  (900206, 9002, 'MSSCAN', '唯一码扫描', '', 4, 64, 2, 1, '唯一码扫描', 0, 6, 'MSSCAN()');
