@@ -573,6 +573,60 @@ namespace WinUI.Tests
                 "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
         }
 
+        /// <summary>
+        /// 铺货单 PH0002 (module 150, table 9006, BusRation0) gives the main warehouse's stock out to S01/S02: per
+        /// store it shows the store's own stock under 库存 and what it sold under 销售 (BusRation_Get by the
+        /// table), and 保存 stores the typed quantities (BusRation0_Save).
+        /// </summary>
+        [Fact]
+        public void StockDistributionShowsTheStoresStockAndSales()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=2");
+            Func.UI.DB.ExecuteNonQueryStr("insert into tmpretail(id, cid, storeid, status) values (94301, 1, 1, 2)");
+            Func.UI.DB.ExecuteNonQueryStr("insert into tmpretaildt(id, masterid, skuid, qty) values (94301, 94301, 101, 3)");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            string shown = null;
+            List<string> asked = new List<string>();
+            Func<string, int> row = tag =>
+            {
+                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
+                return -1;
+            };
+            UiScript ui = null;
+            try
+            {
+                ui = RunModule(150, (main, u) => u
+                  .Then(() => OpenDoc(main, 150, "PH0002"))
+                  .Then(() => Doc(150) != null && (ration = Child<BusRation>(Doc(150))) != null)
+                  .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+                  .Then(() => ClickCell(styles, 1, 1))
+                  .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("1,S2601,白色") > 0)
+                  .Then(() =>
+                  {
+                      int r = row("1,S2601,白色");
+                      shown = string.Join(",", new[] { g.Cell(r - 2, 4), g.Cell(r - 2, 5), g.Cell(r - 1, 4), g.Cell(r - 1, 5), g.Cell(r, 4) }.Select(c => c.Text).ToArray());
+                      Type(g, r, 5, "5");
+                      AnswerYes(asked);
+                      Click(Tool(Doc(150), "btSave"));
+                  })
+                  .Then(() => asked.Count >= 1)
+                  .Then(() => Click(Tool(Doc(150), "btClose"))));
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from tmpretaildt where id=94301");
+                Func.UI.DB.ExecuteNonQueryStr("delete from tmpretail where id=94301");
+            }
+
+            Assert.Equal("库存,2,销售,3,铺货", shown);
+            Assert.Equal(new[] { "是否保存铺货量？" }, asked.ToArray());
+            Assert.Empty(ui.Messages);
+            Assert.Equal("1:101:5", Func.UI.DB.ExecuteScalarStr("select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ') from busrationdt where masterid=2"));
+            Assert.Equal("5", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from busration where id=2")).ToString("0.##"));
+        }
+
             /// <summary>
         /// The navigation pages of 业务管理 open in the main window — purchase (NavPur), stock
         /// (NavStock) and sales (NavSale, its tiles from the user's modules of the group) — and a

@@ -9,7 +9,8 @@ INSERT INTO buspurdt(id, cid, masterid, skuid, qty, fprice) VALUES
   (9301, 1, 3, 101, 10, 50), (9302, 1, 3, 102, 6, 50), (9303, 1, 3, 104, 4, 50);
 
 CREATE TABLE busration (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30),
-  orig integer REFERENCES buspur(id), dests varchar(200), qty numeric(12,2) DEFAULT 0, status integer DEFAULT 1);
+  orig integer REFERENCES buspur(id), dests varchar(200), qty numeric(12,2) DEFAULT 0, status integer DEFAULT 1,
+  storeid integer REFERENCES defstore(id));
 CREATE TABLE busrationdt (id integer PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES busration(id),
   bespeakid integer NOT NULL REFERENCES defstore(id), skuid integer NOT NULL REFERENCES defsku(id), qty numeric(12,2) DEFAULT 0);
 INSERT INTO busration(id, cid, billno, orig, dests) VALUES (1, 1, 'PH0001', 3, '1,2');
@@ -34,32 +35,40 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (4929, 153, 'QTY', '数量', 'BUSRATIONDT.QTY', 95, 2, 2, 2, '数量', 60, 1, '');
 UPDATE syscolumn SET "precision" = 0, customformat = '0' WHERE id = 4929;
 
+-- What distribution p1 gives out: the lines of its purchase, or (铺货, STOREID set) its store's stock at the
+-- retail price.
+CREATE FUNCTION busration_src(p1 integer) RETURNS TABLE (skuid integer, qty numeric, fprice numeric) LANGUAGE sql STABLE AS $$
+  SELECT d.skuid, d.qty, d.fprice FROM busration r JOIN buspurdt d ON d.masterid = r.orig WHERE r.id = p1 AND r.storeid IS NULL
+  UNION ALL
+  SELECT t.skuid, t.qty, k.rprice FROM busration r JOIN defstock t ON t.storeid = r.storeid JOIN defsku k ON k.id = t.skuid
+  WHERE r.id = p1 AND t.qty > 0 $$;
+
 -- Distribution p2 (table p1) for style p3 (0: only the style list). 1 the purchase's styles (STYLEID,
 -- STYLE, STYLENAME, RPRICE, QTY, LOAD null = rows not read yet); 2 per SKU one row of what the purchase
 -- brings (ISDOC 0, QTY) and per receiving store one row (ISDOC 1) with what it gets (QTY), what is left
 -- for it (QTYLEFT: purchased less the other stores' parts), its stock (QTYDEST), the money it may take
--- (FEECANTAKE) and the money totals of the store (FDEST) and of its order (FDOC); IDS = "sku,order,style,buyer"; 3 per store/style/colour
+-- (FEECANTAKE) and the money totals of the store (FDEST) and of its order (FDOC); 铺货 (table 9006) gives out
+-- the store's stock: QTYPRE is then the receiving store's stock and QTYLEFT what it sold; IDS = "sku,order,style,buyer"; 3 per store/style/colour
 -- the quantity and amount.
 CREATE FUNCTION busration_get(p1 integer, p2 integer, p3 integer,
   OUT r_out1 refcursor, OUT r_out2 refcursor, OUT r_out3 refcursor) LANGUAGE plpgsql AS $$
 DECLARE
-  v_orig integer;
   v_dests integer[];
 BEGIN
-  SELECT r.orig, string_to_array(r.dests, ',')::integer[] INTO v_orig, v_dests FROM busration r WHERE r.id = p2;
+  SELECT string_to_array(r.dests, ',')::integer[] INTO v_dests FROM busration r WHERE r.id = p2;
   OPEN r_out1 FOR SELECT s.id AS styleid, s.style, s.stylename, max(k.rprice) AS rprice, sum(d.qty) AS qty, NULL::text AS load
-    FROM buspurdt d JOIN defsku k ON k.id = d.skuid JOIN defstyle s ON s.id = k.styleid
-    WHERE d.masterid = v_orig GROUP BY s.id, s.style, s.stylename ORDER BY s.style;
+    FROM busration_src(p2) d JOIN defsku k ON k.id = d.skuid JOIN defstyle s ON s.id = k.styleid
+    GROUP BY s.id, s.style, s.stylename ORDER BY s.style;
   OPEN r_out2 FOR WITH pur AS (
       SELECT k.styleid, s.style, c.clrname AS clr, k.clrid, z.id AS sizeid, z.sizename AS sizecode, z.sizecol,
         k.sku, k.id AS skuid, sum(d.qty) AS qtycan, max(d.fprice) AS fprice
-      FROM buspurdt d JOIN defsku k ON k.id = d.skuid JOIN defstyle s ON s.id = k.styleid
+      FROM busration_src(p2) d JOIN defsku k ON k.id = d.skuid JOIN defstyle s ON s.id = k.styleid
         JOIN defclr c ON c.id = k.clrid JOIN defsize z ON z.id = k.sizeid
-      WHERE d.masterid = v_orig AND k.styleid = p3
+      WHERE k.styleid = p3
       GROUP BY k.styleid, s.style, c.clrname, k.clrid, z.id, z.sizename, z.sizecol, k.sku, k.id),
     got AS (SELECT t.bespeakid, t.skuid, sum(t.qty) AS qty FROM busrationdt t WHERE t.masterid = p2 GROUP BY t.bespeakid, t.skuid),
     fee AS (SELECT t.bespeakid, sum(t.qty * d.fprice) AS famount FROM busrationdt t
-      JOIN buspurdt d ON d.masterid = v_orig AND d.skuid = t.skuid WHERE t.masterid = p2 GROUP BY t.bespeakid)
+      JOIN busration_src(p2) d ON d.skuid = t.skuid WHERE t.masterid = p2 GROUP BY t.bespeakid)
     SELECT p.styleid, p.style, p.clr, p.clrid, 0 AS isdoc, p.sizeid, p.sizecode, p.sizecol, p.sku, p.skuid,
         p.qtycan AS qty, p.qtycan, 0 AS dest, '' AS store, 0 AS bespeakid, 0 AS buyerid, 0::numeric AS feecantake,
         0::numeric AS fdest, 0::numeric AS fdoc, '' AS masterid, '' AS dateout, 0::numeric AS qtypre,
@@ -68,31 +77,34 @@ BEGIN
     UNION ALL
     SELECT p.styleid, p.style, p.clr, p.clrid, 1, p.sizeid, p.sizecode, p.sizecol, p.sku, p.skuid,
         coalesce(g.qty, 0), p.qtycan, st.id, st.store || ' ' || st.storename, st.id, st.id, st.feecantake,
-        coalesce(f.famount, 0), coalesce(f.famount, 0), b.billno, '', p.qtycan,
-        p.qtycan - coalesce((SELECT sum(o.qty) FROM got o WHERE o.skuid = p.skuid AND o.bespeakid <> st.id), 0),
+        coalesce(f.famount, 0), coalesce(f.famount, 0), r.billno, '', CASE WHEN p1 = 9006 THEN
+          coalesce((SELECT k.qty FROM defstock k WHERE k.storeid = st.id AND k.skuid = p.skuid), 0) ELSE p.qtycan END,
+        CASE WHEN p1 = 9006 THEN (SELECT coalesce(sum(d.qty), 0) FROM tmpretaildt d JOIN tmpretail x ON x.id = d.masterid
+          WHERE x.storeid = st.id AND d.skuid = p.skuid AND x.status = 2)
+        ELSE p.qtycan - coalesce((SELECT sum(o.qty) FROM got o WHERE o.skuid = p.skuid AND o.bespeakid <> st.id), 0) END,
         coalesce((SELECT k.qty FROM defstock k WHERE k.storeid = st.id AND k.skuid = p.skuid), 0), 0::numeric,
         p.skuid || ',' || st.id || ',' || p.styleid || ',' || st.id, p.fprice, coalesce(g.qty, 0) * p.fprice
-      FROM pur p CROSS JOIN defstore st JOIN buspur b ON b.id = v_orig
+      FROM pur p CROSS JOIN defstore st JOIN busration r ON r.id = p2
         LEFT JOIN got g ON g.skuid = p.skuid AND g.bespeakid = st.id LEFT JOIN fee f ON f.bespeakid = st.id
       WHERE st.id = ANY (v_dests);
   OPEN r_out3 FOR SELECT st.id AS bespeakid, k.styleid, k.clrid, sum(coalesce(t.qty, 0)) AS qty,
       0::numeric AS fdoc, 0::numeric AS fdest, max(d.fprice) AS fprice, sum(coalesce(t.qty, 0) * d.fprice) AS famount
-    FROM buspurdt d JOIN defsku k ON k.id = d.skuid CROSS JOIN defstore st
+    FROM busration_src(p2) d JOIN defsku k ON k.id = d.skuid CROSS JOIN defstore st
       LEFT JOIN busrationdt t ON t.masterid = p2 AND t.bespeakid = st.id AND t.skuid = d.skuid
-    WHERE d.masterid = v_orig AND k.styleid = p3 AND st.id = ANY (v_dests)
+    WHERE k.styleid = p3 AND st.id = ANY (v_dests)
     GROUP BY st.id, k.styleid, k.clrid;
 END $$;
 
 -- After the lines were written (p1 the document, p2 unused): no SKU may be given out beyond what the
--- purchase brings; the document's quantity is the sum of its lines.
+-- purchase brings (铺货: the store holds); the document's quantity is the sum of its lines.
 CREATE FUNCTION busration_save(p1 numeric, p2 numeric) RETURNS void LANGUAGE plpgsql AS $$
 DECLARE
   v record;
 BEGIN
   FOR v IN SELECT k.sku, sum(t.qty) AS qty,
-      (SELECT coalesce(sum(d.qty), 0) FROM buspurdt d WHERE d.masterid = r.orig AND d.skuid = t.skuid) AS qtycan
-    FROM busrationdt t JOIN busration r ON r.id = t.masterid JOIN defsku k ON k.id = t.skuid
-    WHERE t.masterid = p1 GROUP BY k.sku, t.skuid, r.orig LOOP
+      (SELECT coalesce(sum(d.qty), 0) FROM busration_src(p1::integer) d WHERE d.skuid = t.skuid) AS qtycan
+    FROM busrationdt t JOIN defsku k ON k.id = t.skuid
+    WHERE t.masterid = p1 GROUP BY k.sku, t.skuid LOOP
     IF v.qty > v.qtycan THEN PERFORM geterr(v.sku || ' 配货量 ' || v.qty::int || ' 大于可配量 ' || v.qtycan::int); END IF;
   END LOOP;
   UPDATE busration SET qty = (SELECT coalesce(sum(t.qty), 0) FROM busrationdt t WHERE t.masterid = p1) WHERE id = p1;

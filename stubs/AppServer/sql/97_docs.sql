@@ -71,3 +71,20 @@ END $$;
 ALTER TABLE buspurdtms ADD COLUMN mastercode2 varchar(50);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900206, 9002, 'MSSCAN', '唯一码扫描', '', 4, 64, 2, 1, '唯一码扫描', 0, 6, 'MSSCAN()');
+
+-- ---------------------------------------------------------------- 铺货 (BusRation0)
+-- A 铺货单 (table 9006, module 150) gives its store's (STOREID) stock out to the receiving stores; it is
+-- kept with the distributions, whose list (9004) shows those of a purchase only.
+UPDATE systable SET datafilter = 'BUSRATION.STOREID IS NULL' WHERE id = 9004;
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, datafilter) VALUES
+  (9006, 'BUSRATION0', '铺货单', 'BUSRATION', 900602, 57, 900601, 0, 'BUSRATION0.ID', 'BUSRATION0.STOREID IS NOT NULL');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
+  (900601, 9006, 'ID',      '编号',   'BUSRATION0.ID',      0,   0,  1,  2, 1, '编号', 60, 1, ''),
+  (900602, 9006, 'BILLNO',  '单号',   'BUSRATION0.BILLNO',  0,   95, 2,  2, 1, '单号', 120, 2, ''),
+  (900603, 9006, 'STOREID', '发货仓', 'BUSRATION0.STOREID', 311, 95, 4,  2, 1, '发货仓', 100, 3, ''),
+  (900604, 9006, 'DESTS',   '收货店', 'BUSRATION0.DESTS',   0,   95, 2,  2, 1, '收货店', 200, 4, ''),
+  (900605, 9006, 'RATION',  '铺货',   'BUSRATION0.RATION',  0,   95, 16, 2, 1, '铺货', 400, 5, 'BusRation0');
+INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
+  (150, 5351, 'BUSRATION0', '铺货单', 'table', 4, '200030103', 2, '', 9006, 3);
+INSERT INTO busration(id, cid, billno, storeid, dests) VALUES (2, 1, 'PH0002', 3, '1,2');
+CREATE FUNCTION busration0_save(p1 numeric, p2 numeric) RETURNS void LANGUAGE sql AS $$ SELECT busration_save(p1, p2) $$;
