@@ -31,33 +31,38 @@ namespace WinUI.Tests
                 .Invoke(box.TextBox, new object[] { new KeyEventArgs(Keys.Enter) });
         }
 
-        /// <summary>The document's builder: the seeded customer table stands for the document here.</summary>
-        static Builder DocBuilder()
-        {
-            Backstage.SignIn();
-            return new Builder(Func.UI as FormBase, 1001);
-        }
-
         /// <summary>
-        /// MSSCAN's window for SKU S2601-01-S: each scanned unique code finds its linked code on the
-        /// server (GetMasterCode2, flag 4135) and joins the list; a code already scanned and a linked
-        /// code already scanned are refused with a warning and not listed twice.
+        /// 唯一码扫描 in the 其他 menu of a line of purchase CG0001 (a double click on the line of S2601-01-S on its
+        /// 采购明细 page opens it; MSSCAN): each scanned unique code finds its linked code on the server
+        /// (GetMasterCode2, flag 4135) and joins the list; a code already scanned and a linked code
+        /// already scanned are refused with a warning and not listed twice; 加入单据 adds the codes to the
+        /// line with their linked codes.
         /// </summary>
         [Fact]
         public void MsScanListsUniqueCodesAndRefusesRepeats()
         {
-            Builder b = DocBuilder();
-            MsScan scan = new MsScan();
-            scan.B = b;
-            scan.SkuId = 101;
-            UiScript ui = new UiScript();
-            ToolStripTextBox code = null, code2 = null;
-            FlexCell.Grid grid = null;
-            ui.Then(() => scan.Visible)
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94201, 1, 1, 101, 1)");
+            FlexCell.Grid page = null, grid = null;
+            MsScan scan = null;
+            string sku = null;
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
               .Then(() =>
               {
-                  code = Field<ToolStripTextBox>(scan, "txCode");
-                  code2 = Field<ToolStripTextBox>(scan, "txCode2");
+                  page.Cell(1, 3).SetFocus();
+                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
+              })
+              .Then(() => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>()).Any(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible))
+              .Then(() => ToolText(All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>()).First(e => e.Visible && e.TableId == 9002), "唯一码扫描").PerformClick())
+              .Then(() => (scan = Application.OpenForms.OfType<MsScan>().FirstOrDefault(f => f.Visible) ?? All<MsScan>(ModuleDoc(147)).FirstOrDefault()) != null && scan.Visible)
+              .Then(() =>
+              {
+                  ToolStripTextBox code = Field<ToolStripTextBox>(scan, "txCode");
                   grid = Field<FlexCell.Grid>(scan, "grid1");
                   Enter(code, "U0001");
                   Enter(code, "U0002");
@@ -67,86 +72,105 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   // U0101 belongs to another SKU: no linked code is found, so it is typed in.
-                  Enter(code, "U0101");
-                  Enter(code2, "L0002");
+                  Enter(Field<ToolStripTextBox>(scan, "txCode"), "U0101");
+                  Enter(Field<ToolStripTextBox>(scan, "txCode2"), "L0002");
               })
               .ThenMessage()
-              .Then(() => { Enter(code2, "L9001"); })
-              .Then(() => scan.Close());
-            ui.Run(() => scan.ShowDialog());
+              .Then(() => Enter(Field<ToolStripTextBox>(scan, "txCode2"), "L9001"))
+              .Then(() =>
+              {
+                  sku = Field<ToolStripLabel>(scan, "lbSku").Text + "|" + grid.Rows + "|" + grid.Cell(1, 1).Text + ":" + grid.Cell(1, 2).Text
+                      + "|" + grid.Cell(2, 1).Text + ":" + grid.Cell(2, 2).Text + "|" + grid.Cell(3, 1).Text + ":" + grid.Cell(3, 2).Text;
+                  Click(Field<ToolStripButton>(scan, "btImport"));
+              })
+              .Then(() => scan.IsDisposed || !scan.Visible)
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
-            Assert.Equal("S2601-01-S  圆领T恤 白色 S", Field<ToolStripLabel>(scan, "lbSku").Text);
+            Assert.Equal("S2601-01-S  圆领T恤 白色 S|4|U0001:L0001|U0002:L0002|U0101:L9001", sku);
             Assert.Equal(new[] { "唯一码已扫入", "关联码已扫入" }, ui.Messages.ToArray());
-            Assert.Equal(4, grid.Rows);
-            Assert.Equal("U0001|L0001", grid.Cell(1, 1).Text + "|" + grid.Cell(1, 2).Text);
-            Assert.Equal("U0002|L0002", grid.Cell(2, 1).Text + "|" + grid.Cell(2, 2).Text);
-            Assert.Equal("U0101|L9001", grid.Cell(3, 1).Text + "|" + grid.Cell(3, 2).Text);
+            Assert.Equal("101:4", Lines(1));
+            Assert.Equal("U0001:L0001 U0002:L0002 U0101:L9001", Func.UI.DB.ExecuteScalarStr("select string_agg(mastercode || ':' || mastercode2, ' ' order by mastercode) from buspurdtms where masterid=1 and dtid=94201"));
         }
 
         /// <summary>
-        /// RFID_SCAN's HTTP reader: the reader address is asked once and kept as the user's setting
-        /// 6030; the window then reads the stand-in reader, counts only tags that the document did not
-        /// have, and hands the whole list back on 导入单据.
+        /// RFID扫描 in the 其他 menu of purchase CG0001 opened from its module (RFID_SCAN, the HTTP reader):
+        /// the reader address is asked once and kept as the user's setting 6030; the window reads the
+        /// stand-in reader, counts only tags the document does not have (E0002 is on it), and 导入单据
+        /// books the new codes onto the lines (RFID_Check, RFID_Scan); the page shows them.
         /// </summary>
         [Fact]
-        public void RfidBoxReadsNewTagsFromTheReaderAtTheSetAddress()
+        public void RfidScanBooksTheReadersNewTagsOntoTheDocument()
         {
             using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "E0003"))
             {
-                Builder b = DocBuilder();
-                b._DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", b._UserId);
-                string ip = null;
-                UiScript ui = new UiScript();
-                ui.Then(() =>
-                {
-                    foreach (Form f in Application.OpenForms)
-                        if (f is InputBox && f.Visible)
-                        {
-                            ((InputBox)f).txtInput.Text = reader.Address;
-                            UiScript.Find<Button>(f, "btnOK").PerformClick();
-                            return true;
-                        }
-                    return false;
-                });
-                ui.Run(() => ip = b.RFID_IP());
-                Assert.Equal(reader.Address, ip);
-                // A second document reads the saved address without asking.
-                Assert.Equal(reader.Address, new Builder(Func.UI as FormBase, 1001).RFID_IP());
+                Backstage.SignIn();
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94101, 1, 1, 102, 1)");
+                Func.UI.DB.ExecuteNonQueryStr("insert into buspurdtms(id, cid, masterid, mastercode, skuid, dtid) values (94101, 1, 1, 'E0002', 102, 94101)");
+                FlexCell.Grid page = null;
+                RfidBox box = null;
+                int rows = 0;
+                string sum = null;
+                UiScript ui = RunModule(147, (main, u) => u
+                  .Then(() => OpenDoc(main, 147, "CG0001"))
+                  .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
+                  .Then(() => { rows = page.Rows; Later(main, ToolText(Doc(147), "RFID扫描").PerformClick); })
+                  .Then(() =>
+                  {
+                      InputBox ib = Open<InputBox>();
+                      if (ib == null) return false;
+                      ib.txtInput.Text = reader.Address;
+                      UiScript.Find<Button>(ib, "btnOK").PerformClick();
+                      return true;
+                  })
+                  .Then(() => (box = Open<RfidBox>()) != null && UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() => { sum = UiScript.Find<Label>(box, "lbSum").Text; UiScript.Find<Button>(box, "btOK").PerformClick(); })
+                  .Then(() => page.Rows == rows + 2)
+                  .Then(() => Click(Tool(Doc(147), "btClose"))));
 
-                RfidBox box = new RfidBox();
-                box.B = b;
-                box.Query2 = ip;
-                box.Tag = new List<string> { "E0002" };
-                ui = new UiScript();
-                ui.Then(() => box.Visible)
-                  .Then(() => UiScript.Find<Label>(box, "lbSum").Text == "2")
-                  .Then(() => UiScript.Find<Button>(box, "btOK").PerformClick());
-                ui.Run(() => box.Open());
-
-                Assert.Equal(DialogResult.OK, box.DialogResult);
-                Assert.Equal(new[] { "E0002", "E0001", "E0003" }, ((List<string>)box.Tag).ToArray());
+                Assert.Empty(ui.Messages);
+                Assert.Equal("2", sum);
                 Assert.True(reader.Reads > 0);
+                Assert.Equal(reader.Address, Func.UI.DB.ExecuteScalarStr("select parmvalue from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID));
+                Assert.Equal("101:1 102:1 104:1", Lines(1));
+                Assert.Equal("E0001:101 E0002:102 E0003:104", Func.UI.DB.ExecuteScalarStr("select string_agg(mastercode || ':' || skuid, ' ' order by mastercode) from buspurdtms where masterid=1"));
+                Assert.Equal("3", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
             }
         }
 
-        /// <summary>RFID_SCANWS's WebSocket reader: after start each tag arrives once and is counted once.</summary>
+        /// <summary>
+        /// RFID扫描(WS) on CG0001 (RFID_SCANWS, the WebSocket reader at the set address): each tag arrives
+        /// once and is counted once; a tag that is no unique code is asked about (RFID_Check) and, answered
+        /// yes, the known ones are booked without it.
+        /// </summary>
         [Fact]
-        public void RfidBoxWSCollectsEachTagOnce()
+        public void RfidScanWSAsksAboutUnknownTagsAndBooksTheOthers()
         {
-            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "E0001"))
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0009", "E0001"))
             {
-                Builder b = DocBuilder();
-                RfidBoxWS box = new RfidBoxWS();
-                box.B = b;
-                box.Query2 = reader.WsAddress;
-                box.Tag = new List<string>();
-                UiScript ui = new UiScript();
-                ui.Then(() => box.Visible)
-                  .Then(() => Field<Label>(box, "lbSum").Text == "2")
-                  .Then(() => UiScript.Find<Button>(box, "btOK").PerformClick());
-                ui.Run(() => box.Open());
+                Backstage.SignIn();
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
+                Func.UI.DB.ExecuteNonQueryStr("insert into sysparmuser(userid, parmcode, parmvalue) values (:1, 6030, :2)", FormBase.User.ID, reader.WsAddress);
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+                RfidBoxWS box = null;
+                string sum = null;
+                List<string> asked = new List<string>();
+                RunModule(147, (main, u) => u
+                  .Then(() => OpenDoc(main, 147, "CG0001"))
+                  .Then(() => Doc(147) != null)
+                  .Then(() => Later(main, ToolText(Doc(147), "RFID扫描(WS)").PerformClick))
+                  .Then(() => (box = Open<RfidBoxWS>()) != null && Field<Label>(box, "lbSum").Text == "2")
+                  .Then(() => { sum = Field<Label>(box, "lbSum").Text; AnswerYes(asked); Later(main, UiScript.Find<Button>(box, "btOK").PerformClick); })
+                  .Then(() => asked.Count > 0 && Lines(1) != "")
+                  .Then(() => Click(Tool(Doc(147), "btClose"))));
 
-                Assert.Equal(new[] { "E0001", "E0002" }, ((List<string>)box.Tag).ToArray());
+                Assert.Equal("2", sum);
+                Assert.Equal(new[] { "唯一码 E0009 不存在，是否继续导入其他唯一码？" }, asked.ToArray());
+                Assert.Equal("101:1", Lines(1));
             }
         }
             /// <summary>Raises a key press of the given key on a control (KeyDown and KeyUp).</summary>
@@ -184,33 +208,162 @@ namespace WinUI.Tests
             return new Builder(Func.UI as FormBase, 9002, "", doc);
         }
 
-        static string Lines(Builder doc)
+        static string Lines(int p)
         {
             List<string> l = new List<string>();
-            foreach (System.Data.DataRow r in doc._DB.ExecuteDataTableStr("select skuid, qty, fprice from buspurdt where masterid=:1 order by skuid", doc._ItemId).Rows)
+            foreach (System.Data.DataRow r in Func.UI.DB.ExecuteDataTableStr("select skuid, qty, fprice from buspurdt where masterid=:1 order by skuid", p).Rows)
                 l.Add(r[0] + ":" + Func.ConvertMoney(r[1]).ToString("0.##") + (r[2] is DBNull ? "" : "@" + Func.ConvertMoney(r[2]).ToString("0.##")));
             return string.Join(" ", l.ToArray());
         }
 
         /// <summary>
-        /// 新增 on a purchase's lines page opens the colour/size matrix; the style is looked up
-        /// (GetMatrixGrid3 in the block), quantities are typed by colour and size — a number in a
-        /// colour's 输入量 cell fills all its sizes — and 确定 books them as SKU lines with the
-        /// document's one purchase price (GETMATRIXPRICE), and the document's total is updated.
+        /// Signs in, shows a fresh main window, opens module mod as its menu tree does (FormMain.OpenModule)
+        /// and plays the steps; message boxes are read into the script, but for the main window's closing.
+        /// </summary>
+        static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
+        {
+            Backstage.SignIn();
+            FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)f.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            f.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
+            steps(main, ui);
+            ui.Then(() => main.Close());
+            ui.Run(() => main.ShowDialog(), 30000);
+            ui.Messages.Remove("是否要退出系统？"); // the question on closing the main window
+            return ui;
+        }
+
+        /// <summary>The module's list, once loaded, selects the row of the bill and opens it with 修改; true once done.</summary>
+        static bool OpenDoc(FormMain main, int mod, string billNo)
+        {
+            DataList l = ModuleDoc(mod);
+            if (l == null || l.B == null || UiScript.Find<UserWait>(l, "userWait1").Visible) return false;
+            FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+            for (int r = 1; r < g.Rows; r++)
+                for (int c = 1; c < g.Cols; c++)
+                    if (g.Cell(r, c).Text == billNo)
+                    {
+                        g.Cell(r, c).SetFocus();
+                        Click(Tool(l, "btUpdate"));
+                        return true;
+                    }
+            return false;
+        }
+
+        /// <summary>The open edit form of the module's list once it has loaded, else null.</summary>
+        static DataEdit Doc(int mod)
+        {
+            DataList l = ModuleDoc(mod);
+            DataEdit e = l == null ? null : All<DataEdit>(l).FirstOrDefault(x => !x.IsDisposed && x.Visible);
+            return e != null && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible ? e : null;
+        }
+
+        /// <summary>The grid of the edit form's sub-table page of that name once it has loaded, else null.</summary>
+        static FlexCell.Grid Page(DataEdit e, string name)
+        {
+            TabPage p = All<TabPage>(e).FirstOrDefault(x => x.Text == name);
+            if (p == null) return null;
+            ((TabControl)p.Parent).SelectedTab = p;
+            SubTable sub = p.Tag as SubTable;
+            return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
+        }
+
+        /// <summary>Runs act after the current step, so the script goes on inside the modal windows it opens.</summary>
+        static void Later(Control c, Action act)
+        {
+            c.BeginInvoke(act);
+        }
+
+        /// <summary>The item of that text in a tool strip under root, drop-downs included (action items have no name).</summary>
+        static ToolStripItem ToolText(Control root, string text)
+        {
+            foreach (ToolStrip ts in All<ToolStrip>(root))
+                foreach (ToolStripItem it in ts.Items)
+                {
+                    if (it.Text == text) return it;
+                    ToolStripDropDownItem dd = it as ToolStripDropDownItem;
+                    if (dd != null)
+                        foreach (ToolStripItem sub in dd.DropDownItems)
+                            if (sub.Text == text) return sub;
+                }
+            return null;
+        }
+
+        /// <summary>
+        /// 批量扫描 in the 其他 menu of purchase CG0001 opened from its module (BATCH_SCAN) books the typed
+        /// codes — one a line, "code,qty" for more, a code typed twice adds up — onto its lines, and the
+        /// 采购明细 page shows them once the window closes; 急速扫描 on the page opens the same window,
+        /// whose codes add to the lines already there.
+        /// </summary>
+        [Fact]
+        public void BatchScanBooksTheTypedCodesOntoTheLines()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            FlexCell.Grid page = null;
+            BatchScan scan = null;
+            int rows = 0;
+            string first = null;
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => { rows = page.Rows; ToolText(Doc(147), "批量扫描").PerformClick(); })
+              .Then(() => (scan = Child<BatchScan>(ModuleDoc(147))) != null && scan.Visible)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(scan, "txSkus").Text = "S2601-01-S\r\ns2601-01-s,2\r\nS2601-02-M";
+                  Button ok = All<Button>(scan).First(b => b.Text == "确定");
+                  ok.PerformClick();
+              })
+              .Then(() => { Console.WriteLine("DBG " + scan.IsDisposed + " " + scan.Visible + " " + page.Rows + " " + rows + " " + Lines(1) + " "); return true; }).Then(() => (scan.IsDisposed || !scan.Visible) && page.Rows == rows + 2)
+              .Then(() =>
+              {
+                  first = Lines(1);
+                  rows = page.Rows;
+                  ToolText(page.Parent, "急速扫描").PerformClick();
+              })
+              .Then(() => (scan = Child<BatchScan>(ModuleDoc(147))) != null && scan.Visible)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(scan, "txSkus").Text = "S2601-01-S\r\nS2601-02-L,2";
+                  All<Button>(scan).First(b => b.Text == "确定").PerformClick();
+              })
+              .Then(() => (scan.IsDisposed || !scan.Visible) && page.Rows == rows + 1)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("101:3 105:1", first);
+            Assert.Equal("101:4 105:1 106:2", Lines(1));
+        }
+
+        /// <summary>
+        /// 采购单 CG0002 opened from its module: 新增 on its 采购明细 page opens the colour/size matrix; the
+        /// style is looked up (GetMatrixGrid3 in the block), quantities are typed by colour and size — a
+        /// number in a colour's 输入量 cell fills all its sizes — and 确定 books them as SKU lines with the
+        /// document's one purchase price (GETMATRIXPRICE), whatever the window's width, and the
+        /// document's total is updated.
         /// </summary>
         [Fact]
         public void MatrixEntrySavesQuantitiesByColourAndSize()
         {
-            Builder doc;
-            Builder lines = PurLines(2, out doc);
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=2");
+            Func.UI.DB.ExecuteNonQueryStr("update buspur set qty=0 where id=2");
             MatrixGrid m = null;
-            FlexCell.Grid g = null;
+            FlexCell.Grid g = null, page = null;
             string totals = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => (m = Open<MatrixGrid>()) != null)
+            bool shown = false;
+            RunModule(147, (main, ui) => ui
+              .Then(() => OpenDoc(main, 147, "CG0002"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => Click(Tool(page.Parent, "toolInsert")))
+              .Then(() => (m = Open<MatrixGrid>()) != null)
               .Then(() =>
               {
-                  m.Width = 1200; // wide enough for the whole tool bar (price box) to show
                   PanelEx style = Field<PanelEx>(m, "plStyle");
                   style.Control.Text = "S2601";
                   Key(style.Control, Keys.Return);
@@ -219,20 +372,23 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   Assert.Null(WaitError(m));
+                  shown = Field<ToolStripTextBox>(m, "txFPrice").Text == "45.00";
                   g.Cell(10, 2).Text = "3";
                   g.Cell(5, 3).Text = "2";
                   g.Cell(5, 4).Text = "1";
                   totals = g.Cell(5, 6).Text + "|" + g.Cell(10, 6).Text + "|" + g.Cell(11, 3).Text + "|" + g.Cell(11, 5).Text + "|" + g.Cell(11, 6).Text;
                   Click(Field<ToolStripButton>(m, "btOK"));
               })
-              .Then(() => WaitError(m) != null || !m.Visible);
-            ui.Run(() => typeof(Builder).GetMethod("DoInsert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lines, null));
+              .Then(() => WaitError(m) != null || !m.Visible)
+              .Then(() => page.Rows >= 6)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
             Assert.Equal("白色|黑色|S|M|L", g.Cell(1, 1).Text + "|" + g.Cell(6, 1).Text + "|" + g.Cell(0, 3).Text + "|" + g.Cell(0, 4).Text + "|" + g.Cell(0, 5).Text);
+            Assert.True(shown);
             Assert.Equal("3|9|5|3|12", totals);
             Assert.Equal(DialogResult.OK, m.DialogResult);
-            Assert.Equal("101:2@45 102:1@45 104:3@45 105:3@45 106:3@45", Lines(doc));
-            Assert.Equal("12", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
+            Assert.Equal("101:2@45 102:1@45 104:3@45 105:3@45 106:3@45", Lines(2));
+            Assert.Equal("12", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
         }
             /// <summary>Clicks cell (r, c) of a grid: it becomes the active cell, then the grid reports the click.</summary>
         static void ClickCell(FlexCell.Grid g, int r, int c)
@@ -261,25 +417,23 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// The transfer document (table 9003) opens with its transfer matrix BusTranEx: the styles and
-        /// colours other stores hold are listed; a click loads the sending stores by size with what
-        /// each can give; quantities typed into a store's 调出 row add up by row and size, a quantity
-        /// over what the store can give is refused with a warning (setting 4002 = 2), and moving on
-        /// to the next style saves the entered lines of the transfer.
+        /// The transfer DB0001 opened from 调拨单 (module 4211, table 9003) shows its transfer matrix BusTranEx:
+        /// the styles and colours other stores hold are listed; a click loads the sending stores by size
+        /// with what each can give; quantities typed into a store's 调出 row add up by row and size, a
+        /// quantity over what the store can give is refused with a warning (setting 4002 = 2), and the
+        /// edit form's 保存 saves the entered lines of the transfer.
         /// </summary>
         [Fact]
         public void TransferTakesQuantitiesFromTheSendingStores()
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=1");
-            DataEdit de = new DataEdit();
-            de.TableId = 9003;
-            de.ItemId = 1;
             BusTranEx tran = null;
             FlexCell.Grid styles = null, g = null;
             string list = null, matrix = null, totals = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && (tran = Child<BusTranEx>(de)) != null)
+            UiScript ui = RunModule(4211, (main, u) => u
+              .Then(() => OpenDoc(main, 4211, "DB0001"))
+              .Then(() => Doc(4211) != null && (tran = Child<BusTranEx>(Doc(4211))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(tran, "gridStyle2")).Rows == 4)
               .Then(() =>
               {
@@ -299,11 +453,10 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   totals = g.Cell(3, 3).Text + "|" + g.Cell(6, 6).Text + "|" + g.Cell(7, 3).Text + "|" + g.Cell(7, 6).Text;
-                  ClickCell(styles, 2, 1);
+                  Click(Tool(Doc(4211), "btSave"));
               })
-              .Then(() => g.Cell(1, 1).Text == "W01 总仓" && g.Rows == 5)
-              .Then(() => de.Close());
-            ui.Run(() => de.Open());
+              .Then(() => Doc(4211) != null)
+              .Then(() => Click(Tool(Doc(4211), "btClose"))));
 
             Assert.Equal("S2601 白色|S2601 黑色|合计：2", list);
             Assert.Equal("S01 南京路店:2,0|W01 总仓:20,15|SML|调出", matrix);
@@ -323,9 +476,6 @@ namespace WinUI.Tests
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
-            DataEdit de = new DataEdit();
-            de.TableId = 9004;
-            de.ItemId = 1;
             BusRation ration = null;
             FlexCell.Grid styles = null, g = null;
             string list = null, stock = null, refused = null;
@@ -335,8 +485,9 @@ namespace WinUI.Tests
                 for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
                 return -1;
             };
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && (ration = Child<BusRation>(de)) != null)
+            UiScript ui = RunModule(149, (main, u) => u
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
               .Then(() =>
               {
@@ -360,11 +511,10 @@ namespace WinUI.Tests
               {
                   refused = g.Cell(row("1,S2601,白色"), 6).Text;
                   AnswerYes(asked);
-                  Field<Button>(ration, "btSave").PerformClick();
+                  Click(Tool(Doc(149), "btSave"));
               })
               .Then(() => asked.Count == 1)
-              .Then(() => de.Close());
-            ui.Run(() => de.Open());
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
 
             Assert.Equal("S2601 圆领T恤|合计：1", list);
             Assert.Equal("白色:可配量:10,6|SM", stock);
@@ -389,9 +539,6 @@ namespace WinUI.Tests
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
-            DataEdit de = new DataEdit();
-            de.TableId = 9004;
-            de.ItemId = 1;
             BusRation ration = null;
             FlexCell.Grid styles = null, g = null;
             string cleared = null;
@@ -403,27 +550,81 @@ namespace WinUI.Tests
             };
             Func<string> cells = () => g.Cell(row("1,S2601,白色"), 5).Text + "," + g.Cell(row("1,S2601,白色"), 6).Text + "," + g.Cell(row("1,S2601,黑色"), 5).Text
                 + "|" + g.Cell(row("2,S2601,白色"), 5).Text + "," + g.Cell(row("2,S2601,白色"), 6).Text + "," + g.Cell(row("2,S2601,黑色"), 5).Text;
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && (ration = Child<BusRation>(de)) != null)
+            UiScript ui = RunModule(149, (main, u) => u
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
               .Then(() => ClickCell(styles, 1, 1))
               .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("2,S2601,黑色") > 0)
               .Then(() => { AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
-              .Then(() => asked.Count == 1)
+              .Then(() => asked.Count >= 1)
               .Then(() => { AnswerYes(asked); Field<Button>(ration, "btClear").PerformClick(); })
-              .Then(() => asked.Count == 2)
+              .Then(() => asked.Count >= 2)
               .Then(() => { cleared = cells(); AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
-              .Then(() => asked.Count == 3)
-              .Then(() => { AnswerYes(asked); Field<Button>(ration, "btSave").PerformClick(); })
-              .Then(() => asked.Count == 4)
-              .Then(() => de.Close());
-            ui.Run(() => de.Open());
+              .Then(() => asked.Count >= 3)
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(149), "btSave")); })
+              .Then(() => asked.Count >= 4)
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
 
             Assert.Equal(new[] { "是否对 S2601 进行智能配货？", "是否对 S2601 进行清除配货？", "是否对 S2601 进行智能配货？", "是否保存配货量？" }, asked.ToArray());
             Assert.Equal(",,|,,", cleared);
             Assert.Empty(ui.Messages);
             Assert.Equal("1:101:6 1:102:6 2:101:4 2:104:4", Func.UI.DB.ExecuteScalarStr(
                 "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
+        }
+
+        /// <summary>
+        /// 铺货单 PH0002 (module 150, table 9006, BusRation0) gives the main warehouse's stock out to S01/S02: per
+        /// store it shows the store's own stock under 库存 and what it sold under 销售 (BusRation_Get by the
+        /// table), and 保存 stores the typed quantities (BusRation0_Save).
+        /// </summary>
+        [Fact]
+        public void StockDistributionShowsTheStoresStockAndSales()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=2");
+            Func.UI.DB.ExecuteNonQueryStr("insert into tmpretail(id, cid, storeid, status) values (94301, 1, 1, 2)");
+            Func.UI.DB.ExecuteNonQueryStr("insert into tmpretaildt(id, masterid, skuid, qty) values (94301, 94301, 101, 3)");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            string shown = null;
+            List<string> asked = new List<string>();
+            Func<string, int> row = tag =>
+            {
+                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
+                return -1;
+            };
+            UiScript ui = null;
+            try
+            {
+                ui = RunModule(150, (main, u) => u
+                  .Then(() => OpenDoc(main, 150, "PH0002"))
+                  .Then(() => Doc(150) != null && (ration = Child<BusRation>(Doc(150))) != null)
+                  .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+                  .Then(() => ClickCell(styles, 1, 1))
+                  .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && row("1,S2601,白色") > 0)
+                  .Then(() =>
+                  {
+                      int r = row("1,S2601,白色");
+                      shown = string.Join(",", new[] { g.Cell(r - 2, 4), g.Cell(r - 2, 5), g.Cell(r - 1, 4), g.Cell(r - 1, 5), g.Cell(r, 4) }.Select(c => c.Text).ToArray());
+                      Type(g, r, 5, "5");
+                      AnswerYes(asked);
+                      Click(Tool(Doc(150), "btSave"));
+                  })
+                  .Then(() => asked.Count >= 1)
+                  .Then(() => Click(Tool(Doc(150), "btClose"))));
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from tmpretaildt where id=94301");
+                Func.UI.DB.ExecuteNonQueryStr("delete from tmpretail where id=94301");
+            }
+
+            Assert.Equal("库存,2,销售,3,铺货", shown);
+            Assert.Equal(new[] { "是否保存铺货量？" }, asked.ToArray());
+            Assert.Empty(ui.Messages);
+            Assert.Equal("1:101:5", Func.UI.DB.ExecuteScalarStr("select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ') from busrationdt where masterid=2"));
+            Assert.Equal("5", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from busration where id=2")).ToString("0.##"));
         }
 
             /// <summary>
@@ -509,13 +710,13 @@ namespace WinUI.Tests
         }
 
         /// <summary>The ratio lines of purchase p as "style,colour,ratio:packs", in that order.</summary>
-        static string RatLines(Builder doc)
+        static string RatLines(int p)
         {
-            return Func.ConvertStr(doc._DB.ExecuteScalarStr("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by styleid, clrid, ratid) from buspurdtrat where masterid=:1", doc._ItemId));
+            return Func.ConvertStr(Func.UI.DB.ExecuteScalarStr("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by styleid, clrid, ratid) from buspurdtrat where masterid=:1", p));
         }
 
         /// <summary>
-        /// 新增 on a purchase's ratio lines page (BUSPURDTRAT) opens the ratio matrix MatrixRat: the style
+        /// 新增 on the 配码明细 page (BUSPURDTRAT) of purchase CG0001 opened from its module opens the ratio matrix MatrixRat: the style
         /// typed in is looked up (GetMatrixRat in the block) and shows per colour the ratios whose sizes
         /// the style has; packs typed by colour and ratio — a number in a colour's 输入量 cell fills all
         /// its ratios — are saved by 确定 as the style's ratio lines (RATSTYLEADD).
@@ -523,15 +724,16 @@ namespace WinUI.Tests
         [Fact]
         public void RatioEntrySavesPacksByColourAndRatio()
         {
-            Builder doc;
-            PurLines(1, out doc);
-            Builder lines = new Builder(Func.UI as FormBase, 9005, "", doc);
-            doc._DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=1");
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtrat where masterid=1");
             MatrixRat m = null;
-            FlexCell.Grid g = null;
+            FlexCell.Grid g = null, page = null;
             string shown = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => (m = Open<MatrixRat>()) != null)
+            RunModule(147, (main, ui) => ui
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "配码明细")) != null)
+              .Then(() => Click(Tool(page.Parent, "toolInsert")))
+              .Then(() => (m = Open<MatrixRat>()) != null)
               .Then(() =>
               {
                   PanelEx style = Field<PanelEx>(m, "plStyle");
@@ -547,12 +749,12 @@ namespace WinUI.Tests
                   g.Cell(10, 2).Text = "1";
                   Click(Field<ToolStripButton>(m, "btOK"));
               })
-              .Then(() => WaitError(m) != null || !m.Visible);
-            ui.Run(() => DoInsert(lines));
+              .Then(() => WaitError(m) != null || !m.Visible)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
             Assert.Null(WaitError(m));
             Assert.Equal("白色|黑色|[A]S1M2L1|[B]S1M1L1", shown);
-            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(doc));
+            Assert.Equal("11,1,1:2 11,2,1:1 11,2,2:1", RatLines(1));
         }
 
         /// <summary>
@@ -570,14 +772,16 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("insert into buspurdtrat(id, cid, masterid, styleid, clrid, ratid, qty) values (94001, 1, 4, 11, 1, 1, 1)");
             // Store 3 holds 20 S and 15 M of white S2601; with 4 L it holds 4 packs of S1M2L1.
             Func.UI.DB.ExecuteNonQueryStr("insert into defstock(storeid, skuid, qty) values (3, 103, 4)");
-            DataEdit de = new DataEdit();
-            de.TableId = 9001;
-            de.ItemId = 4;
             BusDtRefRat r = null;
             FlexCell.Grid g = null;
             string list = null;
-            UiScript ui = new UiScript();
-            ui.Then(() => de.Visible && de.B != null && !UiScript.Find<UserWait>(de, "userWait1").Visible)
+            DataEdit de = null;
+            UiScript ui = null;
+            try
+            {
+                ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0004"))
+              .Then(() => (de = Doc(147)) != null)
               .Then(() =>
               {
                   ToolStripDropDownButton others = (ToolStripDropDownButton)Field<ToolStrip>(de, "toolAct").Items["btOthers"];
@@ -598,14 +802,14 @@ namespace WinUI.Tests
                   Click(Field<ToolStripButton>(r, "btOK"));
               })
               .Then(() => WaitError(r) != null || !r.Visible)
-              .Then(() => de.Close());
-            try { ui.Run(() => de.Open()); }
+              .Then(() => Click(Tool(de, "btClose"))));
+            }
             finally { Func.UI.DB.ExecuteNonQueryStr("delete from defstock where storeid=3 and skuid=103"); }
 
             Assert.Equal("数量,收货方|DD0001,S2601,白色,S1M2L1,5,4,4", list);
             Assert.Empty(ui.Messages);
             Assert.Null(WaitError(r));
-            Assert.Equal("11,1,1:3 12,2,1:2", RatLines(de.B));
+            Assert.Equal("11,1,1:3 12,2,1:2", RatLines(4));
         }
 
         /// <summary>
@@ -645,7 +849,7 @@ namespace WinUI.Tests
             Assert.Contains("款号(NOSUCH)不存在或已作废", unknown);
             Assert.False(priceBox);
             Assert.Equal(new[] { "请输入数量！" }, ui.Messages.ToArray());
-            Assert.Equal("101:2", Lines(doc));
+            Assert.Equal("101:2", Lines(doc._ItemId));
 
             ui = MatrixSearch(lines, "S2601", f => Field<FlexCell.Grid>(f, "grid1").Rows == 12, out m);
             ui.Then(() =>
@@ -658,7 +862,7 @@ namespace WinUI.Tests
               .Then(() => !m().Visible);
             ui.Run(() => DoInsert(lines));
 
-            Assert.Equal("101:5 106:1", Lines(doc));
+            Assert.Equal("101:5 106:1", Lines(doc._ItemId));
             Assert.Equal("6", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
         }
     }
