@@ -197,17 +197,7 @@ namespace WinUI.Tests
             return close.Length > 0 && close[0].Visible && msg.Length > 0 ? msg[0].Text : null;
         }
 
-        /// <summary>The purchase document p (table 9001) and its lines page (9002) as the document's sub page builds it.</summary>
-        static Builder PurLines(int p, out Builder doc)
-        {
-            Backstage.SignIn();
-            doc = new Builder(Func.UI as FormBase, 9001);
-            doc._ItemId = p;
-            doc._DB.ExecuteNonQueryStr("delete from buspurdt where masterid=:1", p);
-            doc._DB.ExecuteNonQueryStr("update buspur set qty=0 where id=:1", p);
-            return new Builder(Func.UI as FormBase, 9002, "", doc);
-        }
-
+        /// <summary>The SKU lines of purchase p as "sku:qty@price", by SKU.</summary>
         static string Lines(int p)
         {
             List<string> l = new List<string>();
@@ -684,28 +674,6 @@ namespace WinUI.Tests
                 if (f is DataList && ((DataList)f).ModuleId == modId && f.Visible) return (DataList)f;
             return null;
         }
-            /// <summary>Opens the matrix from the lines page, searches the style and plays steps on it.</summary>
-        static UiScript MatrixSearch(Builder lines, string style, Func<MatrixGrid, bool> searched, out Func<MatrixGrid> form)
-        {
-            MatrixGrid m = null;
-            form = () => m;
-            UiScript ui = new UiScript();
-            ui.Then(() => (m = Open<MatrixGrid>()) != null)
-              .Then(() =>
-              {
-                  PanelEx p = Field<PanelEx>(m, "plStyle");
-                  p.Control.Text = style;
-                  Key(p.Control, Keys.Return);
-              })
-              .Then(() => searched(m));
-            return ui;
-        }
-
-        static void DoInsert(Builder lines)
-        {
-            typeof(Builder).GetMethod("DoInsert", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lines, null);
-        }
-
         /// <summary>The ratio lines of purchase p as "style,colour,ratio:packs", in that order.</summary>
         static string RatLines(int p)
         {
@@ -818,49 +786,59 @@ namespace WinUI.Tests
         [Fact]
         public void MatrixRefusesUnknownStylesAndEmptyEntriesAndAddsToExistingLines()
         {
-            Builder doc;
-            Builder lines = PurLines(1, out doc);
-            Func<MatrixGrid> m;
-            string unknown = null;
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("update buspur set qty=0 where id=1");
+            MatrixGrid m = null;
+            FlexCell.Grid g = null, page = null;
+            string unknown = null, first = null;
             bool priceBox = true;
-            FlexCell.Grid g = null;
-            UiScript ui = MatrixSearch(lines, "NOSUCH", f => (unknown = WaitError(f)) != null, out m);
-            ui.Then(() =>
-              {
-                  Assert.Equal(1, Field<FlexCell.Grid>(m(), "grid1").Rows);
-                  PanelEx p = Field<PanelEx>(m(), "plStyle");
-                  p.Control.Text = "S2601";
-                  Key(p.Control, Keys.Return);
-              })
-              .Then(() => (g = Field<FlexCell.Grid>(m(), "grid1")).Rows == 12)
+            Action<string> style = text =>
+            {
+                PanelEx p = Field<PanelEx>(m, "plStyle");
+                p.Control.Text = text;
+                Key(p.Control, Keys.Return);
+            };
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => Click(Tool(page.Parent, "toolInsert")))
+              .Then(() => (m = Open<MatrixGrid>()) != null)
+              .Then(() => style("NOSUCH"))
+              .Then(() => (unknown = WaitError(m)) != null)
               .Then(() =>
               {
-                  priceBox = Field<ToolStripTextBox>(m(), "txFPrice").Available;
-                  Click(Field<ToolStripButton>(m(), "btOK"));
+                  Assert.Equal(1, Field<FlexCell.Grid>(m, "grid1").Rows);
+                  style("S2601");
+              })
+              .Then(() => (g = Field<FlexCell.Grid>(m, "grid1")).Rows == 12)
+              .Then(() =>
+              {
+                  priceBox = Field<ToolStripTextBox>(m, "txFPrice").Available;
+                  Click(Field<ToolStripButton>(m, "btOK"));
               })
               .ThenMessage()
-              .Then(() => { g.Cell(5, 3).Text = "2"; Click(Field<ToolStripButton>(m(), "btOK")); })
-              .Then(() => !m().Visible);
-            ui.Run(() => DoInsert(lines));
+              .Then(() => { g.Cell(5, 3).Text = "2"; Click(Field<ToolStripButton>(m, "btOK")); })
+              .Then(() => !m.Visible)
+              .Then(() => { first = Lines(1); Click(Tool(page.Parent, "toolInsert")); })
+              .Then(() => (m = Open<MatrixGrid>()) != null)
+              .Then(() => style("S2601"))
+              .Then(() => (g = Field<FlexCell.Grid>(m, "grid1")).Rows == 12)
+              .Then(() =>
+              {
+                  g.Cell(5, 3).Text = "3";
+                  g.Cell(10, 5).Text = "1";
+                  Click(Field<ToolStripButton>(m, "btOK"));
+              })
+              .Then(() => !m.Visible)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
 
             Assert.Contains("款号(NOSUCH)不存在或已作废", unknown);
             Assert.False(priceBox);
             Assert.Equal(new[] { "请输入数量！" }, ui.Messages.ToArray());
-            Assert.Equal("101:2", Lines(doc._ItemId));
-
-            ui = MatrixSearch(lines, "S2601", f => Field<FlexCell.Grid>(f, "grid1").Rows == 12, out m);
-            ui.Then(() =>
-              {
-                  g = Field<FlexCell.Grid>(m(), "grid1");
-                  g.Cell(5, 3).Text = "3";
-                  g.Cell(10, 5).Text = "1";
-                  Click(Field<ToolStripButton>(m(), "btOK"));
-              })
-              .Then(() => !m().Visible);
-            ui.Run(() => DoInsert(lines));
-
-            Assert.Equal("101:5 106:1", Lines(doc._ItemId));
-            Assert.Equal("6", Func.ConvertMoney(doc._DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
+            Assert.Equal("101:2", first);
+            Assert.Equal("101:5 106:1", Lines(1));
+            Assert.Equal("6", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
         }
     }
 }
