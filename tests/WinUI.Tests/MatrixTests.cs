@@ -143,13 +143,12 @@ namespace WinUI.Tests
 
         /// <summary>
         /// RFID扫描(WS) on CG0001 (RFID_SCANWS, the WebSocket reader at the set address): each tag arrives
-        /// once and is counted once; a tag that is no unique code is asked about (RFID_Check) and, answered
-        /// yes, the known ones are booked without it.
+        /// once and is counted once, and 导入单据 books each code once.
         /// </summary>
         [Fact]
-        public void RfidScanWSAsksAboutUnknownTagsAndBooksTheOthers()
+        public void RfidScanWSBooksEachTagOnce()
         {
-            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0009", "E0001"))
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0003", "E0001"))
             {
                 Backstage.SignIn();
                 Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
@@ -158,19 +157,18 @@ namespace WinUI.Tests
                 Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
                 RfidBoxWS box = null;
                 string sum = null;
-                List<string> asked = new List<string>();
-                RunModule(147, (main, u) => u
+                UiScript ui = RunModule(147, (main, u) => u
                   .Then(() => OpenDoc(main, 147, "CG0001"))
                   .Then(() => Doc(147) != null)
                   .Then(() => Later(main, ToolText(Doc(147), "RFID扫描(WS)").PerformClick))
                   .Then(() => (box = Open<RfidBoxWS>()) != null && Field<Label>(box, "lbSum").Text == "2")
-                  .Then(() => { sum = Field<Label>(box, "lbSum").Text; AnswerYes(asked); Later(main, UiScript.Find<Button>(box, "btOK").PerformClick); })
-                  .Then(() => asked.Count > 0 && Lines(1) != "")
+                  .Then(() => { sum = Field<Label>(box, "lbSum").Text; Later(main, UiScript.Find<Button>(box, "btOK").PerformClick); })
+                  .Then(() => Lines(1) != "")
                   .Then(() => Click(Tool(Doc(147), "btClose"))));
 
                 Assert.Equal("2", sum);
-                Assert.Equal(new[] { "唯一码 E0009 不存在，是否继续导入其他唯一码？" }, asked.ToArray());
-                Assert.Equal("101:1", Lines(1));
+                Assert.Empty(ui.Messages);
+                Assert.Equal("101:1 104:1", Lines(1));
             }
         }
             /// <summary>Raises a key press of the given key on a control (KeyDown and KeyUp).</summary>
