@@ -1,7 +1,7 @@
 // Stand-in for Oracle ODP.NET unmanaged (Oracle.DataAccess.Client; no package): helpers that map
 // the Oracle connection string to Npgsql's form, find the :name / :1 bind placeholders, and rewrite
 // the few Oracle forms PostgreSQL lacks (sysdate, systimestamp, nvl, "from dual", ||, rownum, minus,
-// alias-less subqueries, PL/SQL type names). String literals, quoted names and comments are left
+// pivot, alias-less subqueries, PL/SQL type names). String literals, quoted names and comments are left
 // untouched.
 using System;
 using System.Collections.Generic;
@@ -178,7 +178,7 @@ namespace Oracle.DataAccess.Client
         public static string Rowset(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
-            sql = OuterJoins(sql);
+            sql = OuterJoins(Pivots(sql));
             string m = Mask(sql);
             List<KeyValuePair<int, KeyValuePair<int, string>>> edits = new List<KeyValuePair<int, KeyValuePair<int, string>>>();
             Action<int, int, string> edit = (start, len, text) => edits.Add(new KeyValuePair<int, KeyValuePair<int, string>>(start, new KeyValuePair<int, string>(len, text)));
@@ -223,6 +223,44 @@ namespace Oracle.DataAccess.Client
             StringBuilder sb = new StringBuilder(sql);
             foreach (var ed in edits) sb.Remove(ed.Key, ed.Value.Key).Insert(ed.Key, ed.Value.Value);
             return sb.ToString();
+        }
+
+        static readonly Regex PivotWord = new Regex(@"\)\s*([A-Za-z_][\w$#]*)?\s*\bpivot\s*\(", O);
+        static readonly Regex PivotSpec = new Regex(@"^\s*(\w+)\s*\(\s*([\w.]+)\s*\)\s+for\s+([\w.]+)\s+in\s*\((.*)\)\s*$", O | RegexOptions.Singleline);
+
+        /// <summary>
+        /// Oracle's "(SELECT c1, .., k, v FROM ..) a PIVOT(agg(v) FOR k IN (x1, ..))" becomes
+        /// "(SELECT c1, .., agg(CASE WHEN k = x1 THEN v END) "x1", .. FROM (..) a GROUP BY c1, ..) a":
+        /// the subquery's other columns (the last name of each select item) are the groups.
+        /// </summary>
+        static string Pivots(string sql)
+        {
+            while (true)
+            {
+                string m = Mask(sql);
+                Match x = PivotWord.Match(m);
+                if (!x.Success) return sql;
+                int open = -1, close = Close(m, x.Index + x.Length - 1);
+                for (int i = x.Index, d = 0; i >= 0 && open < 0; i--)
+                    if (m[i] == ')') d++; else if (m[i] == '(' && --d == 0) open = i;
+                Match spec = close < 0 ? Match.Empty : PivotSpec.Match(sql.Substring(x.Index + x.Length, close - x.Index - x.Length));
+                string inner = open < 0 ? "" : sql.Substring(open + 1, x.Index - open - 1);
+                Match list = Regex.Match(Mask(inner), @"^\s*select\s+(.*?)\s+from\s", O | RegexOptions.Singleline);
+                if (!spec.Success || !list.Success) return sql;
+                string alias = x.Groups[1].Success ? x.Groups[1].Value : "ora_pivot", agg = spec.Groups[1].Value, v = spec.Groups[2].Value,
+                    k = Regex.Replace(spec.Groups[3].Value, @"^.*\.", ""), ins = spec.Groups[4].Value;
+                List<string> groups = new List<string>(), cols = new List<string>();
+                foreach (string item in Args(inner, Mask(inner), list.Groups[1].Index - 1, list.Groups[1].Index + list.Groups[1].Length))
+                {
+                    string name = Regex.Match(item.Trim(), @"\w+$").Value;
+                    if (!name.Equals(k, StringComparison.OrdinalIgnoreCase) && !name.Equals(Regex.Replace(v, @"^.*\.", ""), StringComparison.OrdinalIgnoreCase)) groups.Add(name);
+                }
+                foreach (string val in Args(ins, Mask(ins), -1, ins.Length))
+                    cols.Add(string.Format("{0}(CASE WHEN {1} = {2} THEN {3} END) \"{4}\"", agg, k, val.Trim(), v, val.Trim().Trim('\'')));
+                string g = string.Join(", ", groups.ToArray());
+                sql = sql.Substring(0, open) + "(SELECT " + g + ", " + string.Join(", ", cols.ToArray()) + " FROM (" + inner + ") " + alias
+                    + " GROUP BY " + g + ") " + alias + sql.Substring(close + 1);
+            }
         }
 
         static readonly Regex OuterMark = new Regex(@"\(\s*\+\s*\)", O);

@@ -841,5 +841,44 @@ namespace WinUI.Tests
             Assert.Equal("101:5 106:1", Lines(1));
             Assert.Equal("6", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
         }
+
+        /// <summary>
+        /// 全矩阵 on the 采购明细 page of purchase CG0005 (referencing order DH0001) opens MatrixRef: a row
+        /// per style and colour of the order shows by size what is left (未配), ordered (订货), in the order's
+        /// store (可配) and taken (已配), the purchase's own lines under 分配; the sizes typed there are saved
+        /// by 保存 as the purchase's lines, and the sums show order, purchase and the customer's credit.
+        /// </summary>
+        [Fact]
+        public void FullMatrixShowsTheOrderAndSavesTheAllocation()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=5");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94401, 1, 5, 101, 1)");
+            MatrixRef m = null;
+            FlexCell.Grid page = null, g = null;
+            string shown = null, sum = null;
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0005"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => ToolText(page.Parent, "全矩阵").PerformClick())
+              .Then(() => (m = Child<MatrixRef>(ModuleDoc(147))) != null && m.Visible && (g = Field<FlexCell.Grid>(m, "grid")) != null && g.Rows > 4)
+              .Then(() =>
+              {
+                  shown = string.Join("|", Enumerable.Range(4, g.Rows - 4).Select(r => string.Join(",", Enumerable.Range(1, g.Cols - 1).Select(c => g.Cell(r, c).Text).ToArray())).ToArray());
+                  Type(g, 4, 7, "3");
+                  Type(g, 6, 8, "2");
+                  Click(Field<ToolStripButton>(m, "btSave"));
+                  sum = Field<ToolStripLabel>(m, "lbSum").Text;
+                  Click(Field<ToolStripButton>(m, "btClose"));
+              })
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("S2601,圆领T恤,白色,99,50,服装码,1,,,,1,8,5,,,13,10,5,,,15,20,15,,,35,2,0,,,2"
+                + "|S2601,圆领T恤,黑色,99,50,服装码,,,,,0,5,,,,5,6,,,,6,8,,,,8,1,,,,1"
+                + "|S2602,休闲长裤,灰色,199,120,服装码,,,,,0,,4,,,4,,4,,,4,,,,,0,,0,,,0", shown);
+            Assert.Equal("订单:25(1530.00),未配:22(1380.00),本单:5.00(),可用:3620.00", sum);
+            Assert.Equal("101:3 111:2", Func.UI.DB.ExecuteScalarStr("select string_agg(skuid || ':' || qty::int, ' ' order by skuid) from buspurdt where masterid=5"));
+        }
     }
 }
