@@ -9,7 +9,7 @@ namespace Normetro.Frame.WinUI
 {
     /// <summary>
     /// 联网 POS 零售：主表 TMPRETAIL（B，表 707）+ 明细 TMPRETAILDT（B2，表 708，列表由 Builder 生成）。
-    /// 功能键同单机 OffPosMain：F1 工具栏、F2 新单、F3 营业员、F5 付款、F6 改价、F7 改数量、F8 改金额、F9 打折、F11 日期、F12 VIP。
+    /// 功能键同单机 OffPosMain：F1 工具栏、F2 新单、F3 营业员、F4 换购、F5 付款、F6 改价、F7 改数量、F8 改金额、F9 打折、F11 日期、F12 VIP。
     /// StatusDt 为扫入明细的状态：1 正常、8 退货、32 取货、64 退订。
     /// </summary>
     public class PosMain : FormBase
@@ -116,7 +116,7 @@ namespace Normetro.Frame.WinUI
             this.tool1.Font = new Font("宋体", 11F);
             this.tool1.GripStyle = ToolStripGripStyle.Hidden;
             this.tool1.Name = "tool1";
-            string[,] keys = { { "F2", "新单" }, { "F3", "营业员" }, { "F5", "付款" }, { "F6", "改价" }, { "F7", "改数量" },
+            string[,] keys = { { "F2", "新单" }, { "F3", "营业员" }, { "F4", "换购" }, { "F5", "付款" }, { "F6", "改价" }, { "F7", "改数量" },
                 { "F8", "改金额" }, { "F9", "打折" }, { "F11", "日期" }, { "F12", "VIP" } };
             for (int i = 0; i < keys.GetLength(0); i++)
             {
@@ -376,6 +376,7 @@ namespace Normetro.Frame.WinUI
                     case "F1": plFoot.Visible = !plFoot.Visible; break;
                     case "F2": F2(); break;
                     case "F3": OpenInput(ref inEmp, POSInputType.Emp); break;
+                    case "F4": F4(); break;
                     case "F5": F5(); break;
                     case "F6": OpenEdit(Keys.F6); break;
                     case "F7": OpenEdit(Keys.F7); break;
@@ -422,6 +423,19 @@ namespace Normetro.Frame.WinUI
             edit.FormClosed += Child_FormClosed;
             OpenChild(edit);
             edit.LoadData(rows, row);
+        }
+
+        /// <summary>换购：本单够得上的换购促销（GetPosDisEx 的第一个）在 DisEditEx 中扫入换购商品</summary>
+        private void F4()
+        {
+            DataRow dr = DB.ExecuteDataRow("GetPosDisEx", ItemId);
+            if (dr == null) { ShowWarning("本单没有可参加的换购促销！"); return; }
+            DisEditEx dis = new DisEditEx();
+            dis.DISID = Func.ConvertInt(dr["ID"]);
+            dis.DISNAME = Func.ConvertStr(dr["DISNAME"]);
+            dis.SCALE = Func.ConvertInt(dr["SCALE"]);
+            dis.FormClosed += Child_FormClosed;
+            OpenChild(dis);
         }
 
         private void F5()

@@ -1125,5 +1125,47 @@ namespace WinUI.Tests
             Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=:1 where cid=1 and parmcode=3972", on);
             Ui.FM.RemoveVar(3972);
         }
+
+        /// <summary>
+        /// 换购: a sale of 259 reaches the promotion 满250换购T恤 once; F4 opens its add-on window (DisEditEx). A SKU
+        /// outside the promotion is refused; a T-shirt of style S2601 is staged, 执行 shows, and 执行 puts it on the
+        /// bill at half its price under the promotion.
+        /// </summary>
+        [Fact]
+        public void F4AddsAPromotionsAddOnAtItsPrice()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            DisEditEx dis = null;
+            string title = null;
+            ui.Then(() => Scan(pm(), "J200-02-30"))
+              .Then(() => Lines(pm()) == 1)
+              .Then(() => pm().ItemClicked("F4"))
+              .Then(() => (dis = Child<DisEditEx>(pm())) != null)
+              .Then(() =>
+              {
+                  title = UiScript.Find<Label>(dis, "lbTitle").Text;
+                  UiScript.Find<TextBox>(dis, "txSku").Text = "T100-01-M";
+                  dis.BeginInvoke(new Action(() => Call(dis, "txSku_KeyDown", null, new KeyEventArgs(Keys.Return))));
+              })
+              .ThenMessage()
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(dis, "txSku").Text = "S2601-01-M";
+                  Call(dis, "txSku_KeyDown", null, new KeyEventArgs(Keys.Return));
+              })
+              .Then(() => UiScript.Find<Button>(dis, "btOK").Visible)
+              .Then(() => UiScript.Find<Button>(dis, "btOK").PerformClick())
+              .Then(() => Child<DisEditEx>(pm()) == null && Lines(pm()) == 2)
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal("换购商品 - 满250换购T恤", title);
+            Assert.Equal(new[] { "条码 T100-01-M 不是本促销的换购商品！", "是否要退出系统？" }, ui.Messages.ToArray());
+            DataRow r = Row("select d.fprice, d.disid from tmpretaildt d, defsku k where k.id=d.skuid and d.masterid=:1 and k.sku=:2",
+                pm().ItemId, "S2601-01-M");
+            Assert.Equal(49.5m, Func.ConvertMoney(r["FPRICE"]));
+            Assert.Equal(1, Func.ConvertInt(r["DISID"]));
+        }
     }
 }
