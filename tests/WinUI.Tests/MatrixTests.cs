@@ -841,5 +841,76 @@ namespace WinUI.Tests
             Assert.Equal("101:5 106:1", Lines(1));
             Assert.Equal("6", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
         }
+
+        /// <summary>
+        /// The 图片 page of purchase CG0001 opened from its module (the sub-table /*Images*/, Images_Get): 添加
+        /// uploads the picked picture with its thumbnail and shows it last (Images_Insert); 前移 moves the
+        /// selected one before its neighbour (Images_Move), 绑定颜色 binds it to a colour of the styles on the
+        /// lines (Images_GetClr, Images_SetClr) and 删除 removes one after the question (Images_Delete).
+        /// </summary>
+        [Fact]
+        public void ImagesPageAddsMovesColoursAndDeletesPictures()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurimg where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94401, 1, 1, 101, 1)");
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "images-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            foreach (string n in new[] { "front", "back" })
+                using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(300, 200))
+                    bmp.Save(System.IO.Path.Combine(dir, n + ".jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
+            Images page = null;
+            FlowLayoutPanel flow = null;
+            List<string> asked = new List<string>();
+            string colours = null, shown = null;
+            Action<int> pick = i => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(flow.Controls[i], new object[] { EventArgs.Empty });
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() =>
+              {
+                  TabPage p = Doc(147) == null ? null : All<TabPage>(Doc(147)).FirstOrDefault(x => x.Text == "图片");
+                  if (p != null) ((TabControl)p.Parent).SelectedTab = p;
+                  return p != null && (page = Child<Images>(p)) != null;
+              })
+              .Then(() => { flow = UiScript.Find<FlowLayoutPanel>(page, "flow1"); Later(main, UiScript.Find<Button>(page, "btInsert").PerformClick); })
+              .Then(() => AdminTests.PickFile(System.IO.Path.Combine(dir, "front.jpg")))
+              .Then(() => flow.Controls.Count == 1)
+              .Then(() => Later(main, UiScript.Find<Button>(page, "btInsert").PerformClick))
+              .Then(() => AdminTests.PickFile(System.IO.Path.Combine(dir, "back.jpg")))
+              .Then(() => flow.Controls.Count == 2 && flow.Controls.Cast<PictureBox>().All(b => b.Image != null))
+              .Then(() =>
+              {
+                  pick(1);
+                  UiScript.Find<Button>(page, "btPrev").PerformClick();
+                  ComboBox clr = UiScript.Find<ComboBox>(page, "ddlClr");
+                  colours = string.Join(",", clr.Items.Cast<System.Data.DataRowView>().Select(r => r["CLRNAME"].ToString()).ToArray());
+                  clr.SelectedIndex = 1;
+                  UiScript.Find<Button>(page, "btClr").PerformClick();
+              })
+              .Then(() =>
+              {
+                  // a step of its own: the script's next tick, due while the server is asked, would close the question
+                  pick(1);
+                  AnswerYes(asked);
+                  UiScript.Find<Button>(page, "btDelete").PerformClick();
+                  UiScript.Find<Button>(page, "btRefresh").PerformClick();
+              })
+              .Then(() => flow.Controls.Count == 1)
+              .Then(() =>
+              {
+                  System.Data.DataRow r = (System.Data.DataRow)flow.Controls[0].Tag;
+                  shown = r["IMAGE1"] + ":" + r["CLRNAME"];
+                  Click(Tool(Doc(147), "btClose"));
+              }));
+            System.IO.Directory.Delete(dir, true);
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(new[] { "是否删除? 注意删除后不可恢复！" }, asked.ToArray());
+            Assert.Equal("白色,黑色", colours);
+            Assert.Equal("back.jpg:黑色", shown);
+            Assert.Equal("back.jpg:2:1", Func.UI.DB.ExecuteScalarStr("select string_agg(image1 || ':' || clrid || ':' || sortid, ' ') from buspurimg where masterid=1"));
+        }
     }
 }
