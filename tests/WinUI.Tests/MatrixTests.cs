@@ -841,5 +841,55 @@ namespace WinUI.Tests
             Assert.Equal("101:5 106:1", Lines(1));
             Assert.Equal("6", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=1")).ToString("0.##"));
         }
+
+        /// <summary>
+        /// 配货单(称重) PH0003 (module 151, table 9007, BusRationW) over purchase CG0003: a store's 配货 row takes
+        /// gross weight, tare and count (毛重/皮重/数量) and its last size gets gross less tare times count;
+        /// 保存 stores the quantity with the weights (BusRationW_Get, BusRationW_Save).
+        /// </summary>
+        [Fact]
+        public void WeighedRationTakesTheQuantityFromTheWeights()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=3");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            string heads = null, qty = null;
+            List<string> asked = new List<string>();
+            int r = 0;
+            DateTime typed = DateTime.MaxValue;
+            UiScript ui = RunModule(151, (main, u) => u
+              .Then(() => OpenDoc(main, 151, "PH0003"))
+              .Then(() => Doc(151) != null && (ration = Child<BusRationW>(Doc(151))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() =>
+              {
+                  g = Field<FlexCell.Grid>(ration, "grid");
+                  for (r = 1; r < g.Rows && Convert.ToString(g.Cell(r, 4).Tag) != "1,S2601,白色"; r++) { }
+                  return r < g.Rows;
+              })
+              .Then(() =>
+              {
+                  heads = g.Cell(0, g.Cols - 3).Text + g.Cell(0, g.Cols - 2).Text + g.Cell(0, g.Cols - 1).Text;
+                  Type(g, r, g.Cols - 3, "5");
+                  Type(g, r, g.Cols - 2, "0.5");
+                  Type(g, r, g.Cols - 1, "2");
+                  qty = g.Cell(0, g.Cols - 7).Text + ":" + g.Cell(r, g.Cols - 7).Text;
+                  typed = DateTime.Now;
+              })
+              // the ticks queued while the grid was busy would close the question before AnswerYes
+              .Then(() => DateTime.Now > typed.AddSeconds(1))
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(151), "btSave")); })
+              .Then(() => asked.Count >= 1)
+              .Then(() => Click(Tool(Doc(151), "btClose"))));
+
+            Assert.Equal("毛重皮重数量", heads);
+            Assert.Equal("M:4", qty);
+            Assert.Equal(new[] { "是否保存配货量？" }, asked.ToArray());
+            Assert.Empty(ui.Messages);
+            Assert.Equal("1:102:4:5:0.5:2", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(bespeakid || ':' || skuid || ':' || qty::int || ':' || trim_scale(w1) || ':' || trim_scale(w2) || ':' || trim_scale(q1), ' ') from busrationdt where masterid=3"));
+        }
     }
 }

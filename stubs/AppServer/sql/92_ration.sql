@@ -12,7 +12,8 @@ CREATE TABLE busration (id integer PRIMARY KEY, cid integer NOT NULL, billno var
   orig integer REFERENCES buspur(id), dests varchar(200), qty numeric(12,2) DEFAULT 0, status integer DEFAULT 1,
   storeid integer REFERENCES defstore(id));
 CREATE TABLE busrationdt (id integer PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES busration(id),
-  bespeakid integer NOT NULL REFERENCES defstore(id), skuid integer NOT NULL REFERENCES defsku(id), qty numeric(12,2) DEFAULT 0);
+  bespeakid integer NOT NULL REFERENCES defstore(id), skuid integer NOT NULL REFERENCES defsku(id), qty numeric(12,2) DEFAULT 0,
+  w1 numeric(12,2), w2 numeric(12,2), q1 numeric(12,2));
 INSERT INTO busration(id, cid, billno, orig, dests) VALUES (1, 1, 'PH0001', 3, '1,2');
 -- The money a store may take goods for (可用金额); 智能配货 gives a store no more than it pays for.
 ALTER TABLE defstore ADD COLUMN IF NOT EXISTS feecantake numeric(12,2) DEFAULT 0;
@@ -47,7 +48,8 @@ CREATE FUNCTION busration_src(p1 integer) RETURNS TABLE (skuid integer, qty nume
 -- STYLE, STYLENAME, RPRICE, QTY, LOAD null = rows not read yet); 2 per SKU one row of what the purchase
 -- brings (ISDOC 0, QTY) and per receiving store one row (ISDOC 1) with what it gets (QTY), what is left
 -- for it (QTYLEFT: purchased less the other stores' parts), its stock (QTYDEST), the money it may take
--- (FEECANTAKE) and the money totals of the store (FDEST) and of its order (FDOC); 铺货 (table 9006) gives out
+-- (FEECANTAKE), the money totals of the store (FDEST) and of its order (FDOC) and the weights of its lines
+-- (W1 gross, W2 tare, Q1 count; BusRationW); 铺货 (table 9006) gives out
 -- the store's stock: QTYPRE is then the receiving store's stock and QTYLEFT what it sold; IDS = "sku,order,style,buyer"; 3 per store/style/colour
 -- the quantity and amount.
 CREATE FUNCTION busration_get(p1 integer, p2 integer, p3 integer,
@@ -66,13 +68,14 @@ BEGIN
         JOIN defclr c ON c.id = k.clrid JOIN defsize z ON z.id = k.sizeid
       WHERE k.styleid = p3
       GROUP BY k.styleid, s.style, c.clrname, k.clrid, z.id, z.sizename, z.sizecol, k.sku, k.id),
-    got AS (SELECT t.bespeakid, t.skuid, sum(t.qty) AS qty FROM busrationdt t WHERE t.masterid = p2 GROUP BY t.bespeakid, t.skuid),
+    got AS (SELECT t.bespeakid, t.skuid, sum(t.qty) AS qty, sum(t.w1) AS w1, sum(t.w2) AS w2, sum(t.q1) AS q1 FROM busrationdt t WHERE t.masterid = p2 GROUP BY t.bespeakid, t.skuid),
     fee AS (SELECT t.bespeakid, sum(t.qty * d.fprice) AS famount FROM busrationdt t
       JOIN busration_src(p2) d ON d.skuid = t.skuid WHERE t.masterid = p2 GROUP BY t.bespeakid)
     SELECT p.styleid, p.style, p.clr, p.clrid, 0 AS isdoc, p.sizeid, p.sizecode, p.sizecol, p.sku, p.skuid,
         p.qtycan AS qty, p.qtycan, 0 AS dest, '' AS store, 0 AS bespeakid, 0 AS buyerid, 0::numeric AS feecantake,
         0::numeric AS fdest, 0::numeric AS fdoc, '' AS masterid, '' AS dateout, 0::numeric AS qtypre,
-        0::numeric AS qtyleft, 0::numeric AS qtydest, 0::numeric AS qtyretail, '' AS ids, p.fprice, p.qtycan * p.fprice AS famount
+        0::numeric AS qtyleft, 0::numeric AS qtydest, 0::numeric AS qtyretail, '' AS ids, p.fprice, p.qtycan * p.fprice AS famount,
+        NULL::numeric AS w1, NULL::numeric AS w2, NULL::numeric AS q1
       FROM pur p
     UNION ALL
     SELECT p.styleid, p.style, p.clr, p.clrid, 1, p.sizeid, p.sizecode, p.sizecol, p.sku, p.skuid,
@@ -83,7 +86,8 @@ BEGIN
           WHERE x.storeid = st.id AND d.skuid = p.skuid AND x.status = 2)
         ELSE p.qtycan - coalesce((SELECT sum(o.qty) FROM got o WHERE o.skuid = p.skuid AND o.bespeakid <> st.id), 0) END,
         coalesce((SELECT k.qty FROM defstock k WHERE k.storeid = st.id AND k.skuid = p.skuid), 0), 0::numeric,
-        p.skuid || ',' || st.id || ',' || p.styleid || ',' || st.id, p.fprice, coalesce(g.qty, 0) * p.fprice
+        p.skuid || ',' || st.id || ',' || p.styleid || ',' || st.id, p.fprice, coalesce(g.qty, 0) * p.fprice,
+        g.w1, g.w2, g.q1
       FROM pur p CROSS JOIN defstore st JOIN busration r ON r.id = p2
         LEFT JOIN got g ON g.skuid = p.skuid AND g.bespeakid = st.id LEFT JOIN fee f ON f.bespeakid = st.id
       WHERE st.id = ANY (v_dests);
