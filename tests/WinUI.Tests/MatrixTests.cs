@@ -891,5 +891,38 @@ namespace WinUI.Tests
             Assert.Equal("1:102:4:5:0.5:2", Func.UI.DB.ExecuteScalarStr(
                 "select string_agg(bespeakid || ':' || skuid || ':' || qty::int || ':' || trim_scale(w1) || ':' || trim_scale(w2) || ':' || trim_scale(q1), ' ') from busrationdt where masterid=3"));
         }
+
+        /// <summary>
+        /// 总部调拨单 DB0002 (module 4212, table 9008, BusTranZZ): a click on a style/colour lists by size per
+        /// giving store what it can give, sold, still gets and gives, with the store's share of the stock;
+        /// the quantities typed into a store's 调出 row are saved by 保存 as the transfer's lines (BusTranZZ_Set).
+        /// </summary>
+        [Fact]
+        public void HeadOfficeTransferTakesQuantitiesByStore()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=2");
+            BusTranZZ tran = null;
+            FlexCell.Grid styles = null, g = null;
+            string shown = null;
+            UiScript ui = RunModule(4212, (main, u) => u
+              .Then(() => OpenDoc(main, 4212, "DB0002"))
+              .Then(() => Doc(4212) != null && (tran = Child<BusTranZZ>(Doc(4212))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(tran, "gridStyle2")).Rows == 4)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() => (g = Field<FlexCell.Grid>(tran, "grid")).Rows == 10)
+              .Then(() =>
+              {
+                  shown = string.Join(",", new[] { g.Cell(1, 1), g.Cell(1, 2), g.Cell(1, 3), g.Cell(4, 2), g.Cell(5, 1), g.Cell(5, 3), g.Cell(0, 7), g.Cell(5, 7) }.Select(c => c.Text).ToArray());
+                  Type(g, 8, 3, "5");
+                  Type(g, 8, 4, "4");
+                  Click(Tool(Doc(4212), "btSave"));
+              })
+              .Then(() => Click(Tool(Doc(4212), "btClose"))));
+
+            Assert.Equal("S01 南京路店,可配,2,调出,W01 总仓,20,品类库存占比,94.6", shown);
+            Assert.Empty(ui.Messages);
+            Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=2"));
+        }
     }
 }
