@@ -924,5 +924,46 @@ namespace WinUI.Tests
             Assert.Empty(ui.Messages);
             Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=2"));
         }
+
+        /// <summary>
+        /// RFID退货 in the 其他 menu of the till's open bill, opened from 零售单 (module 2291) while the till
+        /// (module 728) runs: the reader's known tags are each booked on the bill as one returned piece
+        /// (RFID_RET) and the till shows the bill with the return lines.
+        /// </summary>
+        [Fact]
+        public void RfidReturnBooksTheTagsOntoTheTillsBill()
+        {
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "X9999"))
+            {
+                Backstage.SignIn();
+                FormBase.SetAppSet("Store", "S01");
+                FormBase.SetAppSet("StoreNo", "A");
+                FormBase.SetAppSet("StoreName", "南京路店");
+                Func.UI.DB.ExecuteNonQueryStr("update tmpretail set status=1 where status=0");
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
+                PosMain pm = null;
+                int bill = 0, lines = 0;
+                UiScript ui = RunModule(728, (main, u) => u
+                  .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2.DataTable != null)
+                  .Then(() => { bill = pm.ItemId; main.OpenModule(2291); })
+                  .Then(() => OpenDoc(main, 2291, Convert.ToString(pm.MasterId)))
+                  .Then(() => Doc(2291) != null)
+                  .Then(() => Later(main, ToolText(Doc(2291), "RFID退货").PerformClick))
+                  .Then(() =>
+                  {
+                      InputBox ib = Open<InputBox>();
+                      if (ib == null) return false;
+                      ib.txtInput.Text = reader.Address;
+                      UiScript.Find<Button>(ib, "btnOK").PerformClick();
+                      return true;
+                  })
+                  .Then(() => pm.B2.DataTable != null && (lines = pm.B2.DataTable.Rows.Count) == 2)
+                  .Then(() => Click(Tool(Doc(2291), "btClose"))));
+
+                Assert.Equal(2, lines);
+                Assert.Empty(ui.Messages);
+                Assert.Equal("101:-1:8 102:-1:8", Func.UI.DB.ExecuteScalarStr("select string_agg(skuid || ':' || qty::int || ':' || status, ' ' order by skuid) from tmpretaildt where masterid=:1", bill));
+            }
+        }
     }
 }

@@ -85,3 +85,24 @@ BEGIN
     WHERE d.masterid = p1
     GROUP BY 1 ORDER BY 1;
 END $$;
+
+-- ---------------------------------------------------------------- RFID退货 (RFID_RET) on a till bill
+-- 零售单 (module 2291, table 7071 over the till's bills TMPRETAIL) lists the bills; RFID退货 in a bill's 其他
+-- menu reads the reader's tags and books each as a returned piece on the bill, which the till then shows.
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
+  (7071, 'RETAILBILL', '零售单', 'TMPRETAIL', 707102, 57, 707101, 0, 'RETAILBILL.ID');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
+  (707101, 7071, 'ID',       '编号', 'RETAILBILL.ID',       0,  1,  2, 1, '编号', 60, 1, ''),
+  (707102, 7071, 'MASTERID', '单号', 'RETAILBILL.MASTERID', 20, 2,  2, 1, '单号', 150, 2, ''),
+  (707103, 7071, 'FAMOUNT',  '金额', 'RETAILBILL.FAMOUNT',  20, 2,  2, 2, '金额', 80, 3, ''),
+  (707104, 7071, 'RFID_RET', 'RFID退货', '',              4,  64, 2, 1, 'RFID退货', 0, 4, 'RFID_RET()');
+INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
+  (2291, 2021, 'RETAILBILL', '零售单', 'table', 4, '200020104', 2, '', 7071, 4);
+
+-- The known unique codes of the reader's list p4 (<DS><data>code</data>..</DS>; p3 the user) each return
+-- one piece of their SKU on bill p2 (p1 the table).
+CREATE FUNCTION rfid_ret(p1 numeric, p2 numeric, p3 numeric, p4 text) RETURNS void LANGUAGE sql AS $$
+  INSERT INTO tmpretaildt(id, cid, masterid, skuid, qty)
+  SELECT get_seq('TMPRETAILDT'), m.cid, p2, m.skuid, -1
+  FROM (SELECT DISTINCT upper(trim((unnest(xpath('/DS/data/text()', xmlparse(document p4))))::text)) AS code) x
+    JOIN defmastercode m ON m.mastercode = x.code JOIN sysuser u ON u.cid = m.cid AND u.id = p3 $$;
