@@ -951,5 +951,129 @@ namespace WinUI.Tests
             Assert.Equal("back.jpg:黑色", shown);
             Assert.Equal("back.jpg:2:1", Func.UI.DB.ExecuteScalarStr("select string_agg(image1 || ':' || clrid || ':' || sortid, ' ') from buspurimg where masterid=1"));
         }
+
+        /// <summary>
+        /// 配货单(称重) PH0003 (module 151, table 9007, BusRationW) over purchase CG0003: a store's 配货 row takes
+        /// gross weight, tare and count (毛重/皮重/数量) and its last size gets gross less tare times count;
+        /// 保存 stores the quantity with the weights (BusRationW_Get, BusRationW_Save).
+        /// </summary>
+        [Fact]
+        public void WeighedRationTakesTheQuantityFromTheWeights()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=3");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            string heads = null, qty = null;
+            List<string> asked = new List<string>();
+            int r = 0;
+            DateTime typed = DateTime.MaxValue;
+            UiScript ui = RunModule(151, (main, u) => u
+              .Then(() => OpenDoc(main, 151, "PH0003"))
+              .Then(() => Doc(151) != null && (ration = Child<BusRationW>(Doc(151))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() =>
+              {
+                  g = Field<FlexCell.Grid>(ration, "grid");
+                  for (r = 1; r < g.Rows && Convert.ToString(g.Cell(r, 4).Tag) != "1,S2601,白色"; r++) { }
+                  return r < g.Rows;
+              })
+              .Then(() =>
+              {
+                  heads = g.Cell(0, g.Cols - 3).Text + g.Cell(0, g.Cols - 2).Text + g.Cell(0, g.Cols - 1).Text;
+                  Type(g, r, g.Cols - 3, "5");
+                  Type(g, r, g.Cols - 2, "0.5");
+                  Type(g, r, g.Cols - 1, "2");
+                  qty = g.Cell(0, g.Cols - 7).Text + ":" + g.Cell(r, g.Cols - 7).Text;
+                  typed = DateTime.Now;
+              })
+              // the ticks queued while the grid was busy would close the question before AnswerYes
+              .Then(() => DateTime.Now > typed.AddSeconds(1))
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(151), "btSave")); })
+              .Then(() => asked.Count >= 1)
+              .Then(() => Click(Tool(Doc(151), "btClose"))));
+
+            Assert.Equal("毛重皮重数量", heads);
+            Assert.Equal("M:4", qty);
+            Assert.Equal(new[] { "是否保存配货量？" }, asked.ToArray());
+            Assert.Empty(ui.Messages);
+            Assert.Equal("1:102:4:5:0.5:2", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(bespeakid || ':' || skuid || ':' || qty::int || ':' || trim_scale(w1) || ':' || trim_scale(w2) || ':' || trim_scale(q1), ' ') from busrationdt where masterid=3"));
+        }
+
+        /// <summary>
+        /// 总部调拨单 DB0002 (module 4212, table 9008, BusTranZZ): a click on a style/colour lists by size per
+        /// giving store what it can give, sold, still gets and gives, with the store's share of the stock;
+        /// the quantities typed into a store's 调出 row are saved by 保存 as the transfer's lines (BusTranZZ_Set).
+        /// </summary>
+        [Fact]
+        public void HeadOfficeTransferTakesQuantitiesByStore()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=2");
+            BusTranZZ tran = null;
+            FlexCell.Grid styles = null, g = null;
+            string shown = null;
+            UiScript ui = RunModule(4212, (main, u) => u
+              .Then(() => OpenDoc(main, 4212, "DB0002"))
+              .Then(() => Doc(4212) != null && (tran = Child<BusTranZZ>(Doc(4212))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(tran, "gridStyle2")).Rows == 4)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() => (g = Field<FlexCell.Grid>(tran, "grid")).Rows == 10)
+              .Then(() =>
+              {
+                  shown = string.Join(",", new[] { g.Cell(1, 1), g.Cell(1, 2), g.Cell(1, 3), g.Cell(4, 2), g.Cell(5, 1), g.Cell(5, 3), g.Cell(0, 7), g.Cell(5, 7) }.Select(c => c.Text).ToArray());
+                  Type(g, 8, 3, "5");
+                  Type(g, 8, 4, "4");
+                  Click(Tool(Doc(4212), "btSave"));
+              })
+              .Then(() => Click(Tool(Doc(4212), "btClose"))));
+
+            Assert.Equal("S01 南京路店,可配,2,调出,W01 总仓,20,品类库存占比,94.6", shown);
+            Assert.Empty(ui.Messages);
+            Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=2"));
+        }
+
+        /// <summary>
+        /// RFID退货 in the 其他 menu of the till's open bill, opened from 零售单 (module 2291) while the till
+        /// (module 728) runs: the reader's known tags are each booked on the bill as one returned piece
+        /// (RFID_RET) and the till shows the bill with the return lines.
+        /// </summary>
+        [Fact]
+        public void RfidReturnBooksTheTagsOntoTheTillsBill()
+        {
+            using (RfidReaderHost reader = new RfidReaderHost("E0001", "E0002", "X9999"))
+            {
+                Backstage.SignIn();
+                FormBase.SetAppSet("Store", "S01");
+                FormBase.SetAppSet("StoreNo", "A");
+                FormBase.SetAppSet("StoreName", "南京路店");
+                Func.UI.DB.ExecuteNonQueryStr("update tmpretail set status=1 where status=0");
+                Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=6030", FormBase.User.ID);
+                PosMain pm = null;
+                int bill = 0, lines = 0;
+                UiScript ui = RunModule(728, (main, u) => u
+                  .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2.DataTable != null)
+                  .Then(() => { bill = pm.ItemId; main.OpenModule(2291); })
+                  .Then(() => OpenDoc(main, 2291, Convert.ToString(pm.MasterId)))
+                  .Then(() => Doc(2291) != null)
+                  .Then(() => Later(main, ToolText(Doc(2291), "RFID退货").PerformClick))
+                  .Then(() =>
+                  {
+                      InputBox ib = Open<InputBox>();
+                      if (ib == null) return false;
+                      ib.txtInput.Text = reader.Address;
+                      UiScript.Find<Button>(ib, "btnOK").PerformClick();
+                      return true;
+                  })
+                  .Then(() => pm.B2.DataTable != null && (lines = pm.B2.DataTable.Rows.Count) == 2)
+                  .Then(() => Click(Tool(Doc(2291), "btClose"))));
+
+                Assert.Equal(2, lines);
+                Assert.Empty(ui.Messages);
+                Assert.Equal("101:-1:8 102:-1:8", Func.UI.DB.ExecuteScalarStr("select string_agg(skuid || ':' || qty::int || ':' || status, ' ' order by skuid) from tmpretaildt where masterid=:1", bill));
+            }
+        }
     }
 }
