@@ -853,7 +853,7 @@ namespace WinUI.Tests
         {
             Backstage.SignIn();
             Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=5");
-            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94401, 1, 5, 101, 1)");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) select coalesce(max(id), 0) + 1, 1, 5, 101, 1 from buspurdt");
             MatrixRef m = null;
             FlexCell.Grid page = null, g = null;
             string shown = null, sum = null;
