@@ -109,7 +109,7 @@ namespace WinUI.Tests
             Action tick = delegate
             {
                 foreach (Form f in new List<Form>(EnumForms()))
-                    if (f.GetType() == MsgText.DeclaringType && f.Visible)
+                    if (f.GetType() == MsgText.DeclaringType && f.Visible && !(Gui.YesPending > 0 && Gui.IsQuestion(f)))
                     {
                         Messages.Add((string)MsgText.GetValue(f));
                         f.Close();
@@ -209,8 +209,8 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// Answers yes to the next question box whose text starts with prefix, at once (a 1 ms timer ticks
-        /// inside its modal loop, before UiScript's tick would close it, which means no), and keeps its text.
+        /// Answers yes to the next question box whose text starts with prefix (a 1 ms timer ticks inside its
+        /// modal loop; UiScript's tick, which would close it, meaning no, leaves questions alone meanwhile), and keeps its text.
         /// </summary>
         public static void AnswerYes(List<string> asked, string prefix = "", int seconds = 2)
         {
@@ -218,6 +218,7 @@ namespace WinUI.Tests
                 .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 1 };
             DateTime end = DateTime.Now.AddSeconds(seconds);
+            YesPending++;
             t.Tick += delegate
             {
                 foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
@@ -226,11 +227,21 @@ namespace WinUI.Tests
                         asked.Add((string)text.GetValue(f));
                         f.DialogResult = DialogResult.Yes;
                         t.Dispose();
+                        YesPending--;
                         return;
                     }
-                if (DateTime.Now > end) t.Dispose();
+                if (DateTime.Now > end) { t.Dispose(); YesPending--; }
             };
             t.Start();
+        }
+
+        /// <summary>Questions that an AnswerYes is waiting to answer: UiScript's tick leaves those open (else it would close them, meaning no).</summary>
+        internal static int YesPending;
+
+        internal static bool IsQuestion(Form box)
+        {
+            object kind = box.GetType().GetField("msgbox_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+            return (MessageBoxButtons)kind == MessageBoxButtons.YesNo || (MessageBoxButtons)kind == MessageBoxButtons.YesNoCancel;
         }
     }
 }
