@@ -407,7 +407,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>A fresh main window: the previous test's one is closed, and its tree and favourites go with it.</summary>
-        static FormMain NewMain()
+        internal static FormMain NewMain()
         {
             FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
             FormMain old = (FormMain)f.GetValue(null);

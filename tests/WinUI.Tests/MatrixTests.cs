@@ -379,6 +379,13 @@ namespace WinUI.Tests
             Assert.Equal("12", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
         }
             /// <summary>Clicks cell (r, c) of a grid: it becomes the active cell, then the grid reports the click.</summary>
+        /// <summary>The row of a distribution grid whose store/style/colour cell carries the tag ("store,style,colour"), else -1.</summary>
+        static int RowOfTag(FlexCell.Grid g, string tag)
+        {
+            for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
+            return -1;
+        }
+
         static void ClickCell(FlexCell.Grid g, int r, int c)
         {
             g.Cell(r, c).SetFocus();
@@ -468,11 +475,7 @@ namespace WinUI.Tests
             FlexCell.Grid styles = null, g = null;
             string list = null, stock = null, refused = null;
             List<string> asked = new List<string>();
-            Func<string, int> row = tag =>
-            {
-                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
-                return -1;
-            };
+            Func<string, int> row = tag => RowOfTag(g, tag);
             UiScript ui = RunModule(149, (main, u) => u
               .Then(() => OpenDoc(main, 149, "PH0001"))
               .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
@@ -531,11 +534,7 @@ namespace WinUI.Tests
             FlexCell.Grid styles = null, g = null;
             string cleared = null;
             List<string> asked = new List<string>();
-            Func<string, int> row = tag =>
-            {
-                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
-                return -1;
-            };
+            Func<string, int> row = tag => RowOfTag(g, tag);
             Func<string> cells = () => g.Cell(row("1,S2601,白色"), 5).Text + "," + g.Cell(row("1,S2601,白色"), 6).Text + "," + g.Cell(row("1,S2601,黑色"), 5).Text
                 + "|" + g.Cell(row("2,S2601,白色"), 5).Text + "," + g.Cell(row("2,S2601,白色"), 6).Text + "," + g.Cell(row("2,S2601,黑色"), 5).Text;
             UiScript ui = RunModule(149, (main, u) => u
@@ -577,11 +576,7 @@ namespace WinUI.Tests
             FlexCell.Grid styles = null, g = null;
             string shown = null;
             List<string> asked = new List<string>();
-            Func<string, int> row = tag =>
-            {
-                for (int r = 1; r < g.Rows; r++) if (Convert.ToString(g.Cell(r, 4).Tag) == tag) return r;
-                return -1;
-            };
+            Func<string, int> row = tag => RowOfTag(g, tag);
             UiScript ui = null;
             try
             {
@@ -624,11 +619,7 @@ namespace WinUI.Tests
         public void NavigationPagesOpenAndTheirTilesOpenModules()
         {
             Backstage.SignIn();
-            FieldInfo inst = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
-            FormMain old = (FormMain)inst.GetValue(null);
-            if (old != null && !old.IsDisposed) old.Dispose();
-            inst.SetValue(null, null);
-            FormMain main = FormMain.Instance;
+            FormMain main = MainWindowTests.NewMain();
             NavPur pur = null;
             NavStock stock = null;
             NavSale sale = null;
@@ -967,18 +958,12 @@ namespace WinUI.Tests
             string heads = null, qty = null;
             List<string> asked = new List<string>();
             int r = 0;
-            DateTime typed = DateTime.MaxValue;
             UiScript ui = RunModule(151, (main, u) => u
               .Then(() => OpenDoc(main, 151, "PH0003"))
               .Then(() => Doc(151) != null && (ration = Child<BusRationW>(Doc(151))) != null)
               .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
               .Then(() => ClickCell(styles, 1, 1))
-              .Then(() =>
-              {
-                  g = Field<FlexCell.Grid>(ration, "grid");
-                  for (r = 1; r < g.Rows && Convert.ToString(g.Cell(r, 4).Tag) != "1,S2601,白色"; r++) { }
-                  return r < g.Rows;
-              })
+              .Then(() => (r = RowOfTag(g = Field<FlexCell.Grid>(ration, "grid"), "1,S2601,白色")) > 0)
               .Then(() =>
               {
                   heads = g.Cell(0, g.Cols - 3).Text + g.Cell(0, g.Cols - 2).Text + g.Cell(0, g.Cols - 1).Text;
@@ -986,10 +971,7 @@ namespace WinUI.Tests
                   Type(g, r, g.Cols - 2, "0.5");
                   Type(g, r, g.Cols - 1, "2");
                   qty = g.Cell(0, g.Cols - 7).Text + ":" + g.Cell(r, g.Cols - 7).Text;
-                  typed = DateTime.Now;
               })
-              // the ticks queued while the grid was busy would close the question before AnswerYes
-              .Then(() => DateTime.Now > typed.AddSeconds(1))
               .Then(() => { AnswerYes(asked); Click(Tool(Doc(151), "btSave")); })
               .Then(() => asked.Count >= 1)
               .Then(() => Click(Tool(Doc(151), "btClose"))));
