@@ -949,7 +949,7 @@ namespace Normetro.Frame.Common
             {
                 _Wait.RunAync(delegate()
                 {
-                    _DB.ExecuteNonQueryStr(T.Recycle, ActiveId);
+                    DoRemove(text);
                 }, delegate()
                 {
                     _UI.Close();

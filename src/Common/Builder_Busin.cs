@@ -607,7 +607,7 @@ namespace Normetro.Frame.Common
             try
             {
                 string FileVer = r["filever"].ToString();
-                string FileName = Func.RootDir + @"\Server" + r["filename_path"].ToString();
+                string FileName = Func.FixPath(Func.RootDir + @"\Server" + r["filename_path"].ToString());
                 // The .sdf file takes the zip name with its extension replaced, and CreateZip is
                 // expected to produce FileName from it.
                 string SdfName = FileName.Replace(".zip", ".sdf");

@@ -1850,7 +1850,7 @@ namespace Normetro.Frame.WinUI
             foreach (DataRow datarow in dtTable.Rows)
             {
                 dr = datarow;
-                if (dr["IsDoc"].Equals(true) && destList.ContainsKey(dr["BuyerId"]))
+                if (Func.ConvertFlg(dr["IsDoc"]) && destList.ContainsKey(dr["BuyerId"]))
                 {
                     dr["FDest"] = destList[dr["BuyerId"]];
                     dr["FDoc"] = destBespeak[dr["BespeakId"]];
@@ -1941,7 +1941,7 @@ namespace Normetro.Frame.WinUI
                 foreach (DataRow datarow in dtTable.Rows)
                 {
                     dr = datarow;
-                    if (dr["IsDoc"].Equals(true) && destList.ContainsKey(dr["BuyerId"]))
+                    if (Func.ConvertFlg(dr["IsDoc"]) && destList.ContainsKey(dr["BuyerId"]))
                     {
                         dr["FDest"] = destList[dr["BuyerId"]];
                         dr["FDoc"] = destBespeak[dr["BespeakId"]];

@@ -160,6 +160,7 @@ namespace Normetro.Frame.WinUI
             this.txCode.Font = new System.Drawing.Font("宋体", 14F);
             this.txCode.Name = "txCode";
             this.txCode.Size = new System.Drawing.Size(160, 46);
+            this.txCode.TextBox.MinimumSize = new System.Drawing.Size(160, 0);
             // 
             // lbCode2
             // 
@@ -174,6 +175,7 @@ namespace Normetro.Frame.WinUI
             this.txCode2.Font = new System.Drawing.Font("宋体", 14F);
             this.txCode2.Name = "txCode2";
             this.txCode2.Size = new System.Drawing.Size(160, 46);
+            this.txCode2.TextBox.MinimumSize = new System.Drawing.Size(160, 0);
             this.txCode2.Visible = false;
             // 
             // toolStripButton3

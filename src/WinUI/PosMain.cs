@@ -91,6 +91,7 @@ namespace Normetro.Frame.WinUI
             this.lbAmount = NewInfo("lbAmount", "金额：", 160);
             this.lbAmount.ForeColor = Color.Red;
             this.lbAmount.Font = new Font("宋体", 14F, FontStyle.Bold);
+            this.lbAmount.AutoSize = true; // as wide as the amount
             this.gbMain.SuspendLayout();
             this.plTop.SuspendLayout();
             this.SuspendLayout();

@@ -8,11 +8,12 @@ using System.Windows.Forms;
 
 namespace PresentationControls
 {
-    public class CheckBoxComboBox : ComboBox
+    public class CheckBoxComboBox : ComboBox, IMessageFilter
     {
         private readonly CheckedListBox _list;
         // A borderless window under the box holds the check list (Mono's ToolStripDropDown shows a hosted
-        // control empty and passes it no mouse); it closes when it loses the focus.
+        // control empty and passes it no mouse); it closes as a drop-down does: when it loses the focus,
+        // when the user clicks outside it, and when the box goes away with its window.
         private readonly Form _popup;
         private bool _syncing;
 
@@ -29,7 +30,32 @@ namespace PresentationControls
             _popup.ShowInTaskbar = false;
             _popup.StartPosition = FormStartPosition.Manual;
             _popup.Controls.Add(_list);
-            _popup.Deactivate += (s, e) => { _popup.Hide(); SelectAll(); };
+            _popup.Deactivate += (s, e) => ClosePopup();
+        }
+
+        private void ClosePopup()
+        {
+            Application.RemoveMessageFilter(this);
+            if (!_popup.Visible) return;
+            _popup.Hide();
+            if (IsHandleCreated) SelectAll();
+        }
+
+        /// <summary>A mouse button pressed on any window but the check list closes it (Deactivate does not fire under Mono).</summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            const int WM_LBUTTONDOWN = 0x201, WM_RBUTTONDOWN = 0x204, WM_MBUTTONDOWN = 0x207, WM_NCLBUTTONDOWN = 0xA1, WM_NCRBUTTONDOWN = 0xA4;
+            if (m.Msg != WM_LBUTTONDOWN && m.Msg != WM_RBUTTONDOWN && m.Msg != WM_MBUTTONDOWN && m.Msg != WM_NCLBUTTONDOWN && m.Msg != WM_NCRBUTTONDOWN)
+                return false;
+            Control at = Control.FromHandle(m.HWnd);
+            if (at != _popup && (at == null || !_popup.Contains(at))) ClosePopup();
+            return false;
+        }
+
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            ClosePopup();
+            base.OnHandleDestroyed(e);
         }
 
         /// <summary>Texts of the checked items, read from Text.</summary>
@@ -68,6 +94,8 @@ namespace PresentationControls
             _popup.Bounds = new System.Drawing.Rectangle(PointToScreen(new System.Drawing.Point(0, Height)),
                 new System.Drawing.Size(width, rows * _list.ItemHeight + 6));
             _popup.Show(FindForm());
+            Application.RemoveMessageFilter(this);
+            Application.AddMessageFilter(this);
             _list.Focus();
         }
 
@@ -86,7 +114,7 @@ namespace PresentationControls
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) _popup.Dispose();
+            if (disposing) { ClosePopup(); _popup.Dispose(); }
             base.Dispose(disposing);
         }
     }

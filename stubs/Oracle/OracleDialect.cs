@@ -376,6 +376,7 @@ namespace Oracle.DataAccess.Client
         static readonly Regex NegSubstr = new Regex(@"\bsubstr\s*\(", O);
         static readonly Regex TableCall = new Regex(@"(?<=\b(from|join)\s+|,\s*)table\s*\(", O);
         static readonly Regex DeclareWord = new Regex(@"^\s*declare\b", O);
+        static readonly Regex ExecImmediate = new Regex(@"\bexecute\s+immediate\b", O);
         static readonly string[] NotCalls = { "if", "elsif", "while", "for", "return", "exit", "raise", "select", "insert", "update", "delete",
             "merge", "perform", "open", "fetch", "close", "execute", "commit", "rollback", "null", "with", "values", "case", "loop", "begin",
             "declare", "end", "call", "lock" };
@@ -419,6 +420,8 @@ namespace Oracle.DataAccess.Client
                 if (c3 < 0 || m.Substring(close + 1, c2 - close - 1).Trim().Length > 0 || m.Substring(c2 + 1, c3 - c2 - 1).Trim().Length > 0) continue;
                 edit(x.Index, c3 + 1 - x.Index, "unnest(xpath(" + args[1].Trim() + ", " + args[0].Trim() + "))");
             }
+            // EXECUTE IMMEDIATE s: PL/pgSQL's dynamic EXECUTE s.
+            foreach (Match x in ExecImmediate.Matches(m)) edit(x.Index, x.Length, "EXECUTE");
             // Savepoints: a PL/pgSQL block with EXCEPTION already undoes its own work when it fails.
             foreach (Match x in Savepoint.Matches(m)) edit(x.Index, x.Length, x.Value.StartsWith("rollback", StringComparison.OrdinalIgnoreCase) ? "NULL;" : "");
             // substr(x, -n): the last n characters.
@@ -536,7 +539,7 @@ namespace Oracle.DataAccess.Client
 
         /// <summary>
         /// Values are sent as untyped text so that PostgreSQL converts them to whatever the context
-        /// needs, as Oracle converts implicitly. Binary data stays binary.
+        /// needs, as Oracle converts implicitly; an empty string is NULL, as in Oracle. Binary data stays binary.
         /// </summary>
         public static void Bind(Npgsql.NpgsqlParameter np, object value)
         {
@@ -547,7 +550,7 @@ namespace Oracle.DataAccess.Client
                 return;
             }
             np.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
-            if (value == null || value is DBNull) np.Value = DBNull.Value;
+            if (value == null || value is DBNull || "".Equals(value)) np.Value = DBNull.Value;
             else if (value is DateTime) np.Value = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
             else if (value is bool) np.Value = (bool)value ? "1" : "0";
             else np.Value = Convert.ToString(value, CultureInfo.InvariantCulture);

@@ -24,6 +24,13 @@ CREATE TABLE buspayretlog (
   createtime timestamp DEFAULT localtimestamp(0));
 
 -- ---------------------------------------------------------------- procedures
+-- What receipt p1 has had refunded (positive): its mobile refunds (numbers SK…R n, TMPORDER_RET) and the
+-- refunds of its refund documents (logged under the document's number).
+CREATE FUNCTION buspay_refunded(p1 integer) RETURNS numeric LANGUAGE sql AS $$
+  SELECT coalesce(-sum(l.amount), 0) FROM buspay b JOIN buspayretlog l ON l.masterid LIKE b.docno || 'R%'
+      OR EXISTS (SELECT 1 FROM buspayret x WHERE x.id = l.docid AND x.origid = b.id AND x.docno = l.masterid)
+    WHERE b.id = p1 $$;
+
 -- The payment of document p2 of table p1: p3 = 0 the receipt itself, 1 the refund of its original
 -- receipt (ORIGAMT = what of the original is not yet refunded, ORIGDOC its number).
 CREATE FUNCTION getbuspay2(p1 integer, p2 integer, p3 integer, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
@@ -33,8 +40,7 @@ BEGIN
       FROM buspay b JOIN defpaytype t ON t.id = b.paytypeid LEFT JOIN defstore s ON s.id = b.storeid WHERE b.id = p2;
   ELSIF p1 = 762 THEN
     OPEN r_out1 FOR SELECT r.docno AS masterid, t.payname AS paytypename, t.classex, r.amount,
-        o.amount - coalesce((SELECT -sum(l.amount) FROM buspayretlog l JOIN buspayret x ON x.id = l.docid
-          WHERE x.origid = o.id), 0) AS origamt, o.docno AS origdoc, o.storeid, s.store
+        o.amount - buspay_refunded(o.id) AS origamt, o.docno AS origdoc, o.storeid, s.store
       FROM buspayret r JOIN buspay o ON o.id = r.origid JOIN defpaytype t ON t.id = o.paytypeid
       LEFT JOIN defstore s ON s.id = o.storeid WHERE r.id = p2;
   ELSE
@@ -103,7 +109,10 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (76203, 762, 'DOCDATE', '日期', 'BUSPAYRET.DOCDATE', 0, 95, 2, 0, 2, 1, 0, '日期', 90, 3),
   (76204, 762, 'ORIGID', '原收款单', 'BUSPAYRET.ORIGID', 761, 95, 4, 0, 2, 1, 0, '原收款单', 120, 4),
   (76205, 762, 'AMOUNT', '退款金额', 'BUSPAYRET.AMOUNT', 0, 95, 2, 0, 2, 2, 2, '退款金额', 90, 5),
-  (76206, 762, 'STATUS', '状态', 'BUSPAYRET.STATUS', 0, 81, 32, 76, 16, 32, 0, '状态', 70, 6);
+  (76206, 762, 'STATUS', '状态', 'BUSPAYRET.STATUS', 0, 81, 32, 76, 16, 32, 0, '状态', 70, 6),
+  (76208, 762, 'CREATEID', '创建人', 'BUSPAYRET.CREATEID', 0, 0, 1, 0, 2, 1, 0, '创建人', 60, 8),
+  (76209, 762, 'MODIFYID', '修改人', 'BUSPAYRET.MODIFYID', 0, 0, 1, 0, 2, 1, 0, '修改人', 60, 9);
+UPDATE syscolumn SET proptype = 32 WHERE id = 76204; -- 原收款单 is required
 
 -- ---------------------------------------------------------------- seed
 -- SK0001 a WeChat receipt to collect; SK0002 a WeChat receipt already collected (the refund test marks its

@@ -92,7 +92,7 @@ BEGIN
 END $$;
 
 -- After the lines changed: the document's quantity is the sum of its lines.
-CREATE FUNCTION buspur_saved(p1 integer, p2 integer) RETURNS void LANGUAGE sql AS $$
+CREATE FUNCTION buspur_saved(p1 numeric, p2 numeric) RETURNS void LANGUAGE sql AS $$
   UPDATE buspur SET qty = (SELECT coalesce(sum(d.qty), 0) FROM buspurdt d WHERE d.masterid = p1) WHERE id = p1 $$;
 
 -- The matrix of style p1 with the stock of the sending store p2 and the receiving store p3 (document

@@ -14,6 +14,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (913003, 9130, 'AMOUNT', '金额', 'BUSFEE.AMOUNT', 95, 2, 2, 2, '金额', 80, 3),
   (913004, 9130, 'MEMO', '事由', 'BUSFEE.MEMO', 95, 2, 2, 1, '事由', 160, 4),
   (913005, 9130, 'STATUS', '状态', 'BUSFEE.STATUS', 80, 2, 2, 1, '状态', 60, 5);
+UPDATE syscolumn SET "precision" = 2 WHERE id = 913003; -- 金额 in yuan and fen, as the other amounts
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (2014, 201, 'G_FEE', '费用', '', 3, '2000104', 0, '', 0, 4),
   (20141, 2014, 'BUSFEE', '费用单', 'table', 4, '200010401', 2, '', 9130, 1);
