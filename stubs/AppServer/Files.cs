@@ -3,7 +3,8 @@
 // files (the client loads logos and backgrounds from POSTURL/... and POSTURL/Server/...), and the
 // SysExport request type, which runs the SQL it is given and writes the result as a file (an Excel
 // workbook for .xlsx, else tab-separated text) that the client then downloads through MTOM.asmx. Every
-// file lives under one folder of this server (setting Files, default ./files next to the exe).
+// file lives under one folder of this server (setting Files, default Server in the program's root folder,
+// the parent of the exe's, where the program's server-side code writes its files).
 using System;
 using System.Configuration;
 using System.Data;
@@ -28,7 +29,7 @@ namespace AppServer
             get
             {
                 string dir = ConfigurationManager.AppSettings["Files"];
-                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "files");
+                if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Normetro.Frame.Common.Func.RootDir, "Server");
                 Directory.CreateDirectory(dir);
                 return dir;
             }

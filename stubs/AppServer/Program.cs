@@ -43,7 +43,8 @@ namespace AppServer
             int port;
             if (!int.TryParse(ConfigurationManager.AppSettings["Port"], out port)) port = 18080;
             _log = ConfigurationManager.AppSettings["Log"] == "1";
-            string conn = ConfigurationManager.AppSettings["Conn"];
+            // Conn as the program's own server-side code reads it (OracleProvider), which Builder.DOPOSZIP uses too.
+            string conn = new Normetro.Frame.Common.OracleProvider().ConnectionString;
             Api api = new Api(conn);
             _conn = conn;
 

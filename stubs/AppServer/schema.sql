@@ -13,6 +13,9 @@ CREATE FUNCTION oracat(a anynonarray, b text) RETURNS text IMMUTABLE LANGUAGE sq
 CREATE OPERATOR ||| (FUNCTION = oracat, LEFTARG = text, RIGHTARG = text);
 CREATE OPERATOR ||| (FUNCTION = oracat, LEFTARG = text, RIGHTARG = anynonarray);
 CREATE OPERATOR ||| (FUNCTION = oracat, LEFTARG = anynonarray, RIGHTARG = text);
+-- Oracle's LIKE takes a number as its text: parmcode like '39%'.
+CREATE FUNCTION oralike(a numeric, b text) RETURNS boolean IMMUTABLE LANGUAGE sql AS $$ SELECT a::text LIKE b $$;
+CREATE OPERATOR ~~ (FUNCTION = oralike, LEFTARG = numeric, RIGHTARG = text);
 
 -- ---------------------------------------------------------------- tables
 CREATE TABLE syscompany (

@@ -17,13 +17,9 @@ CONFIG="$EXE.config"; [ -f "$CONFIG" ] || CONFIG="$HERE/App.config"
 
 setting() { sed -n "s/.*<add key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" "$CONFIG" | head -1; }
 PORT="$(setting Port)"; PORT="${PORT:-18080}"
-CONN="$(setting Conn)"
-part() { printf '%s' "$CONN" | grep -oiE "$1" | head -1 | sed -E 's/^[^=]*=\s*//; s/\)$//'; }
-DBHOST="$(part '\(HOST=[^)]*\)')"; DBHOST="${DBHOST:-127.0.0.1}"
-DBPORT="$(part '\(PORT=[^)]*\)')"; DBPORT="${DBPORT:-5432}"
-DBNAME="$(part '\((SERVICE_NAME|SID)=[^)]*\)')"
-DBUSER="$(part 'User Id=[^;]*')"
-DBPASS="$(part 'Password=[^;]*')"
+# Conn: host,port,service,user,password (the service is the database's name).
+IFS=, read -r DBHOST DBPORT DBNAME DBUSER DBPASS <<<"$(setting Conn)"
+DBHOST="${DBHOST:-127.0.0.1}"; DBPORT="${DBPORT:-5432}"
 
 mkdir -p "$STATE"
 "$HERE/stop.sh" --server-only || true
@@ -54,8 +50,13 @@ FILES=(-f "$HERE/schema.sql" -f "$HERE/seed.sql")
 for f in "$HERE"/sql/*.sql; do [ -f "$f" ] && FILES+=(-f "$f"); done
 "${PSQL[@]}" -U "$DBUSER" -d "$DBNAME" "${FILES[@]}" >/dev/null
 
+# The stored files (default folder Server beside the exe's folder) go with the reloaded database.
+rm -rf "$(dirname "$(dirname "$EXE")")/Server"
 cd "$(dirname "$EXE")"
-nohup mono "$EXE" >"$STATE/appserver.log" 2>&1 </dev/null &
+# The program's server-side code that some requests run (Builder.DOPOSZIP) is WinForms code: without a
+# display the server gets a virtual one. setsid makes the server its own process group, which stop.sh ends.
+RUN=(); [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null && RUN=(xvfb-run -a)
+setsid nohup "${RUN[@]}" mono "$EXE" >"$STATE/appserver.log" 2>&1 </dev/null &
 echo $! >"$STATE/appserver.pid"
 for i in $(seq 1 120); do
   if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then echo "AppServer: http://127.0.0.1:$PORT/API.ashx (pid $(cat "$STATE/appserver.pid"), db $DBNAME on $DBHOST:$DBPORT)"; exit 0; fi

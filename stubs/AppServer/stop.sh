@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Stand-in application server: stop. Ends the AppServer process whose PID start.sh wrote and stops
+# Stand-in application server: stop. Ends the AppServer process group whose PID start.sh wrote and stops
 # the private PostgreSQL cluster (unless --server-only). The cluster's data stays for the next start.
 set -uo pipefail
 STATE="${APPSRV_STATE:-/tmp/appsrv}"
@@ -7,9 +7,9 @@ PGBIN="${PGBIN:-/usr/lib/postgresql/15/bin}"
 if [ -f "$STATE/appserver.pid" ]; then
   pid="$(cat "$STATE/appserver.pid")"
   if kill -0 "$pid" 2>/dev/null; then
-    kill "$pid"
+    kill -- -"$pid" 2>/dev/null || kill "$pid"
     for i in $(seq 1 20); do kill -0 "$pid" 2>/dev/null || break; sleep 0.25; done
-    kill -0 "$pid" 2>/dev/null && kill -9 "$pid"
+    kill -0 "$pid" 2>/dev/null && kill -9 -- -"$pid"
   fi
   rm -f "$STATE/appserver.pid"
 fi

@@ -1,7 +1,8 @@
 -- Offline POS master data (jobs 4 and 8): module 2290 离线资料 lists the company's packages (table 722
 -- DEFPOSZIP); its 其他 - 打包下载资料 runs DEFPOSOFF_DOPOSZIP(), which posts the request type DoPosZip
--- (PosZip.cs): the server packs the SKUs, the till parameters and the receipt template into
--- PosBase.sdf, zips it and records the package here. The package's file cell downloads and unpacks it.
+-- (PosZip.cs): the server runs the program's own packer, Builder.DOPOSZIP, which packs the SKUs, outside
+-- barcodes, till parameters, receipt template and single-item price rules into PosBase.sdf, zips it and
+-- records the package here through the procedures below. The package's file cell downloads and unpacks it.
 
 CREATE TABLE defposzip (
   id serial PRIMARY KEY, cid integer NOT NULL, userid integer, filever varchar(20), filename varchar(100),
@@ -53,3 +54,43 @@ INSERT INTO systemplate(cid, tableid, pname, psql, pxml) VALUES (1, 0, '小票',
   </ReportItems></Body>
   <Width>2.8in</Width><PageWidth>3in</PageWidth><PageHeight>4in</PageHeight>
 </Report>');
+
+-- ---------------------------------------------------------------- what Builder.DOPOSZIP reads
+-- The SKUs as the till sells them (DPRICE its price), and each SKU's outside barcode (defskuview.skuout).
+ALTER TABLE defsku ADD COLUMN IF NOT EXISTS skuout varchar(30);
+ALTER TABLE sysparm ADD COLUMN IF NOT EXISTS isdel integer DEFAULT 0;
+CREATE VIEW defskuviewoff AS
+  SELECT k.cid, k.sku, k.rprice AS dprice, s.style, s.stylename AS skuname, s.isdel FROM defsku k JOIN defstyle s ON s.id = k.styleid;
+CREATE FUNCTION getday() RETURNS integer LANGUAGE sql AS $$ SELECT to_char(localtimestamp, 'YYYYMMDD')::integer $$;
+
+-- Single-item price rules (单品补充策略), status 2 = in force from DATEBEG to DATEEND (yyyymmdd), in all
+-- stores or the listed ones, on listed styles, SKUs or attributes; DISTYPE 1 discount %, 2 price, 3 off.
+CREATE TABLE defposone (
+  id integer PRIMARY KEY, cid integer NOT NULL, masterid integer, disname varchar(50), allstore integer DEFAULT 1,
+  datebeg integer, dateend integer, status integer DEFAULT 1);
+CREATE TABLE defposonestore (masterid integer NOT NULL, storeid integer NOT NULL);
+CREATE TABLE defposonestyle (masterid integer NOT NULL, styleid integer NOT NULL, distype integer, execontent numeric(14,2));
+CREATE TABLE defposonesku (masterid integer NOT NULL, skuid integer NOT NULL, distype integer, execontent numeric(14,2));
+CREATE TABLE defattrib (id integer PRIMARY KEY, cid integer NOT NULL, attribname varchar(50));
+CREATE TABLE defposoneattrib (masterid integer NOT NULL, attribid integer NOT NULL, distype integer, execontent numeric(14,2));
+INSERT INTO defposone(id, cid, masterid, disname, allstore, datebeg, dateend, status) VALUES (1, 1, 1, 'T恤L码特价', 1, 20260101, 20991231, 2);
+INSERT INTO defposonesku(masterid, skuid, distype, execontent) VALUES (1, 2, 2, 79);
+
+-- A new package of user p1's company: its record (ID, CID, FILEVER) and the file it is to be zipped to,
+-- under the server's file folder (FILENAME_PATH \<company>\POSZIP\PosBase_<id>.zip).
+CREATE FUNCTION defposzip_create(p1 numeric, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
+DECLARE v_id integer; v_cid integer; v_code varchar(20);
+BEGIN
+  SELECT u.cid, y.code INTO v_cid, v_code FROM sysuser u JOIN syscompany y ON y.id = u.cid WHERE u.id = p1;
+  INSERT INTO defposzip(cid, userid, filever, filename) VALUES (v_cid, p1, to_char(localtimestamp, 'YYYYMMDDHH24MISS'), 'PosBase.sdf')
+    RETURNING id INTO v_id;
+  UPDATE defposzip SET filename_path = '\' || v_code || '\POSZIP\PosBase_' || v_id || '.zip' WHERE id = v_id;
+  OPEN r_out1 FOR SELECT id, cid, filever, filename_path FROM defposzip WHERE id = v_id;
+END $$;
+-- The receipt templates the till prints offline: the one parameter 3901 of company p1 names.
+CREATE FUNCTION gettempoff(p1 numeric, OUT r_out text) LANGUAGE sql AS $$
+  SELECT coalesce(string_agg(t.id::text, ','), '0') FROM systemplate t JOIN sysparm p ON p.cid = t.cid AND p.parmcode = 3901
+    WHERE t.cid = p1 AND t.pname = p.parmvalue $$;
+-- Package p1 is done: what it holds (p2) and its sizes (p3 "<size> 压缩后 <zipped>", FILESIZE "<size>/<zipped>").
+CREATE FUNCTION defposzip_done(p1 numeric, p2 text, p3 text) RETURNS void LANGUAGE sql AS $$
+  UPDATE defposzip SET tableinfo = p2, filememo = p3, filesize = replace(p3, ' 压缩后 ', '/') WHERE id = p1 $$;

@@ -10,7 +10,7 @@ UPDATE defstyle s SET sizegid = (SELECT max(z.sizegid) FROM defsku k JOIN defsiz
 CREATE OR REPLACE VIEW defskuview AS
   SELECT k.id, k.cid, k.sku, k.styleid, s.style, s.stylename, k.rprice, k.sndays,
     k.clrid, c.clr, c.clrname, k.sizeid, z.sizename, z.sizecol, z.sizegid,
-    s.stylename || coalesce(' ' || c.clrname, '') || coalesce(' ' || z.sizename, '') skuname, g.name AS sizegname
+    s.stylename || coalesce(' ' || c.clrname, '') || coalesce(' ' || z.sizename, '') skuname, g.name AS sizegname, s.isdel, k.skuout
   FROM defsku k JOIN defstyle s ON s.id = k.styleid LEFT JOIN defclr c ON c.id = k.clrid LEFT JOIN defsize z ON z.id = k.sizeid
     LEFT JOIN defsizegroup g ON g.id = z.sizegid;
 
