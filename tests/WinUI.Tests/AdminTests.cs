@@ -220,6 +220,10 @@ namespace WinUI.Tests
                     owner = t.GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
                 FileDialog dlg = owner == null ? null : owner.GetValue(f) as FileDialog;
                 if (dlg == null) continue;
+                // The dialog opens on the folder Mono remembers (~/.mono/mwf_config), which may be gone: go to the file's own first.
+                object view = typeof(FileDialog).GetField("mwfFileView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
+                view.GetType().GetMethod("ChangeDirectory", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(object), typeof(string) }, null)
+                    .Invoke(view, new object[] { null, Path.GetDirectoryName(path) });
                 ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
                 name.Text = path;
                 typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });

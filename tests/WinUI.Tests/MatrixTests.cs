@@ -47,7 +47,7 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94201, 1, 1, 101, 1)");
             FlexCell.Grid page = null, grid = null;
             MsScan scan = null;
-            string sku = null;
+            string sku = null, widths = null;
             UiScript ui = RunModule(147, (main, u) => u
               .Then(() => OpenDoc(main, 147, "CG0001"))
               .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
@@ -79,6 +79,7 @@ namespace WinUI.Tests
               .Then(() => Enter(Field<ToolStripTextBox>(scan, "txCode2"), "L9001"))
               .Then(() =>
               {
+                  widths = Field<ToolStripTextBox>(scan, "txCode").TextBox.Width + "," + Field<ToolStripTextBox>(scan, "txCode2").TextBox.Width;
                   sku = Field<ToolStripLabel>(scan, "lbSku").Text + "|" + grid.Rows + "|" + grid.Cell(1, 1).Text + ":" + grid.Cell(1, 2).Text
                       + "|" + grid.Cell(2, 1).Text + ":" + grid.Cell(2, 2).Text + "|" + grid.Cell(3, 1).Text + ":" + grid.Cell(3, 2).Text;
                   Click(Field<ToolStripButton>(scan, "btImport"));
@@ -89,6 +90,7 @@ namespace WinUI.Tests
 
             Assert.Equal("S2601-01-S  圆领T恤 白色 S|4|U0001:L0001|U0002:L0002|U0101:L9001", sku);
             Assert.Equal(new[] { "唯一码已扫入", "关联码已扫入" }, ui.Messages.ToArray());
+            Assert.Equal("160,160", widths);     // the code boxes' designed width, which Mono's tool strip layout doesn't give by itself
             Assert.Equal("101:4", Lines(1));
             Assert.Equal("U0001:L0001 U0002:L0002 U0101:L9001", Func.UI.DB.ExecuteScalarStr("select string_agg(mastercode || ':' || mastercode2, ' ' order by mastercode) from buspurdtms where masterid=1 and dtid=94201"));
         }
@@ -558,6 +560,132 @@ namespace WinUI.Tests
             Assert.Empty(ui.Messages);
             Assert.Equal("1:101:6 1:102:6 2:101:4 2:104:4", Func.UI.DB.ExecuteScalarStr(
                 "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
+        }
+
+        /// <summary>
+        /// 清除配货 then 智能配货 on PH0001 whose distribution was saved before (S01 4 white S, S02 3 white M):
+        /// the clear frees what the saved lines took, for the stores' labels and the fill alike, so the fill
+        /// gives what it gives on an empty distribution.
+        /// </summary>
+        [Fact]
+        public void RationClearThenAutoFillFreesTheSavedDistribution()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("insert into busrationdt(id, cid, masterid, bespeakid, skuid, qty) values (94501, 1, 1, 1, 101, 4), (94502, 1, 1, 2, 102, 3)");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null;
+            List<string> asked = new List<string>();
+            int saved = -1, cleared = -1;
+            UiScript ui = RunModule(149, (main, u) => u
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 5 && RowOfTag(g, "2,S2601,黑色") > 0)
+              .Then(() => { saved = Taken(g); AnswerYes(asked); Field<Button>(ration, "btClear").PerformClick(); })
+              .Then(() => asked.Count >= 1)
+              .Then(() => { cleared = Taken(g); AnswerYes(asked); Field<Button>(ration, "btAuto").PerformClick(); })
+              .Then(() => asked.Count >= 2)
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(149), "btSave")); })
+              .Then(() => asked.Count >= 3)
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.True(saved > 0);
+            Assert.Equal(0, cleared);
+            // All of the purchase is given out again, each store as far as its money goes (S01 600, S02 400).
+            Assert.Equal("1:12 2:8", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(bespeakid || ':' || q, ' ' order by bespeakid) from (select bespeakid, sum(qty)::int q from busrationdt where masterid=1 group by bespeakid) t"));
+            Assert.Equal("101:10 102:6 104:4", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(skuid || ':' || q, ' ' order by skuid) from (select skuid, sum(qty)::int q from busrationdt where masterid=1 group by skuid) t"));
+        }
+
+        /// <summary>How many of the distribution grid's cells show a store's 已配 amount.</summary>
+        static int Taken(FlexCell.Grid g)
+        {
+            int n = 0;
+            for (int r = 0; r < g.Rows; r++)
+                for (int c = 0; c < g.Cols; c++)
+                    if (g.Cell(r, c).Text.Contains("已配：")) n++;
+            return n;
+        }
+
+        /// <summary>
+        /// Deleting lines of purchase CG0001 opened from its module: the ticked line goes with 删除 on the
+        /// 采购明细 page (one dynamic delete of the chosen ids), and another with 删除 on its own edit form
+        /// (opened by a double click), each after the question; the purchase's quantity follows.
+        /// </summary>
+        [Fact]
+        public void PurchaseLinesAreDeletedFromThePageAndFromTheirEditForm()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94601, 1, 1, 101, 1), (94602, 1, 1, 102, 2), (94603, 1, 1, 105, 3)");
+            FlexCell.Grid page = null;
+            DataEdit line = null;
+            List<string> asked = new List<string>();
+            string afterPage = null;
+            int rows = 0;
+            Func<DataEdit> lineForm = () => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>())
+                .FirstOrDefault(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible);
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 3)
+              .Then(() => { rows = page.Rows; page.Cell(1, 3).SetFocus(); AnswerYes(asked); Click(Tool(page.Parent, "toolDelete")); })
+              .Then(() => Func.UI.DB.ExecuteScalarStr("select count(*) from buspurdt where masterid=1") == "2")
+              .Then(() => page.Rows == rows - 1)
+              .Then(() =>
+              {
+                  afterPage = Lines(1);
+                  page.Cell(1, 3).SetFocus();
+                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
+              })
+              .Then(() => (line = lineForm()) != null)
+              .Then(() => { AnswerYes(asked); Click(Tool(line, "btDelete") ?? Tool(line, "btRecycle")); })
+              .Then(() => Func.UI.DB.ExecuteScalarStr("select count(*) from buspurdt where masterid=1") == "1")
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(2, asked.Count);
+            Assert.Equal(2, afterPage.Split(' ').Length);
+            Assert.Single(Lines(1).Split(' '));
+        }
+
+        /// <summary>
+        /// Saving purchase headers opened from the module with 修改: CG0002 (no 引用订单, its empty reference
+        /// sent as NULL) and CG0004 (whose saved procedure sums its lines) save without an error.
+        /// </summary>
+        [Fact]
+        public void PurchaseHeadersSave()
+        {
+            Backstage.SignIn();
+            List<string> errors = new List<string>();
+            Func<DataEdit> edit = () => All<DataEdit>(ModuleDoc(147)).FirstOrDefault(x => !x.IsDisposed && x.Visible);
+            Func<bool> saved = () =>
+            {
+                DataEdit e = edit();
+                if (e == null || UiScript.Find<UserWait>(e, "userWait1").Visible && WaitError(e) == null) return false;
+                errors.Add(WaitError(e));
+                Click(Tool(e, "btClose"));
+                return true;
+            };
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0002"))
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btSave")))
+              .Then(saved)
+              .Then(() => edit() == null)
+              .Then(() => OpenDoc(main, 147, "CG0004"))
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btSave")))
+              .Then(saved));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(new string[] { null, null }, errors.ToArray());
         }
 
         /// <summary>

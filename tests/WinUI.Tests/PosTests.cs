@@ -109,6 +109,7 @@ namespace WinUI.Tests
             PosPay pay = null;
             int bill = 0, scanWidth = 0;
             string change = null, empty = null, second = null;
+            bool fourFigures = false;
             ui.Then(() => main.Visible)
               .Then(() => main.OpenModule(728))
               .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2._Tool != null && pm.B2.DataTable != null)
@@ -139,6 +140,14 @@ namespace WinUI.Tests
               .Then(() => (empty = UiScript.Find<Label>(pm, "lbAmount").Text) == "金额：" + Func.ToRMB(0m))
               .Then(() => Scan(pm, "J200-02-30"))
               .Then(() => (second = UiScript.Find<Label>(pm, "lbAmount").Text) == "金额：" + Func.ToRMB(259m))
+              .Then(() => Scan(pm, "C300-03-M"))
+              .Then(() =>
+              {
+                  Label lb = UiScript.Find<Label>(pm, "lbAmount");
+                  if (lb.Text != "金额：" + Func.ToRMB(1558.9m)) return false;
+                  fourFigures = lb.Width >= lb.PreferredWidth;
+                  return true;
+              })
               .Then(() => main.Close());
             RunMain(ui);
 
@@ -149,6 +158,7 @@ namespace WinUI.Tests
             // The next bill's amount follows its own lines: empty, then the scanned one.
             Assert.Equal("金额：" + Func.ToRMB(0m), empty);
             Assert.Equal("金额：" + Func.ToRMB(259m), second);
+            Assert.True(fourFigures);            // a four-figure total shows whole
             DataRow b = Row("select status, famount, payamount, maling, emps from tmpretail where id=:1", bill);
             Assert.Equal(2, Func.ConvertInt(b["STATUS"]));
             Assert.Equal(418m, Func.ConvertMoney(b["FAMOUNT"]));
@@ -735,9 +745,12 @@ namespace WinUI.Tests
         public void ReceiptMobileRefundAndRefundCheckFromTheOthersMenu()
         {
             Till();
-            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%'");
+            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%' or docid in (1, 2)");
             Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid=:1", "SK0002");
             Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0002", 500);
+            // TK0001 has refunded 100 of SK0002; TK0002 asks 300 of what is left.
+            Ui.DB.ExecuteNonQueryStr("insert into buspayretlog(docid, masterid, amount, userid) values (1, 'TK0001', -100, 1)");
+            Ui.DB.ExecuteNonQueryStr("update buspayret set amount=300, status=1 where id=2");
             List<string> asked = new List<string>();
             DataEdit[] edit = new DataEdit[1];
             PosWxPay wx = null;
@@ -776,17 +789,19 @@ namespace WinUI.Tests
             ui.Then(() => others("核实"))
               .ThenMessage()
               .Then(() => FormMain.Instance.Close());
-            RunMain(ui);
+            try { RunMain(ui); }
+            finally { Ui.DB.ExecuteNonQueryStr("update buspayret set amount=600 where id=2"); }
 
+            // 500 - 100 (TK0001) - 120 (SK0002R1) leaves 280, less than TK0002's 300.
             Assert.Equal(new[] { "非移动支付无需在这里操作！", "退款金额不能大于原单金额！", "是否要退出系统？" }, ui.Messages.ToArray());
-            Assert.Equal("500", asks);
+            Assert.Equal("400", asks);
             Assert.Equal(new[] { "确定要退款 " + Func.ToRMB(-120m) + "？" }, asked.ToArray());
-            Assert.Equal("原单：SK0002　　　原单金额：" + Func.ToRMB(500m), orig);
+            Assert.Equal("原单：SK0002　　　原单金额：" + Func.ToRMB(400m), orig);
             DataRow log = Row("select docid, amount, userid from buspayretlog where masterid='SK0002R1'");
             Assert.Equal("2|-120|1", log["DOCID"] + "|" + Func.ConvertMoney(log["AMOUNT"]).ToString("0") + "|" + log["USERID"]);
             Assert.Equal(120m, Func.ConvertMoney(Scalar("select refunded from epay_paid where masterid=:1", "SK0002")));
             Assert.Equal("1", Scalar("select status from buspayret where id=:1", 2));
-            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%'");
+            Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%' or docid=1");
         }
             // ------------------------------------------------------------------ YZ coupons and pickup codes (YZHttp)
 

@@ -98,7 +98,8 @@ namespace WinUI.Tests
         /// <summary>
         /// Runs open (which shows a modal window) while the steps are played; fails after the timeout.
         /// The ticks come from a thread and are posted to the UI thread, so they also run inside the
-        /// nested loop of a message box that a step opened.
+        /// nested loop of a message box that a step opened. After the timeout every tick closes what is
+        /// open (modal windows as cancelled) until open returns, and the failure names the windows it saw.
         /// </summary>
         public void Run(Action open, int timeoutMs = 20000)
         {
@@ -106,6 +107,7 @@ namespace WinUI.Tests
             marshal.CreateControl();
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             bool busy = false, stop = false;
+            string seen = null;
             Action tick = delegate
             {
                 foreach (Form f in new List<Form>(EnumForms()))
@@ -115,7 +117,12 @@ namespace WinUI.Tests
                         f.Close();
                     }
                 if (busy || stop) return;
-                if (DateTime.Now > end) { stop = true; CloseAll(); return; }
+                if (DateTime.Now > end)
+                {
+                    if (seen == null) seen = string.Join(", ", new List<Form>(EnumForms()).FindAll(f => f.Visible).ConvertAll(f => f.GetType().Name + " '" + f.Text + "'"));
+                    CloseAll();
+                    return;
+                }
                 busy = true;
                 try { if (_steps.Count > 0 && _steps.Peek()()) _steps.Dequeue(); }
                 finally { busy = false; }
@@ -134,10 +141,10 @@ namespace WinUI.Tests
             {
                 open();
                 // A window that opens without a modal loop leaves the remaining steps to this loop.
-                while (_steps.Count > 0 && !stop) { Application.DoEvents(); Thread.Sleep(20); }
+                while (_steps.Count > 0 && seen == null) { Application.DoEvents(); Thread.Sleep(20); }
             }
             finally { stop = true; pump.Join(); marshal.Dispose(); }
-            if (DateTime.Now > end) throw new TimeoutException("UI script timed out with " + _steps.Count + " steps left");
+            if (DateTime.Now > end) throw new TimeoutException("UI script timed out with " + _steps.Count + " steps left; open: " + seen);
         }
 
         private static IEnumerable<Form> EnumForms()
@@ -147,7 +154,11 @@ namespace WinUI.Tests
 
         private static void CloseAll()
         {
-            foreach (Form f in new List<Form>(EnumForms())) f.Close();
+            foreach (Form f in new List<Form>(EnumForms()))
+            {
+                if (f.Modal) f.DialogResult = DialogResult.Cancel;
+                f.Close();
+            }
         }
 
         public static T Find<T>(Control root, string name) where T : Control
