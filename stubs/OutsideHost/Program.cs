@@ -25,6 +25,10 @@ namespace OutsideHost
             DateTime now = DateTime.Now;
             QiakrApi qk = new QiakrApi(Port("QiakrPort"), Set("QiakrAppId"), Set("QiakrSecret"));
             qk.Customers.AddRange(Items(data, "qiakr", "updateTime", now.ToString("yyyyMMddHHmmss")));
+            qk.Brands.AddRange(Items(data, "qiakrBrands", null, null));
+            qk.Categories.AddRange(Items(data, "qiakrCategories", null, null));
+            qk.Norms.AddRange(Items(data, "qiakrNorms", null, null));
+            qk.Stores.AddRange(Items(data, "qiakrStores", null, null));
             GuanyiApi gy = new GuanyiApi(Port("GuanyiPort"), Set("GuanyiAppKey"), Set("GuanyiSessionKey"), Set("GuanyiSecret"));
             gy.Orders.AddRange(Items(data, "guanyi", "createtime", now.ToString("yyyy-MM-dd HH:mm:ss")));
             U8Eai u8 = new U8Eai(Port("U8Port"));
