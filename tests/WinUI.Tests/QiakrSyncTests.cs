@@ -48,12 +48,16 @@ namespace WinUI.Tests
             return qk;
         }
 
-        /// <summary>The list's 其他 menu item of that text, clicked from the message loop.</summary>
-        static void Other(FormMain main, int modId, string text)
+        /// <summary>
+        /// Clicks the list's 其他 menu item of that text, on the row of the style when one is named (picked in
+        /// the same step, so a reload can't move the row first); the step ends when the action has run.
+        /// </summary>
+        static bool Other(FormMain main, int modId, string text, string style = null)
         {
+            if (AdminTests.LoadedList(main, modId) == null || (style != null && !Pick(main, modId, style))) return false;
             ToolStripDropDownItem others = (ToolStripDropDownItem)Gui.Tool(AdminTests.LoadedList(main, modId), "btOthers");
-            ToolStripItem item = others.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == text);
-            main.BeginInvoke((Action)item.PerformClick);
+            others.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == text).PerformClick();
+            return true;
         }
 
         /// <summary>Makes the grid row showing the style the list's active row (a plain click selects it).</summary>
@@ -97,8 +101,7 @@ namespace WinUI.Tests
                         .Then(() => AdminTests.LoadedList(main, 28003) != null && main.OpenModule(28004))
                         .Then(() => AdminTests.LoadedList(main, 28004) != null)
                         .Then(() => Other(main, 28004, "下载门店"))
-                        .Then(() => Paths(qk).Contains("store/getSupplierStores.json") && AdminTests.LoadedList(main, 28004) != null
-                            && AdminTests.LoadedList(main, 28004).B.DataTable.Rows.Count == 3));
+                        .Then(() => AdminTests.LoadedList(main, 28004) != null && AdminTests.LoadedList(main, 28004).B.DataTable.Rows.Count == 3));
                 }
                 finally { FormBase.SetAppSet("QKURL", ""); }
 
@@ -127,16 +130,14 @@ namespace WinUI.Tests
                 try
                 {
                     AdminTests.RunMain(28005, (main, u) => u
-                        .Then(() => Pick(main, 28005, "S2601"))
-                        .Then(() => Other(main, 28005, "上传款式"))
+                        .Then(() => Other(main, 28005, "上传款式", "S2601"))
                         .Then(() => Scalar("select productid from qkproduct where id=11") != "")
                         .Then(() =>
                         {
                             Exec("update defsku set rprice=89 where id=101");
                             Exec("update defstyle set stylename='圆领短袖T恤' where id=11");
                         })
-                        .Then(() => Pick(main, 28005, "S2601"))
-                        .Then(() => Other(main, 28005, "上传款式"))
+                        .Then(() => Other(main, 28005, "上传款式", "S2601"))
                         .Then(() => Paths(qk).Length == 6 && Pick(main, 28005, "S2601")));
                 }
                 finally
@@ -182,12 +183,12 @@ namespace WinUI.Tests
                 {
                     AdminTests.RunMain(28005, (main, u) => u
                         .Then(() => Pick(main, 28005, "S2601"))
-                        .Then(() => { Gui.AnswerYes(asked, "1 个商品更新", 20); Other(main, 28005, "库存价格到总仓和门店"); })
-                        .Then(() => Paths(qk).Contains("stock/batchUpdateStoreStock.json") && Pick(main, 28005, "S2601"))
-                        .Then(() => { Gui.AnswerYes(asked, "1 个商品要上架", 20); Other(main, 28005, "上架到门店"); })
-                        .Then(() => (shelvesUp = string.Join(",", qk.Products[0]["shelfStoreIds"])) != "" && Pick(main, 28005, "S2601"))
-                        .Then(() => { Gui.AnswerYes(asked, "1 个商品要下架", 20); Other(main, 28005, "下架到门店"); })
-                        .Then(() => Paths(qk).Count(x => x == "stock/allocateToStore.json") == 2 && !qk.Products[0]["shelfStoreIds"].Any() && Pick(main, 28005, "S2601")));
+                        .Then(() => { Gui.AnswerYes(asked, "1 个商品更新", 20); return Other(main, 28005, "库存价格到总仓和门店", "S2601"); })
+                        .Then(() => Pick(main, 28005, "S2601"))
+                        .Then(() => { Gui.AnswerYes(asked, "1 个商品要上架", 20); return Other(main, 28005, "上架到门店", "S2601"); })
+                        .Then(() => shelvesUp = string.Join(",", qk.Products[0]["shelfStoreIds"]))
+                        .Then(() => Pick(main, 28005, "S2601"))
+                        .Then(() => { Gui.AnswerYes(asked, "1 个商品要下架", 20); return Other(main, 28005, "下架到门店", "S2601"); }));
                 }
                 finally { FormBase.SetAppSet("QKURL", ""); }
 
@@ -200,6 +201,49 @@ namespace WinUI.Tests
                     .Select(s => s["storeId"] + "/" + s["skuCount"] + "/" + s["skuPrice"])));
                 Assert.Equal("9001,9002", shelvesUp);
                 Assert.Contains("\"stockIdList\":\"5002\",\"storeIdList\":\"9001_9002\",\"off\":\"1\"", qk.Requests.Last().Body);
+            }
+        }
+        /// <summary>
+        /// Refusals on 洽客商品: T100 has no qiakr category, so qiakr refuses its upload and the style keeps
+        /// the error; S2602 was never uploaded, so it has no stock to send (没有选中的商品！, no call); and
+        /// a stock upload that qiakr refuses (a SKU it does not have) goes to the qiakr log (洽客日志).
+        /// </summary>
+        [Fact]
+        public void RefusalsAreKeptOnTheStyleOrInTheQiakrLog()
+        {
+            Exec("delete from qkproduct where id=1");
+            Exec("update qkproduct set productid=null, stockid=null, error='' where id=12");
+            Exec("update qkproduct set productid=5001, stockid=5002, error='' where id=11");
+            Exec("delete from syslog where tableid=738");
+            using (QiakrApi qk = NewQiakr(18443))
+            {
+                qk.Products.Add(new JObject
+                {
+                    ["productId"] = 5001, ["stockId"] = 5002, ["productCode"] = "S2601",
+                    ["stockSkuList"] = new JArray(new[] { "01-S", "01-M", "01-L", "02-S", "02-M" }
+                        .Select(s => new JObject { ["shapeCode"] = "S2601-" + s, ["skuCount"] = "0", ["skuPrice"] = "1" })),
+                    ["storeStockList"] = new JArray(), ["shelfStoreIds"] = new JArray()
+                });
+                List<string> asked = new List<string>();
+                UiScript ui;
+                string error = null;
+                try
+                {
+                    ui = AdminTests.RunMain(28005, (main, u) => u
+                        .Then(() => Other(main, 28005, "上传款式", "T100"))
+                        .Then(() => error = Scalar("select error from qkproduct where id=1"))
+                        .Then(() => Other(main, 28005, "库存价格到总仓", "S2602"))
+                        .Then(() => Pick(main, 28005, "S2601"))
+                        .Then(() => { Gui.AnswerYes(asked, "1 个商品更新库存价格到总仓", 20); return Other(main, 28005, "库存价格到总仓", "S2601"); }));
+                }
+                finally { FormBase.SetAppSet("QKURL", ""); Exec("delete from qkproduct where id=1"); }
+
+                Assert.Equal("品类  不存在", error);
+                Assert.Equal("没有选中的商品！", ui.Messages[0]);
+                Assert.Equal(new[] { "1 个商品更新库存价格到总仓？" }, asked);
+                Assert.Equal("总仓S2601 圆领T恤 的商品 商品条码 S2601-02-L 不存在", Scalar("select masterid from syslog where tableid=738 and action='上传库存'"));
+                Assert.Equal(new[] { "thirdPlatform/getAccessToken.json", "stock/createSupplierStock.json", "stock/batchUpdateSupplierStock.json" }, Paths(qk));
+                Assert.All(qk.Products[0]["stockSkuList"], s => Assert.Equal("0", (string)s["skuCount"]));
             }
         }
     }
