@@ -168,6 +168,30 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// The server's single-item price rule comes down with the master data: T100-01-L (99) is sold offline
+        /// at the rule's price 79, and the line names the rule.
+        /// </summary>
+        [Fact]
+        public void DownloadedPriceRulePricesItsSku()
+        {
+            FreshLocalDatabases();
+            File.Copy(DownloadPosBase(new List<string>()), Path.Combine("..", "Log", "PosBase.sdf"));
+            Assert.Equal(DialogResult.Yes, LoginOffline("123456").DialogResult);
+            OffFormMain main = NewOffFormMain();
+            DataTable line = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible && OffPosMain.Instance.MasterId != "")
+              .Then(() => Scan(OffPosMain.Instance, "T100-01-L"))
+              .Then(() => (line = OffPosMain.Instance.SDF.ExecuteDataSet("select dprice, fprice, onename from busretaildt where masterid='{0}'", OffPosMain.Instance.MasterId).Tables[0]).Rows.Count == 1)
+              .Then(() => main.Close());
+            ui.Run(() => main.ShowDialog());
+
+            Assert.Equal(99m, Convert.ToDecimal(line.Rows[0]["dprice"]));
+            Assert.Equal(79m, Convert.ToDecimal(line.Rows[0]["fprice"]));
+            Assert.Equal("T恤L码特价", line.Rows[0]["onename"]);
+        }
+
+        /// <summary>
         /// F1 → 上传零售单 with the server's token set (the licence check refuses CheckLogin.Login, so the
         /// test signs in behind it): each unsent paid sale goes as impstr_busretail(CID, xml) and is
         /// stored by the server, then marked uploaded; a bill the server already has is refused with
