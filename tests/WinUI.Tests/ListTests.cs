@@ -365,6 +365,67 @@ namespace WinUI.Tests
             }
         }
 
+        /// <summary>
+        /// 费用单 (module 20141) lists an amount in yuan and fen: FY0004 of 455.50 shows as 455.5, not rounded to the yuan.
+        /// </summary>
+        [Fact]
+        public void FeeListShowsAmountsInFen()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busfee where id=94701");
+            Func.UI.DB.ExecuteNonQueryStr("insert into busfee(id, cid, billno, amount, memo, status) values (94701, 1, 'FY0004', 455.5, '招待费', 1)");
+            string[] row = null;
+            try
+            {
+                Run((main, u) => u
+                    .Then(() => Loaded(main, 20141) >= 4)
+                    .Then(() => (row = Rows(List(main, 20141)).FirstOrDefault(r => r[0] == "FY0004")) != null), 20141);
+            }
+            finally { Func.UI.DB.ExecuteNonQueryStr("delete from busfee where id=94701"); }
+
+            Assert.Equal("455.5", row[1]);
+        }
+
+        /// <summary>
+        /// 供应商列表's multi-status box: its drop-down closes as a drop-down does, when the user presses the
+        /// mouse elsewhere (on the list's grid) after a search, and when the list closes while it is open.
+        /// </summary>
+        [Fact]
+        public void MultiStatusDropDownClosesOnAClickElsewhereAndWithItsList()
+        {
+            Form drop = null;
+            bool afterClick = true, afterClose = true;
+            Func<Form> popup = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Controls.OfType<CheckedListBox>().Any());
+            Run((main, u) => u
+                .Then(() => Loaded(main) >= 4)
+                .Then(() => { SetSearch(List(main), "STATUS", "未审核"); Click(Tool(List(main), "btSearch")); })
+                .Then(() => Loaded(main) >= 0 && (drop = popup()) != null)
+                .Then(() => Press(Grid(List(main))))
+                .Then(() =>
+                {
+                    afterClick = drop.Visible;
+                    ((ComboBox)UiScript.Find<Panel>(List(main), "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == "STATUS").Control).DroppedDown = true;
+                })
+                .Then(() => popup() != null)
+                .Then(() => List(main).Close())
+                .Then(() => List(main) == null || List(main).IsDisposed)
+                .Then(() => { afterClose = drop.Visible; }));
+
+            Assert.False(afterClick);
+            Assert.False(afterClose);
+        }
+
+        /// <summary>A mouse press and release on the control as the windowing system posts them.</summary>
+        static void Press(Control c)
+        {
+            Type msg = typeof(Form).Assembly.GetType("System.Windows.Forms.Msg");
+            MethodInfo post = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static,
+                null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+            IntPtr at = (IntPtr)((10 << 16) | 10);
+            post.Invoke(null, new object[] { c.Handle, Enum.ToObject(msg, 0x201), (IntPtr)1, at });
+            post.Invoke(null, new object[] { c.Handle, Enum.ToObject(msg, 0x202), IntPtr.Zero, at });
+        }
+
         // ------------------------------------------------------------------ rules
 
         /// <summary>
