@@ -72,6 +72,8 @@ namespace AppServer
                     return;
                 }
                 if (Files.TryGet(ctx)) return;
+                // The mobile pages (WebMobile/...aspx) and wscapi.ashx's token call (Wsc.cs).
+                if (Wsc.TryPage(api, _conn, ctx)) return;
                 // The open API (APITest): <name>.ashx with a JSON body, answered by ashx_<name>(body) (sql/99_openapi.sql).
                 // A form body (ytzapi.ashx, GBK as the logistics callers send it) goes on as a JSON object of its
                 // fields, and the answer is sent back in GBK.
@@ -90,7 +92,7 @@ namespace AppServer
                         foreach (string k in fields.AllKeys) if (k != null) values[k] = fields[k];
                         input = JsonConvert.SerializeObject(values);
                     }
-                    try { answer = api.Ashx(ashx, input); }
+                    try { answer = ashx.Equals("wscapi", StringComparison.OrdinalIgnoreCase) ? Wsc.Run(api, _conn, input) : api.Ashx(ashx, input); }
                     catch (Exception ex) { answer = JsonConvert.SerializeObject(new { success = false, error = Api.Message(ex) }); }
                     byte[] b = enc.GetBytes(answer);
                     ctx.Response.ContentType = (form ? "text/xml; charset=gbk" : "application/json; charset=utf-8");
