@@ -282,6 +282,13 @@ namespace Normetro.Frame.Common
             return IsNull(host) ? url : System.Text.RegularExpressions.Regex.Replace(url, @"^https://(qy)?api\.weixin\.qq\.com/", host.TrimEnd('/') + "/");
         }
 
+        /// <summary>百度智能云接口地址（智能地址）：设置 AIPURL 有值时替换 aip.baidubce.com（如指向本机的替身）</summary>
+        public static string AipUrl(string url)
+        {
+            string host = Normetro.Frame.WinUI.FormBase.GetAppSet("AIPURL");
+            return IsNull(host) ? url : System.Text.RegularExpressions.Regex.Replace(url, @"^https://aip\.baidubce\.com/", host.TrimEnd('/') + "/");
+        }
+
         /// <summary>下载为内存流（提示音等）</summary>
         public static Stream GetStreamUrl(string url)
         {

@@ -47,7 +47,7 @@ namespace Normetro.Frame.Common
         private static string Request(string url, string method, string body)
         {
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Func.WxUrl(url));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Func.AipUrl(Func.WxUrl(url)));
             request.Method = method;
             request.Timeout = Timeout;
             if (body != null)

@@ -33,6 +33,11 @@ namespace OutsideHost
             wx.Images.AddRange(Items(data, "wechatImages", "update_time", unix));
             wx.News.AddRange(Items(data, "wechatNews", "update_time", unix));
             wx.Drafts.AddRange(Items(data, "wechatDrafts", "update_time", unix));
+            wx.MiniApps[Set("WeChatMiniAppId")] = Set("WeChatMiniSecret");
+            wx.Templates.AddRange(Items(data, "wechatTemplates", null, null));
+            foreach (string s in Set("WeChatCorpSecrets").Split(',')) wx.Corps.Add(Set("WeChatCorpId") + " " + s);
+            AddressApi aip = new AddressApi(Port("AddressPort"), Set("AddressClientId"), Set("AddressSecret"));
+            aip.Areas.AddRange(Items(data, "addressAreas", null, null));
             JolimarkCloud ym = new JolimarkCloud(Port("JolimarkPort"), Set("JolimarkAppId"), Set("JolimarkAppKey"));
             foreach (JProperty p in ((JObject)data["jolimark"]).Properties()) ym.Devices[p.Name] = (bool)p.Value;
             if (!File.Exists(Set("YzKeyFile"))) File.WriteAllText(Set("YzKeyFile"), YzGateway.OtherKey());
@@ -54,6 +59,14 @@ namespace OutsideHost
             Console.WriteLine("wxurl=" + wx.Url);
             Console.WriteLine("wxappid=" + wx.AppId);
             Console.WriteLine("wxsecret=" + wx.Secret);
+            Console.WriteLine("wxminiappid=" + Set("WeChatMiniAppId"));
+            Console.WriteLine("wxminisecret=" + Set("WeChatMiniSecret"));
+            Console.WriteLine("wwcorpid=" + Set("WeChatCorpId"));
+            Console.WriteLine("wwsecret1=" + Set("WeChatCorpSecrets").Split(',')[0]);
+            Console.WriteLine("wwsecret2=" + Set("WeChatCorpSecrets").Split(',')[1]);
+            Console.WriteLine("aipurl=" + aip.Url);
+            Console.WriteLine("aipkey=" + aip.ClientId);
+            Console.WriteLine("aipsecret=" + aip.Secret);
             Console.WriteLine("ymurl=" + ym.Url.TrimEnd('/'));
             Console.WriteLine("ymappid=" + ym.AppId);
             Console.WriteLine("ymkey=" + ym.AppKey);
