@@ -356,3 +356,6 @@ INSERT INTO wsorderdt(id, cid, masterid, sku, skuname, qty, price, amount) VALUE
 INSERT INTO wsctm(id, cid, orderid, vipname, content) VALUES
   (1, 1, 1, '张三', '请问什么时候发货？'), (2, 1, 2, '李四', '能开发票吗？');
 INSERT INTO crmconfig(id, cid, kind) VALUES (1, 1, 1), (2, 1, 2);
+
+-- 接口测试's sample of wscapi (sql/80_admin.sql) names the call: the company's mini-program token.
+UPDATE systableapi SET apitest = '{"appid":"APPID","appkey":"APPKEY","api":"wsc_getToken"}' WHERE id = 3;
