@@ -681,8 +681,9 @@ namespace Normetro.Frame.Common
                     this.SetExpr();
                     this.SetOthers();
                     // QXXG is added on the client after loading. It is not part of the SQL column
-                    // list.
-                    this._dataTable.Columns.Add("QXXG");
+                    // list. A search run while this one was going (an action that refreshes the list
+                    // and then reports success) may have added it to the same table already.
+                    if (!this._dataTable.Columns.Contains("QXXG")) this._dataTable.Columns.Add("QXXG");
                     this.GridInit();
                     // The grid reads its cells from _rows (GetCellText); RefreshGrid sizes it to them.
                     this._rows = this._dataTable.Select();

@@ -187,6 +187,42 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// The server keeps the mini-program's token until it expires, so a second 下载模板 asks WeChat only for the
+        /// templates; with a wrong secret (and no kept token) the download stops at 获取小程序令牌失败 with WeChat's
+        /// answer, saving nothing.
+        /// </summary>
+        [Fact]
+        public void MiniProgramTokenIsKeptAndAWrongSecretIsRefused()
+        {
+            using (WeChatApi wx = new WeChatApi(18434, "WXAPP", "WXSECRET"))
+            {
+                wx.MiniApps["WXMINI"] = "MINISECRET";
+                wx.Templates.Add(new JObject { ["priTmplId"] = "T-SHIP", ["title"] = "订单发货通知", ["type"] = 2, ["content"] = "单号:{{character_string1.DATA}}", ["example"] = "单号:SF1" });
+                Parm(4800, "WXMINI"); Parm(4801, "WRONG"); Parm(4802, ""); Parm(4803, ""); Parm(4804, wx.Url);
+                FormBase.SetAppSet("WXURL", wx.Url);
+                Exec("delete from wxmitemp");
+                UiScript ui;
+                try
+                {
+                    ui = OnList(Templates, 0, (main, list, u) => u
+                        .Then(() => Other(list(), "下载模板"))
+                        .ThenMessage()
+                        .Then(() => Parm(4801, "MINISECRET"))
+                        .Then(() => Other(list(), "下载模板"))
+                        .Then(() => Scalar("select count(*) from wxmitemp") == "1" && list() != null)
+                        .Then(() => Exec("delete from wxmitemp"))
+                        .Then(() => Other(list(), "下载模板"))
+                        .Then(() => Scalar("select count(*) from wxmitemp") == "1" && list() != null));
+                }
+                finally { FormBase.SetAppSet("WXURL", ""); }
+
+                Assert.Contains("获取小程序令牌失败：微信接口：invalid appsecret", ui.Messages[0]);
+                Assert.Equal(new[] { "/cgi-bin/token", "/cgi-bin/token", "/wxaapi/newtmpl/gettemplate", "/wxaapi/newtmpl/gettemplate" },
+                    wx.Requests.Select(r => r.Path).ToArray());
+            }
+        }
+
+        /// <summary>
         /// 企业微信设置 (module 27014): 其他 - 获取令牌 gets a token from WeChat Work (qyapi cgi-bin/gettoken) for each of the
         /// company's two applications (CRMCONFIG_GETQY) and keeps it with its expiry (CRMCONFIG_SETQY).
         /// </summary>
