@@ -22,6 +22,8 @@ CREATE OR REPLACE FUNCTION getparm2(p1 integer, p2 integer) RETURNS varchar LANG
 CREATE TABLE IF NOT EXISTS defdistrict (
   id integer PRIMARY KEY, cid integer NOT NULL, code varchar(20), name varchar(50), fullname varchar(200),
   province varchar(50), city varchar(50));
+ALTER TABLE defdistrict ADD COLUMN IF NOT EXISTS code varchar(20), ADD COLUMN IF NOT EXISTS name varchar(50),
+  ADD COLUMN IF NOT EXISTS fullname varchar(200), ADD COLUMN IF NOT EXISTS province varchar(50), ADD COLUMN IF NOT EXISTS city varchar(50);
 CREATE TABLE deftraffic (id integer PRIMARY KEY, cid integer NOT NULL, code varchar(20), name varchar(50));
 -- An order: AMOUNT is what the buyer pays (goods + freight + the seller's adjustment); its payment's number is
 -- MASTERID, with "-PAYNO" once the price was changed (the void payment's number is not paid again).
