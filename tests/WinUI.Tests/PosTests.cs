@@ -703,6 +703,7 @@ namespace WinUI.Tests
             DataEdit[] edit = new DataEdit[1];
             PosWxPay wx = null;
             bool zeroWindow = true, retWindow = true;
+            DataEdit tk2 = null;
             string cancelled = null, cash = null;
             UiScript ui = new UiScript();
             ui.Then(() => FormMain.Instance.Visible);
@@ -721,10 +722,15 @@ namespace WinUI.Tests
             SubmitDoc(ui, RefundMod, "TK0002", edit, asked);
             ui.ThenMessage()
               .Then(() => Idle(edit[0]))
-              .Then(() => { retWindow = Child<PosWxPay>(edit[0]) != null; FormMain.Instance.Close(); });
+              .Then(() => { retWindow = Child<PosWxPay>(edit[0]) != null; tk2 = edit[0]; ClickTool(DocList(RefundMod), "btInsert"); })
+              // A new refund document saved with no original receipt is refused by the form's own check.
+              .Then(() => (edit[0] = Descendants<DataEdit>(DocList(RefundMod)).FirstOrDefault(e => e != tk2 && !e.IsDisposed && e.Visible)) != null && edit[0].B != null && Idle(edit[0]))
+              .Then(() => ClickTool(edit[0], "btSave"))
+              .ThenMessage()
+              .Then(() => FormMain.Instance.Close());
             RunMain(ui);
 
-            Assert.Equal(new[] { "金额必须大于零！", "退款金额不能大于原单金额！", "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal(new[] { "金额必须大于零！", "退款金额不能大于原单金额！", "原收款单不能为空！", "是否要退出系统？" }, ui.Messages.ToArray());
             Assert.Equal(4, asked.Count);
             Assert.False(zeroWindow);
             Assert.Equal("1", Scalar("select status from buspay where id=:1", 3));
