@@ -25,11 +25,10 @@ grep -qx ready "$STATE/outside.log" || { echo "start.sh: OutsideHost did not com
 cat "$STATE/outside.log"
 
 # The stand-in server's database, from its Conn setting (as stubs/AppServer/start.sh reads it).
-CONN="$(sed -n 's/.*<add key="Conn" value="\([^"]*\)".*/\1/p' "${SRVCFG:-$HERE/../AppServer/App.config}" | head -1)"
-part() { printf '%s' "$CONN" | grep -oiE "$1" | head -1 | sed -E 's/^[^=]*=\s*//; s/\)$//'; }
+IFS=, read -r DBHOST DBPORT DBNAME DBUSER DBPASS <<<"$(sed -n 's/.*<add key="Conn" value="\([^"]*\)".*/\1/p' "${SRVCFG:-$HERE/../AppServer/App.config}" | head -1)"
 VARS=()
 while IFS= read -r l; do VARS+=(-v "$l"); done < <(grep -E '^[a-z0-9]+=' "$STATE/outside.log")
-PGOPTIONS="-c client_min_messages=warning" psql -X -q -v ON_ERROR_STOP=1 -h "$(part '\(HOST=[^)]*\)')" -p "$(part '\(PORT=[^)]*\)')" \
-  -U "$(part 'User Id=[^;]*')" -d "$(part '\((SERVICE_NAME|SID)=[^)]*\)')" "${VARS[@]}" -f "$HERE/settings.sql" \
+PGOPTIONS="-c client_min_messages=warning" psql -X -q -v ON_ERROR_STOP=1 -h "$DBHOST" -p "$DBPORT" \
+  -U "$DBUSER" -d "$DBNAME" "${VARS[@]}" -f "$HERE/settings.sql" \
   || { echo "start.sh: the stand-in server's database did not take the settings; start stubs/AppServer/start.sh, then this again" >&2; exit 1; }
 echo "OutsideHost: pid $(cat "$STATE/outside.pid"); the stand-in server's company 000001 points at it"

@@ -808,12 +808,11 @@ namespace WinUI.Tests
         [Fact]
         public void ImportCopiesTheOldSystemsSuppliers()
         {
-            // The stand-in server's own connection (AppServer.exe.config Conn), in the form's host,port,service,user,password.
+            // The stand-in server's own connection (AppServer.exe.config Conn), already in the form's host,port,service,user,password.
             string dir = AppDomain.CurrentDomain.BaseDirectory, cfg = null;
             for (; cfg == null && dir != null; dir = Path.GetDirectoryName(dir))
                 if (File.Exists(Path.Combine(dir, "stubs/AppServer/bin/Release/net48/AppServer.exe.config"))) cfg = Path.Combine(dir, "stubs/AppServer/bin/Release/net48/AppServer.exe.config");
             string conn = System.Xml.Linq.XDocument.Load(cfg).Descendants("add").First(a => (string)a.Attribute("key") == "Conn").Attribute("value").Value;
-            Func<string, string> part = key => System.Text.RegularExpressions.Regex.Match(conn, key + @"\s*=\s*([^;)]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value.Trim();
             string log = Scalar("select coalesce(max(id), 0) from implog");
             try
             {
@@ -824,7 +823,7 @@ namespace WinUI.Tests
                   .Then(() =>
                   {
                       UiScript.Find<ComboBox>(f, "cbConnType").SelectedItem = "Oracle";
-                      UiScript.Find<TextBox>(f, "txOrig").Text = string.Join(",", part("HOST"), part("PORT"), part("SERVICE_NAME"), part("User Id"), part("Password"));
+                      UiScript.Find<TextBox>(f, "txOrig").Text = conn;
                       All<ComboBoxFlat>(f)[0].SelectedItem = "旧进销存";
                   })
                   .Then(() => All<ComboList>(f)[0].Items.Count > 0)
