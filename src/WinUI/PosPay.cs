@@ -10,7 +10,8 @@ namespace Normetro.Frame.WinUI
 {
     /// <summary>
     /// 联网 POS 付款：布局和按键同单机的 OffPosPay。付款方式来自服务器（GetPosPayType），
-    /// 卡券类付款方式（Third 为卡券窗体类名，实现 IPosCard）先打开卡券窗体校验，确定后核销并保存付款明细（PosPay_Save）。
+    /// 卡券类付款方式（Third 为卡券窗体类名，实现 IPosCard）先打开卡券窗体校验，确定后核销并保存付款明细（PosPay_Save）；
+    /// 移动支付和刷卡类（Third 为支付窗体类名）打开支付窗体向网关或设备收款，窗体确定才记付款。
     /// ArPayed 的键是付款方式 ID（long），First 金额，Second 卡券号（没有时为 ""），Tag 付款方式 ID。
     /// </summary>
     public class PosPay : FormBase
@@ -341,6 +342,8 @@ namespace Normetro.Frame.WinUI
             if (type.Tag == null) return Err("请选择付款方式！");
             string docNo = "";
             string process = Func.ConvertStr(type.Third);
+            // 券类（PosPay1）的处理为“PosPay1:校验过程”，窗体类名是冒号前的部分
+            if (process.IndexOf(':') > 0) process = process.Substring(0, process.IndexOf(':'));
             object card = Func.IsNull(process) ? null : CreateInstanceNull(process);
             if (card is IPosCard)
             {
@@ -371,6 +374,15 @@ namespace Normetro.Frame.WinUI
                 docNo = MasterId;
                 card = null;
             }
+            else if (card is PosUmsPay || card is PosSqbPay || card is PosNXPay || card is PosGHPay || card is PosVspPay
+                || card is PosVsp2Pay || card is PosBmpPay || card is PosMisPay)
+            {
+                // 其它支付窗体（银联商务、收钱吧、农信、工行、通联、农行扫码、银行卡）：按本单号、门店和金额打开，
+                // 窗体确定（已收款）时才记付款，金额以窗体报告的为准
+                if (!PayWin((Form)card, type, ref value)) return false;
+                docNo = MasterId;
+                card = null;
+            }
             Triobject pay;
             if (arPayed.ContainsKey(type.Tag) && docNo == "" && Func.ConvertStr(arPayed.GetByKey(type.Tag).Second) == "")
             {
@@ -386,6 +398,64 @@ namespace Normetro.Frame.WinUI
             LoadPayed(false);
             Func.POSShow(3, Payed);
             return true;
+        }
+
+        /// <summary>打开支付窗体收本单的 value；窗体返回 OK 时 value 为它报告已收的金额</summary>
+        private bool PayWin(Form win, Triobject type, ref decimal value)
+        {
+            PosMain pm = PosMain.Instance;
+            int storeId = pm == null ? 0 : pm.StoreId;
+            string store = pm == null ? GetAppSet("Store") : pm.Store, storeNo = pm == null ? GetAppSet("StoreNo") : pm.StoreNo;
+            string typeName = Func.ConvertStr(type.First);
+            if (win is PosUmsPay)
+            {
+                PosUmsPay ums = (PosUmsPay)win;
+                ums.STORE = store; ums.TableId = 0; ums.ItemId = ItemId; ums.TYPENAME = typeName; ums.MASTERID = MasterId; ums.FAMOUNT = value;
+            }
+            else if (win is PosSqbPay)
+            {
+                PosSqbPay sqb = (PosSqbPay)win;
+                sqb.TableId = PosMain.TMPRETAIL; sqb.TYPENAME = typeName; sqb.STOREID = storeId; sqb.STORENO = storeNo;
+                sqb.ItemId = ItemId; sqb.MASTERID = MasterId; sqb.FAMOUNT = value;
+            }
+            else if (win is PosNXPay)
+            {
+                PosNXPay nx = (PosNXPay)win;
+                nx.TableId = PosMain.TMPRETAIL; nx.STOREID = storeId; nx.STORENO = storeNo; nx.ItemId = ItemId; nx.MASTERID = MasterId; nx.FAMOUNT = value;
+            }
+            else if (win is PosGHPay)
+            {
+                PosGHPay gh = (PosGHPay)win;
+                gh.TableId = PosMain.TMPRETAIL; gh.STOREID = storeId; gh.STORENO = storeNo; gh.ItemId = ItemId; gh.TYPENAME = typeName;
+                gh.MASTERID = MasterId; gh.FAMOUNT = value;
+            }
+            else if (win is PosVspPay)
+            {
+                PosVspPay vsp = (PosVspPay)win;
+                vsp.TableId = PosMain.TMPRETAIL; vsp.STOREID = storeId; vsp.ItemId = ItemId; vsp.MASTERID = MasterId; vsp.FAMOUNT = value;
+            }
+            else if (win is PosVsp2Pay)
+            {
+                PosVsp2Pay vsp2 = (PosVsp2Pay)win;
+                vsp2.TableId = PosMain.TMPRETAIL; vsp2.STOREID = storeId; vsp2.ItemId = ItemId; vsp2.MASTERID = MasterId; vsp2.FAMOUNT = value;
+            }
+            else if (win is PosBmpPay)
+            {
+                PosBmpPay bmp = (PosBmpPay)win;
+                bmp.STORE = store; bmp.ItemId = ItemId; bmp.MASTERID = MasterId; bmp.FAMOUNT = value;
+            }
+            else
+            {
+                PosMisPay mis = (PosMisPay)win;
+                mis.STORE = store; mis.TYPENAME = typeName; mis.ItemId = ItemId; mis.MASTERID = MasterId; mis.FAMOUNT = value;
+            }
+            if (win.ShowDialog(this) != DialogResult.OK) return false;
+            if (win is PosNXPay) value = ((PosNXPay)win).FAMOUNT;
+            else if (win is PosGHPay) value = ((PosGHPay)win).FAMOUNT;
+            else if (win is PosVspPay) value = ((PosVspPay)win).FAMOUNT;
+            else if (win is PosVsp2Pay) value = ((PosVsp2Pay)win).FAMOUNT;
+            else if (win is PosBmpPay) value = ((PosBmpPay)win).FAMOUNT;
+            return value != 0;
         }
 
         private void LoadPayed(bool isReset)

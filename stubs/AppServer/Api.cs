@@ -402,6 +402,17 @@ namespace AppServer
             return Convert.ToString(v, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// A failed answer's scale: the DETAIL a function raised with (RAISE ... USING DETAIL), e.g. the PAYSQB
+        /// gateway's "Timer" for a payment that waits for the customer; else null.
+        /// </summary>
+        public static string Detail(Exception ex)
+        {
+            while (ex.InnerException != null && !(ex is Npgsql.PostgresException)) ex = ex.InnerException;
+            Npgsql.PostgresException pg = ex as Npgsql.PostgresException;
+            return pg == null || string.IsNullOrEmpty(pg.Detail) ? null : pg.Detail;
+        }
+
         /// <summary>The error text for the client: PostgreSQL's message without its SQLSTATE prefix.</summary>
         public static string Message(Exception ex)
         {

@@ -120,7 +120,7 @@ namespace AppServer
                 }
                 catch (Exception ex)
                 {
-                    reply = new JsonOut { success = false, error = Api.Message(ex) };
+                    reply = new JsonOut { success = false, error = Api.Message(ex), scale = Api.Detail(ex) };
                 }
                 string json = JsonConvert.SerializeObject(reply);
                 if (_log) Console.WriteLine("--请求 " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\n" + text + "\n--返回\n" + json);

@@ -41,6 +41,7 @@ namespace OutsideHost
             yz.Coupons.AddRange(Items(data, "yzCoupons", null, null));
             yz.SelfFetches.AddRange(Items(data, "yzSelfFetches", null, null));
             YtzGateway ytz = new YtzGateway(Port("YtzPort"), Set("YtzKey"));
+            UmsGateway ums = new UmsGateway(Port("UmsPort"), Set("UmsAppId"), Set("UmsAppKey"));
             RfidReaderHost rfid = new RfidReaderHost(Port("RfidPort"), Port("RfidWsPort"), data["rfid"].Select(t => (string)t).ToArray());
 
             Console.WriteLine("qkurl=" + qk.ApiBase);
@@ -62,6 +63,9 @@ namespace OutsideHost
             Console.WriteLine("yzkey=" + yz.PrivateKey);
             Console.WriteLine("ytzurl=" + ytz.Url + "ytz");
             Console.WriteLine("ytzkey=" + Set("YtzKey"));
+            Console.WriteLine("umsurl=" + ums.Url.TrimEnd('/'));
+            Console.WriteLine("umsappid=" + ums.AppId);
+            Console.WriteLine("umskey=" + ums.AppKey);
             Console.WriteLine("rfid=" + rfid.Address);
             Console.WriteLine("rfidws=" + rfid.WsAddress);
             Console.WriteLine("ready");

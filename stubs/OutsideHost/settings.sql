@@ -9,3 +9,6 @@ UPDATE sysparm SET parmvalue = CASE parmcode WHEN 3401 THEN :'qkappid' WHEN 3402
 UPDATE ecparm SET url = :'gyurl', appkey = :'gyappkey', sessionkey = :'gysession', appsecret = :'gysecret' WHERE cid = 1;
 DELETE FROM yzapi WHERE cid = 1;
 INSERT INTO yzapi(id, cid, appid, url, pkey) VALUES (1, 1, :'yzappid', :'yzurl', :'yzkey');
+-- 银联商务 (PosUmsPay): address, app id and key.
+UPDATE sysparm SET parmvalue = CASE parmcode WHEN 3024 THEN :'umsurl' WHEN 3025 THEN :'umsappid' ELSE :'umskey' END
+ WHERE cid = 1 AND parmcode IN (3024, 3025, 3026);
