@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using OutsideApis;
+using Xunit;
+using static WinUI.Tests.Gui;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// The payment windows of the till (PosPay) and of 收款单 (sql/A31_paywin.sql): the pay types of store S02's till
+    /// open the first commit's windows; the gateways answer unpaid until the test itself marks a payment paid.
+    /// </summary>
+    public class PayWindowTests
+    {
+        static FormBase Ui { get { return (FormBase)Func.UI; } }
+        static string Scalar(string sql, params object[] args) { return Ui.DB.ExecuteScalarStr(sql, args); }
+
+        static object Call(object o, string method, params object[] args)
+        {
+            return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+        }
+
+        static T Child<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T && c.Visible) return (T)c;
+                T x = Child<T>(c);
+                if (x != null) return x;
+            }
+            return null;
+        }
+
+        static Form Modal(Type t)
+        {
+            foreach (Form f in Application.OpenForms) if (f.GetType() == t && f.Visible) return f;
+            return null;
+        }
+
+        /// <summary>Store S02's till (its pay types include the payment windows), on a new bill.</summary>
+        static void Till()
+        {
+            Backstage.SignIn();
+            FormBase.SetAppSet("Store", "S02");
+            FormBase.SetAppSet("StoreNo", "B");
+            FormBase.SetAppSet("StoreName", "淮海路店");
+            Ui.DB.ExecuteNonQueryStr("update tmpretail set status=1 where status=0");
+        }
+
+        /// <summary>The 通联 certificate of store S02, uploaded through the client's file service as a user does.</summary>
+        static void UploadVspCert()
+        {
+            Type mtom = typeof(FormMain).Assembly.GetType("Normetro.Frame.WinUI.MTOMRef");
+            object svc = Activator.CreateInstance(mtom);
+            long size = 0;
+            try { size = (long)mtom.GetMethod("GetFileSize").Invoke(svc, new object[] { "\\000001\\cert\\vsp_S02.pem" }); } catch (TargetInvocationException) { }
+            if (size <= 0)
+                mtom.GetMethod("AppendChunk").Invoke(svc, new object[] { "\\000001\\cert\\vsp_S02.pem",
+                    System.Text.Encoding.ASCII.GetBytes("-----BEGIN PRIVATE KEY-----\nMIIB\n-----END PRIVATE KEY-----\n"), 0L });
+        }
+
+        static void RunMain(UiScript ui)
+        {
+            Timer dog = new Timer { Interval = 60000 };
+            dog.Tick += delegate
+            {
+                dog.Stop();
+                foreach (Form f in new List<Form>(Open())) if (!(f is FormMain)) f.Close();
+                FormMain.Instance.Close();
+            };
+            dog.Start();
+            try { ui.Run(() => FormMain.Instance.ShowDialog(), 70000); }
+            finally { dog.Dispose(); foreach (string m in ui.Messages) Console.WriteLine("MSG " + m); }
+        }
+
+        static IEnumerable<Form> Open() { foreach (Form f in Application.OpenForms) yield return f; }
+
+        /// <summary>Opens the till from FormMain, scans J200 (259) and opens the payment window (F5).</summary>
+        static UiScript PayWindow(PosMain[] pm, PosPay[] pay)
+        {
+            Till();
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible)
+              .Then(() => FormMain.Instance.OpenModule(728))
+              .Then(() => (pm[0] = PosMain.Instance) != null && pm[0].B2 != null && pm[0].B2.DataTable != null)
+              .Then(() => pm[0].Activate())
+              .Then(() =>
+              {
+                  ToolStripTextBox tx = (ToolStripTextBox)pm[0].B2._Tool.Items[1];
+                  tx.Text = "J200-02-30";
+                  Call(pm[0].B2, "txSku_KeyDown", tx, new KeyEventArgs(Keys.Return));
+              })
+              .Then(() => pm[0].B2.DataTable.Rows.Count == 1)
+              .Then(() => pm[0].ItemClicked("F5"))
+              .Then(() => (pay[0] = Child<PosPay>(pm[0])) != null && pay[0].ArPayType.Count > 6);
+            return ui;
+        }
+
+        /// <summary>Picks the pay type whose window is cls and pays amt with it; added[0] gets what AddPay returned.</summary>
+        static void PayBy(UiScript ui, PosPay[] pay, string cls, decimal amt, bool[] added, Form[] win)
+        {
+            ui.Then(() =>
+              {
+                  ComboBox cb = UiScript.Find<ComboBox>(pay[0], "cbPayType");
+                  for (int i = 0; i < pay[0].ArPayType.Count; i++)
+                      if (Func.ConvertStr(pay[0].ArPayType[i].Third).Split(':')[0] == cls) cb.SelectedIndex = i;
+                  added[0] = true;
+                  pay[0].BeginInvoke(new Action(() => added[0] = (bool)Call(pay[0], "AddPay", amt)));
+              })
+              .Then(() => (win[0] = Modal(typeof(PosPay).Assembly.GetType("Normetro.Frame.WinUI." + cls))) != null);
+        }
+
+        /// <summary>
+        /// From the till of S02: each gateway window (银联商务 POS 通, 收钱吧, 农信, 工行, 通联, 通联分账) opens on the
+        /// bill's number and amount and, cancelled, adds no payment. 农信: the code is sent, the gateway keeps it unpaid
+        /// (the window waits with its answer, nothing is counted); once the test marks the bill paid the window closes
+        /// and its amount is counted, and the bill is saved with that payment under the bill's number.
+        /// </summary>
+        [Fact]
+        public void TillOpensEachPaymentWindowAndCountsOnlyWhatItReportsPaid()
+        {
+            PosMain[] pm = new PosMain[1];
+            PosPay[] pay = new PosPay[1];
+            UiScript ui = PayWindow(pm, pay);
+            UploadVspCert();
+            bool[] added = new bool[1];
+            Form[] win = new Form[1];
+            List<string> docs = new List<string>();
+            List<bool> taken = new List<bool>();
+            int bill = 0;
+            string unpaid = null;
+            decimal before = -1;
+            foreach (string cls in new[] { "PosUmsPay", "PosSqbPay", "PosNXPay", "PosGHPay", "PosVspPay", "PosVsp2Pay" })
+            {
+                PayBy(ui, pay, cls, 259m, added, win);
+                ui.Then(() => { docs.Add(UiScript.Find<Label>(win[0], "lbDoc").Text + " " + UiScript.Find<Label>(win[0], "lbAmt").Text); })
+                  .Then(() => Call(win[0], "btCancel_Click", null, EventArgs.Empty))
+                  .Then(() => Modal(win[0].GetType()) == null && !added[0])
+                  .Then(() => taken.Add(pay[0].ArPayed.Count > 0));
+            }
+            PayBy(ui, pay, "PosNXPay", 259m, added, win);
+            ui.Then(() =>
+              {
+                  bill = pm[0].ItemId;
+                  UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789";
+                  Call(win[0], "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => (unpaid = UiScript.Find<Label>(win[0], "lbPompt").Text).Contains("未支付"))
+              .Then(() =>
+              {
+                  before = pay[0].ArPayed.Count;
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", Func.ConvertStr(pm[0].MasterId), 259m);
+              })
+              .Then(() => Modal(typeof(PosNXPay)) == null && added[0])
+              .Then(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick())
+              .Then(() => pm[0].ItemId != bill)
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            string master = Scalar("select masterid from tmpretail where id=:1", bill);
+            Assert.Equal(6, docs.Count);
+            foreach (string d in docs) Assert.Equal("单据编号：" + master + " 金额：" + Func.ToRMB(259m), d);
+            Assert.DoesNotContain(true, taken);
+            Assert.Contains("用户尚未支付", unpaid);
+            Assert.Equal(0m, before);
+            Assert.Equal("2", Scalar("select status from tmpretail where id=:1", bill));
+            DataRow p = Ui.DB.ExecuteDataRowStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1", bill);
+            Assert.Equal(3103, Func.ConvertInt(p["PAYTYPEID"]));
+            Assert.Equal(259m, Func.ConvertMoney(p["AMOUNT"]));
+            Assert.Equal(master, p["DOCNO"]);
+        }
+    }
+}
