@@ -175,5 +175,106 @@ namespace WinUI.Tests
             Assert.Equal(259m, Func.ConvertMoney(p["AMOUNT"]));
             Assert.Equal(master, p["DOCNO"]);
         }
+        // ------------------------------------------------------------------ 收款单 (761)
+
+        static DataList DocList(int modId)
+        {
+            object dock = FormMain.Instance.GetType().GetField("dockPanel1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(FormMain.Instance);
+            foreach (object d in (System.Collections.IEnumerable)dock.GetType().GetProperty("Documents").GetValue(dock))
+                if (d is DataList && ((DataList)d).ModuleId == modId) return (DataList)d;
+            return null;
+        }
+
+        static bool Idle(FormBase f) { return !UiScript.Find<UserWait>(f, "userWait1").Visible; }
+
+        static IEnumerable<T> Descendants<T>(Control root) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T) yield return (T)c;
+                foreach (T x in Descendants<T>(c)) yield return x;
+            }
+        }
+
+        static ToolStripItem ToolOf(FormBase f, string name)
+        {
+            foreach (ToolStrip ts in Descendants<ToolStrip>(f))
+                if (ts.Items.ContainsKey(name)) return ts.Items[name];
+            throw new ArgumentException(name);
+        }
+
+        /// <summary>Opens module modId's list from FormMain and its row docno (4th column) in the edit form (修改): edit[0].</summary>
+        static void OpenDoc(UiScript ui, int modId, string docno, DataEdit[] edit)
+        {
+            ui.Then(() => FormMain.Instance.OpenModule(modId))
+              .Then(() => DocList(modId) != null && DocList(modId).B != null && DocList(modId).B.T != null && Idle(DocList(modId)))
+              .Then(() =>
+              {
+                  DataList l = DocList(modId);
+                  l.Activate();
+                  FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+                  for (int r = 1; r < g.Rows - 1; r++)
+                      if (g.Cell(r, 4).Text == docno) { g.Cell(r, 5).SetFocus(); Click(ToolOf(l, "btUpdate")); return true; }
+                  return false;
+              })
+              .Then(() => (edit[0] = Child<DataEdit>(DocList(modId))) != null && edit[0].B != null && edit[0].B._ItemId > 0 && Idle(edit[0]));
+        }
+
+        /// <summary>
+        /// 收款单 SK3101 (120, pay type POS 通 of store S02): 记账 opens the 银联商务 window (PosUmsPay) on the document,
+        /// which sends the customer's code to the 银联商务 stand-in (parameters 3024-3026); the customer hasn't paid, so
+        /// the payment fails with the gateway's answer, 查询 finds it unpaid and the receipt stays unposted. Once the
+        /// test pays the order at the gateway, 查询 records the gateway's order on the receipt and it is posted.
+        /// </summary>
+        [Fact]
+        public void ReceiptCollectedByUmsIsPostedOncePaidAtTheGateway()
+        {
+            Backstage.SignIn();
+            using (UmsGateway ums = new UmsGateway(18470, "UMSAPP", "UMSKEY"))
+            try
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3024 then :1 when 3025 then 'UMSAPP' else 'UMSKEY' end"
+                    + " where cid=1 and parmcode in (3024, 3025, 3026)", ums.Url.TrimEnd('/'));
+                Ui.DB.ExecuteNonQueryStr("update buspay set status=1, payno='' where id=3101");
+                List<string> asked = new List<string>();
+                DataEdit[] edit = new DataEdit[1];
+                PosUmsPay win = null;
+                string doc = null, failed = null, unposted = null;
+                UiScript ui = new UiScript();
+                ui.Then(() => FormMain.Instance.Visible);
+                OpenDoc(ui, 20231, "SK3101", edit);
+                ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
+                  .Then(() => (win = Child<PosUmsPay>(edit[0])) != null)
+                  .Then(() =>
+                  {
+                      doc = UiScript.Find<Label>(win, "lbDoc").Text + " " + UiScript.Find<Label>(win, "lbAmt").Text;
+                      UiScript.Find<TextBox>(win, "txCode").Text = "134567890123456789";
+                      Call(win, "btPay_Click", null, EventArgs.Empty);
+                  })
+                  .Then(() => (failed = UiScript.Find<TextBox>(win, "txMsg").Text).Contains("支付中"))
+                  .Then(() => win.BeginInvoke(new Action(() => Call(win, "btOK_Click", null, EventArgs.Empty))))
+                  .ThenMessage()
+                  .Then(() =>
+                  {
+                      unposted = Scalar("select status from buspay where id=3101");
+                      ums.Pay("SK3101", 120m);
+                      Call(win, "btOK_Click", null, EventArgs.Empty);
+                  })
+                  .Then(() => win.IsDisposed && Idle(edit[0]) && Scalar("select status from buspay where id=3101") == "2")
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "确定要记账吗？" }, asked.ToArray());
+                Assert.Equal(new[] { "交易未成功", "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal("单据编号：SK3101 金额：" + Func.ToRMB(120m), doc);
+                Assert.Contains("用户支付中", failed);
+                Assert.Equal("1", unposted);
+                Assert.Equal("UMSSK3101", Scalar("select payno from buspay where id=3101"));
+                // Pay, query (unpaid), query (paid), each signed with the company's app id and key.
+                Assert.Equal(new[] { "/v2/poslink/transaction/pay", "/v2/poslink/transaction/query", "/v2/poslink/transaction/query" },
+                    ums.Requests.ConvertAll(r => r.Path).ToArray());
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)"); }
+        }
     }
 }
