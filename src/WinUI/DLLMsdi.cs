@@ -20,7 +20,7 @@ namespace Normetro.Frame.WinUI {
         /// </summary>
         /// <param name="DLLPath">Dll的完整路径</param>
         public DLLMsdi(String DLLPath) {
-            try { hLib = LoadLibrary(DLLPath); } catch (DllNotFoundException) { } //装入DLL库（没有 kernel32 的系统上也算装入失败）
+            try { hLib = LoadLibrary(DLLPath); } catch (TypeLoadException) { } //装入DLL库（没有 kernel32 或其中没有 LoadLibrary 的系统上也算装入失败）
             if (hLib == IntPtr.Zero) Normetro.Frame.Common.Func.ThrowExp("找不到设备接口库 " + DLLPath + "！");
         }
         public void UnLoad() { FreeLibrary(hLib); }//卸载dll 

@@ -175,6 +175,47 @@ namespace WinUI.Tests
             Assert.Equal(259m, Func.ConvertMoney(p["AMOUNT"]));
             Assert.Equal(master, p["DOCNO"]);
         }
+        /// <summary>
+        /// The device windows from the till of S02: 农行扫码 (PosBmpPay) and 刷卡 (PosMisPay, the bank-card terminal) open
+        /// on the bill, but their device libraries (chaseinterfaceqr.dll, bankpos\BankPos.dll) are not here: paying
+        /// reports the device missing, the window stays, and cancelling it takes no payment.
+        /// </summary>
+        [Fact]
+        public void DeviceWindowsReportTheDeviceMissingAndTakeNoPayment()
+        {
+            PosMain[] pm = new PosMain[1];
+            PosPay[] pay = new PosPay[1];
+            UiScript ui = PayWindow(pm, pay);
+            bool[] added = new bool[1];
+            Form[] win = new Form[1];
+            string scanner = null;
+            bool bmpOpen = false, misOpen = false;
+            PayBy(ui, pay, "PosBmpPay", 259m, added, win);
+            ui.Then(() =>
+              {
+                  UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789";
+                  Call(win[0], "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => (scanner = UiScript.Find<TextBox>(win[0], "txMsg").Text).Contains("chaseinterfaceqr"))
+              .Then(() => { bmpOpen = Modal(typeof(PosBmpPay)) != null; Call(win[0], "btCancel_Click", null, EventArgs.Empty); })
+              .Then(() => Modal(typeof(PosBmpPay)) == null && !added[0]);
+            PayBy(ui, pay, "PosMisPay", 259m, added, win);
+            ui.Then(() => win[0].BeginInvoke(new Action(() => Call(win[0], "btPay_Click", null, EventArgs.Empty))))
+              .ThenMessage()
+              .Then(() => { misOpen = Modal(typeof(PosMisPay)) != null; Call(win[0], "btCancel_Click", null, EventArgs.Empty); })
+              .Then(() => Modal(typeof(PosMisPay)) == null && !added[0])
+              .Then(() => UiScript.Find<Button>(pay[0], "btCancel").PerformClick())
+              .Then(() => Child<PosPay>(pm[0]) == null)
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal("找不到设备接口库 chaseinterfaceqr.dll！", scanner);
+            Assert.Contains("BankPos.dll", ui.Messages[0]);
+            Assert.True(bmpOpen && misOpen);
+            Assert.Empty(pay[0].ArPayed);
+            Assert.Equal("0", Scalar("select count(1) from tmpretailpay where masterid=:1", pm[0].ItemId));
+        }
+
         // ------------------------------------------------------------------ 收款单 (761)
 
         static DataList DocList(int modId)
