@@ -216,6 +216,80 @@ namespace WinUI.Tests
             Assert.Equal("0", Scalar("select count(1) from tmpretailpay where masterid=:1", pm[0].ItemId));
         }
 
+        /// <summary>
+        /// 代金券 (PROCESS PosPay1:PosCoupon_Chk) opens the coupon window, whose check runs the procedure after the
+        /// prefix: a used coupon is refused, Q3100 offers its 30; 会员储值 (PosVipPay) on a bill of member V0001 checks
+        /// the member's password and offers the rest from the balance (500). Saving the bill uses the coupon and takes
+        /// the payment off the member's balance.
+        /// </summary>
+        [Fact]
+        public void CouponAndMemberBalancePayThroughTheirWindows()
+        {
+            PosMain[] pm = new PosMain[1];
+            PosPay[] pay = new PosPay[1];
+            UiScript ui = PayWindow(pm, pay);
+            try
+            {
+                bool[] added = new bool[1];
+                Form[] win = new Form[1];
+                List<string> answers = new List<string>();
+                decimal coupon = 0, member = 0;
+                int bill = 0;
+                ui.Then(() =>
+                  {
+                      bill = pm[0].ItemId;
+                      // The bill's member (the till reads it with the bill).
+                      Ui.DB.ExecuteNonQueryStr("update tmpretail set vipid=1 where id=:1", bill);
+                      pm[0].SetEdit(bill);
+                  })
+                  .Then(() => pm[0].VipId == 1);
+                PayBy(ui, pay, "PosPay1", 259m, added, win);
+                ui.Then(() =>
+                  {
+                      foreach (string code in new[] { "Q3101", "Q3100" })
+                      {
+                          UiScript.Find<TextBox>(win[0], "txDocNo").Text = code;
+                          ((PosPay1)win[0]).DoCheck();
+                          answers.Add(UiScript.Find<TextBox>(win[0], "lbRst").Text);
+                      }
+                      coupon = UiScript.Find<NumericUpDown>(win[0], "nPrice").Value;
+                      UiScript.Find<Button>(win[0], "btOK").PerformClick();
+                  })
+                  .Then(() => Modal(typeof(PosPay1)) == null && added[0]);
+                PayBy(ui, pay, "PosVipPay", 229m, added, win);
+                ui.Then(() =>
+                  {
+                      UiScript.Find<TextBox>(win[0], "txDocNo").Text = "123456";
+                      UiScript.Find<Button>(win[0], "btChk").PerformClick();
+                      answers.Add(UiScript.Find<TextBox>(win[0], "lbRst").Text);
+                      member = UiScript.Find<NumericUpDown>(win[0], "nPrice").Value;
+                      UiScript.Find<Button>(win[0], "btOK").PerformClick();
+                  })
+                  .Then(() => Modal(typeof(PosVipPay)) == null && added[0])
+                  .Then(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick())
+                  .Then(() => pm[0].ItemId != bill)
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal(new[] { "无效：券已使用", "有效", "有效" }, answers.ToArray());
+                Assert.Equal(30m, coupon);
+                Assert.Equal(229m, member);
+                Assert.Equal("2", Scalar("select status from tmpretail where id=:1", bill));
+                Assert.Equal("2", Scalar("select status from defcoupon where docno='Q3100'"));
+                Assert.Equal(271m, Func.ConvertMoney(Scalar("select vipamount from defvip where id=1")));
+                DataTable pays = Ui.DB.ExecuteDataSetStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1 order by paytypeid", bill).Tables[0];
+                Assert.Equal(2, pays.Rows.Count);
+                Assert.Equal("Q3100", pays.Rows[0]["DOCNO"]);
+                Assert.Equal(3110, Func.ConvertInt(pays.Rows[1]["PAYTYPEID"]));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update defcoupon set status=1 where docno='Q3100'");
+                Ui.DB.ExecuteNonQueryStr("update defvip set vipamount=500 where id=1");
+            }
+        }
+
         // ------------------------------------------------------------------ 收款单 (761)
 
         static DataList DocList(int modId)
