@@ -290,6 +290,67 @@ namespace WinUI.Tests
             }
         }
 
+        /// <summary>Clicks the edit form's 其他 item text (later, as its handler may open a modal box).</summary>
+        static void Others(DataEdit edit, string text)
+        {
+            foreach (ToolStrip ts in Descendants<ToolStrip>(edit))
+                if (ts.Items.ContainsKey("btOthers"))
+                    foreach (ToolStripItem it in ((ToolStripDropDownButton)ts.Items["btOthers"]).DropDownItems)
+                        if (it.Text == text) { ToolStripItem item = it; edit.BeginInvoke(new Action(() => item.PerformClick())); return; }
+            throw new ArgumentException(text);
+        }
+
+        static bool Answer(string text)
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f is InputBox && f.Visible)
+                {
+                    ((InputBox)f).txtInput.Text = text;
+                    UiScript.Find<Button>(f, "btnOK").PerformClick();
+                    return true;
+                }
+            return false;
+        }
+
+        /// <summary>
+        /// The payment settings (零售管理 > 支付设置): 收支定义's 其他 - 微信秘钥 asks for the key and stores it encrypted
+        /// (on the form and in the table); 收款终端's 其他 - 激活 sends the activation code, but no store has a 收钱吧
+        /// service-provider account, so activation fails and no terminal key is stored; 店铺's 其他 - 通联终端登记 stops
+        /// at the store's missing 通联 certificate.
+        /// </summary>
+        [Fact]
+        public void PaymentSettingsStoreTheKeyEncryptedAndIssueNoTerminalKey()
+        {
+            Backstage.SignIn();
+            Ui.DB.ExecuteNonQueryStr("update defepay set wxkey='' where id=2");
+            DataEdit[] edit = new DataEdit[1];
+            string shown = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            OpenDoc(ui, 31003, 5, "1900000002", edit);
+            ui.Then(() => Others(edit[0], "微信秘钥"))
+              .Then(() => Answer("wx-key-31"))
+              .Then(() => Scalar("select wxkey from defepay where id=2") != "")
+              .Then(() => { shown = edit[0].B.GetPanel("WXKEY").Controls[0].Text; Click(ToolOf(edit[0], "btClose")); });
+            OpenDoc(ui, 31002, 5, "A", edit);
+            ui.Then(() => Others(edit[0], "激活"))
+              .Then(() => Answer("12345678"))
+              .ThenMessage()
+              .Then(() => Click(ToolOf(edit[0], "btClose")));
+            OpenDoc(ui, 31004, 4, "S01", edit);
+            ui.Then(() => Others(edit[0], "通联终端登记"))
+              .ThenMessage()
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(Func.Encrypt("wx-key-31"), Scalar("select wxkey from defepay where id=2"));
+            Assert.NotEqual("wx-key-31", shown);
+            Assert.Equal(Func.Encrypt("wx-key-31"), shown);
+            Assert.Contains("没有收钱吧服务商账号", ui.Messages[0]);
+            Assert.Equal("", Scalar("select sqbsn || sqbkey from defstoreums where id=2"));
+            Assert.Contains("缺少证书", ui.Messages[1]);
+        }
+
         // ------------------------------------------------------------------ 收款单 (761)
 
         static DataList DocList(int modId)
@@ -319,7 +380,9 @@ namespace WinUI.Tests
         }
 
         /// <summary>Opens module modId's list from FormMain and its row docno (4th column) in the edit form (修改): edit[0].</summary>
-        static void OpenDoc(UiScript ui, int modId, string docno, DataEdit[] edit)
+        static void OpenDoc(UiScript ui, int modId, string docno, DataEdit[] edit) { OpenDoc(ui, modId, 4, docno, edit); }
+
+        static void OpenDoc(UiScript ui, int modId, int col, string docno, DataEdit[] edit)
         {
             ui.Then(() => FormMain.Instance.OpenModule(modId))
               .Then(() => DocList(modId) != null && DocList(modId).B != null && DocList(modId).B.T != null && Idle(DocList(modId)))
@@ -329,7 +392,7 @@ namespace WinUI.Tests
                   l.Activate();
                   FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
                   for (int r = 1; r < g.Rows - 1; r++)
-                      if (g.Cell(r, 4).Text == docno) { g.Cell(r, 5).SetFocus(); Click(ToolOf(l, "btUpdate")); return true; }
+                      if (g.Cell(r, col).Text == docno) { g.Cell(r, col).SetFocus(); Click(ToolOf(l, "btUpdate")); return true; }
                   return false;
               })
               .Then(() => (edit[0] = Child<DataEdit>(DocList(modId))) != null && edit[0].B != null && edit[0].B._ItemId > 0 && Idle(edit[0]));

@@ -239,13 +239,13 @@ INSERT INTO buspay(id, cid, docno, docdate, storeid, paytypeid, amount, status) 
 -- ---------------------------------------------------------------- payment settings (menu 零售管理 > 支付设置)
 -- 3101 DEFSTOREUMS 收款终端 (a till's 银联商务 / 收钱吧 terminal; 其他 - 激活 on its edit form: DEFSTOREUMS_ACT()),
 -- 3102 DEFEPAY 收支定义 (a store's payment accounts; 其他 - 微信秘钥: DEFEPAY_WXKEY() stores the key encrypted);
--- 311 DEFSTORE gets 其他 - 通联终端登记 (VSPTERMINFO_GET()) on its edit form.
+-- 311 DEFSTORE gets 其他 - 通联终端登记 (VSPTERMINFO_GET()) on its edit form (Search+Insert+Update 25 as the others).
 CREATE TABLE defepay (id integer PRIMARY KEY, cid integer NOT NULL, storeid integer REFERENCES defstore(id),
   provider varchar(10) DEFAULT 'WX', mchid varchar(40) DEFAULT '', wxkey varchar(200) DEFAULT '');
 INSERT INTO defepay(id, cid, storeid, provider, mchid) VALUES (1, 1, 1, 'WX', '1900000001'), (2, 1, 2, 'WX', '1900000002');
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (3101, 'DEFSTOREUMS', '收款终端', 'DEFSTOREUMS', 310103, 7, 310101, 1, 'DEFSTOREUMS.ID'),
-  (3102, 'DEFEPAY', '收支定义', 'DEFEPAY', 310203, 7, 310201, 1, 'DEFEPAY.ID');
+  (3101, 'DEFSTOREUMS', '收款终端', 'DEFSTOREUMS', 310103, 25, 310101, 1, 'DEFSTOREUMS.ID'),
+  (3102, 'DEFEPAY', '收支定义', 'DEFEPAY', 310203, 25, 310201, 1, 'DEFEPAY.ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (310101, 3101, 'ID', '编号', 'DEFSTOREUMS.ID', 0, 0, 1, 2, 1, '编号', 60, 1, ''),
   (310102, 3101, 'STOREID', '店铺', 'DEFSTOREUMS.STOREID', 311, 95, 4, 2, 1, '店铺', 100, 2, ''),
@@ -261,6 +261,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (310205, 3102, 'SETKEY', '微信秘钥', '', 0, 4, 64, 2, 1, '微信秘钥', 0, 5, 'DEFEPAY_WXKEY()'),
   (3100001, 311, 'VSPTERMINFO', '通联终端', 'DEFSTORE.VSPTERMINFO', 0, 95, 2, 2, 1, '通联终端', 200, 4, ''),
   (3100002, 311, 'VSPTERM', '通联终端登记', '', 0, 4, 64, 2, 1, '通联终端登记', 0, 5, 'VSPTERMINFO_GET()');
+UPDATE systable SET actiontype = actiontype | 16 WHERE id = 311;
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (31001, 202, 'G_PAYSET', '支付设置', '', 3, '2000231', 0, '', 0, 31),
   (31002, 31001, 'DEFSTOREUMS', '收款终端', 'table', 4, '200023101', 2, '', 3101, 1),
