@@ -403,8 +403,9 @@ namespace AppServer
         }
 
         /// <summary>
-        /// A failed answer's scale: the DETAIL a function raised with (RAISE ... USING DETAIL), e.g. the PAYSQB
-        /// gateway's "Timer" for a payment that waits for the customer; else null.
+        /// The DETAIL a function raised with (RAISE ... USING DETAIL), else null: a pending state that the answer
+        /// carries in scale with no error (the client throws on an error), e.g. PAYSQB's "Timer" for a payment that
+        /// waits for the customer.
         /// </summary>
         public static string Detail(Exception ex)
         {

@@ -120,7 +120,9 @@ namespace AppServer
                 }
                 catch (Exception ex)
                 {
-                    reply = new JsonOut { success = false, error = Api.Message(ex), scale = Api.Detail(ex) };
+                    // A function that raised with a DETAIL answers a pending state, not an error (PAYSQB's Timer).
+                    string detail = Api.Detail(ex);
+                    reply = detail != null ? new JsonOut { success = false, scale = detail } : new JsonOut { success = false, error = Api.Message(ex) };
                 }
                 string json = JsonConvert.SerializeObject(reply);
                 if (_log) Console.WriteLine("--请求 " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\n" + text + "\n--返回\n" + json);

@@ -117,9 +117,10 @@ namespace WinUI.Tests
 
         /// <summary>
         /// From the till of S02: each gateway window (银联商务 POS 通, 收钱吧, 农信, 工行, 通联, 通联分账) opens on the
-        /// bill's number and amount and, cancelled, adds no payment. 农信: the code is sent, the gateway keeps it unpaid
-        /// (the window waits with its answer, nothing is counted); once the test marks the bill paid the window closes
-        /// and its amount is counted, and the bill is saved with that payment under the bill's number.
+        /// bill's number and amount and, cancelled, adds no payment. 收钱吧: the code is sent, the gateway keeps it
+        /// waiting unpaid (the window polls and shows its answer, nothing is counted); once the test marks the bill paid
+        /// the next query closes the window and its amount is counted, and the bill is saved with that payment under the
+        /// bill's number.
         /// </summary>
         [Fact]
         public void TillOpensEachPaymentWindowAndCountsOnlyWhatItReportsPaid()
@@ -143,7 +144,7 @@ namespace WinUI.Tests
                   .Then(() => Modal(win[0].GetType()) == null && !added[0])
                   .Then(() => taken.Add(pay[0].ArPayed.Count > 0));
             }
-            PayBy(ui, pay, "PosNXPay", 259m, added, win);
+            PayBy(ui, pay, "PosSqbPay", 259m, added, win);
             ui.Then(() =>
               {
                   bill = pm[0].ItemId;
@@ -156,7 +157,7 @@ namespace WinUI.Tests
                   before = pay[0].ArPayed.Count;
                   Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", Func.ConvertStr(pm[0].MasterId), 259m);
               })
-              .Then(() => Modal(typeof(PosNXPay)) == null && added[0])
+              .Then(() => Modal(typeof(PosSqbPay)) == null && added[0])
               .Then(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick())
               .Then(() => pm[0].ItemId != bill)
               .Then(() => FormMain.Instance.Close());
@@ -167,11 +168,11 @@ namespace WinUI.Tests
             Assert.Equal(6, docs.Count);
             foreach (string d in docs) Assert.Equal("单据编号：" + master + " 金额：" + Func.ToRMB(259m), d);
             Assert.DoesNotContain(true, taken);
-            Assert.Contains("用户尚未支付", unpaid);
+            Assert.Equal("订单 " + master + " 未支付，等待顾客付款", unpaid);
             Assert.Equal(0m, before);
             Assert.Equal("2", Scalar("select status from tmpretail where id=:1", bill));
             DataRow p = Ui.DB.ExecuteDataRowStr("select paytypeid, amount, docno from tmpretailpay where masterid=:1", bill);
-            Assert.Equal(3103, Func.ConvertInt(p["PAYTYPEID"]));
+            Assert.Equal(3102, Func.ConvertInt(p["PAYTYPEID"]));
             Assert.Equal(259m, Func.ConvertMoney(p["AMOUNT"]));
             Assert.Equal(master, p["DOCNO"]);
         }
