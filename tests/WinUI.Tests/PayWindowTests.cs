@@ -455,5 +455,53 @@ namespace WinUI.Tests
             }
             finally { Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)"); }
         }
+        /// <summary>
+        /// 退款单 TK3101 (50 of the 银联商务 receipt SK3101, collected): 记账 opens PosUmsPay's refund tab with the original
+        /// receipt and amount; 退货 refunds the 50 at the gateway against the receipt's order, the refund document is
+        /// posted and the refund recorded.
+        /// </summary>
+        [Fact]
+        public void RefundOfAUmsReceiptIsRefundedAtTheGateway()
+        {
+            Backstage.SignIn();
+            using (UmsGateway ums = new UmsGateway(18471, "UMSAPP", "UMSKEY"))
+            try
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3024 then :1 when 3025 then 'UMSAPP' else 'UMSKEY' end"
+                    + " where cid=1 and parmcode in (3024, 3025, 3026)", ums.Url.TrimEnd('/'));
+                Ui.DB.ExecuteNonQueryStr("update buspay set status=2, payno='UMSSK3101' where id=3101");
+                Ui.DB.ExecuteNonQueryStr("update buspayret set status=1 where id=3101");
+                Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where docid=3101");
+                ums.Pay("SK3101", 120m);
+                List<string> asked = new List<string>();
+                DataEdit[] edit = new DataEdit[1];
+                PosUmsPay win = null;
+                string orig = null;
+                UiScript ui = new UiScript();
+                ui.Then(() => FormMain.Instance.Visible);
+                OpenDoc(ui, 20232, "TK3101", edit);
+                ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
+                  .Then(() => (win = Child<PosUmsPay>(edit[0])) != null && UiScript.Find<Button>(win, "btRefund").Enabled)
+                  .Then(() =>
+                  {
+                      orig = UiScript.Find<Label>(win, "lbOrig").Text;
+                      AnswerYes(asked, "确定要", 5);
+                      Call(win, "btRefund_Click", null, EventArgs.Empty);
+                  })
+                  .ThenMessage()
+                  .Then(() => win.IsDisposed && Idle(edit[0]) && Scalar("select status from buspayret where id=3101") == "2")
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui);
+
+                Assert.Equal(new[] { "确定要记账吗？", "确定要退货？" }, asked.ToArray());
+                Assert.Equal(new[] { "退货成功", "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal("原单：SK3101　　　原单金额：" + Func.ToRMB(120m), orig);
+                Request refund = ums.Requests.Find(r => r.Path == "/v2/poslink/transaction/refund");
+                Assert.Equal("UMSSK3101", (string)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["originalOrderId"]);
+                Assert.Equal(5000, (int)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["transactionAmount"]);
+                Assert.Equal(-50m, Func.ConvertMoney(Scalar("select amount from buspayretlog where docid=3101")));
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)"); }
+        }
     }
 }

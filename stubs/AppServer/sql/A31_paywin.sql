@@ -232,9 +232,11 @@ INSERT INTO defstoreums(id, cid, storeid, storeno, umsmerchant, umsterminal, mem
 INSERT INTO defcoupon(id, cid, docno, amount, status) VALUES (1, 1, 'Q3100', 30, 1), (2, 1, 'Q3101', 30, 2);
 UPDATE defvip SET vipamount = 500, vippswd = 'C2B81F0E4415CD1A22E0E90D77D53506' WHERE id = 1;
 UPDATE defstore SET vspterminfo = '{"type":"1","termno":"S0100001"}', address = '南京路 1 号' WHERE id = 1;
--- Receipts to collect by the new windows: SK3101 银联商务 (store S02), SK3103 农信.
+-- Receipts to collect by the new windows: SK3101 银联商务 (store S02), SK3103 农信;
 INSERT INTO buspay(id, cid, docno, docdate, storeid, paytypeid, amount, status) VALUES
   (3101, 1, 'SK3101', '20261210', 2, 3101, 120, 1), (3103, 1, 'SK3103', '20261210', 2, 3103, 88, 1);
+-- TK3101 refunds 50 of SK3101 once that is collected.
+INSERT INTO buspayret(id, cid, docno, docdate, origid, amount, status) VALUES (3101, 1, 'TK3101', '20261211', 3101, 50, 1);
 
 -- ---------------------------------------------------------------- payment settings (menu 零售管理 > 支付设置)
 -- 3101 DEFSTOREUMS 收款终端 (a till's 银联商务 / 收钱吧 terminal; 其他 - 激活 on its edit form: DEFSTOREUMS_ACT()),
