@@ -402,6 +402,18 @@ namespace AppServer
             return Convert.ToString(v, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// The DETAIL a function raised with (RAISE ... USING DETAIL), else null: a pending state that the answer
+        /// carries in scale with no error (the client throws on an error), e.g. PAYSQB's "Timer" for a payment that
+        /// waits for the customer.
+        /// </summary>
+        public static string Detail(Exception ex)
+        {
+            while (ex.InnerException != null && !(ex is Npgsql.PostgresException)) ex = ex.InnerException;
+            Npgsql.PostgresException pg = ex as Npgsql.PostgresException;
+            return pg == null || string.IsNullOrEmpty(pg.Detail) ? null : pg.Detail;
+        }
+
         /// <summary>The error text for the client: PostgreSQL's message without its SQLSTATE prefix.</summary>
         public static string Message(Exception ex)
         {
