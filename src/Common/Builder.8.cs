@@ -585,7 +585,8 @@ end;");
             {
                 ShowMessage(_Wait._rst);
                 if (ids.Count == 1) DoOther(rst);
-                DoSearch();
+                // An edit form reloads its record; lists and sub-table pages search again.
+                if (_plTop != null) DoRefresh(); else DoSearch();
             });
         }
 

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Microsoft.Reporting.WinForms;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
+using OutsideApis;
 using Xunit;
 using static WinUI.Tests.Gui;
 
@@ -130,35 +131,38 @@ namespace WinUI.Tests
 
         /// <summary>
         /// BUSBOX_SHORTCUT sets the two scan codes; scanned into the 发货单's boxes (797) the first prints the
-        /// 发货单 and presses 打印并装新箱 (the next scan goes into box 2), the second 打印并装箱完成; each closed box
-        /// gets its box code.
+        /// 发货单 on the packing station's printer and presses 打印并装新箱 (the next scan goes into box 2), the
+        /// second 打印并装箱完成; each closed box gets its box code. The station prints to a cloud printer (print
+        /// setting YM:, the cloud stand-in), so the edit form stays in front for the buttons.
         /// </summary>
         [Fact]
         public void ShortcutCodesPrintAndCloseTheBoxesWhileScanning()
         {
-            FlexCell.Grid page = null;
-            Builder box = null;
-            int previews = 0;
             DataEdit doc = null;
-            UiScript ui = RunModule(Shipments, (main, u) => u
-                .Then(() => OpenDoc(Shipments, "FH3003"))
-                .Then(() => (doc = Doc(Shipments)) != null)
-                .Then(() => Later(main, () => Others(doc, "装箱快捷码")))
-                .Then(() => Answer("#NEXT30#"))
-                .Then(() => Answer("#DONE30#"))
-                .Then(() => (page = Page(doc, "装箱明细")) != null)
-                .Then(() => { box = ((SubTable)All<TabPage>(doc).First(p => p.Text == "装箱明细").Tag).B; Scan(box, "S2601-01-S"); })
-                .Then(() => Scalar("select count(1) from busbox where masterid = 3003") == "1")
-                .Then(() => Scan(box, "#NEXT30#"))
-                .Then(() => Scalar("select boxno from busout where id = 3003") == "2" && Idle(doc))
-                .Then(() => Scan(box, "S2601-01-S"))
-                .Then(() => Scalar("select count(1) from busbox where masterid = 3003") == "2")
-                .Then(() => Scan(box, "#DONE30#"))
-                .Then(() => Scalar("select boxdone from busout where id = 3003") == "1" && Idle(doc))
-                .Then(() => (previews = All<RdlcViewer>(main).Count(v => v.Template.PName == "发货单")) == 2));
+            UiScript ui = null;
+            int printed = OnPrinter(ym =>
+            {
+                ui = RunModule(Shipments, (main, u) => u
+                    .Then(() => OpenDoc(Shipments, "FH3003"))
+                    .Then(() => (doc = Doc(Shipments)) != null)
+                    .Then(() => Later(main, () => Others(doc, "装箱快捷码")))
+                    .Then(() => Answer("#NEXT30#"))
+                    .Then(() => Answer("#DONE30#"))
+                    .Then(() => Page(doc, "装箱明细") != null)
+                    .Then(() => Scan(doc, "装箱明细", "S2601-01-S"))
+                    .Then(() => Scalar("select count(1) from busbox where masterid = 3003") == "1")
+                    .Then(() => Scan(doc, "装箱明细", "#NEXT30#"))
+                    .Then(() => Scalar("select boxno from busout where id = 3003") == "2" && Idle(doc))
+                    .Then(() => Scan(doc, "装箱明细", "S2601-01-S"))
+                    .Then(() => Scalar("select count(1) from busbox where masterid = 3003") == "2")
+                    .Then(() => Scan(doc, "装箱明细", "#DONE30#"))
+                    .Then(() => Scalar("select boxdone from busout where id = 3003") == "1" && Idle(doc)));
+                lock (ym.Jobs) return ym.Jobs.Count;
+            });
 
             // Each pressed button reports its procedure's end.
             Assert.Equal(new[] { "操作完成！", "操作完成！" }, ui.Messages);
+            Assert.Equal(2, printed);
             Assert.Equal("#NEXT30#|#DONE30#", Const.BOXSHORTCUT + "|" + Const.BOXSHORTCUT2);
             Assert.Equal("1:101:1 2:101:1", Scalar("select string_agg(boxno || ':' || skuid || ':' || qty::int, ' ' order by boxno) from busbox where masterid = 3003"));
             Assert.Equal("FH3003-1:1 FH3003-2:1", Scalar("select string_agg(masterid || ':' || qty::int, ' ' order by boxno) from defbox where docid = 3003 and tableid = 797"));
@@ -168,19 +172,24 @@ namespace WinUI.Tests
         [Fact]
         public void ReceiptBoxesTakeTheShortcutCodes()
         {
-            Builder box = null;
             DataEdit doc = null;
-            UiScript ui = RunModule(Receipts, (main, u) => u
-                .Then(() => { Const.BOXSHORTCUT = "#NEXT30IN#"; Const.BOXSHORTCUT2 = "#DONE30IN#"; return OpenDoc(Receipts, "JH0002"); })
-                .Then(() => (doc = Doc(Receipts)) != null && Page(doc, "进货装箱") != null)
-                .Then(() => { box = ((SubTable)All<TabPage>(doc).First(p => p.Text == "进货装箱").Tag).B; Scan(box, "#NEXT30IN#"); })
-                .Then(() => Scalar("select boxno from busin where id = 2") == "2" && Idle(doc))
-                .Then(() => Scan(box, "S2602-03-L"))
-                .Then(() => Scalar("select count(1) from busboxin where masterid = 2") == "2")
-                .Then(() => Scan(box, "#DONE30IN#"))
-                .Then(() => Scalar("select boxdone from busin where id = 2") == "1" && Idle(doc)));
+            UiScript ui = null;
+            int printed = OnPrinter(ym =>
+            {
+                ui = RunModule(Receipts, (main, u) => u
+                    .Then(() => { Const.BOXSHORTCUT = "#NEXT30IN#"; Const.BOXSHORTCUT2 = "#DONE30IN#"; return OpenDoc(Receipts, "JH0002"); })
+                    .Then(() => (doc = Doc(Receipts)) != null && Page(doc, "进货装箱") != null)
+                    .Then(() => Scan(doc, "进货装箱", "#NEXT30IN#"))
+                    .Then(() => Scalar("select boxno from busin where id = 2") == "2" && Idle(doc))
+                    .Then(() => Scan(doc, "进货装箱", "S2602-03-L"))
+                    .Then(() => Scalar("select count(1) from busboxin where masterid = 2") == "2")
+                    .Then(() => Scan(doc, "进货装箱", "#DONE30IN#"))
+                    .Then(() => Scalar("select boxdone from busin where id = 2") == "1" && Idle(doc)));
+                lock (ym.Jobs) return ym.Jobs.Count;
+            });
 
             Assert.Equal(new[] { "操作完成！", "操作完成！" }, ui.Messages);
+            Assert.Equal(2, printed);
             Assert.Equal("1:112:1 2:112:1", Scalar("select string_agg(boxno || ':' || skuid || ':' || qty::int, ' ' order by boxno) from busboxin where masterid = 2"));
             Assert.Equal("JH0002-1 JH0002-2", Scalar("select string_agg(masterid, ' ' order by boxno) from defbox where docid = 2 and tableid = 828"));
         }
@@ -341,6 +350,30 @@ namespace WinUI.Tests
             return rows;
         }
 
+        /// <summary>
+        /// Runs act with the user's print setting (3100) on the cloud printer YM:YM030 of the cloud stand-in
+        /// (company parameter 6014); restores both.
+        /// </summary>
+        static int OnPrinter(Func<JolimarkCloud, int> act)
+        {
+            Backstage.SignIn();
+            using (JolimarkCloud ym = new JolimarkCloud(18460, "ym-app-0001", "ym-key-0001"))
+            {
+                ym.Devices["YM030"] = true;
+                try
+                {
+                    Func.UI.DB.ExecuteNonQueryStr("update sysparm set parmvalue=:1 where cid=:2 and parmcode=:3", ym.Url.TrimEnd('/'), 1, 6014);
+                    Func.UI.DB.ExecuteNonQuery("SysParm_Set", 3100, "YM:YM030", Func.UI.UserId);
+                    return act(ym);
+                }
+                finally
+                {
+                    Func.UI.DB.ExecuteNonQueryStr("update sysparm set parmvalue=null where cid=:1 and parmcode in (6014, 6017, 6018)", 1);
+                    Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=:2", Func.UI.UserId, 3100);
+                }
+            }
+        }
+
         static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
         {
             Backstage.SignIn();
@@ -353,7 +386,8 @@ namespace WinUI.Tests
             ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
             steps(main, ui);
             ui.Then(() => main.Close());
-            ui.Run(() => main.ShowDialog(), 40000);
+            try { ui.Run(() => main.ShowDialog(), 40000); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages)); }
             ui.Messages.Remove("是否要退出系统？");
             return ui;
         }
@@ -468,12 +502,15 @@ namespace WinUI.Tests
             return true;
         }
 
-        /// <summary>Types a code into a page's scan bar and presses Enter, as the scanner does.</summary>
-        static void Scan(Builder b, string code)
+        /// <summary>Types a code into the scan bar of the edit form's page (once loaded) and presses Enter, as the scanner does.</summary>
+        static bool Scan(DataEdit doc, string page, string code)
         {
+            if (!Idle(doc) || Page(doc, page) == null) return false;
+            Builder b = ((SubTable)All<TabPage>(doc).First(p => p.Text == page).Tag).B;
             ToolStripTextBox tx = (ToolStripTextBox)b._Tool.Items[1];
             tx.Text = code;
             typeof(Builder).GetMethod("txSku_KeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(b, new object[] { tx, new KeyEventArgs(Keys.Return) });
+            return true;
         }
 
         /// <summary>Runs act after the current step, so the script goes on inside the modal windows it opens.</summary>
