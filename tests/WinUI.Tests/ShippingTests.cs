@@ -363,13 +363,14 @@ namespace WinUI.Tests
                 try
                 {
                     Func.UI.DB.ExecuteNonQueryStr("update sysparm set parmvalue=:1 where cid=:2 and parmcode=:3", ym.Url.TrimEnd('/'), 1, 6014);
-                    Func.UI.DB.ExecuteNonQuery("SysParm_Set", 3100, "YM:YM030", Func.UI.UserId);
+                    // as the user's settings window saves it
+                    Func.UI.FM.SetSysVar(3100, "YM:YM030");
                     return act(ym);
                 }
                 finally
                 {
                     Func.UI.DB.ExecuteNonQueryStr("update sysparm set parmvalue=null where cid=:1 and parmcode in (6014, 6017, 6018)", 1);
-                    Func.UI.DB.ExecuteNonQueryStr("delete from sysparmuser where userid=:1 and parmcode=:2", Func.UI.UserId, 3100);
+                    Func.UI.FM.SetSysVar(3100, "");
                 }
             }
         }
