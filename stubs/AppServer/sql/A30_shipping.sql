@@ -414,9 +414,9 @@ INSERT INTO systemplate(cid, tableid, pname, isdef, psql, pxml) VALUES
 INSERT INTO wms_sohead(wmsh_id, cid, wmsh_orderno, wmsh_custname) VALUES (3001, 1, 70001, '华东客户'), (3002, 1, 70002, '华东客户');
 INSERT INTO wms_sodetail(wmsd_id, wmsh_id, wmsd_sku, wmsd_qty) VALUES
   (3001, 3001, 'S2601-01-S', 2), (3002, 3001, 'S2601-01-M', 1), (3003, 3002, 'S2602-03-L', 3);
--- Orders DH3001 / DH3002 of 华南客户 and DH3003 of 华东客户, each with something left to ship.
-INSERT INTO defbuyer(id, cid, buyer, buyername, credit) VALUES (3001, 1, 'K301', '华南客户', 0);
-INSERT INTO busbespeak(id, cid, billno, orig, buyerid) VALUES (3001, 1, 'DH3001', 3, 3001), (3002, 1, 'DH3002', 3, 3001), (3003, 1, 'DH3003', 3, 1);
+-- Orders DH3001 / DH3002 of 华南客户 and DH3003 of 华北客户, each with something left to ship.
+INSERT INTO defbuyer(id, cid, buyer, buyername, credit) VALUES (3001, 1, 'K301', '华南客户', 0), (3002, 1, 'K302', '华北客户', 0);
+INSERT INTO busbespeak(id, cid, billno, orig, buyerid) VALUES (3001, 1, 'DH3001', 3, 3001), (3002, 1, 'DH3002', 3, 3001), (3003, 1, 'DH3003', 3, 3002);
 INSERT INTO busbespeakdt(id, cid, masterid, skuid, qty, qtyref, dprice, fprice) VALUES
   (3001, 1, 3001, 101, 5, 1, 99, 50), (3002, 1, 3001, 102, 2, 0, 99, 50), (3003, 1, 3002, 101, 3, 0, 99, 50),
   (3004, 1, 3003, 104, 2, 0, 99, 50);
