@@ -689,6 +689,45 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// A purchase line's edit form (double click on the 采购明细 page of CG0001) refuses to save an emptied
+        /// 数量 with the form's own check, and the line keeps its quantity.
+        /// </summary>
+        [Fact]
+        public void PurchaseLineRefusesAnEmptyQuantity()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdtms where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
+            Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94801, 1, 1, 101, 2)");
+            FlexCell.Grid page = null;
+            DataEdit line = null;
+            Func<DataEdit> lineForm = () => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>())
+                .FirstOrDefault(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible);
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0001"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
+              .Then(() =>
+              {
+                  page.Cell(1, 3).SetFocus();
+                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
+              })
+              .Then(() => (line = lineForm()) != null)
+              .Then(() =>
+              {
+                  All<PanelEx>(line).First(p => p.C.ColumnName == "QTY").Control.Text = "";
+                  Click(Tool(line, "btSave"));
+              })
+              .ThenMessage()
+              .Then(() => Click(Tool(line, "btClose")))
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btClose"))));
+
+            Assert.Equal(new[] { "数量不能为空！" }, ui.Messages.ToArray());
+            Assert.Equal("101:2", Lines(1));
+        }
+
+        /// <summary>
         /// 铺货单 PH0002 (module 150, table 9006, BusRation0) gives the main warehouse's stock out to S01/S02: per
         /// store it shows the store's own stock under 库存 and what it sold under 销售 (BusRation_Get by the
         /// table), and 保存 stores the typed quantities (BusRation0_Save).

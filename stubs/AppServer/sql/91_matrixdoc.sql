@@ -77,6 +77,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (900203, 9002, 'SKUID', '条码', 'BUSPURDT.SKUID', 297, 95, 4, 2, 1, '条码', 130, 3, ''),
   (4762, 9002, 'QTY', '数量', 'BUSPURDT.QTY', 0, 95, 2, 2, 2, '数量', 60, 4, ''),
   (900205, 9002, 'FPRICE', '单价', 'BUSPURDT.FPRICE', 0, 95, 2, 2, 2, '单价', 80, 5, '');
+UPDATE syscolumn SET proptype = 32 WHERE id = 4762; -- a line's 数量 is required
 
 -- Column 4762 is the quantity column whose precision and format every matrix window shows
 -- quantities in: whole numbers.
