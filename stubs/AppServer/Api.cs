@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Configuration;
 using System.Globalization;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -240,9 +241,17 @@ namespace AppServer
             {
                 JValue v = args[i] as JValue;
                 JToken t = args[i] as JToken;
-                r[i] = v != null ? v.Value : t != null ? t.ToString(Newtonsoft.Json.Formatting.None) : args[i];
+                JArray a = args[i] as JArray;
+                r[i] = v != null ? v.Value : a != null && a.All(x => x is JValue) ? ArrayText(a) : t != null ? t.ToString(Newtonsoft.Json.Formatting.None) : args[i];
             }
             return r;
+        }
+
+        /// <summary>A list of values as an array literal ({"a","b"}), so that it binds to an array parameter as a collection does.</summary>
+        static string ArrayText(JArray a)
+        {
+            return "{" + string.Join(",", a.Select(x => x.Type == JTokenType.Null ? "NULL"
+                : "\"" + Convert.ToString(((JValue)x).Value, CultureInfo.InvariantCulture).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")) + "}";
         }
 
         OracleConnection Open()
@@ -297,6 +306,9 @@ namespace AppServer
 
         JsonOut Text(JsonIn req, string sql, int rsts, bool trans, object[] args, Kind kind)
         {
+            // A lone procedure name (bare or package.name) is called as that procedure.
+            if (ProcName.IsMatch(sql.Trim()))
+                return Proc(req, sql, kind == Kind.Scalar ? -1 : kind == Kind.DataSet ? Math.Max(rsts, 1) : 0, trans, args, kind);
             using (OracleConnection c = Open())
             {
                 CheckToken(c, req, false);
