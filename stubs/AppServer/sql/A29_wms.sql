@@ -28,7 +28,10 @@ INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile, code) VALUES
   (1, 4538, '款号供应商上传地址', 'http://127.0.0.1:18080/eBoss_YUN', 0, NULL),
   (1, 4539, '调拨入库下载时间', to_char(localtimestamp(0) - interval '7 days', 'yyyy-mm-dd hh24:mi:ss'), 0, NULL),
   (1, 4540, '中台款号下载时间', to_char(localtimestamp(0) - interval '7 days', 'yyyy-mm-dd hh24:mi:ss'), 0, 'apiGetStyle');
--- The parameters by code (code) or number (paracode), as the download handlers read and move them.
+-- The parameters by code (code) or number (paracode), as the download handlers read and move them
+-- (to_char(:p1, 'yyyy-mm-dd hh24:mi:ss') of a bound time: Oracle takes the text as the time it is).
+CREATE OR REPLACE FUNCTION to_char(p1 text, p2 text) RETURNS text LANGUAGE sql STABLE AS $$
+  SELECT CASE WHEN p1 ~ '^\s*\d{4}-\d' THEN to_char(p1::timestamp, p2) ELSE to_char(p1::numeric, p2) END $$;
 CREATE VIEW syspara AS SELECT cid, parmcode::varchar AS paracode, code, parmvalue AS value FROM sysparm;
 
 -- The 中台's address and token for company p1 (p2 unused): one row, none when no address is set.
@@ -72,13 +75,14 @@ INSERT INTO wmsapi_doc(id, kind, code, mtype, doctype, store, store2, partner, d
   (6, 'PROIN', 'DB2901', 0, '调拨入库', 'W01', 'S01', '', current_date - 2, localtimestamp(0) - interval '2 days'),
   (7, 'PROIN', 'DB2800', 0, '调拨入库', 'W01', 'S02', '', current_date - 20, localtimestamp(0) - interval '20 days'),
   (8, 'ACCMIN', 'WL2901', 0, '物料采购', '', '', '无锡辅料厂', current_date - 2, localtimestamp(0) - interval '2 days'),
-  (9, 'ACCMIN', 'WL2902', 0, '物料采购', '', '', '无锡纸箱厂', current_date - 1, localtimestamp(0) - interval '1 day');
+  (9, 'ACCMIN', 'WL2902', 0, '物料采购', '', '', '无锡纸箱厂', current_date - 1, localtimestamp(0) - interval '1 day'),
+  (10, 'ACCMIN', 'WL2800', 0, '物料采购', '', '', '无锡辅料厂', current_date - 20, localtimestamp(0) - interval '20 days');
 INSERT INTO wmsapi_docdt(docid, item, itemname, qty, price) VALUES
   (1, 'T100-01-M', '', 10, 0), (1, 'T100-01-L', '', 5, 0), (2, 'J200-02-30', '', 2, 0), (3, 'T100-01-M', '', 1, 0),
   (4, 'T100-01-M', '', 3, 0), (4, 'J200-02-30', '', 4, 0),
   (5, 'T100-01-M', '', 6, 0), (5, 'J200-02-30', '', 1, 0),
   (6, 'T100-01-L', '', 8, 0), (7, 'J200-02-30', '', 1, 0),
-  (8, 'M001', '纽扣', 1000, 0.05), (8, 'M002', '吊牌', 500, 0.2), (9, 'M101', '纸箱', 50, 3.5);
+  (8, 'M001', '纽扣', 1000, 0.05), (8, 'M002', '吊牌', 500, 0.2), (9, 'M101', '纸箱', 50, 3.5), (10, 'M001', '纽扣', 200, 0.05);
 
 -- The 中台 account of a token (the token its API calls carry); p1 the address the caller was given.
 CREATE FUNCTION wmsapi_account(p1 text, p2 text) RETURNS integer LANGUAGE plpgsql AS $$
@@ -107,14 +111,14 @@ BEGIN
   IF NOT EXISTS (SELECT 1 FROM wmsapi_doc WHERE kind = CASE v_isin WHEN 1 THEN 'IN' ELSE 'OUT' END AND code = v_code) THEN
     RAISE EXCEPTION '中台无此单据 %', coalesce(v_code, '');
   END IF;
-  SELECT string_agg(s, ',') INTO v_bad FROM (SELECT (xpath('SKU/text()', l))[1]::text AS s FROM unnest(xpath('/*/Table1', v_x)) l) x
+  SELECT string_agg(s, ',') INTO v_bad FROM (SELECT (xpath('/Table1/SKU/text()', l))[1]::text AS s FROM unnest(xpath('/*/Table1', v_x)) l) x
     WHERE NOT EXISTS (SELECT 1 FROM wmsapi_sku k WHERE k.sku = x.s);
   IF v_bad IS NOT NULL THEN RAISE EXCEPTION '中台无此条码 %', v_bad; END IF;
   INSERT INTO wmsapi_upload(isin, doctype, code, diffremark) VALUES (v_isin, ((xpath('/*/Table/DOCTYPE/text()', v_x))[1])::text, v_code,
     coalesce(((xpath('/*/Table/DIFFREMARKIN/text()', v_x))[1])::text, ((xpath('/*/Table/DIFFREMARK/text()', v_x))[1])::text, ''))
     RETURNING id INTO v_id;
   INSERT INTO wmsapi_uploaddt(uploadid, sku, qty)
-    SELECT v_id, (xpath('SKU/text()', l))[1]::text, (xpath('QTY/text()', l))[1]::text::numeric FROM unnest(xpath('/*/Table1', v_x)) l;
+    SELECT v_id, (xpath('/Table1/SKU/text()', l))[1]::text, (xpath('/Table1/QTY/text()', l))[1]::text::numeric FROM unnest(xpath('/*/Table1', v_x)) l;
 END $$;
 
 -- WMSAPI_STYLE_GET: the styles changed after p1 up to p2.
@@ -220,7 +224,7 @@ CREATE TABLE wmsoutbox (id integer PRIMARY KEY, cid integer NOT NULL, outid inte
 CREATE TABLE wmsoutboxdt (id integer PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES wmsoutbox(id) ON DELETE CASCADE,
   outid integer NOT NULL, skuid integer NOT NULL REFERENCES defsku(id), qty numeric(12,2) DEFAULT 0);
 
--- An out order already here (downloaded before): CK2800, one line of a SKU the 中台 does not carry.
+-- An out order entered here, which the 中台 does not know: CK2800.
 INSERT INTO wmsout(id, cid, masterid, doctype, mtype, storeid, status) VALUES (2901, 1, 'CK2800', '销售出库', 1, 3, 1);
 INSERT INTO wmsoutdt(id, cid, masterid, skuid, qty) VALUES (2901, 1, 2901, 4, 2);
 
@@ -263,19 +267,19 @@ BEGIN PERFORM wmsapi_account(p2, p3); r_out := wms_api.doc_put('OUT', p1, p4, p5
 -- received, each line's received quantity starts at its quantity. 收货完成 / 出库完成: the order is done;
 -- its difference remark names the lines whose received / shipped quantity differs from the ordered one
 -- (an out order's lines without a shipped quantity ship in full).
-CREATE FUNCTION wmsin_do2(p1 integer, p2 text) RETURNS void LANGUAGE plpgsql AS $$
+CREATE FUNCTION wmsin_do2(p1 numeric, p2 text) RETURNS void LANGUAGE plpgsql AS $$
 BEGIN
   IF coalesce((SELECT status FROM wmsin WHERE id = p1), 0) <> 1 THEN RAISE EXCEPTION 'ORA-20000: 入库单已开始收货'; END IF;
   UPDATE wmsindt SET qtyin = qty WHERE masterid = p1 AND coalesce(qtyin, 0) = 0;
   UPDATE wmsin SET status = 2 WHERE id = p1;
 END $$;
-CREATE FUNCTION wmsin_do4(p1 integer, p2 text) RETURNS void LANGUAGE plpgsql AS $$
+CREATE FUNCTION wmsin_do4(p1 numeric, p2 text) RETURNS void LANGUAGE plpgsql AS $$
 BEGIN
   IF coalesce((SELECT status FROM wmsin WHERE id = p1), 0) <> 2 THEN RAISE EXCEPTION 'ORA-20000: 请先开始收货'; END IF;
   UPDATE wmsin SET status = 4, diffremarkin = coalesce((SELECT string_agg(k.sku || ':' || d.qty::numeric(12,0) || '/' || d.qtyin::numeric(12,0), ',' ORDER BY k.sku)
       FROM wmsindt d JOIN defsku k ON k.id = d.skuid WHERE d.masterid = p1 AND d.qtyin <> d.qty), '') WHERE id = p1;
 END $$;
-CREATE FUNCTION wmsout_do4(p1 integer, p2 text) RETURNS void LANGUAGE plpgsql AS $$
+CREATE FUNCTION wmsout_do4(p1 numeric, p2 text) RETURNS void LANGUAGE plpgsql AS $$
 BEGIN
   IF coalesce((SELECT status FROM wmsout WHERE id = p1), 4) = 4 THEN RAISE EXCEPTION 'ORA-20000: 出库单已完成或不存在'; END IF;
   UPDATE wmsoutdt SET qtyout = qty WHERE masterid = p1 AND coalesce(qtyout, 0) = 0;
@@ -304,23 +308,24 @@ BEGIN
 END $$;
 
 -- ---------------------------------------------------------------- 预配单 (usp_T_PreAllocate)
--- The 预配单 fetched from the 中台 (a table of the interface, no company): number, date, period, store, lines.
-CREATE TABLE t_preallocate (id integer PRIMARY KEY, fbillno varchar(30) NOT NULL UNIQUE, d_date varchar(20), fyearperiod varchar(6),
+-- The 预配单 fetched from the 中台: number, date, period, store, lines.
+CREATE TABLE t_preallocate (id integer PRIMARY KEY, cid integer NOT NULL, fbillno varchar(30) NOT NULL, d_date varchar(20), fyearperiod varchar(6),
   fstore varchar(20), fqty numeric(12,2) DEFAULT 0, createtime timestamp DEFAULT localtimestamp(0));
 CREATE TABLE t_preallocatedt (id integer PRIMARY KEY, masterid integer NOT NULL REFERENCES t_preallocate(id) ON DELETE CASCADE,
   sku varchar(30), qty numeric(12,2));
 -- p1 0, p2/p3 the 中台's address and token, p4 the 预配单 (Code, D_Date, FYearPeriod): it and its lines,
--- read from the 中台, replace the one of that number.
+-- read from the 中台, replace the one of that number of the company that uses this 中台 token.
 CREATE FUNCTION usp_t_preallocate(p1 integer, p2 text, p3 text, p4 json) RETURNS void LANGUAGE plpgsql AS $$
-DECLARE d wmsapi_doc%ROWTYPE; v_id integer;
+DECLARE d wmsapi_doc%ROWTYPE; v_id integer; v_cid integer;
 BEGIN
   PERFORM wmsapi_account(p2, p3);
+  SELECT min(cid) INTO v_cid FROM sysparm WHERE parmcode = 4535 AND parmvalue = p3;
   SELECT * INTO d FROM wmsapi_doc WHERE kind = 'PRE' AND code = p4->>'Code';
   IF d.id IS NULL THEN RAISE EXCEPTION '中台无此预配单 %', p4->>'Code'; END IF;
-  DELETE FROM t_preallocate WHERE fbillno = d.code;
+  DELETE FROM t_preallocate WHERE cid = v_cid AND fbillno = d.code;
   v_id := get_seq('T_PREALLOCATE');
-  INSERT INTO t_preallocate(id, fbillno, d_date, fyearperiod, fstore, fqty)
-    VALUES (v_id, d.code, p4->>'D_Date', p4->>'FYearPeriod', d.store, (SELECT sum(qty) FROM wmsapi_docdt WHERE docid = d.id));
+  INSERT INTO t_preallocate(id, cid, fbillno, d_date, fyearperiod, fstore, fqty)
+    VALUES (v_id, v_cid, d.code, p4->>'D_Date', p4->>'FYearPeriod', d.store, (SELECT sum(qty) FROM wmsapi_docdt WHERE docid = d.id));
   INSERT INTO t_preallocatedt(id, masterid, sku, qty) SELECT get_seq('T_PREALLOCATEDT'), v_id, item, qty FROM wmsapi_docdt WHERE docid = d.id;
 END $$;
 
@@ -485,10 +490,10 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
 
 -- ---------------------------------------------------------------- packing-list prints
 -- 打印所选箱单 prints the ticked boxes (table 2905's template, $ID$ = box ids), 打印整单箱单 all boxes of the
--- out order (table 2906's, $ID$ = the order): each box with its lines.
+-- out order (table 2906's, $ID$ = the order): each box with its lines (a = the box, for the company filter).
 INSERT INTO systemplate(cid, tableid, pname, isdef, psql, pxml) VALUES
 (1, 2905, '装箱单', 1,
- 'select o.masterid, b.boxno, k.sku, d.qty from wmsoutbox b join wmsout o on o.id = b.outid join wmsoutboxdt d on d.masterid = b.id join defsku k on k.id = d.skuid where b.id in ($ID$) order by b.boxno, k.sku',
+ 'select o.masterid, a.boxno, k.sku, d.qty from wmsoutbox a join wmsout o on o.id = a.outid join wmsoutboxdt d on d.masterid = a.id join defsku k on k.id = d.skuid where a.id in ($ID$) order by a.boxno, k.sku',
  '<?xml version="1.0" encoding="utf-8"?>
 <Report xmlns="http://schemas.microsoft.com/sqlserver/reporting/2005/01/reportdefinition">
   <Width>12cm</Width>
@@ -523,4 +528,7 @@ INSERT INTO systemplate(cid, tableid, pname, isdef, psql, pxml) VALUES
   </ReportItems></Body>
 </Report>');
 INSERT INTO systemplate(cid, tableid, pname, isdef, psql, pxml)
-  SELECT 1, 2906, '整单装箱单', 1, replace(psql, 'where b.id in ($ID$)', 'where b.outid in ($ID$)'), pxml FROM systemplate WHERE tableid = 2905;
+  SELECT 1, 2906, '整单装箱单', 1, replace(psql, 'where a.id in ($ID$)', 'where a.outid in ($ID$)'), pxml FROM systemplate WHERE tableid = 2905;
+
+-- The 物料采购单 downloaded before (WL2800): the next download starts from its time.
+DO $$ BEGIN PERFORM wmsapi_accprovidemin_get(1, ARRAY[wmsapi_doctext(10)]); END $$;
