@@ -105,6 +105,23 @@ namespace WinUI.Tests
             Assert.Equal("1|T100-01-L:5/4|T100-01-L:4,T100-01-M:10", Uploaded("RK2901"));
         }
 
+        /// <summary>收货完成 on an order not yet being received: the step refuses it, so nothing is uploaded and the order stays as it was.</summary>
+        [Fact]
+        public void RefusedStepUploadsNothing()
+        {
+            SignIn();
+            int id = InOrder("RK2901", 1, 0, 1, 10, 0);
+            string shown = null;
+            UiScript ui = RunModule(ModIn, (main, u) => u
+              .Then(() => FocusRow(ModIn, "RK2901"))
+              .Then(() => Other(List(ModIn), "收货完成"))
+              .Then(() => (shown = WaitError(List(ModIn))) != null));
+
+            Assert.Contains("请先开始收货", shown);
+            Assert.Equal("1|0", Scalar("select status || '|' || wback from wmsin where id=:1", id));
+            Assert.Equal("", Uploaded("RK2901"));
+        }
+
         /// <summary>出库完成 (WMSOUT_DO4): the lines ship in full, the order is done and uploaded as an out order (wback2 4).</summary>
         [Fact]
         public void FinishShippingUploadsTheOutOrder()
