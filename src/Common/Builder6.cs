@@ -66,6 +66,8 @@ namespace Normetro.Frame.Common
             dataEdit.TableId = pm.VipId == 0 ? 338 : 1127;
             dataEdit.ItemId = pm.VipId;
             dataEdit.IsAdd = pm.VipId == 0;
+            // A new member takes the number the cashier scanned (GetEditAfter of table 338).
+            dataEdit.GetEditAfterKey = pm.VipKey;
             dataEdit.FormClosed += PosVip_FormClosed;
             OpenChild(dataEdit);
             return jout;

@@ -221,7 +221,11 @@ namespace Normetro.Frame.WinUI
             {
                 vipId = Func.ConvertInt(DB.ExecuteScalarStr(
                     "select max(id) from defvip where cid=:1 and (vipno=:2 or mobil=:3)", CID, vipno, vipno));
-                if (vipId == 0) return ShowWarning("找不到VIP：{0}", vipno);
+                if (vipId == 0)
+                {
+                    pm.VipKey = vipno;
+                    return ShowWarning("找不到VIP：{0}", vipno);
+                }
             }
             DB.ExecuteNonQueryStr("update tmpretail set vipid=:1 where id=:2", vipId == 0 ? (object)DBNull.Value : vipId, pm.ItemId);
             pm.ShowVip(vipId == 0 ? null : DB.ExecuteDataRow("GetPosVipById2", vipId, pm.ItemId));

@@ -41,6 +41,8 @@ namespace Normetro.Frame.WinUI
         public string StoreName = "";
         public string VipNo = "";
         public string VipMobil = "";
+        /// <summary>VIP 输入框中找不到会员的卡号或手机号（VIP新增时带入）</summary>
+        public string VipKey = "";
         public string BillDate = "";
         public decimal FAmount;
         public decimal Qty;
@@ -204,12 +206,31 @@ namespace Normetro.Frame.WinUI
                 FX.DisId = B2.GetFx("DISID");
                 FX.NoPrice = B2.GetFx("NOPRICE");
                 HideTool("");
+                AddOthers();
                 SetEdit(ItemId);
             }
             catch (Exception ex)
             {
                 ShowWarning(ex);
             }
+        }
+
+        /// <summary>其他：零售单表（B）修改时显示的自定义动作（如 VIP新增/修改），同编辑界面的其他菜单</summary>
+        private void AddOthers()
+        {
+            if (tool1.Items.ContainsKey("btOthers")) return;
+            ToolStripDropDownButton others = new ToolStripDropDownButton(Func.StrConv("其他"));
+            others.Name = "btOthers";
+            foreach (Column c in B.T.Columns)
+                if (c.InputType == InputType.Others && c.IsModifyDisp)
+                {
+                    Column col = c;
+                    ToolStripMenuItem it = new ToolStripMenuItem(col.DispName);
+                    it.Tag = col;
+                    it.Click += delegate { B.item_Click(col.DispName, col); };
+                    others.DropDownItems.Add(it);
+                }
+            if (others.DropDownItems.Count > 0) tool1.Items.Add(others);
         }
 
         private string MasterFilter()

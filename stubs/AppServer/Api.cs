@@ -83,6 +83,8 @@ namespace AppServer
             // Types whose real server posts on to an outside API (no SQL function can): the YZ gateway.
             if (req.type == "PostYZ") return PostYZ(req, query, args);
             if (req.type == "YZHttp") return YZHttp(req, query, args);
+            // The loyalty service (发券, Builder.MLGIFT).
+            if (req.type == "YBSHttp") return YBSHttp(req, query, args);
             // The list toolbar's 导入: loads an uploaded file into the table (Import.cs).
             if (req.type == "SysImport") return Import.Run(_conn, req);
             // DEFPOSOFF_DOPOSZIP: packs the offline POS master data (PosZip.cs).
@@ -198,6 +200,43 @@ namespace AppServer
                     return new JsonOut { success = true };
             }
             throw new ApiException("YZHttp 不支持的方法 " + method);
+        }
+
+        /// <summary>
+        /// YBSHttp (query = the service's address with the method and its query string, args[0] = the form body):
+        /// posts the body to that address, which must be under the company's loyalty service address
+        /// (parameter 3455); the service's answer comes back in scale.
+        /// </summary>
+        JsonOut YBSHttp(JsonIn req, string url, object[] args)
+        {
+            string home;
+            using (OracleConnection c = Open())
+            {
+                CheckToken(c, req, false);
+                using (OracleCommand cmd = new OracleCommand("select s.parmvalue from sysparm s, sysuser u where s.cid = u.cid and s.parmcode = 3455 and u.token = :1", c))
+                {
+                    cmd.Parameters.Add(new OracleParameter("p1", req.token));
+                    home = Convert.ToString(cmd.ExecuteScalar()).Trim().TrimEnd('/');
+                }
+            }
+            if (home.Length == 0) throw new ApiException("未设置会员接口地址（参数3455）");
+            if (!url.StartsWith(home + "/", StringComparison.OrdinalIgnoreCase)) throw new ApiException("会员接口地址不是参数3455的地址：" + url);
+            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(url);
+            http.Method = "POST";
+            http.ContentType = "application/x-www-form-urlencoded";
+            http.Timeout = 20000;
+            byte[] body = Encoding.UTF8.GetBytes(args.Length > 0 ? Convert.ToString(args[0], CultureInfo.InvariantCulture) : "");
+            try
+            {
+                using (Stream s = http.GetRequestStream()) s.Write(body, 0, body.Length);
+                using (WebResponse resp = http.GetResponse())
+                using (StreamReader rd = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
+                    return new JsonOut { success = true, scale = rd.ReadToEnd() };
+            }
+            catch (WebException ex)
+            {
+                throw new ApiException("会员接口：" + ex.Message);
+            }
         }
 
         /// <summary>One gateway method: its data, or its message as the error.</summary>

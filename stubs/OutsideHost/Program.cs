@@ -41,6 +41,7 @@ namespace OutsideHost
             yz.Coupons.AddRange(Items(data, "yzCoupons", null, null));
             yz.SelfFetches.AddRange(Items(data, "yzSelfFetches", null, null));
             YtzGateway ytz = new YtzGateway(Port("YtzPort"), Set("YtzKey"));
+            YbsLoyalty ybs = new YbsLoyalty(Port("YbsPort"), Set("YbsAppKey"), Set("YbsSecret"));
             RfidReaderHost rfid = new RfidReaderHost(Port("RfidPort"), Port("RfidWsPort"), data["rfid"].Select(t => (string)t).ToArray());
 
             Console.WriteLine("qkurl=" + qk.ApiBase);
@@ -62,6 +63,9 @@ namespace OutsideHost
             Console.WriteLine("yzkey=" + yz.PrivateKey);
             Console.WriteLine("ytzurl=" + ytz.Url + "ytz");
             Console.WriteLine("ytzkey=" + Set("YtzKey"));
+            Console.WriteLine("ybsurl=" + ybs.Address);
+            Console.WriteLine("ybskey=" + ybs.AppKey);
+            Console.WriteLine("ybssecret=" + ybs.Secret);
             Console.WriteLine("rfid=" + rfid.Address);
             Console.WriteLine("rfidws=" + rfid.WsAddress);
             Console.WriteLine("ready");

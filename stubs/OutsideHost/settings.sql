@@ -9,3 +9,5 @@ UPDATE sysparm SET parmvalue = CASE parmcode WHEN 3401 THEN :'qkappid' WHEN 3402
 UPDATE ecparm SET url = :'gyurl', appkey = :'gyappkey', sessionkey = :'gysession', appsecret = :'gysecret' WHERE cid = 1;
 DELETE FROM yzapi WHERE cid = 1;
 INSERT INTO yzapi(id, cid, appid, url, pkey) VALUES (1, 1, :'yzappid', :'yzurl', :'yzkey');
+UPDATE sysparm SET parmvalue = CASE parmcode WHEN 3455 THEN :'ybsurl' WHEN 3456 THEN :'ybskey' ELSE :'ybssecret' END
+ WHERE cid = 1 AND parmcode IN (3455, 3456, 3457);
