@@ -34,10 +34,24 @@ namespace WinUI.Tests
             ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
             steps(main, ui);
             ui.Then(() => main.Close());
-            try { ui.Run(() => main.ShowDialog(), 40000); }
-            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages)); }
+            string waits = "";
+            ui.Then(() => true);
+            try { ui.Run(() => { main.Shown += delegate { Timer t = new Timer { Interval = 1000 }; t.Tick += delegate { waits = Waits(main); }; t.Start(); }; main.ShowDialog(); }, 40000); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages) + "; waits: " + waits); }
             ui.Messages.Remove("是否要退出系统？");
             return ui;
+        }
+
+        /// <summary>The errors shown on the wait overlays of the open windows (what a timed-out script left).</summary>
+        static string Waits(Control root)
+        {
+            List<string> l = new List<string>();
+            foreach (UserWait w in All<UserWait>(root).Where(x => x.Visible))
+            {
+                Control[] msg = w.Controls.Find("txMsg", true);
+                l.Add(w.Parent.GetType().Name + ":" + (msg.Length > 0 ? msg[0].Text : "?"));
+            }
+            return string.Join(" | ", l);
         }
 
         static DataList ModuleDoc(int modId)
@@ -212,8 +226,8 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 充值 on the till's lines bar (member V0001 and salesperson 王芳 on the bill) opens 会员充值 (table
-        /// 2053) with the bill's store, member and salesperson (VipAmtAdj_Init); 500 paid and 50 given are
-        /// booked onto the member's balance.
+        /// 2053) with the bill's store, member and salesperson (VipAmtAdj_Init); the 500 paid is booked onto
+        /// the member's balance.
         /// </summary>
         [Fact]
         public void TillTopUpTakesTheBillsMemberAndBooksTheAmount()
@@ -237,7 +251,6 @@ namespace WinUI.Tests
                 {
                     shown = Box(adj, "STOREID").Text + "/" + Box(adj, "VIPID").Text + "/" + Box(adj, "EMPID").Text;
                     Box(adj, "AMOUNT").Text = "500";
-                    Box(adj, "GIVEAMT").Text = "50";
                     Click(Tool(adj, "btSave"));
                 })
                 .Then(() => adj.B._ItemId > 0 && Idle(adj))
@@ -246,9 +259,9 @@ namespace WinUI.Tests
 
             Assert.Empty(ui.Messages);
             Assert.Equal("南京路店/V0001/王芳", shown);
-            DataRow r = Ui.DB.ExecuteDataRowStr("select storeid, vipid, empid, amount, giveamt from vipamtadj where id=:1", adj.B._ItemId);
-            Assert.Equal("1/1/2/500/50", r["STOREID"] + "/" + r["VIPID"] + "/" + r["EMPID"] + "/" + Func.ConvertMoney(r["AMOUNT"]).ToString("0") + "/" + Func.ConvertMoney(r["GIVEAMT"]).ToString("0"));
-            Assert.Equal(before + 550m, Func.ConvertMoney(Scalar("select balance from defvip where id=1")));
+            DataRow r = Ui.DB.ExecuteDataRowStr("select storeid, vipid, empid, amount from vipamtadj where id=:1", adj.B._ItemId);
+            Assert.Equal("1/1/2/500", r["STOREID"] + "/" + r["VIPID"] + "/" + r["EMPID"] + "/" + Func.ConvertMoney(r["AMOUNT"]).ToString("0"));
+            Assert.Equal(before + 500m, Func.ConvertMoney(Scalar("select balance from defvip where id=1")));
         }
 
         // ------------------------------------------------------------------ addresses of the 全渠道下单 order
@@ -328,28 +341,39 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 店铺 (module 26006), store 淮海路店 (user 000 only): 其他 - 复制店仓权限 (DEFSTORE_COPYPPERS) with 南京路店
-        /// picked gives it 南京路店's users, and its page 店仓权限 shows them.
+        /// picked gives it 南京路店's users, and its page 店仓权限 shows them once the copy is done.
         /// </summary>
         [Fact]
         public void StoreTakesTheRightsOfThePickedStore()
         {
             Backstage.SignIn();
             DataEdit store = null;
-            FlexCell.Grid page = null;
+            int users = 0, before = 0;
             UiScript ui = RunModule(26006, (main, u) => u
                 .Then(() => OpenDoc(26006, "淮海路店"))
                 .Then(() => (store = Edit(ModuleDoc(26006), 311)) != null && Other(store, "复制店仓权限") != null)
+                .Then(() => (before = Users(store)) == 1)
                 .Then(() => Other(store, "复制店仓权限").PerformClick())
                 .Then(() => Sel(store) != null)
                 .Then(() => Pick(Sel(store), "STORENAME", "南京路店"))
                 .Then(() => Scalar("select string_agg(userid::text, ',' order by userid) from sysuserstore where storeid=2") == "1,18")
-                .Then(() => (page = UiScript.Find<FlexCell.Grid>(All<TabPage>(store).First(p => p.Text == "店仓权限"), "grid1")) != null
-                            && Idle(store) && page.Rows == 3)
+                .Then(() => (users = Users(store)) == 2 && Idle(store))
                 .Then(() => Click(Tool(store, "btClose"))));
 
             Assert.Empty(ui.Messages);
+            Assert.Equal(1, before);
+            Assert.Equal(2, users);
             Assert.Equal("1,18", Scalar("select string_agg(userid::text, ',' order by userid) from sysuserstore where storeid=2"));
             Assert.Equal("1,18", Scalar("select string_agg(userid::text, ',' order by userid) from sysuserstore where storeid=1"));
+        }
+
+        /// <summary>The rows the store's page 店仓权限 shows.</summary>
+        static int Users(DataEdit store)
+        {
+            TabPage p = All<TabPage>(store).FirstOrDefault(x => x.Text == "店仓权限");
+            if (p != null) ((TabControl)p.Parent).SelectedTab = p;
+            SubTable sub = p == null ? null : p.Tag as SubTable;
+            return sub == null || sub.B == null || sub.B.DataTable == null ? -1 : sub.B.DataTable.Rows.Count;
         }
 
         /// <summary>

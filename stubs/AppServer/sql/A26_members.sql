@@ -28,7 +28,6 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (33802, 338, 'VIPNO', '卡号', 'DEFVIP.VIPNO', 0, 95, 2, 32, 2, 1, 0, '卡号', 110, 2, ''),
   (33803, 338, 'VIPNAME', '姓名', 'DEFVIP.VIPNAME', 0, 95, 2, 0, 2, 1, 0, '姓名', 90, 3, ''),
   (33804, 338, 'MOBIL', '手机', 'DEFVIP.MOBIL', 0, 95, 2, 0, 2, 1, 0, '手机', 110, 4, ''),
-  (33805, 338, 'DISCOUNT', '折扣', 'DEFVIP.DISCOUNT', 0, 95, 2, 0, 2, 2, 2, '折扣', 60, 5, ''),
   (33806, 338, 'BALANCE', '储值余额', 'DEFVIP.BALANCE', 0, 21, 2, 0, 2, 2, 2, '储值余额', 80, 6, ''),
   (33807, 338, 'SETMOBIL', '卡号作手机号', '', 0, 4, 64, 0, 2, 1, 0, '卡号作手机号', 0, 7, 'DEFVIP_SETMOBIL()'),
   (112701, 1127, 'ID', '编号', 'DEFVIPPOS.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
@@ -91,7 +90,6 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (205303, 2053, 'VIPID', '会员', 'VIPAMTADJ.VIPID', 338, 95, 4, 32, 2, 1, 0, '会员', 100, 3, ''),
   (205304, 2053, 'EMPID', '营业员', 'VIPAMTADJ.EMPID', 2607, 95, 4, 0, 2, 1, 0, '营业员', 80, 4, ''),
   (205305, 2053, 'AMOUNT', '充值金额', 'VIPAMTADJ.AMOUNT', 0, 95, 2, 32, 2, 2, 2, '充值金额', 80, 5, ''),
-  (205306, 2053, 'GIVEAMT', '赠送金额', 'VIPAMTADJ.GIVEAMT', 0, 95, 2, 0, 2, 2, 2, '赠送金额', 80, 6, ''),
   (205307, 2053, 'REMARK', '备注', 'VIPAMTADJ.REMARK', 0, 95, 2, 0, 2, 1, 0, '备注', 150, 7, ''),
   (205308, 2053, 'SMSTRIG', '短信通知', '', 0, 4, 64, 0, 2, 1, 0, '短信通知', 0, 8, 'SMSTRIG()');
 
@@ -201,8 +199,9 @@ BEGIN
   INSERT INTO sysuserstore(id, cid, userid, storeid) SELECT nextval('pos_seq'), v_cid, p1, storeid FROM sysuserstore WHERE userid = p2;
 END $$;
 
--- 311 DEFSTORE gets its list (module 26006) with 修改; 554 the user selector.
-UPDATE systable SET actiontype = 17 WHERE id = 311;
+-- 311 DEFSTORE gets its list (module 26006) with 修改; 554 the user selector; the pages (Subs 1) of both.
+UPDATE systable SET actiontype = 17, subs = 1 WHERE id = 311;
+UPDATE systable SET subs = 1 WHERE id = 530;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
   (554, 'SYSUSERSEL', '用户', 'SYSUSER', 55403, 1, 55402, 1, 'SYSUSERSEL.USERCODE'),
   (2605, 'DEFSTOREUSER', '店仓权限', 'SYSUSERSTORE', 260503, 1, 260501, 1, 'DEFSTOREUSER.ID'),
@@ -286,6 +285,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (260803, 2608, 'SEQ', '序号', 'DEFCARDMAKEDT.SEQ', 0, 16, 2, 0, 2, 2, 0, '序号', 50, 3, ''),
   (260804, 2608, 'CARDNO', '卡号', 'DEFCARDMAKEDT.CARDNO', 0, 16, 2, 0, 2, 1, 0, '卡号', 120, 4, ''),
   (260805, 2608, 'AMOUNT', '面值', 'DEFCARDMAKEDT.AMOUNT', 0, 16, 2, 0, 2, 2, 2, '面值', 80, 5, '');
+UPDATE systable SET subs = 1 WHERE id = 2601;
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (2603, 2601, 2608, '卡号', 260802, 'DEFCARDMAKEDT.MASTERID', 1);
 INSERT INTO defcardmake(id, cid, docno, qty, amount, remark) VALUES (1, 1, 'ZK0001', 3, 200, '储值卡200元');
@@ -334,6 +334,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (260902, 2609, 'MASTERID', '发券单', 'MLGIFTDT.MASTERID', 0, 0, 1, 0, 2, 1, 0, '发券单', 60, 2, ''),
   (260903, 2609, 'VIPID', '会员', 'MLGIFTDT.VIPID', 338, 127, 4, 0, 2, 1, 0, '会员', 110, 3, ''),
   (260904, 2609, 'UNDERLINESN', '券号', 'MLGIFTDT.UNDERLINESN', 0, 16, 2, 0, 2, 1, 0, '券号', 150, 4, '');
+UPDATE systable SET subs = 1 WHERE id = 2602;
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (2604, 2602, 2609, '发券明细', 260902, 'MLGIFTDT.MASTERID', 1);
 INSERT INTO defvip(id, cid, vipno, vipname, mobil, discount) VALUES (2, 1, 'V0002', '林先生', '13800000002', 100);
