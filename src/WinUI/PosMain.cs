@@ -10,6 +10,7 @@ namespace Normetro.Frame.WinUI
     /// <summary>
     /// 联网 POS 零售：主表 TMPRETAIL（B，表 707）+ 明细 TMPRETAILDT（B2，表 708，列表由 Builder 生成）。
     /// 功能键同单机 OffPosMain：F1 工具栏、F2 新单、F3 营业员、F4 换购、F5 付款、F6 改价、F7 改数量、F8 改金额、F9 打折、F11 日期、F12 VIP。
+    /// 其他：零售单表的自定义动作（如 VIP新增/修改）。
     /// StatusDt 为扫入明细的状态：1 正常、8 退货、32 取货、64 退订。
     /// </summary>
     public class PosMain : FormBase
@@ -341,6 +342,7 @@ namespace Normetro.Frame.WinUI
                 return;
             }
             if (dr.Table.Columns.Contains("ID")) VipId = Func.ConvertInt(dr["ID"]);
+            VipKey = "";
             VipNo = Get(dr, "VIPNO");
             VipMobil = Get(dr, "MOBIL");
             string name = Get(dr, "VIPNAME");

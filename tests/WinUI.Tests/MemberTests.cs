@@ -478,6 +478,70 @@ namespace WinUI.Tests
             Assert.Equal("尊敬的陈女士，您已充值100.00元，赠送20.00元，当前余额" + balance + "元。", m["CONTENT"]);
         }
 
+        /// <summary>
+        /// The trigger's rules, on a top-up of a member without a mobile (module 1990): 短信通知 queues and sends
+        /// nothing and says nothing; with the trigger switched off it warns that no trigger is set.
+        /// </summary>
+        [Fact]
+        public void TopUpTriggerSendsNothingWithoutMobileAndWarnsWithoutTrigger()
+        {
+            Backstage.SignIn();
+            Ui.DB.ExecuteNonQueryStr("insert into defvip(id, cid, vipno, vipname, mobil) values (2692, 1, 'V2692', '无手机', '') on conflict do nothing");
+            Ui.DB.ExecuteNonQueryStr("insert into vipamtadj(id, cid, storeid, vipid, amount, remark) values (2693, 1, 1, 2692, 10, '无手机充值') on conflict do nothing");
+            DataEdit adj = null;
+            int queued = -1;
+            try
+            {
+                UiScript ui = RunModule(1990, (main, u) => u
+                    .Then(() => OpenDoc(1990, "无手机充值"))
+                    .Then(() => (adj = Edit(ModuleDoc(1990), 2053)) != null && Other(adj, "短信通知") != null)
+                    .Then(() => Other(adj, "短信通知").PerformClick())
+                    .Then(() => Idle(adj))
+                    .Then(() =>
+                    {
+                        queued = Func.ConvertInt(Scalar("select count(1) from smssend where docid=2693"));
+                        Ui.DB.ExecuteNonQueryStr("update smstrig set isuse=0 where id=1");
+                        Other(adj, "短信通知").PerformClick();
+                    })
+                    .ThenMessage()
+                    .Then(() => Click(Tool(adj, "btClose"))));
+
+                Assert.Equal(0, queued);
+                Assert.Equal(new[] { "没有相关的单据触发消息设置，请先到消息平台中设置！" }, ui.Messages.ToArray());
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("update smstrig set isuse=1 where id=1"); }
+        }
+
+        /// <summary>
+        /// A top-up must book money: 新增 on 会员充值 (module 1990) with the amount 0 is refused by the server and
+        /// the member's balance stays as it was.
+        /// </summary>
+        [Fact]
+        public void TopUpOfNothingIsRefused()
+        {
+            Backstage.SignIn();
+            string before = Scalar("select balance from defvip where id=2");
+            DataEdit adj = null;
+            string error = null;
+            UiScript ui = RunModule(1990, (main, u) => u
+                .Then(() => ModuleDoc(1990) != null && ModuleDoc(1990).B.DataTable != null && Idle(ModuleDoc(1990)))
+                .Then(() => Click(Tool(ModuleDoc(1990), "btInsert")))
+                .Then(() => (adj = Edit(ModuleDoc(1990), 2053)) != null && Box(adj, "AMOUNT") != null)
+                .Then(() =>
+                {
+                    Box(adj, "STOREID").Text = "南京路店";
+                    Box(adj, "VIPID").Text = "V0002";
+                    Box(adj, "AMOUNT").Text = "0";
+                    Click(Tool(adj, "btSave"));
+                })
+                .Then(() => (error = Waits(adj)) != "" || u.Messages.Count > 0)
+                .Then(() => Click(Tool(adj, "btClose"))));
+
+            Assert.Contains("充值金额必须大于0！", error + string.Join(" | ", ui.Messages));
+            Assert.Equal(before, Scalar("select balance from defvip where id=2"));
+            Assert.Equal("0", Scalar("select count(1) from vipamtadj where vipid=2"));
+        }
+
         // ------------------------------------------------------------------ coupons
 
         /// <summary>
@@ -510,6 +574,38 @@ namespace WinUI.Tests
                     string.Join(",", ybs.Coupons.Select(c => c["memberNo"] + ":" + c["masterId"] + ":" + c["startTime"] + ":" + c["validityDate"])));
                 Assert.Equal(string.Join(",", ybs.Coupons.Select(c => (string)c["UnderLineSN"])),
                     Scalar("select string_agg(underlinesn, ',' order by vipid) from mlgiftdt where masterid=1"));
+            }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3455, 3456, 3457)");
+            }
+        }
+
+        /// <summary>
+        /// The service checks the signature: with a secret (3457) that is not the app's, 发券 on FQ2694 gets the
+        /// service's refusal, no coupon is issued and the line keeps no serial.
+        /// </summary>
+        [Fact]
+        public void CouponWithAWrongSecretIsRefusedByTheLoyaltyService()
+        {
+            Backstage.SignIn();
+            Ui.DB.ExecuteNonQueryStr("insert into mlgift(id, cid, docno, couponid, datebeg, dateend) values (2694, 1, 'FQ2694', 'CP200', current_date, current_date + 30) on conflict do nothing");
+            Ui.DB.ExecuteNonQueryStr("insert into mlgiftdt(id, cid, masterid, vipid) values (2694, 1, 2694, 1) on conflict do nothing");
+            using (YbsLoyalty ybs = new YbsLoyalty(18421, "YBSAPP", "YBSSECRET"))
+            try
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3455 then :1 when 3456 then 'YBSAPP' else 'OTHER' end where cid=1 and parmcode in (3455, 3456, 3457)", ybs.Address);
+                DataEdit doc = null;
+                UiScript ui = RunModule(26004, (main, u) => u
+                    .Then(() => OpenDoc(26004, "FQ2694"))
+                    .Then(() => (doc = Edit(ModuleDoc(26004), 2602)) != null && Other(doc, "发券") != null)
+                    .Then(() => Other(doc, "发券").PerformClick())
+                    .Then(() => ybs.Requests.Count == 1 && Idle(doc))
+                    .Then(() => Click(Tool(doc, "btClose"))));
+
+                Assert.Empty(ybs.Coupons);
+                Assert.Equal("", Scalar("select coalesce(underlinesn, '') from mlgiftdt where id=2694"));
+                Assert.Equal("0", Scalar("select status from mlgift where id=2694"));
             }
             finally
             {
