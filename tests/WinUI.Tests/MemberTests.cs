@@ -557,6 +557,7 @@ namespace WinUI.Tests
             try
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3455 then :1 when 3456 then 'YBSAPP' else 'YBSSECRET' end where cid=1 and parmcode in (3455, 3456, 3457)", ybs.Address);
+                Ui.FM.RemoveVar(3455, 3456, 3457);   // as the main window's 刷新 after a change of parameters
                 DataEdit doc = null;
                 UiScript ui = RunModule(26004, (main, u) => u
                     .Then(() => OpenDoc(26004, "FQ0001"))
@@ -578,6 +579,7 @@ namespace WinUI.Tests
             finally
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3455, 3456, 3457)");
+                Ui.FM.RemoveVar(3455, 3456, 3457);   // as the main window's 刷新 after a change of parameters
             }
         }
 
@@ -595,6 +597,7 @@ namespace WinUI.Tests
             try
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3455 then :1 when 3456 then 'YBSAPP' else 'OTHER' end where cid=1 and parmcode in (3455, 3456, 3457)", ybs.Address);
+                Ui.FM.RemoveVar(3455, 3456, 3457);   // as the main window's 刷新 after a change of parameters
                 DataEdit doc = null;
                 UiScript ui = RunModule(26004, (main, u) => u
                     .Then(() => OpenDoc(26004, "FQ2694"))
@@ -610,6 +613,7 @@ namespace WinUI.Tests
             finally
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3455, 3456, 3457)");
+                Ui.FM.RemoveVar(3455, 3456, 3457);   // as the main window's 刷新 after a change of parameters
             }
         }
     }
