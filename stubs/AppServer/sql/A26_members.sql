@@ -2,15 +2,15 @@
 -- the top-up 会员充值 (2053, module 1990), members' delivery addresses (2330) on the 全渠道下单 order
 -- (QDRETAIL, module 1604), the store/user 店仓权限 (who may work in which store) with their copy, the
 -- card-making document 制卡单, SMS triggers and the coupon document 发券单 with the loyalty service.
--- Menu: 基础资料 > 客户管理 > 会员管理 (members, top-ups, card making, coupons), 系统 > 店铺, 零售 > 全渠道下单.
+-- Menu: 业务管理 > 零售管理 > 会员管理 (members, top-ups, card making, coupons) and 零售 > 全渠道下单, 系统 > 店铺.
 
 -- ---------------------------------------------------------------- menu
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
-  (26001, 101, 'G_VIP', '会员管理', '', 3, '1000126', 0, '', 0, 26),
-  (26002, 26001, 'DEFVIP', '会员资料', 'table', 4, '100012601', 2, '', 338, 1),
-  (1990, 26001, 'VIPAMTADJ', '会员充值', 'table', 4, '100012602', 2, '', 2053, 2),
-  (26003, 26001, 'DEFCARDMAKE', '制卡单', 'table', 4, '100012603', 2, '', 2601, 3),
-  (26004, 26001, 'MLGIFT', '发券单', 'table', 4, '100012604', 2, '', 2602, 4),
+  (26001, 202, 'G_VIP', '会员管理', '', 3, '2000226', 0, '', 0, 26),
+  (26002, 26001, 'DEFVIP', '会员资料', 'table', 4, '200022601', 2, '', 338, 1),
+  (1990, 26001, 'VIPAMTADJ', '会员充值', 'table', 4, '200022602', 2, '', 2053, 2),
+  (26003, 26001, 'DEFCARDMAKE', '制卡单', 'table', 4, '200022603', 2, '', 2601, 3),
+  (26004, 26001, 'MLGIFT', '发券单', 'table', 4, '200022604', 2, '', 2602, 4),
   (26006, 1021, 'DEFSTORE', '店铺', 'table', 4, '100020126', 2, '', 311, 26),
   (1604, 2021, 'QDRETAIL', '全渠道下单', 'table', 4, '200020126', 2, '', 2604, 26);
 
