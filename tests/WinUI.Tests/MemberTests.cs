@@ -347,6 +347,7 @@ namespace WinUI.Tests
         public void StoreTakesTheRightsOfThePickedStore()
         {
             Backstage.SignIn();
+            Ui.DB.ExecuteNonQueryStr("delete from sysuserstore where storeid=2 and userid<>1");
             DataEdit store = null;
             int users = 0, before = 0;
             UiScript ui = RunModule(26006, (main, u) => u
@@ -367,35 +368,46 @@ namespace WinUI.Tests
             Assert.Equal("1,18", Scalar("select string_agg(userid::text, ',' order by userid) from sysuserstore where storeid=1"));
         }
 
-        /// <summary>The rows the store's page 店仓权限 shows.</summary>
-        static int Users(DataEdit store)
+        /// <summary>The rows the edit form's page (sub-table) of that name shows, once loaded (else null).</summary>
+        static DataTable Page(DataEdit e, string name)
         {
-            TabPage p = All<TabPage>(store).FirstOrDefault(x => x.Text == "店仓权限");
-            if (p != null) ((TabControl)p.Parent).SelectedTab = p;
+            TabPage p = All<TabPage>(e).FirstOrDefault(x => x.Text == name);
+            if (p != null && ((TabControl)p.Parent).SelectedTab != p) ((TabControl)p.Parent).SelectedTab = p;
             SubTable sub = p == null ? null : p.Tag as SubTable;
-            return sub == null || sub.B == null || sub.B.DataTable == null ? -1 : sub.B.DataTable.Rows.Count;
+            return sub == null || sub.B == null ? null : sub.B.DataTable;
+        }
+
+        static int Users(DataEdit e)
+        {
+            DataTable dt = Page(e, "店仓权限");
+            return dt == null ? -1 : dt.Rows.Count;
         }
 
         /// <summary>
         /// 用户 (module 10221), user 018 (store S01): 其他 - 复制店仓权限 (SYSUSER_COPYPPERS, the user selector 554)
-        /// with user 000 picked gives 018 the stores of 000.
+        /// with user 000 picked gives 018 the stores of 000, which its page 店仓权限 then shows.
         /// </summary>
         [Fact]
         public void UserTakesTheStoresOfThePickedUser()
         {
             Backstage.SignIn();
+            Ui.DB.ExecuteNonQueryStr("delete from sysuserstore where userid=18 and storeid<>1");
             DataEdit user = null;
+            int before = 0, after = 0;
             UiScript ui = RunModule(10221, (main, u) => u
                 .Then(() => OpenDoc(10221, "018"))
                 .Then(() => (user = Edit(ModuleDoc(10221), 530)) != null && Other(user, "复制店仓权限") != null)
+                .Then(() => (before = Users(user)) == 1)
                 .Then(() => Other(user, "复制店仓权限").PerformClick())
                 .Then(() => Sel(user) != null && Sel(user).B.T.ID == 554)
                 .Then(() => Pick(Sel(user), "USERCODE", "000"))
                 .Then(() => Scalar("select string_agg(storeid::text, ',' order by storeid) from sysuserstore where userid=18") == "1,2")
-                .Then(() => Idle(user))
+                .Then(() => (after = Users(user)) == 2 && Idle(user))
                 .Then(() => Click(Tool(user, "btClose"))));
 
             Assert.Empty(ui.Messages);
+            Assert.Equal(1, before);
+            Assert.Equal(2, after);
             Assert.Equal("1,2", Scalar("select string_agg(storeid::text, ',' order by storeid) from sysuserstore where userid=1"));
         }
 
@@ -404,7 +416,7 @@ namespace WinUI.Tests
         /// <summary>
         /// 制卡单 (module 26003), ZK0001 (3 cards of 200): 其他 - 制卡 (DEFCARDMAKE_HCE) opens PosCardMake; two card
         /// numbers typed (as the reader types them) open those stored-value cards with 200 each and move to the
-        /// next card; a number that is already a card is refused. Closing refreshes the page of cards.
+        /// next card; a number that is already a card is refused. Closing shows the numbers on the page of cards.
         /// </summary>
         [Fact]
         public void CardMakingBindsCardNumbersToTheDocumentsCards()
@@ -412,6 +424,7 @@ namespace WinUI.Tests
             Backstage.SignIn();
             DataEdit doc = null;
             PosCardMake make = null;
+            DataTable cards = null;
             int rows = 0;
             UiScript ui = RunModule(26003, (main, u) => u
                 .Then(() => OpenDoc(26003, "ZK0001"))
@@ -428,7 +441,8 @@ namespace WinUI.Tests
                 })
                 .ThenMessage()
                 .Then(() => make.Close())
-                .Then(() => Idle(doc))
+                .Then(() => Idle(doc) && (cards = Page(doc, "卡号")) != null && cards.Rows.Count == 3
+                            && cards.Rows.Cast<DataRow>().Any(r => r.ItemArray.Contains("HC26002")))
                 .Then(() => Click(Tool(doc, "btClose"))));
 
             Assert.Equal(3, rows);
