@@ -476,7 +476,7 @@ namespace WinUI.Tests
         public void TopUpTriggerSendsTheMembersMessage()
         {
             Backstage.SignIn();
-            Ui.DB.ExecuteNonQueryStr("insert into vipamtadj(id, cid, storeid, vipid, empid, amount, giveamt, remark) values (2690, 1, 1, 1, 1, 100, 20, '短信测试') on conflict do nothing");
+            Ui.DB.ExecuteNonQueryStr("insert into vipamtadj(id, cid, storeid, vipid, empid, amount, remark) values (2690, 1, 1, 1, 1, 100, '短信测试') on conflict do nothing");
             DataEdit adj = null;
             UiScript ui = RunModule(1990, (main, u) => u
                 .Then(() => OpenDoc(1990, "短信测试"))
@@ -489,7 +489,7 @@ namespace WinUI.Tests
             string balance = Func.ConvertMoney(Scalar("select balance from defvip where id=1")).ToString("0.00");
             DataRow m = Ui.DB.ExecuteDataRowStr("select mobile, content from smssend where docid=2690");
             Assert.Equal("13800000001", m["MOBILE"]);
-            Assert.Equal("尊敬的陈女士，您已充值100.00元，赠送20.00元，当前余额" + balance + "元。", m["CONTENT"]);
+            Assert.Equal("尊敬的陈女士，您已充值100.00元，当前余额" + balance + "元。", m["CONTENT"]);
         }
 
         /// <summary>

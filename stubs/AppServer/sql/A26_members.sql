@@ -53,21 +53,19 @@ BEGIN
 END $$;
 
 -- ---------------------------------------------------------------- 会员充值 (table 2053, module 1990)
--- A top-up books AMOUNT (paid) plus GIVEAMT (given) onto the member's balance; changing or deleting it
--- books the difference.
+-- A top-up books its AMOUNT onto the member's balance; changing or deleting it books the difference.
 CREATE TABLE vipamtadj (
   id integer PRIMARY KEY, cid integer NOT NULL, storeid integer, vipid integer NOT NULL REFERENCES defvip(id), empid integer,
-  amount numeric(14,2) NOT NULL DEFAULT 0, giveamt numeric(14,2) DEFAULT 0, remark varchar(200) DEFAULT '',
+  amount numeric(14,2) NOT NULL DEFAULT 0, remark varchar(200) DEFAULT '',
   createtime timestamp DEFAULT localtimestamp(0));
 CREATE FUNCTION vipamtadj_book() RETURNS trigger LANGUAGE plpgsql AS $$
 BEGIN
   IF TG_OP <> 'INSERT' THEN
-    UPDATE defvip SET balance = balance - OLD.amount - coalesce(OLD.giveamt, 0) WHERE id = OLD.vipid;
+    UPDATE defvip SET balance = balance - OLD.amount WHERE id = OLD.vipid;
   END IF;
   IF TG_OP = 'DELETE' THEN RETURN OLD; END IF;
   IF coalesce(NEW.amount, 0) <= 0 THEN PERFORM geterr('充值金额必须大于0！'); END IF;
-  IF coalesce(NEW.giveamt, 0) < 0 THEN PERFORM geterr('赠送金额不能为负！'); END IF;
-  UPDATE defvip SET balance = balance + NEW.amount + coalesce(NEW.giveamt, 0) WHERE id = NEW.vipid;
+  UPDATE defvip SET balance = balance + NEW.amount WHERE id = NEW.vipid;
   RETURN NEW;
 END $$;
 CREATE TRIGGER vipamtadj_book AFTER INSERT OR UPDATE OR DELETE ON vipamtadj FOR EACH ROW EXECUTE FUNCTION vipamtadj_book();
@@ -116,9 +114,8 @@ CREATE FUNCTION smstrig_vipamtadj(p1 integer, p2 integer, OUT r_out text) LANGUA
 DECLARE v_text text; v_cid integer; v_mobil text;
 BEGIN
   SELECT a.cid, trim(v.mobil),
-      replace(replace(replace(replace(replace(g.content, '{VIPNAME}', coalesce(v.vipname, v.vipno)), '{VIPNO}', v.vipno),
-        '{AMOUNT}', to_char(a.amount, 'FM999999990.00')), '{GIVEAMT}', to_char(coalesce(a.giveamt, 0), 'FM999999990.00')),
-        '{BALANCE}', to_char(v.balance, 'FM999999990.00'))
+      replace(replace(replace(replace(g.content, '{VIPNAME}', coalesce(v.vipname, v.vipno)), '{VIPNO}', v.vipno),
+        '{AMOUNT}', to_char(a.amount, 'FM999999990.00')), '{BALANCE}', to_char(v.balance, 'FM999999990.00'))
     INTO v_cid, v_mobil, v_text
     FROM vipamtadj a JOIN defvip v ON v.id = a.vipid JOIN smstrig g ON g.id = p2 AND g.cid = a.cid WHERE a.id = p1;
   IF v_cid IS NULL THEN PERFORM geterr('充值单或短信触发设置不存在！'); END IF;
@@ -140,7 +137,7 @@ BEGIN
 END $$;
 
 INSERT INTO smstrig(id, cid, tableid, columnid, trigname, trigproc, content) VALUES
-  (1, 1, 2053, 205308, '充值通知', 'SmsTrig_VipAmtAdj', '尊敬的{VIPNAME}，您已充值{AMOUNT}元，赠送{GIVEAMT}元，当前余额{BALANCE}元。');
+  (1, 1, 2053, 205308, '充值通知', 'SmsTrig_VipAmtAdj', '尊敬的{VIPNAME}，您已充值{AMOUNT}元，当前余额{BALANCE}元。');
 
 -- ---------------------------------------------------------------- 收货地址 (table 2330) and 全渠道下单 (QDRETAIL)
 CREATE TABLE defvipaddress (
