@@ -22,7 +22,7 @@ namespace WinUI.Tests
 
         static string Scalar(string sql, params object[] args) { return Ui.DB.ExecuteScalarStr(sql, args); }
 
-        /// <summary>Signs in, shows a fresh main window, opens module mod from it and plays the steps.</summary>
+        /// <summary>Shows a fresh main window, opens module mod from it as its menu does and plays the steps.</summary>
         static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
         {
             FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
@@ -34,10 +34,15 @@ namespace WinUI.Tests
             ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
             steps(main, ui);
             ui.Then(() => main.Close());
+            // What the windows' wait overlays show, kept each second while the main window is open.
             string waits = "";
-            ui.Then(() => true);
-            try { ui.Run(() => { main.Shown += delegate { Timer t = new Timer { Interval = 1000 }; t.Tick += delegate { waits = Waits(main); }; t.Start(); }; main.ShowDialog(); }, 40000); }
+            Timer t = new Timer { Interval = 1000 };
+            t.Tick += delegate { if (!main.IsDisposed) waits = Waits(main); };
+            main.Shown += delegate { t.Start(); };
+            main.FormClosed += delegate { t.Stop(); };
+            try { ui.Run(() => main.ShowDialog(), 40000); }
             catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages) + "; waits: " + waits); }
+            finally { t.Dispose(); }
             ui.Messages.Remove("是否要退出系统？");
             return ui;
         }
