@@ -10,6 +10,7 @@ namespace Normetro.Frame.WinUI
     /// <summary>
     /// 联网 POS 零售：主表 TMPRETAIL（B，表 707）+ 明细 TMPRETAILDT（B2，表 708，列表由 Builder 生成）。
     /// 功能键同单机 OffPosMain：F1 工具栏、F2 新单、F3 营业员、F4 换购、F5 付款、F6 改价、F7 改数量、F8 改金额、F9 打折、F11 日期、F12 VIP。
+    /// 其他：零售单表的自定义动作（如 VIP新增/修改）。
     /// StatusDt 为扫入明细的状态：1 正常、8 退货、32 取货、64 退订。
     /// </summary>
     public class PosMain : FormBase
@@ -41,6 +42,8 @@ namespace Normetro.Frame.WinUI
         public string StoreName = "";
         public string VipNo = "";
         public string VipMobil = "";
+        /// <summary>VIP 输入框中找不到会员的卡号或手机号（VIP新增时带入）</summary>
+        public string VipKey = "";
         public string BillDate = "";
         public decimal FAmount;
         public decimal Qty;
@@ -205,12 +208,31 @@ namespace Normetro.Frame.WinUI
                 FX.DisId = B2.GetFx("DISID");
                 FX.NoPrice = B2.GetFx("NOPRICE");
                 HideTool("");
+                AddOthers();
                 SetEdit(ItemId);
             }
             catch (Exception ex)
             {
                 ShowWarning(ex);
             }
+        }
+
+        /// <summary>其他：零售单表（B）修改时显示的自定义动作（如 VIP新增/修改），同编辑界面的其他菜单</summary>
+        private void AddOthers()
+        {
+            if (tool1.Items.ContainsKey("btOthers")) return;
+            ToolStripDropDownButton others = new ToolStripDropDownButton(Func.StrConv("其他"));
+            others.Name = "btOthers";
+            foreach (Column c in B.T.Columns)
+                if (c.InputType == InputType.Others && c.IsModifyDisp)
+                {
+                    Column col = c;
+                    ToolStripMenuItem it = new ToolStripMenuItem(col.DispName);
+                    it.Tag = col;
+                    it.Click += delegate { B.item_Click(col.DispName, col); };
+                    others.DropDownItems.Add(it);
+                }
+            if (others.DropDownItems.Count > 0) tool1.Items.Add(others);
         }
 
         private string MasterFilter()
@@ -321,6 +343,7 @@ namespace Normetro.Frame.WinUI
                 return;
             }
             if (dr.Table.Columns.Contains("ID")) VipId = Func.ConvertInt(dr["ID"]);
+            VipKey = "";
             VipNo = Get(dr, "VIPNO");
             VipMobil = Get(dr, "MOBIL");
             string name = Get(dr, "VIPNAME");

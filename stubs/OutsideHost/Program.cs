@@ -51,6 +51,7 @@ namespace OutsideHost
             yz.SelfFetches.AddRange(Items(data, "yzSelfFetches", null, null));
             YtzGateway ytz = new YtzGateway(Port("YtzPort"), Set("YtzKey"));
             UmsGateway ums = new UmsGateway(Port("UmsPort"), Set("UmsAppId"), Set("UmsAppKey"));
+            YbsLoyalty ybs = new YbsLoyalty(Port("YbsPort"), Set("YbsAppKey"), Set("YbsSecret"));
             RfidReaderHost rfid = new RfidReaderHost(Port("RfidPort"), Port("RfidWsPort"), data["rfid"].Select(t => (string)t).ToArray());
 
             Console.WriteLine("qkurl=" + qk.ApiBase);
@@ -83,6 +84,9 @@ namespace OutsideHost
             Console.WriteLine("umsurl=" + ums.Url.TrimEnd('/'));
             Console.WriteLine("umsappid=" + ums.AppId);
             Console.WriteLine("umskey=" + ums.AppKey);
+            Console.WriteLine("ybsurl=" + ybs.Address);
+            Console.WriteLine("ybskey=" + ybs.AppKey);
+            Console.WriteLine("ybssecret=" + ybs.Secret);
             Console.WriteLine("rfid=" + rfid.Address);
             Console.WriteLine("rfidws=" + rfid.WsAddress);
             Console.WriteLine("ready");

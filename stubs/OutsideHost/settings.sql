@@ -16,3 +16,5 @@ INSERT INTO yzapi(id, cid, appid, url, pkey) VALUES (1, 1, :'yzappid', :'yzurl',
 -- 银联商务 (PosUmsPay): address, app id and key.
 UPDATE sysparm SET parmvalue = CASE parmcode WHEN 3024 THEN :'umsurl' WHEN 3025 THEN :'umsappid' ELSE :'umskey' END
  WHERE cid = 1 AND parmcode IN (3024, 3025, 3026);
+UPDATE sysparm SET parmvalue = CASE parmcode WHEN 3455 THEN :'ybsurl' WHEN 3456 THEN :'ybskey' ELSE :'ybssecret' END
+ WHERE cid = 1 AND parmcode IN (3455, 3456, 3457);
