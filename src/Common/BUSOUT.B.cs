@@ -565,7 +565,7 @@ namespace Normetro.Frame.Common
                     return;
                 //单据01(数量) id=?(公司id)
                 //单据01 filename
-                string filename = fl.LocalFilePath.Substring(fl.LocalFilePath.LastIndexOf('\\') + 1);
+                string filename = System.IO.Path.GetFileName(fl.LocalFilePath);
                 string name = filename.Substring(0, filename.LastIndexOf('.')).ToUpper();  //去除扩展名
                 // A file name like NAME(3).ext gives key NAME and count 3; with no bracket the
                 // count is "0".

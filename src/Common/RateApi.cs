@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 
 namespace Normetro.Frame.Common
 {
@@ -28,7 +27,8 @@ namespace Normetro.Frame.Common
 
     /// <summary>
     /// 在线汇率接口。The url (format string, {0} = currency code, {1} = key) and the key come from the
-    /// appSettings "RateApiUrl" and "RateApiKey"; the default url is a currency→CNY exchange query that
+    /// appSettings "RateApiUrl" and "RateApiKey" (read as FormBase.GetAppSet reads them, so a changed
+    /// setting is seen without a restart); the default url is a currency→CNY exchange query that
     /// answers {error_code, reason, result:[{exchange..}, {exchange..}]}.
     /// </summary>
     public static class RateApi
@@ -37,10 +37,10 @@ namespace Normetro.Frame.Common
 
         public static RateResult GetRate(string currency)
         {
-            string key = ConfigurationManager.AppSettings["RateApiKey"];
+            string key = Normetro.Frame.WinUI.FormBase.GetAppSet("RateApiKey");
             if (string.IsNullOrEmpty(key))
                 return new RateResult { error_code = -1, reason = " 未配置汇率接口密钥(RateApiKey)" };
-            string fmt = ConfigurationManager.AppSettings["RateApiUrl"];
+            string fmt = Normetro.Frame.WinUI.FormBase.GetAppSet("RateApiUrl");
             if (string.IsNullOrEmpty(fmt)) fmt = DefaultUrl;
             try
             {

@@ -41,6 +41,8 @@ namespace OutsideHost
             yz.Coupons.AddRange(Items(data, "yzCoupons", null, null));
             yz.SelfFetches.AddRange(Items(data, "yzSelfFetches", null, null));
             YtzGateway ytz = new YtzGateway(Port("YtzPort"), Set("YtzKey"));
+            RateService rate = new RateService(Port("RatePort"), Set("RateKey"));
+            foreach (JObject r in Items(data, "rates", null, null)) rate.Add((string)r["code"], (string)r["name"], (decimal)r["rate"]);
             RfidReaderHost rfid = new RfidReaderHost(Port("RfidPort"), Port("RfidWsPort"), data["rfid"].Select(t => (string)t).ToArray());
 
             Console.WriteLine("qkurl=" + qk.ApiBase);
@@ -62,6 +64,8 @@ namespace OutsideHost
             Console.WriteLine("yzkey=" + yz.PrivateKey);
             Console.WriteLine("ytzurl=" + ytz.Url + "ytz");
             Console.WriteLine("ytzkey=" + Set("YtzKey"));
+            Console.WriteLine("rateurl=" + rate.UrlFormat);
+            Console.WriteLine("ratekey=" + rate.Key);
             Console.WriteLine("rfid=" + rfid.Address);
             Console.WriteLine("rfidws=" + rfid.WsAddress);
             Console.WriteLine("ready");
