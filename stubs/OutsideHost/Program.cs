@@ -52,6 +52,8 @@ namespace OutsideHost
             YtzGateway ytz = new YtzGateway(Port("YtzPort"), Set("YtzKey"));
             UmsGateway ums = new UmsGateway(Port("UmsPort"), Set("UmsAppId"), Set("UmsAppKey"));
             YbsLoyalty ybs = new YbsLoyalty(Port("YbsPort"), Set("YbsAppKey"), Set("YbsSecret"));
+            RateService rate = new RateService(Port("RatePort"), Set("RateKey"));
+            foreach (JObject r in Items(data, "rates", null, null)) rate.Add((string)r["code"], (string)r["name"], (decimal)r["rate"]);
             RfidReaderHost rfid = new RfidReaderHost(Port("RfidPort"), Port("RfidWsPort"), data["rfid"].Select(t => (string)t).ToArray());
 
             Console.WriteLine("qkurl=" + qk.ApiBase);
@@ -87,6 +89,8 @@ namespace OutsideHost
             Console.WriteLine("ybsurl=" + ybs.Address);
             Console.WriteLine("ybskey=" + ybs.AppKey);
             Console.WriteLine("ybssecret=" + ybs.Secret);
+            Console.WriteLine("rateurl=" + rate.UrlFormat);
+            Console.WriteLine("ratekey=" + rate.Key);
             Console.WriteLine("rfid=" + rfid.Address);
             Console.WriteLine("rfidws=" + rfid.WsAddress);
             Console.WriteLine("ready");
