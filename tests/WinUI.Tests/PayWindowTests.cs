@@ -338,7 +338,7 @@ namespace WinUI.Tests
               .Then(() => Answer("12345678"))
               .ThenMessage()
               .Then(() => Click(ToolOf(edit[0], "btClose")));
-            OpenDoc(ui, 31004, 4, "S01", edit);
+            OpenDoc(ui, 26006, 4, "S01", edit);
             ui.Then(() => Others(edit[0], "通联终端登记"))
               .ThenMessage()
               .Then(() => FormMain.Instance.Close());

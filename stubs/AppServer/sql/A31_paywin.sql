@@ -241,7 +241,8 @@ INSERT INTO buspayret(id, cid, docno, docdate, origid, amount, status) VALUES (3
 -- ---------------------------------------------------------------- payment settings (menu 零售管理 > 支付设置)
 -- 3101 DEFSTOREUMS 收款终端 (a till's 银联商务 / 收钱吧 terminal; 其他 - 激活 on its edit form: DEFSTOREUMS_ACT()),
 -- 3102 DEFEPAY 收支定义 (a store's payment accounts; 其他 - 微信秘钥: DEFEPAY_WXKEY() stores the key encrypted);
--- 311 DEFSTORE gets 其他 - 通联终端登记 (VSPTERMINFO_GET()) on its edit form (Search+Insert+Update 25 as the others).
+-- 311 DEFSTORE (its list is module 26006 店铺, sql/A26_members.sql) gets 其他 - 通联终端登记 (VSPTERMINFO_GET()) on its
+-- edit form (Update).
 CREATE TABLE defepay (id integer PRIMARY KEY, cid integer NOT NULL, storeid integer REFERENCES defstore(id),
   provider varchar(10) DEFAULT 'WX', mchid varchar(40) DEFAULT '', wxkey varchar(200) DEFAULT '');
 INSERT INTO defepay(id, cid, storeid, provider, mchid) VALUES (1, 1, 1, 'WX', '1900000001'), (2, 1, 2, 'WX', '1900000002');
@@ -267,5 +268,4 @@ UPDATE systable SET actiontype = actiontype | 16 WHERE id = 311;
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (31001, 202, 'G_PAYSET', '支付设置', '', 3, '2000231', 0, '', 0, 31),
   (31002, 31001, 'DEFSTOREUMS', '收款终端', 'table', 4, '200023101', 2, '', 3101, 1),
-  (31003, 31001, 'DEFEPAY', '收支定义', 'table', 4, '200023102', 2, '', 3102, 2),
-  (31004, 31001, 'DEFSTORE', '店铺', 'table', 4, '200023103', 2, '', 311, 3);
+  (31003, 31001, 'DEFEPAY', '收支定义', 'table', 4, '200023102', 2, '', 3102, 2);
