@@ -704,6 +704,7 @@ namespace WinUI.Tests
             PosWxPay wx = null;
             bool zeroWindow = true, retWindow = true;
             DataEdit tk2 = null;
+            string madeBy = null;
             string cancelled = null, cash = null;
             UiScript ui = new UiScript();
             ui.Then(() => FormMain.Instance.Visible);
@@ -727,9 +728,21 @@ namespace WinUI.Tests
               .Then(() => (edit[0] = Descendants<DataEdit>(DocList(RefundMod)).FirstOrDefault(e => e != tk2 && !e.IsDisposed && e.Visible)) != null && edit[0].B != null && Idle(edit[0]))
               .Then(() => ClickTool(edit[0], "btSave"))
               .ThenMessage()
+              // With its receipt it saves, under the user who made it (the user its refund is logged under).
+              .Then(() =>
+              {
+                  Dictionary<string, Control> box = Descendants<PanelEx>(edit[0]).ToDictionary(x => x.C.ColumnName, x => x.Control);
+                  box["DOCNO"].Text = "TK0099";
+                  box["ORIGID"].Text = "SK0002";
+                  box["AMOUNT"].Text = "10";
+                  ClickTool(edit[0], "btSave");
+              })
+              .Then(() => Idle(edit[0]) && Scalar("select count(1) from buspayret where docno='TK0099'") == "1")
               .Then(() => FormMain.Instance.Close());
-            RunMain(ui);
+            try { RunMain(ui); }
+            finally { madeBy = Scalar("select createid || '|' || origid from buspayret where docno='TK0099'"); Ui.DB.ExecuteNonQueryStr("delete from buspayret where docno='TK0099'"); }
 
+            Assert.Equal("1|2", madeBy);
             Assert.Equal(new[] { "金额必须大于零！", "退款金额不能大于原单金额！", "原收款单不能为空！", "是否要退出系统？" }, ui.Messages.ToArray());
             Assert.Equal(4, asked.Count);
             Assert.False(zeroWindow);
