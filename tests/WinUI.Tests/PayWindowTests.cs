@@ -64,9 +64,9 @@ namespace WinUI.Tests
                     System.Text.Encoding.ASCII.GetBytes("-----BEGIN PRIVATE KEY-----\nMIIB\n-----END PRIVATE KEY-----\n"), 0L });
         }
 
-        static void RunMain(UiScript ui)
+        static void RunMain(UiScript ui, int ms = 60000)
         {
-            Timer dog = new Timer { Interval = 60000 };
+            Timer dog = new Timer { Interval = ms };
             dog.Tick += delegate
             {
                 dog.Stop();
@@ -74,7 +74,7 @@ namespace WinUI.Tests
                 FormMain.Instance.Close();
             };
             dog.Start();
-            try { ui.Run(() => FormMain.Instance.ShowDialog(), 70000); }
+            try { ui.Run(() => FormMain.Instance.ShowDialog(), ms + 10000); }
             finally { dog.Dispose(); foreach (string m in ui.Messages) Console.WriteLine("MSG " + m); }
         }
 
@@ -454,6 +454,97 @@ namespace WinUI.Tests
                     ums.Requests.ConvertAll(r => r.Path).ToArray());
             }
             finally { Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)"); }
+        }
+        /// <summary>
+        /// 收款单 of store S02 by the other gateways: 记账 on SK3151 (收钱吧扫码), SK3152 (农信), SK3153 (工行) and SK3154
+        /// (通联) opens the pay type's window on the receipt's number and amount; the customer's code is sent, the
+        /// gateway's unpaid answer is shown on the window, and the window cancelled leaves the receipt unposted.
+        /// </summary>
+        [Fact]
+        public void ReceiptsOpenTheirGatewayWindowAndStayUnpostedWhileUnpaid()
+        {
+            Backstage.SignIn();
+            UploadVspCert();
+            List<string> asked = new List<string>(), docs = new List<string>(), answers = new List<string>(), status = new List<string>();
+            DataEdit[] edit = new DataEdit[1];
+            Form[] win = new Form[1];
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            string[] nos = { "SK3151", "SK3152", "SK3153", "SK3154" };
+            Type[] types = { typeof(PosSqbPay), typeof(PosNXPay), typeof(PosGHPay), typeof(PosVspPay) };
+            for (int i = 0; i < nos.Length; i++)
+            {
+                string no = nos[i];
+                Type t = types[i];
+                OpenDoc(ui, 20231, no, edit);
+                ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
+                  .Then(() =>
+                  {
+                      foreach (Form f in Descendants<Form>(edit[0])) if (f.GetType() == t && f.Visible) win[0] = f;
+                      return win[0] != null && win[0].GetType() == t && !win[0].IsDisposed;
+                  })
+                  .Then(() =>
+                  {
+                      docs.Add(UiScript.Find<Label>(win[0], "lbDoc").Text + " " + UiScript.Find<Label>(win[0], "lbAmt").Text);
+                      UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789";
+                      Call(win[0], "btPay_Click", null, EventArgs.Empty);
+                  })
+                  .Then(() => UiScript.Find<Label>(win[0], "lbPompt").Text.Contains("未支付"))
+                  .Then(() => { answers.Add(UiScript.Find<Label>(win[0], "lbPompt").Text); Call(win[0], "btCancel_Click", null, EventArgs.Empty); })
+                  .Then(() => win[0].IsDisposed && Idle(edit[0]))
+                  .Then(() => { status.Add(Scalar("select status from buspay where docno=:1", no)); Click(ToolOf(edit[0], "btClose")); });
+            }
+            ui.Then(() => FormMain.Instance.Close());
+            RunMain(ui, 120000);
+
+            Assert.Equal(new[] { "确定要记账吗？", "确定要记账吗？", "确定要记账吗？", "确定要记账吗？" }, asked.ToArray());
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal(new[] { "单据编号：SK3151 金额：" + Func.ToRMB(61m), "单据编号：SK3152 金额：" + Func.ToRMB(62m),
+                "单据编号：SK3153 金额：" + Func.ToRMB(63m), "单据编号：SK3154 金额：" + Func.ToRMB(64m) }, docs.ToArray());
+            Assert.Equal(new[] { "订单 SK3151 未支付，等待顾客付款", "USERPAYING：用户尚未支付", "USERPAYING：用户尚未支付",
+                "USERPAYING：用户尚未支付" }, answers.ToArray());
+            Assert.Equal(new[] { "1", "1", "1", "1" }, status.ToArray());
+        }
+
+        /// <summary>
+        /// 收款单 SK3155 (65, 农信): 记账 opens PosNXPay, the code is sent and the window waits, finding the order unpaid
+        /// (the receipt unposted); once the test marks it paid at the gateway, the window's next query closes it and
+        /// the receipt is posted.
+        /// </summary>
+        [Fact]
+        public void ReceiptCollectedByNXIsPostedOncePaid()
+        {
+            Backstage.SignIn();
+            Ui.DB.ExecuteNonQueryStr("update buspay set status=1 where id=3155");
+            Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid='SK3155'");
+            List<string> asked = new List<string>();
+            DataEdit[] edit = new DataEdit[1];
+            PosNXPay win = null;
+            string waiting = null, unposted = null;
+            UiScript ui = new UiScript();
+            ui.Then(() => FormMain.Instance.Visible);
+            OpenDoc(ui, 20231, "SK3155", edit);
+            ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
+              .Then(() => (win = Child<PosNXPay>(edit[0])) != null)
+              .Then(() =>
+              {
+                  UiScript.Find<TextBox>(win, "txCode").Text = "134567890123456789";
+                  Call(win, "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => (waiting = UiScript.Find<Label>(win, "lbPompt").Text).Contains("未支付"))
+              .Then(() =>
+              {
+                  unposted = Scalar("select status from buspay where id=3155");
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values ('SK3155', :1)", 65m);
+              })
+              .Then(() => win.IsDisposed && Idle(edit[0]) && Scalar("select status from buspay where id=3155") == "2")
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "确定要记账吗？" }, asked.ToArray());
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Contains("用户尚未支付", waiting);
+            Assert.Equal("1", unposted);
         }
         /// <summary>
         /// 退款单 TK3101 (50 of the 银联商务 receipt SK3101, collected): 记账 opens PosUmsPay's refund tab with the original
