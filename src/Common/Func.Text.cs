@@ -476,21 +476,23 @@ namespace Normetro.Frame.Common
             }
             object result = null;
             bool takesDone = false;
+            // The name as written first: DOWHILE and DoWhile differ only in case.
+            Func<Type[], MethodInfo> get = ts => type.GetMethod(name, flags & ~BindingFlags.IgnoreCase, null, ts, null) ?? type.GetMethod(name, flags, null, ts, null);
             try
             {
                 MethodInfo mi;
-                if (done != null && (mi = type.GetMethod(name, flags, null, new[] { typeof(string), typeof(Builder.EditedHandler) }, null)) != null)
+                if (done != null && (mi = get(new[] { typeof(string), typeof(Builder.EditedHandler) })) != null)
                 {
                     takesDone = true;
                     result = mi.Invoke(target, new object[] { jin, done });
                 }
-                else if ((mi = type.GetMethod(name, flags, null, new[] { typeof(string) }, null)) != null)
+                else if ((mi = get(new[] { typeof(string) })) != null)
                     result = mi.Invoke(target, new object[] { jin });
-                else if ((mi = type.GetMethod(name, flags, null, new[] { typeof(string), typeof(Builder.EditedHandler) }, null)) != null)
+                else if ((mi = get(new[] { typeof(string), typeof(Builder.EditedHandler) })) != null)
                     result = mi.Invoke(target, new object[] { jin, done });
-                else if ((mi = type.GetMethod(name, flags, null, new[] { typeof(Builder) }, null)) != null)
+                else if ((mi = get(new[] { typeof(Builder) })) != null)
                     result = mi.Invoke(target, new object[] { b });
-                else if ((mi = type.GetMethod(name, flags, null, Type.EmptyTypes, null)) != null)
+                else if ((mi = get(Type.EmptyTypes)) != null)
                     result = mi.Invoke(target, null);
                 else
                     ThrowExp("找不到方法 " + method);

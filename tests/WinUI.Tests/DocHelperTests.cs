@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Normetro.Frame.Common;
+using Normetro.Frame.WinUI;
+using Xunit;
+using static WinUI.Tests.Gui;
+
+namespace WinUI.Tests
+{
+    /// <summary>
+    /// The document helpers of issue 25 as a user reaches them from the menu, against the stand-in
+    /// application server (seed: stubs/AppServer/sql/A25_*.sql).
+    /// </summary>
+    public class DocHelperTests
+    {
+        static string Scalar(string sql, params object[] args) { return Func.UI.DB.ExecuteScalarStr(sql, args); }
+
+        static void Exec(string sql, params object[] args) { Func.UI.DB.ExecuteNonQueryStr(sql, args); }
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>Signs in, shows a fresh main window, opens module mod from it and plays the steps.</summary>
+        static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
+        {
+            Backstage.SignIn();
+            FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FormMain old = (FormMain)f.GetValue(null);
+            if (old != null && !old.IsDisposed) old.Dispose();
+            f.SetValue(null, null);
+            FormMain main = FormMain.Instance;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
+            steps(main, ui);
+            ui.Then(() => main.Close());
+            try { ui.Run(() => main.ShowDialog(), 40000); }
+            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages)); }
+            ui.Messages.Remove("是否要退出系统？");
+            return ui;
+        }
+
+        /// <summary>The visible list window of module modId once loaded, or null.</summary>
+        static DataList ModuleDoc(int modId)
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f is DataList && ((DataList)f).ModuleId == modId && f.Visible)
+                {
+                    DataList l = (DataList)f;
+                    return l.B != null && !UiScript.Find<UserWait>(l, "userWait1").Visible ? l : null;
+                }
+            return null;
+        }
+
+        /// <summary>Focuses the list's row holding text (a click on it); false while not listed.</summary>
+        static bool SelectRow(DataList l, string text)
+        {
+            if (l == null) return false;
+            FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+            for (int r = 1; r < g.Rows; r++)
+                for (int c = 1; c < g.Cols; c++)
+                    if (g.Cell(r, c).Text == text) { g.Cell(r, c).SetFocus(); return true; }
+            return false;
+        }
+
+        /// <summary>Selects the row of text in the module's list and opens it with 修改; true once done.</summary>
+        static bool OpenDoc(int mod, string text)
+        {
+            DataList l = ModuleDoc(mod);
+            if (!SelectRow(l, text)) return false;
+            Click(Tool(l, "btUpdate"));
+            return true;
+        }
+
+        /// <summary>The open edit form in the module's list once loaded, else null.</summary>
+        static DataEdit Doc(int mod)
+        {
+            DataList l = ModuleDoc(mod);
+            DataEdit e = l == null ? null : All<DataEdit>(l).FirstOrDefault(x => !x.IsDisposed && x.Visible);
+            return e != null && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible ? e : null;
+        }
+
+        /// <summary>Clicks the item of that text in the 其他 menu under root, after the current step.</summary>
+        static void Others(Control root, string text)
+        {
+            ToolStripItem it = ((ToolStripDropDownButton)Tool(root, "btOthers")).DropDownItems.Cast<ToolStripItem>().First(i => i.Text == text);
+            root.BeginInvoke(new Action(it.PerformClick));
+        }
+
+        static Control EditBox(DataEdit e, string column)
+        {
+            PanelEx p = All<PanelEx>(e).FirstOrDefault(x => x.C.ColumnName == column);
+            return p == null ? null : p.Control;
+        }
+
+        static T Open<T>() where T : Form
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f is T && f.Visible) return (T)f;
+            return null;
+        }
+
+        // ------------------------------------------------------------------ job 1: edit-form actions
+
+        /// <summary>
+        /// The supplier's edit form (供应商列表, module 10291), 其他 menu: 保存并继续 saves the changed phone;
+        /// 保存并记账 saves the changed name and submits the supplier; 复制新增 runs its column's procedure
+        /// (DOWHILE, DEFSUPPLY_COPY), which copies it with its contacts under S591-1.
+        /// </summary>
+        [Fact]
+        public void SupplierFormSavesSubmitsAndCopies()
+        {
+            Backstage.SignIn();
+            Exec("delete from defsupply where code like 'S591%'");
+            Exec("insert into defsupply(id, cid, code, name, areaid, tel, status) values (2591, 1, 'S591', '无锡织造', 1, '0510-1', 1)");
+            Exec("insert into defsupplyct(id, cid, masterid, name, tel) values (2591, 1, 2591, '王五', '0510-2')");
+            UiScript ui = RunModule(10291, (main, u) => u
+              .Then(() => OpenDoc(10291, "S591"))
+              .Then(() => Doc(10291) != null && EditBox(Doc(10291), "TEL").Text == "0510-1")
+              .Then(() => { EditBox(Doc(10291), "TEL").Text = "0510-9"; Others(Doc(10291), "保存并继续"); })
+              .Then(() => Scalar("select tel from defsupply where id=2591") == "0510-9" && Doc(10291) != null)
+              .Then(() => { EditBox(Doc(10291), "NAME").Text = "无锡织造厂"; Others(Doc(10291), "保存并记账"); })
+              .Then(() => Scalar("select status from defsupply where id=2591") == "2" && Doc(10291) != null)
+              .Then(() => Others(Doc(10291), "复制新增"))
+              .Then(() => Scalar("select count(1) from defsupply where code='S591-1'") == "1" && Doc(10291) != null)
+              .Then(() => Click(Tool(Doc(10291), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("无锡织造厂|0510-9|2", Scalar("select name || '|' || tel || '|' || status from defsupply where id=2591"));
+            Assert.Equal("无锡织造厂|0510-9|1|王五", Scalar("select s.name || '|' || s.tel || '|' || s.status || '|' || c.name from defsupply s join defsupplyct c on c.masterid = s.id where s.code='S591-1'"));
+        }
+    }
+}
