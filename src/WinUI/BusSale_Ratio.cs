@@ -83,6 +83,8 @@ namespace Normetro.Frame.WinUI
         private void btOK_Click(object sender, EventArgs e)
         {
             grid.EndEdit();
+            // The row being typed in is still in its edit: end it, or its packs are not among the changes.
+            if (lines != null) BindingContext[lines].EndCurrentEdit();
             StringBuilder sb = new StringBuilder();
             DataTable changed = lines == null ? null : lines.GetChanges();
             if (changed != null)

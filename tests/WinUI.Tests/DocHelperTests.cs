@@ -133,5 +133,84 @@ namespace WinUI.Tests
             Assert.Equal("无锡织造厂|0510-9|2", Scalar("select name || '|' || tel || '|' || status from defsupply where id=2591"));
             Assert.Equal("无锡织造厂|0510-9|1|王五", Scalar("select s.name || '|' || s.tel || '|' || s.status || '|' || c.name from defsupply s join defsupplyct c on c.masterid = s.id where s.code='S591-1'"));
         }
+
+        /// <summary>The grid of the edit form's sub-table page of that name (selected) once loaded, else null.</summary>
+        static FlexCell.Grid Page(DataEdit e, string name)
+        {
+            TabPage p = All<TabPage>(e).FirstOrDefault(x => x.Text == name);
+            if (p == null) return null;
+            if (((TabControl)p.Parent).SelectedTab != p) ((TabControl)p.Parent).SelectedTab = p;
+            SubTable sub = p.Tag as SubTable;
+            return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
+        }
+
+        // ------------------------------------------------------------------ job 2: styles and sale ratios
+
+        /// <summary>
+        /// 款式资料 (module 25005): in the insert form 检查款号 refuses the taken code S2601 (DEFSTYLE_CHK) and
+        /// passes S2603, which is then saved. 销售单 XS0001 (module 25006, style S2601): 其他 - 加入款号 adds the
+        /// style's six SKUs to the lines (INSERT_STYLE) and puts S2601 in the lines' scan box; on the 配码明细
+        /// page 配码录入 lists the style's colours and ratios (BusSale_Ratio_Get), and the packs typed in are
+        /// saved as ratio lines, which the page then shows; the sale counts their pieces.
+        /// </summary>
+        [Fact]
+        public void StyleCheckInsertStyleAndSaleRatios()
+        {
+            Backstage.SignIn();
+            Exec("delete from defstyle where style='S2603'");
+            Exec("delete from bussaledt where masterid=1");
+            Exec("delete from bussaledtrat where masterid=1");
+            string scan = null, ratios = null;
+            FlexCell.Grid page = null;
+            BusSale_Ratio win = null;
+            UiScript ui = RunModule(25005, (main, u) => u
+              .Then(() => ModuleDoc(25005) != null)
+              .Then(() => Click(Tool(ModuleDoc(25005), "btInsert")))
+              .Then(() => Doc(25005) != null && EditBox(Doc(25005), "STYLE") != null)
+              .Then(() =>
+              {
+                  EditBox(Doc(25005), "STYLE").Text = "S2601";
+                  All<Button>(Doc(25005)).First(b => b.Text == "检查款号").PerformClick();
+              })
+              .Then(() =>
+              {
+                  EditBox(Doc(25005), "STYLE").Text = "S2603";
+                  All<Button>(Doc(25005)).First(b => b.Text == "检查款号").PerformClick();
+              })
+              .Then(() => { EditBox(Doc(25005), "STYLENAME").Text = "针织开衫"; Click(Tool(Doc(25005), "btSave")); })
+              .Then(() => Scalar("select count(1) from defstyle where style='S2603'") == "1" && Doc(25005) != null)
+              .Then(() => Click(Tool(Doc(25005), "btClose")))
+              .Then(() => main.OpenModule(25006))
+              .Then(() => OpenDoc(25006, "XS0001"))
+              .Then(() => Doc(25006) != null && Page(Doc(25006), "销售明细") != null)
+              .Then(() => Others(Doc(25006), "加入款号"))
+              .Then(() => Scalar("select count(1) from bussaledt where masterid=1") == "6")
+              .Then(() =>
+              {
+                  scan = All<ToolStrip>(Doc(25006)).First(t => t.Name == "toolSku").Items[1].Text;
+                  return Page(Doc(25006), "配码明细") != null;
+              })
+              .Then(() => Others(Doc(25006), "配码录入"))
+              .Then(() => (win = Open<BusSale_Ratio>() ?? All<BusSale_Ratio>(ModuleDoc(25006)).FirstOrDefault()) != null && win.Visible
+                  && All<DataGridView>(win).First().Rows.Count > 0)
+              .Then(() =>
+              {
+                  DataGridView g = All<DataGridView>(win).First();
+                  ratios = string.Join("|", g.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["颜色"].Value + "," + r.Cells["配码"].Value).ToArray());
+                  g.Rows[0].Cells["QTY"].Value = 2m;
+                  g.Rows[3].Cells["QTY"].Value = 1m;
+                  All<Button>(win).First(b => b.Text == "确定").PerformClick();
+              })
+              .Then(() => win.IsDisposed && (page = Page(Doc(25006), "配码明细")) != null && page.Rows == 3 + 1)
+              .Then(() => Click(Tool(Doc(25006), "btClose"))));
+
+            Assert.Equal(new[] { "款号S2601已存在", "新款号不存在，可以新增" }, ui.Messages.ToArray());
+            Assert.Equal("针织开衫", Scalar("select stylename from defstyle where style='S2603'"));
+            Assert.Equal("101 102 103 104 105 106", Scalar("select string_agg(skuid::text, ' ' order by skuid) from bussaledt where masterid=1"));
+            Assert.Equal("S2601", scan);
+            Assert.Equal("白色,[A]S1M2L1|白色,[B]S1M1L1|黑色,[A]S1M2L1|黑色,[B]S1M1L1", ratios);
+            Assert.Equal("11,1,1:2 11,2,2:1", Scalar("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by clrid) from bussaledtrat where masterid=1"));
+            Assert.Equal("11", Func.ConvertMoney(Scalar("select qty from bussale where id=1")).ToString("0.##"));
+        }
     }
 }
