@@ -212,5 +212,52 @@ namespace WinUI.Tests
             Assert.Equal("11,1,1:2 11,2,2:1", Scalar("select string_agg(styleid || ',' || clrid || ',' || ratid || ':' || qty::int, ' ' order by clrid) from bussaledtrat where masterid=1"));
             Assert.Equal("11", Func.ConvertMoney(Scalar("select qty from bussale where id=1")).ToString("0.##"));
         }
+
+        /// <summary>Types text into a tool strip box and presses Enter.</summary>
+        static void Enter(ToolStripTextBox box, string text)
+        {
+            box.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(box.TextBox, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
+        // ------------------------------------------------------------------ job 3: serial numbers
+
+        /// <summary>
+        /// 提货单 TH0001 (module 25007, out of 总仓): scanning P2590-01-S (a SKU kept by serial number) on its
+        /// 提货明细 page opens the serial numbers of that SKU in stock at 总仓 (OpenMatrixSN: not the one at
+        /// another store, nor another SKU's, nor one sold); the two ticked become lines (AddSkuSN).
+        /// </summary>
+        [Fact]
+        public void ScanPicksSerialNumbersInStock()
+        {
+            Backstage.SignIn();
+            Exec("delete from bustakedt where masterid=1");
+            Selector sel = null;
+            string listed = null;
+            UiScript ui = RunModule(25007, (main, u) => u
+              .Then(() => OpenDoc(25007, "TH0001"))
+              .Then(() => Doc(25007) != null && Page(Doc(25007), "提货明细") != null)
+              .Then(() => Doc(25007).BeginInvoke(new Action(() =>
+                  Enter((ToolStripTextBox)All<ToolStrip>(Doc(25007)).First(t => t.Name == "toolSku").Items[1], "P2590-01-S"))))
+              .Then(() => (sel = Open<Selector>() ?? All<Selector>(ModuleDoc(25007)).FirstOrDefault()) != null && sel.Visible
+                  && sel.B != null && sel.B.DataTable != null)
+              .Then(() =>
+              {
+                  FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(sel, "grid1");
+                  int sn = Enumerable.Range(1, g.Cols - 1).First(c => g.Cell(0, c).Text == "序列号");
+                  listed = string.Join(",", Enumerable.Range(1, g.Rows - 1).Select(r => g.Cell(r, sn).Text).Where(t => t != "").OrderBy(t => t).ToArray());
+                  for (int r = 1; r < g.Rows; r++)
+                      if (g.Cell(r, sn).Text == "SN0001" || g.Cell(r, sn).Text == "SN0003") g.Cell(r, 1).Text = "1";
+                  UiScript.Find<Button>(sel, "btOK").PerformClick();
+              })
+              .Then(() => Scalar("select count(1) from bustakedt where masterid=1") == "2")
+              .Then(() => Click(Tool(Doc(25007), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("SN0001,SN0002,SN0003", listed);
+            Assert.Equal("2591:SN0001:1 2591:SN0003:1", Scalar("select string_agg(skuid || ':' || sn || ':' || qty::int, ' ' order by sn) from bustakedt where masterid=1"));
+            Assert.Equal("2", Func.ConvertMoney(Scalar("select qty from bustake where id=1")).ToString("0.##"));
+        }
     }
 }
