@@ -259,5 +259,56 @@ namespace WinUI.Tests
             Assert.Equal("2591:SN0001:1 2591:SN0003:1", Scalar("select string_agg(skuid || ':' || sn || ':' || qty::int, ' ' order by sn) from bustakedt where masterid=1"));
             Assert.Equal("2", Func.ConvertMoney(Scalar("select qty from bustake where id=1")).ToString("0.##"));
         }
+
+        // ------------------------------------------------------------------ job 4: deposits and MRP
+
+        /// <summary>
+        /// While the till (module 728) runs for 南京路店, 寄存领取 (module 25008): 领取换货 on pickup JC0001,
+        /// answered yes, takes its lines into the till's open bill as returns at the price paid
+        /// (BUSDEPOSITOUT_RET) and the till shows them; the pickup is taken, and taking it again is refused.
+        /// 物料需求 XQ0001 (module 25009): 订购物料 on its 需求物料 page orders what the stock does not cover
+        /// (MRPNEED_DOPLAN) as a material purchase, and the page shows it ordered.
+        /// </summary>
+        [Fact]
+        public void DepositPickupIntoTheTillAndMaterialOrder()
+        {
+            Backstage.SignIn();
+            FormBase.SetAppSet("Store", "S01");
+            FormBase.SetAppSet("StoreNo", "A");
+            FormBase.SetAppSet("StoreName", "南京路店");
+            Exec("update tmpretail set status=1 where status=0");
+            Exec("update busdepositout set status=1, retailid=null where id=1");
+            Exec("delete from mrppurdt");
+            Exec("delete from mrppur");
+            Exec("update mrpneedmat set planqty = case id when 3 then 50 else 0 end");
+            List<string> asked = new List<string>();
+            PosMain pm = null;
+            int bill = 0, lines = 0;
+            FlexCell.Grid mats = null;
+            UiScript ui = RunModule(728, (main, u) => u
+              .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2.DataTable != null)
+              .Then(() => { bill = pm.ItemId; main.OpenModule(25008); })
+              .Then(() => SelectRow(ModuleDoc(25008), "JC0001"))
+              .Then(() => { AnswerYes(asked, "领取后"); Others(ModuleDoc(25008), "领取换货"); })
+              .Then(() => pm.B2.DataTable != null && (lines = pm.B2.DataTable.Rows.Count) == 2)
+              .Then(() => SelectRow(ModuleDoc(25008), "JC0001"))
+              .Then(() => { AnswerYes(asked, "领取后"); Others(ModuleDoc(25008), "领取换货"); })
+              .ThenMessage()
+              .Then(() => main.OpenModule(25009))
+              .Then(() => OpenDoc(25009, "XQ0001"))
+              .Then(() => Doc(25009) != null && (mats = Page(Doc(25009), "需求物料")) != null && mats.Rows > 3)
+              .Then(() => Others(Doc(25009), "订购物料"))
+              .Then(() => Scalar("select count(1) from mrppur") == "1" && (mats = Page(Doc(25009), "需求物料")) != null
+                  && Enumerable.Range(1, mats.Rows - 1).Any(r => Enumerable.Range(1, mats.Cols - 1).Any(c => mats.Cell(r, c).Text.StartsWith("180"))))
+              .Then(() => Click(Tool(Doc(25009), "btClose"))));
+
+            Assert.Equal(new[] { "领取后自动导入原单明细，请继续输入要换的商品", "领取后自动导入原单明细，请继续输入要换的商品" }, asked.ToArray());
+            Assert.Equal(new[] { "寄存单JC0001已领取" }, ui.Messages.ToArray());
+            Assert.Equal(2, lines);
+            Assert.Equal("1:-2:89:8 3:-1:239:8", Scalar("select string_agg(skuid || ':' || qty::int || ':' || fprice::int || ':' || status, ' ' order by skuid) from tmpretaildt where masterid=:1", bill));
+            Assert.Equal("2|" + bill, Scalar("select status || '|' || retailid from busdepositout where id=1"));
+            Assert.Equal("CGWLXQ0001-1:1:180 3:100", Scalar("select p.billno || ':' || string_agg(d.matid || ':' || d.qty::int, ' ' order by d.matid) from mrppur p join mrppurdt d on d.masterid = p.id group by p.billno"));
+            Assert.Equal("1:180 2:0 3:150", Scalar("select string_agg(id || ':' || planqty::int, ' ' order by id) from mrpneedmat where masterid=1"));
+        }
     }
 }
