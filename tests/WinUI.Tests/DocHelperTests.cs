@@ -310,5 +310,52 @@ namespace WinUI.Tests
             Assert.Equal("CGWLXQ0001-1:1:180 3:100", Scalar("select p.billno || ':' || string_agg(d.matid || ':' || d.qty::int, ' ' order by d.matid) from mrppur p join mrppurdt d on d.masterid = p.id group by p.billno"));
             Assert.Equal("1:180 2:0 3:150", Scalar("select string_agg(id || ':' || planqty::int, ' ' order by id) from mrpneedmat where masterid=1"));
         }
+
+        // ------------------------------------------------------------------ job 5: data exchange
+
+        /// <summary>
+        /// 数据交换 (module 25010): the user points the exchange with company 002501 at its server (this
+        /// stand-in's ebossapi.ashx) and saves; 下载采购单 saves that company's submitted sales to us of the
+        /// period as purchases (APIBUY_PUR, apibuy_puradd), 上传采购退货 and 上传零售单 send our return and
+        /// retail sale of the period there (APIBUY_PURRET, APIBUY_RETAIL) and mark them sent; downloading
+        /// again takes nothing twice and logs why.
+        /// </summary>
+        [Fact]
+        public void DataExchangeDownloadsPurchasesAndUploadsReturnsAndSales()
+        {
+            Backstage.SignIn();
+            Exec("update apibuy set url='', pcode=null where id=1");
+            Exec("delete from buspurdt where masterid in (select id from buspur where apicode is not null)");
+            Exec("delete from buspur where apicode is not null");
+            Exec("delete from apibuyin");
+            Exec("update buspurret set issync=0");
+            Exec("update busretail set issync=0 where masterid='LS2501'");
+            Exec("delete from syslog where tableid=2738");
+            UiScript ui = RunModule(25010, (main, u) => u
+              .Then(() => OpenDoc(25010, "002501"))
+              .Then(() => Doc(25010) != null && EditBox(Doc(25010), "URL") != null)
+              .Then(() => { EditBox(Doc(25010), "URL").Text = Backstage.Url; Click(Tool(Doc(25010), "btSave")); })
+              .Then(() => Scalar("select url from apibuy where id=1") == Backstage.Url && Doc(25010) != null)
+              .Then(() => Others(Doc(25010), "下载采购单"))
+              .Then(() => Scalar("select count(1) from buspur where apicode is not null") == "2" && Doc(25010) != null)
+              .Then(() => Others(Doc(25010), "上传采购退货"))
+              .Then(() => Scalar("select issync from buspurret where id=1") == "1" && Doc(25010) != null)
+              .Then(() => Others(Doc(25010), "上传零售单"))
+              .Then(() => Scalar("select issync from busretail where masterid='LS2501'") == "1" && Doc(25010) != null)
+              .Then(() => Others(Doc(25010), "下载采购单"))
+              .Then(() => Scalar("select count(1) from syslog where tableid=2738") == "2" && Doc(25010) != null)
+              .Then(() => Click(Tool(Doc(25010), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("CGFH2501:3:101:5@50,102:3@50 CGFH2502:3:101:2@48", Scalar(
+                "select string_agg(x, ' ' order by x) from (select b.billno || ':' || b.storeid || ':' || string_agg(d.skuid || ':' || d.qty::int || '@' || d.fprice::int, ',' order by d.skuid) x"
+                + " from buspur b join buspurdt d on d.masterid = b.id where b.apicode is not null group by b.billno, b.storeid) t"));
+            Assert.Equal("8", Func.ConvertMoney(Scalar("select qty from buspur where apicode='FH2501'")).ToString("0.##"));
+            Assert.Equal("PURRET:CT0001:S2601-01-S:2 RETAIL:LS2501:S2601-01-M:1 RETAIL:LS2501:S2601-01-S:2", Scalar(
+                "select string_agg(kind || ':' || code || ':' || sku || ':' || qty::int, ' ' order by kind, code, sku) from apibuyin where cid=2501"));
+            Assert.Equal("0", Scalar("select issync from buspurret where id=2"));
+            Assert.Equal("下载采购单:采购单FH2501已下载 下载采购单:采购单FH2502已下载", Scalar(
+                "select string_agg(action || ':' || regexp_replace(masterid, '^.*(采购单FH[0-9]+已下载).*$', '\\1'), ' ' order by masterid) from syslog where tableid=2738"));
+        }
     }
 }

@@ -6,6 +6,8 @@ DECLARE v json := p1::json; v_cid integer; v_rows json;
 BEGIN
   SELECT c.id INTO v_cid FROM syscompany c WHERE c.code = v->>'appid' AND c.appkey = coalesce(v->>'appkey', '');
   IF v_cid IS NULL THEN RETURN json_build_object('success', false, 'error', 'appid或appkey错误')::text; END IF;
+  -- 数据交换 (APIBUY) sends "api" instead of "method" (sql/A25_trade.sql).
+  IF v->>'api' IS NOT NULL THEN RETURN ebossapi_apibuy(v_cid, v); END IF;
   IF v->>'method' = 'eboss.goods.get' THEN
     SELECT coalesce(json_agg(json_build_object('sku', k.sku, 'style', k.style, 'stylename', k.stylename, 'rprice', k.rprice) ORDER BY k.sku), '[]')
       INTO v_rows FROM defskuview k WHERE k.cid = v_cid AND k.sku LIKE coalesce(v->>'code', '') || '%';
