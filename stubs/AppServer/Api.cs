@@ -297,6 +297,9 @@ namespace AppServer
 
         JsonOut Text(JsonIn req, string sql, int rsts, bool trans, object[] args, Kind kind)
         {
+            // A lone procedure name (bare or package.name) is called as that procedure.
+            if (ProcName.IsMatch(sql.Trim()))
+                return Proc(req, sql, kind == Kind.Scalar ? -1 : kind == Kind.DataSet ? Math.Max(rsts, 1) : 0, trans, args, kind);
             using (OracleConnection c = Open())
             {
                 CheckToken(c, req, false);

@@ -357,5 +357,77 @@ namespace WinUI.Tests
             Assert.Equal("下载采购单:采购单FH2501已下载 下载采购单:采购单FH2502已下载", Scalar(
                 "select string_agg(action || ':' || regexp_replace(masterid, '^.*(采购单FH[0-9]+已下载).*$', '\\1'), ' ' order by masterid) from syslog where tableid=2738"));
         }
+
+        // ------------------------------------------------------------------ job 6: payment check
+
+        /// <summary>The error a window's wait overlay shows, else null.</summary>
+        static string WaitError(Control form)
+        {
+            Control[] w = form.Controls.Find("userWait1", true);
+            if (w.Length == 0 || !w[0].Visible) return null;
+            Control[] close = w[0].Controls.Find("btClose", true), msg = w[0].Controls.Find("txMsg", true);
+            return close.Length > 0 && close[0].Visible && msg.Length > 0 ? msg[0].Text : null;
+        }
+
+        /// <summary>Ticks or unticks (the space key on the row) the list rows showing these texts side by side.</summary>
+        static void Tick(DataList l, params string[] cells)
+        {
+            FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
+            for (int r = 1; r < g.Rows; r++)
+            {
+                List<string> row = Enumerable.Range(1, g.Cols - 1).Select(c => g.Cell(r, c).Text).ToList();
+                int at = row.IndexOf(cells[0]);
+                if (at >= 0 && cells.Select((t, k) => at + k < row.Count && row[at + k].StartsWith(t)).All(x => x))
+                {
+                    g.Cell(r, at + 1).SetFocus();
+                    typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { new KeyEventArgs(Keys.Space) });
+                }
+            }
+        }
+
+        /// <summary>
+        /// 对账核实 (module 25011), 批量核实 over the ticked statement lines (BUSPAY_CHK, BUSPAY_CHKMNY): a line
+        /// of 290 against the 300 received is refused; the two lines of 300 each agree with receipt SK2501
+        /// and are verified, but together settle it twice, which the total check reports; a receipt not posted
+        /// is refused. No receipt changes: nothing is marked received.
+        /// </summary>
+        [Fact]
+        public void PaymentCheckComparesStatementLinesWithReceipts()
+        {
+            Backstage.SignIn();
+            Exec("update buspaychk set chkflag=0, chktime=null");
+            List<string> asked = new List<string>(), errors = new List<string>();
+            Func<DataList> list = () => ModuleDoc(25011);
+            Func<bool> error = () =>
+            {
+                DataList l = Application.OpenForms.OfType<DataList>().FirstOrDefault(f => f.ModuleId == 25011 && f.Visible);
+                string e = l == null ? null : WaitError(l);
+                if (e == null) return false;
+                errors.Add(e);
+                ((Button)l.Controls.Find("userWait1", true)[0].Controls.Find("btClose", true)[0]).PerformClick();
+                return true;
+            };
+            UiScript ui = RunModule(25011, (main, u) => u
+              .Then(() => list() != null && UiScript.Find<FlexCell.Grid>(list(), "grid1").Rows > 4)
+              .Then(() => { Tick(list(), "DZ2502"); AnswerYes(asked, "确定要"); Others(list(), "批量核实"); })
+              .Then(error)
+              .Then(() => Click(Tool(list(), "btSearch")))
+              .Then(() => list() != null && UiScript.Find<FlexCell.Grid>(list(), "grid1").Rows > 4)
+              .Then(() => { Tick(list(), "DZ2501", "SK2501"); AnswerYes(asked, "确定要"); Others(list(), "批量核实"); })
+              .Then(error)
+              .Then(() => Click(Tool(list(), "btSearch")))
+              .Then(() => list() != null && UiScript.Find<FlexCell.Grid>(list(), "grid1").Rows > 4)
+              .Then(() => { Tick(list(), "DZ2501", "SK2502"); AnswerYes(asked, "确定要"); Others(list(), "批量核实"); })
+              .Then(error));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(new[] { "确定要批量核实 1 条？", "确定要批量核实 2 条？", "确定要批量核实 1 条？" }, asked.ToArray());
+            Assert.Equal(3, errors.Count);
+            Assert.Contains("SK2501：金额不符，收款 300.00，对账 290.00", errors[0]);
+            Assert.Contains("SK2501 核实金额 600.00 大于收款金额 300.00", errors[1]);
+            Assert.Contains("SK2502：收款单未记账", errors[2]);
+            Assert.Equal("1:1 2:1 3:0 4:0", Scalar("select string_agg(id || ':' || chkflag, ' ' order by id) from buspaychk"));
+            Assert.Equal("2501:2:300 2502:1:80", Scalar("select string_agg(id || ':' || status || ':' || amount::int, ' ' order by id) from buspay where id in (2501, 2502)"));
+        }
     }
 }
