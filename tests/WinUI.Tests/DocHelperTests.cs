@@ -429,5 +429,76 @@ namespace WinUI.Tests
             Assert.Equal("1:1 2:1 3:0 4:0", Scalar("select string_agg(id || ':' || chkflag, ' ' order by id) from buspaychk"));
             Assert.Equal("2501:2:300 2502:1:80", Scalar("select string_agg(id || ':' || status || ':' || amount::int, ' ' order by id) from buspay where id in (2501, 2502)"));
         }
+
+        // ------------------------------------------------------------------ job 7: UHF RFID reader
+
+        /// <summary>The EPC a tag carries for unique code 1A00000n (the reader window decodes it back).</summary>
+        static string Epc(int n) { return "3138" + "000000001158" + n.ToString("X8"); }
+
+        /// <summary>
+        /// With the user's setting 6032 on, RFID扫描 on purchase CG0002 (module 147) asks the reader's port once
+        /// (6033, kept for the user) and opens the serial-port reader window RfidBox2 (RFID_SCAN_new): the reader
+        /// on COM25 (stand-in: its tag file) reports three tags, of which one is on the document already, so two
+        /// are new; 导入单据 asks about the unknown code and, answered yes, books the known one onto the lines.
+        /// </summary>
+        [Fact]
+        public void UhfReaderScanBooksTheReadTags()
+        {
+            Backstage.SignIn();
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uhfreader");
+            System.IO.Directory.CreateDirectory(dir);
+            string port = System.IO.Path.Combine(dir, "COM25.tags");
+            System.IO.File.WriteAllLines(port, new[] { Epc(1), Epc(2), Epc(3) });
+            Exec("delete from sysparmuser where userid=:1 and parmcode in (6032, 6033)", FormBase.User.ID);
+            Exec("insert into sysparmuser(userid, parmcode, parmvalue) values (:1, 6032, '1')", FormBase.User.ID);
+            Exec("delete from buspurdtms where masterid=2");
+            Exec("delete from buspurdt where masterid=2");
+            Exec("insert into buspurdt(id, cid, masterid, skuid, qty) values (2591, 1, 2, 102, 1)");
+            Exec("insert into buspurdtms(id, cid, masterid, mastercode, skuid, dtid) values (2591, 1, 2, '1A000002', 102, 2591)");
+            Func.UI.FM.OnRefresh();
+            List<string> asked = new List<string>();
+            RfidBox2 box = null;
+            string asks = null, sum = null;
+            try
+            {
+                UiScript ui = RunModule(147, (main, u) => u
+                  .Then(() => OpenDoc(147, "CG0002"))
+                  .Then(() => Doc(147) != null)
+                  .Then(() => Doc(147).BeginInvoke(new Action(() => Others(Doc(147), "RFID扫描"))))
+                  .Then(() =>
+                  {
+                      InputBox ib = Open<InputBox>();
+                      if (ib == null) return false;
+                      asks = ib.Label + ":" + ib.Value;
+                      ib.txtInput.Text = "COM25";
+                      UiScript.Find<Button>(ib, "btnOK").PerformClick();
+                      return true;
+                  })
+                  .Then(() => (box = Open<RfidBox2>()) != null && UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() =>
+                  {
+                      sum = UiScript.Find<Label>(box, "lbSum").Text;
+                      AnswerYes(asked, "唯一码", 10);
+                      box.BeginInvoke(new Action(UiScript.Find<Button>(box, "btOK").PerformClick));
+                  })
+                  .Then(() => Scalar("select count(1) from buspurdtms where masterid=2") == "2")
+                  .Then(() => Doc(147) != null)
+                  .Then(() => Click(Tool(Doc(147), "btClose"))));
+
+                Assert.Empty(ui.Messages);
+                Assert.Equal("请设置RFID新设备COM端口:COM", asks);
+                Assert.Equal("2", sum);
+                Assert.Equal(new[] { "唯一码 1A000003 不存在，是否继续导入其他唯一码？" }, asked.ToArray());
+                Assert.Equal("COM25", Scalar("select parmvalue from sysparmuser where userid=:1 and parmcode=6033", FormBase.User.ID));
+                Assert.Equal("101:1 102:1", Scalar("select string_agg(skuid || ':' || qty::int, ' ' order by skuid) from buspurdt where masterid=2"));
+                Assert.Equal("1A000001:101 1A000002:102", Scalar("select string_agg(mastercode || ':' || skuid, ' ' order by mastercode) from buspurdtms where masterid=2"));
+            }
+            finally
+            {
+                Exec("delete from sysparmuser where userid=:1 and parmcode in (6032, 6033)", FormBase.User.ID);
+                Func.UI.FM.OnRefresh();
+                System.IO.File.Delete(port);
+            }
+        }
     }
 }
