@@ -144,6 +144,72 @@ namespace WinUI.Tests
             return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
         }
 
+        /// <summary>
+        /// The other actions of job 1, each from its module: 表设计 (module 25003) - 打开连带模块 on the table
+        /// BUSRATION opens its module 配货单 (149) in the module editor 532 (SYSTABLE_OPENMOD); 收到的消息
+        /// (module 25004) - 打开单据 on a message about supplier S593 opens that supplier (OPENMSG); purchase
+        /// CG0005 (module 147) - 全矩阵 opens the full matrix of its lines (BUSDTREFMATRIX); distribution PH0001
+        /// (module 149) - 加载全部款 loads every style, so that 保存 keeps the stored lines (BUSRATION_GETALL).
+        /// </summary>
+        [Fact]
+        public void TableMessageMatrixAndRationActions()
+        {
+            Backstage.SignIn();
+            Exec("delete from defsupply where code='S593'");
+            Exec("insert into defsupply(id, cid, code, name, areaid, tel, status) values (2593, 1, 'S593', '宁波纺织', 1, '0574-1', 1)");
+            Exec("delete from sysmsg where title='供应商待审核'");
+            Exec("insert into sysmsg(cid, userid, title, content, sender, isread, tableid, docid) values (1, 1, '供应商待审核', '宁波纺织', '系统管理员', 1, 1020, 2593)");
+            Exec("insert into sysmsgdt(cid, masterid, userid) select 1, id, 1 from sysmsg where title='供应商待审核'");
+            Exec("delete from busrationdt where masterid=1");
+            Exec("insert into busrationdt(id, cid, masterid, bespeakid, skuid, qty) values (2591, 1, 1, 1, 101, 6), (2592, 1, 1, 2, 104, 3)");
+            Exec("delete from buspurdt where masterid=5");
+            Exec("insert into buspurdt(id, cid, masterid, skuid, qty) values (2593, 1, 5, 101, 1)");
+            List<string> asked = new List<string>();
+            string module = null, supplier = null;
+            int matrixRows = 0;
+            MatrixRef m = null;
+            UiScript ui = RunModule(25003, (main, u) => u
+              .Then(() => SelectRow(ModuleDoc(25003), "BUSRATION"))
+              .Then(() => Others(ModuleDoc(25003), "打开连带模块"))
+              .Then(() =>
+              {
+                  DataEdit e = All<DataEdit>(main).FirstOrDefault(x => x.TableId == 532 && x.B != null);
+                  if (e == null) return false;
+                  module = e.ItemId + ":" + EditBox(e, "DISPNAME").Text;
+                  return true;
+              })
+              .Then(() => main.OpenModule(25004))
+              .Then(() => SelectRow(ModuleDoc(25004), "供应商待审核"))
+              .Then(() => Others(ModuleDoc(25004), "打开单据"))
+              .Then(() => Doc(25004) != null && Doc(25004).TableId == 1020 && EditBox(Doc(25004), "NAME") != null)
+              .Then(() => { supplier = EditBox(Doc(25004), "CODE").Text + ":" + EditBox(Doc(25004), "NAME").Text; Click(Tool(Doc(25004), "btClose")); })
+              .Then(() => main.OpenModule(147))
+              .Then(() => OpenDoc(147, "CG0005"))
+              .Then(() => Doc(147) != null && Page(Doc(147), "采购明细") != null)
+              .Then(() => Others(Doc(147), "全矩阵"))
+              .Then(() => (m = All<MatrixRef>(ModuleDoc(147) ?? (Control)main).FirstOrDefault() ?? Open<MatrixRef>()) != null && m.Visible
+                  && Field<FlexCell.Grid>(m, "grid").Rows > 4)
+              .Then(() => { matrixRows = Field<FlexCell.Grid>(m, "grid").Rows; Click(Field<ToolStripButton>(m, "btClose")); })
+              .Then(() => Doc(147) != null)
+              .Then(() => Click(Tool(Doc(147), "btClose")))
+              .Then(() => main.OpenModule(149))
+              .Then(() => OpenDoc(149, "PH0001"))
+              .Then(() => Doc(149) != null && All<BusRation>(Doc(149)).Any())
+              .Then(() => Others(Doc(149), "加载全部款"))
+              .Then(() => Doc(149) != null)
+              .Then(() => { AnswerYes(asked, "是否保存"); Click(Tool(Doc(149), "btSave")); })
+              .Then(() => asked.Count == 1 && Doc(149) != null)
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("149:配货单", module);
+            Assert.Equal("S593:宁波纺织", supplier);
+            Assert.Equal(7, matrixRows);
+            Assert.Equal(new[] { "是否保存配货量？" }, asked.ToArray());
+            Assert.Equal("1:101:6 2:104:3", Scalar("select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
+            Assert.Equal("9", Func.ConvertMoney(Scalar("select qty from busration where id=1")).ToString("0.##"));
+        }
+
         // ------------------------------------------------------------------ job 2: styles and sale ratios
 
         /// <summary>

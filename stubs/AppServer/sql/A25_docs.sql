@@ -39,6 +39,9 @@ BEGIN
 END $$;
 
 -- ---------------------------------------------------------------- the table list 550
+-- It opens each module over the table in the module editor (table 532), whose edit form reads the
+-- module row under the company filter, as it does every table the client does not know as shared.
+ALTER TABLE sysmodule ADD COLUMN IF NOT EXISTS cid integer DEFAULT 1;
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (2500005, 550, 'SYSTABLE_OPENMOD', '打开连带模块', '', 16, 64, 2, 1, '打开连带模块', 0, 20, 'SYSTABLE_OPENMOD()');
 
