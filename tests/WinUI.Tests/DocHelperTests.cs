@@ -104,6 +104,18 @@ namespace WinUI.Tests
             return null;
         }
 
+        /// <summary>The visible window of type T, on its own or inside an open window, or null.</summary>
+        static T Shown<T>() where T : Control
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (f is T && f.Visible) return (T)(Control)f;
+                T inner = All<T>(f).FirstOrDefault(x => x.Visible);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
         // ------------------------------------------------------------------ job 1: edit-form actions
 
         /// <summary>
@@ -118,6 +130,8 @@ namespace WinUI.Tests
             Exec("delete from defsupply where code like 'S591%'");
             Exec("insert into defsupply(id, cid, code, name, areaid, tel, status) values (2591, 1, 'S591', '无锡织造', 1, '0510-1', 1)");
             Exec("insert into defsupplyct(id, cid, masterid, name, tel) values (2591, 1, 2591, '王五', '0510-2')");
+            try
+            {
             UiScript ui = RunModule(10291, (main, u) => u
               .Then(() => OpenDoc(10291, "S591"))
               .Then(() => Doc(10291) != null && EditBox(Doc(10291), "TEL").Text == "0510-1")
@@ -132,6 +146,8 @@ namespace WinUI.Tests
             Assert.Empty(ui.Messages);
             Assert.Equal("无锡织造厂|0510-9|2", Scalar("select name || '|' || tel || '|' || status from defsupply where id=2591"));
             Assert.Equal("无锡织造厂|0510-9|1|王五", Scalar("select s.name || '|' || s.tel || '|' || s.status || '|' || c.name from defsupply s join defsupplyct c on c.masterid = s.id where s.code='S591-1'"));
+            }
+            finally { Exec("delete from defsupply where code like 'S591%'"); }
         }
 
         /// <summary>The grid of the edit form's sub-table page of that name (selected) once loaded, else null.</summary>
@@ -168,6 +184,8 @@ namespace WinUI.Tests
             string module = null, supplier = null;
             int matrixRows = 0;
             MatrixRef m = null;
+            try
+            {
             UiScript ui = RunModule(25003, (main, u) => u
               .Then(() => SelectRow(ModuleDoc(25003), "BUSRATION"))
               .Then(() => Others(ModuleDoc(25003), "打开连带模块"))
@@ -187,7 +205,7 @@ namespace WinUI.Tests
               .Then(() => OpenDoc(147, "CG0005"))
               .Then(() => Doc(147) != null && Page(Doc(147), "采购明细") != null)
               .Then(() => Others(Doc(147), "全矩阵"))
-              .Then(() => (m = All<MatrixRef>(ModuleDoc(147) ?? (Control)main).FirstOrDefault() ?? Open<MatrixRef>()) != null && m.Visible
+              .Then(() => (m = Shown<MatrixRef>()) != null && m.Visible
                   && Field<FlexCell.Grid>(m, "grid").Rows > 4)
               .Then(() => { matrixRows = Field<FlexCell.Grid>(m, "grid").Rows; Click(Field<ToolStripButton>(m, "btClose")); })
               .Then(() => Doc(147) != null)
@@ -208,6 +226,13 @@ namespace WinUI.Tests
             Assert.Equal(new[] { "是否保存配货量？" }, asked.ToArray());
             Assert.Equal("1:101:6 2:104:3", Scalar("select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ' order by bespeakid, skuid) from busrationdt where masterid=1"));
             Assert.Equal("9", Func.ConvertMoney(Scalar("select qty from busration where id=1")).ToString("0.##"));
+            }
+            finally
+            {
+                Exec("delete from sysmsg where title='供应商待审核'");
+                Exec("delete from defsupply where code='S593'");
+                Exec("delete from busrationdt where masterid=1");
+            }
         }
 
         // ------------------------------------------------------------------ job 2: styles and sale ratios
@@ -257,7 +282,7 @@ namespace WinUI.Tests
                   return Page(Doc(25006), "配码明细") != null;
               })
               .Then(() => Others(Doc(25006), "配码录入"))
-              .Then(() => (win = Open<BusSale_Ratio>() ?? All<BusSale_Ratio>(ModuleDoc(25006)).FirstOrDefault()) != null && win.Visible
+              .Then(() => (win = Shown<BusSale_Ratio>()) != null && win.Visible
                   && All<DataGridView>(win).First().Rows.Count > 0)
               .Then(() =>
               {
@@ -306,7 +331,7 @@ namespace WinUI.Tests
               .Then(() => Doc(25007) != null && Page(Doc(25007), "提货明细") != null)
               .Then(() => Doc(25007).BeginInvoke(new Action(() =>
                   Enter((ToolStripTextBox)All<ToolStrip>(Doc(25007)).First(t => t.Name == "toolSku").Items[1], "P2590-01-S"))))
-              .Then(() => (sel = Open<Selector>() ?? All<Selector>(ModuleDoc(25007)).FirstOrDefault()) != null && sel.Visible
+              .Then(() => (sel = Shown<Selector>()) != null && sel.Visible
                   && sel.B != null && sel.B.DataTable != null)
               .Then(() =>
               {
@@ -351,6 +376,8 @@ namespace WinUI.Tests
             PosMain pm = null;
             int bill = 0, lines = 0;
             FlexCell.Grid mats = null;
+            try
+            {
             UiScript ui = RunModule(728, (main, u) => u
               .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2.DataTable != null)
               .Then(() => { bill = pm.ItemId; main.OpenModule(25008); })
@@ -375,6 +402,8 @@ namespace WinUI.Tests
             Assert.Equal("2|" + bill, Scalar("select status || '|' || retailid from busdepositout where id=1"));
             Assert.Equal("CGWLXQ0001-1:1:180 3:100", Scalar("select p.billno || ':' || string_agg(d.matid || ':' || d.qty::int, ' ' order by d.matid) from mrppur p join mrppurdt d on d.masterid = p.id group by p.billno"));
             Assert.Equal("1:180 2:0 3:150", Scalar("select string_agg(id || ':' || planqty::int, ' ' order by id) from mrpneedmat where masterid=1"));
+            }
+            finally { Exec("update tmpretail set status=1 where id=:1 and status=0", bill); }
         }
 
         // ------------------------------------------------------------------ job 5: data exchange
@@ -397,6 +426,8 @@ namespace WinUI.Tests
             Exec("update buspurret set issync=0");
             Exec("update busretail set issync=0 where masterid='LS2501'");
             Exec("delete from syslog where tableid=2738");
+            try
+            {
             UiScript ui = RunModule(25010, (main, u) => u
               .Then(() => OpenDoc(25010, "002501"))
               .Then(() => Doc(25010) != null && EditBox(Doc(25010), "URL") != null)
@@ -422,6 +453,12 @@ namespace WinUI.Tests
             Assert.Equal("0", Scalar("select issync from buspurret where id=2"));
             Assert.Equal("下载采购单:采购单FH2501已下载 下载采购单:采购单FH2502已下载", Scalar(
                 "select string_agg(action || ':' || regexp_replace(masterid, '^.*(采购单FH[0-9]+已下载).*$', '\\1'), ' ' order by masterid) from syslog where tableid=2738"));
+            }
+            finally
+            {
+                Exec("delete from buspurdt where masterid in (select id from buspur where apicode is not null)");
+                Exec("delete from buspur where apicode is not null");
+            }
         }
 
         // ------------------------------------------------------------------ job 6: payment check
@@ -564,6 +601,56 @@ namespace WinUI.Tests
                 Exec("delete from sysparmuser where userid=:1 and parmcode in (6032, 6033)", FormBase.User.ID);
                 Func.UI.FM.OnRefresh();
                 System.IO.File.Delete(port);
+            }
+        }
+
+        /// <summary>
+        /// With the user's setting 6032 on and the reader's port 6033 set, RFID退货 on the till's open bill (零售单,
+        /// module 2291, while the till runs) reads the tags through RfidBox2 (RFID_RET): the two known codes come
+        /// back onto the bill as returned pieces and the till shows them.
+        /// </summary>
+        [Fact]
+        public void UhfReaderReturnBooksTheTagsOntoTheTillsBill()
+        {
+            Backstage.SignIn();
+            FormBase.SetAppSet("Store", "S01");
+            FormBase.SetAppSet("StoreNo", "A");
+            FormBase.SetAppSet("StoreName", "南京路店");
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uhfreader");
+            System.IO.Directory.CreateDirectory(dir);
+            string port = System.IO.Path.Combine(dir, "COM26.tags");
+            System.IO.File.WriteAllLines(port, new[] { Epc(1), Epc(2) });
+            Exec("update tmpretail set status=1 where status=0");
+            Exec("delete from sysparmuser where userid=:1 and parmcode in (6032, 6033)", FormBase.User.ID);
+            Exec("insert into sysparmuser(userid, parmcode, parmvalue) values (:1, 6032, '1'), (:1, 6033, 'COM26')", FormBase.User.ID);
+            Func.UI.FM.OnRefresh();
+            PosMain pm = null;
+            RfidBox2 box = null;
+            int bill = 0, lines = 0;
+            try
+            {
+                UiScript ui = RunModule(728, (main, u) => u
+                  .Then(() => (pm = PosMain.Instance) != null && pm.B2 != null && pm.B2.DataTable != null)
+                  .Then(() => { bill = pm.ItemId; main.OpenModule(2291); })
+                  .Then(() => OpenDoc(2291, Convert.ToString(pm.MasterId)))
+                  .Then(() => Doc(2291) != null)
+                  .Then(() => Others(Doc(2291), "RFID退货"))
+                  .Then(() => (box = Open<RfidBox2>()) != null && UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() => box.BeginInvoke(new Action(UiScript.Find<Button>(box, "btOK").PerformClick)))
+                  .Then(() => pm.B2.DataTable != null && (lines = pm.B2.DataTable.Rows.Count) == 2)
+                  .Then(() => Doc(2291) != null)
+                  .Then(() => Click(Tool(Doc(2291), "btClose"))));
+
+                Assert.Empty(ui.Messages);
+                Assert.Equal(2, lines);
+                Assert.Equal("101:-1:8 102:-1:8", Scalar("select string_agg(skuid || ':' || qty::int || ':' || status, ' ' order by skuid) from tmpretaildt where masterid=:1", bill));
+            }
+            finally
+            {
+                Exec("delete from sysparmuser where userid=:1 and parmcode in (6032, 6033)", FormBase.User.ID);
+                Func.UI.FM.OnRefresh();
+                System.IO.File.Delete(port);
+                Exec("update tmpretail set status=1 where id=:1 and status=0", bill);
             }
         }
     }

@@ -8,19 +8,17 @@
 -- requests ("api") in ebossapi_apibuy below, from its own company's data.
 
 -- ---------------------------------------------------------------- the selling company (the other side)
--- Company 2501 sells to this company (its customer B001) from its own SKUs.
+-- Company 2501 sells to this company (its customer B001) the SKUs both know by the same codes (the one
+-- database holds them once: its sales' lines name this company's SKU rows).
 INSERT INTO syscompany(id, code, fname, name, appkey, copyright) VALUES (2501, '002501', '示例服饰厂', '示例服饰', 'K25-SECRET', 2);
 INSERT INTO defbuyer(id, cid, buyer, buyername, credit) VALUES (2501, 2501, 'B001', '示例商贸', 100000);
-INSERT INTO defstyle(id, cid, style, stylename) VALUES (2510, 2501, 'S2601', '圆领T恤');
-INSERT INTO defsku(id, cid, styleid, clrid, sizeid, sku, rprice) VALUES
-  (2511, 2501, 2510, 1, 11, 'S2601-01-S', 99), (2512, 2501, 2510, 1, 12, 'S2601-01-M', 99);
 ALTER TABLE bussale ADD COLUMN IF NOT EXISTS buyerid integer REFERENCES defbuyer(id), ADD COLUMN IF NOT EXISTS modifytime timestamp;
 INSERT INTO bussale(id, cid, billno, buyerid, status, modifytime) VALUES
   (2501, 2501, 'FH2501', 2501, 2, TIMESTAMP '2026-12-01 10:00:00'), (2502, 2501, 'FH2502', 2501, 2, TIMESTAMP '2026-12-05 15:30:00'),
   (2503, 2501, 'FH2503', 2501, 1, TIMESTAMP '2026-12-06 09:00:00'), (2504, 2501, 'FH2504', 2501, 2, TIMESTAMP '2026-11-20 09:00:00');
 INSERT INTO bussaledt(id, cid, masterid, skuid, qty, fprice) VALUES
-  (2501, 2501, 2501, 2511, 5, 50), (2502, 2501, 2501, 2512, 3, 50), (2503, 2501, 2502, 2511, 2, 48),
-  (2504, 2501, 2503, 2512, 9, 50), (2505, 2501, 2504, 2512, 4, 50);
+  (2501, 2501, 2501, 101, 5, 50), (2502, 2501, 2501, 102, 3, 50), (2503, 2501, 2502, 101, 2, 48),
+  (2504, 2501, 2503, 102, 9, 50), (2505, 2501, 2504, 102, 4, 50);
 -- What a customer sends back (its purchase returns) and sold on (its retail sales), by its own numbers.
 CREATE TABLE apibuyin (id serial PRIMARY KEY, cid integer NOT NULL, buyerid integer NOT NULL, kind varchar(10) NOT NULL,
   code varchar(50) NOT NULL, billdate varchar(10), sku varchar(30), qty numeric(12,2), fprice numeric(12,2),
