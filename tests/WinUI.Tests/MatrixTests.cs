@@ -51,14 +51,9 @@ namespace WinUI.Tests
             UiScript ui = RunModule(147, (main, u) => u
               .Then(() => OpenDoc(main, 147, "CG0001"))
               .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
-              .Then(() =>
-              {
-                  page.Cell(1, 3).SetFocus();
-                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
-              })
-              .Then(() => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>()).Any(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible))
-              .Then(() => ToolText(All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>()).First(e => e.Visible && e.TableId == 9002), "唯一码扫描").PerformClick())
+              .Then(() => OpenFirstLine(page))
+              .Then(() => LineForm() != null)
+              .Then(() => ToolText(LineForm(), "唯一码扫描").PerformClick())
               .Then(() => (scan = Application.OpenForms.OfType<MsScan>().FirstOrDefault(f => f.Visible) ?? All<MsScan>(ModuleDoc(147)).FirstOrDefault()) != null && scan.Visible)
               .Then(() =>
               {
@@ -260,6 +255,21 @@ namespace WinUI.Tests
             ((TabControl)p.Parent).SelectedTab = p;
             SubTable sub = p.Tag as SubTable;
             return sub != null && sub.B != null && sub.B.DataTable != null ? p.Controls.OfType<FlexCell.Grid>().FirstOrDefault() : null;
+        }
+
+        /// <summary>Double-clicks the first line of a document's lines page, as a user opens the line's edit form.</summary>
+        static void OpenFirstLine(FlexCell.Grid page)
+        {
+            page.Cell(1, 3).SetFocus();
+            typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
+        }
+
+        /// <summary>The loaded edit form of a purchase line (table 9002), else null.</summary>
+        static DataEdit LineForm()
+        {
+            return All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>())
+                .FirstOrDefault(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible);
         }
 
         /// <summary>Runs act after the current step, so the script goes on inside the modal windows it opens.</summary>
@@ -628,8 +638,6 @@ namespace WinUI.Tests
             List<string> asked = new List<string>();
             string afterPage = null;
             int rows = 0;
-            Func<DataEdit> lineForm = () => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>())
-                .FirstOrDefault(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible);
             UiScript ui = RunModule(147, (main, u) => u
               .Then(() => OpenDoc(main, 147, "CG0001"))
               .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 3)
@@ -639,11 +647,9 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   afterPage = Lines(1);
-                  page.Cell(1, 3).SetFocus();
-                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
+                  OpenFirstLine(page);
               })
-              .Then(() => (line = lineForm()) != null)
+              .Then(() => (line = LineForm()) != null)
               .Then(() => { AnswerYes(asked); Click(Tool(line, "btDelete") ?? Tool(line, "btRecycle")); })
               .Then(() => Func.UI.DB.ExecuteScalarStr("select count(*) from buspurdt where masterid=1") == "1")
               .Then(() => Doc(147) != null)
@@ -701,18 +707,11 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("insert into buspurdt(id, cid, masterid, skuid, qty) values (94801, 1, 1, 101, 2)");
             FlexCell.Grid page = null;
             DataEdit line = null;
-            Func<DataEdit> lineForm = () => All<DataEdit>(ModuleDoc(147)).Concat(Application.OpenForms.OfType<DataEdit>())
-                .FirstOrDefault(e => e.Visible && e.TableId == 9002 && e.B != null && !UiScript.Find<UserWait>(e, "userWait1").Visible);
             UiScript ui = RunModule(147, (main, u) => u
               .Then(() => OpenDoc(main, 147, "CG0001"))
               .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null && page.Rows > 2)
-              .Then(() =>
-              {
-                  page.Cell(1, 3).SetFocus();
-                  typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                      .Invoke(page, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0) });
-              })
-              .Then(() => (line = lineForm()) != null)
+              .Then(() => OpenFirstLine(page))
+              .Then(() => (line = LineForm()) != null)
               .Then(() =>
               {
                   All<PanelEx>(line).First(p => p.C.ColumnName == "QTY").Control.Text = "";
