@@ -1,9 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 using Normetro.Frame.Common;
 using Normetro.Frame.WinUI;
 
@@ -44,9 +41,6 @@ namespace WinUI.Tests
             FormMain old = (FormMain)main.GetValue(null);
             if (old != null && (old.IsDisposed || !old.Visible))
             {
-                // What the last test left open (selectors, edit forms) goes with its main window, so that this
-                // test's look-ups find its own windows.
-                foreach (Form f in new List<Form>(Application.OpenForms.Cast<Form>())) if (f != old) f.Dispose();
                 if (!old.IsDisposed) old.Dispose();
                 main.SetValue(null, null);
             }
