@@ -107,7 +107,8 @@ namespace WinUI.Tests
         /// <summary>The visible window of type T, on its own or inside an open window, or null.</summary>
         static T Shown<T>() where T : Control
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            // The newest first: windows an earlier test left open come before this test's.
+            foreach (Form f in Application.OpenForms.Cast<Form>().Reverse().ToList())
             {
                 if (f is T && f.Visible) return (T)(Control)f;
                 T inner = All<T>(f).FirstOrDefault(x => x.Visible);
