@@ -25,8 +25,8 @@ namespace WinUI.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
         }
 
-        /// <summary>Signs in, shows a fresh main window, opens module mod from it and plays the steps.</summary>
-        static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
+        /// <summary>Signs in, shows a fresh main window, opens module mod from it and plays the steps (ShippingTests' too).</summary>
+        internal static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
         {
             Backstage.SignIn();
             FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);

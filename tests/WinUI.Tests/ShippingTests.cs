@@ -30,7 +30,7 @@ namespace WinUI.Tests
         {
             List<string> asked = new List<string>();
             DataList list = null;
-            UiScript ui = RunModule(WmsOrders, (main, u) => u
+            UiScript ui = DocHelperTests.RunModule(WmsOrders, (main, u) => u
                 .Then(() => (list = Loaded(WmsOrders)) != null && Row(list.B.Grid, "70002") > 0)
                 .Then(() =>
                 {
@@ -56,7 +56,7 @@ namespace WinUI.Tests
             List<string> asked = new List<string>();
             DataList list = null;
             DataEdit edit = null;
-            UiScript ui = RunModule(OrderShipping, (main, u) => u
+            UiScript ui = DocHelperTests.RunModule(OrderShipping, (main, u) => u
                 .Then(() => (list = Loaded(OrderShipping)) != null && Row(list.B.Grid, "DH3002") > 0)
                 .Then(() =>
                 {
@@ -82,7 +82,7 @@ namespace WinUI.Tests
             List<string> asked = new List<string>();
             DataList list = null;
             DataEdit edit = null;
-            UiScript ui = RunModule(Shipments, (main, u) => u
+            UiScript ui = DocHelperTests.RunModule(Shipments, (main, u) => u
                 .Then(() => (list = Loaded(Shipments)) != null && Row(list.B.Grid, "FH3005") > 0)
                 .Then(() =>
                 {
@@ -142,7 +142,7 @@ namespace WinUI.Tests
             UiScript ui = null;
             int printed = OnPrinter(ym =>
             {
-                ui = RunModule(Shipments, (main, u) => u
+                ui = DocHelperTests.RunModule(Shipments, (main, u) => u
                     .Then(() => OpenDoc(Shipments, "FH3003"))
                     .Then(() => (doc = Doc(Shipments)) != null)
                     .Then(() => Later(main, () => Others(doc, "装箱快捷码")))
@@ -176,7 +176,7 @@ namespace WinUI.Tests
             UiScript ui = null;
             int printed = OnPrinter(ym =>
             {
-                ui = RunModule(Receipts, (main, u) => u
+                ui = DocHelperTests.RunModule(Receipts, (main, u) => u
                     .Then(() => { Const.BOXSHORTCUT = "#NEXT30IN#"; Const.BOXSHORTCUT2 = "#DONE30IN#"; return OpenDoc(Receipts, "JH0002"); })
                     .Then(() => (doc = Doc(Receipts)) != null && Page(doc, "进货装箱") != null)
                     .Then(() => Scan(doc, "进货装箱", "#NEXT30IN#"))
@@ -248,7 +248,7 @@ namespace WinUI.Tests
         {
             DataList list = null;
             DataEdit edit = null;
-            UiScript ui = RunModule(BoxCodes, (main, u) => u
+            UiScript ui = DocHelperTests.RunModule(BoxCodes, (main, u) => u
                 .Then(() => (list = Loaded(BoxCodes)) != null && Row(list.B.Grid, "FH3001-2") > 0)
                 .Then(() => Later(main, () => Others(list, "扫描箱码")))
                 .Then(() => Answer("FH3001-2"))
@@ -263,7 +263,7 @@ namespace WinUI.Tests
         public void CheckThenScanMarksTheBoxCheckedAndShowsTheScannedOne()
         {
             DataEdit edit = null;
-            UiScript ui = RunModule(BoxCodes, (main, u) => u
+            UiScript ui = DocHelperTests.RunModule(BoxCodes, (main, u) => u
                 .Then(() => OpenDoc(BoxCodes, "FH3001-1"))
                 .Then(() => (edit = Doc(BoxCodes)) != null)
                 .Then(() => Later(main, () => Others(edit, "复核并扫描")))
@@ -285,7 +285,7 @@ namespace WinUI.Tests
         {
             List<string> asked = new List<string>();
             string empty = null;
-            UiScript sel = RunModule(Shipments, (main, u) => u
+            UiScript sel = DocHelperTests.RunModule(Shipments, (main, u) => u
                 .Then(() => OpenDoc(Shipments, "FH3001"))
                 .Then(() => Doc(Shipments) != null && Page(Doc(Shipments), "发货明细") != null)
                 .Then(() => Others(Doc(Shipments), "打印选中箱单"))
@@ -296,7 +296,7 @@ namespace WinUI.Tests
             Assert.Contains("第3箱还没有装货", empty);
             Assert.Equal("0", Scalar("select count(1) from defbox where docid = 3001 and boxno = 3"));
 
-            UiScript vip = RunModule(GroupBuys, (main, u) => u
+            UiScript vip = DocHelperTests.RunModule(GroupBuys, (main, u) => u
                 .Then(() => OpenDoc(GroupBuys, "TG3001"))
                 .Then(() => Doc(GroupBuys) != null)
                 .Then(() => Later(main, () => Others(Doc(GroupBuys), "打印选中箱单")))
@@ -307,7 +307,7 @@ namespace WinUI.Tests
                 .Then(() => u.Messages.Count == 2));
             Assert.Equal(new[] { "找不到相关箱号！", "x 不是有效箱号！" }, vip.Messages);
 
-            UiScript code = RunModule(BoxCodes, (main, u) => u
+            UiScript code = DocHelperTests.RunModule(BoxCodes, (main, u) => u
                 .Then(() => Loaded(BoxCodes) != null)
                 .Then(() => Later(main, () => Others(Loaded(BoxCodes), "扫描箱码")))
                 .Then(() => Answer("NOBOX"))
@@ -315,7 +315,7 @@ namespace WinUI.Tests
             Assert.Equal(new[] { "找不到箱码 NOBOX" }, code.Messages);
 
             DataList list = null;
-            UiScript ship = RunModule(OrderShipping, (main, u) => u
+            UiScript ship = DocHelperTests.RunModule(OrderShipping, (main, u) => u
                 .Then(() => (list = Loaded(OrderShipping)) != null && Row(list.B.Grid, "DH3003") > 0)
                 .Then(() =>
                 {
@@ -339,7 +339,7 @@ namespace WinUI.Tests
         {
             DataEdit edit = null;
             DataTable rows = null;
-            UiScript ui = RunModule(mod, (main, u) =>
+            UiScript ui = DocHelperTests.RunModule(mod, (main, u) =>
             {
                 u.Then(() => OpenDoc(mod, billNo)).Then(() => (edit = Doc(mod)) != null);
                 steps(main, () => edit, u);
@@ -373,24 +373,6 @@ namespace WinUI.Tests
                     Func.UI.FM.SetSysVar(3100, "");
                 }
             }
-        }
-
-        static UiScript RunModule(int mod, Action<FormMain, UiScript> steps)
-        {
-            Backstage.SignIn();
-            FieldInfo f = typeof(FormMain).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
-            FormMain old = (FormMain)f.GetValue(null);
-            if (old != null && !old.IsDisposed) old.Dispose();
-            f.SetValue(null, null);
-            FormMain main = FormMain.Instance;
-            UiScript ui = new UiScript();
-            ui.Then(() => main.Visible).Then(() => main.OpenModule(mod));
-            steps(main, ui);
-            ui.Then(() => main.Close());
-            try { ui.Run(() => main.ShowDialog(), 40000); }
-            catch (TimeoutException e) { throw new TimeoutException(e.Message + "; messages: " + string.Join(" | ", ui.Messages)); }
-            ui.Messages.Remove("是否要退出系统？");
-            return ui;
         }
 
         static DataList Loaded(int mod)
