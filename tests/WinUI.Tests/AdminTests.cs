@@ -27,10 +27,6 @@ namespace WinUI.Tests
         /// <summary>As FormMain.OpenModule: the module row (GetSameMod), the ModuleDiag class, its ids and caption.</summary>
         static FormBase OpenModule(int modId)
         {
-            // Windows earlier tests left showing (selectors, edit forms of a closed main window) would stand in
-            // this form's way: they go before it opens.
-            foreach (Form left in Application.OpenForms.Cast<Form>().ToList())
-                if (left.Visible && !(left is FormMain)) left.Dispose();
             DataRow btn = Ui.DB.ExecuteDataRow("GetSameMod", modId, Ui.UserId);
             string diag = btn["ModuleDiag"].ToString();
             FormBase f = (FormBase)Ui.CreateInstance(diag);
