@@ -264,8 +264,9 @@ namespace Normetro.Frame.Common
             JsonOut proOut = new JsonOut();
             try
             {
+                int id = _ItemId;
                 _Wait.RunAync(
-                    delegate { DoWhile(InvokeC.ColumnName + "(v_id, v_emit);"); },
+                    delegate { DoWhile(InvokeC.ColumnName + "(v_id, v_emit);", id); },
                     delegate { InvokeRefresh(); }
                 );
             }
@@ -280,8 +281,9 @@ namespace Normetro.Frame.Common
             JsonOut proOut = new JsonOut();
             try
             {
+                int id = _ItemId;
                 _Wait.RunAync(
-                    delegate { DoWhile("WMSIN_DO2(v_id, v_emit);"); },
+                    delegate { DoWhile("WMSIN_DO2(v_id, v_emit);", id); },
                     delegate { InvokeRefresh(); }
                 );
             }
@@ -296,13 +298,14 @@ namespace Normetro.Frame.Common
             JsonOut proOut = new JsonOut();
             try
             {
+                int id = _ItemId;
                 _Wait.RunAync(
                     delegate
                     {
                         // The database procedure runs before the upload. If the procedure throws,
                         // the upload never starts.
-                        DoWhile("WMSIN_DO4(v_id, v_emit);");
-                        WMSAPI_SET(true);
+                        DoWhile("WMSIN_DO4(v_id, v_emit);", id);
+                        WMSAPI_SET(true, id);
                     },
                     delegate { InvokeRefresh(); }
                 );
@@ -318,13 +321,14 @@ namespace Normetro.Frame.Common
             JsonOut proOut = new JsonOut();
             try
             {
+                int id = _ItemId;
                 _Wait.RunAync(
                     delegate
                     {
                         // Same order as the inbound case, but with the outbound tables and status
                         // column.
-                        DoWhile("WMSOUT_DO4(v_id, v_emit);");
-                        WMSAPI_SET(false);
+                        DoWhile("WMSOUT_DO4(v_id, v_emit);", id);
+                        WMSAPI_SET(false, id);
                     },
                     delegate { InvokeRefresh(); }
                 );
@@ -346,12 +350,13 @@ namespace Normetro.Frame.Common
             JsonOut proOut = new JsonOut();
             try
             {
+                int id = _ItemId;
                 _Wait.RunAync(
                     delegate
                     {
                         // Upload only: no procedure runs first, so this can resend a document
                         // whose earlier upload was marked 8.
-                        WMSAPI_SET(true);
+                        WMSAPI_SET(true, id);
                     },
                     delegate { InvokeRefresh(); }
                 );
@@ -367,10 +372,11 @@ namespace Normetro.Frame.Common
             JsonOut proOut = new JsonOut();
             try
             {
+                int id = _ItemId;
                 _Wait.RunAync(
                     delegate
                     {
-                        WMSAPI_SET(false);
+                        WMSAPI_SET(false, id);
                     },
                     delegate { InvokeRefresh(); }
                 );
@@ -386,18 +392,20 @@ namespace Normetro.Frame.Common
         /// Only runs when system flag 3525 is set. The HTTP client is built once per Builder, so
         /// the endpoint and token read the first time are reused. On success the document's wback
         /// (in) or wback2 (out) is set to 4; on failure it is set to 8, the error is logged and
-        /// then thrown again.
+        /// then thrown again. id is the document's own (a ticked list row's; _ItemId moves on to the next).
         /// </summary>
-        public void WMSAPI_SET(bool isIn)
+        public void WMSAPI_SET(bool isIn, int id)
         {
             if (_UI.FM.GetSysFlg(3525))
             {
                 if (wmsapi == null)
                 {
-                    wmsapi = new HttpProvider();
+                    // Set up in full before it is shared: another ticked row's run may be here at once.
+                    HttpProvider api = new HttpProvider();
                     DataRow dr = _DB.ExecuteDataRow("SysParm_GetWMS", _UI.CID, 0);
-                    wmsapi.POSTURL = dr[0].ToString();
-                    wmsapi.TOKEN = dr[1].ToString();
+                    api.POSTURL = dr[0].ToString();
+                    api.TOKEN = dr[1].ToString();
+                    wmsapi = api;
                 }
                 string code = "";
                 // Holds the table name and the status column. It is joined into the same update
@@ -409,7 +417,7 @@ namespace Normetro.Frame.Common
                     // holds the SKU lines, keeping only those whose quantity is not zero.
                     string m = "select DOCTYPE,MASTERID, DIFFREMARKIN, 1 ISIN from wmsin where id={0};select b.SKU,a.QTYIN QTY from wmsindt a, defsku b where a.masterid={0} and a.skuid=b.id and a.QTYIN!=0";
                     if (!isIn) m = "select DOCTYPE,MASTERID, DIFFREMARK, 0 ISIN from wmsout where id={0};select b.SKU,a.QTYOUT QTY from wmsoutdt a, defsku b where a.masterid={0} and a.skuid=b.id and a.QTYOUT!=0";
-                    DataSet ds = _DB.ExecuteDataSetStrMT(string.Format(m, _ItemId));
+                    DataSet ds = _DB.ExecuteDataSetStrMT(string.Format(m, id));
                     // The code is read before the upload so the failure log can name the document.
                     // If no header row exists, Rows[0] throws, and the document is marked 8 with
                     // an empty code.
@@ -418,11 +426,11 @@ namespace Normetro.Frame.Common
                     wmsapi.ExecuteNonQuery("WMSAPI_SET", Func.GetXml(ds));
                     // The success status is written only after the upload returns without an
                     // exception.
-                    _DB.ExecuteNonQueryStr("update " + sql + "=:p1 where id=:p2", 4, _ItemId);
+                    _DB.ExecuteNonQueryStr("update " + sql + "=:p1 where id=:p2", 4, id);
                 }
                 catch (Exception ex)
                 {
-                    _DB.ExecuteNonQueryStr("update " + sql + "=:p1 where id=:p2", 8, _ItemId);
+                    _DB.ExecuteNonQueryStr("update " + sql + "=:p1 where id=:p2", 8, id);
                     // Single quotes are doubled because the message is formatted straight into the
                     // SQL text of AddLog2.
                     _DB.ExecuteNonQueryStr(string.Format(AddLog2, 767, "上传分销", (code + " " + ex.Message).Replace("'", "''")));

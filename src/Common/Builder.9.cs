@@ -812,15 +812,26 @@ namespace Normetro.Frame.Common
 
         public void DoWhile(String proc)
         {
+            DoWhile(proc, _ItemId);
+        }
+
+        /// <summary>DoWhile(proc) of record id: an async run takes its own, as _ItemId moves on to the next ticked row.</summary>
+        public void DoWhile(String proc, int id)
+        {
             // Wraps a procedure call so that any failure rolls back to savepoint a, except codes
             // ending in 999. The message plus the last three digits of SQLCODE is returned through
             // :r_out, which is the format the overload above parses.
-            DoWhile(String.Format("declare\r\nv_emit  nvarchar2(255);\r\nv_err   nvarchar2(2000);\r\nv_id    number(10);\r\nbegin\r\n    v_id := :p1;\r\n    v_emit := :p2;\r\n    begin\r\n        savepoint a;\r\n        {0}      \r\n    EXCEPTION\r\n        WHEN OTHERS THEN\r\n        if substr(SQLCODE,-3) != '999' then\r\n            rollback to a;\r\n        end if;\r\n        v_err := SQLERRM || substr(SQLCODE,-3);\r\n    end;\r\n    :r_out := v_err;\r\nend;", proc), "");
+            DoWhile(String.Format("declare\r\nv_emit  nvarchar2(255);\r\nv_err   nvarchar2(2000);\r\nv_id    number(10);\r\nbegin\r\n    v_id := :p1;\r\n    v_emit := :p2;\r\n    begin\r\n        savepoint a;\r\n        {0}      \r\n    EXCEPTION\r\n        WHEN OTHERS THEN\r\n        if substr(SQLCODE,-3) != '999' then\r\n            rollback to a;\r\n        end if;\r\n        v_err := SQLERRM || substr(SQLCODE,-3);\r\n    end;\r\n    :r_out := v_err;\r\nend;", proc), "", null, id);
         }
 
         public void DoWhile(String sql, String text)
         {
             DoWhile(sql, text, null);
+        }
+
+        public void DoWhile(String sql, String text, String p3)
+        {
+            DoWhile(sql, text, p3, _ItemId);
         }
 
         /// <summary>
@@ -829,9 +840,9 @@ namespace Normetro.Frame.Common
         /// stores the text in SubmitEmit and returns without error. "000" throws the text. Any
         /// other code is asked as a yes/no question. On yes, the code is appended to emit and the
         /// block runs again, so a confirmed code is passed back in :p2. For example, "...need
-        /// confirm123" followed by yes re-runs with emit "123,".
+        /// confirm123" followed by yes re-runs with emit "123,". The record id goes in :p1.
         /// </summary>
-        public void DoWhile(String sql, String text, String p3)
+        public void DoWhile(String sql, String text, String p3, int id)
         {
             String emit = "";
             while (true)
@@ -849,9 +860,9 @@ namespace Normetro.Frame.Common
                 if (i > 20)
                     _DB.TimeOut = i;
                 if (String.IsNullOrEmpty(p3))
-                    err = _DB.ExecuteScalarSql(sql, _ItemId, emit);
+                    err = _DB.ExecuteScalarSql(sql, id, emit);
                 else
-                    err = _DB.ExecuteScalarSql(sql, _ItemId, emit, p3);
+                    err = _DB.ExecuteScalarSql(sql, id, emit, p3);
                 if (i > 20)
                     _DB.TimeOut = 20;
 

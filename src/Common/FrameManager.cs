@@ -133,7 +133,8 @@ namespace Normetro.Frame.Common
                 {
                     val = Func.UI.DB.ExecuteScalar("SysParm_Get", parmCode, Func.UI.UserId);
                 }
-                Parms.Add(parmCode, val);
+                // Two threads (runs of ticked list rows) may read the same parameter at once.
+                lock (Parms) Parms[parmCode] = val;
             }
             return Parms[parmCode];
         }

@@ -474,7 +474,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>Ticks or unticks (the space key on the row) the list rows showing these texts side by side.</summary>
-        static void Tick(DataList l, params string[] cells)
+        internal static void Tick(DataList l, params string[] cells)
         {
             FlexCell.Grid g = UiScript.Find<FlexCell.Grid>(l, "grid1");
             for (int r = 1; r < g.Rows; r++)

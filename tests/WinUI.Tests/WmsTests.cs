@@ -87,22 +87,23 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 收货完成 (WMSIN_DO4): the order is done with its difference remark, then uploaded to the 中台 (WMSAPI_SET,
-        /// flag 3525) with its received lines, and marked uploaded (4).
+        /// 收货完成 (WMSIN_DO4) on the ticked RK2901 and RK2902: each order is done with its difference remark, then
+        /// uploaded to the 中台 (WMSAPI_SET, flag 3525) with its own received lines, and marked uploaded (4).
         /// </summary>
         [Fact]
-        public void FinishReceivingUploadsTheOrder()
+        public void FinishReceivingUploadsEachTickedOrder()
         {
             SignIn();
-            int id = InOrder("RK2901", 2, 0, 1, 10, 10, 2, 5, 4);
+            int id = InOrder("RK2901", 2, 0, 1, 10, 10, 2, 5, 4), id2 = InOrder("RK2902", 2, 0, 3, 2, 2);
             UiScript ui = RunModule(ModIn, (main, u) => u
               .Then(() => FocusRow(ModIn, "RK2901"))
-              .Then(() => Other(List(ModIn), "收货完成"))
-              .Then(() => Scalar("select wback from wmsin where id=:1", id) != "0" && Loaded(List(ModIn))));
+              .Then(() => { DocHelperTests.Tick(List(ModIn), "RK2901"); DocHelperTests.Tick(List(ModIn), "RK2902"); Other(List(ModIn), "收货完成"); })
+              .Then(() => Loaded(List(ModIn)) || WaitError(List(ModIn)) != null));
 
             Assert.Empty(ui.Messages);
-            Assert.Equal("4|4|T100-01-L:5/4", Scalar("select status || '|' || wback || '|' || diffremarkin from wmsin where id=:1", id));
+            Assert.Equal("4|4|T100-01-L:5/4 4|4|", Scalar("select string_agg(status || '|' || wback || '|' || coalesce(diffremarkin, ''), ' ' order by masterid) from wmsin where id in (:1, :2)", id, id2));
             Assert.Equal("1|T100-01-L:5/4|T100-01-L:4,T100-01-M:10", Uploaded("RK2901"));
+            Assert.Equal("1||J200-02-30:2", Uploaded("RK2902"));
         }
 
         /// <summary>收货完成 on an order not yet being received: the step refuses it, so nothing is uploaded and the order stays as it was.</summary>
@@ -122,20 +123,27 @@ namespace WinUI.Tests
             Assert.Equal("", Uploaded("RK2901"));
         }
 
-        /// <summary>出库完成 (WMSOUT_DO4): the lines ship in full, the order is done and uploaded as an out order (wback2 4).</summary>
+        /// <summary>
+        /// 出库完成 (WMSOUT_DO4) on the ticked CK2901 and CK2800: the lines of each ship in full and both are done;
+        /// CK2901 is uploaded as an out order (wback2 4), CK2800, which the 中台 does not know, is marked failed (8)
+        /// and logged as itself.
+        /// </summary>
         [Fact]
-        public void FinishShippingUploadsTheOutOrder()
+        public void FinishShippingUploadsEachTickedOrder()
         {
             SignIn();
-            int id = OutOrder("CK2901", 1, 1, 3, 3, 4);
+            int id = OutOrder("CK2901", 1, 1, 3, 3, 4), id2 = OutOrder("CK2800", 1, 4, 2);
+            DB.ExecuteNonQueryStr("delete from syslog where tableid=767");
+            string shown = null;
             UiScript ui = RunModule(ModOut, (main, u) => u
               .Then(() => FocusRow(ModOut, "CK2901"))
-              .Then(() => Other(List(ModOut), "出库完成"))
-              .Then(() => Scalar("select wback2 from wmsout where id=:1", id) != "0" && Loaded(List(ModOut))));
+              .Then(() => { DocHelperTests.Tick(List(ModOut), "CK2901"); DocHelperTests.Tick(List(ModOut), "CK2800"); Other(List(ModOut), "出库完成"); })
+              .Then(() => Loaded(List(ModOut)) || (shown = WaitError(List(ModOut))) != null));
 
-            Assert.Empty(ui.Messages);
-            Assert.Equal("4|4|", Scalar("select status || '|' || wback2 || '|' || diffremark from wmsout where id=:1", id));
+            Assert.Contains("上传分销异常：CK2800 中台无此单据 CK2800", shown + string.Join(" ", ui.Messages));
+            Assert.Equal("4|4| 4|8|", Scalar("select string_agg(status || '|' || wback2 || '|' || coalesce(diffremark, ''), ' ' order by masterid desc) from wmsout where id in (:1, :2)", id, id2));
             Assert.Equal("0||J200-02-30:4,T100-01-M:3", Uploaded("CK2901"));
+            Assert.Equal("上传分销|CK2800 中台无此单据 CK2800", Scalar("select string_agg(action || '|' || masterid, ' ') from syslog where tableid=767"));
         }
 
         /// <summary>重新上传 (WMSIN_BACK) of an in order whose upload failed (8): sent again, no step runs, marked 4.</summary>
