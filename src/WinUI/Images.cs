@@ -308,7 +308,8 @@ namespace Normetro.Frame.WinUI
                 Func.ImageZoom(cmpFile, miniFile, 0, miniSize, true);
             }
 
-            string NowName = Const.NOWEXT + fi.Extension;
+            // NOWEXT is to the second: later files of one upload also take their place in it.
+            string NowName = Const.NOWEXT + (box.Files.Count > 0 ? "_" + box.Files.Count : "") + fi.Extension;
             // With useOrig the stored name is the local file's own name, not the generated one.
             if (useOrig) NowName = new FileInfo(cmpFile).Name;
             // Uploads go under \company\table\. The thumbnail gets the same name in a "0"

@@ -210,7 +210,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>Picks a file in the open-file dialog that is showing (Mono's dialog form: its file-name box, then its 打开 button's handler).</summary>
-        internal static bool PickFile(string path)
+        internal static bool PickFile(params string[] paths)
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
             {
@@ -223,9 +223,9 @@ namespace WinUI.Tests
                 // The dialog opens on the folder Mono remembers (~/.mono/mwf_config), which may be gone: go to the file's own first.
                 object view = typeof(FileDialog).GetField("mwfFileView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
                 view.GetType().GetMethod("ChangeDirectory", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(object), typeof(string) }, null)
-                    .Invoke(view, new object[] { null, Path.GetDirectoryName(path) });
+                    .Invoke(view, new object[] { null, Path.GetDirectoryName(paths[0]) });
                 ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
-                name.Text = path;
+                name.Text = paths.Length == 1 ? paths[0] : "\"" + string.Join("\" \"", paths) + "\"";
                 typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });
                 return true;
             }

@@ -184,33 +184,38 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 进货单 - 其他 - 导入文件: a file named &lt;receipt number&gt;(count) goes up into the column's folder and is
-        /// recorded against that receipt with the count (Images_IMP); 单据文件 lists it.
+        /// 进货单 - 其他 - 导入文件: files named &lt;receipt number&gt;(count), picked in one dialog, go up into the
+        /// column's folder each under its own name and are recorded against their receipts with the count
+        /// (Images_IMP); 单据文件 lists them.
         /// </summary>
         [Fact]
-        public void GoodsReceiptListImportsAFileNamedAfterTheReceipt()
+        public void GoodsReceiptListImportsFilesNamedAfterTheReceipts()
         {
             string dir = NewDir();
-            string file = Path.Combine(dir, "JH0002(3).txt");
+            string file = Path.Combine(dir, "JH0002(3).txt"), file1 = Path.Combine(dir, "JH0001(4).txt");
             File.WriteAllText(file, "送货单扫描 " + Guid.NewGuid());
+            File.WriteAllText(file1, "送货单 " + Guid.NewGuid());
             string listed = null;
             try
             {
                 UiScript ui = AdminTests.RunMain(20121, (main, u) => u
                     .Then(() => AdminTests.LoadedList(main, 20121) != null)
                     .Then(() => main.BeginInvoke(new Action(() => Others(AdminTests.LoadedList(main, 20121), "导入文件"))))
-                    .Then(() => AdminTests.PickFile(file))
-                    .Then(() => Scalar("select count(1) from busfile") == "1" && !Application.OpenForms.OfType<TransBox>().Any())
+                    .Then(() => AdminTests.PickFile(file, file1))
+                    .Then(() => Scalar("select count(1) from busfile") == "2" && !Application.OpenForms.OfType<TransBox>().Any())
                     .Then(() => main.OpenModule(24003))
                     .Then(() => AdminTests.LoadedList(main, 24003) != null)
                     .Then(() => Click(Tool(AdminTests.LoadedList(main, 24003), "btSearch")))
                     .Then(() => (listed = GridText(AdminTests.LoadedList(main, 24003))).Contains("JH0002(3).txt")));
 
                 Assert.Empty(Said(ui));
-                Assert.Equal("2|JH0002|JH0002(3).txt|3", Scalar("select docid || '|' || docno || '|' || filename || '|' || qty from busfile"));
-                string path = Scalar("select filename_path from busfile");
-                Assert.Matches(@"^\\000001\\BUSFILE\\\d{14}\.txt$", path);
-                Assert.Equal(File.ReadAllBytes(file), Served(path.TrimStart('\\').Replace('\\', '/')));
+                Assert.Equal("1|JH0001|JH0001(4).txt|4 2|JH0002|JH0002(3).txt|3", Scalar("select string_agg(docid || '|' || docno || '|' || filename || '|' || qty, ' ' order by docid) from busfile"));
+                foreach (string f in new[] { file, file1 })
+                {
+                    string path = Scalar("select filename_path from busfile where filename=:1", Path.GetFileName(f));
+                    Assert.Matches(@"^\\000001\\BUSFILE\\\d{14}(_\d+)?\.txt$", path);
+                    Assert.Equal(File.ReadAllBytes(f), Served(path.TrimStart('\\').Replace('\\', '/')));
+                }
             }
             finally
             {
