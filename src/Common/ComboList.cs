@@ -361,7 +361,12 @@ namespace Normetro.Frame.Common
         {
             base.OnDropDown(e);
             selIndex = this.SelectedIndex;
+            LoadFirst();
+        }
 
+        /// <summary>The rows, once, when the list first opens (not after typing, which loads its own).</summary>
+        void LoadFirst()
+        {
             if (!this._Loaded && this.DataSource == null && !this._Press2Drop)
             {
                 string oldText = this.Text;
@@ -457,6 +462,8 @@ namespace Normetro.Frame.Common
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            // Mono's arrow opens the list only when it has rows, sized to them before OnDropDown: load them first.
+            LoadFirst();
             base.OnMouseDown(e);
         }
 

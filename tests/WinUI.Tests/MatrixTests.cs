@@ -341,6 +341,48 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// 采购单 - 新增, a click on the arrow of the 入库仓 box: its list opens with the 3 stores the server gives, a
+        /// click on the second picks it and closes the list; opened again and left open, the list goes with the form.
+        /// </summary>
+        [Fact]
+        public void StoreListOpensWithItsRowsAndGoesWithTheForm()
+        {
+            DataEdit doc = null;
+            ComboList cb = null;
+            Control list = null, left = null;
+            int height = 0, rows = 0;
+            string picked = null;
+            Func<Control> drop = () => (Control)typeof(ComboBox).GetField("listbox_ctrl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cb);
+            RunModule(147, (main, ui) => ui
+              .Then(() => { DataList l = ModuleDoc(147); if (l == null || l.B == null) return false; Click(Tool(l, "btInsert")); return true; })
+              .Then(() => (doc = Doc(147)) != null)
+              .Then(() => { cb = All<ComboList>(doc).First(x => x.C.DispName == "入库仓"); Press(cb, cb.Width - 4, cb.Height / 2); })
+              .Then(() =>
+              {
+                  list = drop();
+                  rows = cb.Items.Count;
+                  if (list == null || !list.Visible) return;
+                  height = list.Height;
+                  Press(list, 10, cb.ItemHeight * 3 / 2);
+              })
+              .Then(() => { picked = cb.Text + (cb.DroppedDown ? " (open)" : ""); Press(cb, cb.Width - 4, cb.Height / 2); })
+              .Then(() => { left = drop(); Click(Tool(doc, "btClose")); })
+              .Then(() => doc.IsDisposed));
+
+            Assert.Equal(3, rows);
+            Assert.True(height >= 3 * cb.ItemHeight, "list of " + (list == null ? "none" : list.Size.ToString()));
+            Assert.Equal("淮海路店", picked);
+            Assert.True(left != null && left.IsDisposed);
+        }
+
+        /// <summary>A click (press and release) at (x, y) of a control, as its mouse events report it.</summary>
+        static void Press(Control c, int x, int y)
+        {
+            foreach (string m in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        /// <summary>
         /// 采购单 CG0002 opened from its module: 新增 on its 采购明细 page opens the colour/size matrix; the
         /// style is looked up (GetMatrixGrid3 in the block), quantities are typed by colour and size — a
         /// number in a colour's 输入量 cell fills all its sizes — and 确定 books them as SKU lines with the
