@@ -318,7 +318,8 @@ namespace WinUI.Tests
         /// <summary>
         /// 提货单 TH0001 (module 25007, out of 总仓): scanning P2590-01-S (a SKU kept by serial number) on its
         /// 提货明细 page opens the serial numbers of that SKU in stock at 总仓 (OpenMatrixSN: not the one at
-        /// another store, nor another SKU's, nor one sold); the two ticked become lines (AddSkuSN).
+        /// another store, nor another SKU's, nor one sold); the two ticked become lines (AddSkuSN). A new 提货单
+        /// without 发货仓 is not saved.
         /// </summary>
         [Fact]
         public void ScanPicksSerialNumbersInStock()
@@ -328,6 +329,13 @@ namespace WinUI.Tests
             Selector sel = null;
             string listed = null;
             UiScript ui = RunModule(25007, (main, u) => u
+              .Then(() => ModuleDoc(25007) != null)
+              .Then(() => Click(Tool(ModuleDoc(25007), "btInsert")))
+              .Then(() => Doc(25007) != null && EditBox(Doc(25007), "BILLNO") != null)
+              .Then(() => { EditBox(Doc(25007), "BILLNO").Text = "TH0009"; Click(Tool(Doc(25007), "btSave")); })
+              .ThenMessage()
+              .Then(() => Click(Tool(Doc(25007), "btClose")))
+              .Then(() => Doc(25007) == null)
               .Then(() => OpenDoc(25007, "TH0001"))
               .Then(() => Doc(25007) != null && Page(Doc(25007), "提货明细") != null)
               .Then(() => Doc(25007).BeginInvoke(new Action(() =>
@@ -346,7 +354,8 @@ namespace WinUI.Tests
               .Then(() => Scalar("select count(1) from bustakedt where masterid=1") == "2")
               .Then(() => Click(Tool(Doc(25007), "btClose"))));
 
-            Assert.Empty(ui.Messages);
+            Assert.Equal(new[] { "发货仓不能为空！" }, ui.Messages.ToArray());
+            Assert.Equal("0", Scalar("select count(1) from bustake where billno='TH0009'"));
             Assert.Equal("SN0001,SN0002,SN0003", listed);
             Assert.Equal("2591:SN0001:1 2591:SN0003:1", Scalar("select string_agg(skuid || ':' || sn || ':' || qty::int, ' ' order by sn) from bustakedt where masterid=1"));
             Assert.Equal("2", Func.ConvertMoney(Scalar("select qty from bustake where id=1")).ToString("0.##"));

@@ -51,6 +51,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (176405, 1764, 'QTY',      '数量',   'BUSTAKEDT.QTY',      0,   95, 2, 2, 2, '数量', 60, 5, '');
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (25003, 2505, 1764, '提货明细', 176402, 'BUSTAKEDT.MASTERID', 1);
+UPDATE syscolumn SET proptype = 32 WHERE id = 250503; -- 发货仓 is required
 
 -- The serial numbers that query p1 (SELECT ID FROM ACCSTOCKSNVIEW WHERE ID IN (...)) picked become lines
 -- of document p2 in lines table p3, one piece each; a number already on the document is not taken twice,
