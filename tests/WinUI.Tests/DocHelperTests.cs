@@ -152,7 +152,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>The grid of the edit form's sub-table page of that name (selected) once loaded, else null.</summary>
-        static FlexCell.Grid Page(DataEdit e, string name)
+        internal static FlexCell.Grid Page(DataEdit e, string name)
         {
             TabPage p = All<TabPage>(e).FirstOrDefault(x => x.Text == name);
             if (p == null) return null;

@@ -603,30 +603,38 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// The service checks the signature: with a secret (3457) that is not the app's, 发券 on FQ2694 gets the
-        /// service's refusal, no coupon is issued and the line keeps no serial.
+        /// The service checks the signature: with a secret (3457) that is not the app's, 发券 on FQ2694, whose
+        /// member V0001 is put on with 新增 on its 发券明细 page, gets the service's refusal, no coupon is issued
+        /// and the line keeps no serial.
         /// </summary>
         [Fact]
         public void CouponWithAWrongSecretIsRefusedByTheLoyaltyService()
         {
             Backstage.SignIn();
             Ui.DB.ExecuteNonQueryStr("insert into mlgift(id, cid, docno, couponid, datebeg, dateend) values (2694, 1, 'FQ2694', 'CP200', current_date, current_date + 30) on conflict do nothing");
-            Ui.DB.ExecuteNonQueryStr("insert into mlgiftdt(id, cid, masterid, vipid) values (2694, 1, 2694, 1) on conflict do nothing");
+            Ui.DB.ExecuteNonQueryStr("delete from mlgiftdt where masterid=2694");
             using (YbsLoyalty ybs = new YbsLoyalty(18421, "YBSAPP", "YBSSECRET"))
             try
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3455 then :1 when 3456 then 'YBSAPP' else 'OTHER' end where cid=1 and parmcode in (3455, 3456, 3457)", ybs.Address);
                 Ui.FM.RemoveVar(3455, 3456, 3457);   // as the main window's 刷新 after a change of parameters
-                DataEdit doc = null;
+                DataEdit doc = null, line = null;
+                FlexCell.Grid page = null;
                 UiScript ui = RunModule(26004, (main, u) => u
                     .Then(() => OpenDoc(26004, "FQ2694"))
-                    .Then(() => (doc = Edit(ModuleDoc(26004), 2602)) != null && Other(doc, "发券") != null)
+                    .Then(() => (doc = Edit(ModuleDoc(26004), 2602)) != null && (page = DocHelperTests.Page(doc, "发券明细")) != null)
+                    .Then(() => Tool(page.Parent, "toolInsert").Available)
+                    .Then(() => Click(Tool(page.Parent, "toolInsert")))
+                    .Then(() => (line = Edit(ModuleDoc(26004), 2609)) != null && Box(line, "VIPID") != null)
+                    .Then(() => { Box(line, "VIPID").Text = "V0001"; Click(Tool(line, "btSave")); })
+                    .Then(() => Scalar("select count(1) from mlgiftdt where masterid=2694 and vipid=1") == "1")
+                    .Then(() => Click(Tool(line, "btClose")))
                     .Then(() => Other(doc, "发券").PerformClick())
                     .Then(() => ybs.Requests.Count == 1 && Idle(doc))
                     .Then(() => Click(Tool(doc, "btClose"))));
 
                 Assert.Empty(ybs.Coupons);
-                Assert.Equal("", Scalar("select coalesce(underlinesn, '') from mlgiftdt where id=2694"));
+                Assert.Equal("", Scalar("select coalesce(underlinesn, '') from mlgiftdt where masterid=2694"));
                 Assert.Equal("0", Scalar("select status from mlgift where id=2694"));
             }
             finally

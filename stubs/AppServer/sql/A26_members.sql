@@ -316,9 +316,9 @@ END $$;
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
   (1, 3455, '会员接口地址', '', 0), (1, 3456, '会员接口app_key', '', 0), (1, 3457, '会员接口secret', '', 0);
 
-INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2602, 'MLGIFT', '发券单', 'MLGIFT', 260202, 57, 260201, 0, 'MLGIFT.ID'),
-  (2609, 'MLGIFTDT', '发券明细', 'MLGIFTDT', 260903, 57, 260901, 1, 'MLGIFTDT.ID');
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol) VALUES
+  (2602, 'MLGIFT', '发券单', 'MLGIFT', 260202, 57, 0, 260201, 0, 'MLGIFT.ID'),
+  (2609, 'MLGIFTDT', '发券明细', 'MLGIFTDT', 260903, 57, 57, 260901, 1, 'MLGIFTDT.ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (260201, 2602, 'ID', '编号', 'MLGIFT.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (260202, 2602, 'DOCNO', '单号', 'MLGIFT.DOCNO', 0, 95, 2, 32, 2, 1, 0, '单号', 110, 2, ''),
