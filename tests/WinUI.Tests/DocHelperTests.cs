@@ -617,7 +617,8 @@ namespace WinUI.Tests
         /// <summary>
         /// With the user's setting 6032 on and the reader's port 6033 set, RFID退货 on the till's open bill (零售单,
         /// module 2291, while the till runs) reads the tags through RfidBox2 (RFID_RET): the two known codes come
-        /// back onto the bill as returned pieces and the till shows them.
+        /// back onto the bill as returned pieces and the till shows them; read again, tags already returned on the
+        /// bill are not booked twice.
         /// </summary>
         [Fact]
         public void UhfReaderReturnBooksTheTagsOntoTheTillsBill()
@@ -649,6 +650,10 @@ namespace WinUI.Tests
                   .Then(() => box.BeginInvoke(new Action(UiScript.Find<Button>(box, "btOK").PerformClick)))
                   .Then(() => pm.B2.DataTable != null && (lines = pm.B2.DataTable.Rows.Count) == 2)
                   .Then(() => Doc(2291) != null)
+                  .Then(() => Others(Doc(2291), "RFID退货"))
+                  .Then(() => (box = Open<RfidBox2>()) != null && UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() => box.BeginInvoke(new Action(UiScript.Find<Button>(box, "btOK").PerformClick)))
+                  .Then(() => !box.Visible && Doc(2291) != null)
                   .Then(() => Click(Tool(Doc(2291), "btClose"))));
 
                 Assert.Empty(ui.Messages);

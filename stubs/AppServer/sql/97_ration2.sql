@@ -99,10 +99,14 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (2291, 2021, 'RETAILBILL', '零售单', 'table', 4, '200020104', 2, '', 7071, 4);
 
--- The known unique codes of the reader's list p4 (<DS><data>code</data>..</DS>; p3 the user) each return
--- one piece of their SKU on bill p2 (p1 the table).
+-- The known unique codes of the reader's list p4 (<DS><data>code</data>..</DS>; p3 the user) not yet returned
+-- on bill p2 (kept in TMPRETAILDTMS) each return one piece of their SKU on it (p1 the table).
+CREATE TABLE tmpretaildtms (masterid integer NOT NULL, mastercode varchar(50) NOT NULL, cid integer, skuid integer,
+  PRIMARY KEY (masterid, mastercode));
 CREATE FUNCTION rfid_ret(p1 numeric, p2 numeric, p3 numeric, p4 text) RETURNS void LANGUAGE sql AS $$
-  INSERT INTO tmpretaildt(id, cid, masterid, skuid, qty)
-  SELECT get_seq('TMPRETAILDT'), m.cid, p2, m.skuid, -1
-  FROM (SELECT DISTINCT upper(trim((unnest(xpath('/DS/data/text()', xmlparse(document p4))))::text)) AS code) x
-    JOIN defmastercode m ON m.mastercode = x.code JOIN sysuser u ON u.cid = m.cid AND u.id = p3 $$;
+  WITH c AS (INSERT INTO tmpretaildtms(masterid, mastercode, cid, skuid)
+    SELECT p2, m.mastercode, m.cid, m.skuid
+    FROM (SELECT DISTINCT upper(trim((unnest(xpath('/DS/data/text()', xmlparse(document p4))))::text)) AS code) x
+      JOIN defmastercode m ON m.mastercode = x.code JOIN sysuser u ON u.cid = m.cid AND u.id = p3
+    ON CONFLICT DO NOTHING RETURNING cid, skuid)
+  INSERT INTO tmpretaildt(id, cid, masterid, skuid, qty) SELECT get_seq('TMPRETAILDT'), cid, p2, skuid, -1 FROM c $$;
