@@ -530,6 +530,49 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// S2602-03-M scanned into purchase CG0003 on its 采购明细 page takes the document's price (50); in
+        /// distribution PH0001 of CG0003 a quantity typed for S2602 is then counted into the store's amount and saved.
+        /// </summary>
+        [Fact]
+        public void ScannedPurchaseLineIsPricedAndDistributed()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, g = null, page = null;
+            List<string> asked = new List<string>();
+            string priced = null;
+            try
+            {
+            UiScript ui = RunModule(147, (main, u) => u
+              .Then(() => OpenDoc(main, 147, "CG0003"))
+              .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+              .Then(() => Enter((ToolStripTextBox)All<ToolStrip>(Doc(147)).First(t => t.Name == "toolSku").Items[1], "S2602-03-M"))
+              .Then(() => (priced = Lines(3)).Contains("111:"))
+              .Then(() => Click(Tool(Doc(147), "btClose")))
+              .Then(() => main.OpenModule(149))
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 4)
+              .Then(() => ClickCell(styles, 2, 1))
+              .Then(() => (g = Field<FlexCell.Grid>(ration, "grid")).Rows > 3 && RowOfTag(g, "1,S2602,灰色") > 0)
+              .Then(() => Type(g, RowOfTag(g, "1,S2602,灰色"), 5, "1"))
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(149), "btSave")); })
+              .Then(() => asked.Count == 1)
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal("1:111:1", Func.UI.DB.ExecuteScalarStr("select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ') from busrationdt where masterid=1"));
+            Assert.Equal("101:10@50 102:6@50 104:4@50 111:1@50", priced);
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
+                Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=3 and skuid=111");
+            }
+        }
+
+        /// <summary>
         /// 智能配货 on the distribution of CG0003: store by store (the one with more money first) each empty
         /// cell (SKU by SKU in code order) gets what is left for the store, but no more than the purchase
         /// still has of the SKU after the stores before it, and no more than the store's money (可用金额 at

@@ -92,8 +92,10 @@ BEGIN
   END IF;
 END $$;
 
--- After the lines changed: the document's quantity is the sum of its lines.
+-- After the lines changed: a line without a price (one scanned in) takes the document's; the
+-- document's quantity is the sum of its lines.
 CREATE FUNCTION buspur_saved(p1 numeric, p2 numeric) RETURNS void LANGUAGE sql AS $$
+  UPDATE buspurdt d SET fprice = b.fprice FROM buspur b WHERE b.id = p1 AND d.masterid = p1 AND d.fprice IS NULL;
   UPDATE buspur SET qty = (SELECT coalesce(sum(d.qty), 0) FROM buspurdt d WHERE d.masterid = p1) WHERE id = p1 $$;
 
 -- The matrix of style p1 with the stock of the sending store p2 and the receiving store p3 (document

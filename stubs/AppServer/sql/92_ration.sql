@@ -63,7 +63,7 @@ BEGIN
     GROUP BY s.id, s.style, s.stylename ORDER BY s.style;
   OPEN r_out2 FOR WITH pur AS (
       SELECT k.styleid, s.style, c.clrname AS clr, k.clrid, z.id AS sizeid, z.sizename AS sizecode, z.sizecol,
-        k.sku, k.id AS skuid, sum(d.qty) AS qtycan, max(d.fprice) AS fprice
+        k.sku, k.id AS skuid, sum(d.qty) AS qtycan, coalesce(max(d.fprice), 0) AS fprice
       FROM busration_src(p2) d JOIN defsku k ON k.id = d.skuid JOIN defstyle s ON s.id = k.styleid
         JOIN defclr c ON c.id = k.clrid JOIN defsize z ON z.id = k.sizeid
       WHERE k.styleid = p3
