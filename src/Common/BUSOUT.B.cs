@@ -599,9 +599,9 @@ namespace Normetro.Frame.Common
                     // This column id is sent to another column of table 2398 before the upload.
                     if (InvokeC.ID == 22669)
                         InvokeC = TS[2398][22670];
-                    Table tb = InvokeC.Table;
                     foreach (string k in fns)
                     {
+                        Table tb = InvokeC.Table;
                         string name = k.Substring(k.LastIndexOf('\\') + 1);  //去除路径
                         string nmKey = name.Substring(0, name.LastIndexOf('.')).ToUpper();  //去除扩展名
                         string[] vals = nmKey.Split('(');

@@ -225,7 +225,7 @@ namespace WinUI.Tests
                 view.GetType().GetMethod("ChangeDirectory", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(object), typeof(string) }, null)
                     .Invoke(view, new object[] { null, Path.GetDirectoryName(path) });
                 ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
-                name.Text = path;
+                name.Text = path.EndsWith("\"") ? Path.GetFileName(path) : path;   // "a" "b" in the folder: files picked together
                 typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });
                 return true;
             }

@@ -151,25 +151,31 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 款式图片 - 其他 - 批量导入图片: a picture named after a style goes up through the file service (under its
-        /// own name) and becomes that style's picture.
+        /// own name) and becomes that style's picture; one numbered (2), picked with it and before it, becomes its
+        /// second picture (DEFSTYLEIMG's IMAGE2).
         /// </summary>
         [Fact]
         public void StyleListImportsAPictureNamedAfterTheStyle()
         {
             string dir = NewDir();
-            string pic = Path.Combine(dir, "S2602.jpg");
+            string pic = Path.Combine(dir, "S2602.jpg"), pic2 = Path.Combine(dir, "S2602(2).jpg");
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(120, 80))
+            {
                 bmp.Save(pic, System.Drawing.Imaging.ImageFormat.Jpeg);
+                bmp.Save(pic2, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
             string image = Scalar("select image1 from defstyle where style='S2602'"), path = Scalar("select image1_path from defstyle where style='S2602'");
             try
             {
                 UiScript ui = AdminTests.RunMain(24002, (main, u) => u
                     .Then(() => AdminTests.LoadedList(main, 24002) != null)
                     .Then(() => main.BeginInvoke(new Action(() => Others(AdminTests.LoadedList(main, 24002), "批量导入图片"))))
-                    .Then(() => AdminTests.PickFile(pic))
-                    .Then(() => Scalar("select image1_path from defstyle where style='S2602'") == "\\000001\\DEFSTYLE\\S2602.jpg" && !Application.OpenForms.OfType<TransBox>().Any()));
+                    .Then(() => AdminTests.PickFile(Path.Combine(dir, "\"S2602(2).jpg\" \"S2602.jpg\"")))
+                    .Then(() => Scalar("select image1_path from defstyle where style='S2602'") == "\\000001\\DEFSTYLE\\S2602.jpg"
+                        && Scalar("select count(1) from defstyleimg where image2_path is not null") == "1" && !Application.OpenForms.OfType<TransBox>().Any()));
 
                 Assert.Empty(Said(ui));
+                Assert.Equal("S2602(2).jpg|\\000001\\DEFSTYLEIMG\\S2602(2).jpg", Scalar("select i.image2 || '|' || i.image2_path from defstyleimg i join defstyle s on s.id = i.styleid where s.style='S2602'"));
                 Assert.Equal("S2602.jpg", Scalar("select image1 from defstyle where style='S2602'"));
                 Assert.Equal("\\000001\\DEFSTYLE\\S2602.jpg", Scalar("select image1_path from defstyle where style='S2602'"));
                 Assert.Equal("1", Scalar("select count(1) from defstyle where image1_path like '%S2602.jpg'"));
@@ -179,6 +185,7 @@ namespace WinUI.Tests
             finally
             {
                 Ui.DB.ExecuteNonQueryStr("update defstyle set image1=:1, image1_path=:2 where style='S2602'", image, path);
+                Ui.DB.ExecuteNonQueryStr("update defstyleimg set image2=null, image2_path=null");
                 Directory.Delete(dir, true);
             }
         }

@@ -59,6 +59,17 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (2400010, 327, 'IMAGE_STYLE', '批量导入图片', '', 16, 64, 2, 1, '批量导入图片', 0, 5, 'IMAGE_IMP()');
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (24002, 24001, 'DEFSTYLE_IMG', '款式图片', 'table', 4, '100022401', 2, '', 327, 1);
+-- A numbered picture <style>(n).jpg (n >= 2) goes into IMAGEn of the style's image table DEFSTYLEIMG.
+ALTER TABLE defstyle ADD COLUMN image2 varchar(100), ADD COLUMN image2_path varchar(200),
+  ADD COLUMN image3 varchar(100), ADD COLUMN image3_path varchar(200);
+CREATE VIEW defstyleimg AS SELECT id AS styleid, cid, style, image2, image2_path, image3, image3_path FROM defstyle;
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
+  (2404, 'DEFSTYLEIMG', '款式图片', 'DEFSTYLEIMG', 240402, 1, 240401, 1, 'DEFSTYLEIMG.STYLEID');
+INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
+  (240401, 2404, 'STYLEID', '编号', 'DEFSTYLEIMG.STYLEID', 0, 1, 2, 1, '编号', 60, 1),
+  (240402, 2404, 'STYLE', '款号', 'DEFSTYLEIMG.STYLE', 16, 2, 2, 1, '款号', 100, 2),
+  (240403, 2404, 'IMAGE2', '图片2', 'DEFSTYLEIMG.IMAGE2', 16, 2, 2, 1, '图片2', 160, 3),
+  (240404, 2404, 'IMAGE3', '图片3', 'DEFSTYLEIMG.IMAGE3', 16, 2, 2, 1, '图片3', 160, 4);
 
 -- Files of documents: 进货单 (9101) 其他 - 导入文件 (IMAGE_IMPDT(), its Memo the folder the files go to)
 -- takes files named <document number>(n).ext; each is recorded against its document (Images_IMP), and
