@@ -178,7 +178,7 @@ namespace WinUI.Tests
             Backstage.SignIn();
             IDataProvider db = Func.UI.DB;
             db.ExecuteNonQueryStr("delete from sysparmuser where userid=1");       // own values earlier tests left (the RFID reader's 6030)
-            db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 2, '他人', '别的用户的消息', '系统管理员', 1)");
+            db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 19, '他人', '别的用户的消息', '系统管理员', 1)");
             db.ExecuteNonQueryStr("insert into sysmsg(cid, userid, title, content, sender, isread) values (1, 1, '到货通知', '进货单已到货', '仓库', 0)");
             FormMain main = NewMain();
             string[] titles = null, codes = null;
@@ -235,7 +235,7 @@ namespace WinUI.Tests
             }
             finally
             {
-                db.ExecuteNonQueryStr("delete from sysmsg where userid=2 or title='到货通知'");
+                db.ExecuteNonQueryStr("delete from sysmsg where userid=19 or title='到货通知'");
                 db.ExecuteNonQueryStr("delete from sysparmuser where userid=1 and parmcode=3151");
             }
 

@@ -389,31 +389,39 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 用户 (module 10221), user 018 (store S01): 其他 - 复制店仓权限 (SYSUSER_COPYPPERS, the user selector 554)
-        /// with user 000 picked gives 018 the stores of 000, which its page 店仓权限 then shows.
+        /// 用户 (module 10221), user 001 (no store): 其他 - 复制店仓权限 (SYSUSER_COPYPPERS, the user selector 554)
+        /// with user 000 picked gives 001 the stores of 000, which its page 店仓权限 then shows; the stores' own
+        /// rights stay as they were.
         /// </summary>
         [Fact]
         public void UserTakesTheStoresOfThePickedUser()
         {
             Backstage.SignIn();
-            Ui.DB.ExecuteNonQueryStr("delete from sysuserstore where userid=18 and storeid<>1");
+            const string of001 = "from sysuserstore where userid=(select id from sysuser where usercode='001')";
+            Ui.DB.ExecuteNonQueryStr("delete " + of001);
+            string stores = Scalar("select string_agg(storeid || ':' || userid, ',' order by storeid, userid) from sysuserstore");
             DataEdit user = null;
-            int before = 0, after = 0;
+            int before = -1, after = 0;
+            try
+            {
             UiScript ui = RunModule(10221, (main, u) => u
-                .Then(() => OpenDoc(10221, "018"))
+                .Then(() => OpenDoc(10221, "001"))
                 .Then(() => (user = Edit(ModuleDoc(10221), 530)) != null && Other(user, "复制店仓权限") != null)
-                .Then(() => (before = Users(user)) == 1)
+                .Then(() => (before = Users(user)) == 0)
                 .Then(() => Other(user, "复制店仓权限").PerformClick())
                 .Then(() => Sel(user) != null && Sel(user).B.T.ID == 554)
                 .Then(() => Pick(Sel(user), "USERCODE", "000"))
-                .Then(() => Scalar("select string_agg(storeid::text, ',' order by storeid) from sysuserstore where userid=18") == "1,2")
+                .Then(() => Scalar("select string_agg(storeid::text, ',' order by storeid) " + of001) == "1,2")
                 .Then(() => (after = Users(user)) == 2 && Idle(user))
                 .Then(() => Click(Tool(user, "btClose"))));
 
             Assert.Empty(ui.Messages);
-            Assert.Equal(1, before);
+            Assert.Equal(0, before);
             Assert.Equal(2, after);
             Assert.Equal("1,2", Scalar("select string_agg(storeid::text, ',' order by storeid) from sysuserstore where userid=1"));
+            Assert.Equal(stores, Scalar("select string_agg(storeid || ':' || userid, ',' order by storeid, userid) from sysuserstore where userid<>(select id from sysuser where usercode='001')"));
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("delete " + of001); }
         }
 
         // ------------------------------------------------------------------ 制卡

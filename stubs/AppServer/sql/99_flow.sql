@@ -1,6 +1,6 @@
 -- Workflow on a document table (issue 16): with sysparm 2014 on, a table with a FLOWTABLE row gets 流程办理
 -- instead of 提交/撤回 (Builder.4/8). 费用单 (module 20141, table 9130 BUSFEE) goes through 费用审批:
--- 申请 -> 审批 (by 审批员, user 2; it may end the run, or send it back to the previous step or the first one).
+-- 申请 -> 审批 (by 审批员, user 19; it may end the run, or send it back to the previous step or the first one).
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES (1, 2014, '启用工作流', '1', 0);
 CREATE TABLE busfee (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30), amount numeric(14,2) DEFAULT 0,
   memo varchar(200) DEFAULT '', status integer DEFAULT 1);
@@ -21,12 +21,13 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
 INSERT INTO flowdef(id, cid, defname, ver) VALUES (2, 1, '费用审批', 1);
 INSERT INTO flownode(id, masterid, nodeno, nodename, canend, synctype, backtype, topid, allids) VALUES
   (21, 2, 1, '申请', 0, 0, 0, 1, '1'),
-  (22, 2, 2, '审批', 1, 0, 3, 2, '2');
+  (22, 2, 2, '审批', 1, 0, 3, 19, '19');
 INSERT INTO flowlink(id, flowid, masterid, nextid, cond) VALUES (201, 2, 21, 22, '');
 INSERT INTO flowtable(cid, tableid, flowid) VALUES (1, 9130, 2);
--- The approver (审批 goes to them unless the applicant picks another handler).
+-- The approver (审批 goes to them unless the applicant picks another handler); users' ids are none of the
+-- stores' ids 2 and 3, as both come from one sequence on the real server.
 INSERT INTO sysuser(id, cid, usercode, username, loginpswd, companycode, companyfname, token)
-  SELECT 2, cid, '001', '审批员', loginpswd, companycode, companyfname, 'appsrv-token-000001-001' FROM sysuser WHERE id = 1;
+  SELECT 19, cid, '001', '审批员', loginpswd, companycode, companyfname, 'appsrv-token-000001-001' FROM sysuser WHERE id = 1;
 -- FY0001 has no run yet; FY0002 went through (user 1 applied and approved it, which ended the run); FY0003
 -- waits for user 1's approval.
 INSERT INTO flowrun(id, cid, docid, tableid, flowid, runname, userid, status, dateend) VALUES

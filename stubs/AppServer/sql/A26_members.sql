@@ -177,7 +177,7 @@ INSERT INTO qdretail(id, cid, docno, vipid) VALUES (1, 1, 'QD0001', 1);
 -- Seen from the store (its edit form's page 店仓权限 lists its users) and from the user (the stores).
 -- DEFSTORE_COPYPPERS(p1, p2) gives p1 the rights of p2, both of the same kind: the users of store p2 to
 -- store p1 (复制店仓权限 on a store), or the stores of user p2 to user p1 (on a user). Ids of stores and
--- users come from one sequence on the real server; where seeded ids of both kinds fit, they are stores.
+-- users come from one sequence on the real server; where ids of both kinds fit, they are stores.
 CREATE TABLE sysuserstore (id integer PRIMARY KEY, cid integer NOT NULL, userid integer NOT NULL REFERENCES sysuser(id),
   storeid integer NOT NULL REFERENCES defstore(id), UNIQUE (userid, storeid));
 CREATE FUNCTION defstore_copyppers(p1 integer, p2 integer) RETURNS void LANGUAGE plpgsql AS $$
