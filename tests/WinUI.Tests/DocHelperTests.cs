@@ -91,7 +91,7 @@ namespace WinUI.Tests
             root.BeginInvoke(new Action(it.PerformClick));
         }
 
-        static Control EditBox(DataEdit e, string column)
+        internal static Control EditBox(DataEdit e, string column)
         {
             PanelEx p = All<PanelEx>(e).FirstOrDefault(x => x.C.ColumnName == column);
             return p == null ? null : p.Control;

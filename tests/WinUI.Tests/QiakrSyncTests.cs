@@ -206,7 +206,8 @@ namespace WinUI.Tests
         /// <summary>
         /// Refusals on 洽客商品: T100 has no qiakr category, so qiakr refuses its upload and the style keeps
         /// the error; S2602 was never uploaded, so it has no stock to send (没有选中的商品！, no call); and
-        /// a stock upload that qiakr refuses (a SKU it does not have) goes to the qiakr log (洽客日志).
+        /// a stock upload that qiakr refuses (a SKU it does not have) goes to the qiakr log (洽客日志). Given
+        /// its 洽客品类 and 洽客品牌 in 修改 (from the downloaded lists), T100 is then uploaded.
         /// </summary>
         [Fact]
         public void RefusalsAreKeptOnTheStyleOrInTheQiakrLog()
@@ -215,6 +216,8 @@ namespace WinUI.Tests
             Exec("update qkproduct set productid=null, stockid=null, error='' where id=12");
             Exec("update qkproduct set productid=5001, stockid=5002, error='' where id=11");
             Exec("delete from syslog where tableid=738");
+            Exec("insert into qkbrand(id, brandname) values (101, '洽客自营') on conflict do nothing");
+            Exec("insert into qkcategory(id, familyid, familyname, categoryname) values (11, 1, '上装', 'T恤') on conflict do nothing");
             using (QiakrApi qk = NewQiakr(18443))
             {
                 qk.Products.Add(new JObject
@@ -227,6 +230,7 @@ namespace WinUI.Tests
                 List<string> asked = new List<string>();
                 UiScript ui;
                 string error = null;
+                DataEdit edit = null;
                 try
                 {
                     ui = AdminTests.RunMain(28005, (main, u) => u
@@ -234,7 +238,21 @@ namespace WinUI.Tests
                         .Then(() => error = Scalar("select error from qkproduct where id=1"))
                         .Then(() => Other(main, 28005, "库存价格到总仓", "S2602"))
                         .Then(() => Pick(main, 28005, "S2601"))
-                        .Then(() => { Gui.AnswerYes(asked, "1 个商品更新库存价格到总仓", 20); return Other(main, 28005, "库存价格到总仓", "S2601"); }));
+                        .Then(() => { Gui.AnswerYes(asked, "1 个商品更新库存价格到总仓", 20); return Other(main, 28005, "库存价格到总仓", "S2601"); })
+                        .Then(() => Pick(main, 28005, "T100") && Gui.Tool(AdminTests.LoadedList(main, 28005), "btUpdate").Available)
+                        .Then(() => Gui.Click(Gui.Tool(AdminTests.LoadedList(main, 28005), "btUpdate")))
+                        .Then(() => (edit = Gui.All<DataEdit>(AdminTests.LoadedList(main, 28005)).FirstOrDefault(e => e.Visible && e.B != null)) != null
+                            && DocHelperTests.EditBox(edit, "CATEGORYID") != null)
+                        .Then(() =>
+                        {
+                            DocHelperTests.EditBox(edit, "CATEGORYID").Text = "T恤";
+                            DocHelperTests.EditBox(edit, "BRANDID").Text = "洽客自营";
+                            Gui.Click(Gui.Tool(edit, "btSave"));
+                        })
+                        .Then(() => Scalar("select categoryid || ',' || brandid from qkproduct where id=1") == "11,101")
+                        .Then(() => Gui.Click(Gui.Tool(edit, "btClose")))
+                        .Then(() => Other(main, 28005, "上传款式", "T100"))
+                        .Then(() => Scalar("select productid from qkproduct where id=1") != ""));
                 }
                 finally { FormBase.SetAppSet("QKURL", ""); Exec("delete from qkproduct where id=1"); }
 
@@ -242,8 +260,10 @@ namespace WinUI.Tests
                 Assert.Equal("没有选中的商品！", ui.Messages[0]);
                 Assert.Equal(new[] { "1 个商品更新库存价格到总仓？" }, asked);
                 Assert.Equal("总仓S2601 圆领T恤 的商品 商品条码 S2601-02-L 不存在", Scalar("select masterid from syslog where tableid=738 and action='上传库存'"));
-                Assert.Equal(new[] { "thirdPlatform/getAccessToken.json", "stock/createSupplierStock.json", "stock/batchUpdateSupplierStock.json" }, Paths(qk));
+                Assert.Equal(new[] { "thirdPlatform/getAccessToken.json", "stock/createSupplierStock.json", "stock/batchUpdateSupplierStock.json",
+                    "stock/createSupplierStock.json", "stock/getSupplierStockByProductInfo.json" }, Paths(qk));
                 Assert.All(qk.Products[0]["stockSkuList"], s => Assert.Equal("0", (string)s["skuCount"]));
+                Assert.Equal("T100|11|101", string.Join("|", qk.Products[1]["productCode"], qk.Products[1]["categorySecondaryId"], qk.Products[1]["brandId"]));
             }
         }
     }

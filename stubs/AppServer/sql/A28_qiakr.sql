@@ -8,7 +8,8 @@
 UPDATE sysparm SET parmvalue = 'W01' WHERE cid = 1 AND parmcode = 3407;
 
 -- The qiakr platform's brands, categories and norms are the account's, not a company's (their procedures
--- take no company): every company's list shows them.
+-- take no company): the list of every company with a qiakr account (sysparm 3401) shows them, once each, so
+-- that a style's brand and category (foreign keys to these lists) are one row each.
 CREATE TABLE qkbrand (id integer PRIMARY KEY, brandname varchar(100), gettime timestamp DEFAULT localtimestamp(0));
 CREATE TABLE qkcategory (
   id integer PRIMARY KEY, familyid integer NOT NULL, familyname varchar(100), familypriority varchar(20),
@@ -27,20 +28,28 @@ CREATE TABLE qkproduct (
   productid integer, stockid integer, error varchar(1000) DEFAULT '', settime timestamp);
 INSERT INTO qkproduct(id, cid, categoryid, brandid) VALUES (11, 1, 11, 101), (12, 1, 21, 102);
 
-CREATE VIEW qkbrandlist AS SELECT c.id AS cid, b.id, b.brandname, b.gettime FROM qkbrand b CROSS JOIN syscompany c;
+CREATE VIEW qkbrandlist AS SELECT c.cid, b.id, b.brandname, b.gettime FROM qkbrand b
+  CROSS JOIN (SELECT DISTINCT cid FROM sysparm WHERE parmcode = 3401) c;
 CREATE VIEW qkcategorylist AS
-  SELECT c.id AS cid, g.id, g.categoryname, g.familyname,
+  SELECT c.cid, g.id, g.categoryname, g.familyname,
     (SELECT string_agg(n.normsid || ' ' || n.normsname, ',' ORDER BY n.normsid) FROM qkproductnorms n WHERE n.categoryid = g.familyid) AS norms,
     g.gettime
-  FROM qkcategory g CROSS JOIN syscompany c;
+  FROM qkcategory g CROSS JOIN (SELECT DISTINCT cid FROM sysparm WHERE parmcode = 3401) c;
 CREATE VIEW qkstorelist AS
   SELECT q.cid, q.id, q.name, q.extcode, s.storename, q.gettime
   FROM qkstore q LEFT JOIN defstore s ON s.cid = q.cid AND s.store = q.extcode AND s.isdel = 0;
 CREATE VIEW qkproductlist AS
-  SELECT s.id, s.cid, s.style, s.stylename, g.categoryname, b.brandname, p.productid, p.stockid, p.error, p.settime
-  FROM defstyle s LEFT JOIN qkproduct p ON p.id = s.id LEFT JOIN qkcategory g ON g.id = p.categoryid
-    LEFT JOIN qkbrand b ON b.id = p.brandid
+  SELECT s.id, s.cid, s.style, s.stylename, p.categoryid, p.brandid, p.productid, p.stockid, p.error, p.settime
+  FROM defstyle s LEFT JOIN qkproduct p ON p.id = s.id
   WHERE s.isdel = 0;
+-- 修改 on 洽客商品 gives the style its qiakr category and brand, which its upload reads.
+CREATE FUNCTION qkproductlist_set() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  INSERT INTO qkproduct(id, cid, categoryid, brandid) VALUES (OLD.id, OLD.cid, NEW.categoryid, NEW.brandid)
+  ON CONFLICT (id) DO UPDATE SET categoryid = excluded.categoryid, brandid = excluded.brandid;
+  RETURN NEW;
+END $$;
+CREATE TRIGGER qkproductlist_set INSTEAD OF UPDATE ON qkproductlist FOR EACH ROW EXECUTE FUNCTION qkproductlist_set();
 
 -- One page of brands (the qk_brand reply as XML).
 CREATE FUNCTION qkbrand_get(p1 text) RETURNS void LANGUAGE plpgsql AS $$
@@ -173,10 +182,10 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (280305, 2803, 'GETTIME',      '下载时间', 'QKSTORE.GETTIME',        48, 2, 2, 1, '下载时间', 130, 5, ''),
   (280306, 2803, 'GETSTORE',     '下载门店', '',                       16, 64, 2, 1, '下载门店', 0, 6, 'QKSTORE_GET()'),
   (280401, 2804, 'ID',           '编号',     'QKPRODUCT.ID',            0, 1, 2, 1, '编号', 60, 1, ''),
-  (280402, 2804, 'STYLE',        '款号',     'QKPRODUCT.STYLE',        48, 2, 2, 1, '款号', 100, 2, ''),
-  (280403, 2804, 'STYLENAME',    '品名',     'QKPRODUCT.STYLENAME',    48, 2, 2, 1, '品名', 120, 3, ''),
-  (280404, 2804, 'CATEGORYNAME', '洽客品类', 'QKPRODUCT.CATEGORYNAME', 48, 2, 2, 1, '洽客品类', 100, 4, ''),
-  (280405, 2804, 'BRANDNAME',    '洽客品牌', 'QKPRODUCT.BRANDNAME',    48, 2, 2, 1, '洽客品牌', 100, 5, ''),
+  (280402, 2804, 'STYLE',        '款号',     'QKPRODUCT.STYLE',        52, 2, 2, 1, '款号', 100, 2, ''),
+  (280403, 2804, 'STYLENAME',    '品名',     'QKPRODUCT.STYLENAME',    52, 2, 2, 1, '品名', 120, 3, ''),
+  (280404, 2804, 'CATEGORYID',   '洽客品类', 'QKPRODUCT.CATEGORYID',   28, 4, 2, 1, '洽客品类', 100, 4, ''),
+  (280405, 2804, 'BRANDID',      '洽客品牌', 'QKPRODUCT.BRANDID',      28, 4, 2, 1, '洽客品牌', 100, 5, ''),
   (280406, 2804, 'PRODUCTID',    '商品ID',   'QKPRODUCT.PRODUCTID',    48, 2, 2, 1, '商品ID', 80, 6, ''),
   (280407, 2804, 'STOCKID',      '库位ID',   'QKPRODUCT.STOCKID',      48, 2, 2, 1, '库位ID', 80, 7, ''),
   (280408, 2804, 'ERROR',        '上传错误', 'QKPRODUCT.ERROR',        48, 2, 2, 1, '上传错误', 200, 8, ''),
@@ -193,3 +202,6 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
   (28003, 28001, 'QKCATEGORY', '洽客品类', 'table', 4, '100022802', 2, '', 2802, 2),
   (28004, 28001, 'QKSTORE', '洽客门店', 'table', 4, '100022803', 2, '', 2803, 3),
   (28005, 28001, 'QKPRODUCT', '洽客商品', 'table', 4, '100022804', 2, '', 2804, 4);
+-- 洽客商品's 修改: the style's 洽客品类 and 洽客品牌, picked from the downloaded lists.
+UPDATE systable SET actiontype = 17 WHERE id = 2804;
+UPDATE syscolumn SET fkid = CASE id WHEN 280404 THEN 2802 ELSE 2801 END WHERE id IN (280404, 280405);
