@@ -91,7 +91,7 @@ namespace WinUI.Tests
             root.BeginInvoke(new Action(it.PerformClick));
         }
 
-        static Control EditBox(DataEdit e, string column)
+        internal static Control EditBox(DataEdit e, string column)
         {
             PanelEx p = All<PanelEx>(e).FirstOrDefault(x => x.C.ColumnName == column);
             return p == null ? null : p.Control;
@@ -152,7 +152,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>The grid of the edit form's sub-table page of that name (selected) once loaded, else null.</summary>
-        static FlexCell.Grid Page(DataEdit e, string name)
+        internal static FlexCell.Grid Page(DataEdit e, string name)
         {
             TabPage p = All<TabPage>(e).FirstOrDefault(x => x.Text == name);
             if (p == null) return null;
@@ -318,7 +318,8 @@ namespace WinUI.Tests
         /// <summary>
         /// 提货单 TH0001 (module 25007, out of 总仓): scanning P2590-01-S (a SKU kept by serial number) on its
         /// 提货明细 page opens the serial numbers of that SKU in stock at 总仓 (OpenMatrixSN: not the one at
-        /// another store, nor another SKU's, nor one sold); the two ticked become lines (AddSkuSN).
+        /// another store, nor another SKU's, nor one sold); the two ticked become lines (AddSkuSN). A new 提货单
+        /// without 发货仓 is not saved.
         /// </summary>
         [Fact]
         public void ScanPicksSerialNumbersInStock()
@@ -328,6 +329,13 @@ namespace WinUI.Tests
             Selector sel = null;
             string listed = null;
             UiScript ui = RunModule(25007, (main, u) => u
+              .Then(() => ModuleDoc(25007) != null)
+              .Then(() => Click(Tool(ModuleDoc(25007), "btInsert")))
+              .Then(() => Doc(25007) != null && EditBox(Doc(25007), "BILLNO") != null)
+              .Then(() => { EditBox(Doc(25007), "BILLNO").Text = "TH0009"; Click(Tool(Doc(25007), "btSave")); })
+              .ThenMessage()
+              .Then(() => Click(Tool(Doc(25007), "btClose")))
+              .Then(() => Doc(25007) == null)
               .Then(() => OpenDoc(25007, "TH0001"))
               .Then(() => Doc(25007) != null && Page(Doc(25007), "提货明细") != null)
               .Then(() => Doc(25007).BeginInvoke(new Action(() =>
@@ -346,7 +354,8 @@ namespace WinUI.Tests
               .Then(() => Scalar("select count(1) from bustakedt where masterid=1") == "2")
               .Then(() => Click(Tool(Doc(25007), "btClose"))));
 
-            Assert.Empty(ui.Messages);
+            Assert.Equal(new[] { "发货仓不能为空！" }, ui.Messages.ToArray());
+            Assert.Equal("0", Scalar("select count(1) from bustake where billno='TH0009'"));
             Assert.Equal("SN0001,SN0002,SN0003", listed);
             Assert.Equal("2591:SN0001:1 2591:SN0003:1", Scalar("select string_agg(skuid || ':' || sn || ':' || qty::int, ' ' order by sn) from bustakedt where masterid=1"));
             Assert.Equal("2", Func.ConvertMoney(Scalar("select qty from bustake where id=1")).ToString("0.##"));
@@ -608,7 +617,8 @@ namespace WinUI.Tests
         /// <summary>
         /// With the user's setting 6032 on and the reader's port 6033 set, RFID退货 on the till's open bill (零售单,
         /// module 2291, while the till runs) reads the tags through RfidBox2 (RFID_RET): the two known codes come
-        /// back onto the bill as returned pieces and the till shows them.
+        /// back onto the bill as returned pieces and the till shows them; read again, tags already returned on the
+        /// bill are not booked twice.
         /// </summary>
         [Fact]
         public void UhfReaderReturnBooksTheTagsOntoTheTillsBill()
@@ -640,6 +650,10 @@ namespace WinUI.Tests
                   .Then(() => box.BeginInvoke(new Action(UiScript.Find<Button>(box, "btOK").PerformClick)))
                   .Then(() => pm.B2.DataTable != null && (lines = pm.B2.DataTable.Rows.Count) == 2)
                   .Then(() => Doc(2291) != null)
+                  .Then(() => Others(Doc(2291), "RFID退货"))
+                  .Then(() => (box = Open<RfidBox2>()) != null && UiScript.Find<Label>(box, "lbSum").Text == "2")
+                  .Then(() => box.BeginInvoke(new Action(UiScript.Find<Button>(box, "btOK").PerformClick)))
+                  .Then(() => !box.Visible && Doc(2291) != null)
                   .Then(() => Click(Tool(Doc(2291), "btClose"))));
 
                 Assert.Empty(ui.Messages);

@@ -389,31 +389,39 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 用户 (module 10221), user 018 (store S01): 其他 - 复制店仓权限 (SYSUSER_COPYPPERS, the user selector 554)
-        /// with user 000 picked gives 018 the stores of 000, which its page 店仓权限 then shows.
+        /// 用户 (module 10221), user 001 (no store): 其他 - 复制店仓权限 (SYSUSER_COPYPPERS, the user selector 554)
+        /// with user 000 picked gives 001 the stores of 000, which its page 店仓权限 then shows; the stores' own
+        /// rights stay as they were.
         /// </summary>
         [Fact]
         public void UserTakesTheStoresOfThePickedUser()
         {
             Backstage.SignIn();
-            Ui.DB.ExecuteNonQueryStr("delete from sysuserstore where userid=18 and storeid<>1");
+            const string of001 = "from sysuserstore where userid=(select id from sysuser where usercode='001')";
+            Ui.DB.ExecuteNonQueryStr("delete " + of001);
+            string stores = Scalar("select string_agg(storeid || ':' || userid, ',' order by storeid, userid) from sysuserstore");
             DataEdit user = null;
-            int before = 0, after = 0;
+            int before = -1, after = 0;
+            try
+            {
             UiScript ui = RunModule(10221, (main, u) => u
-                .Then(() => OpenDoc(10221, "018"))
+                .Then(() => OpenDoc(10221, "001"))
                 .Then(() => (user = Edit(ModuleDoc(10221), 530)) != null && Other(user, "复制店仓权限") != null)
-                .Then(() => (before = Users(user)) == 1)
+                .Then(() => (before = Users(user)) == 0)
                 .Then(() => Other(user, "复制店仓权限").PerformClick())
                 .Then(() => Sel(user) != null && Sel(user).B.T.ID == 554)
                 .Then(() => Pick(Sel(user), "USERCODE", "000"))
-                .Then(() => Scalar("select string_agg(storeid::text, ',' order by storeid) from sysuserstore where userid=18") == "1,2")
+                .Then(() => Scalar("select string_agg(storeid::text, ',' order by storeid) " + of001) == "1,2")
                 .Then(() => (after = Users(user)) == 2 && Idle(user))
                 .Then(() => Click(Tool(user, "btClose"))));
 
             Assert.Empty(ui.Messages);
-            Assert.Equal(1, before);
+            Assert.Equal(0, before);
             Assert.Equal(2, after);
             Assert.Equal("1,2", Scalar("select string_agg(storeid::text, ',' order by storeid) from sysuserstore where userid=1"));
+            Assert.Equal(stores, Scalar("select string_agg(storeid || ':' || userid, ',' order by storeid, userid) from sysuserstore where userid<>(select id from sysuser where usercode='001')"));
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("delete " + of001); }
         }
 
         // ------------------------------------------------------------------ 制卡
@@ -603,30 +611,38 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// The service checks the signature: with a secret (3457) that is not the app's, 发券 on FQ2694 gets the
-        /// service's refusal, no coupon is issued and the line keeps no serial.
+        /// The service checks the signature: with a secret (3457) that is not the app's, 发券 on FQ2694, whose
+        /// member V0001 is put on with 新增 on its 发券明细 page, gets the service's refusal, no coupon is issued
+        /// and the line keeps no serial.
         /// </summary>
         [Fact]
         public void CouponWithAWrongSecretIsRefusedByTheLoyaltyService()
         {
             Backstage.SignIn();
             Ui.DB.ExecuteNonQueryStr("insert into mlgift(id, cid, docno, couponid, datebeg, dateend) values (2694, 1, 'FQ2694', 'CP200', current_date, current_date + 30) on conflict do nothing");
-            Ui.DB.ExecuteNonQueryStr("insert into mlgiftdt(id, cid, masterid, vipid) values (2694, 1, 2694, 1) on conflict do nothing");
+            Ui.DB.ExecuteNonQueryStr("delete from mlgiftdt where masterid=2694");
             using (YbsLoyalty ybs = new YbsLoyalty(18421, "YBSAPP", "YBSSECRET"))
             try
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3455 then :1 when 3456 then 'YBSAPP' else 'OTHER' end where cid=1 and parmcode in (3455, 3456, 3457)", ybs.Address);
                 Ui.FM.RemoveVar(3455, 3456, 3457);   // as the main window's 刷新 after a change of parameters
-                DataEdit doc = null;
+                DataEdit doc = null, line = null;
+                FlexCell.Grid page = null;
                 UiScript ui = RunModule(26004, (main, u) => u
                     .Then(() => OpenDoc(26004, "FQ2694"))
-                    .Then(() => (doc = Edit(ModuleDoc(26004), 2602)) != null && Other(doc, "发券") != null)
+                    .Then(() => (doc = Edit(ModuleDoc(26004), 2602)) != null && (page = DocHelperTests.Page(doc, "发券明细")) != null)
+                    .Then(() => Tool(page.Parent, "toolInsert").Available)
+                    .Then(() => Click(Tool(page.Parent, "toolInsert")))
+                    .Then(() => (line = Edit(ModuleDoc(26004), 2609)) != null && Box(line, "VIPID") != null)
+                    .Then(() => { Box(line, "VIPID").Text = "V0001"; Click(Tool(line, "btSave")); })
+                    .Then(() => Scalar("select count(1) from mlgiftdt where masterid=2694 and vipid=1") == "1")
+                    .Then(() => Click(Tool(line, "btClose")))
                     .Then(() => Other(doc, "发券").PerformClick())
                     .Then(() => ybs.Requests.Count == 1 && Idle(doc))
                     .Then(() => Click(Tool(doc, "btClose"))));
 
                 Assert.Empty(ybs.Coupons);
-                Assert.Equal("", Scalar("select coalesce(underlinesn, '') from mlgiftdt where id=2694"));
+                Assert.Equal("", Scalar("select coalesce(underlinesn, '') from mlgiftdt where masterid=2694"));
                 Assert.Equal("0", Scalar("select status from mlgift where id=2694"));
             }
             finally

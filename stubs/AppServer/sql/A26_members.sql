@@ -177,7 +177,7 @@ INSERT INTO qdretail(id, cid, docno, vipid) VALUES (1, 1, 'QD0001', 1);
 -- Seen from the store (its edit form's page 店仓权限 lists its users) and from the user (the stores).
 -- DEFSTORE_COPYPPERS(p1, p2) gives p1 the rights of p2, both of the same kind: the users of store p2 to
 -- store p1 (复制店仓权限 on a store), or the stores of user p2 to user p1 (on a user). Ids of stores and
--- users come from one sequence on the real server; where seeded ids of both kinds fit, they are stores.
+-- users come from one sequence on the real server; where ids of both kinds fit, they are stores.
 CREATE TABLE sysuserstore (id integer PRIMARY KEY, cid integer NOT NULL, userid integer NOT NULL REFERENCES sysuser(id),
   storeid integer NOT NULL REFERENCES defstore(id), UNIQUE (userid, storeid));
 CREATE FUNCTION defstore_copyppers(p1 integer, p2 integer) RETURNS void LANGUAGE plpgsql AS $$
@@ -316,9 +316,9 @@ END $$;
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
   (1, 3455, '会员接口地址', '', 0), (1, 3456, '会员接口app_key', '', 0), (1, 3457, '会员接口secret', '', 0);
 
-INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2602, 'MLGIFT', '发券单', 'MLGIFT', 260202, 57, 260201, 0, 'MLGIFT.ID'),
-  (2609, 'MLGIFTDT', '发券明细', 'MLGIFTDT', 260903, 57, 260901, 1, 'MLGIFTDT.ID');
+INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol) VALUES
+  (2602, 'MLGIFT', '发券单', 'MLGIFT', 260202, 57, 0, 260201, 0, 'MLGIFT.ID'),
+  (2609, 'MLGIFTDT', '发券明细', 'MLGIFTDT', 260903, 57, 57, 260901, 1, 'MLGIFTDT.ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (260201, 2602, 'ID', '编号', 'MLGIFT.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (260202, 2602, 'DOCNO', '单号', 'MLGIFT.DOCNO', 0, 95, 2, 32, 2, 1, 0, '单号', 110, 2, ''),
