@@ -454,7 +454,7 @@ namespace AppServer
         }
 
         /// <summary>
-        /// The DETAIL a function raised with (RAISE ... USING DETAIL), else null: a pending state that the answer
+        /// The DETAIL a function raised itself with (RAISE ... USING DETAIL, SQLSTATE P0001), else null (a constraint's DETAIL is an error): a pending state that the answer
         /// carries in scale with no error (the client throws on an error), e.g. PAYSQB's "Timer" for a payment that
         /// waits for the customer.
         /// </summary>
@@ -462,7 +462,7 @@ namespace AppServer
         {
             while (ex.InnerException != null && !(ex is Npgsql.PostgresException)) ex = ex.InnerException;
             Npgsql.PostgresException pg = ex as Npgsql.PostgresException;
-            return pg == null || string.IsNullOrEmpty(pg.Detail) ? null : pg.Detail;
+            return pg == null || pg.SqlState != "P0001" || string.IsNullOrEmpty(pg.Detail) ? null : pg.Detail;
         }
 
         /// <summary>The error text for the client: PostgreSQL's message without its SQLSTATE prefix.</summary>

@@ -87,6 +87,40 @@ namespace WinUI.Tests
             Assert.Contains(rows, r => r[0] == "S105" && r[1] == "苏州印染厂" && r[3] == "0512-5555" && r[4] == "未审核");
         }
 
+        /// <summary>
+        /// 新增 on the customer list saved with every field empty: the database's refusal is shown and the form
+        /// stays a new record; with a code typed the next 保存 inserts the customer.
+        /// </summary>
+        [Fact]
+        public void CustomerSavedEmptyIsRefusedAndStaysNew()
+        {
+            string refusal = null, saved = null;
+            bool stillNew = false;
+            try
+            {
+                Run((main, ui) => ui
+                    .Then(() => Loaded(main, Customers) >= 4)
+                    .Then(() => Click(Tool(List(main, Customers), "btInsert")))
+                    .Then(() => Edit(main, Customers) != null && EditBox(Edit(main, Customers), "CODE") != null)
+                    .Then(() => Click(Tool(Edit(main, Customers), "btSave")))
+                    .Then(() => (refusal = WaitError(Edit(main, Customers))) != null)
+                    .Then(() =>
+                    {
+                        stillNew = Edit(main, Customers).B._IsAdd && Edit(main, Customers).B._ItemId == 0;
+                        UiScript.Find<Button>(UiScript.Find<UserWait>(Edit(main, Customers), "userWait1"), "btClose").PerformClick();
+                        EditBox(Edit(main, Customers), "CODE").Text = "K701";
+                        Click(Tool(Edit(main, Customers), "btSave"));
+                    })
+                    .Then(() => Edit(main, Customers).B._ItemId > 0)
+                    .Then(() => saved = Func.UI.DB.ExecuteScalarStr("select count(*) from defcustom where code=:1", "K701")), Customers);
+            }
+            finally { Func.UI.DB.ExecuteNonQueryStr("delete from defcustom where code=:1", "K701"); }
+
+            Assert.Contains("violates not-null constraint", refusal);
+            Assert.True(stillNew);
+            Assert.Equal("1", saved);
+        }
+
         /// <summary>修改 on a selected row opens it in the edit form; the changed field is saved and listed.</summary>
         [Fact]
         public void UpdateInEditFormChangesTheRow()
@@ -716,9 +750,9 @@ namespace WinUI.Tests
             return (TextBox)UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == column).Control;
         }
 
-        static DataEdit Edit(FormMain main)
+        static DataEdit Edit(FormMain main, int mod = ModId)
         {
-            DataList l = List(main);
+            DataList l = List(main, mod);
             return l == null ? null : All<DataEdit>(l).FirstOrDefault(e => !e.IsDisposed && e.Visible);
         }
 

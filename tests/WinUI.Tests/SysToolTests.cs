@@ -340,7 +340,10 @@ namespace WinUI.Tests
             finally { Ui.DB.ExecuteNonQueryStr("update syscompanyall set url='127.0.0.1:18080' where id=1"); }
         }
 
-        /// <summary>公司 - 其他 - 修改公司ID on a company gives it the id typed (its number follows).</summary>
+        /// <summary>
+        /// 公司 - 其他 - 修改公司ID on a company: an id that is taken is refused with the database's message; the id
+        /// typed then is given to it (its number follows).
+        /// </summary>
         [Fact]
         public void CompanyListRenumbersACompany()
         {
@@ -352,10 +355,13 @@ namespace WinUI.Tests
                     .Then(() => RowOf(AdminTests.LoadedList(main, 24005), 3) > 0)
                     .Then(() => AdminTests.LoadedList(main, 24005).B.Grid.Cell(RowOf(AdminTests.LoadedList(main, 24005), 3), 3).SetFocus())
                     .Then(() => main.BeginInvoke(new Action(() => Others(AdminTests.LoadedList(main, 24005), "修改公司ID"))))
+                    .Then(() => Fill("2"))
+                    .ThenMessage()
+                    .Then(() => main.BeginInvoke(new Action(() => Others(AdminTests.LoadedList(main, 24005), "修改公司ID"))))
                     .Then(() => Fill("33"))
                     .Then(() => Scalar("select count(1) from syscompany where id=33") == "1"));
 
-                Assert.Empty(Said(ui));
+                Assert.Contains("duplicate key value", Assert.Single(Said(ui)));
                 Assert.Equal("000003:33", Scalar("select code || ':' || no from syscompany where id=33"));
                 Assert.Equal("0", Scalar("select count(1) from syscompany where id=3"));
             }
