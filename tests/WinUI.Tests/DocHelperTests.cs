@@ -241,7 +241,7 @@ namespace WinUI.Tests
         /// <summary>
         /// 款式资料 (module 25005): in the insert form 检查款号 refuses the taken code S2601 (DEFSTYLE_CHK) and
         /// passes S2603, which is then saved. 销售单 XS0001 (module 25006, style S2601): 其他 - 加入款号 adds the
-        /// style's six SKUs to the lines (INSERT_STYLE) and puts S2601 in the lines' scan box; on the 配码明细
+        /// style's six SKUs to the lines (INSERT_STYLE), which the lines page then shows, and puts S2601 in the lines' scan box; on the 配码明细
         /// page 配码录入 lists the style's colours and ratios (BusSale_Ratio_Get), and the packs typed in are
         /// saved as ratio lines, which the page then shows; the sale counts their pieces.
         /// </summary>
@@ -277,6 +277,7 @@ namespace WinUI.Tests
               .Then(() => Doc(25006) != null && Page(Doc(25006), "销售明细") != null)
               .Then(() => Others(Doc(25006), "加入款号"))
               .Then(() => Scalar("select count(1) from bussaledt where masterid=1") == "6")
+              .Then(() => Page(Doc(25006), "销售明细").Rows == 6 + 2)
               .Then(() =>
               {
                   scan = All<ToolStrip>(Doc(25006)).First(t => t.Name == "toolSku").Items[1].Text;

@@ -367,19 +367,23 @@ namespace WinUI.Tests
 
         /// <summary>
         /// The order's 其他 - 改运费 on an unpaid order: the payment is voided first (the gateway's refusal is only logged,
-        /// log 2391), then the freight typed is saved and the new total goes under a new payment number.
+        /// log 2391), then the freight typed is saved and the new total goes under a new payment number; the order's
+        /// form shows them in yuan and fen.
         /// </summary>
         [Fact]
         public void FreightChangeVoidsThePaymentAndSavesTheFreight()
         {
             ResetOrders();
             Exec("delete from syslog where tableid=2391");
+            string shown = null;
             OnOrder(1, (edit, u) => u
                 .Then(() => Other(edit(), "改运费"))
-                .Then(() => Answer("15"))
-                .Then(() => Scalar("select postfee from wsorder where id=1") == "15.00"));
+                .Then(() => Answer("15.5"))
+                .Then(() => Scalar("select postfee from wsorder where id=1") == "15.50")
+                .Then(() => (shown = Panel(edit(), "POSTFEE") + "|" + Panel(edit(), "AMOUNT")) != "10|408"));
 
-            Assert.Equal("413.00|1", Scalar("select amount || '|' || payno from wsorder where id=1"));
+            Assert.Equal("15.5|413.5", shown);
+            Assert.Equal("413.50|1", Scalar("select amount || '|' || payno from wsorder where id=1"));
             Assert.Contains("支付网关未接入：微信.Void", Scalar("select masterid from syslog where tableid=2391 and action='微商城订单改价作废原支付'"));
         }
 

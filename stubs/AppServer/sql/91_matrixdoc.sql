@@ -78,6 +78,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (4762, 9002, 'QTY', '数量', 'BUSPURDT.QTY', 0, 95, 2, 2, 2, '数量', 60, 4, ''),
   (900205, 9002, 'FPRICE', '单价', 'BUSPURDT.FPRICE', 0, 95, 2, 2, 2, '单价', 80, 5, '');
 UPDATE syscolumn SET proptype = 32 WHERE id = 4762; -- a line's 数量 is required
+UPDATE syscolumn SET "precision" = 2 WHERE id = 900205; -- 单价 in yuan and fen
 
 -- Column 4762 is the quantity column whose precision and format every matrix window shows
 -- quantities in: whole numbers.

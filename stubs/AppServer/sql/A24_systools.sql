@@ -162,6 +162,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (240205, 2402, 'EXCHANGE2', '反向汇率', 'DEFCURRENCY.EXCHANGE2', 16, 2, 2, 2, '反向汇率', 100, 5, ''),
   (240206, 2402, 'MODIFYTIME', '更新时间', 'DEFCURRENCY.MODIFYTIME', 16, 2, 32, 4, '更新时间', 140, 6, ''),
   (240207, 2402, 'RATE_GET', '获取汇率', '', 16, 64, 2, 1, '获取汇率', 0, 7, 'DEFCURRENCY_GET()');
+UPDATE syscolumn SET "precision" = 4 WHERE id IN (240204, 240205); -- rates to four places
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (24004, 24001, 'DEFCURRENCY', '币种', 'table', 4, '100022403', 2, '', 2402, 3);
 

@@ -57,6 +57,9 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (25001, 2502, 2503, '销售明细', 250302, 'BUSSALEDT.MASTERID', 1),
   (25002, 2502, 2504, '配码明细', 250402, 'BUSSALEDTRAT.MASTERID', 2);
+UPDATE syscolumn SET "precision" = 2 WHERE id = 250305; -- 单价 in yuan and fen
+-- 加入款号 reloads the lines page (SelectType SubItem, page 0 by its precision).
+UPDATE syscolumn SET selecttype = 8 WHERE id = 250206;
 
 -- The sale's quantity: its SKU lines and its ratio lines (packs times the pieces of a pack).
 CREATE FUNCTION bussale_saved(p1 numeric, p2 numeric) RETURNS void LANGUAGE sql AS $$

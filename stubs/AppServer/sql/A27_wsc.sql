@@ -328,6 +328,9 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (270781, 2707, 'DOTOKEN', '获取令牌', '', 0, 16, 64, 0, 2, 1, '获取令牌', 0, 21, 'CRMCONFIG_TOKEN()', '', 1);
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (2701, 2702, 2704, '订单明细', 270402, 'WSORDERDT.MASTERID', 1);
+UPDATE syscolumn SET "precision" = 2 WHERE id IN (270204, 270205, 270206, 270207, 270406, 270407); -- money in yuan and fen
+-- After 卖家备注, 物流方式/单号, 改运费 and 改价 the order's form reloads its record (SelectType Cascade).
+UPDATE syscolumn SET selecttype = 2 WHERE id IN (270282, 270285, 270286, 270287);
 
 -- 业务管理 - 微商城 - 微商城: 订单, 留言, 小程序模板, 企业微信设置.
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
