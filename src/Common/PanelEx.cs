@@ -533,6 +533,8 @@ namespace Normetro.Frame.Common
 						tx2.Text = val;
 						tx2.Multiline = C.RowSpan > 1;
 						if (tx2.Multiline) tx2.ScrollBars = ScrollBars.Vertical;
+						// Under Mono a text box takes its own height back when its handle is made: the panel's height keeps its rows.
+						if (tx2.Multiline) tx2.Height = Height;
 						SetRequired(tx2);
 						SetLetter(tx2);
 						Controls.Add(tx2);

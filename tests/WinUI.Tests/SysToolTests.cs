@@ -57,7 +57,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 修改 on 客户标签: 其他 - 定位数据集 selects the &lt;DataSets&gt; of the template's text; 其他 - 模板设计器
+        /// 修改 on 客户标签: the template's text is a box of many lines, in which 其他 - 定位数据集 selects the &lt;DataSets&gt;; 其他 - 模板设计器
         /// opens the designer on the template (GetTempDesign), whose 保存 stores the edited RDL in the template
         /// and, answered 是, closes it.
         /// </summary>
@@ -68,6 +68,7 @@ namespace WinUI.Tests
             DataEdit edit = null;
             RdlDesigner designer = null;
             string selected = null, given = null;
+            int lines = 0;
             List<string> asked = new List<string>();
             try
             {
@@ -78,7 +79,9 @@ namespace WinUI.Tests
                     .Then(() =>
                     {
                         Others(edit, "定位数据集");
-                        selected = ((TextBox)All<PanelEx>(edit).First(p => p.C.ColumnName == "PXML").Control).SelectedText;
+                        TextBox box = (TextBox)All<PanelEx>(edit).First(p => p.C.ColumnName == "PXML").Control;
+                        selected = box.SelectedText;
+                        lines = box.Multiline ? box.Height / box.Font.Height : 1;
                     })
                     .Then(() => main.BeginInvoke(new Action(() => Others(edit, "模板设计器"))))
                     .Then(() => (designer = Application.OpenForms.OfType<RdlDesigner>().FirstOrDefault(f => f.Visible)) != null)
@@ -95,6 +98,7 @@ namespace WinUI.Tests
 
                 Assert.Empty(Said(ui));
                 Assert.Equal("<DataSets>", selected);
+                Assert.True(lines >= 10, lines + " lines");
                 Assert.Equal(pxml.Replace("\r\n", "\n"), given.Replace("\r\n", "\n"));
                 Assert.Equal(new[] { "保存成功，是否关闭设计器？" }, asked.ToArray());
                 Assert.Contains("<Description>设计器修改</Description></Report>", Scalar("select pxml from systemplate where id=:1", 502));

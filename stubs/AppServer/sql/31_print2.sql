@@ -193,6 +193,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (71707, 717, 'VSEND', '设计完成', 'SYSTEMPVIEW.VSEND', 4, 64, 2, 1, '设计完成', 80, 1, 7, 'SYSTEMPVIEW_END()');
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (5501, 550, 717, '打印模板', 71702, 'SYSTEMPVIEW.TABLEID', 1);
+UPDATE syscolumn SET rowspan = 10, colspan = 4 WHERE id = 71704; -- the template: a multi-line box across the form
 
 -- ---------------------------------------------------------------- web report (DataWebRpt)
 -- A cube module whose ModuleDiag is an http page ($URL$/WebRpt.aspx) opens DataWebRpt: the cube
