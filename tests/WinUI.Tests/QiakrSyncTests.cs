@@ -82,12 +82,13 @@ namespace WinUI.Tests
         /// <summary>
         /// 洽客品牌 - 下载品牌, 洽客品类 - 下载品类, 洽客门店 - 下载门店: the account's brands (page by page of
         /// 1000, until an empty page), its categories under their families with each family's norms, and its
-        /// stores reach the server's tables.
+        /// stores reach the server's tables; the lists show them by id, as their sort setting says.
         /// </summary>
         [Fact]
         public void BrandsCategoriesWithNormsAndStoresAreDownloaded()
         {
             Exec("delete from qkbrand; delete from qkcategory; delete from qkproductnorms; delete from qkstore");
+            string listed = null;
             using (QiakrApi qk = NewQiakr(18440))
             {
                 try
@@ -101,7 +102,8 @@ namespace WinUI.Tests
                         .Then(() => AdminTests.LoadedList(main, 28003) != null && main.OpenModule(28004))
                         .Then(() => AdminTests.LoadedList(main, 28004) != null)
                         .Then(() => Other(main, 28004, "下载门店"))
-                        .Then(() => AdminTests.LoadedList(main, 28004) != null && AdminTests.LoadedList(main, 28004).B.DataTable.Rows.Count == 3));
+                        .Then(() => AdminTests.LoadedList(main, 28004) != null && AdminTests.LoadedList(main, 28004).B.DataTable.Rows.Count == 3)
+                        .Then(() => listed = string.Join(",", AdminTests.LoadedList(main, 28004).B.DataTable.Rows.Cast<DataRow>().Select(r => r[0]))));
                 }
                 finally { FormBase.SetAppSet("QKURL", ""); }
 
@@ -112,6 +114,7 @@ namespace WinUI.Tests
                 Assert.Equal("11 1上装 T恤,12 1上装 衬衫,21 2下装 长裤",
                     Scalar("select string_agg(id || ' ' || familyid || familyname || ' ' || categoryname, ',' order by id) from qkcategory"));
                 Assert.Equal("1:1颜色,1:2尺码,2:1颜色,2:2腰围", Scalar("select string_agg(categoryid || ':' || normsid || normsname, ',' order by categoryid, normsid) from qkproductnorms"));
+                Assert.Equal("9001,9002,9003", listed);
                 Assert.Equal("9001 S01 南京路店,9002 S02 淮海路店,9003  ", Scalar("select string_agg(id || ' ' || extcode || ' ' || coalesce(storename, ''), ',' order by id) from qkstorelist where cid=1"));
             }
         }

@@ -70,7 +70,7 @@ CREATE TABLE busfile (
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process, memo) VALUES
   (2400011, 9101, 'FILE_IMP', '导入文件', '', 16, 64, 2, 1, '导入文件', 0, 10, 'IMAGE_IMPDT()', 'BUSFILE');
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2403, 'BUSFILE', '单据文件', 'BUSFILE', 240303, 1, 240301, 1, 'BUSFILE.ID');
+  (2403, 'BUSFILE', '单据文件', 'BUSFILE', 240303, 1, 240301, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (240301, 2403, 'ID', '编号', 'BUSFILE.ID', 0, 1, 2, 1, '编号', 60, 1),
   (240302, 2403, 'DOCNO', '单号', 'BUSFILE.DOCNO', 80, 2, 2, 1, '单号', 120, 2),
@@ -153,7 +153,7 @@ CREATE TABLE defcurrency (
 INSERT INTO defcurrency(id, cid, ccode, cname, isdel) VALUES
   (1, 1, 'USD', '美元', 0), (2, 1, 'EUR', '欧元', 0), (3, 1, 'TWD', '新台币', 0), (4, 1, 'GBP', '英镑', 1);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2402, 'DEFCURRENCY', '币种', 'DEFCURRENCY', 240203, 1, 240202, 1, 'DEFCURRENCY.CCODE');
+  (2402, 'DEFCURRENCY', '币种', 'DEFCURRENCY', 240203, 1, 240202, 1, 'CCODE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (240201, 2402, 'ID', '编号', 'DEFCURRENCY.ID', 0, 1, 2, 1, '编号', 60, 1, ''),
   (240202, 2402, 'CCODE', '币种', 'DEFCURRENCY.CCODE', 80, 2, 2, 1, '币种', 80, 2, ''),
@@ -180,8 +180,8 @@ INSERT INTO syscompanyall(id, companycode, fname, url) VALUES
   (1, '000001', '示例商贸有限公司', '127.0.0.1:18080'), (2, '000002', '示例商贸分公司', '127.0.0.1:18080');
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2401, 'SYSCOMPANY', '公司', 'SYSCOMPANY', 240103, 1, 240101, 1, 'SYSCOMPANY.ID'),
-  (192, 'SYSCOMPANYALL', '公司(全部)', 'SYSCOMPANYALL', 19203, 1, 19201, 1, 'SYSCOMPANYALL.ID');
+  (2401, 'SYSCOMPANY', '公司', 'SYSCOMPANY', 240103, 1, 240101, 1, 'ID'),
+  (192, 'SYSCOMPANYALL', '公司(全部)', 'SYSCOMPANYALL', 19203, 1, 19201, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (240101, 2401, 'ID', '编号', 'SYSCOMPANY.ID', 0, 1, 2, 1, '编号', 60, 1, ''),
   (240102, 2401, 'CODE', '公司编码', 'SYSCOMPANY.CODE', 80, 2, 2, 1, '公司编码', 80, 2, ''),

@@ -18,7 +18,7 @@ INSERT INTO sysstatus(id, statusname, cid) VALUES (2506, '寄存领取状态', 0
 INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
   (250601, 2506, 1, '未领取', -16777216), (250602, 2506, 2, '已领取', -16776961);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2506, 'BUSDEPOSITOUT', '寄存领取', 'BUSDEPOSITOUT', 250602, 1, 250601, 1, 'BUSDEPOSITOUT.ID');
+  (2506, 'BUSDEPOSITOUT', '寄存领取', 'BUSDEPOSITOUT', 250602, 1, 250601, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (250601, 2506, 'ID',      '编号',   'BUSDEPOSITOUT.ID',      0,   0,  1,  0,    2,  1,  '编号', 60, 1, ''),
   (250602, 2506, 'BILLNO',  '单号',   'BUSDEPOSITOUT.BILLNO',  0,   95, 2,  0,    2,  1,  '单号', 120, 2, ''),
@@ -64,9 +64,9 @@ INSERT INTO mrpneedmat(id, cid, masterid, matid, needqty, planqty) VALUES
   (1, 1, 1, 1, 300, 0), (2, 1, 1, 2, 800, 0), (3, 1, 1, 3, 150, 50);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol, subs) VALUES
-  (2507, 'MRPNEED', '物料需求', 'MRPNEED', 250702, 57, 0, 250701, 0, 'MRPNEED.ID', 1),
-  (2508, 'MRPNEEDMAT', '需求物料', 'MRPNEEDMAT', 250803, 57, 57, 250801, 1, 'MRPNEEDMAT.ID', 0),
-  (2509, 'DEFMAT', '物料', 'DEFMAT', 250903, 1, 0, 250902, 1, 'DEFMAT.MAT', 0);
+  (2507, 'MRPNEED', '物料需求', 'MRPNEED', 250702, 57, 0, 250701, 0, 'ID DESC', 1),
+  (2508, 'MRPNEEDMAT', '需求物料', 'MRPNEEDMAT', 250803, 57, 57, 250801, 1, 'ID', 0),
+  (2509, 'DEFMAT', '物料', 'DEFMAT', 250903, 1, 0, 250902, 1, 'MAT', 0);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (250701, 2507, 'ID',       '编号', 'MRPNEED.ID',     0,    0,  1,  2, 1, '编号', 60, 1, ''),
   (250702, 2507, 'BILLNO',   '单号', 'MRPNEED.BILLNO', 0,    95, 2,  2, 1, '单号', 120, 2, ''),

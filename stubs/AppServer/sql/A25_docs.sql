@@ -52,7 +52,7 @@ ALTER TABLE sysmsg ADD COLUMN IF NOT EXISTS tableid integer, ADD COLUMN IF NOT E
 CREATE TABLE sysmsgdt (id serial PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES sysmsg(id) ON DELETE CASCADE,
   userid integer NOT NULL, readtime timestamp);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, datafilter, sortcolid, isasc, sortcol) VALUES
-  (2501, 'SYSMSGDT', '收到的消息', 'SYSMSGDT', 250102, 1, 'SYSMSGDT.USERID=$USERID$', 250101, 0, 'SYSMSGDT.ID');
+  (2501, 'SYSMSGDT', '收到的消息', 'SYSMSGDT', 250102, 1, 'SYSMSGDT.USERID=$USERID$', 250101, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (250101, 2501, 'ID',       '编号', 'SYSMSGDT.ID',       0,   20, 1,  2, 1, '编号', 60, 1, ''),
   (250102, 2501, 'MASTERID', '消息', 'SYSMSGDT.MASTERID', 536, 84, 4,  2, 1, '消息', 200, 2, ''),

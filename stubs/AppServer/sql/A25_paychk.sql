@@ -17,7 +17,7 @@ INSERT INTO sysstatus(id, statusname, cid) VALUES (2511, '核实状态', 0);
 INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
   (251101, 2511, 0, '未核实', -16777216), (251102, 2511, 1, '已核实', -16776961);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2511, 'BUSPAYCHK', '对账核实', 'BUSPAYCHK', 251103, 1, 251101, 1, 'BUSPAYCHK.ID');
+  (2511, 'BUSPAYCHK', '对账核实', 'BUSPAYCHK', 251103, 1, 251101, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (251101, 2511, 'ID',        '编号',     'BUSPAYCHK.ID',        0,   0,  1,  0,    0,  2,  1,  0, '编号', 60, 1, ''),
   (251102, 2511, 'STMTNO',    '对账单',   'BUSPAYCHK.STMTNO',    0,   95, 2,  0,    0,  2,  1,  0, '对账单', 100, 2, ''),

@@ -32,9 +32,9 @@ CREATE TABLE bussaledtrat (id integer PRIMARY KEY, cid integer NOT NULL, masteri
 INSERT INTO bussale(id, cid, billno, storeid, style) VALUES (1, 1, 'XS0001', 3, 'S2601');
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol, showtype, saved, subs) VALUES
-  (2502, 'BUSSALE', '销售单', 'BUSSALE', 250202, 57, 0, 250201, 0, 'BUSSALE.ID', 0, 'BusSale_Saved', 1),
-  (2503, 'BUSSALEDT', '销售明细', 'BUSSALEDT', 250303, 57, 57, 250301, 1, 'BUSSALEDT.ID', 512, 'BusSale_DtSaved', 0),
-  (2504, 'BUSSALEDTRAT', '销售配码明细', 'BUSSALEDTRAT', 250403, 57, 57, 250401, 1, 'BUSSALEDTRAT.ID', 0, 'BusSale_DtSaved', 0);
+  (2502, 'BUSSALE', '销售单', 'BUSSALE', 250202, 57, 0, 250201, 0, 'ID DESC', 0, 'BusSale_Saved', 1),
+  (2503, 'BUSSALEDT', '销售明细', 'BUSSALEDT', 250303, 57, 57, 250301, 1, 'ID', 512, 'BusSale_DtSaved', 0),
+  (2504, 'BUSSALEDTRAT', '销售配码明细', 'BUSSALEDTRAT', 250403, 57, 57, 250401, 1, 'ID', 0, 'BusSale_DtSaved', 0);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (250201, 2502, 'ID',       '编号',   'BUSSALE.ID',       0,   0,  1, 2, 1, '编号', 60, 1, ''),
   (250202, 2502, 'BILLNO',   '单号',   'BUSSALE.BILLNO',   0,   95, 2, 2, 1, '单号', 120, 2, ''),

@@ -20,7 +20,7 @@ CREATE VIEW accstocksnview AS
   SELECT t.id, t.cid, t.storeid, t.skuid, k.styleid, t.sn, t.indate FROM accstocksn t JOIN defsku k ON k.id = t.skuid WHERE t.qty > 0;
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (1763, 'ACCSTOCKSNVIEW', '有序列号', 'ACCSTOCKSNVIEW', 176302, 1, 176302, 1, 'ACCSTOCKSNVIEW.SN');
+  (1763, 'ACCSTOCKSNVIEW', '有序列号', 'ACCSTOCKSNVIEW', 176302, 1, 176302, 1, 'SN');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (176301, 1763, 'ID',      '编号',   'ACCSTOCKSNVIEW.ID',      0,   0,  1, 2,  1, '编号', 60, 1),
   (176302, 1763, 'SN',      '序列号', 'ACCSTOCKSNVIEW.SN',      0,   95, 2, 2,  1, '序列号', 120, 2),
@@ -37,8 +37,8 @@ INSERT INTO bustake(id, cid, billno, storeid) VALUES (1, 1, 'TH0001', 3);
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (25007, 25002, 'BUSTAKE', '提货单', 'table', 4, '200250105', 2, '', 2505, 5);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol, showtype, saved, subs) VALUES
-  (2505, 'BUSTAKE', '提货单', 'BUSTAKE', 250502, 57, 0, 250501, 0, 'BUSTAKE.ID', 0, '', 1),
-  (1764, 'BUSTAKEDT', '提货明细', 'BUSTAKEDT', 176403, 57, 57, 176401, 1, 'BUSTAKEDT.ID', 512, '', 0);
+  (2505, 'BUSTAKE', '提货单', 'BUSTAKE', 250502, 57, 0, 250501, 0, 'ID DESC', 0, '', 1),
+  (1764, 'BUSTAKEDT', '提货明细', 'BUSTAKEDT', 176403, 57, 57, 176401, 1, 'ID', 512, '', 0);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, memo) VALUES
   (250501, 2505, 'ID',       '编号',   'BUSTAKE.ID',       0,   0,  1, 2, 1, '编号', 60, 1, ''),
   (250502, 2505, 'BILLNO',   '单号',   'BUSTAKE.BILLNO',   0,   95, 2, 2, 1, '单号', 120, 2, ''),

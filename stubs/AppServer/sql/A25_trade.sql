@@ -83,7 +83,7 @@ INSERT INTO busretaildt(masterid, sku, qty, dprice, rprice, fprice, famount, sta
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (25010, 25002, 'APIBUY', '数据交换', 'table', 4, '200250108', 2, '', 2510, 8);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2510, 'APIBUY', '数据交换', 'APIBUY', 251002, 57, 251001, 1, 'APIBUY.ID');
+  (2510, 'APIBUY', '数据交换', 'APIBUY', 251002, 57, 251001, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (251001, 2510, 'ID',     '编号',     'APIBUY.ID',     0,   0,  1,  2,  1, '编号', 60, 1, ''),
   (251002, 2510, 'CCODE',  '对方账套', 'APIBUY.CCODE',  0,   95, 2,  2,  1, '对方账套', 80, 2, ''),

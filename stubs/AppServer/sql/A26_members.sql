@@ -20,9 +20,9 @@ ALTER TABLE defvip ADD COLUMN IF NOT EXISTS balance numeric(14,2) DEFAULT 0;
 -- 338 the member list's table (its edit form adds a member; the till's VIP 新增 opens it with the number
 -- the cashier scanned); 1127 the till's form of a member (VIP 修改).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (338, 'DEFVIP', '会员', 'DEFVIP', 33802, 57, 33802, 1, 'DEFVIP.VIPNO'),
-  (1127, 'DEFVIPPOS', '会员', 'DEFVIP', 112702, 17, 112702, 1, 'DEFVIPPOS.VIPNO'),
-  (2607, 'DEFEMP', '营业员', 'DEFEMP', 260703, 1, 260702, 1, 'DEFEMP.EMPCODE');
+  (338, 'DEFVIP', '会员', 'DEFVIP', 33802, 57, 33802, 1, 'VIPNO'),
+  (1127, 'DEFVIPPOS', '会员', 'DEFVIP', 112702, 17, 112702, 1, 'VIPNO'),
+  (2607, 'DEFEMP', '营业员', 'DEFEMP', 260703, 1, 260702, 1, 'EMPCODE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (33801, 338, 'ID', '编号', 'DEFVIP.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (33802, 338, 'VIPNO', '卡号', 'DEFVIP.VIPNO', 0, 95, 2, 32, 2, 1, 0, '卡号', 110, 2, ''),
@@ -81,7 +81,7 @@ BEGIN
 END $$;
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2053, 'VIPAMTADJ', '会员充值', 'VIPAMTADJ', 205301, 57, 205301, 0, 'VIPAMTADJ.ID');
+  (2053, 'VIPAMTADJ', '会员充值', 'VIPAMTADJ', 205301, 57, 205301, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (205301, 2053, 'ID', '编号', 'VIPAMTADJ.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (205302, 2053, 'STOREID', '店铺', 'VIPAMTADJ.STOREID', 311, 95, 4, 32, 2, 1, 0, '店铺', 100, 2, ''),
@@ -152,8 +152,8 @@ BEGIN
   OPEN r_out1 FOR SELECT a.receiver, a.tel, a.address FROM defvipaddress a WHERE a.id = p3;
 END $$;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2330, 'DEFVIPADDRESS', '收货地址', 'DEFVIPADDRESS', 233003, 57, 233001, 1, 'DEFVIPADDRESS.ID'),
-  (2604, 'QDRETAIL', '全渠道下单', 'QDRETAIL', 260402, 17, 260401, 0, 'QDRETAIL.ID');
+  (2330, 'DEFVIPADDRESS', '收货地址', 'DEFVIPADDRESS', 233003, 57, 233001, 1, 'ID'),
+  (2604, 'QDRETAIL', '全渠道下单', 'QDRETAIL', 260402, 17, 260401, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (233001, 2330, 'ID', '编号', 'DEFVIPADDRESS.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (233002, 2330, 'VIPID', '会员', 'DEFVIPADDRESS.VIPID', 338, 95, 4, 32, 2, 1, 0, '会员', 100, 2, ''),
@@ -200,9 +200,9 @@ END $$;
 UPDATE systable SET actiontype = 17, subs = 1 WHERE id = 311;
 UPDATE systable SET subs = 1 WHERE id = 530;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (554, 'SYSUSERSEL', '用户', 'SYSUSER', 55403, 1, 55402, 1, 'SYSUSERSEL.USERCODE'),
-  (2605, 'DEFSTOREUSER', '店仓权限', 'SYSUSERSTORE', 260503, 1, 260501, 1, 'DEFSTOREUSER.ID'),
-  (2606, 'SYSUSERSTORE', '店仓权限', 'SYSUSERSTORE', 260603, 1, 260601, 1, 'SYSUSERSTORE.ID');
+  (554, 'SYSUSERSEL', '用户', 'SYSUSER', 55403, 1, 55402, 1, 'USERCODE'),
+  (2605, 'DEFSTOREUSER', '店仓权限', 'SYSUSERSTORE', 260503, 1, 260501, 1, 'ID'),
+  (2606, 'SYSUSERSTORE', '店仓权限', 'SYSUSERSTORE', 260603, 1, 260601, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (55401, 554, 'ID', '编号', 'SYSUSERSEL.ID', 0, 0, 1, 2, 1, '编号', 60, 1, ''),
   (55402, 554, 'USERCODE', '编码', 'SYSUSERSEL.USERCODE', 0, 95, 2, 2, 1, '编码', 80, 2, ''),
@@ -268,8 +268,8 @@ BEGIN
 END $$;
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2601, 'DEFCARDMAKE', '制卡单', 'DEFCARDMAKE', 260102, 57, 260101, 0, 'DEFCARDMAKE.ID'),
-  (2608, 'DEFCARDMAKEDT', '卡号', 'DEFCARDMAKEDT', 260804, 1, 260803, 1, 'DEFCARDMAKEDT.SEQ');
+  (2601, 'DEFCARDMAKE', '制卡单', 'DEFCARDMAKE', 260102, 57, 260101, 0, 'ID DESC'),
+  (2608, 'DEFCARDMAKEDT', '卡号', 'DEFCARDMAKEDT', 260804, 1, 260803, 1, 'SEQ');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (260101, 2601, 'ID', '编号', 'DEFCARDMAKE.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (260102, 2601, 'DOCNO', '单号', 'DEFCARDMAKE.DOCNO', 0, 95, 2, 32, 2, 1, 0, '单号', 110, 2, ''),
@@ -317,8 +317,8 @@ INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
   (1, 3455, '会员接口地址', '', 0), (1, 3456, '会员接口app_key', '', 0), (1, 3457, '会员接口secret', '', 0);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2602, 'MLGIFT', '发券单', 'MLGIFT', 260202, 57, 260201, 0, 'MLGIFT.ID'),
-  (2609, 'MLGIFTDT', '发券明细', 'MLGIFTDT', 260903, 57, 260901, 1, 'MLGIFTDT.ID');
+  (2602, 'MLGIFT', '发券单', 'MLGIFT', 260202, 57, 260201, 0, 'ID DESC'),
+  (2609, 'MLGIFTDT', '发券明细', 'MLGIFTDT', 260903, 57, 260901, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, proptype, controltype, datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (260201, 2602, 'ID', '编号', 'MLGIFT.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),
   (260202, 2602, 'DOCNO', '单号', 'MLGIFT.DOCNO', 0, 95, 2, 32, 2, 1, 0, '单号', 110, 2, ''),

@@ -239,8 +239,8 @@ INSERT INTO sysstatus(id, statusname, cid) VALUES (2702, '留言状态', 0);
 INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES (270201, 2702, 0, '未回复', -16777216), (270202, 2702, 1, '已回复', -16776961);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, statuscolid, subs) VALUES
-  (2701, 'DEFDISTRICT', '地区', 'DEFDISTRICT', 270103, 1, 270102, 1, 'DEFDISTRICT.CODE', 0, 0),
-  (2703, 'DEFTRAFFIC', '物流方式', 'DEFTRAFFIC', 270303, 1, 270302, 1, 'DEFTRAFFIC.CODE', 0, 0),
+  (2701, 'DEFDISTRICT', '地区', 'DEFDISTRICT', 270103, 1, 270102, 1, 'CODE', 0, 0),
+  (2703, 'DEFTRAFFIC', '物流方式', 'DEFTRAFFIC', 270303, 1, 270302, 1, 'CODE', 0, 0),
   -- Search + Update = 17; the edit form has the order's lines (Subs 1).
   (2702, 'WSORDER', '微商城订单', 'WSORDER', 270202, 17, 270216, 0, 'WSORDER.ID DESC', 270203, 1),
   (2704, 'WSORDERDT', '订单明细', 'WSORDERDT', 270403, 1, 270401, 1, 'WSORDERDT.ID', 0, 0),

@@ -151,10 +151,10 @@ END $$;
 
 -- ---------------------------------------------------------------- menu and lists
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2801, 'QKBRAND', '洽客品牌', 'QKBRANDLIST', 280102, 1, 280101, 1, 'QKBRAND.ID'),
-  (2802, 'QKCATEGORY', '洽客品类', 'QKCATEGORYLIST', 280202, 1, 280201, 1, 'QKCATEGORY.ID'),
-  (2803, 'QKSTORE', '洽客门店', 'QKSTORELIST', 280302, 1, 280301, 1, 'QKSTORE.ID'),
-  (2804, 'QKPRODUCT', '洽客商品', 'QKPRODUCTLIST', 280402, 1, 280401, 1, 'QKPRODUCT.ID');
+  (2801, 'QKBRAND', '洽客品牌', 'QKBRANDLIST', 280102, 1, 280101, 1, 'ID'),
+  (2802, 'QKCATEGORY', '洽客品类', 'QKCATEGORYLIST', 280202, 1, 280201, 1, 'ID'),
+  (2803, 'QKSTORE', '洽客门店', 'QKSTORELIST', 280302, 1, 280301, 1, 'ID'),
+  (2804, 'QKPRODUCT', '洽客商品', 'QKPRODUCTLIST', 280402, 1, 280401, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (280101, 2801, 'ID',           '品牌ID',   'QKBRAND.ID',              0, 1, 2, 1, '品牌ID', 80, 1, ''),
   (280102, 2801, 'BRANDNAME',    '品牌',     'QKBRAND.BRANDNAME',      48, 2, 2, 1, '品牌', 160, 2, ''),

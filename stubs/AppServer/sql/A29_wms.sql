@@ -398,15 +398,15 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
 
 -- Search+Update (17): the lists open their documents' edit forms, whose pages are the lines (and boxes).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol, subs) VALUES
-  (2901, 'WMSIN', 'WMS入库单', 'WMSIN', 290102, 17, 0, 290101, 0, 'WMSIN.ID DESC', 1),
-  (2902, 'WMSINDT', 'WMS入库明细', 'WMSINDT', 290203, 1, 1, 290201, 1, 'WMSINDT.ID', 0),
-  (2903, 'WMSOUT', 'WMS出库单', 'WMSOUT', 290302, 17, 0, 290301, 0, 'WMSOUT.ID DESC', 1),
-  (2904, 'WMSOUTDT', 'WMS出库明细', 'WMSOUTDT', 290403, 1, 1, 290401, 1, 'WMSOUTDT.ID', 0),
-  (2905, 'WMSOUTBOX', '装箱单', 'WMSOUTBOX', 290503, 1, 1, 290503, 1, 'WMSOUTBOX.BOXNO', 0),
-  (2906, 'WMSOUTBOXDT', '装箱明细', 'WMSOUTBOXDT', 290604, 1, 1, 290601, 1, 'WMSOUTBOXDT.ID', 0),
-  (2907, 'T_PREALLOCATE', '预配单', 'T_PREALLOCATE', 290702, 1, 0, 290701, 0, 'T_PREALLOCATE.ID DESC', 0),
-  (2908, 'BUSPROIN', '调拨入库', 'BUSPROIN', 290802, 1, 0, 290801, 0, 'BUSPROIN.ID DESC', 0),
-  (2910, 'ACCPROVIDEMIN', '物料采购', 'ACCPROVIDEMIN', 291002, 1, 0, 291001, 0, 'ACCPROVIDEMIN.ID DESC', 0);
+  (2901, 'WMSIN', 'WMS入库单', 'WMSIN', 290102, 17, 0, 290101, 0, 'ID DESC', 1),
+  (2902, 'WMSINDT', 'WMS入库明细', 'WMSINDT', 290203, 1, 1, 290201, 1, 'ID', 0),
+  (2903, 'WMSOUT', 'WMS出库单', 'WMSOUT', 290302, 17, 0, 290301, 0, 'ID DESC', 1),
+  (2904, 'WMSOUTDT', 'WMS出库明细', 'WMSOUTDT', 290403, 1, 1, 290401, 1, 'ID', 0),
+  (2905, 'WMSOUTBOX', '装箱单', 'WMSOUTBOX', 290503, 1, 1, 290503, 1, 'BOXNO', 0),
+  (2906, 'WMSOUTBOXDT', '装箱明细', 'WMSOUTBOXDT', 290604, 1, 1, 290601, 1, 'ID', 0),
+  (2907, 'T_PREALLOCATE', '预配单', 'T_PREALLOCATE', 290702, 1, 0, 290701, 0, 'ID DESC', 0),
+  (2908, 'BUSPROIN', '调拨入库', 'BUSPROIN', 290802, 1, 0, 290801, 0, 'ID DESC', 0),
+  (2910, 'ACCPROVIDEMIN', '物料采购', 'ACCPROVIDEMIN', 291002, 1, 0, 291001, 0, 'ID DESC', 0);
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (2901, 2901, 2902, '入库明细', 290202, 'WMSINDT.MASTERID', 1),
   (2903, 2903, 2904, '出库明细', 290402, 'WMSOUTDT.MASTERID', 1),

@@ -231,20 +231,20 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
   (300101, 3001, 1, '装箱', -16777216), (300102, 3001, 2, '已复核', -16776961);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, showtype, subs) VALUES
-  (92,   'BUSOUT',        '发货单',       'BUSOUT',        9202,    57, 9201,    0, 'BUSOUT.ID', 0, 1),
-  (3001, 'BUSOUTDT',      '发货明细',     'BUSOUTDT',      300103,  57, 300101,  1, 'BUSOUTDT.ID', 0, 0),
-  (797,  'BUSBOX',        '装箱明细',     'BUSBOX',        79704,   57, 79701,   1, 'BUSBOX.BOXNO,BUSBOX.ID', 512, 0),
-  (3002, 'BUSBOXDT',      '整单箱单',     'BUSBOX',        300203,  1,  300201,  1, 'BUSBOXDT.ID', 0, 0),
-  (794,  'BUSBOXJOIN',    '合并装箱单',   'BUSBOXJOIN',    79402,   17, 79401,   0, 'BUSBOXJOIN.ID', 0, 0),
-  (3004, 'WMSORDER',      'WMS出库订单',  'WMSORDER',      300401,  1,  300401,  0, 'WMSORDER.ID', 0, 0),
-  (828,  'BUSBOXIN',      '进货装箱',     'BUSBOXIN',      82804,   57, 82801,   1, 'BUSBOXIN.BOXNO,BUSBOXIN.ID', 512, 0),
-  (3005, 'BUSBOXINDT',    '进货整单箱单', 'BUSBOXIN',      300503,  1,  300501,  1, 'BUSBOXINDT.ID', 0, 0),
-  (3006, 'BUSBOXPREDT',   '采购预装箱',   'BUSBOXPREDT',   300603,  1,  300601,  1, 'BUSBOXPREDT.ID', 0, 0),
-  (3007, 'BUSVIP',        '团购单',       'BUSVIP',        300702,  17, 300701,  0, 'BUSVIP.ID', 0, 1),
-  (3008, 'BUSVIPBOX',     '团购箱单',     'BUSVIPBOX',     300803,  1,  300803,  1, 'BUSVIPBOX.BOXNO', 0, 0),
-  (3009, 'BUSVIPBOXDT',   '团购整单箱单', 'BUSVIPBOXDT',   300903,  1,  300901,  1, 'BUSVIPBOXDT.ID', 0, 0),
-  (3010, 'DEFBOX',        '箱码',         'DEFBOX',        301002,  17, 301001,  0, 'DEFBOX.ID', 0, 0),
-  (3011, 'BUSBESPEAKOUT', '订单发货',     'BUSBESPEAKOUT', 301102,  1,  301101,  0, 'BUSBESPEAKOUT.ID', 0, 0);
+  (92,   'BUSOUT',        '发货单',       'BUSOUT',        9202,    57, 9201,    0, 'ID DESC', 0, 1),
+  (3001, 'BUSOUTDT',      '发货明细',     'BUSOUTDT',      300103,  57, 300101,  1, 'ID', 0, 0),
+  (797,  'BUSBOX',        '装箱明细',     'BUSBOX',        79704,   57, 79701,   1, 'BOXNO,ID', 512, 0),
+  (3002, 'BUSBOXDT',      '整单箱单',     'BUSBOX',        300203,  1,  300201,  1, 'ID', 0, 0),
+  (794,  'BUSBOXJOIN',    '合并装箱单',   'BUSBOXJOIN',    79402,   17, 79401,   0, 'ID DESC', 0, 0),
+  (3004, 'WMSORDER',      'WMS出库订单',  'WMSORDER',      300401,  1,  300401,  0, 'ID DESC', 0, 0),
+  (828,  'BUSBOXIN',      '进货装箱',     'BUSBOXIN',      82804,   57, 82801,   1, 'BOXNO,ID', 512, 0),
+  (3005, 'BUSBOXINDT',    '进货整单箱单', 'BUSBOXIN',      300503,  1,  300501,  1, 'ID', 0, 0),
+  (3006, 'BUSBOXPREDT',   '采购预装箱',   'BUSBOXPREDT',   300603,  1,  300601,  1, 'ID', 0, 0),
+  (3007, 'BUSVIP',        '团购单',       'BUSVIP',        300702,  17, 300701,  0, 'ID DESC', 0, 1),
+  (3008, 'BUSVIPBOX',     '团购箱单',     'BUSVIPBOX',     300803,  1,  300803,  1, 'BOXNO', 0, 0),
+  (3009, 'BUSVIPBOXDT',   '团购整单箱单', 'BUSVIPBOXDT',   300903,  1,  300901,  1, 'ID', 0, 0),
+  (3010, 'DEFBOX',        '箱码',         'DEFBOX',        301002,  17, 301001,  0, 'ID DESC', 0, 0),
+  (3011, 'BUSBESPEAKOUT', '订单发货',     'BUSBESPEAKOUT', 301102,  1,  301101,  0, 'ID DESC', 0, 0);
 UPDATE systable SET subs = 1 WHERE id = 9101;
 
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, proptype,

@@ -247,8 +247,8 @@ CREATE TABLE defepay (id integer PRIMARY KEY, cid integer NOT NULL, storeid inte
   provider varchar(10) DEFAULT 'WX', mchid varchar(40) DEFAULT '', wxkey varchar(200) DEFAULT '');
 INSERT INTO defepay(id, cid, storeid, provider, mchid) VALUES (1, 1, 1, 'WX', '1900000001'), (2, 1, 2, 'WX', '1900000002');
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (3101, 'DEFSTOREUMS', '收款终端', 'DEFSTOREUMS', 310103, 25, 310101, 1, 'DEFSTOREUMS.ID'),
-  (3102, 'DEFEPAY', '收支定义', 'DEFEPAY', 310203, 25, 310201, 1, 'DEFEPAY.ID');
+  (3101, 'DEFSTOREUMS', '收款终端', 'DEFSTOREUMS', 310103, 25, 310101, 1, 'ID'),
+  (3102, 'DEFEPAY', '收支定义', 'DEFEPAY', 310203, 25, 310201, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (310101, 3101, 'ID', '编号', 'DEFSTOREUMS.ID', 0, 0, 1, 2, 1, '编号', 60, 1, ''),
   (310102, 3101, 'STOREID', '店铺', 'DEFSTOREUMS.STOREID', 311, 95, 4, 2, 1, '店铺', 100, 2, ''),
