@@ -54,13 +54,14 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 新增 opens the edit form in the list; saving with the required name empty shows the form's own
-        /// warning, then the filled record is saved and listed.
+        /// 新增 opens the edit form in the list, its fields under their captions; saving with the required name
+        /// empty shows the form's own warning, then the filled record is saved and listed.
         /// </summary>
         [Fact]
         public void InsertInEditFormSavesAndShowsInList()
         {
             int before = 0;
+            string caption = null;
             string[][] rows = null;
             UiScript run = Run((main, ui) => ui
                 .Then(() => (before = Loaded(main)) >= 4)
@@ -68,6 +69,7 @@ namespace WinUI.Tests
                 .Then(() => Edit(main) != null && EditBox(Edit(main), "NAME") != null)
                 .Then(() =>
                 {
+                    caption = EditBox(Edit(main), "NAME").Parent.Controls.OfType<Label>().Select(l => l.Width > 0 ? l.Text : "").First();
                     EditBox(Edit(main), "CODE").Text = "S105";
                     Click(Tool(Edit(main), "btSave"));
                 })
@@ -83,6 +85,7 @@ namespace WinUI.Tests
                 .Then(() => Loaded(main) == before + 1)
                 .Then(() => rows = Rows(List(main))));
 
+            Assert.Equal("供应商名称", caption);
             Assert.Equal("供应商名称不能为空！", run.Messages[0]);
             Assert.Contains(rows, r => r[0] == "S105" && r[1] == "苏州印染厂" && r[3] == "0512-5555" && r[4] == "未审核");
         }
