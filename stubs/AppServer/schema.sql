@@ -77,7 +77,7 @@ CREATE TABLE syscolumn (
   statusid integer DEFAULT 0, filter varchar(500) DEFAULT '', jointype integer DEFAULT 1,
   reftype integer DEFAULT 1, cascadefilter varchar(500) DEFAULT '', proptype integer DEFAULT 0,
   controltype integer DEFAULT 2, datatype integer DEFAULT 1, "precision" integer DEFAULT 0,
-  selecttype integer DEFAULT 1, labeltext varchar(50) DEFAULT '', labelwidth integer DEFAULT 80,
+  selecttype integer DEFAULT 1, labeltext varchar(50) DEFAULT '', labelwidth integer DEFAULT 30,
   controltext varchar(100) DEFAULT '', controlwidth integer DEFAULT 120, datetimeformat integer DEFAULT 1,
   customformat varchar(50) DEFAULT '', textrows integer DEFAULT 1, process varchar(200) DEFAULT '',
   colspan integer DEFAULT 1, rowspan integer DEFAULT 1, colwidth integer DEFAULT 100,

@@ -458,7 +458,8 @@ namespace WinUI.Tests
         /// <summary>
         /// 收款单 of store S02 by the other gateways: 记账 on SK3151 (收钱吧扫码), SK3152 (农信), SK3153 (工行) and SK3154
         /// (通联) opens the pay type's window on the receipt's number and amount; the customer's code is sent, the
-        /// gateway's unpaid answer is shown on the window, and the window cancelled leaves the receipt unposted.
+        /// gateway's unpaid answer is shown on the window, and the window cancelled leaves the receipt unposted (工行's
+        /// window, which writes the platform's number on the receipt as it closes, has none, which the program says).
         /// </summary>
         [Fact]
         public void ReceiptsOpenTheirGatewayWindowAndStayUnpostedWhileUnpaid()
@@ -498,7 +499,7 @@ namespace WinUI.Tests
             RunMain(ui, 120000);
 
             Assert.Equal(new[] { "确定要记账吗？", "确定要记账吗？", "确定要记账吗？", "确定要记账吗？" }, asked.ToArray());
-            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            Assert.Equal(new[] { "没有记录平台单号，请联系管理员", "是否要退出系统？" }, ui.Messages.ToArray());
             Assert.Equal(new[] { "单据编号：SK3151 金额：" + Func.ToRMB(61m), "单据编号：SK3152 金额：" + Func.ToRMB(62m),
                 "单据编号：SK3153 金额：" + Func.ToRMB(63m), "单据编号：SK3154 金额：" + Func.ToRMB(64m) }, docs.ToArray());
             Assert.Equal(new[] { "订单 SK3151 未支付，等待顾客付款", "USERPAYING：用户尚未支付", "USERPAYING：用户尚未支付",
