@@ -239,8 +239,8 @@ INSERT INTO sysstatus(id, statusname, cid) VALUES (2702, '留言状态', 0);
 INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES (270201, 2702, 0, '未回复', -16777216), (270202, 2702, 1, '已回复', -16776961);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, statuscolid, subs) VALUES
-  (2701, 'DEFDISTRICT', '地区', 'DEFDISTRICT', 270103, 1, 270102, 1, 'DEFDISTRICT.CODE', 0, 0),
-  (2703, 'DEFTRAFFIC', '物流方式', 'DEFTRAFFIC', 270303, 1, 270302, 1, 'DEFTRAFFIC.CODE', 0, 0),
+  (2701, 'DEFDISTRICT', '地区', 'DEFDISTRICT', 270103, 1, 270102, 1, 'CODE', 0, 0),
+  (2703, 'DEFTRAFFIC', '物流方式', 'DEFTRAFFIC', 270303, 1, 270302, 1, 'CODE', 0, 0),
   -- Search + Update = 17; the edit form has the order's lines (Subs 1).
   (2702, 'WSORDER', '微商城订单', 'WSORDER', 270202, 17, 270216, 0, 'WSORDER.ID DESC', 270203, 1),
   (2704, 'WSORDERDT', '订单明细', 'WSORDERDT', 270403, 1, 270401, 1, 'WSORDERDT.ID', 0, 0),
@@ -328,6 +328,9 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (270781, 2707, 'DOTOKEN', '获取令牌', '', 0, 16, 64, 0, 2, 1, '获取令牌', 0, 21, 'CRMCONFIG_TOKEN()', '', 1);
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (2701, 2702, 2704, '订单明细', 270402, 'WSORDERDT.MASTERID', 1);
+UPDATE syscolumn SET "precision" = 2 WHERE id IN (270204, 270205, 270206, 270207, 270406, 270407); -- money in yuan and fen
+-- After 卖家备注, 物流方式/单号, 改运费 and 改价 the order's form reloads its record (SelectType Cascade).
+UPDATE syscolumn SET selecttype = 2 WHERE id IN (270282, 270285, 270286, 270287);
 
 -- 业务管理 - 微商城 - 微商城: 订单, 留言, 小程序模板, 企业微信设置.
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
