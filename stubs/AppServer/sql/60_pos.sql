@@ -100,15 +100,16 @@ END $$;
 CREATE TRIGGER tmpretail_sum AFTER INSERT OR UPDATE OR DELETE ON tmpretaildt FOR EACH ROW EXECUTE FUNCTION tmpretail_sum();
 
 -- ---------------------------------------------------------------- POS procedures
--- The cashier's open bill in this store, or a new one; number = store number + date + sequence.
+-- The cashier's open bill in this store, or a new one of its till (p3, the POS number: the bill's STORENO and
+-- its number's prefix); number = POS number + date + sequence.
 CREATE FUNCTION tmpretail_create(p1 integer, p2 integer, p3 text, p4 integer, p5 text, OUT r_out text) LANGUAGE plpgsql AS $$
 DECLARE v_id integer;
 BEGIN
   SELECT max(id) INTO v_id FROM tmpretail WHERE cid = p1 AND storeid = p2 AND userid = p4 AND status = 0;
   IF v_id IS NULL THEN
     v_id := nextval('pos_seq');
-    INSERT INTO tmpretail(id, cid, storeid, masterid, billdate, userid)
-      VALUES (v_id, p1, p2, coalesce(p3, '') || coalesce(p5, '') || lpad(v_id::text, 6, '0'), p5, p4);
+    INSERT INTO tmpretail(id, cid, storeid, masterid, billdate, userid, storeno)
+      VALUES (v_id, p1, p2, coalesce(p3, '') || coalesce(p5, '') || lpad(v_id::text, 6, '0'), p5, p4, coalesce(p3, ''));
   END IF;
   r_out := v_id::text;
 END $$;
