@@ -458,7 +458,8 @@ namespace WinUI.Tests
         /// <summary>
         /// 收款单 of store S02 by the other gateways: 记账 on SK3151 (收钱吧扫码), SK3152 (农信), SK3153 (工行) and SK3154
         /// (通联) opens the pay type's window on the receipt's number and amount; the customer's code is sent, the
-        /// gateway's unpaid answer is shown on the window, and the window cancelled leaves the receipt unposted.
+        /// gateway's unpaid answer is shown on the window, and the window cancelled leaves the receipt unposted. Its
+        /// 付款方式 offers only pay types 记账 collects by a window or that need none.
         /// </summary>
         [Fact]
         public void ReceiptsOpenTheirGatewayWindowAndStayUnpostedWhileUnpaid()
@@ -472,11 +473,24 @@ namespace WinUI.Tests
             ui.Then(() => FormMain.Instance.Visible);
             string[] nos = { "SK3151", "SK3152", "SK3153", "SK3154" };
             Type[] types = { typeof(PosSqbPay), typeof(PosNXPay), typeof(PosGHPay), typeof(PosVspPay) };
+            List<string> offered = new List<string>();
             for (int i = 0; i < nos.Length; i++)
             {
                 string no = nos[i];
                 Type t = types[i];
                 OpenDoc(ui, 20231, no, edit);
+                if (i == 0)
+                    ui.Then(() =>
+                      {
+                          foreach (PanelEx p in Descendants<PanelEx>(edit[0]))
+                              if (p.C.ColumnName == "PAYTYPEID")
+                              {
+                                  ComboBox cb = (ComboBox)p.Control;
+                                  cb.DroppedDown = true;
+                                  foreach (object o in cb.Items) offered.Add(cb.GetItemText(o));
+                                  cb.DroppedDown = false;
+                              }
+                      });
                 ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
                   .Then(() =>
                   {
@@ -504,6 +518,8 @@ namespace WinUI.Tests
             Assert.Equal(new[] { "订单 SK3151 未支付，等待顾客付款", "USERPAYING：用户尚未支付", "USERPAYING：用户尚未支付",
                 "USERPAYING：用户尚未支付" }, answers.ToArray());
             Assert.Equal(new[] { "1", "1", "1", "1" }, status.ToArray());
+            // 付款方式 offers those without a window and those whose window 记账 opens.
+            Assert.Equal(new[] { "通联支付", "工行支付", "农信支付", "收钱吧扫码", "POS 通", "支付宝", "微信", "银行卡", "现金" }, offered.ToArray());
         }
 
         /// <summary>

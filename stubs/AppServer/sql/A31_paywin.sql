@@ -1,6 +1,7 @@
 -- Payment windows of the till and of 收款单 (issue 31). Each first-commit payment window has a pay type (CLASSEX =
 -- its class; 券 'PosPay1:<check procedure>'), offered by the till of store S02 (淮海路店: DEFPAYTYPE.STOREID; the
--- other stores' tills keep their pay types) and usable on 收款单 (761). The windows call the procedures below;
+-- other stores' tills keep their pay types); 收款单 (761) offers those whose window it opens (Builder_Busin.BusPay)
+-- and those without a window (cash). The windows call the procedures below;
 -- every gateway answers unpaid (api_epay / api_paysqb, the 银联商务 stand-in stubs/OutsideApis/UmsGateway.cs at
 -- parameters 3024-3026) until a test's own call marks the payment paid. 农行扫码 and the bank-card terminal
 -- (MIS) are devices that are not here. Terminal activation (收钱吧) and registration (通联) issue no key: no
@@ -20,6 +21,8 @@ INSERT INTO defpaytype(id, cid, paytype, payname, ab, classex, sortid, storeid) 
   (3108, 1, '38', '刷卡', '', 'PosMisPay', 38, 2),
   (3109, 1, '39', '代金券', '', 'PosPay1:PosCoupon_Chk', 39, 2),
   (3110, 1, '40', '会员储值', '', 'PosVipPay', 40, 2);
+UPDATE syscolumn SET cascadefilter = '(DEFPAYTYPE.CLASSEX IS NULL OR DEFPAYTYPE.CLASSEX IN ('''', ''PosWxPay'', ''PosAliPay'','
+  || ' ''PosUmsPay'', ''PosSqbPay'', ''PosNXPay'', ''PosGHPay'', ''PosVspPay''))' WHERE id = 76105;
 
 -- Pay types of a bill's till: the company's, less those of another store.
 CREATE OR REPLACE FUNCTION getpospaytype(p1 integer, p2 integer, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
