@@ -3,7 +3,8 @@
 // pay | query | refund | voidpayment, JSON body, header Authorization: OPEN-BODY-SIG AppId, Timestamp, Nonce,
 // Signature = Base64(HMAC-SHA256(app key, AppId + Timestamp + Nonce + hex(SHA256(body)))). The base, app id and
 // key are the company parameters 3024-3026. Like every gateway here it answers unpaid: a code-scan pay waits
-// for the customer and a query finds the order unpaid, until a test calls Pay(merchantOrderId) itself.
+// for the customer and a query finds the order unpaid, until a test calls Pay(merchantOrderId, amount) itself
+// with the amount the order asks.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -19,6 +20,8 @@ namespace OutsideApis
         /// <summary>Orders the customer has paid (by merchantOrderId): amount in cents; what was refunded of them.</summary>
         private readonly Dictionary<string, long> _paid = new Dictionary<string, long>();
         private readonly Dictionary<string, long> _refunded = new Dictionary<string, long>();
+        /// <summary>The amount (cents) each order asks, as its pay request sent it.</summary>
+        private readonly Dictionary<string, long> _asked = new Dictionary<string, long>();
 
         public UmsGateway(int port, string appId, string appKey) : base(port) { AppId = appId; AppKey = appKey; }
 
@@ -47,11 +50,14 @@ namespace OutsideApis
                 {
                     case "pay":
                         string id = (string)b["merchantOrderId"];
+                        _asked[id] = (long)b["transactionAmount"];
                         if (_paid.TryGetValue(id, out paid) && paid == (long)b["transactionAmount"])
                             return Reply("00", "", new JObject { ["orderId"] = "UMS" + id });
                         return Reply("USERPAYING", "用户支付中，请稍后查询", null);
                     case "query":
-                        bool done = _paid.ContainsKey((string)b["merchantOrderId"]);
+                        long asked;
+                        bool done = _paid.TryGetValue((string)b["merchantOrderId"], out paid)
+                            && _asked.TryGetValue((string)b["merchantOrderId"], out asked) && paid == asked;
                         return Reply("00", "", new JObject { ["queryResCode"] = done ? "0" : "-1",
                             ["queryResDesc"] = done ? "已支付" : "未支付", ["orderId"] = "UMS" + (string)b["merchantOrderId"] });
                     case "refund":

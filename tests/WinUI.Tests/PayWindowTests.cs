@@ -155,7 +155,7 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   before = pay[0].ArPayed.Count;
-                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", Func.ConvertStr(pm[0].MasterId), 259m);
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, '收钱吧扫码', :2)", Func.ConvertStr(pm[0].MasterId), 259m);
               })
               .Then(() => Modal(typeof(PosSqbPay)) == null && added[0])
               .Then(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick())
@@ -402,8 +402,9 @@ namespace WinUI.Tests
         /// <summary>
         /// 收款单 SK3101 (120, pay type POS 通 of store S02): 记账 opens the 银联商务 window (PosUmsPay) on the document,
         /// which sends the customer's code to the 银联商务 stand-in (parameters 3024-3026); the customer hasn't paid, so
-        /// the payment fails with the gateway's answer, 查询 finds it unpaid and the receipt stays unposted. Once the
-        /// test pays the order at the gateway, 查询 records the gateway's order on the receipt and it is posted.
+        /// the payment fails with the gateway's answer; paid 100 of its 120, 查询 finds it unpaid and the receipt stays
+        /// unposted. Once the test pays the order at the gateway, 查询 records the gateway's order on the receipt and it
+        /// is posted.
         /// </summary>
         [Fact]
         public void ReceiptCollectedByUmsIsPostedOncePaidAtTheGateway()
@@ -431,7 +432,7 @@ namespace WinUI.Tests
                       Call(win, "btPay_Click", null, EventArgs.Empty);
                   })
                   .Then(() => (failed = UiScript.Find<TextBox>(win, "txMsg").Text).Contains("支付中"))
-                  .Then(() => win.BeginInvoke(new Action(() => Call(win, "btOK_Click", null, EventArgs.Empty))))
+                  .Then(() => { ums.Pay("SK3101", 100m); win.BeginInvoke(new Action(() => Call(win, "btOK_Click", null, EventArgs.Empty))); })
                   .ThenMessage()
                   .Then(() =>
                   {
@@ -506,7 +507,7 @@ namespace WinUI.Tests
                   .Then(() => UiScript.Find<Label>(win[0], "lbPompt").Text.Contains("未支付"))
                   .Then(() => { answers.Add(UiScript.Find<Label>(win[0], "lbPompt").Text); Call(win[0], "btCancel_Click", null, EventArgs.Empty); })
                   .Then(() => win[0].IsDisposed && Idle(edit[0]))
-                  .Then(() => { status.Add(Scalar("select status from buspay where docno=:1", no)); Click(ToolOf(edit[0], "btClose")); });
+                  .Then(() => { status.Add(Scalar("select status from buspay where masterid=:1", no)); Click(ToolOf(edit[0], "btClose")); });
             }
             ui.Then(() => FormMain.Instance.Close());
             RunMain(ui, 120000);
@@ -551,7 +552,7 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   unposted = Scalar("select status from buspay where id=3155");
-                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values ('SK3155', :1)", 65m);
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values ('SK3155', '农信支付', :1)", 65m);
               })
               .Then(() => win.IsDisposed && Idle(edit[0]) && Scalar("select status from buspay where id=3155") == "2")
               .Then(() => FormMain.Instance.Close());

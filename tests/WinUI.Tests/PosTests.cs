@@ -329,7 +329,7 @@ namespace WinUI.Tests
                   Call(ali, "btPay_Click", null, EventArgs.Empty);
               })
               .Then(() => (answer = UiScript.Find<Label>(ali, "lbPompt").Text).Contains("未支付"))
-              .Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", pm().MasterId, 1299.9m))
+              .Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, '支付宝', :2)", pm().MasterId, 1299.9m))
               .Then(() => Modal<PosAliPay>() == null && added)
               .Then(() => UiScript.Find<Button>(pay, "btCancel").PerformClick())
               .Then(() => FormMain.Instance.Close());
@@ -627,7 +627,7 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   unposted = Scalar("select status from buspay where id=:1", 1);
-                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0001", 268);
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, '微信', :2)", "SK0001", 268);
               })
               .Then(() => wx.IsDisposed && Idle(edit[0]) && Scalar("select status from buspay where id=:1", 1) == "2")
               .Then(() => FormMain.Instance.Close());
@@ -655,7 +655,7 @@ namespace WinUI.Tests
             Ui.DB.ExecuteNonQueryStr("update buspayret set status=1 where id=:1", 1);
             Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where docid in (1, 2)");
             Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid=:1", "SK0002");
-            Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0002", 500);
+            Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, '微信', :2)", "SK0002", 500);
             List<string> asked = new List<string>();
             DataEdit[] edit = new DataEdit[1];
             PosWxPay wx = null;
@@ -732,15 +732,15 @@ namespace WinUI.Tests
               .Then(() =>
               {
                   Dictionary<string, Control> box = Descendants<PanelEx>(edit[0]).ToDictionary(x => x.C.ColumnName, x => x.Control);
-                  box["DOCNO"].Text = "TK0099";
+                  box["MASTERID"].Text = "TK0099";
                   box["ORIGID"].Text = "SK0002";
                   box["AMOUNT"].Text = "10";
                   ClickTool(edit[0], "btSave");
               })
-              .Then(() => Idle(edit[0]) && Scalar("select count(1) from buspayret where docno='TK0099'") == "1")
+              .Then(() => Idle(edit[0]) && Scalar("select count(1) from buspayret where masterid='TK0099'") == "1")
               .Then(() => FormMain.Instance.Close());
             try { RunMain(ui); }
-            finally { madeBy = Scalar("select createid || '|' || origid from buspayret where docno='TK0099'"); Ui.DB.ExecuteNonQueryStr("delete from buspayret where docno='TK0099'"); }
+            finally { madeBy = Scalar("select createid || '|' || origid from buspayret where masterid='TK0099'"); Ui.DB.ExecuteNonQueryStr("delete from buspayret where masterid='TK0099'"); }
 
             Assert.Equal("1|2", madeBy);
             Assert.Equal(new[] { "金额必须大于零！", "退款金额不能大于原单金额！", "原收款单不能为空！", "是否要退出系统？" }, ui.Messages.ToArray());
@@ -766,7 +766,7 @@ namespace WinUI.Tests
             Till();
             Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where masterid like 'SK0002R%' or docid in (1, 2)");
             Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid=:1", "SK0002");
-            Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, amount) values (:1, :2)", "SK0002", 500);
+            Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, '微信', :2)", "SK0002", 500);
             // TK0001 has refunded 100 of SK0002; TK0002 asks 300 of what is left.
             Ui.DB.ExecuteNonQueryStr("insert into buspayretlog(docid, masterid, amount, userid) values (1, 'TK0001', -100, 1)");
             Ui.DB.ExecuteNonQueryStr("update buspayret set amount=300, status=1 where id=2");

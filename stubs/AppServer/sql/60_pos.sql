@@ -45,10 +45,11 @@ CREATE TABLE tmpretaildt (
 CREATE TABLE tmpretailemp (masterid integer NOT NULL, empid integer NOT NULL, ratio numeric(6,2), PRIMARY KEY (masterid, empid));
 CREATE TABLE tmpretailpay (
   id serial PRIMARY KEY, masterid integer NOT NULL, paytypeid integer NOT NULL, amount numeric(14,2), docno varchar(60) DEFAULT '');
--- Test-only: a gateway payment counts as paid only when a test inserted its bill number here.
--- REFUNDED: what the gateway has refunded of it since.
-CREATE TABLE epay_paid (masterid varchar(40) PRIMARY KEY, amount numeric(14,2), coupon varchar(20) DEFAULT '',
-  refunded numeric(14,2) DEFAULT 0);
+-- Test-only: a gateway payment counts as paid only when a test inserted its bill number here with the provider
+-- (the query's name before the dot: 微信, 农信支付, ...). REFUNDED: what the gateway has refunded of it since;
+-- ORDERNO: the gateway's order number of the payment (工行 answers it and refunds by it).
+CREATE TABLE epay_paid (masterid varchar(40), provider varchar(20) DEFAULT '', amount numeric(14,2), coupon varchar(20) DEFAULT '',
+  refunded numeric(14,2) DEFAULT 0, orderno varchar(60) DEFAULT '', PRIMARY KEY (masterid, provider));
 
 -- ---------------------------------------------------------------- Oracle helpers the client's SQL calls
 CREATE OR REPLACE FUNCTION get_seq(p1 text) RETURNS integer LANGUAGE sql AS $$ SELECT nextval('pos_seq')::integer $$;
@@ -236,24 +237,32 @@ END $$;
 
 -- ---------------------------------------------------------------- payment gateways (not rebuilt)
 -- EPAY: query "<provider>.<Micropay|Query|Refund|Void|UnifiedOrder|Pay>", args (bill number, ...).
--- Unpaid unless the test's own row in epay_paid says otherwise: Micropay answers "Timer" (waiting
--- for the customer), Query fails with the gateway's unpaid answer; Refund takes back from a paid number.
+-- Unpaid unless the test's own row in epay_paid (bill number and provider) says otherwise: Micropay answers
+-- "Timer" (waiting for the customer), Query fails with the gateway's unpaid answer; Refund takes back from a
+-- paid number.
 CREATE FUNCTION api_epay(query text, a1 text DEFAULT NULL, a2 text DEFAULT NULL, a3 text DEFAULT NULL, a4 text DEFAULT NULL,
   a5 text DEFAULT NULL, a6 text DEFAULT NULL, a7 text DEFAULT NULL, OUT r_out text) LANGUAGE plpgsql AS $$
-DECLARE v_op text := split_part(query, '.', 2); v_paid epay_paid;
+DECLARE v_op text := split_part(query, '.', 2); v_prov text := split_part(query, '.', 1); v_paid epay_paid;
 BEGIN
-  SELECT * INTO v_paid FROM epay_paid WHERE masterid = a1;
+  -- 工行 refunds by its order number: Refund (order number, refund number, refund amount).
+  IF v_prov = '工行支付' AND v_op = 'Refund' THEN
+    a4 := a3; a3 := a2; a1 := coalesce((SELECT masterid FROM epay_paid WHERE provider = v_prov AND orderno = a1), a1);
+  END IF;
+  SELECT * INTO v_paid FROM epay_paid WHERE masterid = a1 AND provider = v_prov;
   IF v_op IN ('Micropay', 'Pay') THEN
     r_out := CASE WHEN v_paid.masterid IS NULL THEN 'Timer' ELSE v_paid.amount || ',' || v_paid.coupon END;
   ELSIF v_op = 'Query' THEN
     IF v_paid.masterid IS NULL THEN RAISE EXCEPTION 'USERPAYING：用户尚未支付'; END IF;
-    r_out := v_paid.amount || ',' || v_paid.coupon;
+    r_out := v_paid.amount || ',' || CASE v_prov WHEN '工行支付' THEN v_paid.orderno ELSE v_paid.coupon END;
   ELSIF v_op = 'Refund' THEN
     -- Refund (original number, original amount, refund number, refund amount): only of a paid
-    -- number, and never more than is left of it.
+    -- number, and never more than is left of it. The refund is a payment of its own number back (which
+    -- 工行 then queries).
     IF v_paid.masterid IS NULL THEN RAISE EXCEPTION 'ORDERNOTEXIST：原交易 % 未支付', a1; END IF;
     IF v_paid.refunded + a4::numeric > v_paid.amount THEN RAISE EXCEPTION 'REFUND_FEE_INVALID：退款金额大于可退金额'; END IF;
-    UPDATE epay_paid SET refunded = refunded + a4::numeric WHERE masterid = a1;
+    UPDATE epay_paid SET refunded = refunded + a4::numeric WHERE masterid = a1 AND provider = v_prov;
+    INSERT INTO epay_paid(masterid, provider, amount) VALUES (a3, v_prov, a4::numeric)
+      ON CONFLICT (masterid, provider) DO UPDATE SET amount = epay_paid.amount + excluded.amount;
     r_out := a4;
   ELSE
     RAISE EXCEPTION '支付网关未接入：%', query;

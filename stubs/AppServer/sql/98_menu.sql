@@ -33,8 +33,8 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 -- pay type, payment window, what is left of it (AMOUNT) and its number (ORIGDOC); no row for any other receipt.
 CREATE FUNCTION tmporder_ret(p1 integer, OUT r_out1 refcursor) LANGUAGE plpgsql AS $$
 BEGIN
-  OPEN r_out1 FOR SELECT b.docno || 'R' || ((SELECT count(*) FROM buspayretlog l WHERE l.masterid LIKE b.docno || 'R%') + 1)
-      AS masterid, t.payname AS paytypename, t.classex, b.amount - buspay_refunded(b.id) AS amount, b.docno AS origdoc
+  OPEN r_out1 FOR SELECT b.masterid || 'R' || ((SELECT count(*) FROM buspayretlog l WHERE l.masterid LIKE b.masterid || 'R%') + 1)
+      AS masterid, t.payname AS paytypename, t.classex, b.amount - buspay_refunded(b.id) AS amount, b.masterid AS origdoc
     FROM buspay b JOIN defpaytype t ON t.id = b.paytypeid
     WHERE b.id = p1 AND b.status = 2 AND t.classex IN ('PosWxPay', 'PosAliPay');
 END $$;

@@ -7,7 +7,7 @@
 CREATE TABLE buspaychk (id integer PRIMARY KEY, cid integer NOT NULL, stmtno varchar(30), masterid varchar(30) NOT NULL,
   paytypeid integer REFERENCES defpaytype(id), amount numeric(14,2) DEFAULT 0, chkflag integer DEFAULT 0, chktime timestamp);
 -- Receipts SK2501 (WeChat, posted) and SK2502 (cash, not posted); statement DZ2501 names SK2501 twice.
-INSERT INTO buspay(id, cid, docno, docdate, storeid, paytypeid, amount, status) VALUES
+INSERT INTO buspay(id, cid, masterid, docdate, storeid, paytypeid, amount, status) VALUES
   (2501, 1, 'SK2501', '20261207', 1, 3, 300, 2), (2502, 1, 'SK2502', '20261207', 1, 1, 80, 1);
 INSERT INTO buspaychk(id, cid, stmtno, masterid, paytypeid, amount) VALUES
   (1, 1, 'DZ2501', 'SK2501', 3, 300), (2, 1, 'DZ2501', 'SK2501', 3, 300), (3, 1, 'DZ2501', 'SK2502', 1, 80),
@@ -35,7 +35,7 @@ CREATE FUNCTION buspay_chk(p1 text, p2 text, p3 numeric, p4 numeric, OUT r_out t
 DECLARE b record;
 BEGIN
   SELECT p.amount, p.status, t.payname INTO b FROM buspay p JOIN defpaytype t ON t.id = p.paytypeid
-    WHERE p.docno = p1 AND (t.id::text = p2 OR t.payname = p2);
+    WHERE p.masterid = p1 AND (t.id::text = p2 OR t.payname = p2);
   IF NOT FOUND THEN r_out := '没有该付款方式的收款单'; RETURN; END IF;
   IF b.status <> 2 THEN r_out := '收款单未记账'; RETURN; END IF;
   IF b.amount <> p3 THEN r_out := '金额不符，收款 ' || to_char(b.amount, 'FM999990.00') || '，对账 ' || to_char(p3, 'FM999990.00'); RETURN; END IF;
@@ -49,7 +49,7 @@ END $$;
 CREATE FUNCTION buspay_chkmny(p1 numeric, OUT r_out text) LANGUAGE plpgsql AS $$
 BEGIN
   SELECT c.masterid || ' 核实金额 ' || to_char(sum(c.amount), 'FM999990.00') || ' 大于收款金额 ' || to_char(max(p.amount), 'FM999990.00')
-    INTO r_out FROM buspaychk c JOIN buspay p ON p.docno = c.masterid
+    INTO r_out FROM buspaychk c JOIN buspay p ON p.masterid = c.masterid
     WHERE c.chkflag = 1 GROUP BY c.masterid HAVING sum(c.amount) > max(p.amount) ORDER BY c.masterid LIMIT 1;
   r_out := coalesce(r_out, '');
 END $$;

@@ -85,7 +85,7 @@ END $$;
 -- The original 银联商务 payment of a refund: number,amount,amount,gateway order id,,state (0 paid: refund).
 CREATE FUNCTION getbuspay_orig(p1 integer, p2 integer, OUT r_out text) LANGUAGE plpgsql AS $$
 BEGIN
-  SELECT o.docno || ',' || o.amount || ',' || o.amount || ',' || o.payno || ',,0' INTO r_out
+  SELECT o.masterid || ',' || o.amount || ',' || o.amount || ',' || o.payno || ',,0' INTO r_out
     FROM buspayret r JOIN buspay o ON o.id = r.origid WHERE p1 = 762 AND r.id = p2 AND o.payno <> '';
   r_out := coalesce(r_out, '');
 END $$;
@@ -99,15 +99,20 @@ END $$;
 -- The original payment of a return / refund for the other windows: number,amount[,...] from the original
 -- bill (707) or the refunded receipt (762).
 CREATE FUNCTION paywin_orig(p1 integer, p2 integer) RETURNS text LANGUAGE sql AS $$
-  SELECT coalesce(CASE WHEN p1 = 762 THEN (SELECT o.docno || ',' || o.amount FROM buspayret r JOIN buspay o ON o.id = r.origid WHERE r.id = p2)
+  SELECT coalesce(CASE WHEN p1 = 762 THEN (SELECT o.masterid || ',' || o.amount FROM buspayret r JOIN buspay o ON o.id = r.origid WHERE r.id = p2)
     ELSE (SELECT o.masterid || ',' || o.famount FROM tmpretail t JOIN tmpretail o ON o.id = t.origid WHERE t.id = p2) END, '') $$;
 CREATE FUNCTION getorigsqb(p1 integer, p2 integer, OUT r_out text) LANGUAGE plpgsql AS $$
 BEGIN r_out := paywin_orig(p1, p2); IF r_out <> '' THEN r_out := r_out || ',' || split_part(r_out, ',', 2); END IF; END $$;
 CREATE FUNCTION busretail_getorignx(p1 integer, p2 integer, OUT r_out text) LANGUAGE plpgsql AS $$
 BEGIN r_out := paywin_orig(p1, p2); END $$;
--- 工行: number,amount,the gateway's order (its first two characters: 15 scan code).
-CREATE FUNCTION busretail_getorigh(p1 integer, p2 integer, OUT r_out text) LANGUAGE plpgsql AS $$
-BEGIN r_out := paywin_orig(p1, p2); IF r_out <> '' THEN r_out := r_out || ',15' || split_part(r_out, ',', 1); END IF; END $$;
+-- 工行: number,amount,the gateway's order number of its 工行 payment (its first two characters: 15 scan code,
+-- 00 card), as the gateway answered it.
+CREATE FUNCTION busretail_getoriggh(p1 integer, p2 integer, OUT r_out text) LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT o || ',' || e.orderno INTO r_out FROM paywin_orig(p1, p2) o
+    JOIN epay_paid e ON e.provider = '工行支付' AND e.masterid = split_part(o, ',', 1) AND e.orderno <> '';
+  r_out := coalesce(r_out, '');
+END $$;
 CREATE FUNCTION tmpretail_getorigvsp2(p1 integer, p2 integer, OUT r_out text) LANGUAGE plpgsql AS $$
 BEGIN r_out := paywin_orig(p1, p2); END $$;
 -- MIS: number,card amount,scan amount,refno,traceno,misout,orderno (7 fields).
@@ -133,12 +138,13 @@ BEGIN
 END $$;
 CREATE OR REPLACE FUNCTION getsysdate(OUT r_out text) LANGUAGE sql AS $$ SELECT to_char(localtimestamp(0), 'YYYY-MM-DD HH24:MI:SS') $$;
 -- PAYSQB "<pay type>.<Pay|Query|Void|Refund>" (number, ...): a payment waits for the customer (DETAIL Timer) and a
--- query finds it unpaid until a test put the number into epay_paid; a paid query answers the amount in cents.
+-- query finds it unpaid until a test put the number and the pay type into epay_paid; a paid query answers the
+-- amount in cents.
 CREATE OR REPLACE FUNCTION api_paysqb(query text, a1 text DEFAULT NULL, a2 text DEFAULT NULL, a3 text DEFAULT NULL, a4 text DEFAULT NULL,
   a5 text DEFAULT NULL, a6 text DEFAULT NULL, a7 text DEFAULT NULL, OUT r_out text) LANGUAGE plpgsql AS $$
 DECLARE v_op text := split_part(query, '.', 2); v_paid epay_paid;
 BEGIN
-  SELECT * INTO v_paid FROM epay_paid WHERE masterid = a1;
+  SELECT * INTO v_paid FROM epay_paid WHERE masterid = a1 AND provider = split_part(query, '.', 1);
   IF v_op IN ('Pay', 'Query') THEN
     IF v_paid.masterid IS NULL THEN
       RAISE EXCEPTION '等待顾客付款' USING DETAIL = CASE v_op WHEN 'Pay' THEN 'Timer' ELSE '订单 ' || a1 || ' 未支付，等待顾客付款' END;
@@ -149,7 +155,7 @@ BEGIN
     r_out := '';
   ELSIF v_op = 'Refund' THEN
     -- Refund (original number, refund number, cents, ...).
-    SELECT api_epay('收钱吧.Refund', a1, '', a2, (a3::numeric / 100)::text) INTO r_out;
+    SELECT api_epay(split_part(query, '.', 1) || '.Refund', a1, '', a2, (a3::numeric / 100)::text) INTO r_out;
   ELSE
     RAISE EXCEPTION '支付网关未接入：%', query;
   END IF;
@@ -236,10 +242,10 @@ INSERT INTO defcoupon(id, cid, docno, amount, status) VALUES (1, 1, 'Q3100', 30,
 UPDATE defvip SET vipamount = 500, vippswd = 'C2B81F0E4415CD1A22E0E90D77D53506' WHERE id = 1;
 UPDATE defstore SET vspterminfo = '{"type":"1","termno":"S0100001"}', address = '南京路 1 号' WHERE id = 1;
 -- Receipts to collect by the new windows: SK3101 银联商务 (store S02), SK3103 农信;
-INSERT INTO buspay(id, cid, docno, docdate, storeid, paytypeid, amount, status) VALUES
+INSERT INTO buspay(id, cid, masterid, docdate, storeid, paytypeid, amount, status) VALUES
   (3101, 1, 'SK3101', '20261210', 2, 3101, 120, 1), (3103, 1, 'SK3103', '20261210', 2, 3103, 88, 1);
 -- TK3101 refunds 50 of SK3101 once that is collected.
-INSERT INTO buspayret(id, cid, docno, docdate, origid, amount, status) VALUES (3101, 1, 'TK3101', '20261211', 3101, 50, 1);
+INSERT INTO buspayret(id, cid, masterid, docdate, origid, amount, status) VALUES (3101, 1, 'TK3101', '20261211', 3101, 50, 1);
 
 -- ---------------------------------------------------------------- payment settings (menu 零售管理 > 支付设置)
 -- 3101 DEFSTOREUMS 收款终端 (a till's 银联商务 / 收钱吧 terminal; 其他 - 激活 on its edit form: DEFSTOREUMS_ACT()),
