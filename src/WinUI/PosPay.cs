@@ -480,7 +480,8 @@ namespace Normetro.Frame.WinUI
                 string name = Func.ConvertStr(arPayType.GetFirst(pay.Tag));
                 string doc = Func.ConvertStr(pay.Second);
                 string amt = Func.ConvertMoney(pay.First).ToString("0.00");
-                lsPayed.Items.Add(Func.RPad(doc == "" ? name : doc, 18 - amt.Length) + amt);
+                // 卡券显示其券号；支付窗体的付款记在本单号下，显示付款方式
+                lsPayed.Items.Add(Func.RPad(doc == "" || doc == MasterId ? name : doc, 18 - amt.Length) + amt);
             }
             lbMemo.Text = "";
             OnPaint(null);
