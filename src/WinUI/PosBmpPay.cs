@@ -373,6 +373,7 @@ namespace Normetro.Frame.WinUI
                 if (FAMOUNT < 0)
                 {
                     tabMain.TabPages.Remove(tabPage1);
+                    tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
                     string[] vals;
                     // With no ItemId the caller must supply ORIG; otherwise the same comma list is
                     // read from the server.

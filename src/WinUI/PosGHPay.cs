@@ -28,6 +28,7 @@ namespace Normetro.Frame.WinUI
                 if (FAMOUNT < 0)//退款
                 {
                     tabMain.TabPages.Remove(tabPage1);
+                    tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
                     string[] item;
                     // Without a saved ItemId the caller must supply ORIG. Otherwise the stored
                     // procedure returns "doc,amount,order" as one comma string.

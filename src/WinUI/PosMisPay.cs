@@ -371,6 +371,7 @@ namespace Normetro.Frame.WinUI {
             this.MASTERID = MASTERID.Replace(".", "_");
             if (this.FAMOUNT < 0) {
                 this.tabMain.TabPages.Remove(this.tabPage1);
+                this.tabMain.SelectedIndex = -1; this.tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
                 try {
                     // With ItemId of 0 or less, the caller must have supplied ORIG already.
                     // Otherwise it is loaded as a comma-separated row.

@@ -376,6 +376,7 @@ namespace Normetro.Frame.WinUI {
 				MASTERID = MASTERID.Replace(".","_");
                 if (FAMOUNT < 0) {
                     tabMain.TabPages.Remove(this.tabPage1);
+                    tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
                     string[] o;
                     if (ItemId <= 0) o = ORIG;
                     else {

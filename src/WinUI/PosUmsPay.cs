@@ -354,6 +354,7 @@ namespace Normetro.Frame.WinUI {
 			// A negative amount opens refund or void mode, so the pay tab is removed.
 			if (FAMOUNT < 0) {
 				tabMain.TabPages.Remove(tabPage1);
+				tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
 				try {
 					string[] orig = null;
 					// With TableId 0 and no positive ItemId, the caller's ORIG is used instead of

@@ -601,6 +601,7 @@ namespace Normetro.Frame.WinUI
                 if (this.FAMOUNT < 0M)
                 {
                     this.tabMain.TabPages.Remove(this.tabPage1);
+                    this.tabMain.SelectedIndex = -1; this.tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
                     string[] strArray = null;
                     if (this.ItemId > 0)
                     {

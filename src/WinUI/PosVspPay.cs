@@ -383,6 +383,7 @@ namespace Normetro.Frame.WinUI
 				if (FAMOUNT < 0M)
 				{
 					tabMain.TabPages.Remove(tabPage1);
+					tabMain.SelectedIndex = -1; tabMain.SelectedIndex = 0; // Mono shows no page once the selected one is removed
 					string[] orig;
 					if (ItemId <= 0)
 						orig = ORIG;

@@ -89,12 +89,7 @@ namespace WinUI.Tests
               .Then(() => FormMain.Instance.OpenModule(728))
               .Then(() => (pm[0] = PosMain.Instance) != null && pm[0].B2 != null && pm[0].B2.DataTable != null)
               .Then(() => pm[0].Activate())
-              .Then(() =>
-              {
-                  ToolStripTextBox tx = (ToolStripTextBox)pm[0].B2._Tool.Items[1];
-                  tx.Text = "J200-02-30";
-                  Call(pm[0].B2, "txSku_KeyDown", tx, new KeyEventArgs(Keys.Return));
-              })
+              .Then(() => PosTests.Scan(pm[0], "J200-02-30"))
               .Then(() => pm[0].B2.DataTable.Rows.Count == 1)
               .Then(() => pm[0].ItemClicked("F5"))
               .Then(() => (pay[0] = Child<PosPay>(pm[0])) != null && pay[0].ArPayType.Count > 6);
@@ -176,6 +171,94 @@ namespace WinUI.Tests
             Assert.Equal(259m, Func.ConvertMoney(p["AMOUNT"]));
             Assert.Equal(master, p["DOCNO"]);
         }
+        /// <summary>
+        /// From the till of S02, J200 (259) paid in parts: 银联商务 POS 通 50 (the till's merchant, by its POS number),
+        /// 收钱吧 50, 农信 50, 工行 50 and 通联 59, each gateway paid for its own part only (农信 waits unpaid though
+        /// 收钱吧's part of the same bill is paid); the payment list names each pay type. Its return (the return bill's
+        /// original set by SQL: the till has no way to name it) refunds each part through the same window, which
+        /// opens on its refund page, and is saved with the refunds.
+        /// </summary>
+        [Fact]
+        public void TillSplitPaymentAndItsReturnGoThroughEachGateway()
+        {
+            PosMain[] pm = new PosMain[1];
+            PosPay[] pay = new PosPay[1];
+            UiScript ui = PayWindow(pm, pay);
+            UploadVspCert();
+            string[] cls = { "PosUmsPay", "PosSqbPay", "PosNXPay", "PosGHPay", "PosVspPay" };
+            string[] prov = { "", "收钱吧扫码", "农信支付", "工行支付", "通联支付" };
+            decimal[] amt = { 50m, 50m, 50m, 50m, 59m };
+            bool[] added = new bool[1];
+            Form[] win = new Form[1];
+            List<string> asked = new List<string>(), shown = new List<string>();
+            string master = null, nx = null;
+            int bill = 0, ret = 0;
+            using (UmsGateway ums = new UmsGateway(18480, "UMSAPP", "UMSKEY"))
+            try
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3024 then :1 when 3025 then 'UMSAPP' else 'UMSKEY' end"
+                    + " where cid=1 and parmcode in (3024, 3025, 3026)", ums.Url.TrimEnd('/'));
+                ui.Then(() => { bill = pm[0].ItemId; master = Func.ConvertStr(pm[0].MasterId); ums.Pay(master, 50m); });
+                for (int i = 0; i < cls.Length; i++)
+                {
+                    int k = i;
+                    if (k != 0 && k != 2)
+                        ui.Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount, orderno) values (:1, :2, :3, :4)",
+                            master, prov[k], amt[k], k == 3 ? "15" + master : ""));
+                    PayBy(ui, pay, cls[k], amt[k], added, win);
+                    ui.Then(() => { UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789"; Call(win[0], "btPay_Click", null, EventArgs.Empty); });
+                    if (k == 2)
+                        ui.Then(() => (nx = UiScript.Find<Label>(win[0], "lbPompt").Text).Contains("未支付"))
+                          .Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, :2, :3)", master, prov[k], amt[k]));
+                    ui.Then(() => Modal(win[0].GetType()) == null && added[0]);
+                }
+                ui.Then(() =>
+                  {
+                      foreach (object o in UiScript.Find<ListBox>(pay[0], "lsPayed").Items) shown.Add(Func.ConvertStr(o));
+                      UiScript.Find<Button>(pay[0], "btOK").PerformClick();
+                  })
+                  .Then(() => pm[0].ItemId != bill)
+                  .Then(() =>
+                  {
+                      ret = pm[0].ItemId;
+                      PosTests.Click(pm[0].B2._Navi, "btRet");
+                      PosTests.Scan(pm[0], "J200-02-30");
+                  })
+                  .Then(() => pm[0].B2.DataTable.Rows.Count == 1)
+                  .Then(() =>
+                  {
+                      Ui.DB.ExecuteNonQueryStr("update tmpretail set origid=:1 where id=:2", bill, ret);
+                      pm[0].ItemClicked("F5");
+                  })
+                  .Then(() => (pay[0] = Child<PosPay>(pm[0])) != null && pay[0].FAmount == -259m);
+                for (int i = 0; i < cls.Length; i++)
+                {
+                    PayBy(ui, pay, cls[i], -amt[i], added, win);
+                    ui.Then(() => UiScript.Find<Button>(win[0], "btRefund").CanSelect)
+                      .Then(() => { AnswerYes(asked, "确定要", 5); UiScript.Find<Button>(win[0], "btRefund").PerformClick(); })
+                      .Then(() => Modal(win[0].GetType()) == null && added[0]);
+                }
+                ui.Then(() => UiScript.Find<Button>(pay[0], "btOK").PerformClick())
+                  .Then(() => pm[0].ItemId != ret)
+                  .Then(() => FormMain.Instance.Close());
+                RunMain(ui, 120000);
+
+                Assert.Equal(new[] { "退货成功", "退款成功！", "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal(new[] { "确定要退货？", "确定要退款 " + Func.ToRMB(-50m) + "？", "确定要退款 " + Func.ToRMB(-50m) + "？",
+                    "确定要退款 " + Func.ToRMB(-50m) + "？", "确定要退款 " + Func.ToRMB(-59m) + "？" }, asked.ToArray());
+                Assert.Contains("用户尚未支付", nx);
+                string[] names = { "POS 通", "收钱吧扫码", "农信支付", "工行支付", "通联支付" };
+                for (int i = 0; i < names.Length; i++)
+                    Assert.Equal(Func.RPad(names[i], 18 - amt[i].ToString("0.00").Length) + amt[i].ToString("0.00"), shown[i + 1]);
+                Assert.Equal("2|2", Scalar("select string_agg(status::text, '|' order by id) from tmpretail where id in (:1, :2)", bill, ret));
+                Assert.Equal("-50.00 -50.00 -50.00 -50.00 -59.00", Scalar("select string_agg(amount::text, ' ' order by id) from tmpretailpay where masterid=:1", ret));
+                Assert.Equal("50.00 50.00 50.00 59.00", Scalar("select string_agg(refunded::text, ' ' order by refunded) from epay_paid where masterid=:1", master));
+                Request refund = ums.Requests.Find(r => r.Path == "/v2/poslink/transaction/refund");
+                Assert.Equal(5000, (int)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["transactionAmount"]);
+            }
+            finally { Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)"); }
+        }
+
         /// <summary>
         /// The device windows from the till of S02: 农行扫码 (PosBmpPay) and 刷卡 (PosMisPay, the bank-card terminal) open
         /// on the bill, but their device libraries (chaseinterfaceqr.dll, bankpos\BankPos.dll) are not here: paying
@@ -564,52 +647,84 @@ namespace WinUI.Tests
             Assert.Equal("1", unposted);
         }
         /// <summary>
-        /// 退款单 TK3101 (50 of the 银联商务 receipt SK3101, collected): 记账 opens PosUmsPay's refund tab with the original
-        /// receipt and amount; 退货 refunds the 50 at the gateway against the receipt's order, the refund document is
+        /// 退款单 of each gateway's collected receipt: TK3101 (50 of the 银联商务 receipt SK3101) and TK3151-TK3154 (20 of
+        /// SK3151 收钱吧, SK3152 农信, SK3153 工行, SK3154 通联); 工行's SK3153 is first collected from 收款单, where it keeps
+        /// its number and records the gateway's order. 记账 opens each window on its refund page (its button shown) with
+        /// the original receipt; the refund goes to the gateway against what was paid there, the refund document is
         /// posted and the refund recorded.
         /// </summary>
         [Fact]
-        public void RefundOfAUmsReceiptIsRefundedAtTheGateway()
+        public void RefundDocumentsRefundThroughEachGatewayWindow()
         {
             Backstage.SignIn();
+            UploadVspCert();
             using (UmsGateway ums = new UmsGateway(18471, "UMSAPP", "UMSKEY"))
             try
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3024 then :1 when 3025 then 'UMSAPP' else 'UMSKEY' end"
                     + " where cid=1 and parmcode in (3024, 3025, 3026)", ums.Url.TrimEnd('/'));
                 Ui.DB.ExecuteNonQueryStr("update buspay set status=2, payno='UMSSK3101' where id=3101");
-                Ui.DB.ExecuteNonQueryStr("update buspayret set status=1 where id=3101");
-                Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where docid=3101");
+                Ui.DB.ExecuteNonQueryStr("update buspayret set status=1 where id in (3101, 3151, 3152, 3153, 3154)");
+                Ui.DB.ExecuteNonQueryStr("delete from buspayretlog where docid in (3101, 3151, 3152, 3153, 3154)");
+                Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount, orderno) values ('SK3151', '收钱吧扫码', 61, ''),"
+                    + " ('SK3152', '农信支付', 62, ''), ('SK3153', '工行支付', 63, '1520261213003153'), ('SK3154', '通联支付', 64, '')");
                 ums.Pay("SK3101", 120m);
-                List<string> asked = new List<string>();
+                List<string> asked = new List<string>(), origs = new List<string>();
                 DataEdit[] edit = new DataEdit[1];
-                PosUmsPay win = null;
-                string orig = null;
+                Form[] win = new Form[1];
                 UiScript ui = new UiScript();
                 ui.Then(() => FormMain.Instance.Visible);
-                OpenDoc(ui, 20232, "TK3101", edit);
+                OpenDoc(ui, 20231, "SK3153", edit);
                 ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
-                  .Then(() => (win = Child<PosUmsPay>(edit[0])) != null && UiScript.Find<Button>(win, "btRefund").Enabled)
-                  .Then(() =>
-                  {
-                      orig = UiScript.Find<Label>(win, "lbOrig").Text;
-                      AnswerYes(asked, "确定要", 5);
-                      Call(win, "btRefund_Click", null, EventArgs.Empty);
-                  })
-                  .ThenMessage()
-                  .Then(() => win.IsDisposed && Idle(edit[0]) && Scalar("select status from buspayret where id=3101") == "2")
-                  .Then(() => FormMain.Instance.Close());
-                RunMain(ui);
+                  .Then(() => (win[0] = Child<PosGHPay>(edit[0])) != null)
+                  .Then(() => { UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789"; Call(win[0], "btPay_Click", null, EventArgs.Empty); })
+                  .Then(() => win[0].IsDisposed && Idle(edit[0]) && Scalar("select status from buspay where id=3153") == "2")
+                  .Then(() => Click(ToolOf(edit[0], "btClose")));
+                string[] nos = { "TK3101", "TK3151", "TK3152", "TK3153", "TK3154" };
+                Type[] types = { typeof(PosUmsPay), typeof(PosSqbPay), typeof(PosNXPay), typeof(PosGHPay), typeof(PosVspPay) };
+                for (int i = 0; i < nos.Length; i++)
+                {
+                    string no = nos[i];
+                    Type t = types[i];
+                    OpenDoc(ui, 20232, no, edit);
+                    ui.Then(() => { AnswerYes(asked, "确定要", 5); Click(ToolOf(edit[0], "btSubmit")); })
+                      .Then(() =>
+                      {
+                          foreach (Form f in Descendants<Form>(edit[0])) if (f.GetType() == t && f.Visible) win[0] = f;
+                          return win[0].GetType() == t && !win[0].IsDisposed && UiScript.Find<Button>(win[0], "btRefund").CanSelect;
+                      })
+                      .Then(() =>
+                      {
+                          origs.Add(UiScript.Find<Label>(win[0], "lbOrig").Text);
+                          AnswerYes(asked, "确定要", 5);
+                          UiScript.Find<Button>(win[0], "btRefund").PerformClick();
+                      })
+                      .Then(() => win[0].IsDisposed && Idle(edit[0]) && Scalar("select status from buspayret where masterid=:1", no) == "2")
+                      .Then(() => Click(ToolOf(edit[0], "btClose")));
+                }
+                ui.Then(() => FormMain.Instance.Close());
+                RunMain(ui, 120000);
 
-                Assert.Equal(new[] { "确定要记账吗？", "确定要退货？" }, asked.ToArray());
-                Assert.Equal(new[] { "退货成功", "是否要退出系统？" }, ui.Messages.ToArray());
-                Assert.Equal("原单：SK3101　　　原单金额：" + Func.ToRMB(120m), orig);
+                List<string> expect = new List<string> { "确定要记账吗？" };
+                foreach (string q in new[] { "确定要退货？", "确定要退款 " + Func.ToRMB(-20m) + "？" })
+                    for (int i = q.Contains("退货") ? 4 : 1; i <= 4; i++) expect.AddRange(new[] { "确定要记账吗？", q });
+                Assert.Equal(expect.ToArray(), asked.ToArray());
+                Assert.Equal(new[] { "退货成功", "退款成功！", "是否要退出系统？" }, ui.Messages.ToArray());
+                Assert.Equal("SK3153 1520261213003153", Scalar("select masterid || ' ' || docno from buspay where id=3153"));
+                Assert.Equal("原单：SK3101　　　原单金额：" + Func.ToRMB(120m), origs[0]);
+                for (int i = 1; i < 5; i++) Assert.StartsWith("原单：SK315" + i + "　　　原单金额：" + Func.ToRMB(60m + i), origs[i]);
                 Request refund = ums.Requests.Find(r => r.Path == "/v2/poslink/transaction/refund");
                 Assert.Equal("UMSSK3101", (string)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["originalOrderId"]);
                 Assert.Equal(5000, (int)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["transactionAmount"]);
-                Assert.Equal(-50m, Func.ConvertMoney(Scalar("select amount from buspayretlog where docid=3101")));
+                Assert.Equal("20.00 20.00 20.00 20.00", Scalar("select string_agg(refunded::text, ' ' order by masterid) from epay_paid where masterid like 'SK315%'"));
+                Assert.Equal("-50.00 -20.00 -20.00 -20.00 -20.00", Scalar("select string_agg(amount::text, ' ' order by docid) from buspayretlog where docid in (3101, 3151, 3152, 3153, 3154)"));
             }
-            finally { Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)"); }
+            finally
+            {
+                Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue='' where cid=1 and parmcode in (3024, 3025, 3026)");
+                Ui.DB.ExecuteNonQueryStr("delete from epay_paid where masterid like 'SK315%' or masterid like 'TK315%'");
+                Ui.DB.ExecuteNonQueryStr("update buspay set status=1, docno='' where id=3153");
+            }
         }
     }
 }

@@ -55,7 +55,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>Types a code into the scan bar and presses Enter, as the scanner does.</summary>
-        static void Scan(PosMain pm, string code)
+        internal static void Scan(PosMain pm, string code)
         {
             ToolStripTextBox tx = (ToolStripTextBox)pm.B2._Tool.Items[1];
             tx.Text = code;
@@ -213,7 +213,7 @@ namespace WinUI.Tests
         static IEnumerable<Form> EnumOpen() { foreach (Form f in Application.OpenForms) yield return f; }
 
         /// <summary>A click on a tool strip button, as the strip reports it to its ItemClicked handlers.</summary>
-        static void Click(ToolStrip strip, string name)
+        internal static void Click(ToolStrip strip, string name)
         {
             Call(strip, "OnItemClicked", new ToolStripItemClickedEventArgs(strip.Items[name]));
         }

@@ -193,10 +193,11 @@ CREATE FUNCTION tmpretail_getinfo(p1 integer, OUT r_out text) LANGUAGE plpgsql A
 BEGIN
   SELECT coalesce(string_agg(skuname, ',' ORDER BY id), '商品') INTO r_out FROM tmpretaildt WHERE masterid = p1;
 END $$;
--- Original bill of a return: "number,amount".
+-- Original bill of a return: number, its amount in fields 1-4 (微信 reads field 1, 支付宝 2, 通联 3, 农行扫码 4)
+-- and the reference 农行扫码 sends its terminal (none: that terminal is not here).
 CREATE FUNCTION tmpretail_getorig(p1 integer, OUT r_out text) LANGUAGE plpgsql AS $$
 BEGIN
-  SELECT o.masterid || ',' || o.famount INTO r_out FROM tmpretail t JOIN tmpretail o ON o.id = t.origid WHERE t.id = p1;
+  SELECT o.masterid || repeat(',' || o.famount, 4) || ',' INTO r_out FROM tmpretail t JOIN tmpretail o ON o.id = t.origid WHERE t.id = p1;
   r_out := coalesce(r_out, '');
 END $$;
 
