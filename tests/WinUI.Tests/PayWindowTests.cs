@@ -716,7 +716,7 @@ namespace WinUI.Tests
                 Request refund = ums.Requests.Find(r => r.Path == "/v2/poslink/transaction/refund");
                 Assert.Equal("UMSSK3101", (string)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["originalOrderId"]);
                 Assert.Equal(5000, (int)Newtonsoft.Json.Linq.JObject.Parse(refund.Body)["transactionAmount"]);
-                Assert.Equal("20.00 20.00 20.00 20.00", Scalar("select string_agg(refunded::text, ' ' order by masterid) from epay_paid where masterid like 'SK315%'"));
+                Assert.Equal("20.00 20.00 20.00 20.00", Scalar("select string_agg(refunded::text, ' ' order by masterid) from epay_paid where masterid in ('SK3151', 'SK3152', 'SK3153', 'SK3154')"));
                 Assert.Equal("-50.00 -20.00 -20.00 -20.00 -20.00", Scalar("select string_agg(amount::text, ' ' order by docid) from buspayretlog where docid in (3101, 3151, 3152, 3153, 3154)"));
             }
             finally
