@@ -225,11 +225,7 @@ namespace WinUI.Tests
                       PosTests.Scan(pm[0], "J200-02-30");
                   })
                   .Then(() => pm[0].B2.DataTable.Rows.Count == 1)
-                  .Then(() =>
-                  {
-                      Ui.DB.ExecuteNonQueryStr("update tmpretail set origid=:1 where id=:2", bill, ret);
-                      pm[0].ItemClicked("F5");
-                  })
+                  .Then(() => pm[0].ItemClicked("F5"))
                   .Then(() => (pay[0] = Child<PosPay>(pm[0])) != null && pay[0].FAmount == -259m);
                 for (int i = 0; i < cls.Length; i++)
                 {

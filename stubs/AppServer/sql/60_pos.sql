@@ -79,6 +79,11 @@ BEGIN
       -- A line scanned with a negative quantity (the till's 退货 mode) is a return line.
       NEW.status := coalesce(NEW.status, CASE WHEN NEW.qty < 0 THEN 8 ELSE 1 END);
       NEW.fprice := coalesce(NEW.fprice, NEW.rprice);
+      -- A return line's original bill (ORGMID): the store's newest paid bill that sold the SKU.
+      IF NEW.status = 8 AND NEW.orgmid IS NULL THEN
+        SELECT max(o.id) INTO NEW.orgmid FROM tmpretail o JOIN tmpretaildt d ON d.masterid = o.id JOIN tmpretail t ON t.id = NEW.masterid
+          WHERE o.storeid = t.storeid AND o.status = 2 AND d.skuid = NEW.skuid AND d.qty > 0;
+      END IF;
     END IF;
   END IF;
   NEW.fprice := coalesce(NEW.fprice, NEW.rprice);
@@ -89,13 +94,14 @@ BEGIN
   RETURN NEW;
 END $$;
 CREATE TRIGGER tmpretaildt_calc BEFORE INSERT OR UPDATE ON tmpretaildt FOR EACH ROW EXECUTE FUNCTION tmpretaildt_calc();
--- The bill's totals follow its lines.
+-- The bill's totals follow its lines; its original (ORIGID, which the refund windows read) is its return lines'.
 CREATE FUNCTION tmpretail_sum() RETURNS trigger LANGUAGE plpgsql AS $$
 DECLARE v_m integer := CASE WHEN TG_OP = 'DELETE' THEN OLD.masterid ELSE NEW.masterid END;
 BEGIN
   UPDATE tmpretail SET qty = coalesce((SELECT sum(qty) FROM tmpretaildt WHERE masterid = v_m), 0),
     ramount = coalesce((SELECT sum(ramount) FROM tmpretaildt WHERE masterid = v_m), 0),
-    famount = coalesce((SELECT sum(famount) FROM tmpretaildt WHERE masterid = v_m), 0) WHERE id = v_m;
+    famount = coalesce((SELECT sum(famount) FROM tmpretaildt WHERE masterid = v_m), 0),
+    origid = coalesce(origid, (SELECT max(orgmid) FROM tmpretaildt WHERE masterid = v_m)) WHERE id = v_m;
   RETURN NULL;
 END $$;
 CREATE TRIGGER tmpretail_sum AFTER INSERT OR UPDATE OR DELETE ON tmpretaildt FOR EACH ROW EXECUTE FUNCTION tmpretail_sum();
