@@ -48,7 +48,7 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
 -- Table 1001 DEFCUSTOM: Search+Insert+Update+Delete+Export = 569. Columns: PermisType
 -- 95 = InsertDisp+InsertEdit+ModifyDisp+ModifyEdit+ListDisp+SearchDisp.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol, statuscolid) VALUES
-  (1001, 'DEFCUSTOM', '客户', 'DEFCUSTOM', 100103, 569, 0, 100102, 1, 'DEFCUSTOM.CODE', 100104);
+  (1001, 'DEFCUSTOM', '客户', 'DEFCUSTOM', 100103, 569, 0, 100102, 1, 'CODE', 100104);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, statusid, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (100101, 1001, 'ID',     '编号',   'DEFCUSTOM.ID',     0,  1,  0, 2,  1,  '编号',   60, 1),
   (100102, 1001, 'CODE',   '客户编码', 'DEFCUSTOM.CODE', 95, 2,  0, 2,  1,  '客户编码', 100, 2),
@@ -64,7 +64,7 @@ INSERT INTO defcustom(id, cid, code, name, status) VALUES
 -- Table 536 SYSMSG: the user's messages (设置 - 消息 opens it as a list); Search+Delete = 33. The
 -- filter keeps each user to their own rows. PermisType 80 = ListDisp+SearchDisp, 16 = ListDisp.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, datafilter, sortcolid, isasc, sortcol) VALUES
-  (536, 'SYSMSG', '消息', 'SYSMSG', 53602, 33, 0, 'SYSMSG.USERID=$USERID$', 53605, 0, 'SYSMSG.CREATETIME');
+  (536, 'SYSMSG', '消息', 'SYSMSG', 53602, 33, 0, 'SYSMSG.USERID=$USERID$', 53605, 0, 'CREATETIME DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (53601, 536, 'ID',         '编号',   'SYSMSG.ID',         0,  1, 2,  1, '编号',   60,  1),
   (53602, 536, 'TITLE',      '标题',   'SYSMSG.TITLE',      80, 2, 2,  1, '标题',   160, 2),

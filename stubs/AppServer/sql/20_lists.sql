@@ -110,7 +110,7 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
 -- Table 1021 DEFAREA (the foreign table): Search only. Its code is unique and upper-case (PermisType
 -- 2655 = 95 + Unique 512 + Letter 2048), so a search on an area also matches the code.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, sortcol) VALUES
-  (1021, 'DEFAREA', '区域', 'DEFAREA', 102103, 1, 102102, 'DEFAREA.CODE');
+  (1021, 'DEFAREA', '区域', 'DEFAREA', 102103, 1, 102102, 'CODE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (102101, 1021, 'ID',   '编号',   'DEFAREA.ID',   0,  1, 2, 1, '编号', 60, 1),
   (102102, 1021, 'CODE', '区域编码', 'DEFAREA.CODE', 2655, 2, 2, 1, '区域编码', 80, 2),
@@ -121,7 +121,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 -- Subs 1: the edit form has sub-table pages (syssubtable, below).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol,
   recycle, submit, unsubmit, statuscolid, statusdtid, submitlimit, submittext, subs) VALUES
-  (1020, 'DEFSUPPLY', '供应商', 'DEFSUPPLY', 102003, 761, 102002, 1, 'DEFSUPPLY.CODE',
+  (1020, 'DEFSUPPLY', '供应商', 'DEFSUPPLY', 102003, 761, 102002, 1, 'CODE',
    '', 'defsupply_submit', 'defsupply_unsubmit', 102006, 2002, 1, '审核', 1);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, proptype,
   controltype, datatype, labeltext, colwidth, sortid) VALUES
@@ -150,7 +150,7 @@ CREATE TABLE defsupplyct (
   id integer PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES defsupply(id) ON DELETE CASCADE,
   name varchar(50), tel varchar(50), createid integer, createtime timestamp, modifyid integer, modifytime timestamp);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (1022, 'DEFSUPPLYCT', '联系人', 'DEFSUPPLYCT', 102203, 57, 102201, 0, 'DEFSUPPLYCT.ID');
+  (1022, 'DEFSUPPLYCT', '联系人', 'DEFSUPPLYCT', 102203, 57, 102201, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (102201, 1022, 'ID',       '编号',   'DEFSUPPLYCT.ID',       0,    0,   1, 2, 1, '编号',   60,  1),
   (102202, 1022, 'MASTERID', '供应商', 'DEFSUPPLYCT.MASTERID', 1020, 0,   4, 2, 1, '供应商', 100, 2),

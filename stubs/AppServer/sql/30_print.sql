@@ -80,7 +80,7 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
 
 -- Detail table of the customer list, found by name (DEFCUSTOM + DT).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, actiontype1, sortcolid, isasc, sortcol, statuscolid) VALUES
-  (5001, 'DEFCUSTOMDT', '客户明细', 'DEFCUSTOMDT', 500103, 1, 0, 500101, 1, 'DEFCUSTOMDT.ID', 0);
+  (5001, 'DEFCUSTOMDT', '客户明细', 'DEFCUSTOMDT', 500103, 1, 0, 500101, 1, 'ID', 0);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, statusid, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (500101, 5001, 'ID',        '编号', 'DEFCUSTOMDT.ID',        0,  1, 0, 2, 1,  '编号', 60, 1),
   (500102, 5001, 'MASTERID',  '客户', 'DEFCUSTOMDT.MASTERID',  0,  1, 0, 2, 1,  '客户', 60, 2),

@@ -98,9 +98,9 @@ END $$;
 -- has the style box, DEFSKU.STYLEID, and the SKU box, the SKUID of table 37 DEFSTOCK, the stock of a SKU
 -- in a store, whose STOREID the client requires).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, showtype) VALUES
-  (9101, 'BUSIN', '进货单', 'BUSIN', 910102, 17, 910101, 0, 'BUSIN.ID', 256),
-  (37, 'DEFSTOCK', '库存', 'DEFSTOCK', 3702, 1, 3702, 1, 'DEFSTOCK.SKUID', 0),
-  (542, 'BUSPRINTDT', '业务打印明细', 'BUSPRINTDT', 54203, 1, 54201, 1, 'BUSPRINTDT.ID', 0);
+  (9101, 'BUSIN', '进货单', 'BUSIN', 910102, 17, 910101, 0, 'ID DESC', 256),
+  (37, 'DEFSTOCK', '库存', 'DEFSTOCK', 3702, 1, 3702, 1, 'SKUID', 0),
+  (542, 'BUSPRINTDT', '业务打印明细', 'BUSPRINTDT', 54203, 1, 54201, 1, 'ID', 0);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (910101, 9101, 'ID', '编号', 'BUSIN.ID', 0, 0, 1, 2, 1, '编号', 60, 1),
   (910102, 9101, 'BILLNO', '单号', 'BUSIN.BILLNO', 0, 95, 2, 2, 1, '单号', 120, 2),
@@ -178,8 +178,8 @@ UPDATE systemplate SET createid = 1 WHERE id = 502;
 -- table's id; 修改 opens a template, whose 其他 menu has VS设计 and 设计完成 (PermisType 4 ModifyDisp).
 -- 550 is the table designer a super user opens from a list (Search+Update): the list's own SYSTABLE row.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (550, 'SYSTABLE', '表设计', 'SYSTABLE', 55003, 17, 55001, 1, 'SYSTABLE.ID'),
-  (717, 'SYSTEMPVIEW', '打印模板', 'SYSTEMPVIEW', 71703, 17, 71701, 1, 'SYSTEMPVIEW.ID');
+  (550, 'SYSTABLE', '表设计', 'SYSTABLE', 55003, 17, 55001, 1, 'ID'),
+  (717, 'SYSTEMPVIEW', '打印模板', 'SYSTEMPVIEW', 71703, 17, 71701, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, textrows, sortid, process) VALUES
   (55001, 550, 'ID', '编号', 'SYSTABLE.ID', 0, 1, 2, 1, '编号', 60, 1, 1, ''),
   (55002, 550, 'TABLENAME', '表名', 'SYSTABLE.TABLENAME', 95, 2, 2, 1, '表名', 120, 1, 2, ''),
@@ -215,8 +215,8 @@ END $$;
 -- Cube table 9110 客户销售分析 over the customers' detail lines: style as rows (searchable), colour as
 -- columns, quantity and amount summed.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9110, 'RPTCUSTOMDT', '客户销售分析', 'DEFCUSTOMDT', 911001, 1, 911001, 1, 'RPTCUSTOMDT.STYLE'),
-  (2374, 'SYSWEBRPT', '网页报表', 'SYSWEBRPT', 237402, 1, 237401, 0, 'SYSWEBRPT.ID');
+  (9110, 'RPTCUSTOMDT', '客户销售分析', 'DEFCUSTOMDT', 911001, 1, 911001, 1, 'STYLE'),
+  (2374, 'SYSWEBRPT', '网页报表', 'SYSWEBRPT', 237402, 1, 237401, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, orienttype, aggrtype) VALUES
   (911001, 9110, 'STYLE', '款号', 'RPTCUSTOMDT.STYLE', 80, 2, 2, 1, '款号', 100, 1, 4, 0),
   (911002, 9110, 'CLRNAME', '颜色', 'RPTCUSTOMDT.CLRNAME', 16, 2, 2, 1, '颜色', 80, 2, 2, 0),

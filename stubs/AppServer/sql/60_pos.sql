@@ -288,9 +288,9 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
 -- Tables 297 DEFSKU (foreign table of the line's SKU), 707 TMPRETAIL, 708 TMPRETAILDT (Matrix show
 -- type 512: the scan bar; Insert+Update+Delete 56).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, showtype) VALUES
-  (297, 'DEFSKU', '条码', 'DEFSKU', 4022, 1, 4022, 1, 'DEFSKU.SKU', 0),
-  (707, 'TMPRETAIL', '零售单', 'TMPRETAIL', 70702, 1, 70701, 0, 'TMPRETAIL.ID', 0),
-  (708, 'TMPRETAILDT', '零售明细', 'TMPRETAILDT', 70803, 56, 70801, 1, 'TMPRETAILDT.ID', 512);
+  (297, 'DEFSKU', '条码', 'DEFSKU', 4022, 1, 4022, 1, 'SKU', 0),
+  (707, 'TMPRETAIL', '零售单', 'TMPRETAIL', 70702, 1, 70701, 0, 'ID DESC', 0),
+  (708, 'TMPRETAILDT', '零售明细', 'TMPRETAILDT', 70803, 56, 70801, 1, 'ID', 512);
 -- The line's SKU joins DEFSKU as an inner join (JoinType 4): every line has a SKU.
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, controltype, datatype, "precision", labeltext, colwidth, sortid) VALUES
   (4021, 297, 'ID', '编号', 'DEFSKU.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1),
@@ -343,7 +343,7 @@ CREATE TABLE IF NOT EXISTS defattribdef (
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
   (1, 3031, '矩阵显示款式资料', '', 0), (1, 3032, '款式资料前置', '', 0);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (327, 'DEFSTYLE', '款式', 'DEFSTYLE', 32702, 1, 32702, 1, 'DEFSTYLE.STYLE');
+  (327, 'DEFSTYLE', '款式', 'DEFSTYLE', 32702, 1, 32702, 1, 'STYLE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (32701, 327, 'ID', '编号', 'DEFSTYLE.ID', 0, 1, 2, 1, '编号', 60, 1),
   (32702, 327, 'STYLE', '款号', 'DEFSTYLE.STYLE', 95, 2, 2, 1, '款号', 100, 2),
@@ -379,7 +379,7 @@ INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES
 
 -- PosStore (店铺/POS机号 setup) edits TMPRETAIL.STOREID (a store of table 311 DEFSTORE) and STORENO.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (311, 'DEFSTORE', '店铺', 'DEFSTORE', 31103, 1, 31102, 1, 'DEFSTORE.STORE');
+  (311, 'DEFSTORE', '店铺', 'DEFSTORE', 31103, 1, 31102, 1, 'STORE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (31101, 311, 'ID', '编号', 'DEFSTORE.ID', 0, 0, 1, 2, 1, '编号', 60, 1),
   (31102, 311, 'STORE', '店铺编号', 'DEFSTORE.STORE', 0, 95, 2, 2, 1, '店铺编号', 80, 2),

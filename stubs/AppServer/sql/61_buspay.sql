@@ -83,7 +83,7 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
 
 -- Table 763 DEFPAYTYPE (foreign table of the pay type).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, sortcol) VALUES
-  (763, 'DEFPAYTYPE', '付款方式', 'DEFPAYTYPE', 76303, 1, 76302, 'DEFPAYTYPE.PAYTYPE');
+  (763, 'DEFPAYTYPE', '付款方式', 'DEFPAYTYPE', 76303, 1, 76302, 'PAYTYPE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (76301, 763, 'ID', '编号', 'DEFPAYTYPE.ID', 0, 1, 2, 1, '编号', 60, 1),
   (76302, 763, 'PAYTYPE', '编码', 'DEFPAYTYPE.PAYTYPE', 95, 2, 2, 1, '编码', 60, 2),
@@ -93,8 +93,8 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 -- posted document can no longer be edited (SubmitLimit on the status column).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol,
   submit, statuscolid, statusdtid, submitlimit, submittext) VALUES
-  (761, 'BUSPAY', '收款单', 'BUSPAY', 76102, 601, 76102, 1, 'BUSPAY.DOCNO', 'BUSPAY_SUBMIT()', 76107, 7602, 1, '记账'),
-  (762, 'BUSPAYRET', '退款单', 'BUSPAYRET', 76202, 601, 76202, 1, 'BUSPAYRET.DOCNO', 'BUSPAYRET_SUBMIT()', 76206, 7602, 1, '记账');
+  (761, 'BUSPAY', '收款单', 'BUSPAY', 76102, 601, 76102, 1, 'DOCNO', 'BUSPAY_SUBMIT()', 76107, 7602, 1, '记账'),
+  (762, 'BUSPAYRET', '退款单', 'BUSPAYRET', 76202, 601, 76202, 1, 'DOCNO', 'BUSPAYRET_SUBMIT()', 76206, 7602, 1, '记账');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, controltype,
   datatype, "precision", labeltext, colwidth, sortid) VALUES
   (76101, 761, 'ID', '编号', 'BUSPAY.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1),

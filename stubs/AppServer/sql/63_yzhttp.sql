@@ -32,8 +32,8 @@ INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES
 -- Table 771 YZRETAIL (foreign table of the line's order, shown by its number); 772 YZRETAILDT: Search+Update,
 -- 自提核销 (InputType Others, ModifyDisp) in its edit form's 其他 menu.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (771, 'YZRETAIL', '有赞订单', 'YZRETAIL', 77102, 1, 77102, 1, 'YZRETAIL.TID'),
-  (772, 'YZRETAILDT', '有赞自提', 'YZRETAILDT', 77203, 17, 77201, 1, 'YZRETAILDT.ID');
+  (771, 'YZRETAIL', '有赞订单', 'YZRETAIL', 77102, 1, 77102, 1, 'TID'),
+  (772, 'YZRETAILDT', '有赞自提', 'YZRETAILDT', 77203, 17, 77201, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, controltype,
   datatype, "precision", labeltext, colwidth, sortid, process) VALUES
   (77101, 771, 'ID', '编号', 'YZRETAIL.ID', 0, 0, 1, 0, 2, 1, 0, '编号', 60, 1, ''),

@@ -12,7 +12,7 @@ CREATE TABLE defposzip (
 -- Search only; newest first. The file column has id 7229, the one whose FILESIZE "size/zipped size" the
 -- list reads as "download the .zip"; 打包下载资料 is an Others column shown in the list's 其他 menu.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (722, 'DEFPOSZIP', '离线资料包', 'DEFPOSZIP', 72202, 1, 72201, 0, 'DEFPOSZIP.ID DESC');
+  (722, 'DEFPOSZIP', '离线资料包', 'DEFPOSZIP', 72202, 1, 72201, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (72201, 722, 'ID',        '编号',     'DEFPOSZIP.ID',        20, 1,  2,   1, '编号',     60,  1, ''),
   (72202, 722, 'FILEVER',   '版本',     'DEFPOSZIP.FILEVER',   84, 2,  2,   1, '版本',     120, 2, ''),

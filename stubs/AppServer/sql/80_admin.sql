@@ -29,7 +29,7 @@ CREATE TABLE sysexport (
   filememo varchar(500), rowsnum integer DEFAULT 0, createtime timestamp DEFAULT localtimestamp(0));
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (602, 'SYSEXPORT', '导出记录', 'SYSEXPORT', 60203, 1, 60206, 0, 'SYSEXPORT.CREATETIME'),
+  (602, 'SYSEXPORT', '导出记录', 'SYSEXPORT', 60203, 1, 60206, 0, 'CREATETIME DESC'),
   -- UserTool's company-list field MASTERID (a comma list of company ids).
   (1939, 'SYSTOOL', '系统工具', 'SYSCOMPANY', 0, 1, 0, 1, '');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
@@ -226,9 +226,9 @@ INSERT INTO sysroleuser(roleid, userid) VALUES (1002, 1);
 INSERT INTO syspermis(organid, organtype, moduleid, actiontype) VALUES (1002, 2, 10111, 513);
 UPDATE sysmodule SET actiontype = 569 WHERE id IN (10111, 10121, 20111);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (530, 'SYSUSER', '用户', 'SYSUSER', 53003, 7, 53002, 1, 'SYSUSER.USERCODE'),
-  (531, 'SYSROLE', '角色', 'SYSROLE', 53103, 7, 53102, 1, 'SYSROLE.CODE'),
-  (532, 'SYSMODULE', '模块', 'SYSMODULE', 53202, 1, 53204, 1, 'SYSMODULE.ALLLEVEL');
+  (530, 'SYSUSER', '用户', 'SYSUSER', 53003, 7, 53002, 1, 'USERCODE'),
+  (531, 'SYSROLE', '角色', 'SYSROLE', 53103, 7, 53102, 1, 'CODE'),
+  (532, 'SYSMODULE', '模块', 'SYSMODULE', 53202, 1, 53204, 1, 'ALLLEVEL');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (53001, 530, 'ID',          '编号',   'SYSUSER.ID',            0,  1, 2, 1, '编号', 60, 1),
   (53002, 530, 'USERCODE',    '编码',   'SYSUSER.USERCODE',      95, 2, 2, 1, '编码', 80, 2),
@@ -281,8 +281,8 @@ END $$;
 -- Table 371 FLOWRUN: the workflow form (DataEdit) whose sub-item is the console FlowConsole; table
 -- 537 the user list its handler fields pick from.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (371, 'FLOWRUN', '工作流', 'FLOWRUN', 37102, 1, 37101, 1, 'FLOWRUN.ID'),
-  (537, 'SYSUSERS', '用户', 'SYSUSER', 53702, 1, 53701, 1, 'SYSUSERS.ID');
+  (371, 'FLOWRUN', '工作流', 'FLOWRUN', 37102, 1, 37101, 1, 'ID'),
+  (537, 'SYSUSERS', '用户', 'SYSUSER', 53702, 1, 53701, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (37101, 371, 'ID',       '编号',   'FLOWRUN.ID',       0,  1,  2, 1, '编号', 60, 1, ''),
   (37102, 371, 'RUNNAME',  '发起人', 'FLOWRUN.RUNNAME',  95, 2,  2, 1, '发起人', 120, 2, ''),
@@ -319,7 +319,7 @@ UPDATE systable SET actiontype = 17 WHERE id = 531;
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (53104, 531, 'PERMIS', '授权', '', 4, 64, 2, 1, '授权', 0, 4, 'Permis');
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (538, 'SYSORGVIEW', '用户和角色', 'SYSORGVIEW', 53804, 1, 53803, 1, 'SYSORGVIEW.CODE');
+  (538, 'SYSORGVIEW', '用户和角色', 'SYSORGVIEW', 53804, 1, 53803, 1, 'CODE');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (53801, 538, 'ID',      '编号', 'SYSORGVIEW.ID',      0,  1, 2, 1, '编号', 60, 1),
   (53802, 538, 'ORGTYPE', '类型', 'SYSORGVIEW.ORGTYPE', 95, 2, 2, 1, '类型', 60, 2),

@@ -64,8 +64,8 @@ CREATE TABLE buspurdt (id integer PRIMARY KEY, cid integer NOT NULL, masterid in
 INSERT INTO buspur(id, cid, billno, storeid, fprice) VALUES (1, 1, 'CG0001', 3, NULL), (2, 1, 'CG0002', 3, 45);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, showtype, saved) VALUES
-  (9001, 'BUSPUR', '采购单', 'BUSPUR', 900102, 1, 900101, 0, 'BUSPUR.ID', 0, 'BusPur_Saved'),
-  (9002, 'BUSPURDT', '采购明细', 'BUSPURDT', 900203, 1, 900201, 1, 'BUSPURDT.ID', 512, '');
+  (9001, 'BUSPUR', '采购单', 'BUSPUR', 900102, 1, 900101, 0, 'ID DESC', 0, 'BusPur_Saved'),
+  (9002, 'BUSPURDT', '采购明细', 'BUSPURDT', 900203, 1, 900201, 1, 'ID', 512, '');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, memo) VALUES
   (900101, 9001, 'ID', '编号', 'BUSPUR.ID', 0, 0, 1, 2, 1, '编号', 60, 1, ''),
   (900102, 9001, 'BILLNO', '单号', 'BUSPUR.BILLNO', 0, 95, 2, 2, 1, '单号', 120, 2, ''),
@@ -136,7 +136,7 @@ INSERT INTO bustran(id, cid, billno, storeid) VALUES (1, 1, 'DB0001', 2);
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES (1, 4002, '超可配量', '2', 0);
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9003, 'BUSTRAN', '调拨单', 'BUSTRAN', 900302, 1, 900301, 0, 'BUSTRAN.ID');
+  (9003, 'BUSTRAN', '调拨单', 'BUSTRAN', 900302, 1, 900301, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900301, 9003, 'ID',      '编号',   'BUSTRAN.ID',      0,  1,  2, 1, '编号', 60, 1, ''),
   (900302, 9003, 'BILLNO',  '单号',   'BUSTRAN.BILLNO',  95, 2,  2, 1, '单号', 120, 2, ''),

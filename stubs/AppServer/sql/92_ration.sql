@@ -20,7 +20,7 @@ ALTER TABLE defstore ADD COLUMN IF NOT EXISTS feecantake numeric(12,2) DEFAULT 0
 UPDATE defstore SET feecantake = CASE id WHEN 1 THEN 600 WHEN 2 THEN 400 ELSE 0 END;
 
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9004, 'BUSRATION', '配货单', 'BUSRATION', 900402, 1, 900401, 0, 'BUSRATION.ID');
+  (9004, 'BUSRATION', '配货单', 'BUSRATION', 900402, 1, 900401, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900401, 9004, 'ID',     '编号',   'BUSRATION.ID',     0,  1,  2, 1, '编号', 60, 1, ''),
   (900402, 9004, 'BILLNO', '单号',   'BUSRATION.BILLNO', 95, 2,  2, 1, '单号', 120, 2, ''),
@@ -31,7 +31,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 -- The distribution lines (table 153): their quantity column 4929 gives the precision and format
 -- BusRation shows quantities in: whole numbers.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (153, 'BUSRATIONDT', '配货明细', 'BUSRATIONDT', 4929, 1, 4929, 1, 'BUSRATIONDT.ID');
+  (153, 'BUSRATIONDT', '配货明细', 'BUSRATIONDT', 4929, 1, 4929, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (4929, 153, 'QTY', '数量', 'BUSRATIONDT.QTY', 95, 2, 2, 2, '数量', 60, 1, '');
 UPDATE syscolumn SET "precision" = 0, customformat = '0' WHERE id = 4929;

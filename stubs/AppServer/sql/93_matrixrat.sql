@@ -47,7 +47,7 @@ CREATE TABLE buspurdtrat (id integer PRIMARY KEY, cid integer NOT NULL, masterid
   styleid integer NOT NULL REFERENCES defstyle(id), clrid integer NOT NULL REFERENCES defclr(id),
   ratid integer NOT NULL REFERENCES defrat(id), qty numeric(12,2) DEFAULT 0);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9005, 'BUSPURDTRAT', '采购配码明细', 'BUSPURDTRAT', 900503, 1, 900501, 1, 'BUSPURDTRAT.ID');
+  (9005, 'BUSPURDTRAT', '采购配码明细', 'BUSPURDTRAT', 900503, 1, 900501, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, memo) VALUES
   (900501, 9005, 'ID',       '编号', 'BUSPURDTRAT.ID',       0, 0,  1, 2, 1, '编号', 60, 1, ''),
   (900502, 9005, 'MASTERID', '主表', 'BUSPURDTRAT.MASTERID', 0, 0,  1, 2, 1, '主表', 60, 2, ''),
@@ -59,9 +59,9 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
 -- ---------------------------------------------------------------- the purchase order and 引用订单
 -- Colours and ratios as lookup tables of lists (the reference list shows their names).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9010, 'DEFCLR', '颜色', 'DEFCLR', 901003, 1, 901002, 1, 'DEFCLR.CLR'),
-  (9011, 'DEFRAT', '配码', 'DEFRAT', 901103, 1, 901102, 1, 'DEFRAT.RAT'),
-  (9012, 'BUSORDER', '采购订单', 'BUSORDER', 901202, 1, 901201, 0, 'BUSORDER.ID');
+  (9010, 'DEFCLR', '颜色', 'DEFCLR', 901003, 1, 901002, 1, 'CLR'),
+  (9011, 'DEFRAT', '配码', 'DEFRAT', 901103, 1, 901102, 1, 'RAT'),
+  (9012, 'BUSORDER', '采购订单', 'BUSORDER', 901202, 1, 901201, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (901001, 9010, 'ID', '编号', 'DEFCLR.ID', 0, 1, 2, 1, '编号', 60, 1),
   (901002, 9010, 'CLR', '色号', 'DEFCLR.CLR', 95, 2, 2, 1, '色号', 60, 2),
@@ -97,7 +97,7 @@ INSERT INTO buspur(id, cid, billno, storeid, refid, israt) VALUES (4, 1, 'CG0004
 -- client from GetBusDtRef), with the packs ordered. Search+Update with memo SAVEALL: the list's editable
 -- column (the input column 数量 the form adds) can be typed into.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, memo) VALUES
-  (2255, 'BUSDTREFRAT', '引用订单明细', 'BUSORDERDTRAT', 225503, 17, 225501, 1, 'BUSDTREFRAT.ID', 'SAVEALL');
+  (2255, 'BUSDTREFRAT', '引用订单明细', 'BUSORDERDTRAT', 225503, 17, 225501, 1, 'ID', 'SAVEALL');
 -- 未到套数 (ordered less received) is worked out in the list's SQL (PropType 16: SummaryExpr is the column's SQL).
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, proptype, summaryexpr) VALUES
   (225501, 2255, 'ID',       '编号', 'BUSDTREFRAT.ID',       0,    0,  1, 2, 1, '编号', 60, 1, 0, ''),

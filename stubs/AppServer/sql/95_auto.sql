@@ -232,8 +232,8 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
   (10216, 1021, 'U8TEST', 'U8接口',   'web', 4, '100020106', 1, 'U8Test', 0, 6);
 -- The logs the integration forms open after each action: 洽客日志 (770) and U8接口日志 (1562), lists of syslog.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, datafilter, sortcolid, isasc, sortcol) VALUES
-  (1951, 'QKLOG', '洽客日志', 'SYSLOG', 195103, 0, 'QKLOG.TABLEID=738', 195101, 0, 'QKLOG.ID'),
-  (1952, 'U8LOG', 'U8接口日志', 'SYSLOG', 195203, 0, 'U8LOG.TABLEID=1582', 195201, 0, 'U8LOG.ID');
+  (1951, 'QKLOG', '洽客日志', 'SYSLOG', 195103, 0, 'QKLOG.TABLEID=738', 195101, 0, 'ID DESC'),
+  (1952, 'U8LOG', 'U8接口日志', 'SYSLOG', 195203, 0, 'U8LOG.TABLEID=1582', 195201, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (195101, 1951, 'ID', '编号', 'QKLOG.ID', 0, 1, 2, 1, '编号', 60, 1),
   (195102, 1951, 'ACTION', '操作', 'QKLOG.ACTION', 48, 2, 2, 1, '操作', 120, 2),

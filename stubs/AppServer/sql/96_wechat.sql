@@ -28,7 +28,7 @@ END $$;
 
 -- Table 1841 WXIMAGE: the image list; its 其他 menu has 获取素材 (Process MaterialToken(), ControlText 1: images).
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (1841, 'WXIMAGE', '微信图片素材', 'WXIMAGE', 184102, 1, 184104, 0, 'WXIMAGE.UPDATE_TIME');
+  (1841, 'WXIMAGE', '微信图片素材', 'WXIMAGE', 184102, 1, 184104, 0, 'UPDATE_TIME DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process, controltext) VALUES
   (184101, 1841, 'ID',          '编号',     'WXIMAGE.ID',          0,  1,  2, 1, '编号', 60, 1, '', ''),
   (184102, 1841, 'NAME',        '名称',     'WXIMAGE.NAME',        48, 2,  2, 1, '名称', 160, 2, '', ''),

@@ -77,7 +77,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
 -- kept with the distributions, whose list (9004) shows those of a purchase only.
 UPDATE systable SET datafilter = 'BUSRATION.STOREID IS NULL' WHERE id = 9004;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol, datafilter) VALUES
-  (9006, 'BUSRATION0', '铺货单', 'BUSRATION', 900602, 57, 900601, 0, 'BUSRATION0.ID', 'BUSRATION0.STOREID IS NOT NULL');
+  (9006, 'BUSRATION0', '铺货单', 'BUSRATION', 900602, 57, 900601, 0, 'ID DESC', 'BUSRATION0.STOREID IS NOT NULL');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900601, 9006, 'ID',      '编号',   'BUSRATION0.ID',      0,   0,  1,  2, 1, '编号', 60, 1, ''),
   (900602, 9006, 'BILLNO',  '单号',   'BUSRATION0.BILLNO',  0,   95, 2,  2, 1, '单号', 120, 2, ''),

@@ -6,7 +6,7 @@
 CREATE TABLE buspurimg (id integer PRIMARY KEY, masterid integer NOT NULL REFERENCES buspur(id),
   clrid integer REFERENCES defclr(id), image1 varchar(200), image1_path varchar(200), sortid integer DEFAULT 0);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9175, 'BUSPURIMG', '采购图片', 'BUSPURIMG', 917504, 57, 917505, 1, 'BUSPURIMG.SORTID');
+  (9175, 'BUSPURIMG', '采购图片', 'BUSPURIMG', 917504, 57, 917505, 1, 'SORTID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, cascadefilter, "precision") VALUES
   (917501, 9175, 'ID',       '编号', 'BUSPURIMG.ID',       0,  1, 2, 1, '编号', 60, 1, '', 0),
   (917502, 9175, 'MASTERID', '主表', 'BUSPURIMG.MASTERID', 0,  1, 2, 1, '主表', 60, 2, '', 0),

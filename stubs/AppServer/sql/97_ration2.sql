@@ -2,7 +2,7 @@
 -- purchase as the 配货单 does, but a store's part of a SKU is weighed: gross weight, tare and count are
 -- kept with the line (BUSRATIONDT.W1/W2/Q1) and the quantity is gross less tare times count.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9007, 'BUSRATIONW', '配货单(称重)', 'BUSRATION', 900702, 57, 900701, 0, 'BUSRATIONW.ID');
+  (9007, 'BUSRATIONW', '配货单(称重)', 'BUSRATION', 900702, 57, 900701, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900701, 9007, 'ID',     '编号',   'BUSRATIONW.ID',     0,  1,  2, 1, '编号', 60, 1, ''),
   (900702, 9007, 'BILLNO', '单号',   'BUSRATIONW.BILLNO', 95, 2,  2, 1, '单号', 120, 2, ''),
@@ -22,7 +22,7 @@ CREATE FUNCTION busrationw_save(p1 numeric, p2 numeric) RETURNS void LANGUAGE sq
 -- A 总部调拨单 (table 9008, module 4212) is a transfer (BUSTRAN) whose store's goods head office takes from
 -- the other stores, style/colour by style/colour, with per store what it holds, sold and still gets.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9008, 'BUSTRANZZ', '总部调拨单', 'BUSTRAN', 900802, 57, 900801, 0, 'BUSTRANZZ.ID');
+  (9008, 'BUSTRANZZ', '总部调拨单', 'BUSTRAN', 900802, 57, 900801, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (900801, 9008, 'ID',      '编号',   'BUSTRANZZ.ID',      0,  1,  2, 1, '编号', 60, 1, ''),
   (900802, 9008, 'BILLNO',  '单号',   'BUSTRANZZ.BILLNO',  95, 2,  2, 1, '单号', 120, 2, ''),
@@ -90,7 +90,7 @@ END $$;
 -- 零售单 (module 2291, table 7071 over the till's bills TMPRETAIL) lists the bills; RFID退货 in a bill's 其他
 -- menu reads the reader's tags and books each as a returned piece on the bill, which the till then shows.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (7071, 'RETAILBILL', '零售单', 'TMPRETAIL', 707102, 57, 707101, 0, 'RETAILBILL.ID');
+  (7071, 'RETAILBILL', '零售单', 'TMPRETAIL', 707102, 57, 707101, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid, process) VALUES
   (707101, 7071, 'ID',       '编号', 'RETAILBILL.ID',       0,  1,  2, 1, '编号', 60, 1, ''),
   (707102, 7071, 'MASTERID', '单号', 'RETAILBILL.MASTERID', 20, 2,  2, 1, '单号', 150, 2, ''),

@@ -67,7 +67,7 @@ END $$;
 CREATE TRIGGER busindt_sku BEFORE INSERT OR UPDATE ON busindt FOR EACH ROW EXECUTE FUNCTION busindt_sku();
 UPDATE busindt SET qty = qty;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9102, 'BUSINDT', '进货明细', 'BUSINDT', 910203, 1, 910201, 1, 'BUSINDT.ID');
+  (9102, 'BUSINDT', '进货明细', 'BUSINDT', 910203, 1, 910201, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (910201, 9102, 'ID', '编号', 'BUSINDT.ID', 0, 0, 1, 2, 1, '编号', 60, 1),
   (910202, 9102, 'MASTERID', '进货单', 'BUSINDT.MASTERID', 0, 0, 1, 2, 1, '进货单', 60, 2),

@@ -7,7 +7,7 @@ CREATE TABLE busfee (id integer PRIMARY KEY, cid integer NOT NULL, billno varcha
 INSERT INTO busfee(id, cid, billno, amount, memo, status) VALUES
   (1, 1, 'FY0001', 360, '差旅费', 1), (2, 1, 'FY0002', 80, '办公用品', 2), (3, 1, 'FY0003', 1200, '培训费', 1);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9130, 'BUSFEE', '费用单', 'BUSFEE', 913002, 17, 913001, 1, 'BUSFEE.ID');
+  (9130, 'BUSFEE', '费用单', 'BUSFEE', 913002, 17, 913001, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (913001, 9130, 'ID', '编号', 'BUSFEE.ID', 0, 1, 2, 1, '编号', 60, 1),
   (913002, 9130, 'BILLNO', '单号', 'BUSFEE.BILLNO', 95, 2, 2, 1, '单号', 100, 2),

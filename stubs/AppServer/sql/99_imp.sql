@@ -8,8 +8,8 @@ CREATE TABLE implog (id integer PRIMARY KEY, cid integer, remark varchar(200), c
 INSERT INTO sysstatus(id, statusname, cid) VALUES (987, '导入来源', 0);
 INSERT INTO sysstatusdt(id, masterid, value, name, color) VALUES (98701, 987, 1, '旧进销存', 0);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (987, 'IMPTEST', '数据导入', 'SYSTABLEIMP', 98702, 1, 98702, 1, 'IMPTEST.ID'),
-  (988, 'SYSTABLEIMP', '导入定义', 'SYSTABLEIMP', 98803, 1, 98801, 1, 'SYSTABLEIMP.ID');
+  (987, 'IMPTEST', '数据导入', 'SYSTABLEIMP', 98702, 1, 98702, 1, 'ID'),
+  (988, 'SYSTABLEIMP', '导入定义', 'SYSTABLEIMP', 98803, 1, 98801, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (98701, 987, 'ORIG', '来源系统', 'IMPTEST.ORIG', 0, 95, 32, 987, 16, 32, '来源系统', 120, 1),
   (98702, 987, 'IMPID', '导入', 'IMPTEST.ID', 988, 95, 4, 0, 2, 1, '导入', 160, 2),

@@ -9,7 +9,7 @@ INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, all
   (10223, 1021, 'YTZTEST', '物流接口', 'web', 4, '100020123', 1, 'YTZTest', 0, 23),
   (1695, 1021, 'YTZLOG', '物流接口日志', 'web', 4, '100020124', 2, '', 1954, 24);
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, datafilter, sortcolid, isasc, sortcol) VALUES
-  (1954, 'YTZLOG', '物流接口日志', 'SYSLOG', 195403, 0, 'YTZLOG.TABLEID=1742', 195401, 0, 'YTZLOG.ID');
+  (1954, 'YTZLOG', '物流接口日志', 'SYSLOG', 195403, 0, 'YTZLOG.TABLEID=1742', 195401, 0, 'ID DESC');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (195401, 1954, 'ID', '编号', 'YTZLOG.ID', 0, 1, 2, 1, '编号', 60, 1),
   (195402, 1954, 'ACTION', '操作', 'YTZLOG.ACTION', 48, 2, 2, 1, '操作', 120, 2),

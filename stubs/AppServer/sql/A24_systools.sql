@@ -64,7 +64,7 @@ ALTER TABLE defstyle ADD COLUMN image2 varchar(100), ADD COLUMN image2_path varc
   ADD COLUMN image3 varchar(100), ADD COLUMN image3_path varchar(200);
 CREATE VIEW defstyleimg AS SELECT id AS styleid, cid, style, image2, image2_path, image3, image3_path FROM defstyle;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (2404, 'DEFSTYLEIMG', '款式图片', 'DEFSTYLEIMG', 240402, 1, 240401, 1, 'DEFSTYLEIMG.STYLEID');
+  (2404, 'DEFSTYLEIMG', '款式图片', 'DEFSTYLEIMG', 240402, 1, 240401, 1, 'STYLEID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (240401, 2404, 'STYLEID', '编号', 'DEFSTYLEIMG.STYLEID', 0, 1, 2, 1, '编号', 60, 1),
   (240402, 2404, 'STYLE', '款号', 'DEFSTYLEIMG.STYLE', 16, 2, 2, 1, '款号', 100, 2),

@@ -242,13 +242,13 @@ INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, so
   (2701, 'DEFDISTRICT', '地区', 'DEFDISTRICT', 270103, 1, 270102, 1, 'CODE', 0, 0),
   (2703, 'DEFTRAFFIC', '物流方式', 'DEFTRAFFIC', 270303, 1, 270302, 1, 'CODE', 0, 0),
   -- Search + Update = 17; the edit form has the order's lines (Subs 1).
-  (2702, 'WSORDER', '微商城订单', 'WSORDER', 270202, 17, 270216, 0, 'WSORDER.ID DESC', 270203, 1),
-  (2704, 'WSORDERDT', '订单明细', 'WSORDERDT', 270403, 1, 270401, 1, 'WSORDERDT.ID', 0, 0),
+  (2702, 'WSORDER', '微商城订单', 'WSORDER', 270202, 17, 270216, 0, 'ID DESC', 270203, 1),
+  (2704, 'WSORDERDT', '订单明细', 'WSORDERDT', 270403, 1, 270401, 1, 'ID', 0, 0),
   -- The order's address form (WSORDER_ADDRESS opens it): Update.
-  (2409, 'WSORDERADDR', '收货地址', 'WSORDER', 240902, 17, 240901, 1, 'WSORDER.ID', 0, 0),
-  (2705, 'WSCTM', '商城留言', 'WSCTM', 270504, 1, 270506, 0, 'WSCTM.ID DESC', 270508, 0),
-  (2706, 'WXMITEMP', '小程序模板', 'WXMITEMP', 270603, 1, 270602, 1, 'WXMITEMP.PRITMPLID', 0, 0),
-  (2707, 'CRMCONFIG', '企业微信设置', 'CRMCONFIG', 270702, 17, 270702, 1, 'CRMCONFIG.KIND', 0, 0);
+  (2409, 'WSORDERADDR', '收货地址', 'WSORDER', 240902, 17, 240901, 1, 'ID', 0, 0),
+  (2705, 'WSCTM', '商城留言', 'WSCTM', 270504, 1, 270506, 0, 'ID DESC', 270508, 0),
+  (2706, 'WXMITEMP', '小程序模板', 'WXMITEMP', 270603, 1, 270602, 1, 'PRITMPLID', 0, 0),
+  (2707, 'CRMCONFIG', '企业微信设置', 'CRMCONFIG', 270702, 17, 270702, 1, 'KIND', 0, 0);
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, statusid, controltype,
   datatype, labeltext, colwidth, sortid, process, controltext, textrows) VALUES
   (270101, 2701, 'ID',       '编号',   'DEFDISTRICT.ID',       0, 0,  1, 0, 2, 1, '编号', 60, 1, '', '', 1),
