@@ -91,6 +91,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (500107, 5001, 'QTY',       '数量', 'DEFCUSTOMDT.QTY',       95, 2, 0, 2, 2,  '数量', 80, 7),
   (500108, 5001, 'DPRICE',    '单价', 'DEFCUSTOMDT.DPRICE',    95, 2, 0, 2, 2,  '单价', 80, 8),
   (500109, 5001, 'AMOUNT',    '金额', 'DEFCUSTOMDT.AMOUNT',    95, 2, 0, 2, 2,  '金额', 100, 9);
+UPDATE syscolumn SET "precision" = 2 WHERE id IN (500108, 500109); -- 单价 and 金额 in yuan and fen
 
 INSERT INTO defsizegroup(id, cid, name) VALUES (1, 1, '服装码'), (2, 1, '鞋码');
 INSERT INTO defsize(id, cid, sizegid, sizecol, sizename) VALUES

@@ -225,6 +225,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (237401, 2374, 'ID', '编号', 'SYSWEBRPT.ID', 16, 1, 2, 1, '编号', 60, 1, 0, 0),
   (237402, 2374, 'FILEMEMO', '报表条件', 'SYSWEBRPT.FILEMEMO', 16, 2, 2, 1, '报表条件', 260, 2, 0, 0),
   (237403, 2374, 'CREATETIME', '生成时间', 'SYSWEBRPT.CREATETIME', 16, 2, 2, 4, '生成时间', 140, 3, 0, 0);
+UPDATE syscolumn SET "precision" = 2 WHERE id = 911004; -- 金额 in yuan and fen
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (2013, 201, 'G_SALERPT', '销售分析', '', 3, '2000103', 0, '', 0, 3),
   (20131, 2013, 'RPT_CUSTOMDT', '客户销售分析', 'report', 4, '200010301', 4, '$URL$/WebRpt.aspx', 9110, 1);

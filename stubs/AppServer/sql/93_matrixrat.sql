@@ -108,6 +108,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (225506, 2255, 'QTY',      '订货套数', 'BUSDTREFRAT.QTY',  0,    95, 2, 2, 2, '订货套数', 60, 6, 0, ''),
   (225508, 2255, 'QTYLEFT',  '未到套数', 'BUSDTREFRAT.QTYLEFT', 0, 95, 2, 2, 2, '未到套数', 60, 8, 16, 'BUSDTREFRAT.QTY-BUSDTREFRAT.QTYIN'),
   (225550, 2255, 'DPRICE',   '单价', 'BUSDTREFRAT.DPRICE',   0,    95, 2, 2, 2, '单价', 60, 50, 0, '');
+UPDATE syscolumn SET "precision" = 2 WHERE id = 225550; -- 单价 in yuan and fen
 
 -- The order that document p2 (its 引用订单 button p1) references: REFID, the order's detail table
 -- REALTABLE (the client adds RAT for ratio lines) and CASCADE, the condition on its lines.

@@ -96,6 +96,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (707102, 7071, 'MASTERID', '单号', 'RETAILBILL.MASTERID', 20, 2,  2, 1, '单号', 150, 2, ''),
   (707103, 7071, 'FAMOUNT',  '金额', 'RETAILBILL.FAMOUNT',  20, 2,  2, 2, '金额', 80, 3, ''),
   (707104, 7071, 'RFID_RET', 'RFID退货', '',              4,  64, 2, 1, 'RFID退货', 0, 4, 'RFID_RET()');
+UPDATE syscolumn SET "precision" = 2 WHERE id = 707103; -- 金额 in yuan and fen
 INSERT INTO sysmodule(id, parentid, modulename, dispname, icon, modulelevel, alllevel, contenttype, modulediag, contentid, sortid) VALUES
   (2291, 2021, 'RETAILBILL', '零售单', 'table', 4, '200020104', 2, '', 7071, 4);
 

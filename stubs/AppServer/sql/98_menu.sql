@@ -75,3 +75,4 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (910204, 9102, 'QTY', '数量', 'BUSINDT.QTY', 0, 95, 2, 2, 2, '数量', 80, 4),
   (910205, 9102, 'DPRICE', '单价', 'BUSINDT.DPRICE', 0, 16, 2, 2, 2, '单价', 80, 5),
   (910206, 9102, 'AMOUNT', '金额', 'BUSINDT.AMOUNT', 0, 16, 2, 2, 2, '金额', 100, 6);
+UPDATE syscolumn SET "precision" = 2 WHERE id IN (910205, 910206); -- 单价 and 金额 in yuan and fen
