@@ -163,10 +163,10 @@ namespace WinUI.Tests
 
         /// <summary>
         /// The other actions of job 1, each from its module: 表设计 (module 25003) - 打开连带模块 on the table
-        /// BUSRATION opens its module 配货单 (149) in the module editor 532 (SYSTABLE_OPENMOD); 收到的消息
-        /// (module 25004) - 打开单据 on a message about supplier S593 opens that supplier (OPENMSG); purchase
-        /// CG0005 (module 147) - 全矩阵 opens the full matrix of its lines (BUSDTREFMATRIX); distribution PH0001
-        /// (module 149) - 加载全部款 loads every style, so that 保存 keeps the stored lines (BUSRATION_GETALL).
+        /// BUSRATION, found by its name in the search bar, opens its module 配货单 (149) in the module editor 532
+        /// (SYSTABLE_OPENMOD); 收到的消息 (module 25004) - 打开单据 on a message about supplier S593 opens that
+        /// supplier (OPENMSG); purchase CG0005 (module 147) - 全矩阵 opens the full matrix of its lines
+        /// (BUSDTREFMATRIX); distribution PH0001 (module 149) - 加载全部款 loads every style, so that 保存 keeps the stored lines (BUSRATION_GETALL).
         /// </summary>
         [Fact]
         public void TableMessageMatrixAndRationActions()
@@ -188,6 +188,8 @@ namespace WinUI.Tests
             try
             {
             UiScript ui = RunModule(25003, (main, u) => u
+              .Then(() => ModuleDoc(25003) != null)
+              .Then(() => { ListTests.SearchBox(ModuleDoc(25003), "TABLENAME").Text = "BUSRATION"; Click(Tool(ModuleDoc(25003), "btSearch")); })
               .Then(() => SelectRow(ModuleDoc(25003), "BUSRATION"))
               .Then(() => Others(ModuleDoc(25003), "打开连带模块"))
               .Then(() =>

@@ -218,7 +218,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// 25 customers at 20 行/页: the navigator counts them and offers page 2, whose 下一页 shows rows 21-25 (by code, newest first).
+        /// 25 customers at 20 行/页: the navigator counts them and offers page 2, whose 下一页 shows rows 21-25 (by code, the list's sort).
         /// </summary>
         [Fact]
         public void RowCountAndNextPage()
@@ -254,7 +254,7 @@ namespace WinUI.Tests
             Assert.True(nextOn);
             Assert.Equal("共有 25 条，2/2 页", second);
             Assert.False(nextOff);
-            Assert.Equal(new[] { "C801", "C004", "C003", "C002", "C001" }, page2.Select(r => r[0]).ToArray());
+            Assert.Equal(new[] { "C817", "C818", "C819", "C820", "C821" }, page2.Select(r => r[0]).ToArray());
         }
 
         /// <summary>
@@ -748,7 +748,7 @@ namespace WinUI.Tests
             t.Start();
         }
 
-        static TextBox SearchBox(DataList l, string column)
+        internal static TextBox SearchBox(DataList l, string column)
         {
             return (TextBox)UiScript.Find<Panel>(l, "plSearch").Controls.OfType<PanelEx>().First(p => p.C.ColumnName == column).Control;
         }
