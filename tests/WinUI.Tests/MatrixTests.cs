@@ -969,8 +969,8 @@ namespace WinUI.Tests
         /// 引用订单 in the 其他 menu of purchase CG0004 (by ratio, referencing order DD0001) opens the
         /// order reference BusDtRefRat (builder action BUSDTREF, GetBusDtRef): it lists the order's ratio
         /// lines (订单, 款号, 颜色, 配码, 订货套数, 未到套数, then the input column 数量 and the packs the purchase's
-        /// store holds, 收货方: GetRatQty); the packs typed into 数量 are added by 确定 to the purchase's ratio
-        /// lines (RATADD), onto a line the purchase already has.
+        /// store holds, 收货方: GetRatQty, and the 单价 in yuan and fen); the packs typed into 数量 are added by 确定
+        /// to the purchase's ratio lines (RATADD), onto a line the purchase already has.
         /// </summary>
         [Fact]
         public void OrderReferenceAddsTheEnteredPacksToTheRatioLines()
@@ -1000,6 +1000,7 @@ namespace WinUI.Tests
               {
                   Func<string, int> row = id => { for (int i = 1; i < g.Rows; i++) if (g.Cell(i, 2).Text == id) return i; return -1; };
                   list = g.Cell(0, 10).Text + "," + g.Cell(0, 11).Text + "|" + string.Join(",", new[] { 4, 5, 6, 7, 8, 9, 11 }.Select(c => g.Cell(row("9311"), c).Text).ToArray());
+                  list += "|" + g.Cell(0, 12).Text + ":" + typeof(FlexCell.Grid).GetMethod("DisplayText", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { row("9311"), 12 });
                   foreach (string id in new[] { "9311", "9313" })
                   {
                       // typed as a user types: a key opens the cell's editor, Enter ends it
@@ -1014,7 +1015,7 @@ namespace WinUI.Tests
             }
             finally { Func.UI.DB.ExecuteNonQueryStr("delete from defstock where storeid=3 and skuid=103"); }
 
-            Assert.Equal("数量,收货方|DD0001,S2601,白色,S1M2L1,5,4,4", list);
+            Assert.Equal("数量,收货方|DD0001,S2601,白色,S1M2L1,5,4,4|单价:180.00", list);
             Assert.Empty(ui.Messages);
             Assert.Null(WaitError(r));
             Assert.Equal("11,1,1:3 12,2,1:2", RatLines(4));
