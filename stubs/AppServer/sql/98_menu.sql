@@ -67,7 +67,7 @@ END $$;
 CREATE TRIGGER busindt_sku BEFORE INSERT OR UPDATE ON busindt FOR EACH ROW EXECUTE FUNCTION busindt_sku();
 UPDATE busindt SET qty = qty;
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES
-  (9102, 'BUSINDT', '进货明细', 'BUSINDT', 910203, 1, 910201, 1, 'BUSINDT.ID');
+  (9102, 'BUSINDT', '进货明细', 'BUSINDT', 910203, 1, 910201, 1, 'ID');
 INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permistype, inputtype, controltype, datatype, labeltext, colwidth, sortid) VALUES
   (910201, 9102, 'ID', '编号', 'BUSINDT.ID', 0, 0, 1, 2, 1, '编号', 60, 1),
   (910202, 9102, 'MASTERID', '进货单', 'BUSINDT.MASTERID', 0, 0, 1, 2, 1, '进货单', 60, 2),
@@ -75,3 +75,4 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (910204, 9102, 'QTY', '数量', 'BUSINDT.QTY', 0, 95, 2, 2, 2, '数量', 80, 4),
   (910205, 9102, 'DPRICE', '单价', 'BUSINDT.DPRICE', 0, 16, 2, 2, 2, '单价', 80, 5),
   (910206, 9102, 'AMOUNT', '金额', 'BUSINDT.AMOUNT', 0, 16, 2, 2, 2, '金额', 100, 6);
+UPDATE syscolumn SET "precision" = 2 WHERE id IN (910205, 910206); -- 单价 and 金额 in yuan and fen
