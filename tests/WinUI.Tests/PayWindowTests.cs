@@ -599,7 +599,7 @@ namespace WinUI.Tests
                 "USERPAYING：用户尚未支付" }, answers.ToArray());
             Assert.Equal(new[] { "1", "1", "1", "1" }, status.ToArray());
             // 付款方式 offers those without a window and those whose window 记账 opens.
-            Assert.Equal(new[] { "通联支付", "工行支付", "农信支付", "收钱吧扫码", "POS 通", "支付宝", "微信", "银行卡", "现金" }, offered.ToArray());
+            Assert.Equal(new[] { "现金", "银行卡", "微信", "支付宝", "POS 通", "收钱吧扫码", "农信支付", "工行支付", "通联支付" }, offered.ToArray());
         }
 
         /// <summary>
