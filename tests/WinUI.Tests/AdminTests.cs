@@ -89,7 +89,7 @@ namespace WinUI.Tests
                 t.Start();
                 try { open(); }
                 finally { t.Stop(); t.Dispose(); }
-                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left; messages: " + string.Join(" | ", Messages) + "; forms: " + opened);
+                if (late) throw new TimeoutException("script timed out with " + _steps.Count + " steps left; questions: " + string.Join(" | ", Questions) + "; messages: " + string.Join(" | ", Messages) + "; forms: " + opened);
             }
         }
 
