@@ -108,7 +108,6 @@ namespace WinUI.Tests
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             bool busy = false, stop = false;
             string seen = null;
-            List<Form> before = new List<Form>(EnumForms()).FindAll(f => f.Visible);
             Action tick = delegate
             {
                 foreach (Form f in new List<Form>(EnumForms()))
@@ -144,13 +143,7 @@ namespace WinUI.Tests
                 // A window that opens without a modal loop leaves the remaining steps to this loop.
                 while (_steps.Count > 0 && seen == null) { Application.DoEvents(); Thread.Sleep(20); }
             }
-            finally
-            {
-                stop = true; pump.Join(); marshal.Dispose();
-                // Windows the script's program left showing (a selector, a child form of a closed main window) are hidden, not closed
-                // (closing may ask, disposing crashed Mono): the next test's lookups and focus would take them for its own.
-                foreach (Form f in new List<Form>(EnumForms())) if (f.Visible && !before.Contains(f)) f.Hide();
-            }
+            finally { stop = true; pump.Join(); marshal.Dispose(); }
             if (DateTime.Now > end) throw new TimeoutException("UI script timed out with " + _steps.Count + " steps left; open: " + seen);
         }
 
