@@ -24,9 +24,9 @@ namespace WinUI.Tests
 
         public static void SignIn()
         {
-            // As Program.Main sets it for the client: Mono's PictureBox.LoadAsync keeps its connection
-            // when the form closes before the picture arrives, and the default of 2 would then be used up.
-            System.Net.ServicePointManager.DefaultConnectionLimit = 50;
+            // Program.Main sets 50 for the client's one run: Mono's PictureBox.LoadAsync keeps its connection when the
+            // form closes before the picture arrives, and a whole test run (one process) leaks more than 50 of them.
+            System.Net.ServicePointManager.DefaultConnectionLimit = 1000;
             FormBase ui = new FormBase();
             ui.DB.SetPostUrl(Url);
             ui.DB.TOKEN = Token;
