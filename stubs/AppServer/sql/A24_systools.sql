@@ -35,6 +35,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (2400006, 550, 'CREATESQL', '建表脚本', 'SYSTABLE.CREATESQL', 4, 2, 2, 1, '建表脚本', 300, 6, 3, 4, ''),
   (2400007, 550, 'MODIFYSQL', '改表脚本', 'SYSTABLE.MODIFYSQL', 4, 2, 2, 1, '改表脚本', 300, 6, 3, 5, ''),
   (2400008, 550, 'CREATESQL_DO', '生成建表脚本', '', 4, 64, 2, 1, '生成建表脚本', 0, 1, 1, 6, 'CREATESQL()');
+UPDATE syscolumn SET rowspan = 6 WHERE id IN (2400006, 2400007); -- the scripts: multi-line boxes of their six rows
 -- After the action the form reloads its record (SelectType Cascade), so the new scripts show.
 UPDATE syscolumn SET selecttype = 2 WHERE id = 2400008;
 
