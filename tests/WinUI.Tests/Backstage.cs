@@ -24,8 +24,8 @@ namespace WinUI.Tests
 
         public static void SignIn()
         {
-            // Program.Main sets 50 for the client's one run: Mono's PictureBox.LoadAsync keeps its connection when the
-            // form closes before the picture arrives, and a whole test run (one process) leaks more than 50 of them.
+            // Program.Main sets 50 for one run of the client. Mono's PictureBox.LoadAsync keeps its connection when the
+            // form closes before the picture arrives, and a test run is one process for every test, so it takes more.
             System.Net.ServicePointManager.DefaultConnectionLimit = 1000;
             FormBase ui = new FormBase();
             ui.DB.SetPostUrl(Url);
