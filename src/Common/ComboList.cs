@@ -371,6 +371,7 @@ namespace Normetro.Frame.Common
             {
                 string oldText = this.Text;
                 LoadData(""); 
+                this.SelectedIndex = -1; // binding selected row 0, which a click on it would then not change
                 this.Text = oldText;
                  
                 this._Loaded = true;
@@ -462,8 +463,9 @@ namespace Normetro.Frame.Common
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            // Mono's arrow opens the list only when it has rows, sized to them before OnDropDown: load them first.
-            LoadFirst();
+            // Mono's arrow opens the list only when it has rows, sized to them before OnDropDown: a press on it loads them first.
+            if (e.X >= this.Width - SystemInformation.VerticalScrollBarWidth - 4)
+                LoadFirst();
             base.OnMouseDown(e);
         }
 

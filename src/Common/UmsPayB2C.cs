@@ -40,7 +40,7 @@ namespace Normetro.Frame.Common
             {
                 if (jd["queryResCode"].Equals("0")) {
                     if (tableid == 0)
-                        db.ExecuteNonQueryStr("update tmpretail set umstype=4 where id=:1", itemId);
+                        db.ExecuteNonQueryStr("update tmpretail set refno=:1, umstype=4 where id=:2", jd["orderId"].ToString(), itemId);
                     else
                         db.ExecuteNonQuery("SetBusPay", tableid, itemId, jd["orderId"].ToString());
                     return true;

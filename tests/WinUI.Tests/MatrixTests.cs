@@ -342,7 +342,7 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 采购单 - 新增, a click on the arrow of the 入库仓 box: its list opens with the 3 stores the server gives, a
-        /// click on the second picks it and closes the list; opened again and left open, the list goes with the form.
+        /// click on the first row picks it and closes the list; opened again and left open, the list goes with the form.
         /// </summary>
         [Fact]
         public void StoreListOpensWithItsRowsAndGoesWithTheForm()
@@ -363,7 +363,7 @@ namespace WinUI.Tests
                   rows = cb.Items.Count;
                   if (list == null || !list.Visible) return;
                   height = list.Height;
-                  Press(list, 10, cb.ItemHeight * 3 / 2);
+                  Press(list, 10, cb.ItemHeight / 2);
               })
               .Then(() => { picked = cb.Text + (cb.DroppedDown ? " (open)" : ""); Press(cb, cb.Width - 4, cb.Height / 2); })
               .Then(() => { left = drop(); Click(Tool(doc, "btClose")); })
@@ -371,7 +371,7 @@ namespace WinUI.Tests
 
             Assert.Equal(3, rows);
             Assert.True(height >= 3 * cb.ItemHeight, "list of " + (list == null ? "none" : list.Size.ToString()));
-            Assert.Equal("淮海路店", picked);
+            Assert.Equal("南京路店", picked);
             Assert.True(left != null && left.IsDisposed);
         }
 
@@ -1022,7 +1022,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// The matrix's rules: an unknown style is refused by the style lookup (款号(..)不存在或已作废)
+        /// The matrix's rules: an unknown style, typed after a click into its box, is refused by the style lookup (款号(..)不存在或已作废)
         /// and leaves no matrix; 确定 without any quantity warns 请输入数量！ and saves nothing; a
         /// document without its own price shows no price box; entering a SKU that is already on the
         /// document adds to its line instead of adding a second one.
@@ -1048,7 +1048,7 @@ namespace WinUI.Tests
               .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
               .Then(() => Click(Tool(page.Parent, "toolInsert")))
               .Then(() => (m = Open<MatrixGrid>()) != null)
-              .Then(() => style("NOSUCH"))
+              .Then(() => { PanelEx p = Field<PanelEx>(m, "plStyle"); Press(p.Control, 10, p.Control.Height / 2); style("NOSUCH"); })
               .Then(() => (unknown = WaitError(m)) != null)
               .Then(() =>
               {

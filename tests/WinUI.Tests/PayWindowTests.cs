@@ -172,7 +172,8 @@ namespace WinUI.Tests
             Assert.Equal(master, p["DOCNO"]);
         }
         /// <summary>
-        /// From the till of S02, J200 (259) paid in parts: 银联商务 POS 通 50 (the till's merchant, by its POS number),
+        /// From the till of S02, J200 (259) paid in parts: 银联商务 POS 通 50 (the till's merchant, by its POS number; the
+        /// customer pays after the scan, which the gateway answers 用户支付中, and 查询 counts it),
         /// 收钱吧 50, 农信 50, 工行 50 and 通联 59, each gateway paid for its own part only (农信 waits unpaid though
         /// 收钱吧's part of the same bill is paid); the payment list names each pay type. Its return (the return bill's
         /// original set by SQL: the till has no way to name it) refunds each part through the same window, which
@@ -191,14 +192,14 @@ namespace WinUI.Tests
             bool[] added = new bool[1];
             Form[] win = new Form[1];
             List<string> asked = new List<string>(), shown = new List<string>();
-            string master = null, nx = null;
+            string master = null, nx = null, paying = null;
             int bill = 0, ret = 0;
             using (UmsGateway ums = new UmsGateway(18480, "UMSAPP", "UMSKEY"))
             try
             {
                 Ui.DB.ExecuteNonQueryStr("update sysparm set parmvalue=case parmcode when 3024 then :1 when 3025 then 'UMSAPP' else 'UMSKEY' end"
                     + " where cid=1 and parmcode in (3024, 3025, 3026)", ums.Url.TrimEnd('/'));
-                ui.Then(() => { bill = pm[0].ItemId; master = Func.ConvertStr(pm[0].MasterId); ums.Pay(master, 50m); });
+                ui.Then(() => { bill = pm[0].ItemId; master = Func.ConvertStr(pm[0].MasterId); });
                 for (int i = 0; i < cls.Length; i++)
                 {
                     int k = i;
@@ -207,6 +208,9 @@ namespace WinUI.Tests
                             master, prov[k], amt[k], k == 3 ? "15" + master : ""));
                     PayBy(ui, pay, cls[k], amt[k], added, win);
                     ui.Then(() => { UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789"; Call(win[0], "btPay_Click", null, EventArgs.Empty); });
+                    if (k == 0)
+                        ui.Then(() => (paying = UiScript.Find<TextBox>(win[0], "txMsg").Text).Contains("用户支付中"))
+                          .Then(() => { ums.Pay(master, 50m); Call(win[0], "btOK_Click", null, EventArgs.Empty); });
                     if (k == 2)
                         ui.Then(() => (nx = UiScript.Find<Label>(win[0], "lbPompt").Text).Contains("未支付"))
                           .Then(() => Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, :2, :3)", master, prov[k], amt[k]));
@@ -242,6 +246,7 @@ namespace WinUI.Tests
                 Assert.Equal(new[] { "退货成功", "退款成功！", "是否要退出系统？" }, ui.Messages.ToArray());
                 Assert.Equal(new[] { "确定要退货？", "确定要退款 " + Func.ToRMB(-50m) + "？", "确定要退款 " + Func.ToRMB(-50m) + "？",
                     "确定要退款 " + Func.ToRMB(-50m) + "？", "确定要退款 " + Func.ToRMB(-59m) + "？" }, asked.ToArray());
+                Assert.Contains("用户支付中", paying);
                 Assert.Contains("用户尚未支付", nx);
                 string[] names = { "POS 通", "收钱吧扫码", "农信支付", "工行支付", "通联支付" };
                 for (int i = 0; i < names.Length; i++)
