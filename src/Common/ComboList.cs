@@ -494,8 +494,10 @@ namespace Normetro.Frame.Common
                 if (GoNext != null)
                 {
                     selIndex = this.SelectedIndex; //bug fixed, avoid reset the value.
+                    this.DroppedDown = false;
                     GoNext(this, e);
                 }
+                e.SuppressKeyPress = true; // its '\r' would open the list again (OnKeyPress)
             }
             else if (e.KeyCode == Keys.Back)
             {
@@ -646,6 +648,7 @@ namespace Normetro.Frame.Common
             {
                 System.Diagnostics.Debug.WriteLine("OnTextUpdateImp");
                 LoadData(this._text);
+                this.SelectedIndex = -1; // as in LoadFirst: a click on the first row is then a change
                 if (!DroppedDown)
                     DroppedDown = true;
                 this.Text = this.selText = _text;

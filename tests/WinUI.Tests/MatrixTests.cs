@@ -342,7 +342,8 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 采购单 - 新增, a click on the arrow of the 入库仓 box: its list opens with the 3 stores the server gives, a
-        /// click on the first row picks it and closes the list; opened again and left open, the list goes with the form.
+        /// click on the first row picks it and closes the list. A name typed narrows the list: a click on its first row
+        /// picks it, and Return takes it and closes the list. Opened again and left open, the list goes with the form.
         /// </summary>
         [Fact]
         public void StoreListOpensWithItsRowsAndGoesWithTheForm()
@@ -351,7 +352,7 @@ namespace WinUI.Tests
             ComboList cb = null;
             Control list = null, left = null;
             int height = 0, rows = 0;
-            string picked = null;
+            string picked = null, typedClick = null, typedReturn = null;
             Func<Control> drop = () => (Control)typeof(ComboBox).GetField("listbox_ctrl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cb);
             RunModule(147, (main, ui) => ui
               .Then(() => { DataList l = ModuleDoc(147); if (l == null || l.B == null) return false; Click(Tool(l, "btInsert")); return true; })
@@ -365,14 +366,31 @@ namespace WinUI.Tests
                   height = list.Height;
                   Press(list, 10, cb.ItemHeight / 2);
               })
-              .Then(() => { picked = cb.Text + (cb.DroppedDown ? " (open)" : ""); Press(cb, cb.Width - 4, cb.Height / 2); })
+              .Then(() => { picked = cb.Text + (cb.DroppedDown ? " (open)" : ""); cb.SelectAll(); Type(cb, "淮"); })
+              .Then(() => cb.DroppedDown && cb.Items.Count == 1 && cb.GetItemText(cb.Items[0]) == "淮海路店")
+              .Then(() => Press(drop(), 10, cb.ItemHeight / 2))
+              .Then(() => { typedClick = cb.Text + (cb.DroppedDown ? " (open)" : ""); cb.SelectAll(); Type(cb, "南"); })
+              .Then(() => cb.DroppedDown && cb.Items.Count == 1 && cb.GetItemText(cb.Items[0]) == "南京路店")
+              .Then(() => Type(cb, "\r"))
+              .Then(() => { typedReturn = cb.Text + (cb.DroppedDown ? " (open)" : ""); Press(cb, cb.Width - 4, cb.Height / 2); })
               .Then(() => { left = drop(); Click(Tool(doc, "btClose")); })
               .Then(() => doc.IsDisposed));
 
             Assert.Equal(3, rows);
             Assert.True(height >= 3 * cb.ItemHeight, "list of " + (list == null ? "none" : list.Size.ToString()));
             Assert.Equal("南京路店", picked);
+            Assert.Equal("淮海路店", typedClick);
+            Assert.Equal("南京路店", typedReturn);
             Assert.True(left != null && left.IsDisposed);
+        }
+
+        /// <summary>Keys typed into a drop-down box as its window receives them; "\r" is Return (down, its character, up).</summary>
+        static void Type(ComboBox c, string keys)
+        {
+            MethodInfo wnd = typeof(ComboBox).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (char ch in keys)
+                foreach (int msg in ch == '\r' ? new[] { 0x100, 0x102, 0x101 } : new[] { 0x102 })
+                    wnd.Invoke(c, new object[] { Message.Create(c.Handle, msg, (IntPtr)(msg == 0x102 ? ch : (int)Keys.Return), IntPtr.Zero) });
         }
 
         /// <summary>A click (press and release) at (x, y) of a control, as its mouse events report it.</summary>
@@ -1025,7 +1043,7 @@ namespace WinUI.Tests
         /// The matrix's rules: an unknown style, typed after a click into its box, is refused by the style lookup (款号(..)不存在或已作废)
         /// and leaves no matrix; 确定 without any quantity warns 请输入数量！ and saves nothing; a
         /// document without its own price shows no price box; entering a SKU that is already on the
-        /// document adds to its line instead of adding a second one.
+        /// document adds to its line instead of adding a second one; a style narrowed by typing is taken by Return.
         /// </summary>
         [Fact]
         public void MatrixRefusesUnknownStylesAndEmptyEntriesAndAddsToExistingLines()
@@ -1066,7 +1084,9 @@ namespace WinUI.Tests
               .Then(() => !m.Visible)
               .Then(() => { first = Lines(1); Click(Tool(page.Parent, "toolInsert")); })
               .Then(() => (m = Open<MatrixGrid>()) != null)
-              .Then(() => style("S2601"))
+              .Then(() => { ComboList box = (ComboList)Field<PanelEx>(m, "plStyle").Control; box.SelectAll(); Type(box, "s26"); })
+              .Then(() => ((ComboList)Field<PanelEx>(m, "plStyle").Control).Items.Count > 0)
+              .Then(() => Type((ComboList)Field<PanelEx>(m, "plStyle").Control, "\r"))
               .Then(() => (g = Field<FlexCell.Grid>(m, "grid1")).Rows == 12)
               .Then(() =>
               {
