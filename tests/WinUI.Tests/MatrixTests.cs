@@ -1052,6 +1052,7 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=1");
             Func.UI.DB.ExecuteNonQueryStr("update buspur set qty=0 where id=1");
             MatrixGrid m = null;
+            ComboList box = null;
             FlexCell.Grid g = null, page = null;
             string unknown = null, first = null;
             bool priceBox = true;
@@ -1084,9 +1085,9 @@ namespace WinUI.Tests
               .Then(() => !m.Visible)
               .Then(() => { first = Lines(1); Click(Tool(page.Parent, "toolInsert")); })
               .Then(() => (m = Open<MatrixGrid>()) != null)
-              .Then(() => { ComboList box = (ComboList)Field<PanelEx>(m, "plStyle").Control; box.SelectAll(); Type(box, "s26"); })
-              .Then(() => ((ComboList)Field<PanelEx>(m, "plStyle").Control).Items.Count > 0)
-              .Then(() => Type((ComboList)Field<PanelEx>(m, "plStyle").Control, "\r"))
+              .Then(() => { box = (ComboList)Field<PanelEx>(m, "plStyle").Control; box.SelectAll(); Type(box, "s26"); })
+              .Then(() => box.Items.Count > 0)
+              .Then(() => Type(box, "\r"))
               .Then(() => (g = Field<FlexCell.Grid>(m, "grid1")).Rows == 12)
               .Then(() =>
               {
