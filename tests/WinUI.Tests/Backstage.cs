@@ -26,7 +26,10 @@ namespace WinUI.Tests
         {
             // Program.Main sets 50 for one run of the client. Mono's PictureBox.LoadAsync keeps its connection when the
             // form closes before the picture arrives, and a test run is one process for every test, so it takes more.
+            // The server's ServicePoint keeps the limit it was made with, and tests that log in without this (OfflineTests)
+            // make it with the default of 2: once two are kept, every request times out in GetRequestStream.
             System.Net.ServicePointManager.DefaultConnectionLimit = 1000;
+            System.Net.ServicePointManager.FindServicePoint(new Uri("http://" + Url + "/")).ConnectionLimit = 1000;
             FormBase ui = new FormBase();
             ui.DB.SetPostUrl(Url);
             ui.DB.TOKEN = Token;
