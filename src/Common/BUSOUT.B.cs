@@ -242,9 +242,9 @@ namespace Normetro.Frame.Common
             }
             //主表以外表公共索引与约束；
             string dlm = ";\r\n\r\n";
-            // A single collected column stays as a bare name and is never turned into a statement,
-            // so MultiIndex only acts with two or more unique columns.
-            if (multiidx && prisqls.Count > 1)
+            // The collected column names, one or more, are turned into a single unique index
+            // statement.
+            if (multiidx && prisqls.Count > 0)
             {
                 string inm = "";
                 foreach (string k in prisqls)
