@@ -396,7 +396,7 @@ END;", declare, sql);
                     if (T.DispKeyCol != null && _sqlls.ContainsKey(T.DispKeyCol))
                     {
                         string key = _sqlls[T.DispKeyCol];
-                        if (_ItemData.Table.Columns.Contains(key))
+                        if (_ItemData != null && _ItemData.Table.Columns.Contains(key))
                             _masterId = Func.ConvertStr(_ItemData[key]);
                     }
                     else if (_ItemData != null) _masterId = Func.ConvertStr(_ItemData["ID"]);
