@@ -553,8 +553,11 @@ namespace Normetro.Frame.Common
                 // paging, search, export, import and batch, then appends shortcut buttons.
                 if (_UI is PosMain)
                 {
-                    grid.DefaultRowHeight = 32;
-                    grid.DefaultFont = new Font("宋体", 11F);
+                    if (grid != null)
+                    {
+                        grid.DefaultRowHeight = 32;
+                        grid.DefaultFont = new Font("宋体", 11F);
+                    }
                     btFirst.Visible = btPrev.Visible = sep1.Visible = poGo.Visible = sep3.Visible = btNext.Visible
                 = btLast.Visible = sep5.Visible = poSiGo.Visible = sep6.Visible = poSum.Visible
                 = lbCond.Visible = cbCond.Visible = txCond.Visible = btCond.Visible
