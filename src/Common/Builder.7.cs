@@ -24,7 +24,11 @@ namespace Normetro.Frame.Common
                 if (n < 2 || n > 50)
                     ShowWarning("数量在2-50之间");
                 else
+                {
                     Const.DROP_NUM = n;
+                    _GRIDSQL = null;
+                    gridSql = null;
+                }
             }
         }
 
@@ -179,6 +183,8 @@ namespace Normetro.Frame.Common
                             gridSku.Cell(j, 2).Text = dr[1].ToString();
                             if (gridSku.Cols > 3)
                                 gridSku.Cell(j, 3).Text = Func.ConvertStr(dr[2]);
+                            if (gridSku.Cols > 4)
+                                gridSku.Cell(j, 4).Text = Func.ConvertStr(dr[3]);
                         }
                     }
                     gridSku.Column(1).AutoFit();
