@@ -308,7 +308,7 @@ end;");
                     if (!gridSku.Visible) gridSku.Visible = true;
                     // Data rows run from 1 to Rows-1. Moving past either end leaves focus where it
                     // is.
-                    int row = gridSku.ActiveCell.Row;
+                    int row = gridSku.ActiveCell == null ? 0 : gridSku.ActiveCell.Row;
                     if (e.KeyCode == Keys.Down)
                         row++;
                     else
@@ -453,7 +453,7 @@ end;");
             // A child of a parent that cannot be saved is locked, unless the parent is marked
             // Always.
             if (_PB != null && !_PB.canSave && !_PB.Always)
-                b新增 = b物删 = b删除 = b撤回 = b提交 = canSave = false;
+                b新增 = b物删 = b删除 = b撤回 = b提交 = b提交打印 = canSave = false;
             bool b业务打印 = !isAdd && T.ID != 734 && T.ShowTypes(ShowType.BusPrint);
             if (T.IsView) b新增 = false;
 
