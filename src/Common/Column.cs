@@ -306,15 +306,15 @@ namespace Normetro.Frame.Common
                         ss.Add(condition);
                     }
                 }
-                // Results are capped by Const.DROP_NUM through rownum. The {0} placeholders left
-                // in the LIKE conditions are filled with the search text later. innerJoin[0] is
-                // added to the FROM clause and innerJoin[1] to the WHERE clause.
-                fSql = string.Format("SELECT * FROM (\r\nSELECT {0} FROM {1} WHERE {2} {3} {4} {5}\r\n) where rownum<=" + Const.DROP_NUM
+                // Results are capped through rownum by Const.DROP_NUM as it is at each call. The {0}
+                // placeholders left in the LIKE conditions are filled with the search text later.
+                // innerJoin[0] is added to the FROM clause and innerJoin[1] to the WHERE clause.
+                fSql = string.Format("SELECT * FROM (\r\nSELECT {0} FROM {1} WHERE {2} {3} {4} {5}\r\n) where rownum<="
                     , string.Join(",", cs.ToArray()), t.AliasName + innerJoin[0], t.CIDFilter + innerJoin[1]
                     , ss.Count > 0 ? " AND (" + string.Join(" OR ", ss.ToArray()) + ")" : "", AllCascadeFilter
                     , t.GetOrderBy());
             }
-            return fSql;
+            return fSql + Const.DROP_NUM;
 
         }
 
@@ -938,9 +938,9 @@ namespace Normetro.Frame.Common
                 // 0 means not computed. Every branch sets 1 or 2.
                 if (_fieldInfo == 0)
                 {
-                    // Compares with lowercase "decode", while StatusSql writes "DECODE".
-                    // Single-choice statuses therefore give 1 here as well.
-                    if (IsStatus) _fieldInfo = StatusSql.Contains("decode") ? 2 : 1; //不用decode是增加状态
+                    // Compares with "DECODE", as StatusSql writes it.
+                    // Single-choice statuses therefore give 2 here.
+                    if (IsStatus) _fieldInfo = StatusSql.Contains("DECODE") ? 2 : 1; //不用decode是增加状态
                     else if (DataType == DataType.Boolean) _fieldInfo = 2;
                     else _fieldInfo = DataType == DataType.Decimal ? 1 : 2;
                 }
