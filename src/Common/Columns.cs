@@ -54,14 +54,15 @@ namespace Normetro.Frame.Common
             foreach (Column c in _rows2.Values)
             {
                 sc = c;
-                if (Column.SortId < sc.SortId && !r2.ContainsKey(Column.ColumnName))
+                if (Column.SortId < sc.SortId && !r2.ContainsKey(Column.ColumnName) && !_rows2.ContainsKey(Column.ColumnName))
                     r2.Add(Column.ColumnName, Column);
                 r2.Add(sc.ColumnName, sc);
             }
             if (!r.ContainsValue(Column))
             {
                 r.Add(Column.ID, Column);
-                r2.Add(Column.ColumnName, Column);
+                if (!r2.ContainsKey(Column.ColumnName))
+                    r2.Add(Column.ColumnName, Column);
             }
             _rows = r;
             _rows2 = r2;
@@ -141,7 +142,7 @@ namespace Normetro.Frame.Common
         {
             if (_rows.ContainsKey(col.ID))
                 _rows.Remove(col.ID);
-            if (_rows2.ContainsKey(col.ColumnName))
+            if (_rows2.ContainsKey(col.ColumnName) && _rows2[col.ColumnName] == col)
                 _rows2.Remove(col.ColumnName);
         }
         #region IEnumerable 成员
