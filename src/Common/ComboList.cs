@@ -501,6 +501,7 @@ namespace Normetro.Frame.Common
             }
             else if (e.KeyCode == Keys.Back)
             {
+                selChar = Keys.None;
                 base.OnKeyDown(e);
             }
             else
