@@ -111,8 +111,11 @@ namespace Normetro.Frame.Common
                         // Negative keys stand in for tables looked up by name and not found, so
                         // later lookups of the same name hit the cache instead of querying again.
                         // With three cached entries the key is -3. After a removal the count can
-                        // repeat an existing negative key, and Dictionary.Add then throws.
-                        _rows.Add(-_rows.Count, null);   //不存在的加上
+                        // repeat an existing negative key, so the next free key below it is taken.
+                        int missKey = -_rows.Count;
+                        while (_rows.ContainsKey(missKey))
+                            missKey--;
+                        _rows.Add(missKey, null);   //不存在的加上
                         _rows2.Add(tableName, null);
                     }
                 }
@@ -649,6 +652,7 @@ namespace Normetro.Frame.Common
         private Dictionary<string, AttribDef> _rowsPro;
         private Dictionary<string, AttribDef> _rowsBuy;
         private Dictionary<string, AttribDef> _rowsMat;
+        private readonly object _rowsLock = new object();
 
         public AttribDefs()
         {
@@ -675,24 +679,30 @@ namespace Normetro.Frame.Common
         {
             get
             {
-                if (_rows == null)
+                lock (_rowsLock)
                 {
-                    _rows = new Dictionary<string, AttribDef>();
-                    _rowsDtl = new Dictionary<string, AttribDef>();  //扩展属性明细
-                    DataSet ds = Func.UI.DB.ExecuteDataSetStr(SQL.Replace("{0}", "defattribdef")
-                        .Replace("ID,AttribDef,AttribDefName,IsAllow,IsRequired,IsCube", "ID,AttribDef,AttribDefName,IsAllow,IsRequired,IsCube,IsDetail"), new object[] { Func.UI.CID });
-
-                    foreach (DataRow dr in ds.Tables[0].Rows)
+                    Dictionary<string, AttribDef> rows = _rows;
+                    if (rows == null)
                     {
-                        AttribDef ad = new AttribDef(dr);
-                        _rows.Add(ad.AttrbNo, ad);
+                        rows = new Dictionary<string, AttribDef>();
+                        Dictionary<string, AttribDef> rowsDtl = new Dictionary<string, AttribDef>();  //扩展属性明细
+                        DataSet ds = Func.UI.DB.ExecuteDataSetStr(SQL.Replace("{0}", "defattribdef")
+                            .Replace("ID,AttribDef,AttribDefName,IsAllow,IsRequired,IsCube", "ID,AttribDef,AttribDefName,IsAllow,IsRequired,IsCube,IsDetail"), new object[] { Func.UI.CID });
 
-                        //扩展属性明细
-                        if (ad.IsDetail)
-                            _rowsDtl.Add(ad.AttrbNo, ad);
+                        foreach (DataRow dr in ds.Tables[0].Rows)
+                        {
+                            AttribDef ad = new AttribDef(dr);
+                            rows.Add(ad.AttrbNo, ad);
+
+                            //扩展属性明细
+                            if (ad.IsDetail)
+                                rowsDtl.Add(ad.AttrbNo, ad);
+                        }
+                        _rowsDtl = rowsDtl;
+                        _rows = rows;
                     }
+                    return rows;
                 }
-                return _rows;
             }
         }
 
