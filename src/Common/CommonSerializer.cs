@@ -78,7 +78,7 @@ namespace Normetro.Frame.Common
         /// <returns></returns>
         public virtual string SerializeToStr(object obj)
         {
-            return Encoding.UTF8.GetString(Serialize(obj));
+            return Convert.ToBase64String(Serialize(obj));
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Normetro.Frame.Common
         /// <returns></returns>
         public virtual object DeserializeFromStr(string str, Type type)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(str);
+            byte[] bytes = Convert.FromBase64String(str);
             return Deserialize(bytes, type);
         }
 
