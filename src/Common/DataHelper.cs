@@ -217,7 +217,7 @@ namespace Normetro.Frame.Common
         public StatusDt GetByVal(int statusValue)
         {
             if (_rows2.ContainsKey(statusValue)) return _rows2[statusValue];
-            else if (statusValue == int.MaxValue) return _rows2[_rows2.Count - 1];
+            else if (statusValue == int.MaxValue && _rows2.Count > 0) return new List<StatusDt>(_rows2.Values)[_rows2.Count - 1];
             else return null;
         }
 
