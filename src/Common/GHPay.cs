@@ -240,7 +240,7 @@ namespace Normetro.Frame.Common
             {
                 // This sets the process-wide protocol flags on every call, so it affects every
                 // later request in the process.
-                ServicePointManager.SecurityProtocol = (SecurityProtocolType)(SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Ssl3); //适用于.NET4.5
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12; //适用于.NET4.5
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 if (headers != null)
                 {
@@ -269,7 +269,7 @@ namespace Normetro.Frame.Common
             /// </summary>
             public static string PostData(string url, string data, string contentType = "application/x-www-form-urlencoded; charset=UTF-8")
             {
-                ServicePointManager.SecurityProtocol = (SecurityProtocolType)(SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Ssl3); //适用于.NET4.5
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12; //适用于.NET4.5
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                 req.ContentType = contentType;
                 req.Method = "POST";
