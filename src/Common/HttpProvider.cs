@@ -188,7 +188,7 @@ namespace Normetro.Frame.Common
                 WebRequest req = WebRequest.Create(url);
                 req.Timeout = 1000;// 超时时间 
                 req.GetResponse();
-                return false;
+                return true;
             }
             catch
             {
