@@ -100,7 +100,7 @@ namespace Normetro.Frame.Common
                     if ((disp == "" || m.DispName.Contains(disp)) && (level == "" || m.AllLevel.StartsWith(level))
                          && !(grade != "" && m.ModuleLevel != Func.ConvertInt(grade)))
                     {
-                        if (glevels.Count > 0)
+                        if (parent != "")
                         {
                             foreach (string l in glevels)
                                 if (m.AllLevel.StartsWith(l))
