@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using System.Web;
+using System.Security;
 using System.Security.Cryptography;
 using System.Data;
 using System.Net;
@@ -105,7 +106,7 @@ namespace Normetro.Frame.Common
                          "</Message></Finance>";
             // The amount uses decimal.ToString under the current culture and keeps its scale, so
             // 12.50m is sent as "12.50". OutTransDate is local time, for example 20240105093015.
-            msg = string.Format(msg, code, famt, masterid, merchantId, merInstId, DateTime.Now.ToString("yyyyMMddHHmmss"), terminalId, info, opUserId);
+            msg = string.Format(msg, code, famt, masterid, merchantId, merInstId, DateTime.Now.ToString("yyyyMMddHHmmss"), terminalId, SecurityElement.Escape(info), opUserId);
             //发送http post请求
             string ret = doRequest(msg, ref data);
 
@@ -203,7 +204,7 @@ namespace Normetro.Frame.Common
         {
             // ServicePointManager.SecurityProtocol is process-wide, so this affects every later
             // HTTPS call in the process.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.ContentType = contentType;
