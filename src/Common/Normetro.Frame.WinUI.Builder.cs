@@ -273,7 +273,7 @@ namespace Normetro.Frame.Common
                 jOut.error = jObj["msg"].ToString();
                 ShowWarning(jOut.error);
             }
-            return new JsonOut();
+            return jOut;
         }
 
         public JsonOut WXMITEMP_GET(string jin)
