@@ -432,9 +432,9 @@ namespace Normetro.Frame.Common
         #region cmd
         public OracleCommand BuildCommandStr(string sql, params object[] args)
         {
-            // Passes an array whose items are CommandType.Text and the args array, so they are
-            // bound as two parameters, p1 and p2, not as the command type.
-            return BuildCommandStr(sql, 0, new object[] { CommandType.Text, args });
+            // Builds a text command with no result-set outputs; the args are bound as p1, p2,
+            // and so on.
+            return BuildCommand(sql, 0, CommandType.Text, args);
         }
         public OracleCommand BuildCommandStr(string sql, int rsts, params object[] args)
         {
