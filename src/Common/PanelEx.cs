@@ -350,7 +350,7 @@ namespace Normetro.Frame.Common
 						i++;
 						if(dt.StatusValue == Func.ConvertInt(val))
 						{
-							(Control as ComboBoxFlat).SelectedIndex = i;
+							(Control as ComboBoxFlat).SelectedIndex = (Control as ComboBoxFlat).Items.IndexOf(dt.StatusName);
 							break;
 						}
 					}
@@ -1161,7 +1161,7 @@ namespace Normetro.Frame.Common
 						"  (b.store {3} or b.storename {3}))";
 					strs = GetCodeSql("", C.DispName, kv[0]);
 					strs[0] = string.Format(store, C.Table.RealTable, mastercolumn,
-						main.RealTable, strs[0].TrimEnd(')').TrimStart('('));
+						main.TableName, strs[0].TrimEnd(')').TrimStart('('));
 				}
 				else
 				{
@@ -1456,7 +1456,7 @@ namespace Normetro.Frame.Common
 					if (p % 1000 == 0)
 					{
 						sb.Remove(sb.Length - 1, 1);
-						v_real.Add("\r\n" + real + " IN (" + sb + ")");
+						real_Disp.Add("\r\n" + real + " IN (" + sb + ")");
 						c_real.Add(dis + " IN (" + sb + ")");
 						sb.Remove(0, sb.Length);
 					}
@@ -1464,7 +1464,7 @@ namespace Normetro.Frame.Common
 				if (sb.Length > 0)
 				{
 					sb.Remove(sb.Length - 1, 1);
-					v_real.Add("\r\n" + real + " IN (" + sb + ")");
+					real_Disp.Add("\r\n" + real + " IN (" + sb + ")");
 					c_real.Add(dis + " IN (" + sb + ")");
 				}
 			}
@@ -1803,7 +1803,7 @@ namespace Normetro.Frame.Common
 							int minsize = C.Precision;
 							if (dlg.Filter.StartsWith("图片文件"))
 							{
-								if (".jpg.gif.png.bmp".Contains(upload.Extension))
+								if (".jpg.gif.png.bmp".Contains(upload.Extension.ToLower()))
 								{
 									if (Func.ConvertInt(C.CustomFormat) > 0) maxsize = Func.ConvertInt(C.CustomFormat);
 									if (kb > maxsize)
