@@ -45,9 +45,10 @@ namespace Normetro.Frame.Common
                 // Looks up the original sale by its check number. On a paid sale (status 3 or 5),
                 // getQuery puts the first tender's sub_tender_desc in error, and that value
                 // becomes original_tender_sn. Otherwise error holds a status or error text, or
-                // stays empty, and only the empty case stops the refund here.
-                var q = Query(DB, staffid, storeid, strno, userid).error;
-                if (Func.IsNull(q))
+                // stays empty, and the refund stops here unless the sale is paid and has a description.
+                var qr = Query(DB, staffid, storeid, strno, userid);
+                var q = qr.error;
+                if (!qr.success || Func.IsNull(q))
                     Func.ThrowExp("原单没有找到");
 
                 var tenders = new JObject();
