@@ -76,14 +76,14 @@ namespace Normetro.Frame.Common
 
                 object val = null;
 
-                if (sql.Contains(";"))
+                if (sqls.Contains(";"))
                 {
-                    string[] list = sql.Split(';');
+                    string[] list = sqls.Split(';');
                     foreach (string s in list)
                     {
                         if (s.Trim().Length > 0)
                         {
-                            cmd.CommandText = s;
+                            cmd.CommandText = string.Format(s, args);
                             val = cmd.ExecuteScalar();
                         }
                     }
@@ -123,14 +123,14 @@ namespace Normetro.Frame.Common
                 cmd.Transaction = trans;
                 int cnt = 0;
 
-                if (sql.Contains(";"))
+                if (sqls.Contains(";"))
                 {
-                    string[] list = sql.Split(';');
+                    string[] list = sqls.Split(';');
                     foreach (string s in list)
                     {
                         if (s.Trim().Length > 0)
                         {
-                            cmd.CommandText = s;
+                            cmd.CommandText = string.Format(s, args);
                             cnt += cmd.ExecuteNonQuery();
                         }
                     }
@@ -174,15 +174,15 @@ namespace Normetro.Frame.Common
                 cmd.Connection = NewConnect;
 
                 ///连续执行SQL
-                if (sql.Contains(";"))
+                if (sqls.Contains(";"))
                 {
-                    string[] list = sql.Split(';');
+                    string[] list = sqls.Split(';');
                     int i = 1;
                     foreach (string s in list)
                     {
                         if (s.Trim().Length > 0)
                         {
-                            cmd.CommandText = s.Trim();
+                            cmd.CommandText = string.Format(s, args).Trim();
                             DataSet d = new DataSet();
                             NewAdapter(cmd).Fill(d);
                             if (d.Tables.Count > 0)
@@ -213,7 +213,7 @@ namespace Normetro.Frame.Common
                 SqlCeDataAdapter dad = NewAdapter("select * from " + tablename);
                 NewBuilder(dad);
                 dad.TableMappings.Add(tablename, ds.Tables[0].TableName);
-                return dad.Update(ds);
+                return dad.Update(ds, tablename);
             }
             catch (Exception ex)
             {
