@@ -328,6 +328,16 @@ namespace Normetro.Frame.Common
                     { param.SqlDbType = SqlDbType.Int; }
                     else if (arg is Int64)
                     { param.SqlDbType = SqlDbType.BigInt; }
+                    else if (arg is double)
+                    { param.SqlDbType = SqlDbType.Float; }
+                    else if (arg is short)
+                    { param.SqlDbType = SqlDbType.SmallInt; }
+                    else if (arg is byte)
+                    { param.SqlDbType = SqlDbType.TinyInt; }
+                    else if (arg is Guid)
+                    { param.SqlDbType = SqlDbType.UniqueIdentifier; }
+                    else if (arg is byte[])
+                    { param.SqlDbType = SqlDbType.VarBinary; if (((byte[])arg).Length > 8000) param.Size = -1; }
                     else if (arg != null)
                         param.SqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType), arg.GetType().Name);
                 }
