@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;
+using System.Text.RegularExpressions;
 using Normetro.Frame.WinUI;
 
 
@@ -1049,9 +1050,9 @@ end if;
                         {
                             i++;
                             frm += ", " + t.RealTable + " t" + i;
-                            // The filter is upper-cased before the table name is replaced, so the
-                            // replacement only matches when TableName is itself upper case.
-                            wh += string.Format(" AND {0}=t{1}.ID(+) AND {2} ", f, i, t.DataFilter.ToUpper().Replace(t.TableName, "t" + i));
+                            // The table name is replaced in the filter without regard to case,
+                            // and the rest of the filter text is kept as written.
+                            wh += string.Format(" AND {0}=t{1}.ID(+) AND {2} ", f, i, Regex.Replace(t.DataFilter, Regex.Escape(t.TableName), "t" + i, RegexOptions.IgnoreCase));
                         }
                     }
                 }
