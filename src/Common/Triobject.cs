@@ -32,7 +32,7 @@ namespace Normetro.Frame.Common
             if (obj is Triobject)
             {
                 Triobject tobj = (Triobject)obj;
-                return this.first == tobj.First && this.second == tobj.Second && this.third == tobj.Third;
+                return object.Equals(this.first, tobj.First) && object.Equals(this.second, tobj.Second) && object.Equals(this.third, tobj.Third);
             }
             else
                 return base.Equals(obj);
