@@ -403,17 +403,18 @@ namespace Normetro.Frame.Common
             if (!(parameters == null || parameters.Count == 0))
             {
                 int i = 0;
-                // Values are joined in dictionary order, unsorted and unencoded. Only the signed
-                // string is sorted.
+                // Values are joined in dictionary order, unsorted, and URL-encoded except "sign",
+                // which signParam has already encoded. Only the signed string is sorted.
                 foreach (string key in parameters.Keys)
                 {
+                    string value = key == "sign" ? parameters[key] : HttpUtility.UrlEncode(parameters[key], charset);
                     if (i > 0)
                     {
-                        reqsb.AppendFormat("&{0}={1}", key, parameters[key]);
+                        reqsb.AppendFormat("&{0}={1}", key, value);
                     }
                     else
                     {
-                        reqsb.AppendFormat("{0}={1}", key, parameters[key]);
+                        reqsb.AppendFormat("{0}={1}", key, value);
                     }
                     i++;
                 }
@@ -427,10 +428,12 @@ namespace Normetro.Frame.Common
             // no parameters.
             req = reqsb.ToString();
 
-            Stream responseStream = request.GetResponse().GetResponseStream();
-            StreamReader sr = new StreamReader(responseStream);
-
-            return sr.ReadToEnd();
+            using (WebResponse response = request.GetResponse())
+            using (Stream responseStream = response.GetResponseStream())
+            using (StreamReader sr = new StreamReader(responseStream))
+            {
+                return sr.ReadToEnd();
+            }
         }
         /**
          * 构造待签名串
@@ -484,8 +487,8 @@ namespace Normetro.Frame.Common
                 String reqStr = BuildParamStr(param);
                 String priTmp = RSAPrivateKeyJava2DotNet(PRIKEY);
                 String sign = RSASignCSharp(reqStr, priTmp, "SHA1", "UTF-8");
-                // The form body is written with raw values, so the Base64 signature is URL-encoded
-                // here to keep its "+", "/" and "=" intact. No other value is encoded.
+                // The Base64 signature is URL-encoded here to keep its "+", "/" and "=" intact.
+                // The other values are encoded when the form body is written.
                 return HttpUtility.UrlEncode(sign, System.Text.Encoding.UTF8);
             }
         }
