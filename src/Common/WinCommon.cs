@@ -65,6 +65,7 @@ namespace Normetro.Frame.Common
                     ((RadioButton)btnc).Checked = (Selecteds & oiVal) > 0;
                 }
                 btnc.AutoSize = true;
+                btnc.Click += new EventHandler(control_Click);
                 btnc.AutoEllipsis = true;
                 btnc.Tag = oiVal;
                 btnc.Text = this.DVS[oiVal];
