@@ -116,6 +116,7 @@ namespace System.Windows.Forms
                         //边框高亮显示
                         g.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
                         p.Dispose();
+                        g.Dispose();
                     }
 
                     m.Result = IntPtr.Zero;
