@@ -19,6 +19,7 @@ namespace Normetro.Frame.WinUI
         public string CCode;
         private System.Timers.Timer timer1;
         private HttpProvider _dp;
+        private int _running;
 
         public AutoSvrItem()
         {
@@ -63,6 +64,8 @@ namespace Normetro.Frame.WinUI
         {
             // Dispose clears Enabled, so a tick that arrives after closing does nothing.
             if (!timer1.Enabled) return;
+            // A tick that arrives while the previous pass is still running is skipped.
+            if (Interlocked.CompareExchange(ref _running, 1, 0) != 0) return;
             try
             {
                 ShowTime();
@@ -149,6 +152,10 @@ namespace Normetro.Frame.WinUI
             {
                 Output("自动运行", ex);
                 Logger("自动运行", Func.GetErrMsg(ex));
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _running, 0);
             }
         }
 
