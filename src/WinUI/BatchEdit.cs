@@ -348,6 +348,7 @@ namespace Normetro.Frame.WinUI
                             B.SetExprValue(r, fk, r[fk2]);
                         else if (!B.Grid.Row(rowindex).Locked)
                             r[fk] = r[fk2];
+                        rowindex++;
                     }
                 }
                 else
@@ -371,7 +372,7 @@ namespace Normetro.Frame.WinUI
                     {
                         // With the checkbox on, only rows already in the Modified state are
                         // touched, and every other row is left as it was.
-                        if (ckSel.Checked && r.RowState != DataRowState.Modified) continue;
+                        if (ckSel.Checked && r.RowState != DataRowState.Modified) { rowindex++; continue; }
                         if (batron)
                         {
                             decimal ov = Func.ToMoney(r[fk]), nv = 0;
