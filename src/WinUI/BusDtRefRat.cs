@@ -107,7 +107,7 @@ namespace Normetro.Frame.WinUI
             c.PermisType = (int)PermisType.Edit;
             // The stock column is added only when it is not hidden and the store has an edit ID
             // above zero.
-            if (Orig != null && !ShowNull(true))
+            if (!ShowNull(true) && Orig != null)
                 {
                 OrigId = Orig.GetEditID();
                 if (OrigId > 0)
