@@ -258,6 +258,7 @@ namespace Normetro.Frame.WinUI
 				// Tag toggles between the search state (true) and the edit state; leaving edit
 				// mode saves pending transfers before reloading.
 				bool flag = !this.btSearch.Tag.ConvertFlg();
+				if (flag && !this.OnSave()) return;
 				this.btSearch.Tag = flag;
 				if (!flag)
 				{
@@ -428,12 +429,16 @@ namespace Normetro.Frame.WinUI
 		private void gridStyle2_EnterRow(object Sender, FlexCell.Grid.EnterRowEventArgs e)
 		{
 			int row = gridStyle2.ActiveCell.Row;
-			if (this.dtStyle.Rows.Count >= row && row > 0)
-				FormMain.Instance.SetImage(this.dtStyle.Rows[row - 1]);
+			// The style is looked up by the ID in column 0, as the list may be filtered.
+			if (row > 0)
+			{
+				DataRow[] drs = this.dtStyle.Select("ID=" + gridStyle2.Cell(row, 0).Text.ConvertInt());
+				if (drs.Length > 0) FormMain.Instance.SetImage(drs[0]);
+			}
 		}
 		private void grid_KeyDown(object Sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			BusRation.Grid_KeyDown(this.grid, e, 3, 1);
+			BusRation.Grid_KeyDown((Grid)Sender, e, 3, 1);
 		}
 		private void tabControl1_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
