@@ -295,6 +295,7 @@ namespace Normetro.Frame.WinUI
                 // The Tag toggles between query mode (true) and edit mode (false). Each click
                 // flips it.
                 bool flag = !Func.ConvertFlg(this.btSearch.Tag);
+                if (flag && !this.OnSave()) return;
                 this.btSearch.Tag = flag;
 
                 if (!flag) /// 确定保存退出
@@ -444,9 +445,12 @@ namespace Normetro.Frame.WinUI
 		private void gridStyle2_EnterRow(object Sender, Grid.EnterRowEventArgs e)
 		{
 			int row = this.gridStyle2.ActiveCell.Row;
-            // dtStyle rows are used by grid index here, which lines up only while the style list
-            // is unfiltered.
-            if (this.dtStyle.Rows.Count >= row && row > 0) FormMain.Instance.SetImage( this.dtStyle.Rows[ row - 1]);
+            // The dtStyle row is looked up by the ID held in column 0 of the grid row.
+            if (row > 0)
+            {
+                DataRow[] drs = this.dtStyle.Select("ID=" + Func.ConvertInt(this.gridStyle2.Cell(row, 0).Text));
+                if (drs.Length > 0) FormMain.Instance.SetImage( drs[0]);
+            }
 		}
 
 		private void txBatchQty_DoubleClick(object sender, EventArgs e)
