@@ -369,7 +369,8 @@ namespace Normetro.Frame.WinUI
                 {
                     // 修改操作人密码
                     DB.ExecuteNonQueryStr("UPDATE SysUser SET LoginPswd=:1 WHERE ID=:2", changePswd, Query);
-                    User.LoginPswd = changePswd;
+                    if (Query == User.ID)
+                        User.LoginPswd = changePswd;
                 }
                 userWait1.ShowMessage("密码修改成功", 0.5);
             }
