@@ -417,11 +417,13 @@ namespace Normetro.Frame.WinUI
             try
             {
                 Func.UI = this;
+                bool byArgs = false;
                 if (Tag is string[])
                 {
                     string[] ss = (string[])Tag;
                     if (ss.Length > 6 && ss[0] == "-c" && ss[2] == "-w" && ss[4] == "-u")
                     {
+                        byArgs = true;
                         txCompany.Text = ss[1];
                         txUrl.Text = ss[3];
                         txUser.Text = ss[5];
@@ -445,11 +447,11 @@ namespace Normetro.Frame.WinUI
                     SYSName = "示例云";
                 }
                 this.Text = SYSName;
-                txUrl.Text = FormBase.GetAppSet("Url");
-                txCompany.Text = FormBase.GetAppSet("Company");
+                if (!byArgs) txUrl.Text = FormBase.GetAppSet("Url");
+                if (!byArgs) txCompany.Text = FormBase.GetAppSet("Company");
                 txUser.CharacterCasing = CharacterCasing.Upper;
                 txCompany.KeyPress += new KeyPressEventHandler(tx_KeyPress);
-                txUser.Text = FormBase.GetAppSet("User");
+                if (!byArgs) txUser.Text = FormBase.GetAppSet("User");
                 ckOff.Visible = FormBase.GetAppSet("CanOffPos") == "1";
                 ckRem.Checked = FormBase.GetAppSet("Flag").ConvertFlg();
                 ckOff.Checked = FormBase.GetAppSet("FlagOff").ConvertFlg();
