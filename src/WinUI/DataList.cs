@@ -254,10 +254,13 @@ namespace Normetro.Frame.WinUI
             this.Name = "DataList";
             this.Padding = new System.Windows.Forms.Padding(3);
             this.Text = "eBoss";
+            this.DoubleClick -= new System.EventHandler(this.DataList_DoubleClick);
+            this.KeyDown -= new System.Windows.Forms.KeyEventHandler(this.DataList_KeyDown);
             this.DoubleClick += new System.EventHandler(this.DataList_DoubleClick);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.DataList_KeyDown);
             this.KeyPreview = true;
             ((System.ComponentModel.ISupportInitialize)(this.toolNavi)).EndInit();
+            this.toolNavi.ResumeLayout(true);
             this.plChild.ResumeLayout(true);
             this.gbMain.ResumeLayout(true);
             this.userWait1.Size = this.plChild.Size;
