@@ -139,6 +139,7 @@ namespace Normetro.Frame.WinUI
             this.dataGrid1.RowPrePaint += new System.Windows.Forms.DataGridViewRowPrePaintEventHandler(this.dataGrid1_RowPrePaint);
             this.dataGrid1.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dataGrid1_DataError);
             this.dataGrid1.CellParsing += new System.Windows.Forms.DataGridViewCellParsingEventHandler(this.dataGrid1_CellParsing);
+            this.dataGrid1.UserDeletingRow += new System.Windows.Forms.DataGridViewRowCancelEventHandler(this.dataGrid1_UserDeletingRow);
             // 
             // eID
             // 
@@ -572,7 +573,9 @@ namespace Normetro.Frame.WinUI
 
             // Re-reads only to refresh the execute flag; the grid is not rebound here, so the cell
             // being edited keeps its state.
-            DataSet ds = DB.ExecuteDataSetMT("GetPosTmpDisEx", 2, new object[] { POS.ItemId, DISID });
+            DataSet ds = Func.HasProc("GETPOSTMPDISEX2")
+                ? DB.ExecuteDataSetMT("GetPosTmpDisEx2", 2, new object[] { POS.ItemId, DISID, SCALE })
+                : DB.ExecuteDataSetMT("GetPosTmpDisEx", 2, new object[] { POS.ItemId, DISID });
             // The second result table carries one flag cell that decides whether the list
             // qualifies for execution.
             btOK.Visible = ds.Tables[1].Rows[0][0].ConvertFlg();
