@@ -320,12 +320,12 @@ namespace Normetro.Frame.WinUI
                     ds = ecapi.ExecuteDataSet("ECAPI_GETADJID", lastTime, endTime, code, Func.Join(ecstore));
                     foreach (DataRow dr in ds.Tables[0].Rows)
                     {
-                        // dr[0] and dr[1] are the two keys returned by ECAPI_GETADJID. The first
-                        // empty result stops the whole download, not just that document.
+                        // dr[0] and dr[1] are the two keys returned by ECAPI_GETADJID. An
+                        // empty result skips only that document.
                         ds1 = ecapi.ExecuteDataSetMT("ECAPI_GETADJ", 2, dr[0], dr[1]);
                         if (ds1.Tables.Count == 0 || ds1.Tables[0].Rows.Count == 0)
                         {
-                            break;
+                            continue;
                         }
                         // A document is saved only when it arrives with a non-empty line table.
                         if (ds1.Tables.Count == 2 && ds1.Tables[1].Rows.Count > 0) DB.ExecuteNonQuery("ECADJ_SETDS", CID, Func.GetXml(ds1));
@@ -985,15 +985,17 @@ public string PostHttp(string body)
     req.ContentLength = data.Length;
     // ContentLength is set from the UTF-8 byte count, not the string length, so bodies containing
     // Chinese text are framed correctly.
-    req.GetRequestStream().Write(data, 0, data.Length);
-    HttpWebResponse rsp = (HttpWebResponse)req.GetResponse();
-    StreamReader read = new StreamReader(rsp.GetResponseStream());
-    string response = read.ReadToEnd();
-    rsp.Close();
-    read.Close();
-    req.Abort();
-    rsp.Close();
-    return response;
+    using (Stream reqStream = req.GetRequestStream()) reqStream.Write(data, 0, data.Length);
+    using (HttpWebResponse rsp = (HttpWebResponse)req.GetResponse())
+    using (StreamReader read = new StreamReader(rsp.GetResponseStream()))
+    {
+        string response = read.ReadToEnd();
+        rsp.Close();
+        read.Close();
+        req.Abort();
+        rsp.Close();
+        return response;
+    }
 }
 /// <summary>
 /// 管易接口签名
