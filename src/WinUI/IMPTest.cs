@@ -118,12 +118,15 @@ namespace Normetro.Frame.WinUI
             try
             {
                 IDataProvider db = this.OrigDB;
-                // The count runs on an uppercased copy cut at the first ORDER BY, because SQL
+                // The count runs on an uppercased copy cut at the last ORDER BY, because SQL
                 // Server rejects ORDER BY inside a derived table without TOP. Anything after that
                 // clause is dropped. The reader still runs the original text.
                 string cmd = txSql1.Text.ToUpper();
+                // The remark appended as a trailing block comment is dropped first, so an ORDER BY
+                // written in it is not taken for the last one.
+                if (cmd.TrimEnd().EndsWith("*/") && cmd.LastIndexOf("/*") >= 0) cmd = cmd.Substring(0, cmd.LastIndexOf("/*"));
                 if (cmd.Contains("ORDER BY"))
-                    cmd = cmd.Substring(0, cmd.IndexOf("ORDER BY"));
+                    cmd = cmd.Substring(0, cmd.LastIndexOf("ORDER BY"));
                 int all = Func.ConvertInt(db.ExecuteScalarStr("select count(1) from (" + cmd + ") t"));
                 if (!this.ShowQuestion("是否要导入 【" + _dispname + "】 " + all + " 条数据？"))
                     return;
