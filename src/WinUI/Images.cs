@@ -414,7 +414,7 @@ namespace Normetro.Frame.WinUI
         {
             try
             {
-                if (SelRow != null)
+                if (SelRow != null && flow1.Controls.IndexOf(SelBox) > 0)
                 {
                     // The server moves the row one place, then the panel mirrors the same step so
                     // the order matches without a reload.
