@@ -475,6 +475,11 @@ namespace Normetro.Frame.WinUI
                         txFPrice.Text = fPrice;
                         txFPrice.Visible = true;
                     }
+                    else
+                    {
+                        txFPrice.Text = "";
+                        txFPrice.Visible = false;
+                    }
                 }
             } catch (Exception e) {
                 ShowWarning(e);
@@ -691,7 +696,7 @@ namespace Normetro.Frame.WinUI
                     // 10 changed to 15 gives a rate of 1.5, and "*3" gives 3. A rate of 0 or
                     // below, including a zero current total, is rejected.
                     if (inputBox.Value.StartsWith("*")) rate = Func.ConvertMoney(inputBox.Value.Substring(1));
-                    else if (Func.ConvertInt(grid1.ActiveCell.Text) != 0) rate = Func.ConvertMoney(inputBox.Value) / Func.ConvertInt(grid1.ActiveCell.Text);
+                    else if (Func.ConvertMoney(grid1.ActiveCell.Text) != 0) rate = Func.ConvertMoney(inputBox.Value) / Func.ConvertMoney(grid1.ActiveCell.Text);
 
                     if (rate > 0) {
                         // Only the size columns are scaled. Column 2 is the label and the last
@@ -1249,7 +1254,7 @@ namespace Normetro.Frame.WinUI
         }
 
         private string ShowHave(int i, decimal qty) {
-            if ((i < 2 && OrigUpper || i > 1 && DestUpper)) return qty >= P4080 ? "有" : "";
+            if (P4080 > 0 && (i < 2 && OrigUpper || i > 1 && DestUpper)) return qty >= P4080 ? "有" : "";
             else if ((i < 2 && OrigVisit || i > 1 && DestVisit)) return qty >= P4081 ? "有" : "";
             return "";
         }
