@@ -444,7 +444,6 @@ namespace Normetro.Frame.WinUI
                 q1 = 0;
             }
             lbSum.Text = this.selStyleName + "\u3000合计：" + qR.ToString(ProtoFormat);
-            grid1.Cell(grid1.Rows - 1, grid1.Cols - 1).Text = qR.ToString(ProtoFormat);
         }
         /// <summary>
         /// Only editable cells react. Return moves to the next cell when system flag 2012 is set
@@ -993,7 +992,7 @@ namespace Normetro.Frame.WinUI
         }
         string ShowHave(int i, decimal qty) //若该款色码数量不低于系统参数设置的数量，显示“有”
         {
-            return (i < 2 && OrigUpper || i > 1 && DestUpper) ? (qty >= P4080 ? "有" : "") :
+            return (P4080 > 0 && (i < 2 && OrigUpper || i > 1 && DestUpper)) ? (qty >= P4080 ? "有" : "") :
                 (i < 2 && OrigVisit || i > 1 && DestVisit) ? (qty >= P4081 ? "有" : "") : "";
         }
         /// <summary>
