@@ -1089,6 +1089,9 @@ where a.orig=b.storeid(+) and a.skuid=b.skuid(+)";
         {
             // Toggles between showing all size groups and only those used in the referenced
             // document, then rebuilds the header and rows.
+            // Pending edits are saved before the reload, because LoadHead discards them.
+            if (qtys.Count > 0) btSave_Click(null, null);
+            if (qtys.Count > 0) return;
             if (GetAppSet("MatrixRefOnly")=="0")SetAppSet("MatrixRefOnly", "1");else SetAppSet("MatrixRefOnly", "0");
             LoadHead();
             LoadGrid();
