@@ -448,7 +448,7 @@ namespace Normetro.Frame.WinUI
                     case "SelAll":
                         selAll = !selAll;
                         e.ClickedItem.Image = selAll ? Normetro.Frame.WinUI.Properties.Resources._checked : Normetro.Frame.WinUI.Properties.Resources._unchecked;
-                        for (var i = 1; i < grid1.Rows - 1; i++) grid1.Cell(i, 1).Text = selAll ? "1" : "0";
+                        for (var i = 1; i < grid1.Rows; i++) grid1.Cell(i, 1).Text = selAll ? "1" : "0";
                         break;
                     case "Search": OnSearch(); break;
                     case "OK": OKClose(SelIds); break;
