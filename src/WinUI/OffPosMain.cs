@@ -1248,7 +1248,7 @@ order by a.PayTypeName", BillDate, FormBase.User.UserCode, Store);
         {
             if (FRound == 0) return;
             //分摊差额
-            DataRow dr = SDF.ExecuteDataRow("select ID, FPrice, Qty from busretailDt where MasterId='" + MasterId + "' and status not in (8,64) order by abs(round(famount,0)-famount) desc, famount desc");
+            DataRow dr = SDF.ExecuteDataRow("select ID, FPrice, case status when 16 then 1 else qty end Qty from busretailDt where MasterId='" + MasterId + "' and status not in (8,64) order by abs(round(famount,0)-famount) desc, famount desc");
             decimal newPrice = (Func.ConvertMoney(dr[1]) * Func.ConvertMoney(dr[2]) - FRound) / Func.ConvertMoney(dr[2]);
             SDF.ExecuteNonQuery("update busretailDt set FPrice={0} where ID={1}", newPrice, dr[0]);
             DtSave("", dr[0]);
@@ -1577,7 +1577,7 @@ order by a.PayTypeName", BillDate, FormBase.User.UserCode, Store);
                 for (int x = 1; x < grid1.Rows - 1; x++)
                     if (grid1.Cell(x, 1).Text == "1")
                         l.Add(string.Format("delete busretaildt where id={0};", grid1.Cell(x, 14).Text));
-                if (l.Count == 0 && grid1.ActiveCell.Row < grid1.Rows - 1)
+                if (l.Count == 0 && grid1.ActiveCell.Row > 0 && grid1.ActiveCell.Row < grid1.Rows - 1)
                     l.Add(string.Format("delete busretaildt where id={0};", grid1.Cell(grid1.ActiveCell.Row, 14).Text));
                 if (l.Count > 0)
                 {
