@@ -82,9 +82,10 @@ namespace Normetro.Frame.WinUI
                     // the first campaign.
                     for (int k = tbAct.Rows.Count - 1; k > 0; k--) tbAct.Rows.RemoveAt(k);
                 }
-                // An empty campaign table leaves the previous list in place.
-                if (tbAct.Rows.Count > 0)
-                    cbAct.DataSource = tbAct;
+                // An empty campaign table clears the previous list and hides the OK button.
+                cbAct.DataSource = tbAct;
+                if (tbAct.Rows.Count == 0)
+                    btOK.Visible = false;
                 if (cbAct.Items.Count > 0)
                     cbAct.SelectedIndex = 0;
                 lbRst.ForeColor = System.Drawing.Color.Black;
@@ -95,6 +96,7 @@ namespace Normetro.Frame.WinUI
 
         private void cbAct_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (cbAct.SelectedIndex < 0) return;
             // The [0] relies on the selected DocNo matching a row in the campaign table.
             System.Data.DataRow working = ds.Tables[1].Select(string.Format("DocNo='{0}'", cbAct.SelectedValue))[0];            
 
