@@ -222,7 +222,7 @@ namespace Normetro.Frame.WinUI
             this.pbQR.SizeMode = PictureBoxSizeMode.Zoom;
             this.pbQR.TabIndex = 10;
             this.pbQR.TabStop = false;
-            this.btOK2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btOK2.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btOK2.FlatStyle = FlatStyle.Flat;
             this.btOK2.Location = new System.Drawing.Point(311, 98);
             this.btOK2.Name = "btOK2";
@@ -334,7 +334,7 @@ namespace Normetro.Frame.WinUI
             this.userWait1.TabIndex = 12;
             this.userWait1.Visible = false;
             this.printDocument1.PrintPage += new PrintPageEventHandler(this.printDocument1_PrintPage);
-            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btCheck.FlatStyle = FlatStyle.Flat;
             this.btCheck.Location = new System.Drawing.Point(412, 119);
             this.btCheck.Name = "btCheck";
@@ -644,7 +644,7 @@ namespace Normetro.Frame.WinUI
 
         private void txCode_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Return)
+            if (e.KeyCode == Keys.Return && btPay.Visible)
             {
                 btPay_Click(btPay, e);
             }
