@@ -128,7 +128,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btCheck
             // 
-            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btCheck.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btCheck.Location = new System.Drawing.Point(408, 119);
             this.btCheck.Name = "btCheck";
@@ -580,6 +580,7 @@ namespace Normetro.Frame.WinUI
                                 var amt = Func.ConvertMoney(para[1]);
                                 var val = remain > amt ? amt : remain;
                                 jsout = EPAY("Refund", para[0], amt, $"{MASTERID}{x}", val);
+                                if (!jsout.success) break;
                                 if (remain > amt) remain -= amt;
                                 else break;
                             }
