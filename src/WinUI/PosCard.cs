@@ -632,6 +632,7 @@ namespace Normetro.Frame.WinUI
         {
             try
             {
+                btOK.Visible = false;
                 base.btChk_Click(sender, e);
                 // A successful base check shows OK. It is hidden again until the texted code is
                 // confirmed.
