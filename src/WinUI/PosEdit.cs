@@ -166,7 +166,7 @@ namespace Normetro.Frame.WinUI
             // btDis
             // 
             this.btDis.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(181)))), ((int)(((byte)(199)))), ((int)(((byte)(222)))));
-            this.btDis.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btDis.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btDis.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btDis.Font = new System.Drawing.Font("宋体", 10.5F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
             this.btDis.Location = new System.Drawing.Point(251, 8);
@@ -298,7 +298,7 @@ namespace Normetro.Frame.WinUI
             _rows = rs; if (r != null) _row = r; if (boxs == null) return;
             switch (type)
             {
-                case Keys.F6: boxs[3].Text = Func.ConvertMoney(_row[FX.RPrice]).ToString("0.00"); break;
+                case Keys.F6: boxs[3].Text = Func.ConvertMoney(FM.GetSysInt(3912) > 1 ? DB.ExecuteScalarStr("select fprice from TmpRetailDt where ID=:1", _row["ID"]) : _row[FX.RPrice]).ToString("0.00"); break;
                 // A status matching "8,64" shows the stored quantity negated. Return lines are
                 // stored negative (see the F7 save).
                 case Keys.F7: if (Func.GetStatus("8,64", _row[FX.Status])) boxs[0].Text = (-Func.ConvertMoney(_row[FX.Qty])).ToString("0"); else boxs[0].Text = Func.ConvertMoney(_row[FX.Qty]).ToString("0"); break;
@@ -449,7 +449,7 @@ namespace Normetro.Frame.WinUI
                             }
                             else
                             {
-                                DB.ExecuteNonQueryStr("update TmpRetailDt set FPrice=FPrice+(decode(status,16,1,qty)*:1) where ID=:2", value5, r["ID"]);
+                                DB.ExecuteNonQueryStr("update TmpRetailDt set FPrice=FPrice+:1 where ID=:2", value5, r["ID"]);
                                 amounttmp += Func.ConvertMoney(DB.ExecuteScalarStr("select famount from TmpRetailDt where ID=:1",r["ID"]));
                             }
                         }
