@@ -435,7 +435,7 @@ namespace Normetro.Frame.WinUI {
         private void btPay_Click(object sender, EventArgs e) {
             try {
                 // The button is hidden while the blocking terminal call runs, so a second click
-                // cannot send a second charge. It only reappears after DealReturn returns.
+                // cannot send a second charge. It reappears after DealReturn returns or the attempt fails.
                 this.btPay.Visible = false;
                 StringBuilder strInput = new StringBuilder();
                 if (this.o2o) {
@@ -465,6 +465,7 @@ namespace Normetro.Frame.WinUI {
             }
             catch (Exception ex) {
                 this.ShowWarning(ex);
+                this.btPay.Visible = true;
             }
         }
 
