@@ -115,7 +115,7 @@ namespace Normetro.Frame.WinUI {
             // 
             // btCheck
             // 
-            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btCheck.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btCheck.Location = new System.Drawing.Point(408, 119);
             this.btCheck.Name = "btCheck";
@@ -539,7 +539,7 @@ namespace Normetro.Frame.WinUI {
         #endregion
 
         private void txCode_KeyDown(object sender, KeyEventArgs e) {
-            if (e.KeyCode == Keys.Enter) {
+            if (e.KeyCode == Keys.Enter && btPay.Visible) {
                 btPay_Click(btPay, e);
             }
         }
@@ -586,6 +586,7 @@ namespace Normetro.Frame.WinUI {
                                 decimal amt = Func.ConvertMoney(ofv[1]);
                                 leftAmt = d > amt ? amt : d;
                                 jsout = EPAY("Refund", ofv[0], amt, MASTERID + conn, leftAmt);
+                                if (!jsout.success) break;
                                 if (d > amt) d -= amt;
                                 else break;
                             }
