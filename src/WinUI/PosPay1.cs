@@ -302,7 +302,7 @@ namespace Normetro.Frame.WinUI
                     // A number already paid on this sale is rejected before any database query, so
                     // the same voucher cannot be applied twice.
                     foreach (Triobject stri in posPay.ArPayed)
-                        if (this.txDocNo.Text.Equals(stri.Second))
+                        if (this.txDocNo.Text.Trim().Equals(Func.ConvertStr(stri.Second).Trim()))
                             Func.ThrowExp("无效：本单已用 " + stri.First);
 
 
