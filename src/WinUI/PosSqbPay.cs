@@ -180,7 +180,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btVoid
             // 
-            this.btVoid.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btVoid.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btVoid.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btVoid.Location = new System.Drawing.Point(208, 119);
             this.btVoid.Name = "btVoid";
@@ -192,7 +192,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btCheck
             // 
-            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btCheck.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btCheck.Location = new System.Drawing.Point(408, 119);
             this.btCheck.Name = "btCheck";
@@ -768,7 +768,7 @@ namespace Normetro.Frame.WinUI
 
         private void txCode_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Return)
+            if (e.KeyCode == Keys.Return && btPay.Visible)
             {
                 btPay_Click(btPay, e);
             }
