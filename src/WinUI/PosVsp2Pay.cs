@@ -218,7 +218,11 @@ namespace Normetro.Frame.WinUI
                                 string str2 = strArray[0].EndsWith("X") ? "X" : "";
                                 decimal num2 = Func.ConvertMoney(strArray[1]);
                                 decimal num3 = (d > num2) ? num2 : d;
-                                jsout = this.EPAY("Refund", new object[] { strArray[0], num2, this.MASTERID + str2, num3 });
+                                jsout = this.EPAY("Refund", new object[] { strArray[0].Replace(".", "_"), num2, this.MASTERID + str2, num3 });
+                                if (!jsout.success)
+                                {
+                                    break;
+                                }
                                 // When the remainder exactly equals this payment, the else branch
                                 // ends the loop, so no refund of zero is sent.
                                 if (d > num2)
@@ -373,7 +377,7 @@ namespace Normetro.Frame.WinUI
             this.tabPage1.Size = new Size(0x28b, 0xe8);
             this.tabPage1.TabIndex = 0;
             this.tabPage1.Text = "刷卡支付";
-            this.btCheck.DialogResult = DialogResult.Cancel;
+            this.btCheck.DialogResult = DialogResult.None;
             this.btCheck.FlatStyle = FlatStyle.Flat;
             this.btCheck.Location = new Point(0x198, 0x77);
             this.btCheck.Name = "btCheck";
@@ -702,7 +706,7 @@ namespace Normetro.Frame.WinUI
 
         private void txCode_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Return)
+            if ((e.KeyCode == Keys.Return) && this.btPay.Visible)
             {
                 this.btPay_Click(this.btPay, e);
             }
