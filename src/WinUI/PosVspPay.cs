@@ -155,7 +155,7 @@ namespace Normetro.Frame.WinUI
 			// 
 			// btCheck
 			// 
-			this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btCheck.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.btCheck.Location = new System.Drawing.Point(408, 119);
 			this.btCheck.Name = "btCheck";
@@ -613,7 +613,7 @@ namespace Normetro.Frame.WinUI
 
 		private void txCode_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.KeyCode == Keys.Return)
+			if (e.KeyCode == Keys.Return && btPay.Visible)
 			{
 				btPay_Click(btPay, e);
 			}
@@ -677,6 +677,8 @@ namespace Normetro.Frame.WinUI
 							decimal a = Func.ConvertMoney(s1[1]);
 							decimal b = orig > a ? a : orig;
 							jsout = EPAY("Refund", s1[0], a, MASTERID + X, b);
+							if (!jsout.success)
+								break;
 							if (orig > a)
 								orig -= a;
 							else
@@ -684,7 +686,7 @@ namespace Normetro.Frame.WinUI
 						}
 					}
 				}, () => {
-					// Only the result of the last refund call in the loop decides success.
+					// The loop stops at the first failed refund call, so the last result decides success.
 					if (jsout.success)
 					{
 						OKClose();
