@@ -212,7 +212,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btVoid
             // 
-            this.btVoid.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btVoid.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btVoid.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btVoid.Location = new System.Drawing.Point(208, 119);
             this.btVoid.Name = "btVoid";
@@ -303,7 +303,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btOK2
             // 
-            this.btOK2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btOK2.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btOK2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btOK2.Location = new System.Drawing.Point(311, 98);
             this.btOK2.Name = "btOK2";
@@ -469,7 +469,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btCheck
             // 
-            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btCheck.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btCheck.Location = new System.Drawing.Point(408, 119);
             this.btCheck.Name = "btCheck";
@@ -813,7 +813,7 @@ namespace Normetro.Frame.WinUI
 
         private void txCode_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Enter)
+            if (e.KeyCode == Keys.Enter && btPay.Visible)
             {
                 btPay_Click(btPay, e);
             }
@@ -868,9 +868,10 @@ namespace Normetro.Frame.WinUI
                             // Each entry is "doc|amount" and is drawn down in order until the
                             // refund is covered. For example, FAMOUNT -20 with "A|12,BX|12"
                             // refunds 12 against A, then 8 against BX under MASTERID+"X". jsout
-                            // keeps only the result of the last refund sent.
+                            // keeps the first failed refund if any, else the last refund sent.
                             decimal famt = -FAMOUNT;
                             var oris = ORIGS.Split(',');
+                            JsonOut failed = null;
                             foreach (var ori in oris)
                             {
                                 var o = ori.Split('|');
@@ -878,11 +879,15 @@ namespace Normetro.Frame.WinUI
                                 decimal oamt = Func.ConvertMoney(o[1]);
                                 decimal thisamt = famt > oamt ? oamt : famt;
                                 jsout = EPAY("Refund", o[0], oamt, MASTERID + x, thisamt);
+                                if (!jsout.success && failed == null)
+                                    failed = jsout;
                                 if (famt > oamt)
                                     famt -= oamt;
                                 else
                                     break;
                             }
+                            if (failed != null)
+                                jsout = failed;
                         }
                     }, () =>
                     {
