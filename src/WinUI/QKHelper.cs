@@ -345,6 +345,7 @@ namespace Normetro.Frame.WinUI
                     catch (Exception exp)
                     {
                         Logger("获取零售单", "调用 " + req.payTimeFrom + " 第" + i + "页 " + exp.Message);
+                        throw;
                     }
                 }
             }
@@ -397,6 +398,7 @@ namespace Normetro.Frame.WinUI
                     catch (Exception exp)
                     {
                         Logger("获取VIP", "调用 " + req.updateTimeFrom + " 第" + i + "页 " + exp.Message);
+                        throw;
                     }
                 }
             }
