@@ -384,7 +384,7 @@ namespace Normetro.Frame.WinUI
                             bool isCodeX = fn1.EndsWith("_X");
                             bool isCodeY = fn1.EndsWith("_Y");
                             bool isCodeZ = fn1.EndsWith("_Z");
-                            fn1 = fn1.TrimEnd("_X".ToCharArray()).TrimEnd("_Y".ToCharArray()).TrimEnd("_Z".ToCharArray());
+                            if (isCodeX || isCodeY || isCodeZ) fn1 = fn1.Substring(0, fn1.Length - 2);
                             foreach (DataRow dr in dtx.Rows)
                             {
                                 string s = dr[fn1].ToString();
