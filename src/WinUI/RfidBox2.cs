@@ -28,6 +28,7 @@ namespace Normetro.Frame.WinUI
         private Boolean consumer_running = false;
         private ThreadSafeQueue<ReportData> tagQueue = new ThreadSafeQueue<ReportData>();
         private HashSet<string> epcSet = new HashSet<string>();
+        private readonly object tagLock = new object();
         private Boolean isInventory = false;
         private byte readerUid = 0;
 
@@ -113,7 +114,7 @@ namespace Normetro.Frame.WinUI
                 }
                 if (isok)
                 {
-                    IDS.Add(id);
+                    lock (tagLock) IDS.Add(id);
                     lbSum.Invoke(new UserWait.InvokeHandler(ShowSum), 1);
                 }
             }
@@ -164,7 +165,9 @@ namespace Normetro.Frame.WinUI
         private void btOpen_Click(object sender, EventArgs e)
         {
             System.Text.StringBuilder bu = new System.Text.StringBuilder();
-            foreach (string id in IDS)
+            string[] ids;
+            lock (tagLock) ids = IDS.ToArray();
+            foreach (string id in ids)
                 bu.Append(id + "\r\n");
             B._UI.ShowMsgBox(bu.ToString());
         }
@@ -254,7 +257,7 @@ namespace Normetro.Frame.WinUI
                 this.lbMsg.Text = string.Format("读取RFID失败，代码:{0}" ,ret);
                 return;
             }
-            epcSet.Clear();
+            lock (tagLock) epcSet.Clear();
             isInventory = true;
             Thread.Sleep(500);
         }
@@ -389,9 +392,10 @@ namespace Normetro.Frame.WinUI
 
             // Deduplicates raw EPCs within one inventory run. The set is cleared each time an
             // inventory starts.
-            if (!epcSet.Contains(epc))
+            bool added;
+            lock (tagLock) added = epcSet.Add(epc);
+            if (added)
             {
-                epcSet.Add(epc);
                 string code = epc2code(epc);
                 ScanRfid(code);
             }
