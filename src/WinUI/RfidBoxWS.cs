@@ -142,6 +142,18 @@ namespace Normetro.Frame.WinUI
             this.Close();
         }
 
+        /// <summary>
+        /// A dialog closed by its title bar still stops the reader and closes the socket.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            if (clientWebSocket != null && clientWebSocket.ReadyState == WebSocketState.Open)
+            {
+                Disconnect();
+            }
+            base.OnFormClosed(e);
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing)
