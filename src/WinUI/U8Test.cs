@@ -616,6 +616,7 @@ namespace Normetro.Frame.WinUI
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
                     doc.LoadXml(res);
+                    if (doc.LastChild.FirstChild == null) continue;
                     string cnt = doc.LastChild.FirstChild.OuterXml;
                     DataSet ds = Func.XML2DS(cnt);
                     if (ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0) continue;
@@ -798,7 +799,7 @@ namespace Normetro.Frame.WinUI
     <entry></entry>
 </body>
 </inventory>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                         string res = PostHttp(xml,SENDER,MAKER);
                         LogRow("上传存货", res, ref failed);
                     }
@@ -873,7 +874,7 @@ namespace Normetro.Frame.WinUI
         </sa_invoicecustomers>
     </sa_invoicecustomersall>
 </customer>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                         string res = PostHttp(xml, SENDER, MAKER);
                         LogRow("上传客户", res, ref failed);
                     }
@@ -909,7 +910,7 @@ namespace Normetro.Frame.WinUI
     <cdeptype>{2}</cdeptype>
     <ddepbegindate>{3}</ddepbegindate>    
 </department>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                         // Department templates have no {1}, so no maker is passed.
                         string res = PostHttp(xml, SENDER);
                         LogRow("上传部门", res, ref failed);
@@ -1005,6 +1006,19 @@ namespace Normetro.Frame.WinUI
         #endregion
 
         /// <summary>
+        /// Row values as format arguments: text is encoded for XML and braces are doubled, so the
+        /// second format pass in PostHttp leaves them as they are.
+        /// </summary>
+        private static object[] EscapeRow(DataRow dr)
+        {
+            object[] items = dr.ItemArray;
+            for (int i = 0; i < items.Length; i++)
+                if (items[i] is string)
+                    items[i] = HttpUtility.HtmlEncode((string)items[i]).Replace("{", "{{").Replace("}", "}}");
+            return items;
+        }
+
+        /// <summary>
         /// Builds the daily retail totals locally for one day. They are uploaded later by
         /// SetRetailSum.
         /// </summary>
@@ -1078,16 +1092,17 @@ namespace Normetro.Frame.WinUI
     </header>
     <body>{{2}}</body>
 </consignment>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                     string xmlB = ""; //销售单明细
                     // The original id is captured before the row is changed below. This way every
                     // suffix is appended to the bare id ("A" becomes "A-1", "A-2", "A-3") and not
                     // to an id that already has one.
                     string masterid = dr["masterid"].ToString();
-                    // The duplicate check looks up the bare id only. If it is found, all four
-                    // subsets and the attached receipts of this header are skipped, and the header
-                    // counts once as failed.
-                    if (QuerySale(masterid) != null)
+                    // The duplicate check looks up the bare id and each suffixed id. If any is
+                    // found, all four subsets and the attached receipts of this header are
+                    // skipped, and the header counts once as failed.
+                    if (QuerySale(masterid) != null || QuerySale(masterid + "-1") != null
+                        || QuerySale(masterid + "-2") != null || QuerySale(masterid + "-3") != null)
                     {
                         Logger("上传销售单", masterid + "已存在");
                         failed++;
@@ -1168,7 +1183,7 @@ namespace Normetro.Frame.WinUI
     </header>
     <body>{{2}}</body>
 </consignment>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                             //新增销售单需要制单人登录
                             string res = PostHttp(xmlH, SENDER, MAKER,xmlB);
                             // The upload result is logged but not counted. Only VerifySale adds to
@@ -1251,7 +1266,7 @@ namespace Normetro.Frame.WinUI
     </header>
     <body>{{2}}</body>
 </consignment>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                             //新增销售单需要制单人登录
                             string res = PostHttp(xmlH, SENDER, MAKER, xmlB);
                             LogRow("上传销售单", res);
@@ -1332,7 +1347,7 @@ namespace Normetro.Frame.WinUI
     </header>
     <body>{{2}}</body>
 </consignment>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                             //新增销售单需要制单人登录
                             string res = PostHttp(xmlH, SENDER, MAKER, xmlB);
                             LogRow("上传销售单", res);
@@ -1413,7 +1428,7 @@ namespace Normetro.Frame.WinUI
     </header>
     <body>{{2}}</body>
 </consignment>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                             //新增销售单需要制单人登录
                             string res = PostHttp(xmlH, SENDER, MAKER, xmlB);
                             LogRow("上传销售单", res);
@@ -1577,7 +1592,7 @@ namespace Normetro.Frame.WinUI
     </header>
     <body>{{2}}</body>
 </storeout>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                             string xmlB = ""; //调整单明细
                             string masterid = dr["masterid"].ToString();
                             // A document already present is skipped and counted as failed, so
@@ -1756,7 +1771,7 @@ namespace Normetro.Frame.WinUI
         </entry>
     </body>
 </accept>
-</ufinterface>", dr.ItemArray);
+</ufinterface>", EscapeRow(dr));
                 string res = PostHttp(xml, SENDER, MAKER);
                 LogRow("上传收款单", res);
                 // The id needed for the audit is only known after the add, so the document is
