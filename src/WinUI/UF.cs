@@ -39,14 +39,18 @@ namespace Normetro.Frame.WinUI
                 {
                     UFSoft.U8.Framework.Login.UI.clsLogin cls = new UFSoft.U8.Framework.Login.UI.clsLogin();
 
-                    cls.login("DP");
+                    if (!cls.login("DP")) Func.ThrowExp("U8 登录失败");
                     m_login = new U8Login.clsLogin();
                     m_login.ConstructLogin(cls.userToken);
                 }
                 else
                 {
                     m_login = new clsLogin();
-                    m_login.Login("DP", null, null, null, null, null, null, null);
+                    if (!m_login.Login("DP", null, null, null, null, null, null, null))
+                    {
+                        m_login = null;
+                        Func.ThrowExp("U8 登录失败");
+                    }
                 }
             }
         }
@@ -130,7 +134,7 @@ namespace Normetro.Frame.WinUI
                         while (!rs.EOF)
                         {
                             sb.AppendFormat("<R><S>{0}</S><C>{1}</C><N>{2}</N></R>"
-                                , mask, rs.Fields[0].Value, rs.Fields[1].Value);
+                                , mask, System.Security.SecurityElement.Escape(Convert.ToString(rs.Fields[0].Value)), System.Security.SecurityElement.Escape(Convert.ToString(rs.Fields[1].Value)));
                             rs.MoveNext();
                         }
                         Func.UI.DB.ExecuteNonQuery("ufmap_set", Func.UI.CID, "<T>" + sb + "</T>");
