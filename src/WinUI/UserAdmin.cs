@@ -628,6 +628,7 @@ namespace Normetro.Frame.WinUI
             if (!User.IsAdmin)
             {
                 ShowWarning("需要管理员角色权限"); Close();
+                return;
             }
             this.Icon = GetIcon("changepswd.ico");
             txKey.Text = User.AppKey;
