@@ -54,7 +54,7 @@ namespace Normetro.Frame.WinUI
         private const string DEFSTYLE = "<ProductInfo>\r\n<customerId>CROSS-EC</customerId>\r\n<category></category>\r\n<sp_code>{0}</sp_code>\r\n<spuCode>{1}</spuCode>\r\n<prod_name>{2}</prod_name>\r\n<barCode></barCode>\r\n<sku_code></sku_code>\r\n<sku_name></sku_name>\r\n<goodSpec></goodSpec>\r\n<itemId></itemId>\r\n<department></department>\r\n<volume></volume>\r\n<weight>0</weight>\r\n<property>{3}</property>\r\n<color>{4}</color>\r\n<unit>{5}</unit>\r\n<packageSpec></packageSpec>\r\n<Sprice>{6}</Sprice>\r\n<ControlId>N</ControlId>\r\n</ProductInfo>";
         /// <summary>
         /// The doubled braces around the items placeholder survive the first string.Format as {0},
-        /// so a second Format can insert the item XML after the header is filled.
+        /// so the item XML can be put in its place after the header is filled.
         /// </summary>
         private const string BUSOUT = "<OrderInfo>\r\n<customerId>CROSS-EC</customerId>\r\n<warehouseCode>ILC-SH</warehouseCode>\r\n<orderCode>{0}</orderCode>\r\n<extTradeId>2231691983</extTradeId>\r\n<orderType>NORMAL</orderType>\r\n<totalAmount>{1}</totalAmount>\r\n<note>{2}</note>\r\n<recipient>\r\n<name>{3}</name>\r\n<postalCode></postalCode>\r\n<phoneNumber>{4}</phoneNumber>\r\n<mobileNumber>{4}</mobileNumber>\r\n<Province>{5}</Province>\r\n<City>{6}</City>\r\n<District>{7}</District>\r\n<shippingAddress>{8}</shippingAddress>\r\n</recipient>\r\n<items>{{0}}</items></OrderInfo>";
         /// <summary>
@@ -530,9 +530,8 @@ namespace Normetro.Frame.WinUI
                                 detail += string.Format(BUSOUTDT, XmlValues(row2.ItemArray));
                             if (detail != "")
                             {
-                                // Second Format fills the items placeholder left by the doubled
-                                // braces.
-                                param = string.Format(param, detail);
+                                // Fills the items placeholder left by the doubled braces.
+                                param = param.Replace("<items>{0}</items>", "<items>" + detail + "</items>");
                                 string a = PostHttp(param);
                                 LogRow("上传出库单", a, value, ref failed);
                                 // Records the service's verdict in the order table by the row's
@@ -579,7 +578,7 @@ namespace Normetro.Frame.WinUI
                                     detail += string.Format(BUSINDT, XmlValues(row2.ItemArray));
                                 if (detail != "")
                                 {
-                                    param = string.Format(param, detail);
+                                    param = param.Replace("<items>{0}</items>", "<items>" + detail + "</items>");
                                     string a = PostHttp(param);
                                     LogRow("上传入库单", a, value, ref failed);
                                     LogEC("ECRETURN", a, id);
