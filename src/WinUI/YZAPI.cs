@@ -648,7 +648,7 @@ namespace Normetro.Frame.WinUI {
                     else CardPayRet(db, orig, -amt1, masterid, opr, token);
                 } else if (type == 61) {
                     if (amt1 > 0) GiftPay(db, id, mobil, docno, masterid, store, token);
-                    else GiftPayRet(db, id, docno, masterid, null);
+                    else GiftPayRet(db, id, docno, masterid, token);
                 } else if (type == 62 && cnt != 0) {
                     JFPay(db, vipno, cnt, masterid, opr, token);
                 }
