@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using FlexCell;
 using Normetro.Frame.WinUI;
@@ -190,7 +191,7 @@ namespace Normetro.Frame.Common
                     }
                     else
                     {
-                        where = " AND " + filter.ToUpper().Replace(ft.TableName, alias);
+                        where = " AND " + Regex.Replace(filter, Regex.Escape(ft.TableName), alias, RegexOptions.IgnoreCase);
                         sqlWhere += where;
                         searchWhere += where;
                         if (inRpt) rptWhere += where;
@@ -200,14 +201,14 @@ namespace Normetro.Frame.Common
                 {
                     if (filter != "")
                     {
-                        where = " AND " + filter.ToUpper().Replace(ft.TableName, alias);
+                        where = " AND " + Regex.Replace(filter, Regex.Escape(ft.TableName), alias, RegexOptions.IgnoreCase);
                         sqlWhere += where;
                         searchWhere += where;
                         if (inRpt) rptWhere += where;
                     }
                     if (c.CascadeFilter != "")
                     {
-                        where = " AND " + c.CascadeFilter.ToUpper().Replace(ft.TableName, alias);
+                        where = " AND " + Regex.Replace(c.CascadeFilter, Regex.Escape(ft.TableName), alias, RegexOptions.IgnoreCase);
                         sqlWhere += where;
                         searchWhere += where;
                         if (inRpt) rptWhere += where;
