@@ -513,6 +513,7 @@ public class SqbPay
         Stream s = response.GetResponseStream();
         StreamReader sRead = new StreamReader(s, reqencoding);
         result = sRead.ReadToEnd();
+        response.Close();
         return result;
     }
 
@@ -555,6 +556,7 @@ public class SqbPay
 
         StreamReader sr = new StreamReader(resp.GetResponseStream(), reqencoding);
         string result = sr.ReadToEnd();
+        resp.Close();
 
         return result;
     }
