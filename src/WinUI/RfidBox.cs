@@ -90,7 +90,7 @@ namespace Normetro.Frame.WinUI
                     }
                     if (add)
                     {
-                        IDS.Add(j);
+                        lock (IDS) IDS.Add(j);
                         rst++;
                     }
                 }
@@ -156,7 +156,9 @@ namespace Normetro.Frame.WinUI
         private void btOpen_Click(object sender, EventArgs e)
         {
             StringBuilder s = new StringBuilder();
-            foreach (string j in IDS) s.Append(j + "\r\n");
+            string[] ids;
+            lock (IDS) ids = IDS.ToArray();
+            foreach (string j in ids) s.Append(j + "\r\n");
             ShowMsgBox(s.ToString());
         }
 
