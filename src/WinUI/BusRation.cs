@@ -727,9 +727,13 @@ namespace Normetro.Frame.WinUI
         private void gridStyle2_EnterRow(object Sender, Grid.EnterRowEventArgs e)
         {
             int iRow = gridStyle2.ActiveCell.Row;
-            // Grid rows are 1-based behind the header, so row r maps to dtStyle row r - 1. The
-            // footer total row falls outside Rows.Count and is skipped.
-            if (dtStyle.Rows.Count >= iRow && iRow > 0) FormMain.Instance.SetImage(dtStyle.Rows[iRow - 1]);
+            // The style is looked up by the style id in column 0, as the list may be filtered. The
+            // footer total row has none and is skipped.
+            if (iRow > 0)
+            {
+                DataRow[] drs = dtStyle.Select("STYLEID=" + Func.ConvertInt(gridStyle2.Cell(iRow, 0).Text));
+                if (drs.Length > 0) FormMain.Instance.SetImage(drs[0]);
+            }
         }
 
         /// <summary>
