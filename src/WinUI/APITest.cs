@@ -240,7 +240,7 @@ namespace Normetro.Frame.WinUI
 
             Byte[] vBuffer = Encoding.UTF8.GetBytes(body);
             vHttpWebRequest.ContentLength = vBuffer.Length;
-            vHttpWebRequest.GetRequestStream().Write(vBuffer, 0, vBuffer.Length);
+            using (System.IO.Stream vRequestStream = vHttpWebRequest.GetRequestStream()) vRequestStream.Write(vBuffer, 0, vBuffer.Length);
             System.Net.HttpWebResponse vHttpWebResponse = (System.Net.HttpWebResponse)vHttpWebRequest.GetResponse();
             // No encoding is given to the StreamReader, so it reads UTF-8 unless the response has
             // a BOM.

@@ -545,7 +545,7 @@ namespace Normetro.Frame.WinUI
             request.Timeout = 20000;
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(body);
             request.ContentLength = bytes.Length;
-            request.GetRequestStream().Write(bytes, 0, bytes.Length);
+            using (Stream requestStream = request.GetRequestStream()) requestStream.Write(bytes, 0, bytes.Length);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             StreamReader sr = new StreamReader(response.GetResponseStream());
             string outStr = sr.ReadToEnd();

@@ -544,7 +544,7 @@ namespace Normetro.Frame.WinUI
             // characters.
             byte[] buffer = Encoding.UTF8.GetBytes(string.Format(sql, args));
             request.ContentLength = buffer.Length;
-            request.GetRequestStream().Write(buffer, 0, buffer.Length);
+            using (Stream requestStream = request.GetRequestStream()) requestStream.Write(buffer, 0, buffer.Length);
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             StreamReader sr = new StreamReader(response.GetResponseStream());
             string str = sr.ReadToEnd();
