@@ -100,7 +100,7 @@ namespace Normetro.Frame.WinUI
             // 
             // btCheck
             // 
-            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.btCheck.DialogResult = System.Windows.Forms.DialogResult.None;
             this.btCheck.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btCheck.Location = new System.Drawing.Point(408, 119);
             this.btCheck.Name = "btCheck";

@@ -259,7 +259,7 @@ namespace Normetro.Frame.WinUI
 
         private void txCode_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Return)
+            if (e.KeyCode == Keys.Return && btPay.Visible)
             {
                 btPay_Click(btPay, e);
             }
