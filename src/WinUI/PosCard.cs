@@ -329,7 +329,7 @@ namespace Normetro.Frame.WinUI
                     // message. The same-type check below can still overwrite it.
                     foreach (Triobject rec in posPay.ArPayed)
                     {
-                        if (txDocNo.Text.Equals(rec.Second))
+                        if (txDocNo.Text.Trim().Equals(rec.Second))
                             val = "无效：本单已用 " + rec.First;
                     }
 

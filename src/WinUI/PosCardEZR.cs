@@ -30,7 +30,7 @@ namespace Normetro.Frame.WinUI
                     // The same coupon code cannot be applied twice to one sale. Each already-paid
                     // entry keeps its code in Second and its pay name in First.
                     foreach (Triobject triple in posPay.ArPayed)
-                        if (txDocNo.Text.Equals(triple.Second))
+                        if (txDocNo.Text.Trim().Equals(triple.Second))
                             Func.ThrowExp("无效：本单已用 " + triple.First);
 
                     string json = DB.PostHttp("EZRHttp", "EzrCoupScan", CID.ToString(), GetDocNo(), needPay.ToString()).scale;

@@ -52,7 +52,7 @@ namespace Normetro.Frame.WinUI
                 // A coupon number already among this bill's payments (Second) is refused, and the
                 // message names the earlier payment (First).
                 foreach (Triobject temp in posPay.ArPayed)
-                    if (txDocNo.Text.Equals(temp.Second))
+                    if (txDocNo.Text.Trim().Equals(temp.Second))
                         Func.ThrowExp("无效：本单已用 " + temp.First);
                 // The call sends the item, the member, the coupon number and the amount still due.
                 // A failure throws and is caught below.

@@ -93,7 +93,7 @@ namespace Normetro.Frame.WinUI
                     }
 
                     foreach (Triobject x in posPay.ArPayed)
-                        if (txDocNo.Text.Equals(x.Second))
+                        if (txDocNo.Text.Trim().Equals(x.Second))
                             rst = "无效：本单已用 " + x.First;
                     if (rst == "")
                     {

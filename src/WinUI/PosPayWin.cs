@@ -28,7 +28,7 @@ namespace Normetro.Frame.WinUI
                     txDocNo.Text = txDocNo.Text.Trim(';').Trim('?');
                     // A number already paid on this bill is rejected, and the message names that
                     // earlier payment.
-                    foreach (Triobject j in posPay.ArPayed) if (txDocNo.Text.Equals(j.Second)) Func.ThrowExp("无效：本单已用 " + j.First);
+                    foreach (Triobject j in posPay.ArPayed) if (txDocNo.Text.Trim().Equals(j.Second)) Func.ThrowExp("无效：本单已用 " + j.First);
 
                     maxPrice = Func.ConvertMoney(Builder.Invoke("CentCard", "Query", PosMain.Instance.Store, User.UserCode, GetDocNo(), ""));
                     nPrice.Value = GetMax();
@@ -83,7 +83,7 @@ namespace Normetro.Frame.WinUI
             {
                 try
                 {
-                    foreach (Triobject j in posPay.ArPayed) if (txDocNo.Text.Equals(j.Second)) Func.ThrowExp("无效：本单已用 " + j.First);
+                    foreach (Triobject j in posPay.ArPayed) if (txDocNo.Text.Trim().Equals(j.Second)) Func.ThrowExp("无效：本单已用 " + j.First);
 
                     JsonOut p = DB.PostHttp("YZHttp", "GetGift", CID, GetDocNo(), needPay.ToString());
                     if (p.success == false) Func.ThrowExp(p.error);
