@@ -853,6 +853,7 @@ namespace Normetro.Frame.WinUI
                     req.SetValue("out_refund_no", dr["masterid"].ToString() + No);
                     req.SetValue("op_user_id", config.MCHID);
                     result = config.Refund(req, 6);
+                    if (!result.Success) break;
                     if (famount > amount)
                         famount -= amount;
                     else break;
