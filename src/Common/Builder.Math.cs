@@ -8,10 +8,10 @@ namespace Normetro.Frame.Common
 {
     /// <summary>
     /// Builder.Math — the calculation engine is a nested type of Builder, so that `Math` means it only
-    /// inside Builder's own code (Builder.5.cs: new Math { TagTable, DB }.RunCalcs(...)). As a top-level
+    /// inside Builder's own code (Builder.Commands.cs: new Math { TagTable, DB }.RunCalcs(...)). As a top-level
     /// type in Normetro.Frame.Common it would make every `Math.X` in files importing both System and
     /// Normetro.Frame.Common ambiguous (CS0104). Builder code that calls System.Math members
-    /// (Builder.4 Ceiling, Builder.8 Abs, Builder_Busin Round) reaches them through the forwarders.
+    /// (Builder.List Ceiling, Builder.EditForm Abs, Builder_Busin Round) reaches them through the forwarders.
     /// </summary>
     public partial class Builder
     {

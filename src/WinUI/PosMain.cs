@@ -488,7 +488,7 @@ namespace Normetro.Frame.WinUI
         }
         #endregion
 
-        #region 工具条按钮（Builder.5 调用）
+        #region 工具条按钮（Builder.Commands 调用）
         /// <summary>切换收银店铺</summary>
         public void btStore_Click(object sender, EventArgs e)
         {

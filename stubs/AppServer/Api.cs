@@ -65,7 +65,7 @@ namespace AppServer
                 case "ExecuteScalar": return Proc(req, query, -1, false, args, Kind.Scalar);
                 case "ExecuteNonQuery": return Proc(req, query, 0, false, args, Kind.NonQuery);
                 case "ExecuteDataSet":
-                    // List search sends generated SQL text under this type (Builder.4.cs:665).
+                    // List search sends generated SQL text under this type (Builder.List.cs, DoSearch).
                     if (SqlText.IsMatch(query)) return Text(req, query, 0, false, args, Kind.DataSet);
                     return Proc(req, query, 1, false, args, Kind.DataSet);
                 case "ExecuteDataSetMT": return Proc(req, query, Math.Max(req.rsts, 1), false, args, Kind.DataSet);

@@ -1,5 +1,5 @@
 -- Workflow on a document table (issue 16): with sysparm 2014 on, a table with a FLOWTABLE row gets 流程办理
--- instead of 提交/撤回 (Builder.4/8). 费用单 (module 20141, table 9130 BUSFEE) goes through 费用审批:
+-- instead of 提交/撤回 (Builder.List/EditForm). 费用单 (module 20141, table 9130 BUSFEE) goes through 费用审批:
 -- 申请 -> 审批 (by 审批员, user 19; it may end the run, or send it back to the previous step or the first one).
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES (1, 2014, '启用工作流', '1', 0);
 CREATE TABLE busfee (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30), amount numeric(14,2) DEFAULT 0,

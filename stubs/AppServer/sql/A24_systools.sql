@@ -1,5 +1,5 @@
 -- System tools, print templates and company administration (issue 24): the menu rows and table metadata
--- that reach the handlers of BUSOUT.B.cs, Builder.10.cs, Builder5.cs and Builder8.cs, and the tables and
+-- that reach the handlers of Builder.SysTools.cs, Builder.EditPanels.cs, Builder.Scan.cs and Builder.MasterData.cs, and the tables and
 -- procedures they call. Loaded after the numbered files.
 
 -- ---------------------------------------------------------------- menu group

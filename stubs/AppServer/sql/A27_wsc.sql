@@ -1,5 +1,5 @@
 -- Online shop (微商城) orders, mini-program templates and the CRM helpers (issue 27): the handlers of
--- src/Common/Normetro.Frame.WinUI.Builder.cs, reached from 业务管理 - 微商城. The shop's orders (table 2702 WSORDER,
+-- src/Common/Builder.OnlineShop.cs, reached from 业务管理 - 微商城. The shop's orders (table 2702 WSORDER,
 -- its lines 2704, the address form 2409, the areas 2701 and carriers 2703), the buyers' messages (2705 WSCTM),
 -- the mini-program's message templates (2706 WXMITEMP) and the WeChat Work settings (2707 CRMCONFIG); the shop's
 -- server side wscapi.ashx (ashx_wscapi here, wsc_getToken in Wsc.cs) and the logistics page GetTraffic.aspx.
