@@ -15,7 +15,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// Administration and tool forms (issue 8), opened as FormMain.OpenModule opens a module whose
+    /// Administration and tool forms, opened as FormMain.OpenModule opens a module whose
     /// ModuleDiag names a form class, behind the licence check, against the stand-in server.
     /// </summary>
     public class AdminTests

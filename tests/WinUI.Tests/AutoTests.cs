@@ -16,7 +16,7 @@ using Xunit;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// The automatic service console (AutoSvr, AutoSvrItem) and the integrations (issue 10), against the
+    /// The automatic service console (AutoSvr, AutoSvrItem) and the integrations, against the
     /// stand-in application server and the outside-service stand-ins in stubs/OutsideApis (ports 18210-18220;
     /// the server reaches the YZ gateway on 18220 at the company's saved address, yzapi.url).
     /// </summary>

@@ -11,7 +11,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// The document helpers of issue 25 as a user reaches them from the menu, against the stand-in
+    /// The document helpers as a user reaches them from the menu, against the stand-in
     /// application server (seed: stubs/AppServer/sql/A25_*.sql).
     /// </summary>
     public class DocHelperTests
@@ -117,7 +117,7 @@ namespace WinUI.Tests
             return null;
         }
 
-        // ------------------------------------------------------------------ job 1: edit-form actions
+        // ------------------------------------------------------------------ edit-form actions
 
         /// <summary>
         /// The supplier's edit form (供应商列表, module 10291), 其他 menu: 保存并继续 saves the changed phone;
@@ -162,7 +162,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>
-        /// The other actions of job 1, each from its module: 表设计 (module 25003) - 打开连带模块 on the table
+        /// The other edit-form actions, each from its module: 表设计 (module 25003) - 打开连带模块 on the table
         /// BUSRATION, found by its name in the search bar, opens its module 配货单 (149) in the module editor 532
         /// (SYSTABLE_OPENMOD); 收到的消息 (module 25004) - 打开单据 on a message about supplier S593 opens that
         /// supplier (OPENMSG); purchase CG0005 (module 147) - 全矩阵 opens the full matrix of its lines
@@ -238,7 +238,7 @@ namespace WinUI.Tests
             }
         }
 
-        // ------------------------------------------------------------------ job 2: styles and sale ratios
+        // ------------------------------------------------------------------ styles and sale ratios
 
         /// <summary>
         /// 款式资料 (module 25005): in the insert form 检查款号 refuses the taken code S2601 (DEFSTYLE_CHK) and
@@ -316,7 +316,7 @@ namespace WinUI.Tests
                 .Invoke(box.TextBox, new object[] { new KeyEventArgs(Keys.Enter) });
         }
 
-        // ------------------------------------------------------------------ job 3: serial numbers
+        // ------------------------------------------------------------------ serial numbers
 
         /// <summary>
         /// 提货单 TH0001 (module 25007, out of 总仓): scanning P2590-01-S (a SKU kept by serial number) on its
@@ -364,7 +364,7 @@ namespace WinUI.Tests
             Assert.Equal("2", Func.ConvertMoney(Scalar("select qty from bustake where id=1")).ToString("0.##"));
         }
 
-        // ------------------------------------------------------------------ job 4: deposits and MRP
+        // ------------------------------------------------------------------ deposits and MRP
 
         /// <summary>
         /// While the till (module 728) runs for 南京路店, 寄存领取 (module 25008): 领取换货 on pickup JC0001,
@@ -419,7 +419,7 @@ namespace WinUI.Tests
             finally { Exec("update tmpretail set status=1 where id=:1 and status=0", bill); }
         }
 
-        // ------------------------------------------------------------------ job 5: data exchange
+        // ------------------------------------------------------------------ data exchange
 
         /// <summary>
         /// 数据交换 (module 25010): the user points the exchange with company 002501 at its server (this
@@ -474,7 +474,7 @@ namespace WinUI.Tests
             }
         }
 
-        // ------------------------------------------------------------------ job 6: payment check
+        // ------------------------------------------------------------------ payment check
 
         /// <summary>The error a window's wait overlay shows, else null.</summary>
         static string WaitError(Control form)
@@ -546,7 +546,7 @@ namespace WinUI.Tests
             Assert.Equal("2501:2:300 2502:1:80", Scalar("select string_agg(id || ':' || status || ':' || amount::int, ' ' order by id) from buspay where id in (2501, 2502)"));
         }
 
-        // ------------------------------------------------------------------ job 7: UHF RFID reader
+        // ------------------------------------------------------------------ UHF RFID reader
 
         /// <summary>The EPC a tag carries for unique code 1A00000n (the reader window decodes it back).</summary>
         static string Epc(int n) { return "3138" + "000000001158" + n.ToString("X8"); }

@@ -15,7 +15,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// Module lists and edit forms (issue 4): the supplier list (module 10291, table 1020 DEFSUPPLY of
+    /// Module lists and edit forms: the supplier list (module 10291, table 1020 DEFSUPPLY of
     /// stubs/AppServer/sql/20_lists.sql) opened by FormMain.OpenModule, searched, edited in DataEdit,
     /// deleted, submitted and unsubmitted from its toolbar, and its user's columns set.
     /// </summary>

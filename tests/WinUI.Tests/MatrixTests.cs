@@ -12,7 +12,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// Unique-code scans, the RFID readers and the matrix/distribution panels (issue 9), against the
+    /// Unique-code scans, the RFID readers and the matrix/distribution panels, against the
     /// stand-in application server (seed: stubs/AppServer/sql/90_matrix.sql) and the stand-in reader.
     /// </summary>
     public class MatrixTests

@@ -13,7 +13,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// Members, their top-ups and addresses, store rights, card making, SMS triggers and coupons (issue 26),
+    /// Members, their top-ups and addresses, store rights, card making, SMS triggers and coupons,
     /// on the stand-in server's seed stubs/AppServer/sql/A26_members.sql, each started from its module.
     /// </summary>
     public class MemberTests

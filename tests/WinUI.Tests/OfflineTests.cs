@@ -11,7 +11,7 @@ using Xunit;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// Offline POS (jobs 2 and 8): the login's offline box leads to OffFormMain, whose OffPosMain sells
+    /// Offline POS: the login's offline box leads to OffFormMain, whose OffPosMain sells
     /// from the local master data ..\Log\PosBase.sdf into ..\Log\PosRetail.sdf (SQL CE stand-in on SQLite)
     /// and uploads the paid sales to the application server.
     /// </summary>

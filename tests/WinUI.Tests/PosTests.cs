@@ -533,7 +533,7 @@ namespace WinUI.Tests
             Assert.Equal(99m, Func.ConvertMoney(Scalar("select famount from tmpretaildt where masterid=:1", pm().ItemId)));
         }
 
-        // ------------------------------------------------------------------ job 7: paying and refunding a document
+        // ------------------------------------------------------------------ paying and refunding a document
 
         const int ReceiptMod = 20231, RefundMod = 20232;
 

@@ -12,7 +12,7 @@ using Xunit;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// The qiakr product sync (issue 28), from the 洽客 menu's lists (modules 28002-28005) and their 其他
+    /// The qiakr product sync, from the 洽客 menu's lists (modules 28002-28005) and their 其他
     /// actions, against the qiakr stand-in (stubs/OutsideApis/QiakrApi.cs) on ports 18440-18449.
     /// </summary>
     public class QiakrSyncTests

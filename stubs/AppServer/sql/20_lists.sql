@@ -1,4 +1,4 @@
--- Module lists and edit forms (issue 4): what DataList, DataEdit, BatchEdit and UserCol read besides the
+-- Module lists and edit forms: what DataList, DataEdit, BatchEdit and UserCol read besides the
 -- table metadata of schema.sql: the procedure catalogue (Func.HasProc reads user_objects), sub-tables
 -- (SysSubTable_Get), the user's own columns (SysUserCol_get, table sysusercol), remembered input values
 -- (sysdeflast), and a list module of its own: the supplier list (table 1020 DEFSUPPLY) with a required

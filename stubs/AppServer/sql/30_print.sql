@@ -1,4 +1,4 @@
--- Printing and reports (issue 5): print templates (SysTemplate: PXml = RDLC, PSql = data SQL), the
+-- Printing and reports: print templates (SysTemplate: PXml = RDLC, PSql = data SQL), the
 -- template choice (GetTempDef / GetTempDef2), paper sizes (status 125), size names for matrix reports
 -- (GetSizes), and the seed templates of the customer list (table 1001): its print form and the RDLC grid
 -- (template table 714) over the customer's detail lines (table DEFCUSTOMDT).

@@ -1,4 +1,4 @@
--- Online POS (jobs 6, 6a, 7): stores, styles/SKUs with prices, staff, VIPs, pay types, the temporary
+-- Online POS: stores, styles/SKUs with prices, staff, VIPs, pay types, the temporary
 -- retail bill TMPRETAIL (table 707) with its lines TMPRETAILDT (708), staff shares and payments, the
 -- module rows (728 PosMain, 2289 PosNavi) and the procedures the POS forms call. Payment gateways are
 -- not rebuilt: api_epay / api_paysqb answer unpaid unless a test itself put a row into epay_paid.

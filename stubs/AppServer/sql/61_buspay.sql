@@ -1,4 +1,4 @@
--- Document payment and refund (job 7): the receipt document BUSPAY (table 761, module 20231 收款单) whose
+-- Document payment and refund: the receipt document BUSPAY (table 761, module 20231 收款单) whose
 -- Submit is BUSPAY_SUBMIT(), and the refund document BUSPAYRET (table 762, module 20232 退款单) whose Submit
 -- is BUSPAYRET_SUBMIT(). The client's Builder.BusPay reads the document through GetBusPay2, opens the
 -- payment window of the pay type's CLASSEX (PosWxPay ...) and, once that window returns OK, posts the

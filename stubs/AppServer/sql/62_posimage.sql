@@ -1,4 +1,4 @@
--- POS side windows of the main window (job 3b): the style's picture (PosImage/PosImages ask
+-- POS side windows of the main window: the style's picture (PosImage/PosImages ask
 -- GetStyleImage for it) and where the windows float (system parameter 3135, "x,y,w,h").
 -- A style's picture is kept as the picture columns keep it (Images.cs: IMAGE1 the original file name,
 -- IMAGE1_PATH the file stored on the server under \<company>\<table>\), served by the file GET.

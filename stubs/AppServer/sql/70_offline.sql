@@ -1,4 +1,4 @@
--- Offline POS upload (jobs 2 and 8): the retail bills that the offline till kept in its local
+-- Offline POS upload: the retail bills that the offline till kept in its local
 -- PosRetail.sdf arrive as `impstr_busretail(CID, xml)`, the XML of a 7-table DataSet (OffPosMain.DoUpload):
 -- T1 master, T2 lines, T3 payments, T4/T5 empty, T6 staff shares, T7 unique codes (the client asks for
 -- "sku,mastercode"; names may come back in either case). They are stored

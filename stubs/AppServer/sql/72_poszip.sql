@@ -1,4 +1,4 @@
--- Offline POS master data (jobs 4 and 8): module 2290 离线资料 lists the company's packages (table 722
+-- Offline POS master data: module 2290 离线资料 lists the company's packages (table 722
 -- DEFPOSZIP); its 其他 - 打包下载资料 runs DEFPOSOFF_DOPOSZIP(), which posts the request type DoPosZip
 -- (PosZip.cs): the server runs the program's own packer, Builder.DOPOSZIP, which packs the SKUs, outside
 -- barcodes, till parameters, receipt template and single-item price rules into PosBase.sdf, zips it and

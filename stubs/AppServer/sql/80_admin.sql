@@ -1,4 +1,4 @@
--- Administration and tool forms (issue 8): company settings (UserAdmin), change password,
+-- Administration and tool forms: company settings (UserAdmin), change password,
 -- permissions (Permis), SQL tool (UserTool), API list (APITest), workflow console (FlowConsole),
 -- export list (SysExport). Loaded after schema.sql and seed.sql.
 

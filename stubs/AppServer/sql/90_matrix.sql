@@ -1,4 +1,4 @@
--- Matrix, scan and RFID jobs (issue 9): styles, colours, sizes and their SKUs, unique codes of a
+-- Matrix, scan and RFID jobs: styles, colours, sizes and their SKUs, unique codes of a
 -- purchase document, the RFID reader's address setting (6030) and the procedures these panels call.
 
 -- ---------------------------------------------------------------- per-user parameters by parameter row

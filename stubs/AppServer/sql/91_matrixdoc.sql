@@ -1,4 +1,4 @@
--- Matrix entry on a document (issue 9): Oracle XML forms the client's save blocks use, a purchase
+-- Matrix entry on a document: Oracle XML forms the client's save blocks use, a purchase
 -- document BUSPUR (table 9001) with its SKU lines BUSPURDT (9002, a matrix table) and the procedures
 -- the matrix window calls (GetMatrixGrid3, GETMATRIXPRICE, checkbrand), store stock, status 57.
 

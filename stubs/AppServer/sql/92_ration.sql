@@ -1,4 +1,4 @@
--- Distribution of a purchase over stores (issue 9, BusRation): a distribution document BUSRATION
+-- Distribution of a purchase over stores (BusRation): a distribution document BUSRATION
 -- (table 9004) names the purchase it distributes (ORIG, a BUSPUR id) and the receiving stores (DESTS,
 -- store ids joined by commas); its lines BUSRATIONDT say how much of a SKU each store gets (BESPEAKID,
 -- the receiving store: each store takes its part as one order). The document's sub-item is BusRation.

@@ -1,4 +1,4 @@
--- Ratio (配码) entry and the order reference (job 21: MatrixRat, BusDtRefRat). A ratio is a pack of
+-- Ratio (配码) entry and the order reference (MatrixRat, BusDtRefRat). A ratio is a pack of
 -- sizes (e.g. S1 M2 L1); ratio lines (tables ending in DTRAT) book a style in a colour by packs. The
 -- purchase document BUSPUR (9001, from 91_matrixdoc.sql) gets its ratio lines BUSPURDTRAT (9005) and
 -- may reference a purchase order BUSORDER (its ratio lines BUSORDERDTRAT), whose lines 引用订单

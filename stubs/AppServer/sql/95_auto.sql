@@ -1,4 +1,4 @@
--- Automatic service and integrations (issue 10): scheduled jobs (AutoSvrItem), e-commerce orders
+-- Automatic service and integrations: scheduled jobs (AutoSvrItem), e-commerce orders
 -- (ECHelper, Guanyi), qiakr members (QKHelper), U8 stock adjustments and counts (U8Test). Loaded after
 -- schema.sql and seed.sql. The outside services' addresses are rows here that tests point at their stand-ins.
 

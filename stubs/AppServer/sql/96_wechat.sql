@@ -1,4 +1,4 @@
--- WeChat official account (issue 10): the account's parameters 3600-3603 (appid, secret, cached token and its
+-- WeChat official account: the account's parameters 3600-3603 (appid, secret, cached token and its
 -- expiry; WXHelper reads them by position), the token store (SysParm_SetWX) and the image and article
 -- materials that 获取素材 (Builder.MaterialToken) copies from the WeChat API. Loaded after schema.sql and seed.sql.
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue) VALUES

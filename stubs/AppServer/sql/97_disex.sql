@@ -1,4 +1,4 @@
--- POS add-on promotions (换购, issue 17): F4 on the till (PosMain) opens DisEditEx for the promotion the
+-- POS add-on promotions (换购): F4 on the till (PosMain) opens DisEditEx for the promotion the
 -- bill reaches; the add-on SKUs are staged in TmpDisEx under the bill and applied as bill lines at the
 -- promotion's price. DEFPOSDISEX: a bill's sale lines of AMOUNT buy QTY add-ons once (the scale is how
 -- many times the bill reaches AMOUNT), each at DISCOUNT percent of its price; DEFPOSDISEXP: queries of

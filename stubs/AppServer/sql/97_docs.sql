@@ -1,4 +1,4 @@
--- Documents reached from the menu and edited there (issue 17): the purchase (9001), transfer (9003)
+-- Documents reached from the menu and edited there: the purchase (9001), transfer (9003)
 -- and distribution (9004) documents can be added, changed (保存 in the edit form) and deleted; the
 -- purchase's edit form has its SKU lines (9002, entered through the matrix) and ratio lines (9005) as
 -- pages (a page takes the table's ActionType1), its lines page with the SKU scan bar; the distribution

@@ -1,4 +1,4 @@
--- Pictures of a purchase (issue 17): the purchase's edit form (table 9001, module 147) has the page 图片,
+-- Pictures of a purchase: the purchase's edit form (table 9001, module 147) has the page 图片,
 -- a sub-table whose filter /*Images*/ names the client's picture page. Its table BUSPURIMG (9175) keeps a
 -- picture as the picture columns keep it (IMAGE1 the original file name, IMAGE1_PATH the file stored on
 -- the server under \<company>\<table>\, its thumbnail of IMAGE1's Precision pixels in the 0 folder next

@@ -1,4 +1,4 @@
--- 全矩阵 (MatrixRef, issue 17) on the 采购明细 page of a purchase that references a customer's order
+-- 全矩阵 (MatrixRef) on the 采购明细 page of a purchase that references a customer's order
 -- (订货单 BUSBESPEAK, BESPEAKID) for a customer (BUYERID): per style and colour of the order the sizes
 -- to take (分配, the purchase's lines), left (未配), ordered (订货), in the order's store (可配) and taken
 -- (已配); its tool bar sums the order, the purchase and what the customer may still take.

@@ -1,4 +1,4 @@
--- POS sale, continued (issue 18): the Alipay store account (GetEPayAli2), the bill date (F11,
+-- POS sale, continued: the Alipay store account (GetEPayAli2), the bill date (F11,
 -- SetPosDate) and another user's discount (PosUserDis) on the till's bill.
 
 -- ---------------------------------------------------------------- Alipay (PosAliPay)

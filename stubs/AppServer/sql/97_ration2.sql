@@ -1,4 +1,4 @@
--- Weighed distribution (issue 17, BusRationW): a 配货单(称重) (table 9007, module 151) distributes a
+-- Weighed distribution (BusRationW): a 配货单(称重) (table 9007, module 151) distributes a
 -- purchase as the 配货单 does, but a store's part of a SKU is weighed: gross weight, tare and count are
 -- kept with the line (BUSRATIONDT.W1/W2/Q1) and the quantity is gross less tare times count.
 INSERT INTO systable(id, tablename, dispname, realtable, dispkey, actiontype, sortcolid, isasc, sortcol) VALUES

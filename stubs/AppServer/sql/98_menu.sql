@@ -1,4 +1,4 @@
--- Menu entries for jobs of the client that no other seed row reaches (issue 16).
+-- Menu entries for jobs of the client that no other seed row reaches.
 
 -- ---------------------------------------------------------------- a user's grants
 -- 用户 (module 10221, list of table 530; Search + Update); its edit form's 其他 menu has 授权, as the

@@ -1,4 +1,4 @@
--- Workflow on a document table (issue 16): with sysparm 2014 on, a table with a FLOWTABLE row gets 流程办理
+-- Workflow on a document table: with sysparm 2014 on, a table with a FLOWTABLE row gets 流程办理
 -- instead of 提交/撤回 (Builder.List/EditForm). 费用单 (module 20141, table 9130 BUSFEE) goes through 费用审批:
 -- 申请 -> 审批 (by 审批员, user 19; it may end the run, or send it back to the previous step or the first one).
 INSERT INTO sysparm(cid, parmcode, parmname, parmvalue, profile) VALUES (1, 2014, '启用工作流', '1', 0);

@@ -1,4 +1,4 @@
--- System tools, print templates and company administration (issue 24): the menu rows and table metadata
+-- System tools, print templates and company administration: the menu rows and table metadata
 -- that reach the handlers of Builder.SysTools.cs, Builder.EditPanels.cs, Builder.Scan.cs and Builder.MasterData.cs, and the tables and
 -- procedures they call. Loaded after the numbered files.
 

@@ -1,4 +1,4 @@
--- Deposits and MRP (issue 25, job 4).
+-- Deposits and MRP.
 -- 寄存领取 (module 25008, table 2506 BUSDEPOSITOUT): a customer picks up goods left with a store after a
 -- sale to exchange them; 领取换货 (BUSDEPOSITOUT_RET()) on a pickup takes its lines back into the
 -- till's open bill as returns at the price paid, and the till shows the bill, where the goods taken

@@ -1,4 +1,4 @@
--- Edit-form actions any table may carry (issue 25, job 1): on the supplier's edit form (table 1020)
+-- Edit-form actions any table may carry: on the supplier's edit form (table 1020)
 -- 保存并记账 (SAVE_SUBMIT), 保存并继续 (SAVE_CONTINUE), 复制新增 (DOWHILE: the column's procedure
 -- DEFSUPPLY_COPY(v_id, v_emit)) and 网站 (OPENURL: the address in the column's memo); 打开连带模块
 -- (SYSTABLE_OPENMOD) in the table list 550; 打开单据 (OPENMSG) in the list of messages received;

@@ -1,4 +1,4 @@
--- Payment check (issue 25, job 6): 对账核实 (module 25011, table 2511 BUSPAYCHK) lists the lines of the
+-- Payment check: 对账核实 (module 25011, table 2511 BUSPAYCHK) lists the lines of the
 -- gateways' and banks' settlement statements, each naming a receipt (MASTERID, its number), the pay type
 -- and the amount settled. 批量核实 (BUSPAY_CHK(), one run over the ticked lines) compares each line with
 -- the posted receipt (BUSPAY_CHK) and then the verified totals (BUSPAY_CHKMNY); a line that matches is

@@ -1,4 +1,4 @@
--- Styles and sale ratios (issue 25, job 2). 款式资料 (module 25005, table 327 DEFSTYLE): its insert form
+-- Styles and sale ratios. 款式资料 (module 25005, table 327 DEFSTYLE): its insert form
 -- has the button 检查款号 (DEFSTYLE_CHK()), which refuses a style code already taken. 销售单 (module
 -- 25006, table 2502 BUSSALE) names a style in its header (STYLE); its SKU lines BUSSALEDT (2503, a
 -- matrix table with the scan bar) and its ratio lines BUSSALEDTRAT (2504) are pages; its 其他 menu has

@@ -1,4 +1,4 @@
--- Serial numbers (issue 25, job 3): 提货单 (module 25007, table 2505 BUSTAKE) gives goods out of its
+-- Serial numbers: 提货单 (module 25007, table 2505 BUSTAKE) gives goods out of its
 -- store (STOREID, memo 出库); its lines 提货明细 (table 1764, whose lines take serial numbers) are
 -- entered through the scan bar: a SKU with shelf-life days (SNDAYS) opens the serial numbers of it in
 -- stock at the store (table 1763 ACCSTOCKSNVIEW) to pick from, and the picked ones become lines

@@ -1,4 +1,4 @@
--- Data exchange (issue 25, job 5): 数据交换 (module 25010, table 2510 APIBUY) names another server's
+-- Data exchange: 数据交换 (module 25010, table 2510 APIBUY) names another server's
 -- company where this company buys (CCODE, its key SECRET, the address URL, this company's customer code
 -- BUYER there) and, for a test run, a document number PCODE or a period PBEG..PEND. Its 其他 menu:
 -- 下载采购单 (APIBUY_PUR()) fetches that company's submitted sales to us and saves each as a purchase

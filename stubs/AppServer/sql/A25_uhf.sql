@@ -1,4 +1,4 @@
--- UHF RFID reader (issue 25, job 7): with a user's setting 6032 on, RFID扫描 on a document (RFID_SCAN ->
+-- UHF RFID reader: with a user's setting 6032 on, RFID扫描 on a document (RFID_SCAN ->
 -- RFID_SCAN_new) and RFID退货 on a till bill (RFID_RET) read the tags through the serial-port reader
 -- (RfidBox2 over stubs/ReaderAPI) on the user's port 6033, asked once. Tags whose EPC decodes to
 -- 1A000001 / 1A000002 are unique codes of two SKUs.

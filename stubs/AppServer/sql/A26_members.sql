@@ -1,4 +1,4 @@
--- Members, cards, rights, SMS and coupons (issue 26): the member tables (338 DEFVIP and the till's 1127),
+-- Members, cards, rights, SMS and coupons: the member tables (338 DEFVIP and the till's 1127),
 -- the top-up 会员充值 (2053, module 1990), members' delivery addresses (2330) on the 全渠道下单 order
 -- (QDRETAIL, module 1604), the store/user 店仓权限 (who may work in which store) with their copy, the
 -- card-making document 制卡单, SMS triggers and the coupon document 发券单 with the loyalty service.

@@ -1,4 +1,4 @@
--- Online shop (微商城) orders, mini-program templates and the CRM helpers (issue 27): the handlers of
+-- Online shop (微商城) orders, mini-program templates and the CRM helpers: the handlers of
 -- src/Common/Builder.OnlineShop.cs, reached from 业务管理 - 微商城. The shop's orders (table 2702 WSORDER,
 -- its lines 2704, the address form 2409, the areas 2701 and carriers 2703), the buyers' messages (2705 WSCTM),
 -- the mini-program's message templates (2706 WXMITEMP) and the WeChat Work settings (2707 CRMCONFIG); the shop's

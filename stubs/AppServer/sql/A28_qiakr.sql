@@ -1,4 +1,4 @@
--- qiakr (洽客) product sync (issue 28): the supplier's brands, categories with their norms and stores that
+-- qiakr (洽客) product sync: the supplier's brands, categories with their norms and stores that
 -- QKHelper downloads (QKBrand_Get, QKCATEGORY_Get, QKProductNorms_Get, QKStore_Get take the qiakr replies as
 -- XML), the styles it uploads (QKProduct_GetId, QKProduct_SetId), and the stock, prices and store shelves of
 -- an uploaded style (QKPRODUCTSTORE_GET, QKPRODUCTSTORE_GETSTOCK). A qiakr store is one of the company's

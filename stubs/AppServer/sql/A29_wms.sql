@@ -1,4 +1,4 @@
--- WMS middle platform (中台, issue 29): the WMS in and out orders (WMSIN/WMSINDT, WMSOUT/WMSOUTDT) with
+-- WMS middle platform (中台): the WMS in and out orders (WMSIN/WMSINDT, WMSOUT/WMSOUTDT) with
 -- their steps and uploads, the downloads from the 中台 (styles, in/out orders, 预配单, 调拨入库, 物料采购),
 -- and the out order's boxes (WMSOUTBOX/WMSOUTBOXDT) with their packing-list prints.
 --

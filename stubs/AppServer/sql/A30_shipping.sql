@@ -1,4 +1,4 @@
--- Shipping (issue 30): 发货单 BUSOUT (table 92) with its lines and boxes, made from WMS orders
+-- Shipping: 发货单 BUSOUT (table 92) with its lines and boxes, made from WMS orders
 -- (WMS出库单生成发货单, IMPBUS_DO: WMS_SOHEAD + GenBusout) and from selected customer orders (发货开单,
 -- BUSOUT_JOINS: the procedure named by the action column), merged into a box document (合并装箱,
 -- BUSOUT_BOXJOINS, table 794); box scanning on the 发货单's boxes (797 BUSBOX) and the 进货单's (828

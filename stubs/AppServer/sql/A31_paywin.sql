@@ -1,4 +1,4 @@
--- Payment windows of the till and of 收款单 (issue 31). Each first-commit payment window has a pay type (CLASSEX =
+-- Payment windows of the till and of 收款单. Each first-commit payment window has a pay type (CLASSEX =
 -- its class; 券 'PosPay1:<check procedure>'), offered by the till of store S02 (淮海路店: DEFPAYTYPE.STOREID; the
 -- other stores' tills keep their pay types); 收款单 (761) offers those whose window it opens (Builder_Busin.BusPay)
 -- and those without a window (cash). The windows call the procedures below;

@@ -1,4 +1,4 @@
--- Captions of edit forms and search panels (issue 34): every column that an insert or edit form or a search
+-- Captions of edit forms and search panels: every column that an insert or edit form or a search
 -- panel shows (PermisType InsertDisp 1, ModifyDisp 4, SearchDisp 64), buttons aside, carries PropType
 -- LabelShow (4), as the real server's metadata does; PanelEx gives a caption its width (LabelWidth, percent of
 -- the panel: 30 by default, schema.sql) only then. The file is named to load after the other seed files, so it
