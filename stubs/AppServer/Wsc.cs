@@ -2,7 +2,7 @@
 // pages under WebMobile; not available). wscapi's wsc_getToken fetches the mini-program's access token from the
 // WeChat API for its appid (parameter 4800) and secret (4801), keeps it (4802/4803) until it expires, and answers
 // it; the WeChat address is parameter 4804 (empty: api.weixin.qq.com). Every other wscapi call is answered by the
-// SQL function ashx_wscapi (sql/A27_wsc.sql). GET <app>/.../<name>.aspx?... is answered by the SQL function
+// SQL function ashx_wscapi (sql/A4_wsc.sql). GET <app>/.../<name>.aspx?... is answered by the SQL function
 // aspx_<name>(query as a JSON object) as an HTML page (WebMobile/Vip/GetTraffic.aspx).
 using System;
 using System.Data;

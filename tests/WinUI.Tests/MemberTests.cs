@@ -14,7 +14,7 @@ namespace WinUI.Tests
 {
     /// <summary>
     /// Members, their top-ups and addresses, store rights, card making, SMS triggers and coupons,
-    /// on the stand-in server's seed stubs/AppServer/sql/A26_members.sql, each started from its module.
+    /// on the stand-in server's seed stubs/AppServer/sql/A3_members.sql, each started from its module.
     /// </summary>
     public class MemberTests
     {

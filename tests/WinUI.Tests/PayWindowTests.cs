@@ -12,7 +12,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// The payment windows of the till (PosPay) and of 收款单 (sql/A31_paywin.sql): the pay types of store S02's till
+    /// The payment windows of the till (PosPay) and of 收款单 (sql/A8_paywin.sql): the pay types of store S02's till
     /// open the first commit's windows; the gateways answer unpaid until the test itself marks a payment paid.
     /// </summary>
     public class PayWindowTests

@@ -14,7 +14,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// Shipping (stubs/AppServer/sql/A30_shipping.sql), from the menu 业务管理 - 销售管理 - 发货管理:
+    /// Shipping (stubs/AppServer/sql/A7_shipping.sql), from the menu 业务管理 - 销售管理 - 发货管理:
     /// 发货单 (table 92) made from WMS orders and from customer orders, merged into a box document,
     /// packed box by box with the scan shortcut codes, box codes found by scanning, and the packing-list
     /// prints of 发货单, 进货单, 采购单 and 团购单, whose previews hold the rows of the boxes chosen.

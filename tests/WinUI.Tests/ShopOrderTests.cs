@@ -16,7 +16,7 @@ namespace WinUI.Tests
 {
     /// <summary>
     /// The online shop (微商城) orders, messages, mini-program templates and the CRM helpers, opened
-    /// from 业务管理 - 微商城 against the stand-in server (sql/A27_wsc.sql) and the outside stand-ins of
+    /// from 业务管理 - 微商城 against the stand-in server (sql/A4_wsc.sql) and the outside stand-ins of
     /// stubs/OutsideApis on 18430-18439 (WeChat, the address recognition service).
     /// </summary>
     public class ShopOrderTests

@@ -16,7 +16,7 @@ using static WinUI.Tests.Gui;
 namespace WinUI.Tests
 {
     /// <summary>
-    /// System tools, print templates and company administration (stubs/AppServer/sql/A24_systools.sql):
+    /// System tools, print templates and company administration (stubs/AppServer/sql/A1_systools.sql):
     /// the 其他 actions of the template list (打印设置), the table designer, the style and goods-receipt lists,
     /// the role, currency and company lists, each started from its module as a user does.
     /// </summary>

@@ -14,7 +14,7 @@ namespace WinUI.Tests
     /// <summary>
     /// The WMS middle platform (中台) from the menu 业务管理 - 仓储中台: the WMS in and out orders'
     /// steps and uploads, the downloads from the 中台, and the out orders' boxes and packing lists, against
-    /// the stand-in server (stubs/AppServer/sql/A29_wms.sql), which is also the 中台 under its own account
+    /// the stand-in server (stubs/AppServer/sql/A6_wms.sql), which is also the 中台 under its own account
     /// (company parameters 4534/4535, pointed here at this run's server).
     /// </summary>
     public class WmsTests

@@ -6,7 +6,7 @@ DECLARE v json := p1::json; v_cid integer; v_rows json;
 BEGIN
   SELECT c.id INTO v_cid FROM syscompany c WHERE c.code = v->>'appid' AND c.appkey = coalesce(v->>'appkey', '');
   IF v_cid IS NULL THEN RETURN json_build_object('success', false, 'error', 'appid或appkey错误')::text; END IF;
-  -- 数据交换 (APIBUY) sends "api" instead of "method" (sql/A25_trade.sql).
+  -- 数据交换 (APIBUY) sends "api" instead of "method" (sql/A2_trade.sql).
   IF v->>'api' IS NOT NULL THEN RETURN ebossapi_apibuy(v_cid, v); END IF;
   IF v->>'method' = 'eboss.goods.get' THEN
     SELECT coalesce(json_agg(json_build_object('sku', k.sku, 'style', k.style, 'stylename', k.stylename, 'rprice', k.rprice) ORDER BY k.sku), '[]')

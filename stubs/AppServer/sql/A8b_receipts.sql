@@ -1,4 +1,4 @@
--- Receipts (收款单, table 761) of store S02 to collect through the payment windows of sql/A31_paywin.sql:
+-- Receipts (收款单, table 761) of store S02 to collect through the payment windows of sql/A8_paywin.sql:
 -- SK3151 收钱吧扫码, SK3152 农信, SK3153 工行, SK3154 通联 (unpaid; the refund test marks them paid), SK3155 农信
 -- (a test marks it paid at the gateway). All 未记账.
 INSERT INTO buspay(id, cid, masterid, docdate, storeid, paytypeid, amount, status) VALUES

@@ -250,7 +250,7 @@ INSERT INTO buspayret(id, cid, masterid, docdate, origid, amount, status) VALUES
 -- ---------------------------------------------------------------- payment settings (menu 零售管理 > 支付设置)
 -- 3101 DEFSTOREUMS 收款终端 (a till's 银联商务 / 收钱吧 terminal; 其他 - 激活 on its edit form: DEFSTOREUMS_ACT()),
 -- 3102 DEFEPAY 收支定义 (a store's payment accounts; 其他 - 微信秘钥: DEFEPAY_WXKEY() stores the key encrypted);
--- 311 DEFSTORE (its list is module 26006 店铺, sql/A26_members.sql) gets 其他 - 通联终端登记 (VSPTERMINFO_GET()) on its
+-- 311 DEFSTORE (its list is module 26006 店铺, sql/A3_members.sql) gets 其他 - 通联终端登记 (VSPTERMINFO_GET()) on its
 -- edit form (Update).
 CREATE TABLE defepay (id integer PRIMARY KEY, cid integer NOT NULL, storeid integer REFERENCES defstore(id),
   provider varchar(10) DEFAULT 'WX', mchid varchar(40) DEFAULT '', wxkey varchar(200) DEFAULT '');
