@@ -91,7 +91,7 @@ public class SqbPay
     }
 
     /// <summary>
-    /// Arguments: amount, client order number, scanned customer code, subject, storeid, storeno,
+    /// Arguments: client order number, amount, scanned customer code, subject, storeid, storeno,
     /// userid. Any exception, including a network or parse failure, is returned as jo.error.
     /// </summary>
     public static JsonOut Pay(IDataProvider DB,params object[] args)
@@ -99,8 +99,8 @@ public class SqbPay
         JsonOut jo = new JsonOut();
         try
         {
-            string total_amount=Func.ConvertStr(args[0]);
-            string client_sn = Func.ConvertStr(args[1]);
+            string client_sn = Func.ConvertStr(args[0]);
+            string total_amount = Func.ConvertStr(args[1]);
             string dynamic_id = Func.ConvertStr(args[2]);
             string subject = Func.ConvertStr(args[3]);
             // The subject is cut to its first 64 characters.
@@ -109,10 +109,7 @@ public class SqbPay
             string storeno = Func.ConvertStr(args[5]);
             int userid = Func.ConvertInt(args[6]);
             SqbPayConfig SPC = new SqbPayConfig(DB, storeid, storeno, userid);
-            // The private overload takes total_amount before client_sn, but the values are passed
-            // in the order client_sn, total_amount. Argument 0 therefore ends up in the client_sn
-            // field and argument 1 in total_amount.
-            jo = Pay(SPC, client_sn, total_amount, dynamic_id, subject);
+            jo = Pay(SPC, total_amount, client_sn, dynamic_id, subject);
         }
         catch (Exception ex)
         {
