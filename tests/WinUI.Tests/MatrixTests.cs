@@ -450,6 +450,64 @@ namespace WinUI.Tests
             Assert.Equal("101:2@45 102:1@45 104:3@45 105:3@45 106:3@45", Lines(2));
             Assert.Equal("12", Func.ConvertMoney(Func.UI.DB.ExecuteScalarStr("select qty from buspur where id=2")).ToString("0.##"));
         }
+
+        /// <summary>
+        /// 连续编辑 in the matrix of purchase CG0002: after 确定 the matrix stays open for the next style. A style
+        /// searched once the document has no price (GETMATRIXPRICE empty) shows no price box, and its lines do
+        /// not take the price of the style entered before.
+        /// </summary>
+        [Fact]
+        public void MatrixInContinueModeTakesNoPriceForAStyleWithoutOne()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from buspurdt where masterid=2");
+            Func.UI.DB.ExecuteNonQueryStr("update buspur set qty=0 where id=2");
+            MatrixGrid m = null;
+            FlexCell.Grid g = null, page = null;
+            bool priceBox = true;
+            Action<string> style = text =>
+            {
+                PanelEx p = Field<PanelEx>(m, "plStyle");
+                p.Control.Text = text;
+                Key(p.Control, Keys.Return);
+            };
+            try
+            {
+                RunModule(147, (main, ui) => ui
+                  .Then(() => OpenDoc(main, 147, "CG0002"))
+                  .Then(() => Doc(147) != null && (page = Page(Doc(147), "采购明细")) != null)
+                  .Then(() => Click(Tool(page.Parent, "toolInsert")))
+                  .Then(() => (m = Open<MatrixGrid>()) != null)
+                  .Then(() => { Click(Field<ToolStripButton>(m, "btContinue")); style("S2601"); })
+                  .Then(() => (g = Field<FlexCell.Grid>(m, "grid1")).Rows == 12 && Field<ToolStripTextBox>(m, "txFPrice").Available)
+                  .Then(() => { g.Cell(5, 3).Text = "2"; Click(Field<ToolStripButton>(m, "btOK")); })
+                  .Then(() => g.Rows == 1)
+                  .Then(() =>
+                  {
+                      Func.UI.DB.ExecuteNonQueryStr("update buspur set fprice=null where id=2");
+                      style("S2602");
+                  })
+                  .Then(() => g.Rows == 12)
+                  .Then(() =>
+                  {
+                      priceBox = Field<ToolStripTextBox>(m, "txFPrice").Available;
+                      g.Cell(5, 3).Text = "1";
+                      Click(Field<ToolStripButton>(m, "btOK"));
+                  })
+                  .Then(() => g.Rows == 1)
+                  .Then(() => { Click(Field<ToolStripButton>(m, "btContinue")); Click(Field<ToolStripButton>(m, "btClose")); })
+                  .Then(() => !m.Visible)
+                  .Then(() => Click(Tool(Doc(147), "btClose"))));
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("update buspur set fprice=45 where id=2");
+                Const.CONTINUE = false;
+            }
+
+            Assert.Equal("101:2@45 107:1", Lines(2));
+            Assert.False(priceBox);
+        }
             /// <summary>Clicks cell (r, c) of a grid: it becomes the active cell, then the grid reports the click.</summary>
         /// <summary>The row of a distribution grid whose store/style/colour cell carries the tag ("store,style,colour"), else -1.</summary>
         static int RowOfTag(FlexCell.Grid g, string tag)
@@ -488,7 +546,8 @@ namespace WinUI.Tests
         /// the styles and colours other stores hold are listed; a click loads the sending stores by size
         /// with what each can give; quantities typed into a store's 调出 row add up by row and size, a
         /// quantity over what the store can give is refused with a warning (setting 4002 = 2), and the
-        /// edit form's 保存 saves the entered lines of the transfer.
+        /// edit form's 保存 saves the entered lines of the transfer. A quantity typed before 重新查询 is saved
+        /// first, and shows again when the style is clicked back in edit mode.
         /// </summary>
         [Fact]
         public void TransferTakesQuantitiesFromTheSendingStores()
@@ -497,7 +556,8 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=1");
             BusTranEx tran = null;
             FlexCell.Grid styles = null, g = null;
-            string list = null, matrix = null, totals = null;
+            Button search = null;
+            string list = null, matrix = null, totals = null, requeried = null, again = null;
             UiScript ui = RunModule(4211, (main, u) => u
               .Then(() => OpenDoc(main, 4211, "DB0001"))
               .Then(() => Doc(4211) != null && (tran = Child<BusTranEx>(Doc(4211))) != null)
@@ -513,6 +573,20 @@ namespace WinUI.Tests
                   matrix = g.Cell(1, 1).Text + ":" + g.Cell(1, 3).Text + "," + g.Cell(1, 4).Text + "|" + g.Cell(4, 1).Text + ":" + g.Cell(4, 3).Text + "," + g.Cell(4, 4).Text
                       + "|" + g.Cell(0, 3).Text + g.Cell(0, 4).Text + g.Cell(0, 5).Text + "|" + g.Cell(3, 2).Text;
                   Type(g, 6, 3, "5");
+                  search = Field<Button>(tran, "btSearch");
+                  search.PerformClick();
+              })
+              .Then(() =>
+              {
+                  requeried = search.Text + ":" + Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=1");
+                  search.PerformClick();
+              })
+              .Then(() => styles.Rows == 4 && Doc(4211) != null)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() => g.Rows == 8)
+              .Then(() =>
+              {
+                  again = g.Cell(6, 3).Text;
                   Type(g, 6, 4, "4");
                   Type(g, 3, 3, "3");
               })
@@ -527,6 +601,8 @@ namespace WinUI.Tests
 
             Assert.Equal("S2601 白色|S2601 黑色|合计：2", list);
             Assert.Equal("S01 南京路店:2,0|W01 总仓:20,15|SML|调出", matrix);
+            Assert.Equal("查询:3:101:5", requeried);
+            Assert.Equal("5", again);
             Assert.Equal(new[] { "调出量 3 大于可配量 2" }, ui.Messages.ToArray());
             Assert.Equal("0|9|5|9", totals);
             Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=1"));
@@ -1261,6 +1337,7 @@ namespace WinUI.Tests
         /// 总部调拨单 DB0002 (module 4212, table 9008, BusTranZZ): a click on a style/colour lists by size per
         /// giving store what it can give, sold, still gets and gives, with the store's share of the stock;
         /// the quantities typed into a store's 调出 row are saved by 保存 as the transfer's lines (BusTranZZ_Set).
+        /// A quantity typed before 重新查询 is saved first, and shows again when the style is clicked back in edit mode.
         /// </summary>
         [Fact]
         public void HeadOfficeTransferTakesQuantitiesByStore()
@@ -1269,7 +1346,8 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("delete from bustrandt where masterid=2");
             BusTranZZ tran = null;
             FlexCell.Grid styles = null, g = null;
-            string shown = null;
+            Button search = null;
+            string shown = null, requeried = null, again = null;
             UiScript ui = RunModule(4212, (main, u) => u
               .Then(() => OpenDoc(main, 4212, "DB0002"))
               .Then(() => Doc(4212) != null && (tran = Child<BusTranZZ>(Doc(4212))) != null)
@@ -1280,12 +1358,28 @@ namespace WinUI.Tests
               {
                   shown = string.Join(",", new[] { g.Cell(1, 1), g.Cell(1, 2), g.Cell(1, 3), g.Cell(4, 2), g.Cell(5, 1), g.Cell(5, 3), g.Cell(0, 7), g.Cell(5, 7) }.Select(c => c.Text).ToArray());
                   Type(g, 8, 3, "5");
+                  search = Field<Button>(tran, "btSearch");
+                  search.PerformClick();
+              })
+              .Then(() =>
+              {
+                  requeried = search.Text + ":" + Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=2");
+                  search.PerformClick();
+              })
+              .Then(() => styles.Rows == 4 && Doc(4212) != null)
+              .Then(() => ClickCell(styles, 1, 1))
+              .Then(() => g.Rows == 10)
+              .Then(() =>
+              {
+                  again = g.Cell(8, 3).Text;
                   Type(g, 8, 4, "4");
                   Click(Tool(Doc(4212), "btSave"));
               })
               .Then(() => Click(Tool(Doc(4212), "btClose"))));
 
             Assert.Equal("S01 南京路店,可配,2,调出,W01 总仓,20,品类库存占比,94.6", shown);
+            Assert.Equal("查询:3:101:5", requeried);
+            Assert.Equal("5", again);
             Assert.Empty(ui.Messages);
             Assert.Equal("3:101:5 3:102:4", Func.UI.DB.ExecuteScalarStr("select string_agg(storeid || ':' || skuid || ':' || qty::int, ' ' order by skuid) from bustrandt where masterid=2"));
         }
