@@ -25,9 +25,10 @@ namespace WinUI.Tests
         /// <summary>
         /// The whole job as a cashier runs it: the shop's master data downloaded online (DoPosZip) and put
         /// where the till reads it, offline login through CheckLogin (DialogResult.Yes, then
-        /// OffFormMain as Program.RunPC does), two scans, F7 quantity edit, a SKU added by search, cash
-        /// payment with change, the receipt preview from the SYSTEMPLATE row, the day's takings in the
-        /// status bar after a second sale, and a setting changed in OffUserSetup.
+        /// OffFormMain as Program.RunPC does), two scans, a remark holding a semicolon (saved with the paid
+        /// bill), F7 quantity edit, a SKU added by search, cash payment with change, the receipt preview
+        /// from the SYSTEMPLATE row, the day's takings in the status bar after a second sale, and a
+        /// setting changed in OffUserSetup.
         /// </summary>
         [Fact]
         public void OfflineSaleFromScanToPaymentIsWrittenToPosRetail()
@@ -51,6 +52,7 @@ namespace WinUI.Tests
                   bill = pos.MasterId;
                   Scan(pos, "T100-01-M");
                   Scan(pos, "J200-02-30");
+                  Find<TextBox>(pos, "txRemark").Text = "门店自提;周六";
               })
               .Then(() => Later(pos, () => Click(pos, "tool2", "btF7")))
               .Then(() => Open<OffPosEdit>() != null && Find<TextBox>(Open<OffPosEdit>(), "txQty").Text == "1")
@@ -146,13 +148,14 @@ namespace WinUI.Tests
             Assert.Equal("K" + Today + Store + StoreNo + "001", bill);
             Assert.Equal(bill, receiptBill);
             Assert.True(receiptPages > 0);
-            DataRow m = pos.SDF.ExecuteDataRow("select status, qty, famount, damount, submiter, isup from busretail where masterid='{0}'", bill);
+            DataRow m = pos.SDF.ExecuteDataRow("select status, qty, famount, damount, submiter, isup, remark from busretail where masterid='{0}'", bill);
             Assert.Equal("2", m["status"].ToString());
             Assert.Equal(5m, Convert.ToDecimal(m["qty"]));
             Assert.Equal(2175m, Convert.ToDecimal(m["famount"]));
             Assert.Equal(2175.9m, Convert.ToDecimal(m["damount"]));
             Assert.Equal("000", m["submiter"].ToString());
             Assert.False(Func.ConvertFlg(m["isup"]));
+            Assert.Equal("门店自提;周六", m["remark"].ToString());
             DataTable pays = pos.SDF.ExecuteDataSet("select paytypename, amount from busretaildtpay where masterid='{0}' order by amount", bill).Tables[0];
             Assert.Equal(2, pays.Rows.Count);
             Assert.Equal("找零", pays.Rows[0][0]);
@@ -360,6 +363,45 @@ namespace WinUI.Tests
             Assert.Equal(134m, Func.ConvertMoney(pos.SDF.ExecuteScalar("select sum(famount) from busretaildt where masterid='{0}'", billA)));
             Assert.Equal(-99.99m, Func.ConvertMoney(pos.SDF.ExecuteScalar("select amount from busretaildtpay where masterid='{0}' and paytypename='找零'", billA)));
             Assert.Contains("99.99", back);
+        }
+
+        /// <summary>
+        /// 添加 → 查询 with no filter lists the shop's three SKUs; 全选 then 确定 adds all three to the bill,
+        /// the last row's with the others.
+        /// </summary>
+        [Fact]
+        public void AddSkusSelectAllAddsEveryFoundSku()
+        {
+            FreshLocalDatabases();
+            Assert.Equal(DialogResult.Yes, LoginOffline("123456").DialogResult);
+            OffFormMain main = NewOffFormMain();
+            OffPosMain pos = null;
+            int found = 0;
+            UiScript ui = new UiScript();
+            ui.Then(() => main.Visible && OffPosMain.Instance.MasterId != "")
+              .Then(() =>
+              {
+                  pos = OffPosMain.Instance;
+                  SeedPosBase(pos.SDB);
+                  Later(pos, () => Click(pos, "toolAct", "btAddSkus"));
+              })
+              .Then(() => Open<OffPosAddSku>() != null && Open<OffPosAddSku>().Visible)
+              .Then(() =>
+              {
+                  OffPosAddSku add = Open<OffPosAddSku>();
+                  Click(add, "toolAct", "btSearch");
+                  found = Find<FlexCell.Grid>(add, "grid1").Rows - 1;
+                  Click(add, "toolAct", "btSelAll");
+                  Click(add, "toolAct", "btOK");
+              })
+              .Then(() => Open<OffPosAddSku>() == null)
+              .Then(() => main.Close());
+            ui.Run(() => main.ShowDialog());
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(3, found);
+            DataTable dt = pos.SDF.ExecuteDataSet("select sku from busretaildt where masterid='{0}' order by sku", pos.MasterId).Tables[0];
+            Assert.Equal(new[] { "A001", "B002", "C003" }, new List<DataRow>(dt.Select()).ConvertAll(r => r["sku"].ToString()).ToArray());
         }
 
         /// <summary>F11 修改日期 opens on the bill's date; 确定 saves the typed date to the bill.</summary>
