@@ -705,7 +705,7 @@ namespace Normetro.Frame.Common
         {
             if (T.IsSkuMode)
             {
-                if (T.ID == 1764 || T.ID == 1765)
+                if (T.ID == TSQL.BUSOUTDTSN || T.ID == 1765)
                     OpenMatrixSN("");
                 else
                 {

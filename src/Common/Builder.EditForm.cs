@@ -29,7 +29,7 @@ namespace Normetro.Frame.Common
             // Only table 708 gets a status filter. It is the point-of-sale status, and it is
             // appended to both the merge query and SCANSKU, so scans only match lines of that
             // status.
-            string sStatus = T.ID == 708 ? " AND STATUS=" + Normetro.Frame.WinUI.PosMain.Instance.StatusDt : "";
+            string sStatus = T.ID == TSQL.TMPRETAILDT ? " AND STATUS=" + Normetro.Frame.WinUI.PosMain.Instance.StatusDt : "";
             //判断表T是否含有多个索引，若无，则执行合并条码数量动作
             string sMyIf = T.ShowTypes(ShowType.MultiIndex) || T.ColQty.Equals("QTY") || !T.ContainsName("QTY") ? "" :
                 string.Format(@"
@@ -167,7 +167,7 @@ end;");
 
         bool IsRetailDt()
         {
-            return T.ID == 131 || T.ID == 708;
+            return T.ID == TSQL.BUSRETAILDT || T.ID == TSQL.TMPRETAILDT;
         }
 
         public bool IsSkuAdd2
@@ -178,7 +178,7 @@ end;");
                 // table is listed in variable 3036.
                 if (IsRetailDt())
                 {
-                    if (T.ID == 708 && Normetro.Frame.WinUI.PosMain.Instance.StatusDt == 16) return true;
+                    if (T.ID == TSQL.TMPRETAILDT && Normetro.Frame.WinUI.PosMain.Instance.StatusDt == 16) return true;
                     return !_UI.FM.GetSysFlg(3961);
                 } else if (_PB != null && AddSku2.Contains(_PB.T.ID)) return true; else return false;
             }

@@ -621,7 +621,7 @@ namespace Normetro.Frame.Common
 
         public bool OpenDisList(int skuid)
         {
-            if (T.ID == 708)
+            if (T.ID == TSQL.TMPRETAILDT)
             {
                 string sku = _DB.ExecuteScalarStr("select sku from defsku where id=:1", skuid);
                 ToolStripTextBox txCell = (ToolStripTextBox)_Tool.Items[1];
@@ -632,7 +632,7 @@ namespace Normetro.Frame.Common
         }
         public bool OpenDisList(string sku)
         {
-            if (T.ID == 708 && _UI.FM.GetSysFlg(3993) && (PosMain.Instance.StatusDt == 1 || PosMain.Instance.StatusDt == 16))
+            if (T.ID == TSQL.TMPRETAILDT && _UI.FM.GetSysFlg(3993) && (PosMain.Instance.StatusDt == 1 || PosMain.Instance.StatusDt == 16))
             {
                 DataTable dt = _DB.ExecuteTrans("GetPosDis", _PB._ItemId, sku).Tables[0];
                 if (dt.Rows.Count > 0)

@@ -120,7 +120,7 @@ namespace Normetro.Frame.Common
                     txQty.GotFocus += new System.EventHandler(this.txSku_GotFocus);
                     // This module gets larger scan and quantity fonts than the 10-point default
                     // set above.
-                    if (T.ID == 708)
+                    if (T.ID == TSQL.TMPRETAILDT)
                     {
                         txSku.Font = new Font("宋体", 16F);
                         txQty.Font = new Font("宋体", 16F, FontStyle.Bold, GraphicsUnit.Point, (byte)(134));

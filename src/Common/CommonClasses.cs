@@ -194,11 +194,11 @@ namespace Normetro.Frame.Common
                             if (t.ID != 2521)   
                             {
                                 //属性字段增加搜搜、借出、查询项、数据型、缺省准则任意值
-                                c.PermisType |= (1 | 4 | 16 | 64);
+                                c.PermisType |= (int)(PermisType.InsertDisp | PermisType.ModifyDisp | PermisType.ListDisp | PermisType.SearchDisp);
                             }
 
                             if (ad.IsRequired)   //必填属性
-                                c.PropType |= 32;
+                                c.PropType |= (int)PropType.Required;
                             // The OR operations only add flags, so running them again on the same
                             // column changes nothing.
                             if (ad.IsCube)  //数据项
@@ -516,7 +516,7 @@ namespace Normetro.Frame.Common
                             c2.SortId = 1000 + i++;
 
                             if (c2.IsSearchDisp)
-                                c2.PermisType -= 64; //去掉查询项，放到非数据过滤区，动态字段在参数中处理、否则外键查询插入在表头和条件区造成混乱
+                                c2.PermisType -= (int)PermisType.SearchDisp; //去掉查询项，放到非数据过滤区，动态字段在参数中处理、否则外键查询插入在表头和条件区造成混乱
 
                             t.AddColumns(c2);
                         }
@@ -564,8 +564,8 @@ namespace Normetro.Frame.Common
                 //专柜模式下允许操作时重复处理
                 if (newCols.Contains(c.ID))
                 {
-                    newCols[c.ID].PermisType |= c.PermisType & 64;
-                    newCols[c.ID].PropType |= c.PropType & 32;
+                    newCols[c.ID].PermisType |= c.PermisType & (int)PermisType.SearchDisp;
+                    newCols[c.ID].PropType |= c.PropType & (int)PropType.Required;
                 }
                 else
                     newCols.Add(c);

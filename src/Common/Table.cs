@@ -1188,7 +1188,7 @@ end if;
         {
             get
             {
-                return ID == 1764 || ID == 131 || ID == 708;//提货单、销售订单、发货通知单
+                return ID == TSQL.BUSOUTDTSN || ID == TSQL.BUSRETAILDT || ID == TSQL.TMPRETAILDT;//提货单、销售订单、发货通知单
             }
         }
         public bool IsRpt

@@ -269,8 +269,8 @@ END;", def, cmd), xml);
             {
             if (orig)
                 {
-                P4080 = FM.GetSysInt(4080);
-                P4081 = FM.GetSysInt(4081);
+                P4080 = FM.GetSysInt((int)CS.ORIGONLY);
+                P4081 = FM.GetSysInt((int)CS.DESTONLY);
                 if (Orig != null)
                     {
                     string tableName = Orig.C.ForeignTable.TableName;

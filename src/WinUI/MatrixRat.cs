@@ -324,7 +324,7 @@ namespace Normetro.Frame.WinUI
         }
         public override void OnLoad()
         {
-            Builder B = new Builder(this, 297);
+            Builder B = new Builder(this, (int)CT.MATRIXSQLSP);
             B.CreateGrid(false, grid1);
             Normetro.Frame.Common.Column C = B.T["STYLEID"];
 
@@ -336,12 +336,12 @@ namespace Normetro.Frame.WinUI
 
             // Status 57 supplies the four stock kinds. Its children's order must match the
             // drop-down item order, because ShowStocks maps item index c to bit 2^c.
-            StatusStock = FM.Statuses[57];
+            StatusStock = FM.Statuses[(int)CS.IN];
 
             // These thresholds drive ShowQty. Zero shows raw figures, a positive value shows "有"
             // at or above it, and a negative value blanks the figure.
-            P4080 = FM.GetSysInt(4080);
-            P4081 = FM.GetSysInt(4081);
+            P4080 = FM.GetSysInt((int)CS.ORIGONLY);
+            P4081 = FM.GetSysInt((int)CS.DESTONLY);
 
             clrs = new FixedList();
             sizes = new FixedList();
@@ -456,7 +456,7 @@ namespace Normetro.Frame.WinUI
             {
                 if (e.KeyCode == Keys.Return)
                 {
-                    if (FM.GetSysFlg(2012)) grid1_Move(true);
+                    if (FM.GetSysFlg((int)CS.MATENTERMOVE)) grid1_Move(true);
                     else DoSkuAdd();
                     e.Handled = true;
                 }

@@ -205,7 +205,7 @@ namespace Normetro.Frame.WinUI
             else if (type == Keys.F7) lbHead.Text = "修改数量";
 
             PosMain M = PosMain.Instance; FX = M.FX;
-            B = new Builder(this,708);
+            B = new Builder(this, TSQL.TMPRETAILDT);
             // Every panel is created up front so that the arrays in timer_Tick never hold null.
             // Only the panels added to plMain are shown.
             edit0 = new PanelEx(B,B.T["Qty"]); edit0.GetEdit(""); edit0.Dock = DockStyle.Top;

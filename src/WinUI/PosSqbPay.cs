@@ -604,7 +604,7 @@ namespace Normetro.Frame.WinUI
 
         private string GetRetailInfo()
         {
-            if (TableId == 707 && ItemId > 0)
+            if (TableId == PosMain.TMPRETAIL && ItemId > 0)
                 return DB.ExecuteScalar("TmpRetail_GetInfo", ItemId);
             else
                 return "商品";

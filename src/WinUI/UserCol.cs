@@ -269,9 +269,8 @@ namespace Normetro.Frame.WinUI
                 UserCols uc;
                 foreach (Column col in tb.Columns)
                 {
-                    // The + operators bind tighter than &, so this tests PermisType & 85. A column
-                    // with none of bits 1, 4, 16 or 64 set is left out.
-                    if (!col.IsReal || col.HasProp(PropType.TmpSql) || (col.PermisType & 1 + 4 + 16 + 64) <= 0)
+                    // A column with none of bits 1, 4, 16 or 64 set is left out.
+                    if (!col.IsReal || col.HasProp(PropType.TmpSql) || (col.PermisType & (int)(PermisType.InsertDisp | PermisType.ModifyDisp | PermisType.ListDisp | PermisType.SearchDisp)) <= 0)
                         continue;
 
                     uc = new UserCols();
@@ -324,7 +323,7 @@ namespace Normetro.Frame.WinUI
                 }
                 this.grid.AutoRedraw = true;
                 this.grid.Refresh();
-                btUserPos.Visible = TableId == 708;
+                btUserPos.Visible = TableId == TSQL.TMPRETAILDT;
             }
         }
 
