@@ -329,8 +329,7 @@ namespace Normetro.Frame.Common
 
         public string ForeignSql(DataRow dr)
         {
-            string sql = ForeignSql("");
-            return sql;
+            return ForeignSql("");
         }
 
         public string ForeignSql(string value)

@@ -189,8 +189,7 @@ namespace Normetro.Frame.Common
 
         private string sign(string content)
         {
-            string signature = SignHelper.Sign(content, privateKey, "UTF-8");
-            return signature;
+            return SignHelper.Sign(content, privateKey, "UTF-8");
         }
 
         /// <summary>

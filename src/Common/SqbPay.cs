@@ -427,16 +427,13 @@ public class SqbPay
         postdata.Add(new JProperty("sdk_version", ""));
         string Authorization = getSign(postdata + terminal_key);
 
-        string rs = "";
-        rs = httpPost(url, postdata.ToString(), Authorization, terminal_sn);
+        string rs = httpPost(url, postdata.ToString(), Authorization, terminal_sn);
 
         JObject jr = JObject.Parse(rs);
         string result_code = jr["result_code"].ToString();
         if (result_code.Equals("200"))
         {
-            string biz_response = jr["biz_response"].ToString();
-            JObject result = JObject.Parse(biz_response);
-            return result;
+            return JObject.Parse(jr["biz_response"].ToString());
         }
         else
         {
@@ -450,8 +447,7 @@ public class SqbPay
 
     private static string getSign(string signStr)
     {
-        string Sign = MD5(signStr);
-        return Sign;
+        return MD5(signStr);
     }
 
 

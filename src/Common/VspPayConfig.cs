@@ -507,8 +507,7 @@ namespace Normetro.Frame.Common
             String reqStr = BuildParamStr(param);
 
             String pubTmp = RSAPublicKeyJava2DotNet(PUBKEY);
-            bool flag = VerifyCSharp(reqStr, pubTmp, tobeVerifyStr, "SHA1", "UTF-8");
-            return flag;
+            return VerifyCSharp(reqStr, pubTmp, tobeVerifyStr, "SHA1", "UTF-8");
         }
 
         /**
@@ -518,8 +517,7 @@ namespace Normetro.Frame.Common
          */
         public string ObjectToJson(object o)
         {
-            String json = JsonConvert.SerializeObject(o);
-            return json;
+            return JsonConvert.SerializeObject(o);
         }
 
         /// <summary>

@@ -492,7 +492,7 @@ namespace Normetro.Frame.WinUI
                     // pre-incremented; locked cells (role-granted or unsupported) never add their
                     // bit, so the stored value holds only the user's own grants.
                     if (!grid1.Cell(i, ++long1).Locked && grid1.Cell(i, long1).Text == "1")
-                        long3 = (int)(long3 | (int)a1);
+                        long3 |= (int)a1;
                 }
                 int long2 = Func.ConvertInt(grid1.Cell(i, 1).Tag);
                 //当前用户可能存在

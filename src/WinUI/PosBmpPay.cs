@@ -573,8 +573,7 @@ namespace Normetro.Frame.WinUI
                             var remain = -FAMOUNT;
                             foreach (string org in ORIGS.Split(','))
                             {
-                                cmd = org;
-                                var para = cmd.Split('|');
+                                var para = org.Split('|');
                                 // An id ending in X carries the X onto the document number sent.
                                 string x = para[0].EndsWith("X") ? "X" : "";
                                 var amt = Func.ConvertMoney(para[1]);

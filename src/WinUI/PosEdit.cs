@@ -410,7 +410,7 @@ namespace Normetro.Frame.WinUI
                         foreach (DataRow r in rows)
                             if (CanAllDis(type, r))
                             {
-                                decimal price = Func.Round((decimal)(value0 * Func.ConvertMoney(r[FX.RPrice]) / 100), 4);
+                                decimal price = Func.Round(value0 * Func.ConvertMoney(r[FX.RPrice]) / 100, 4);
                                 cmds += string.Format("update TmpRetailDt set FPrice={0} where ID='{1}';", price, r["ID"]);
                             }
                     }
@@ -426,9 +426,9 @@ namespace Normetro.Frame.WinUI
                             // Spreads the change evenly per unit. Example: FAmount 170, target
                             // 150, QTY 4 gives -5. A QTY of 0 throws, and btOK_Click shows that as
                             // a warning.
-                            value5 = Func.Round((decimal)(famount - FAmount) / QTY, 4); break;
+                            value5 = Func.Round((famount - FAmount) / QTY, 4); break;
                         case 2: dis = RAmount == new decimal(0) ? new decimal(0) : (RAmount - value2) / RAmount * new decimal(100); famount = RAmount - value2;
-                            value5 = Func.Round((decimal)(famount - FAmount) / QTY, 4); break;
+                            value5 = Func.Round((famount - FAmount) / QTY, 4); break;
                     }
 
                     if (!ChkPosDis(dis)) return false; 
@@ -443,7 +443,7 @@ namespace Normetro.Frame.WinUI
                             // the table.
                             if (cur == 0 || ckDis.Checked)
                             {
-                                decimal price = Func.Round((decimal)(dis * Func.ConvertMoney(r[FX.RPrice]) / 100), 4); 
+                                decimal price = Func.Round(dis * Func.ConvertMoney(r[FX.RPrice]) / 100, 4); 
                                 amounttmp += price * (Func.ConvertInt(r[FX.Status]).Equals((int)StatusType.LargessLog)?1:Func.ConvertInt(r[FX.Qty]));
                                 cmds += string.Format("update TmpRetailDt set FPrice={0} where ID='{1}';", price, r["ID"]);
                             }

@@ -573,15 +573,13 @@ namespace Normetro.Frame.WinUI {
                     delegate() {
                         decimal d;
                         string[] ofv;
-                        string of;
                         decimal leftAmt;
                         if (ORIGS.IsNull()) {
                             jsout = EPAY("Refund", this.ORIGDOC, this.ORIGAMT, MASTERID, -FAMOUNT);
                         } else {
                             d = -FAMOUNT;
                             foreach (var item in ORIGS.Split(',')) {
-                                of = item;
-                                ofv = of.Split('|');
+                                ofv = item.Split('|');
                                 string conn = ofv[0].EndsWith("X")?"X":"";
                                 decimal amt = Func.ConvertMoney(ofv[1]);
                                 leftAmt = d > amt ? amt : d;
