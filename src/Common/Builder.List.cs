@@ -448,8 +448,8 @@ namespace Normetro.Frame.Common
             // the select handler.
             if ((e.Button == MouseButtons.Right) && this.ShowQuestion("是否删除快捷查询：" + item.Text + "？", new object[0]))
             {
-                string str = item.Name.Substring(2);
-                this._DB.ExecuteScalarStr("delete SysShortcut where id=:1", new object[] { str });
+                string id = item.Name.Substring(2);
+                this._DB.ExecuteScalarStr("delete SysShortcut where id=:1", new object[] { id });
                 ((ToolStripDropDownButton)this._Tool.Items["btShortcut"]).DropDownItems.Remove(item);
             }
         }
@@ -493,11 +493,11 @@ namespace Normetro.Frame.Common
                 {
                     string text = box.Value;
                     JsonData data = new JsonData();
-                    foreach (PanelEx ex in this._SearchPanels)
+                    foreach (PanelEx panel in this._SearchPanels)
                     {
                         // One entry per search panel. JSON2XML turns these into the
                         // element-per-column XML that the select handler reads back.
-                        data[ex.C.ColumnName.Replace(";", "__")] = (JsonData)ex.GetSearchXml();
+                        data[panel.C.ColumnName.Replace(";", "__")] = (JsonData)panel.GetSearchXml();
                     }
                     // The procedure returns the new ID, which goes into the item name so the item
                     // can be selected or deleted at once.
@@ -805,21 +805,21 @@ namespace Normetro.Frame.Common
                 {
                     if ((this._UI is DataCube) && (this._SearchPanels != null))
                     {
-                        bool flag = false;
-                        bool flag2 = false;
-                        foreach (PanelEx ex in this._SearchPanels)
+                        bool prevFocused = false;
+                        bool moved = false;
+                        foreach (PanelEx panel in this._SearchPanels)
                         {
                             // On a DataCube, Enter moves focus to the panel after the focused one
                             // and wraps to the first. It does not search.
-                            if (flag)
+                            if (prevFocused)
                             {
-                                ex.Focus();
-                                flag2 = true;
+                                panel.Focus();
+                                moved = true;
                                 break;
                             }
-                            flag = ex.Focused;
+                            prevFocused = panel.Focused;
                         }
-                        if (!flag2)
+                        if (!moved)
                         {
                             this._SearchPanels[0].Focus();
                         }

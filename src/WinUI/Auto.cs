@@ -811,8 +811,8 @@ namespace Normetro.Frame.WinUI
                 {
                     var s = org.Split(new char[] { '|' });
                     var amount = Func.ConvertMoney(s[1]);
-                    var orig = famount > amount ? amount : famount;
-                    result = config.refund(Convert.ToInt64(orig * 100), dr["masterid"].ToString(), s[0], "");
+                    var refundAmt = famount > amount ? amount : famount;
+                    result = config.refund(Convert.ToInt64(refundAmt * 100), dr["masterid"].ToString(), s[0], "");
                     if (famount > amount)
                         famount -= amount;
                     else break;
@@ -844,12 +844,12 @@ namespace Normetro.Frame.WinUI
                     // A trade number ending in X gives a refund number with the same trailing X.
                     var No = s[0].EndsWith("X") ? "X" : "";
                     var amount = Func.ConvertMoney(s[1]);
-                    var orig = famount > amount ? amount : famount;
+                    var refundAmt = famount > amount ? amount : famount;
                     WxPayData req = new WxPayData();
                     req.SetValue("out_trade_no", s[0]);
                     // total_fee is that part's full amount; refund_fee is the capped share.
                     req.SetValue("total_fee", Func.ConvertInt(amount * 100));
-                    req.SetValue("refund_fee", Func.ConvertInt(orig * 100));
+                    req.SetValue("refund_fee", Func.ConvertInt(refundAmt * 100));
                     req.SetValue("out_refund_no", dr["masterid"].ToString() + No);
                     req.SetValue("op_user_id", config.MCHID);
                     result = config.Refund(req, 6);

@@ -330,10 +330,10 @@ namespace Normetro.Frame.WinUI
         {
             try
             {
-                Builder o = this.DataEdit.B;
+                Builder builder = this.DataEdit.B;
                 bool flag = Func.ConvertFlg(this.btSearch.Tag);
                 this.btSearch.Text = flag ? "查询" : "重新查询";
-                foreach (PanelEx p in o._editPanels)                     // 重新锁定及解锁所有局部表单
+                foreach (PanelEx p in builder._editPanels)                     // 重新锁定及解锁所有局部表单
                     if (p.C.HasPermis(PermisType.ModifyDisp))
                     {
                         if ( ! p.C.ProcAlways) p.Control.Enabled = flag;
@@ -341,12 +341,12 @@ namespace Normetro.Frame.WinUI
 
                 // The top and bottom condition panels are always shown in query mode. In edit mode
                 // they show only when 显示条件 is checked.
-                o._plTop.Visible = o._plBtm.Visible = ( flag ) || ( chCond.Checked );
-                if (o._plTop.Visible)
+                builder._plTop.Visible = builder._plBtm.Visible = ( flag ) || ( chCond.Checked );
+                if (builder._plTop.Visible)
                 {
                     this.Dock = DockStyle.Top;
                     this.AutoSize = false;
-                    this.Height = o.T.SubItem.ColWidth;
+                    this.Height = builder.T.SubItem.ColWidth;
                 }
                 else
                     this.Dock = DockStyle.Fill;

@@ -483,27 +483,27 @@ namespace Normetro.Frame.WinUI
             {
                 int i = grid1.ActiveCell.Row;
                 //新权限
-                int long1 = 2;
-                int long3 = 0;
+                int col = 2;
+                int grants = 0;
                 for (int j = 0; j < acts.Length; j++)
                 {
                     ActionType a1 = acts[j];
                     // Action columns start at 3, so the counter begins at 2 and is
                     // pre-incremented; locked cells (role-granted or unsupported) never add their
                     // bit, so the stored value holds only the user's own grants.
-                    if (!grid1.Cell(i, ++long1).Locked && grid1.Cell(i, long1).Text == "1")
-                        long3 |= (int)a1;
+                    if (!grid1.Cell(i, ++col).Locked && grid1.Cell(i, col).Text == "1")
+                        grants |= (int)a1;
                 }
-                int long2 = Func.ConvertInt(grid1.Cell(i, 1).Tag);
+                int moduleId = Func.ConvertInt(grid1.Cell(i, 1).Tag);
                 //当前用户可能存在
-                if (_own.ContainsKey(long2))
-                    _own[long2] = long3;
+                if (_own.ContainsKey(moduleId))
+                    _own[moduleId] = grants;
                 else
-                    _own.Add(long2, long3);
+                    _own.Add(moduleId, grants);
                 // _changed keeps each module ID once, because Save pairs it index-for-index with
                 // the values in _own.
-                if (!_changed.Contains(long2))
-                    _changed.Add(long2);
+                if (!_changed.Contains(moduleId))
+                    _changed.Add(moduleId);
             }
         }
         /// <summary>

@@ -208,26 +208,26 @@ namespace Normetro.Frame.WinUI
                             // smaller of the amount still to refund and its own amount, and the
                             // loop stops at the first payment that covers the rest. Example:
                             // refunding 150 against "A|100,B|80" sends 100 to A and then 50 to B.
-                            decimal d = -this.FAMOUNT;
-                            foreach (string str in this.ORIGS.Split(new char[] { ',' }))
+                            decimal left = -this.FAMOUNT;
+                            foreach (string entry in this.ORIGS.Split(new char[] { ',' }))
                             {
-                                string[] strArray = str.Split(new char[] { '|' });
+                                string[] parts = entry.Split(new char[] { '|' });
                                 // A source document ending in "X" adds the same "X" suffix to the
                                 // refund order id, so that refund id stays apart from the refunds
                                 // of other documents.
-                                string str2 = strArray[0].EndsWith("X") ? "X" : "";
-                                decimal num2 = Func.ConvertMoney(strArray[1]);
-                                decimal num3 = (d > num2) ? num2 : d;
-                                jsout = this.EPAY("Refund", new object[] { strArray[0].Replace(".", "_"), num2, this.MASTERID + str2, num3 });
+                                string suffix = parts[0].EndsWith("X") ? "X" : "";
+                                decimal paid = Func.ConvertMoney(parts[1]);
+                                decimal refund = (left > paid) ? paid : left;
+                                jsout = this.EPAY("Refund", new object[] { parts[0].Replace(".", "_"), paid, this.MASTERID + suffix, refund });
                                 if (!jsout.success)
                                 {
                                     break;
                                 }
                                 // When the remainder exactly equals this payment, the else branch
                                 // ends the loop, so no refund of zero is sent.
-                                if (d > num2)
+                                if (left > paid)
                                 {
-                                    d -= num2;
+                                    left -= paid;
                                 }
                                 else
                                 {

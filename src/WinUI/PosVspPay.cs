@@ -658,7 +658,7 @@ namespace Normetro.Frame.WinUI
 				JsonOut jsout = new JsonOut();
 				btRefund.Visible = false;
 				userWait1.RunAync(delegate() {
-					decimal orig = -FAMOUNT;
+					decimal left = -FAMOUNT;
 					if (Func.IsNull(ORIGS))
 					{
 						jsout = EPAY("Refund", ORIGDOC, ORIGAMT, MASTERID, -FAMOUNT);
@@ -668,19 +668,19 @@ namespace Normetro.Frame.WinUI
 						// ORIGS holds "doc|amount" pairs separated by commas; the refund is spread
 						// over them in order. For example, refunding 150 against 100 and 80
 						// refunds 100, then 50, then stops.
-						foreach (var s0 in ORIGS.Split(','))
+						foreach (var entry in ORIGS.Split(','))
 						{
-							string[] s1 = s0.Split('|');
+							string[] parts = entry.Split('|');
 							// Origin documents ending in "X" get the same suffix on the refund's
 							// own document number.
-							string X = s1[0].EndsWith("X") ? "X" : "";
-							decimal a = Func.ConvertMoney(s1[1]);
-							decimal b = orig > a ? a : orig;
-							jsout = EPAY("Refund", s1[0], a, MASTERID + X, b);
+							string suffix = parts[0].EndsWith("X") ? "X" : "";
+							decimal paid = Func.ConvertMoney(parts[1]);
+							decimal refund = left > paid ? paid : left;
+							jsout = EPAY("Refund", parts[0], paid, MASTERID + suffix, refund);
 							if (!jsout.success)
 								break;
-							if (orig > a)
-								orig -= a;
+							if (left > paid)
+								left -= paid;
 							else
 								break;
 						}

@@ -74,17 +74,17 @@ namespace Normetro.Frame.WinUI
                     bool add = true;
                     if (B.T.ID == 707)
                     {
-                        string str2 = "";
+                        string err = "";
                         // A non-empty result is the rejection message; a thrown error becomes one
                         // too, so a failed check also rejects the code.
-                        try { str2 = B._DB.ExecuteScalar("RFID_Check", B.T.ID, B._ItemId, B._UserId, "<T><data>" + j + "</data></T>"); }
-                        catch (Exception z1) { str2 = Func.GetErrOne(z1); }
+                        try { err = B._DB.ExecuteScalar("RFID_Check", B.T.ID, B._ItemId, B._UserId, "<T><data>" + j + "</data></T>"); }
+                        catch (Exception ex) { err = Func.GetErrOne(ex); }
 
-                        if (Func.IsNull(str2) == false)
+                        if (Func.IsNull(err) == false)
                         {
                             ERR.Add(j);
                             add = false;
-                            userWait1.Invoke(new UserWait.InvokeHandler(ShowErr), str2);
+                            userWait1.Invoke(new UserWait.InvokeHandler(ShowErr), err);
                         }
 
                     }

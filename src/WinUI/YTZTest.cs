@@ -631,8 +631,8 @@ namespace Normetro.Frame.WinUI
                 {
                     if (!Func.ConvertFlg(node.InnerText))
                     {
-                        string b = doc.SelectSingleNode("//ErrorMessage").InnerText;
-                        DB.ExecuteNonQueryStr("update " + table + " set status2=8, errmsg=substr(:1,1,200) where id=:2", b, id);
+                        string err = doc.SelectSingleNode("//ErrorMessage").InnerText;
+                        DB.ExecuteNonQueryStr("update " + table + " set status2=8, errmsg=substr(:1,1,200) where id=:2", err, id);
                     }
                     else
                     {

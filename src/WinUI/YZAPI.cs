@@ -468,15 +468,15 @@ namespace Normetro.Frame.WinUI {
             var giftout = PostYZ(db, "{\"mobile\":\"" + mobil + "\", \"status\":1, \"verifychanneltype\":\"ALL\"}", "VoucherReverseQueryListRest", token);
             if (Success(giftout)) {
                 foreach (JsonData item in giftout["data"]["vouchers"]) {
-                    string ds = item["title"].ToString();
+                    string desc = item["title"].ToString();
                     string no = item["couponNo"].ToString();
                     string modeType = item["preferentialMode"].ToString();
                     if (modeType == "2")
-                        ds = ds + "，折扣：" + item["value"].ToString();
+                        desc = desc + "，折扣：" + item["value"].ToString();
                     else if (modeType == "1")
-                        ds = ds + "，面值：" + (Func.ConvertMoney(item["value"].ToString()) / 100);
+                        desc = desc + "，面值：" + (Func.ConvertMoney(item["value"].ToString()) / 100);
 
-                    gifts.Add(no + "," + modeType, ds);
+                    gifts.Add(no + "," + modeType, desc);
                 }
             }
             return gifts;
