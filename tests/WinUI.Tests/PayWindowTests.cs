@@ -171,6 +171,60 @@ namespace WinUI.Tests
             Assert.Equal(259m, Func.ConvertMoney(p["AMOUNT"]));
             Assert.Equal(master, p["DOCNO"]);
         }
+
+        /// <summary>
+        /// From the till of S02, 收钱吧 with the customer's code sent and the gateway still answering unpaid: 二次确认
+        /// (its question answered yes) asks the gateway again and, the bill still unpaid, leaves the window open and
+        /// polling; once the test marks the bill paid, the window's next query closes it and its amount is counted.
+        /// </summary>
+        [Fact]
+        public void TillSecondCheckWhileUnpaidKeepsThePaymentWindowWaiting()
+        {
+            PosMain[] pm = new PosMain[1];
+            PosPay[] pay = new PosPay[1];
+            UiScript ui = PayWindow(pm, pay);
+            bool[] added = new bool[1];
+            Form[] win = new Form[1];
+            List<string> asked = new List<string>(), shown = new List<string>();
+            string master = null, answer = null, after = null;
+            PayBy(ui, pay, "PosSqbPay", 259m, added, win);
+            ui.Then(() =>
+              {
+                  master = Func.ConvertStr(pm[0].MasterId);
+                  UiScript.Find<TextBox>(win[0], "txCode").Text = "134567890123456789";
+                  Call(win[0], "btPay_Click", null, EventArgs.Empty);
+              })
+              .Then(() => UiScript.Find<Label>(win[0], "lbPompt").Text.Contains("未支付"))
+              .Then(() =>
+              {
+                  AnswerYes(asked, "如移动已支付", 5);
+                  UiScript.Find<Button>(win[0], "btCheck").PerformClick();
+                  answer = UiScript.Find<Label>(win[0], "lbPompt").Text;
+              })
+              // Open, the window counts its wait for the next query; closed, it is reported with how it closed.
+              .Then(() => Modal(typeof(PosSqbPay)) == null || UiScript.Find<Label>(win[0], "lbPompt").Text.StartsWith("等待"))
+              .Then(() =>
+              {
+                  after = Modal(typeof(PosSqbPay)) != null ? UiScript.Find<Label>(win[0], "lbPompt").Text : "closed " + win[0].DialogResult;
+                  Ui.DB.ExecuteNonQueryStr("insert into epay_paid(masterid, provider, amount) values (:1, '收钱吧扫码', :2)", master, 259m);
+              })
+              .Then(() => Modal(typeof(PosSqbPay)) == null)
+              .Then(() =>
+              {
+                  foreach (object o in UiScript.Find<ListBox>(pay[0], "lsPayed").Items) shown.Add(Func.ConvertStr(o));
+                  UiScript.Find<Button>(pay[0], "btCancel").PerformClick();
+              })
+              .Then(() => Child<PosPay>(pm[0]) == null)
+              .Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "如移动已支付，零售单未提交，请使用二次确认，保证双方金额相同。" }, asked.ToArray());
+            Assert.Equal("订单 " + master + " 未支付，等待顾客付款", answer);
+            Assert.StartsWith("等待收钱吧扫码确认", after);
+            Assert.True(added[0]);
+            Assert.Equal(2, shown.Count);
+            Assert.Equal(Func.RPad("收钱吧扫码", 12) + "259.00", shown[1]);
+        }
         /// <summary>
         /// From the till of S02, J200 (259) paid in parts: 银联商务 POS 通 50 (the till's merchant, by its POS number; the
         /// customer pays after the scan, which the gateway answers 用户支付中, and 查询 counts it),
