@@ -490,6 +490,33 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// F9 with 优惠后所有商品折扣一样 unchecked spreads the typed 成交金额 evenly over the bill's pieces: T100 (99) at
+        /// quantity 2 (F7) brought to 180 is priced 90 a piece, so the line and the bill come to 180.
+        /// </summary>
+        [Fact]
+        public void DiscountTypedAsDealAmountIsSpreadPerPiece()
+        {
+            Func<PosMain> pm;
+            UiScript ui = OpenPos(out pm);
+            int bill = 0;
+            // The box opens as it was last left; here unchecked.
+            Normetro.Frame.Common.Const.POSCKDIS = false;
+            ui.Then(() => { bill = pm().ItemId; Scan(pm(), "T100-01-M"); })
+              .Then(() => Lines(pm()) == 1);
+            EditLine(ui, 1, "F7", 0, "2");
+            EditLine(ui, 1, "F9", 1, "180");
+            ui.Then(() => FormMain.Instance.Close());
+            RunMain(ui);
+
+            Assert.Equal(new[] { "是否要退出系统？" }, ui.Messages.ToArray());
+            DataRow d = Row("select qty, fprice, famount from tmpretaildt where masterid=:1", bill);
+            Assert.Equal(2m, Func.ConvertMoney(d["QTY"]));
+            Assert.Equal(90m, Func.ConvertMoney(d["FPRICE"]));
+            Assert.Equal(180m, Func.ConvertMoney(d["FAMOUNT"]));
+            Assert.Equal(180m, Func.ConvertMoney(Scalar("select famount from tmpretail where id=:1", bill)));
+        }
+
+        /// <summary>
         /// PosEdit's 折扣 (F9) takes the lowest discount of another user of the store by that user's
         /// password: a wrong one is refused; the store manager's (888888) sets the lowest to his 70%,
         /// so 60% is then refused.
