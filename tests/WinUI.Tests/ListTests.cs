@@ -259,14 +259,18 @@ namespace WinUI.Tests
 
         /// <summary>
         /// 其他 - 自定义列 opens the user's columns (UserCol) in the list; unticking 列表可见 of 电话 and
-        /// saving drops that column from the list once the window closes; 删除 (answered yes) goes
-        /// back to the table's own columns.
+        /// saving drops that column from the list once the window closes; the list so built anew opens
+        /// its table definition once on a super user's double-click; 删除 (answered yes) goes back to
+        /// the table's own columns.
         /// </summary>
         [Fact]
         public void UserColumnsHideAColumnUntilDeleted()
         {
             string[] names = null, heads = null, headsBack = null;
             List<string> asked = new List<string>();
+            int designers = 0, had = 0;
+            // A designer opened over another in the list's panel leaves that one open outside it.
+            Func<List<DataEdit>> defs = () => Application.OpenForms.OfType<DataEdit>().Where(e => !e.IsDisposed && e.TableId == 550).ToList();
             try
             {
                 Run((main, ui) => ui
@@ -286,8 +290,13 @@ namespace WinUI.Tests
                     .Then(() =>
                     {
                         heads = Heads(List(main));
-                        ((ToolStripDropDownButton)Tool(List(main), "btOthers")).DropDownItems["btUserCol"].PerformClick();
+                        had = defs().Count;
+                        typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(List(main), new object[] { EventArgs.Empty });
                     })
+                    .Then(() => defs().Count > had && defs().All(e => e.B != null && e.B.T != null && !UiScript.Find<UserWait>(e, "userWait1").Visible))
+                    .Then(() => { designers = defs().Count - had; defs().ForEach(e => e.Close()); })
+                    .Then(() => defs().Count == 0 && Loaded(main) >= 4)
+                    .Then(() => ((ToolStripDropDownButton)Tool(List(main), "btOthers")).DropDownItems["btUserCol"].PerformClick())
                     .Then(() => Cols(main) != null && Tool(Cols(main), "btDelete").Visible)
                     .Then(() => { AnswerYes(asked); Click(Tool(Cols(main), "btDelete")); })
                     .Then(() => Cols(main) == null && Loaded(main) >= 4 && Heads(List(main)).Contains("电话"))
@@ -300,6 +309,7 @@ namespace WinUI.Tests
 
             Assert.Equal(new[] { "供应商编码", "供应商名称", "区域", "电话", "状态" }, names);
             Assert.Equal(new[] { "供应商编码", "供应商名称", "区域", "状态" }, heads);
+            Assert.Equal(1, designers);
             Assert.Equal(new[] { "是否要删除改表的字段配置？" }, asked);
             Assert.Equal(new[] { "供应商编码", "供应商名称", "区域", "电话", "状态" }, headsBack);
         }
@@ -467,7 +477,7 @@ namespace WinUI.Tests
 
         /// <summary>
         /// The rules the list and edit jobs rest on. Search conditions (PanelEx.GetCodeSql, Builder.GetSearchSql):
-        /// a trailing % matches from the left, a blank-separated list is an OR of equal values, != excludes,
+        /// a trailing % matches from the left, a blank-separated list is an OR of equal values (of more than 100, IN lists), != excludes,
         /// the panels join with AND, a foreign key is searched by the referenced name or code, a status by
         /// the value of its name, a multi-status box by the item clicked in its drop-down. Status limits (Table.StatusLimit, Builder.DoBatch, the edit form's
         /// buttons): a submitted record is neither deleted nor submitted again, and opens read-only.
@@ -495,6 +505,9 @@ namespace WinUI.Tests
                     }).Then(() =>
                     {
                         DataList l = List(main);
+                        // A search the database refuses is kept as its error (closed), for the assertion to show.
+                        string err = WaitError(l);
+                        if (err != null) { found[key] = new[] { err }; sql[key] = title[key] = ""; UiScript.Find<Button>(l, "btClose").PerformClick(); return true; }
                         if (Loaded(main) < 0 || l.B._SqlE == before) return false;
                         found[key] = Rows(l).Select(r => r[0]).OrderBy(c => c).ToArray();
                         sql[key] = l.B._SqlE;
@@ -504,6 +517,8 @@ namespace WinUI.Tests
                 };
                 step("left", "S00%", "", "", "");
                 step("list", "S001 S003", "", "", "");
+                // More than 100 values (pasted codes, most of them unknown) are searched as IN lists.
+                step("many", string.Join(" ", new[] { "S001", "S003" }.Concat(Enumerable.Range(1, 99).Select(i => "S7" + i.ToString("00")))), "", "", "");
                 step("not", "!=S001", "布", "", "");
                 step("area", "", "", "华南", "");
                 step("areacode", "", "", "A03", "");
@@ -529,6 +544,8 @@ namespace WinUI.Tests
             Assert.Contains("供应商编码 左匹配 S00", title["left"]);
             Assert.Equal(new[] { "S001", "S003" }, found["list"]);
             Assert.Contains("供应商编码 匹配 S001 或者 供应商编码 匹配 S003", title["list"]);
+            Assert.Equal(new[] { "S001", "S003" }, found["many"]);
+            Assert.Contains("DEFSUPPLY.CODE IN ('S001','S003','S701'", sql["many"]);
             Assert.Equal(new[] { "S003" }, found["not"]);
             Assert.Contains(" 并且 ", title["not"]);
             Assert.Equal(new[] { "S002" }, found["area"]);
