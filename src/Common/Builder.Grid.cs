@@ -1016,7 +1016,7 @@ namespace Normetro.Frame.Common
             b._PB = this;
             Column c = b.T[name];
             //若为数量级联，只有为主要条件的条件时显示
-            if (c != null && b.T.ID == 131 && !c.IsSearchDisp) return;
+            if (c != null && b.T.ID == TSQL.BUSRETAILDT && !c.IsSearchDisp) return;
             if (c == null)
                 ShowWarning(b.T.TableName + " 表中字段 " + name + " 不存在");
             else

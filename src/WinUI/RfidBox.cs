@@ -72,7 +72,7 @@ namespace Normetro.Frame.WinUI
                 if (IDS.Contains(j) == false && ERR.Contains(j) == false)
                 {
                     bool add = true;
-                    if (B.T.ID == 707)
+                    if (B.T.ID == PosMain.TMPRETAIL)
                     {
                         string err = "";
                         // A non-empty result is the rejection message; a thrown error becomes one
@@ -96,7 +96,7 @@ namespace Normetro.Frame.WinUI
                 }
             }
 
-            if (B.T.ID == 707)
+            if (B.T.ID == PosMain.TMPRETAIL)
             {
                 // Rejected codes missing from this read are dropped so they are checked again when
                 // read next; walking backwards keeps indices valid for RemoveAt and MoveErr.

@@ -92,9 +92,9 @@ namespace Normetro.Frame.WinUI
             if (!IDS.Contains(id) && !ERR.Contains(id))
             {
                 bool isok = true;
-                // Only ID 707 with isret false is checked. Any non-empty result, including text
+                // Only the retail table (TMPRETAIL) with isret false is checked. Any non-empty result, including text
                 // from a thrown exception, rejects the code.
-                if (B.T.ID == 707 && !isret)
+                if (B.T.ID == PosMain.TMPRETAIL && !isret)
                 {//销售出库
                     string err = "";
                     try
