@@ -221,12 +221,30 @@ namespace WinUI.Tests
                 FileDialog dlg = owner == null ? null : owner.GetValue(f) as FileDialog;
                 if (dlg == null) continue;
                 // The dialog opens on the folder Mono remembers (~/.mono/mwf_config), which may be gone: go to the file's own first.
+                // Its view makes the pictures' thumbnails on a thread that calls into this one holding a lock, and a change of
+                // folder (or the dialog's close) waits on that lock: the thread is told to stop, a tick later the lock is taken
+                // here first, and the folder changes, then the file is picked, each under it.
                 object view = typeof(FileDialog).GetField("mwfFileView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
-                view.GetType().GetMethod("ChangeDirectory", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(object), typeof(string) }, null)
-                    .Invoke(view, new object[] { null, Path.GetDirectoryName(paths[0]) });
-                ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
-                name.Text = paths.Length == 1 ? paths[0] : "\"" + string.Join("\" \"", paths) + "\"";
-                typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });
+                object thumbs = view.GetType().GetField("thumbCreator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+                FieldInfo stopped = thumbs == null ? null : thumbs.GetType().GetField("stopped", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (thumbs != null && !(bool)stopped.GetValue(thumbs)) { stopped.SetValue(thumbs, true); return false; }
+                object lockobject = thumbs == null ? new object() : thumbs.GetType().GetField("lockobject", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(thumbs);
+                if (!System.Threading.Monitor.TryEnter(lockobject)) return false;
+                try
+                {
+                    string folder = Path.GetDirectoryName(paths[0]);
+                    string shown = (string)view.GetType().GetField("currentRealFolder", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+                    if ((shown ?? "").TrimEnd('/') != folder)
+                    {
+                        view.GetType().GetMethod("ChangeDirectory", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance, null, new[] { typeof(object), typeof(string) }, null)
+                            .Invoke(view, new object[] { null, folder });
+                        return false;
+                    }
+                    ComboBox name = (ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
+                    name.Text = paths.Length == 1 ? paths[0] : "\"" + string.Join("\" \"", paths) + "\"";
+                    typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, new object[] { dlg, EventArgs.Empty });
+                }
+                finally { System.Threading.Monitor.Exit(lockobject); }
                 return true;
             }
             return false;
