@@ -405,7 +405,8 @@ namespace Normetro.Frame.WinUI
         /// <summary>
         /// The logout is recorded before Application.Exit. If recording fails with a message
         /// containing the continue-exit phrase, the user can confirm and the call is retried with a
-        /// non-empty last argument. Any other failure, or declining that retry, cancels the close.
+        /// non-empty last argument. Declining to exit, any other failure, or declining that retry,
+        /// cancels the close.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
@@ -418,6 +419,8 @@ namespace Normetro.Frame.WinUI
                     Func.EXIT = true;
                     Application.Exit();
                 }
+                else
+                    e.Cancel = true;
             }
             catch (Exception ex)
             {
@@ -693,7 +696,7 @@ namespace Normetro.Frame.WinUI
         /// The password result is cached per row in an added HasPass column, where 1 means passed.
         /// The column lives on the shared table, so it resets only when OnLoad reloads dsMod. A
         /// cancelled prompt leaves DBNull, so the next click asks again. The password is compared
-        /// in its encrypted form.
+        /// in its encrypted form with those of the company's administrators (user 000 or IsAdmin).
         /// </summary>
         bool ModulePass(DataRow dr, int modid)
         {
@@ -711,7 +714,8 @@ namespace Normetro.Frame.WinUI
                         ib.Label = dr["DispName"] + "，无权查看，请输入管理员密码";
                         if (ib.Open())
                         {
-                            if (Func.Encrypt(ib.Value) != FormBase.User.LoginPswd)
+                            if (Func.ConvertInt(DB.ExecuteScalarStr("select count(1) from sysuser a, sysuser b where b.id=:1 and a.cid=b.cid and (a.usercode='000' or a.isadmin=1) and a.loginpswd=:2",
+                                FormBase.User.ID, Func.Encrypt(ib.Value))) == 0)
                                 return ShowWarning("用户密码不匹配");
 
                             dr["HasPass"] = 1;

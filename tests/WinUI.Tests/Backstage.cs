@@ -22,7 +22,7 @@ namespace WinUI.Tests
         /// <summary>The seeded user's token (stubs/AppServer/seed.sql).</summary>
         public const string Token = "appsrv-token-000001-000";
 
-        public static void SignIn()
+        public static void SignIn(int userId = 1)
         {
             // Program.Main sets 50 for one run of the client. Mono's PictureBox.LoadAsync keeps its connection when the
             // form closes before the picture arrives, and a test run is one process for every test, so it takes more.
@@ -33,7 +33,7 @@ namespace WinUI.Tests
             FormBase ui = new FormBase();
             ui.DB.SetPostUrl(Url);
             ui.DB.TOKEN = Token;
-            DataRow row = ui.DB.ExecuteDataRowStr("select * from sysuser where id=:1", 1);
+            DataRow row = ui.DB.ExecuteDataRowStr("select * from sysuser where id=:1", userId);
             FormBase.User = new User(row);
             FormBase.User.Url = Url;
             ui.DB.TOKEN = FormBase.User.Token;

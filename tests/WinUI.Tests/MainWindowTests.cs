@@ -56,7 +56,7 @@ namespace WinUI.Tests
         /// <summary>
         /// FormMain behind the check: the logo drop-down lists the top modules, the bar shows the
         /// children of the first one and the tree its groups and items; a tree item opens its list;
-        /// another top module swaps the bar and the tree.
+        /// another top module swaps the bar and the tree. Closing it, answered no, leaves it open.
         /// </summary>
         [Fact]
         public void MainWindowBuildsModuleBarAndMenuTreeFromSeed()
@@ -66,6 +66,8 @@ namespace WinUI.Tests
             string[] logo = null, logoShown = null, bar = null, bar2 = null, favs = null;
             string[][] tree = null, tree2 = null;
             DataList list = null;
+            List<string> declined = new List<string>();
+            bool stayed = false;
             UiScript ui = new UiScript();
             ui.Then(() => main.Visible && Tree() != null)
               .Then(() =>
@@ -85,8 +87,10 @@ namespace WinUI.Tests
                   btLogo.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "业务管理").PerformClick();
                   bar2 = ModuleBar(main);
                   tree2 = TreeTexts();
+                  Gui.Answer(declined, DialogResult.No, UiScript.ExitQuestion);
+                  main.Close();
               })
-              .Then(() => main.Close());
+              .Then(() => { stayed = main.Visible; main.Close(); });
             RunMain(ui, main);
 
             Assert.Equal(new[] { "基础资料", "业务管理" }, logo.Take(2).ToArray());
@@ -101,6 +105,54 @@ namespace WinUI.Tests
             Assert.Equal("销售资料", tree2[0][0]);
             Assert.Equal("销售客户", tree2[1][0]);
             Assert.Empty(ui.Messages.Where(m => m != "是否要退出系统？"));
+            Assert.Equal(new[] { UiScript.ExitQuestion }, declined.ToArray());
+            Assert.True(stayed);
+        }
+
+        /// <summary>
+        /// A user who must give a password for guarded modules (UserPara 1024) clicks 系统设置, whose module is
+        /// marked PASSWORD: his own password is refused, the administrator's opens it.
+        /// </summary>
+        [Fact]
+        public void GuardedModuleOpensWithTheAdministratorsPasswordOnly()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("update sysuser set userpara=1024, loginpswd=:1 where id=19", Func.Encrypt("654321"));
+            Func.UI.DB.ExecuteNonQueryStr("update sysmodule set modulememo='PASSWORD' where id=102");
+            bool ownOpened = true, adminOpened = false;
+            Func<ToolStripButton> setup = () => FormMain.Instance.toolStrip1.Items.OfType<ToolStripButton>().First(b => b.Text == "系统设置");
+            Func<string, bool> type = pswd =>
+            {
+                InputBox ib = Application.OpenForms.OfType<InputBox>().FirstOrDefault(f => f.Visible);
+                if (ib == null) return false;
+                ib.txtInput.Text = pswd;
+                UiScript.Find<Button>(ib, "btnOK").PerformClick();
+                return true;
+            };
+            try
+            {
+                Backstage.SignIn(19);
+                FormMain main = NewMain();
+                UiScript ui = new UiScript();
+                ui.Then(() => main.Visible && Tree() != null)
+                  .Then(() => main.BeginInvoke(new Action(() => Gui.Click(setup()))))
+                  .Then(() => type("654321"))
+                  .ThenMessage()
+                  .Then(() => { ownOpened = setup().Checked; main.BeginInvoke(new Action(() => Gui.Click(setup()))); })
+                  .Then(() => type("123456"))
+                  .Then(() => setup().Checked)
+                  .Then(() => { adminOpened = true; main.Close(); });
+                RunMain(ui, main);
+
+                Assert.Equal(new[] { "用户密码不匹配", UiScript.ExitQuestion }, ui.Messages.ToArray());
+                Assert.False(ownOpened);
+                Assert.True(adminOpened);
+            }
+            finally
+            {
+                Func.UI.DB.ExecuteNonQueryStr("update sysmodule set modulememo='' where id=102");
+                Func.UI.DB.ExecuteNonQueryStr("update sysuser set userpara=0, loginpswd=(select loginpswd from sysuser where id=1) where id=19");
+            }
         }
 
         /// <summary>

@@ -88,6 +88,8 @@ namespace WinUI.Tests
 
         private int _expected;
 
+        public const string ExitQuestion = "是否要退出系统？";
+
         /// <summary>Waits until the next message box has been shown (and closed).</summary>
         public UiScript ThenMessage()
         {
@@ -103,6 +105,8 @@ namespace WinUI.Tests
         /// </summary>
         public void Run(Action open, int timeoutMs = 20000)
         {
+            // A script is a run of the program, which has not been told to exit yet.
+            Normetro.Frame.Common.Func.EXIT = false;
             Control marshal = new Control();
             marshal.CreateControl();
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
@@ -113,8 +117,13 @@ namespace WinUI.Tests
                 foreach (Form f in new List<Form>(EnumForms()))
                     if (f.GetType() == MsgText.DeclaringType && f.Visible && !(Gui.YesPending > 0 && Gui.IsQuestion(f)))
                     {
-                        Messages.Add((string)MsgText.GetValue(f));
-                        f.Close();
+                        // Closing the main window ends a test: its question is answered yes. Mono's Application.Exit, which
+                        // the yes runs, asks it again from inside; that one is answered no, so the main window just closes.
+                        string text = (string)MsgText.GetValue(f);
+                        if (text == ExitQuestion && Normetro.Frame.Common.Func.EXIT) { f.Close(); continue; }
+                        Messages.Add(text);
+                        if (text == ExitQuestion) f.DialogResult = DialogResult.Yes;
+                        else f.Close();
                     }
                 if (busy || stop) return;
                 if (DateTime.Now > end)
@@ -225,6 +234,12 @@ namespace WinUI.Tests
         /// </summary>
         public static void AnswerYes(List<string> asked, string prefix = "", int seconds = 2)
         {
+            Answer(asked, DialogResult.Yes, prefix, seconds);
+        }
+
+        /// <summary>As AnswerYes, with the answer given.</summary>
+        public static void Answer(List<string> asked, DialogResult answer, string prefix = "", int seconds = 2)
+        {
             FieldInfo text = typeof(Form).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm")
                 .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 1 };
@@ -236,7 +251,7 @@ namespace WinUI.Tests
                     if (f.GetType() == text.DeclaringType && f.Visible && ((string)text.GetValue(f)).StartsWith(prefix))
                     {
                         asked.Add((string)text.GetValue(f));
-                        f.DialogResult = DialogResult.Yes;
+                        f.DialogResult = answer;
                         t.Dispose();
                         YesPending--;
                         return;
