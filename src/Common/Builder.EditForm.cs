@@ -562,7 +562,7 @@ end;");
             return _UI is DataList ? ActiveId : _ItemId;
         }
 
-        private void DoOther(Column c)
+        private void DoOther(Column c, string proc)
         {
             string rst = "";
             List<int> ids = new List<int>();
@@ -579,7 +579,7 @@ end;");
             _Wait.RunAync(delegate()
             {
                 foreach (int id in ids)
-                    if (id > 0) rst = _DB.ExecuteScalar(c.Process, id);
+                    if (id > 0) rst = _DB.ExecuteScalar(proc, id);
             }
             , delegate()
             {
@@ -726,14 +726,12 @@ end;");
                         {
                             if (canSave && C.ProcSave)
                             {//保存后再执行Procedure
-                                // The delegate is created once, so every chained procedure step
-                                // reuses the same handler.
-                                if (ActSave == null)
-                                    ActSave = delegate() { DoOther(C); };
+                                // Each chained step saves, then runs its own procedure.
+                                ActSave = delegate() { DoOther(C, cmd); };
                                 DoSave(ActSave);
                             }
                             else
-                                DoOther(C);
+                                DoOther(C, _cmd);
                         }
                     }
 

@@ -122,7 +122,8 @@ namespace WinUI.Tests
         /// <summary>
         /// The supplier's edit form (供应商列表, module 10291), 其他 menu: 保存并继续 saves the changed phone;
         /// 保存并记账 saves the changed name and submits the supplier; 复制新增 runs its column's procedure
-        /// (DOWHILE, DEFSUPPLY_COPY), which copies it with its contacts under S591-1.
+        /// (DOWHILE, DEFSUPPLY_COPY), which copies it with its contacts under S591-1. On S591-1, 记账并复制 runs
+        /// both its procedures (DEFSUPPLY_SUBMIT|DEFSUPPLY_COPY): S591-1 is submitted and copied to S591-1-1.
         /// </summary>
         [Fact]
         public void SupplierFormSavesSubmitsAndCopies()
@@ -131,6 +132,9 @@ namespace WinUI.Tests
             Exec("delete from defsupply where code like 'S591%'");
             Exec("insert into defsupply(id, cid, code, name, areaid, tel, status) values (2591, 1, 'S591', '无锡织造', 1, '0510-1', 1)");
             Exec("insert into defsupplyct(id, cid, masterid, name, tel) values (2591, 1, 2591, '王五', '0510-2')");
+            bool quiet = false;
+            string copy = null;
+            const string Copied = "select s.name || '|' || s.tel || '|' || s.status || '|' || c.name from defsupply s join defsupplyct c on c.masterid = s.id where s.code=:1";
             try
             {
             UiScript ui = RunModule(10291, (main, u) => u
@@ -142,11 +146,23 @@ namespace WinUI.Tests
               .Then(() => Scalar("select status from defsupply where id=2591") == "2" && Doc(10291) != null)
               .Then(() => Others(Doc(10291), "复制新增"))
               .Then(() => Scalar("select count(1) from defsupply where code='S591-1'") == "1" && Doc(10291) != null)
+              .Then(() => { copy = Scalar(Copied, "S591-1"); Click(Tool(Doc(10291), "btClose")); })
+              .Then(() => ModuleDoc(10291) != null && Doc(10291) == null)
+              .Then(() => Click(Tool(ModuleDoc(10291), "btSearch")))
+              .Then(() => OpenDoc(10291, "S591-1"))
+              .Then(() => Doc(10291) != null && EditBox(Doc(10291), "NAME").Text == "无锡织造厂")
+              .Then(() => { quiet = u.Messages.Count == 0; Others(Doc(10291), "记账并复制"); })
+              .Then(() => Scalar("select status from defsupply where code='S591-1'") == "2"
+                  && Scalar("select count(1) from defsupply where code='S591-1-1'") == "1" && Doc(10291) != null)
               .Then(() => Click(Tool(Doc(10291), "btClose"))));
 
-            Assert.Empty(ui.Messages);
+            // Each procedure step says it is done.
+            Assert.True(quiet);
+            Assert.All(ui.Messages, m => Assert.Equal("操作完成！", m));
             Assert.Equal("无锡织造厂|0510-9|2", Scalar("select name || '|' || tel || '|' || status from defsupply where id=2591"));
-            Assert.Equal("无锡织造厂|0510-9|1|王五", Scalar("select s.name || '|' || s.tel || '|' || s.status || '|' || c.name from defsupply s join defsupplyct c on c.masterid = s.id where s.code='S591-1'"));
+            Assert.Equal("无锡织造厂|0510-9|1|王五", copy);
+            Assert.Equal("无锡织造厂|0510-9|2|王五", Scalar(Copied, "S591-1"));
+            Assert.Equal("无锡织造厂|0510-9|1|王五", Scalar(Copied, "S591-1-1"));
             }
             finally { Exec("delete from defsupply where code like 'S591%'"); }
         }

@@ -1,6 +1,7 @@
 -- Edit-form actions any table may carry: on the supplier's edit form (table 1020)
 -- 保存并记账 (SAVE_SUBMIT), 保存并继续 (SAVE_CONTINUE), 复制新增 (DOWHILE: the column's procedure
--- DEFSUPPLY_COPY(v_id, v_emit)) and 网站 (OPENURL: the address in the column's memo); 打开连带模块
+-- DEFSUPPLY_COPY(v_id, v_emit)), 记账并复制 (two procedures of the id, one after the other) and 网站
+-- (OPENURL: the address in the column's memo); 打开连带模块
 -- (SYSTABLE_OPENMOD) in the table list 550; 打开单据 (OPENMSG) in the list of messages received;
 -- 全矩阵 (BUSDTREFMATRIX) on the purchase's edit form and 加载全部款 (BUSRATION_GETALL) on the
 -- distribution's.
@@ -18,10 +19,15 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, permistype, i
   (2500001, 1020, 'SAVE_SUBMIT',    '保存并记账', '', 4, 64, 2, 1, '保存并记账', 0, 20, 'SAVE_SUBMIT()', ''),
   (2500002, 1020, 'SAVE_CONTINUE',  '保存并继续', '', 4, 64, 2, 1, '保存并继续', 0, 21, 'SAVE_CONTINUE()', ''),
   (2500003, 1020, 'DEFSUPPLY_COPY', '复制新增',   '', 4, 64, 2, 1, '复制新增',   0, 22, 'DOWHILE()', ''),
-  (2500004, 1020, 'OPENURL',        '网站',       '', 4, 64, 2, 1, '网站',       0, 23, 'OPENURL()', 'www.example.com');
+  (2500004, 1020, 'OPENURL',        '网站',       '', 4, 64, 2, 1, '网站',       0, 23, 'OPENURL()', 'www.example.com'),
+  (2500010, 1020, 'SUBMIT_COPY',    '记账并复制', '', 4, 64, 2, 1, '记账并复制', 0, 24, 'DEFSUPPLY_SUBMIT|DEFSUPPLY_COPY', '');
 
 -- 记账 from the edit form runs the submit procedure in the block, with the id as a number.
 CREATE FUNCTION defsupply_submit(p1 numeric, p2 text) RETURNS void LANGUAGE sql AS $$ SELECT defsupply_submit(p1::integer, p2) $$;
+
+-- The steps of 记账并复制, each called with the supplier's id alone.
+CREATE FUNCTION defsupply_submit(p1 numeric, OUT r_out text) LANGUAGE plpgsql AS $$ BEGIN PERFORM defsupply_submit(p1::integer, ''); END $$;
+CREATE FUNCTION defsupply_copy(p1 numeric, OUT r_out text) LANGUAGE plpgsql AS $$ BEGIN PERFORM defsupply_copy(p1, ''); END $$;
 
 -- 复制新增: a copy of supplier p1 under the next free code "<code>-n", not yet submitted, with its contacts.
 CREATE FUNCTION defsupply_copy(p1 numeric, p2 text) RETURNS void LANGUAGE plpgsql AS $$
