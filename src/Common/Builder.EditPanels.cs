@@ -153,7 +153,7 @@ END;", declare, sql);
                 if (c.RowSpan > 1 || c.ColSpan > 1)
                     if (isTop) _topSpan.Add(pl); else _btmSpan.Add(pl);
 
-                if (c.IsFKMulti || c.IsListView)
+                if (c.IsFKMulti || c.IsListView && c.Memo != "NOPATH")
                 {
                     s = "F" + (Func.ConvertInt(s.TrimStart('F')) + 1);
                     if (_ItemData != null) pl.SetEditTag(_ItemData[s]);

@@ -311,7 +311,8 @@ namespace Normetro.Frame.Common
                         tag = _ItemDef[c.ID];
                 }
 
-                if (c.IsFKMulti || c.IsListView)
+                // A NOPATH list view has no companion alias (GetEditSql selects no _PATH for it).
+                if (c.IsFKMulti || c.IsListView && c.Memo != "NOPATH")
                 {
                     // The companion value sits in the next alias. For example, F7 is read as F8.
                     txt = "F" + (1 + Func.ConvertInt(txt.TrimStart('F')));
@@ -627,7 +628,7 @@ namespace Normetro.Frame.Common
                         ls5.Add(string.Format("{0}=v_{0}", c.ColumnName));
 
                         val.Add(p.GetEditVal());
-                        if (c.IsFKMulti || c.IsListView)
+                        if (c.IsFKMulti || c.IsListView && c.Memo != "NOPATH")
                         {
                             String name = c.ColumnName + (c.IsFKMulti ? "_SQL" : "_PATH");
                             ls.Add(string.Format("v_{0} {1}.{2}%TYPE;", name, T.RealTable, c.ColumnName));

@@ -212,9 +212,8 @@ namespace Normetro.Frame.Common
                 if (sub.B.T.RealTable == "MRPNEEDMAT"){
                     string ids = Func.Join(sub.B.SelIds);
                     DoSave(delegate {
-                        // The procedure works on the whole item; the selected ids are joined but
-                        // are not passed.
-                        _DB.ExecuteNonQuery("MRPNEED_DOPLAN", _ItemId);
+                        // The ticked materials are ordered; with none ticked, every material.
+                        _DB.ExecuteNonQuery("MRPNEED_DOPLAN", _ItemId, ids);
                     });
                     res.success = true;
                 }

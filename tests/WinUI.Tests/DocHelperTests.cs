@@ -386,8 +386,10 @@ namespace WinUI.Tests
         /// While the till (module 728) runs for 南京路店, 寄存领取 (module 25008): 领取换货 on pickup JC0001,
         /// answered yes, takes its lines into the till's open bill as returns at the price paid
         /// (BUSDEPOSITOUT_RET) and the till shows them; the pickup is taken, and taking it again is refused.
-        /// 物料需求 XQ0001 (module 25009): 订购物料 on its 需求物料 page orders what the stock does not cover
-        /// (MRPNEED_DOPLAN) as a material purchase, and the page shows it ordered.
+        /// 物料需求 XQ0001 (module 25009), whose form shows its 附件 last (a list view of the stored address, NOPATH):
+        /// 订购物料 on its 需求物料 page orders, of the ticked material, what the
+        /// stock does not cover (MRPNEED_DOPLAN) as a material purchase; then the other one ticked, and the page
+        /// shows it ordered.
         /// </summary>
         [Fact]
         public void DepositPickupIntoTheTillAndMaterialOrder()
@@ -419,8 +421,10 @@ namespace WinUI.Tests
               .Then(() => main.OpenModule(25009))
               .Then(() => OpenDoc(25009, "XQ0001"))
               .Then(() => Doc(25009) != null && (mats = Page(Doc(25009), "需求物料")) != null && mats.Rows > 3)
-              .Then(() => Others(Doc(25009), "订购物料"))
-              .Then(() => Scalar("select count(1) from mrppur") == "1" && (mats = Page(Doc(25009), "需求物料")) != null
+              .Then(() => { TickMaterial(mats, "3"); Others(Doc(25009), "订购物料"); })
+              .Then(() => Scalar("select count(1) from mrppur") == "1" && (mats = Page(Doc(25009), "需求物料")) != null)
+              .Then(() => { TickMaterial(mats, "1"); Others(Doc(25009), "订购物料"); })
+              .Then(() => Scalar("select count(1) from mrppur") == "2" && (mats = Page(Doc(25009), "需求物料")) != null
                   && Enumerable.Range(1, mats.Rows - 1).Any(r => Enumerable.Range(1, mats.Cols - 1).Any(c => mats.Cell(r, c).Text.StartsWith("180"))))
               .Then(() => Click(Tool(Doc(25009), "btClose"))));
 
@@ -429,7 +433,7 @@ namespace WinUI.Tests
             Assert.Equal(2, lines);
             Assert.Equal("1:-2:89:8 3:-1:239:8", Scalar("select string_agg(skuid || ':' || qty::int || ':' || fprice::int || ':' || status, ' ' order by skuid) from tmpretaildt where masterid=:1", bill));
             Assert.Equal("2|" + bill, Scalar("select status || '|' || retailid from busdepositout where id=1"));
-            Assert.Equal("CGWLXQ0001-1:1:180 3:100", Scalar("select p.billno || ':' || string_agg(d.matid || ':' || d.qty::int, ' ' order by d.matid) from mrppur p join mrppurdt d on d.masterid = p.id group by p.billno"));
+            Assert.Equal("CGWLXQ0001-1:3:100 CGWLXQ0001-2:1:180", Scalar("select string_agg(p.billno || ':' || d.matid || ':' || d.qty::int, ' ' order by p.billno) from mrppur p join mrppurdt d on d.masterid = p.id"));
             Assert.Equal("1:180 2:0 3:150", Scalar("select string_agg(id || ':' || planqty::int, ' ' order by id) from mrpneedmat where masterid=1"));
             }
             finally { Exec("update tmpretail set status=1 where id=:1 and status=0", bill); }
@@ -499,6 +503,14 @@ namespace WinUI.Tests
             if (w.Length == 0 || !w[0].Visible) return null;
             Control[] close = w[0].Controls.Find("btClose", true), msg = w[0].Controls.Find("txMsg", true);
             return close.Length > 0 && close[0].Visible && msg.Length > 0 ? msg[0].Text : null;
+        }
+
+        /// <summary>Ticks the page's row of that id (column 2), as a click on its check cell does.</summary>
+        static void TickMaterial(FlexCell.Grid page, string id)
+        {
+            int r = Enumerable.Range(1, page.Rows - 1).First(x => page.Cell(x, 2).Text == id);
+            page.Cell(r, 2).SetFocus();
+            page.Cell(r, 1).Text = "1";
         }
 
         /// <summary>Ticks or unticks (the space key on the row) the list rows showing these texts side by side.</summary>

@@ -3,7 +3,8 @@
 -- sale to exchange them; 领取换货 (BUSDEPOSITOUT_RET()) on a pickup takes its lines back into the
 -- till's open bill as returns at the price paid, and the till shows the bill, where the goods taken
 -- instead are scanned. 物料需求 (module 25009, table 2507 MRPNEED) with its materials page MRPNEEDMAT:
--- 订购物料 (MRPNEED_DOPLAN()) orders what the stock does not cover as a material purchase MRPPUR.
+-- 订购物料 (MRPNEED_DOPLAN()) orders, of the materials picked on the page, what the stock does not cover as
+-- a material purchase MRPPUR.
 
 -- ---------------------------------------------------------------- deposits
 CREATE TABLE busdepositout (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30), storeid integer REFERENCES defstore(id),
@@ -50,7 +51,7 @@ END $$;
 -- ---------------------------------------------------------------- MRP
 CREATE TABLE defmat (id integer PRIMARY KEY, cid integer NOT NULL, mat varchar(20) NOT NULL, matname varchar(50),
   unit varchar(10), stockqty numeric(12,2) DEFAULT 0);
-CREATE TABLE mrpneed (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30), status integer DEFAULT 1);
+CREATE TABLE mrpneed (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30), status integer DEFAULT 1, attach varchar(300));
 CREATE TABLE mrpneedmat (id integer PRIMARY KEY, cid integer NOT NULL, masterid integer NOT NULL REFERENCES mrpneed(id),
   matid integer NOT NULL REFERENCES defmat(id), needqty numeric(12,2) DEFAULT 0, planqty numeric(12,2) DEFAULT 0);
 CREATE TABLE mrppur (id integer PRIMARY KEY, cid integer NOT NULL, billno varchar(30), needid integer REFERENCES mrpneed(id),
@@ -71,6 +72,7 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (250701, 2507, 'ID',       '编号', 'MRPNEED.ID',     0,    0,  1,  2, 1, '编号', 60, 1, ''),
   (250702, 2507, 'BILLNO',   '单号', 'MRPNEED.BILLNO', 0,    95, 2,  2, 1, '单号', 120, 2, ''),
   (250703, 2507, 'MRPNEED_DOPLAN', '订购物料', '',     0,    4,  64, 2, 1, '订购物料', 0, 3, 'MRPNEED_DOPLAN()'),
+  (250704, 2507, 'ATTACH',   '附件', 'MRPNEED.ATTACH', 0,    4,  2, 512, 1, '附件', 120, 4, ''),
   (250801, 2508, 'ID',       '编号', 'MRPNEEDMAT.ID',       0,    0,  1, 2, 1, '编号', 60, 1, ''),
   (250802, 2508, 'MASTERID', '主表', 'MRPNEEDMAT.MASTERID', 0,    0,  1, 2, 1, '主表', 60, 2, ''),
   (250803, 2508, 'MATID',    '物料', 'MRPNEEDMAT.MATID',    2509, 95, 4, 2, 1, '物料', 120, 3, ''),
@@ -79,18 +81,21 @@ INSERT INTO syscolumn(id, tableid, columnname, dispname, fullname, fkid, permist
   (250901, 2509, 'ID',       '编号', 'DEFMAT.ID',       0,  0,  1, 2, 1, '编号', 60, 1, ''),
   (250902, 2509, 'MAT',      '物料编码', 'DEFMAT.MAT',  0,  95, 2, 2, 1, '物料编码', 80, 2, ''),
   (250903, 2509, 'MATNAME',  '物料名称', 'DEFMAT.MATNAME', 0, 95, 2, 2, 1, '物料名称', 120, 3, '');
--- 订购物料 reads the page shown again (SelectType 8).
+-- 订购物料 reads the page shown again (SelectType 8). 附件 is a list view whose value is the file's own
+-- address (NOPATH: no _PATH column).
 UPDATE syscolumn SET selecttype = 8 WHERE id = 250703;
+UPDATE syscolumn SET memo = 'NOPATH' WHERE id = 250704;
 INSERT INTO syssubtable(id, masterid, tableid, dispname, columnid, fullname, sortid) VALUES
   (25004, 2507, 2508, '需求物料', 250802, 'MRPNEEDMAT.MASTERID', 1);
 
--- 订购物料 for need p1: what a material still lacks (needed, less the stock, less what is already ordered)
--- is ordered on a new material purchase CGWL<need number>-n, and counts as ordered.
-CREATE FUNCTION mrpneed_doplan(p1 numeric) RETURNS void LANGUAGE plpgsql AS $$
+-- 订购物料 for need p1, its materials p2 (ids, comma-separated; empty: all): what a material still lacks
+-- (needed, less the stock, less what is already ordered) is ordered on a new material purchase
+-- CGWL<need number>-n, and counts as ordered.
+CREATE FUNCTION mrpneed_doplan(p1 numeric, p2 text) RETURNS void LANGUAGE plpgsql AS $$
 DECLARE v_id integer; v_no varchar;
 BEGIN
   IF NOT EXISTS (SELECT 1 FROM mrpneedmat n JOIN defmat m ON m.id = n.matid
-      WHERE n.masterid = p1 AND n.needqty - m.stockqty - n.planqty > 0) THEN
+      WHERE n.masterid = p1 AND (coalesce(p2, '') = '' OR n.id::text = ANY (string_to_array(p2, ','))) AND n.needqty - m.stockqty - n.planqty > 0) THEN
     PERFORM geterr('没有需要订购的物料');
   END IF;
   SELECT 'CGWL' || b.billno || '-' || (SELECT count(1) + 1 FROM mrppur p WHERE p.needid = b.id) INTO v_no FROM mrpneed b WHERE b.id = p1;
@@ -98,6 +103,6 @@ BEGIN
   INSERT INTO mrppur(id, cid, billno, needid) SELECT v_id, b.cid, v_no, b.id FROM mrpneed b WHERE b.id = p1;
   INSERT INTO mrppurdt(id, cid, masterid, matid, qty)
     SELECT get_seq('MRPPURDT'), n.cid, v_id, n.matid, n.needqty - m.stockqty - n.planqty
-    FROM mrpneedmat n JOIN defmat m ON m.id = n.matid WHERE n.masterid = p1 AND n.needqty - m.stockqty - n.planqty > 0 ORDER BY n.id;
+    FROM mrpneedmat n JOIN defmat m ON m.id = n.matid WHERE n.masterid = p1 AND (coalesce(p2, '') = '' OR n.id::text = ANY (string_to_array(p2, ','))) AND n.needqty - m.stockqty - n.planqty > 0 ORDER BY n.id;
   UPDATE mrpneedmat n SET planqty = n.planqty + d.qty FROM mrppurdt d WHERE d.masterid = v_id AND d.matid = n.matid AND n.masterid = p1;
 END $$;
