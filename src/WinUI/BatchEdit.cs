@@ -342,6 +342,9 @@ namespace Normetro.Frame.WinUI
 
                     foreach (DataRow r in B._rows)
                     {
+                        // With the checkbox on, only rows already in the Modified state are
+                        // touched, as below.
+                        if (ckSel.Checked && r.RowState != DataRowState.Modified) { rowindex++; continue; }
                         // Read-only columns are written through SetExprValue, and editable columns
                         // are written only when the grid row is not locked.
                         if (fkcol.ReadOnly)

@@ -317,12 +317,13 @@ namespace WinUI.Tests
         /// <summary>
         /// In the edit form's 联系人 page (sub-table DEFSUPPLYCT of S004), 批量设置 (BatchEdit, opened from
         /// the page's navigator) offers the grid's editable fields and sets 电话 of both contact rows
-        /// in one go (统一修改); 保存 then stores both rows.
+        /// in one go (统一修改); 保存 then stores both rows. Copying 联系人 into 电话 with 只修改选中行 ticked
+        /// changes no row while none was changed.
         /// </summary>
         [Fact]
         public void BatchEditSetsTwoContactRows()
         {
-            string[] fields = null, before = null, after = null;
+            string[] fields = null, before = null, copied = null, after = null;
             string error = null;
             Run((main, ui) => ui
                 .Then(() => Loaded(main) >= 4)
@@ -334,6 +335,21 @@ namespace WinUI.Tests
                     // 批量设置 is modal: it is filled and closed from inside its own loop.
                     WhenShown<BatchEdit>(b =>
                     {
+                        UiScript.Find<CheckBox>(b, "ckSel").Checked = true;
+                        ComboBox field = UiScript.Find<ComboBox>(b, "cbField");
+                        field.SelectedIndex = field.Items.IndexOf("电话");
+                        UiScript.Find<TextBox>(b, "txValue").Text = "联系人";
+                        Click(Tool(b, "btUpdate"));
+                    });
+                    Click(Tool(SubGrid(Edit(main)).Parent, "toolBatch"));
+                })
+                .Then(() => Batch() == null)
+                .Then(() =>
+                {
+                    copied = Tels(SubGrid(Edit(main)));
+                    WhenShown<BatchEdit>(b =>
+                    {
+                        UiScript.Find<CheckBox>(b, "ckSel").Checked = false;
                         ComboBox field = UiScript.Find<ComboBox>(b, "cbField");
                         fields = field.Items.Cast<object>().Select(o => o.ToString()).ToArray();
                         field.SelectedIndex = Array.IndexOf(fields, "电话");
@@ -357,6 +373,7 @@ namespace WinUI.Tests
 
             Assert.Equal(new[] { "联系人", "电话" }, fields);
             Assert.Equal(new[] { "0571-1002", "0571-1001" }, before);
+            Assert.Equal(before, copied);
             Assert.Equal(new[] { "0571-9000", "0571-9000" }, after);
             Assert.Null(error);
             Assert.Equal("0571-9000|0571-9000", Func.UI.DB.ExecuteScalarStr(
