@@ -329,6 +329,8 @@ namespace Normetro.Frame.WinUI
 
         void box_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // The transfer window closes with OK only once every file is uploaded.
+            if (((Form)sender).DialogResult != DialogResult.OK) return;
             try
             {
                 // Runs every queued Images_Insert or Images_Update call in one anonymous block

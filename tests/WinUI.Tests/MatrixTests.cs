@@ -1225,7 +1225,8 @@ namespace WinUI.Tests
         /// The 图片 page of purchase CG0001 opened from its module (the sub-table /*Images*/, Images_Get): 添加
         /// uploads the picked picture with its thumbnail and shows it last (Images_Insert); 前移 moves the
         /// selected one before its neighbour (Images_Move), 绑定颜色 binds it to a colour of the styles on the
-        /// lines (Images_GetClr, Images_SetClr) and 删除 removes one after the question (Images_Delete).
+        /// lines (Images_GetClr, Images_SetClr) and 删除 removes one after the question (Images_Delete). An
+        /// upload that the server refuses, its transfer window closed, adds nothing.
         /// </summary>
         [Fact]
         public void ImagesPageAddsMovesColoursAndDeletesPictures()
@@ -1245,6 +1246,14 @@ namespace WinUI.Tests
             List<string> asked = new List<string>();
             string colours = null, shown = null;
             Action<int> pick = i => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(flow.Controls[i], new object[] { EventArgs.Empty });
+            // The stand-in server's files (stubs/AppServer/bin/Release/Server): a folder where the next upload's file
+            // goes (named by the second) makes the server refuse it.
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!System.IO.Directory.Exists(System.IO.Path.Combine(root, "stubs/AppServer/bin/Release"))) root = System.IO.Path.GetDirectoryName(root);
+            List<string> taken = Enumerable.Range(0, 30).Select(s => System.IO.Path.Combine(root, "stubs/AppServer/bin/Release/Server/000001/BUSPURIMG",
+                DateTime.Now.AddSeconds(s).ToString("yyyyMMddHHmmss") + ".jpg")).ToList();
+            taken.ForEach(d => System.IO.Directory.CreateDirectory(d));
+            int refused = -1;
             UiScript ui = RunModule(147, (main, u) => u
               .Then(() => OpenDoc(main, 147, "CG0001"))
               .Then(() =>
@@ -1254,6 +1263,15 @@ namespace WinUI.Tests
                   return p != null && (page = Child<Images>(p)) != null;
               })
               .Then(() => { flow = UiScript.Find<FlowLayoutPanel>(page, "flow1"); Later(main, UiScript.Find<Button>(page, "btInsert").PerformClick); })
+              .Then(() => AdminTests.PickFile(System.IO.Path.Combine(dir, "front.jpg")))
+              .Then(() => Application.OpenForms.OfType<TransBox>().Any(b => All<Label>(b).Any(l => l.Name == "lblStatus" && l.Text.Length > 0 && l.Text != "Complete")))
+              .Then(() => { Application.OpenForms.OfType<TransBox>().First().Close(); taken.ForEach(d => System.IO.Directory.Delete(d)); })
+              .Then(() =>
+              {
+                  UiScript.Find<Button>(page, "btRefresh").PerformClick();
+                  refused = flow.Controls.Count + Func.ConvertInt(Func.UI.DB.ExecuteScalarStr("select count(1) from buspurimg where masterid=1"));
+              })
+              .Then(() => Later(main, UiScript.Find<Button>(page, "btInsert").PerformClick))
               .Then(() => AdminTests.PickFile(System.IO.Path.Combine(dir, "front.jpg")))
               .Then(() => flow.Controls.Count == 1)
               .Then(() => Later(main, UiScript.Find<Button>(page, "btInsert").PerformClick))
@@ -1290,6 +1308,7 @@ namespace WinUI.Tests
             Assert.Equal("白色,黑色", colours);
             Assert.Equal("back.jpg:黑色", shown);
             Assert.Equal("back.jpg:2:1", Func.UI.DB.ExecuteScalarStr("select string_agg(image1 || ':' || clrid || ':' || sortid, ' ') from buspurimg where masterid=1"));
+            Assert.Equal(0, refused);
         }
 
         /// <summary>
