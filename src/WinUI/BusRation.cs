@@ -1059,6 +1059,8 @@ namespace Normetro.Frame.WinUI
             dtStyle = ds.Tables[0];
             dtTable = ds.Tables[1];
             dtStyleClr = ds.Tables[2];
+            if (dtTable.Columns.Contains("FAmount")) dtTable.Columns["FAmount"].Expression = "Qty*FPrice";
+            if (dtStyleClr.Columns.Contains("FAmount")) dtStyleClr.Columns["FAmount"].Expression = "Qty*FPrice";
             FilleStyle("");
             Fill();
         }
@@ -1476,8 +1478,8 @@ namespace Normetro.Frame.WinUI
         {
             Grid grid = (Grid)Sender;
             // AutoRedraw is off while the code fills the grid, so changes made during filling are
-            // ignored. Rows 0 and 1 are never allocations.
-            if (!grid.AutoRedraw || e.Row < 2) return;
+            // ignored. Row 0 is never an allocation, nor row 1 of the matrix (剩余).
+            if (!grid.AutoRedraw || e.Row < (grid == grid2 ? 1 : 2)) return;
             cell = grid.ActiveCell;
             bool allow = true;
             bool warn = false;
@@ -1767,7 +1769,8 @@ namespace Normetro.Frame.WinUI
                     else
                         grid.TopRow = row;
                 }
-                if (this != null || this is BusRation0)
+                // Only the matrix of an opened style has sizes and an allocation total.
+                if (!fill && sizes != null)
                 {
                     int iRow = grid.ActiveCell.Row;
                     // Double-clicking the total of an allocation row offers to copy that row's
@@ -1985,16 +1988,12 @@ namespace Normetro.Frame.WinUI
                 string end = builder.GetPanelVal("DateEnd");
                 string purIds = builder.GetPanelVal("PurIds");
                 bool hasretail = Func.ConvertFlg(builder.GetPanelVal("HasRetail"));
-                int row = 0;
                 UserWait.RunAync(delegate
                 {
                     foreach (DataRow dr in dtStyle.Rows)
                     {
-                        row++;
                         if (!Func.ConvertFlg(dr["Load"]))
                         {
-                            gridStyle2.Cell(row, 1).ForeColor = Const.BLACK;
-                            gridStyle2.Cell(row, 1).SetFocus();
                             int guid = Func.ConvertInt(dr["StyleID"]);
                             DataSet ds = Form.DB.ExecuteTransMT(PROC, 3, DataEdit.TableId, DataEdit.ItemId, guid);
                             dtTable.Merge(ds.Tables[1]);
@@ -2006,6 +2005,8 @@ namespace Normetro.Frame.WinUI
                     if (dtStyleClr.Columns.Contains("FAmount")) dtStyleClr.Columns["FAmount"].Expression = "Qty*FPrice";
                 }, delegate
                 {
+                    // The style list, as filtered now, shows every style loaded.
+                    FilleStyle(string.Format(Func.StyleSearch(), txStyle.Text));
                 });
                 return true;
             }

@@ -666,6 +666,50 @@ namespace WinUI.Tests
         }
 
         /// <summary>
+        /// The distribution PH0001 on its list tab: a double-click there before any style is opened does
+        /// nothing; once S2601 is loaded, a quantity typed into the first line of the list is taken and
+        /// saved, as in any other line.
+        /// </summary>
+        [Fact]
+        public void RationListTabTakesItsFirstLine()
+        {
+            Backstage.SignIn();
+            Func.UI.DB.ExecuteNonQueryStr("delete from busrationdt where masterid=1");
+            BusRation ration = null;
+            FlexCell.Grid styles = null, list = null;
+            string ids = null;
+            List<string> asked = new List<string>();
+            UiScript ui = RunModule(149, (main, u) => u
+              .Then(() => OpenDoc(main, 149, "PH0001"))
+              .Then(() => Doc(149) != null && (ration = Child<BusRation>(Doc(149))) != null)
+              .Then(() => (styles = Field<FlexCell.Grid>(ration, "gridStyle2")).Rows == 3)
+              .Then(() =>
+              {
+                  Field<TabControl>(ration, "tabControl1").SelectedIndex = 1;
+                  list = Field<FlexCell.Grid>(ration, "grid2");
+                  typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
+                  Field<TabControl>(ration, "tabControl1").SelectedIndex = 0;
+                  ClickCell(styles, 1, 1);
+              })
+              .Then(() => Field<FlexCell.Grid>(ration, "grid").Rows > 5)
+              .Then(() =>
+              {
+                  Field<TabControl>(ration, "tabControl1").SelectedIndex = 1;
+                  ids = list.Cell(1, 10).Tag;
+                  Type(list, 1, 10, "2");
+              })
+              .Then(() => { AnswerYes(asked); Click(Tool(Doc(149), "btSave")); })
+              .Then(() => asked.Count == 1)
+              .Then(() => Click(Tool(Doc(149), "btClose"))));
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(new[] { "是否保存配货量？" }, asked.ToArray());
+            string[] key = ids.Split(',');
+            Assert.Equal(key[1] + ":" + key[0] + ":2", Func.UI.DB.ExecuteScalarStr(
+                "select string_agg(bespeakid || ':' || skuid || ':' || qty::int, ' ') from busrationdt where masterid=1"));
+        }
+
+        /// <summary>
         /// S2602-03-M scanned into purchase CG0003 on its 采购明细 page takes the document's price (50); in
         /// distribution PH0001 of CG0003 a quantity typed for S2602 is then counted into the store's amount and saved.
         /// </summary>
