@@ -93,6 +93,7 @@ namespace Normetro.Frame.WinUI
         {
             FlexCell.ComboBox cb = grid.ComboBox(0);
             cb.DropDownFont = new Font("宋体", 21.75F);
+            cb.Items.Clear();
             // Printer codes list the installed printers. Other cells list the options of the
             // preset whose id LoadGrid stored in the cell Tag.
             if ("3100,3101,3102,3103,3900".Contains(grid.Cell(e.Row, 1).Text))
