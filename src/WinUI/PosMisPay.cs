@@ -523,9 +523,9 @@ namespace Normetro.Frame.WinUI {
                     } else {
                         authInfo = MID + "|" + TID + "|" + CARDNO + "|" + DEALTYPE + "|" + amt + "|" + ODEALDATE + "|" + REFNO + "|" + POS_NO + "|" + TELLER_NO;
                         // mistype 1 marks a card payment. orderno stores
-                        // BILLNO|AUTHNO|BATCHNO|ODEALDATE|REFNO, the pipe-joined string the refund
+                        // BILLNO|AUTHNO|DOCNO|BATCHNO|REFNO, the pipe-joined string the refund
                         // path later reads back from ORIG[6].
-                        DB.ExecuteScalarStr("update tmpretail set refno=:1,traceNo=:2,orderno=:3,misout=:4,mistype=1 where id=:5", ODEALDATE, DOCNO, BILLNO + "|" + AUTHNO + "|" + BATCHNO + "|" + ODEALDATE + "|" + REFNO, authInfo, ItemId);
+                        DB.ExecuteScalarStr("update tmpretail set refno=:1,traceNo=:2,orderno=:3,misout=:4,mistype=1 where id=:5", ODEALDATE, DOCNO, BILLNO + "|" + AUTHNO + "|" + DOCNO + "|" + BATCHNO + "|" + REFNO, authInfo, ItemId);
                     }
                     // The receipt is printed and the dialog closed only after the reply is written
                     // to tmpretail, so an exception in the update leaves the dialog open with a
