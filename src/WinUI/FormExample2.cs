@@ -61,9 +61,9 @@ namespace Normetro.Frame.WinUI
             this.AutoScaleBaseSize = new System.Drawing.Size(7, 16);
             this.BackColor = System.Drawing.SystemColors.Window;
             this.ClientSize = new System.Drawing.Size(588, 387);
-            this.Controls.Add(this.gbMain);
             this.Controls.Add(this.userWait1);
             this.Controls.Add(this.plChild);
+            this.Controls.Add(this.gbMain);
             this.Font = new System.Drawing.Font("宋体", 10F);
             this.Name = "FormExample2";
             this.Padding = new System.Windows.Forms.Padding(3);
