@@ -212,7 +212,7 @@ namespace Normetro.Frame.Common
                 if (sub.B.T.RealTable == "MRPNEEDMAT"){
                     string ids = Func.Join(sub.B.SelIds);
                     DoSave(delegate {
-                        // The ticked materials are ordered; with none ticked, every material.
+                        // The ticked materials are ordered (none ticked: the current one, as SelIds gives it).
                         _DB.ExecuteNonQuery("MRPNEED_DOPLAN", _ItemId, ids);
                     });
                     res.success = true;
