@@ -421,9 +421,9 @@ namespace WinUI.Tests
               .Then(() => main.OpenModule(25009))
               .Then(() => OpenDoc(25009, "XQ0001"))
               .Then(() => Doc(25009) != null && (mats = Page(Doc(25009), "需求物料")) != null && mats.Rows > 3)
-              .Then(() => { TickMaterial(mats, "3"); Others(Doc(25009), "订购物料"); })
+              .Then(() => { ShippingTests.TickId(mats, 3); Others(Doc(25009), "订购物料"); })
               .Then(() => Scalar("select count(1) from mrppur") == "1" && (mats = Page(Doc(25009), "需求物料")) != null)
-              .Then(() => { TickMaterial(mats, "1"); Others(Doc(25009), "订购物料"); })
+              .Then(() => { ShippingTests.TickId(mats, 1); Others(Doc(25009), "订购物料"); })
               .Then(() => Scalar("select count(1) from mrppur") == "2" && (mats = Page(Doc(25009), "需求物料")) != null
                   && Enumerable.Range(1, mats.Rows - 1).Any(r => Enumerable.Range(1, mats.Cols - 1).Any(c => mats.Cell(r, c).Text.StartsWith("180"))))
               .Then(() => Click(Tool(Doc(25009), "btClose"))));
@@ -503,14 +503,6 @@ namespace WinUI.Tests
             if (w.Length == 0 || !w[0].Visible) return null;
             Control[] close = w[0].Controls.Find("btClose", true), msg = w[0].Controls.Find("txMsg", true);
             return close.Length > 0 && close[0].Visible && msg.Length > 0 ? msg[0].Text : null;
-        }
-
-        /// <summary>Ticks the page's row of that id (column 2), as a click on its check cell does.</summary>
-        static void TickMaterial(FlexCell.Grid page, string id)
-        {
-            int r = Enumerable.Range(1, page.Rows - 1).First(x => page.Cell(x, 2).Text == id);
-            page.Cell(r, 2).SetFocus();
-            page.Cell(r, 1).Text = "1";
         }
 
         /// <summary>Ticks or unticks (the space key on the row) the list rows showing these texts side by side.</summary>

@@ -325,6 +325,21 @@ namespace WinUI.Tests
         {
             string[] fields = null, before = null, copied = null, after = null;
             string error = null;
+            // 批量设置 is modal: it is filled and closed from inside its own loop. 电话 takes value, on the changed rows
+            // only when onlyChanged.
+            Action<FormMain, bool, string> batch = (main, onlyChanged, value) =>
+            {
+                WhenShown<BatchEdit>(b =>
+                {
+                    UiScript.Find<CheckBox>(b, "ckSel").Checked = onlyChanged;
+                    ComboBox field = UiScript.Find<ComboBox>(b, "cbField");
+                    fields = field.Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                    field.SelectedIndex = Array.IndexOf(fields, "电话");
+                    UiScript.Find<TextBox>(b, "txValue").Text = value;
+                    Click(Tool(b, "btUpdate"));
+                });
+                Click(Tool(SubGrid(Edit(main)).Parent, "toolBatch"));
+            };
             Run((main, ui) => ui
                 .Then(() => Loaded(main) >= 4)
                 .Then(() => { Select(List(main), "S004"); Click(Tool(List(main), "btUpdate")); })
@@ -332,31 +347,13 @@ namespace WinUI.Tests
                 .Then(() =>
                 {
                     before = Tels(SubGrid(Edit(main)));
-                    // 批量设置 is modal: it is filled and closed from inside its own loop.
-                    WhenShown<BatchEdit>(b =>
-                    {
-                        UiScript.Find<CheckBox>(b, "ckSel").Checked = true;
-                        ComboBox field = UiScript.Find<ComboBox>(b, "cbField");
-                        field.SelectedIndex = field.Items.IndexOf("电话");
-                        UiScript.Find<TextBox>(b, "txValue").Text = "联系人";
-                        Click(Tool(b, "btUpdate"));
-                    });
-                    Click(Tool(SubGrid(Edit(main)).Parent, "toolBatch"));
+                    batch(main, true, "联系人");
                 })
                 .Then(() => Batch() == null)
                 .Then(() =>
                 {
                     copied = Tels(SubGrid(Edit(main)));
-                    WhenShown<BatchEdit>(b =>
-                    {
-                        UiScript.Find<CheckBox>(b, "ckSel").Checked = false;
-                        ComboBox field = UiScript.Find<ComboBox>(b, "cbField");
-                        fields = field.Items.Cast<object>().Select(o => o.ToString()).ToArray();
-                        field.SelectedIndex = Array.IndexOf(fields, "电话");
-                        UiScript.Find<TextBox>(b, "txValue").Text = "0571-9000";
-                        Click(Tool(b, "btUpdate"));
-                    });
-                    Click(Tool(SubGrid(Edit(main)).Parent, "toolBatch"));
+                    batch(main, false, "0571-9000");
                 })
                 .Then(() => Batch() == null)
                 .Then(() =>

@@ -121,14 +121,6 @@ namespace WinUI.Tests
             Func.UI.DB.ExecuteNonQueryStr("update sysmodule set modulememo='PASSWORD' where id=102");
             bool ownOpened = true, adminOpened = false;
             Func<ToolStripButton> setup = () => FormMain.Instance.toolStrip1.Items.OfType<ToolStripButton>().First(b => b.Text == "系统设置");
-            Func<string, bool> type = pswd =>
-            {
-                InputBox ib = Application.OpenForms.OfType<InputBox>().FirstOrDefault(f => f.Visible);
-                if (ib == null) return false;
-                ib.txtInput.Text = pswd;
-                UiScript.Find<Button>(ib, "btnOK").PerformClick();
-                return true;
-            };
             try
             {
                 Backstage.SignIn(19);
@@ -136,10 +128,10 @@ namespace WinUI.Tests
                 UiScript ui = new UiScript();
                 ui.Then(() => main.Visible && Tree() != null)
                   .Then(() => main.BeginInvoke(new Action(() => Gui.Click(setup()))))
-                  .Then(() => type("654321"))
+                  .Then(() => PayWindowTests.Answer("654321"))
                   .ThenMessage()
                   .Then(() => { ownOpened = setup().Checked; main.BeginInvoke(new Action(() => Gui.Click(setup()))); })
-                  .Then(() => type("123456"))
+                  .Then(() => PayWindowTests.Answer("123456"))
                   .Then(() => setup().Checked)
                   .Then(() => { adminOpened = true; main.Close(); });
                 RunMain(ui, main);

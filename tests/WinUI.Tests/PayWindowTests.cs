@@ -439,7 +439,7 @@ namespace WinUI.Tests
             throw new ArgumentException(text);
         }
 
-        static bool Answer(string text)
+        internal static bool Answer(string text)
         {
             foreach (Form f in Application.OpenForms)
                 if (f is InputBox && f.Visible)

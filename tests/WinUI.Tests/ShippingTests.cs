@@ -419,7 +419,7 @@ namespace WinUI.Tests
         }
 
         /// <summary>Ticks the row of a page whose id (column 2) is id.</summary>
-        static bool TickId(FlexCell.Grid page, int id)
+        internal static bool TickId(FlexCell.Grid page, int id)
         {
             if (page == null) return false;
             int r = Row(page, id.ToString());
